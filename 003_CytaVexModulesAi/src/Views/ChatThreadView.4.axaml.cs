@@ -1,0 +1,16 @@
+using Avalonia.Controls;
+using Avalonia.Markup.Xaml;
+using Avalonia.ReactiveUI;
+using CytaVex.Modules.Ai.ViewModels;
+using ReactiveUI;
+
+namespace CytaVex.Modules.Ai.Views;
+
+/// <summary>Chat-Thread: eine Assistenten-Antwortblase.</summary>
+public partial class ChatThreadView : ReactiveUserControl<ChatThreadViewModel>
+{
+    /// <summary>
+    /// Loads the markup only; all states and visibility come from bindings to ChatThreadViewModel.
+    /// </summary>
+    public ChatThreadView() => AvaloniaXamlLoader.Load(this);
+}

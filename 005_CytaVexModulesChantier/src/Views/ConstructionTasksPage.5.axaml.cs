@@ -1,0 +1,14 @@
+using Avalonia.Controls;
+using Avalonia.ReactiveUI;
+using CytaVex.Modules.Chantier.ViewModels;
+
+namespace CytaVex.Modules.Chantier.Views;
+
+public partial class ConstructionTasksPage : ReactiveUserControl<ConstructionTasksViewModel>
+{
+    public ConstructionTasksPage()
+    {
+        // Loads the paired XAML; without it the row's controls and bindings never exist.
+        InitializeComponent();
+    }
+}

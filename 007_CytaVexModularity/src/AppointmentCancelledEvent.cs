@@ -1,0 +1,12 @@
+using Platform.Contracts.Modularity;
+
+namespace CytaVex.Modularity;
+
+/// <summary>
+/// Published when an appointment is cancelled.
+/// </summary>
+public sealed record AppointmentCancelledEvent(
+    Guid AppointmentId,
+    Guid? ClientId,
+    DateTime BeginTime,
+    string Description);

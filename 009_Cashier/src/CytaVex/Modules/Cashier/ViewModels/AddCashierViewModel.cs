@@ -1,0 +1,670 @@
+using Abp.Domain.Entities;
+using ReactiveUI;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Reactive;
+using System.Reactive.Linq;
+using System.Threading.Tasks;
+using Abp.Dependency;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Platform.Storage;
+using cytaVex.Cashiers;
+using cytaVex.Cashiers.Dtos;
+using cytaVex.Clients.Dtos;
+using cytaVex.Projects.Clients.Dtos;
+using cytaVex.Suppliers.Dtos;
+using cytaVex.Files;
+using cytaVex.Modules.Cashier.Models;
+using cytaVex.Modules.File.Models;
+using cytaVex.Modules.File.Services;
+using cytaVex.Modules.GeneralRequestPrices.Models;
+using cytaVex.apps.MVVM.Controls.ViewModels;
+using cytaVex.apps.MVVM.Controls.Views;
+using cytaVex.apps.MVVM.Helpers;
+using cytaVex.apps.MVVM.Services.Application;
+using cytaVex.apps.MVVM.Services.Data;
+using cytaVex.apps.MVVM.Utilities;
+using System.Linq;
+using Avalonia;
+using Avalonia.Controls;
+using cytaVex.apps.MVVM.ViewModels;
+using ReactiveUI.Fody.Helpers;
+using cytaVex.apps.MVVM.ViewModels.Interfaces;
+using System.Runtime;
+using Abp.Application.Services.Dto;
+
+namespace cytaVex.Modules.Cashier.ViewModels;
+
+/// <summary>
+/// Create/edit form for one cashier entry. With no existing entry it creates a new one on save;
+/// otherwise it edits the given entry in place and updates it.
+/// </summary>
+public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoaderViewModel
+{
+    #region Fields
+    
+    private readonly CashierLocal? _existingCashier;
+    private CreateCashierDto? _newCashier;
+    private readonly ICashierAppService _cashierAppService;
+    private string? _tempAttachmentFilePath;
+    
+    public IEnumerable<CashierType> CashierTypes { get; } = Enum.GetValues<CashierType>();
+    public IEnumerable<TransactionType> TransactionTypes { get; } = Enum.GetValues<TransactionType>();
+    public IEnumerable<CashierEntityType> EntityTypes { get; } = Enum.GetValues<CashierEntityType>();
+    
+    #endregion
+
+    #region Constructor
+
+    public AddCashierViewModel(CashierLocal? existingCashier = null)
+    {
+        CashierLocal = new CashierLocal();
+        // init services
+        _cashierAppService = IocManager.Instance.Resolve<ICashierAppService>();
+        
+        // Interactions
+        ShowDialogDelete = new Interaction<DeleteWindowViewModel, DeleteWindowViewModel?>();
+        
+        // Commands
+        SaveButtonCommand = ReactiveCommand.CreateFromTask(SaveCashier);
+        CancelButtonCommand = ReactiveCommand.CreateFromTask(CancelCashier);
+        
+        // Cashier Name related
+        DeleteCashierNameCommand = ReactiveCommand.CreateFromTask<CashierNameModel>(async x =>
+        {
+            DeleteWindowViewModel deleteWindowViewModel = new(() => DeleteCashierName(x));
+            await ShowDialogDelete.Handle(deleteWindowViewModel);
+        });
+        
+        AddEditCashierNameVm = new AddEditCashierNameViewModel(this);
+        SearchedCashierNames = [];
+        
+        // Client related
+        SearchedClients = [];
+        
+        // Freezing the main window follows the open state of the name editor after a 150 ms pause.
+        this.WhenAnyValue(x => x.IsOpenAddEditCashierNamesView)
+            .Throttle(TimeSpan.FromMilliseconds(150))
+            .Subscribe(_ => IsFreezeMainWindow = IsOpenAddEditCashierNamesView);
+        
+        // Any selection change, including clearing it, closes the names popup.
+        this.WhenAnyValue(x => x.SelectedCashierName).Subscribe(_ =>
+        {
+            IsThereSelectedCashierName = (SelectedCashierName is not null);
+            IsCashierNamesPopupOpen = false;
+        });
+        
+        // Search CashierName
+        this.WhenAnyValue(x => x.SearchCashierNameText)
+            .Throttle(TimeSpan.FromMilliseconds(150))
+            .Subscribe(async void (_) =>
+            {
+                IsCashierNameSearching = true;
+                await RefreshSearchedCashierNames();
+                IsCashierNameSearching = false;
+            });
+        
+        // Search Client
+        this.WhenAnyValue(vm => vm.SearchedClientText)
+            .Throttle(TimeSpan.FromMilliseconds(500))
+            .Subscribe(async void (_) => await AdjustClientSearchResults());
+        
+        this.WhenAnyValue(x => x.SearchedClients).Subscribe(_ =>
+        {
+            // A null collection counts as no results.
+            IsSearchClientHasValue = SearchedClients?.Count > 0 ? true : false;
+        });
+        
+        this.WhenAnyValue(x => x.SelectedClient).Subscribe(_ => IsThereSelectedClient = (SelectedClient is not null));
+        
+        // Search Supplier
+        this.WhenAnyValue(vm => vm.SearchedSupplierText)
+            .Throttle(TimeSpan.FromMilliseconds(500))
+            .Subscribe(async void (_) => await AdjustSupplierSearchResults());
+
+        this.WhenAnyValue(x => x.SearchedSuppliers).Subscribe(_ =>
+        {
+            IsSearchSupplierHasValue = SearchedSuppliers?.Count > 0 ? true : false;
+        });
+        
+        this.WhenAnyValue(x => x.SelectedSupplier).Subscribe(_ => IsThereSelectedSupplier = (SelectedSupplier is not null));
+
+        // Set before InitializeAsync starts, since that method reads it.
+        _existingCashier = existingCashier;
+
+        // Runs in the background without being awaited. A failure is rethrown as a flattened
+        // AggregateException from a thread-pool continuation, not on the UI thread.
+        InitializeAsync()
+            .ContinueWith(t =>
+            {
+                if (t.Exception != null)
+                {
+                    throw t.Exception.Flatten();
+                }
+            }, TaskScheduler.Default);
+    }
+
+    #endregion
+
+    #region Methods
+
+    /// <summary>
+    /// The order matters. Names and projects must be loaded before the edit fields below select
+    /// items from them.
+    /// </summary>
+    public async Task InitializeAsync()
+    {
+        await LoadAllCashierNamesAsync();
+        await LoadProjectList();
+        
+        // Retrieve clients and suppliers
+        var client = _existingCashier?.Client == null ? null 
+            : await ApplicationServiceProvider.ClientAppService.GetClientById(_existingCashier.Client.Value);
+        
+        var supplier = _existingCashier?.Supplier == null ? null 
+            : await ApplicationServiceProvider.SupplierAppService.GetSupplierById(_existingCashier.Supplier.Value);
+        
+        // Load attachment if there's one
+        if (_existingCashier?.AttachmentId != null)
+        {
+            var fileDto = await ApplicationServiceProvider.FilesService.GetFileById(_existingCashier.AttachmentId.Value);
+            if (fileDto != null)
+            {
+                AttachmentFileName = fileDto.Name;
+                IsThereAttachment = true;
+            }
+            else
+                CashierLocal.AttachmentId = null;
+        }
+
+        // Set to edit if editing
+        if (_existingCashier != null)
+        {
+            PageName = "Edit Cashier";
+            CashierLocal = _existingCashier;
+            
+            SelectedDate = _existingCashier.Date;
+            SelectedCashierType = _existingCashier.CashierType;
+            SelectedTransactionType = _existingCashier.TransactionType;
+            // The existing entry's project must be present in ProjectList. With no match, IndexOf
+            // returns -1 and the indexer throws.
+            SelectedProject = ProjectList[ProjectList.IndexOf(ProjectList.FirstOrDefault(x => x.Id == _existingCashier?.ProjectId))];
+            
+            // Clients && Suppliers
+            SearchedClientText = client?.FirstName + " " + client?.LastName;
+            SearchedSupplierText = supplier?.Name;
+        }
+    }
+
+    public bool IsLoaded { get; set; }
+
+    public event EventHandler<bool>? LoadedEvent;
+
+    /// <summary>
+    /// Pass false while work is in progress and true when done. Listeners get the same flag through
+    /// LoadedEvent.
+    /// </summary>
+    public void Loaded(bool isLoaded)
+    {
+        IsLoaded = isLoaded;
+        LoadedEvent?.Invoke(this, IsLoaded);
+    }
+    
+    #endregion
+
+    #region General
+
+    [Reactive] public string? PageName { get; set; }
+    [Reactive] public bool IsFreezeMainWindow { get; set; } = false;
+
+    #endregion
+    
+    #region Dialog
+
+    public Interaction<DeleteWindowViewModel, DeleteWindowViewModel?> ShowDialogDelete { get; }
+    
+    #endregion
+    
+    #region ROUTING
+
+    public string? UrlPathSegment { get; }
+
+    public IScreen? HostScreen { get; }
+    
+    #endregion
+    
+    #region Properties
+
+    [Reactive] public CashierLocal CashierLocal { get; set; }
+    [Reactive] public List<SelectItemDto>? ProjectList { get; set; }
+    [Reactive] public SelectItemDto? SelectedProject { get; set; }
+    [Reactive] public DateTime SelectedDate { get; set; }
+    [Reactive] public CashierType? SelectedCashierType { get; set; }
+    [Reactive] public TransactionType? SelectedTransactionType { get; set; }
+    [Reactive] public CashierEntityType? SelectedEntityType { get; set; }
+    
+    #endregion
+    
+    #region Command Buttons
+
+    public ReactiveCommand<Unit, Unit> SaveButtonCommand { get; }
+    public ReactiveCommand<Unit, Unit> CancelButtonCommand { get; }
+    
+    #endregion
+
+    #region Command Buttons Methods
+
+    private async Task SaveCashier()
+    {
+        if (!ValidateInputs())
+            return;
+        
+        CashierLocal.Date = SelectedDate;
+        CashierLocal.CashierType = SelectedCashierType;
+        CashierLocal.TransactionType = SelectedTransactionType;
+        CashierLocal.ProjectId = SelectedProject.Id;
+        CashierLocal.CashierNameId = SelectedCashierName?.Dto.Id;
+        
+        CashierLocal.EntityType = SelectedEntityType;
+        // Only Client and Supplier replace the entity id. Any other entity type keeps whatever id
+        // the entry already had.
+        CashierLocal.EntityId = SelectedEntityType switch
+        {
+            CashierEntityType.Client => SelectedClient?.Id,
+            CashierEntityType.Supplier => SelectedSupplier?.Id,
+            _ => CashierLocal.EntityId
+        };
+
+        // Update or create is decided only by whether an existing entry was passed to the
+        // constructor, not by anything the user changed.
+        if (_existingCashier is not null)
+        {
+            var cashierDto = new EditCashierDto();
+            ObjectMapper.Map(CashierLocal, cashierDto);
+            
+            await _cashierAppService.UpdateAsync(cashierDto);
+        }
+        else
+        {
+            _newCashier = new CreateCashierDto();
+            ObjectMapper.Map(CashierLocal, _newCashier);
+
+            await _cashierAppService.CreateAsync(_newCashier);
+        }
+        
+        // The action name reads "Create …" for both create and update. A null transaction type
+        // formats as an empty string, giving "Create ".
+        ApplicationServiceProvider.UserAppService.SaveAuditLogs(
+            actionName: $"Create {SelectedTransactionType.ToString()}",
+            origin: $"Cashier.{SelectedTransactionType}.Service");
+        
+        // Closes this instance. Cancel closes by view-model type instead.
+        SlidingContentService.Instance.CloseSlidingContent(this);
+    }
+
+    private bool ValidateInputs()
+    {
+        // Written as a negation so that anything not strictly above zero fails, including zero and
+        // negatives. Only the amount, cashier type and project are required; failing input returns
+        // silently with no message.
+        if (!(CashierLocal.Amount > 0))
+            return false;
+        
+        if (SelectedCashierType is null)
+            return false;
+
+        if (SelectedProject is null)
+            return false;
+        
+        return true;
+    }
+    
+    private async Task CancelCashier()
+    {
+        ApplicationServiceProvider.UserAppService.SaveAuditLogs(
+            actionName: $"Cancel Cashier",
+            origin: $"Cashier.Cashier.Service");
+        
+        SlidingContentService.Instance.CloseSlidingContent<AddCashierViewModel>();
+    }
+    
+    #endregion
+    
+    #region Project
+    
+    /// <summary>
+    /// A null result leaves ProjectList as it was.
+    /// </summary>
+    private async Task LoadProjectList()
+    {
+        var projectList = await ApplicationServiceProvider.ProjectAppService.GetShortProjectListAsync();
+        if (projectList is not null)
+        {
+            ProjectList = projectList;
+            if(_existingCashier?.ProjectId is not null)
+                SelectedProject = ProjectList[ProjectList.IndexOf(ProjectList.FirstOrDefault(x => x.Id == _existingCashier?.ProjectId))];
+        }
+    }
+    
+    #endregion
+    
+    #region Delete
+    
+    public async Task DoShowDeleteDialogAsync(
+        IInteractionContext<DeleteWindowViewModel, DeleteWindowViewModel?> interaction)
+    {
+        var dialog = new DeleteWindow
+        {
+            DataContext = interaction.Input
+        };
+
+        // Outside a classic desktop lifetime no dialog is shown and no output is set.
+        if (Application.Current?.ApplicationLifetime is not IClassicDesktopStyleApplicationLifetime
+            desktop)
+            return;
+
+        var result = await dialog.ShowDialog<DeleteWindowViewModel>(desktop.MainWindow);
+        interaction.SetOutput(result);
+    }
+
+    #endregion
+
+    #region Attachment
+
+    [Reactive] public string? AttachmentFileName { get; set; }
+    [Reactive] public bool IsThereAttachment { get; set; }
+    
+    /// <summary>
+    /// Each read of this property builds a new command instance.
+    /// </summary>
+    public ReactiveCommand<Unit, Unit> AddAttachmentCommand => ReactiveCommand.CreateFromTask(AddAttachment);
+
+    private async Task AddAttachment()
+    {
+        // File picker options
+        var options = new FilePickerOpenOptions
+        {
+            AllowMultiple = false,
+            FileTypeFilter = new List<FilePickerFileType>()
+            {
+                new("Attachment files (*.png, *.jpg, *.jpeg, *.pdf, *.docx, *.xlsx, *.txt)")
+                {
+                    Patterns = ["*.png", "*.jpg", "*.jpeg", "*.pdf", "*.docx", "*.xlsx",  "*.txt"],
+                },
+                new("Image files (*.png, *.jpg, *.jpeg, *.gif, *.bmp, *.svg)")
+                {
+                    Patterns = ["*.png", "*.jpg", "*.jpeg", "*.gif", "*.bmp", "*.svg"],
+                },
+                new("Document files (*.pdf, *.docx, *.xlsx, *.txt)")
+                {
+                    Patterns = ["*.pdf", "*.docx", "*.xlsx",  "*.txt"],
+                }
+            }
+        };
+
+        // File picker will open here
+        if (Application.Current?.ApplicationLifetime is not IClassicDesktopStyleApplicationLifetime desktop)
+            return;
+        
+        var selectedFiles =  await TopLevel.GetTopLevel(desktop.MainWindow)!.StorageProvider.OpenFilePickerAsync(options);
+        // AllowMultiple is false, so only the first file matters. Cancelling yields an empty list
+        // and nothing changes.
+        var selectedFile = selectedFiles.FirstOrDefault();
+        if (selectedFile == null)
+            return;
+        
+        // Path is a file URI with percent-encoding. For example, "My%20File.pdf" becomes "My
+        // File.pdf" before opening.
+        var path = Uri.UnescapeDataString(selectedFile.Path.AbsolutePath);
+        
+        // Marks the view busy for the duration of the read and upload, and is reset by
+        // Loaded(true).
+        Loaded(false);
+        await using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read))
+        {
+            string fileName = Uri.UnescapeDataString(selectedFile.Name);
+            var bytes = await StreamBytesConvert.ToByteArrayAsync(stream);
+            
+            var fileAttached = await ApplicationServiceProvider.FilesService.UploadFile(fileName, "Cashier Attachment", bytes);
+
+            // A null upload result leaves the previous attachment state untouched.
+            if (fileAttached != null)
+            {
+                AttachmentFileName = fileName;
+                IsThereAttachment = true;
+                CashierLocal.AttachmentId = fileAttached.Id;
+            }
+        }
+        
+        Loaded(true);
+    }
+    
+    public ReactiveCommand<Unit, Unit> OpenAttachmentCommand => ReactiveCommand.CreateFromTask(OpenAttachment);
+
+    private async Task OpenAttachment()
+    {
+        await ApplicationServiceProvider.FilesService.OpenFileById(CashierLocal.AttachmentId!.Value);
+    }
+    
+    public ReactiveCommand<Unit, Unit> RemoveAttachmentCommand => ReactiveCommand.CreateFromTask(RemoveAttachment);
+
+    /// <summary>
+    /// The UI and the id are cleared before the server delete. A failed delete is swallowed, so the
+    /// form stays cleared either way.
+    /// </summary>
+    private async Task RemoveAttachment()
+    {
+        // Captured first because the field is set to null before the delete call needs it.
+        var attachmentId = CashierLocal.AttachmentId;
+        AttachmentFileName = string.Empty;
+        IsThereAttachment = false;
+        CashierLocal.AttachmentId = null;
+
+        Loaded(false);
+        try
+        {
+            if (attachmentId is not null)
+                await ApplicationServiceProvider.FilesService.DeleteFile(attachmentId.Value);
+        }
+        catch (Exception e)
+        {
+        }
+        Loaded(true);
+
+    }
+
+    #endregion
+    
+    #region CashierName
+
+    [Reactive] public bool IsOpenAddEditCashierNamesView { get; set; }
+    [Reactive] public bool IsCashierNamesPopupOpen { get; set; }
+    [Reactive] public AddEditCashierNameViewModel AddEditCashierNameVm { get; set; } = null!;
+
+    public ReactiveCommand<Unit, Unit> OpenAddCashierNamesViewCommand =>
+        ReactiveCommand.Create(OpenAddCashierNamesView);
+
+    /// <summary>
+    /// A blank model puts the editor into add mode, and IsEdit false tells the close handler not to
+    /// patch the selection.
+    /// </summary>
+    private void OpenAddCashierNamesView()
+    {
+        AddEditCashierNameVm.IsEdit = false;
+        AddEditCashierNameVm.CashierName = new CashierNameModel();
+        IsOpenAddEditCashierNamesView = true;
+    }
+
+    public ReactiveCommand<CashierNameModel, Unit> OpenEditCashierNameViewCommand =>
+        ReactiveCommand.Create<CashierNameModel>(OpenEditCashierNamesView);
+
+    private void OpenEditCashierNamesView(CashierNameModel cashierName)
+    {
+        AddEditCashierNameVm.IsEdit = true;
+        AddEditCashierNameVm.CashierName = cashierName;
+        IsOpenAddEditCashierNamesView = true;
+    }
+
+    /// <summary>
+    /// Order: close the editor, stop if nothing was saved, reload the list, then fix up the
+    /// selection only for edits.
+    /// </summary>
+    public void CloseAddEditCashierNamesView()
+    {
+        IsOpenAddEditCashierNamesView = false;
+
+        if (!AddEditCashierNameVm.IsSaved)
+            return;
+        
+        ReloadCashierNames();
+
+        if (!AddEditCashierNameVm.IsEdit)
+            return;
+        
+        // Reloading builds new model instances, so the selected item is an older instance. Its
+        // name is patched here so the shown selection follows the rename.
+        if (AddEditCashierNameVm.CashierName.Dto.Id == SelectedCashierName?.Dto.Id)
+            SelectedCashierName!.Name = AddEditCashierNameVm.CashierName.Name;
+    }
+    
+    // CashierName Search, Select, Delete
+    [Reactive] public string SearchCashierNameText { get; set; } = null!;
+    [Reactive] public bool IsCashierNameSearching { get; set; }
+    [Reactive] public ObservableCollection<CashierNameModel> SearchedCashierNames { get; set; } = null!;
+    
+    /// <summary>
+    /// Master list of all names. SearchedCashierNames is always a filtered copy of it, never the
+    /// list itself.
+    /// </summary>
+    private readonly List<CashierNameModel> _cashierNames = [];
+
+    private async Task ReloadCashierNames()
+    {
+        var dtoQuery = await ApplicationServiceProvider.CashierNameAppService.GetAllCashierNameDto();
+        
+        _cashierNames.Clear();
+        foreach (var cashier in dtoQuery)
+        {
+            _cashierNames.Add(new CashierNameModel { Name = cashier.Name, Dto = cashier });
+        }
+        
+        await RefreshSearchedCashierNames();
+    }
+    
+    /// <summary>
+    /// Must reload first so the existing entry's name can be found. A missing name clears
+    /// CashierNameId.
+    /// </summary>
+    private async Task LoadAllCashierNamesAsync()
+    {
+        await ReloadCashierNames();
+        if (_existingCashier?.CashierNameId is not null)
+        {
+            SelectedCashierName = _cashierNames.FirstOrDefault(p => p.Dto.Id == _existingCashier.CashierNameId);
+            if (SelectedCashierName is null)
+                CashierLocal.CashierNameId = null;
+        }
+    }
+    
+    [Reactive] public CashierNameModel? SelectedCashierName { get; set; }
+    [Reactive] public bool IsThereSelectedCashierName { get; set; }
+    
+    public ReactiveCommand<CashierNameModel, Unit> DeleteCashierNameCommand { get; }
+    
+    public async Task SelectCashierName(CashierNameModel cashierName)
+    {
+        SelectedCashierName = cashierName;
+    }
+
+    /// <summary>
+    /// Server delete, audit, local removal and list refresh, in that order. The selection is
+    /// cleared when its Name matches, not when its Id matches.
+    /// </summary>
+    private async Task DeleteCashierName(CashierNameModel cashierName)
+    {
+        await ApplicationServiceProvider.CashierNameAppService.DeleteAsync(cashierName.Dto);
+        ApplicationServiceProvider.UserAppService.SaveAuditLogs(
+            actionName: $"Delete CashierName",
+            origin: $"CashierName.CashierName.Service");
+            
+        _cashierNames.Remove(cashierName);
+
+        await RefreshSearchedCashierNames();
+        
+        if (SelectedCashierName?.Name == cashierName.Name)
+            SelectedCashierName = null;
+    }
+
+    /// <summary>
+    /// Synchronous, returning a completed task. Null or empty text shows every name; otherwise it
+    /// does a case-insensitive substring match, so "ab" matches "Cab".
+    /// </summary>
+    private Task RefreshSearchedCashierNames()
+    {
+        if (string.IsNullOrEmpty(SearchCashierNameText))
+            SearchedCashierNames = new ObservableCollection<CashierNameModel>(_cashierNames);
+        else
+        {
+            var result = _cashierNames.Where(p => p.Name.Contains(SearchCashierNameText, StringComparison.OrdinalIgnoreCase));
+            SearchedCashierNames = new ObservableCollection<CashierNameModel>(result);
+        }
+        
+        return Task.CompletedTask;
+    }
+
+    #endregion
+    
+    #region Client
+    
+    [Reactive] public ObservableCollection<GetClientDto> SearchedClients { get; set; } = null!;
+    [Reactive] public GetClientDto? SelectedClient { get; set; }
+    [Reactive] public string? SearchedClientText { get; set; } 
+    [Reactive] public bool IsSearchClientHasValue { get; set; }
+    [Reactive] public bool IsThereSelectedClient { get; set; }
+    
+    private async Task AdjustClientSearchResults()
+    {
+        var clients = await ApplicationServiceProvider.ClientAppService.GetClientsBySearchAsync(SearchedClientText!);
+        SearchedClients = new ObservableCollection<GetClientDto>(clients);
+    }
+    
+    public ReactiveCommand<GetClientDto, Unit> SearchedClientClickCommand => ReactiveCommand.Create<GetClientDto>((selectedClient) =>
+    {
+        SelectedClient = selectedClient;
+    });
+    
+    public ReactiveCommand<Unit, Unit> DeselectSelectedClientCommand => ReactiveCommand.Create(() =>
+    {
+        SelectedClient = null;
+    });
+    
+    #endregion
+    
+    #region Supplier
+
+    [Reactive] public ObservableCollection<GetSupplierDto> SearchedSuppliers { get; set; } = null!;
+    [Reactive] public GetSupplierDto? SelectedSupplier { get; set; }
+    [Reactive] public string? SearchedSupplierText { get; set; }
+    [Reactive] public bool IsSearchSupplierHasValue { get; set; }
+    [Reactive] public bool IsThereSelectedSupplier { get; set; }
+
+    private async Task AdjustSupplierSearchResults()
+    {
+        var suppliers = await ApplicationServiceProvider.SupplierAppService.GetSuppliersBySearchAsync(SearchedSupplierText!);
+        SearchedSuppliers = new ObservableCollection<GetSupplierDto>(suppliers);
+    }
+    
+    public ReactiveCommand<GetSupplierDto, Unit> SearchedSupplierClickCommand => ReactiveCommand.Create<GetSupplierDto>((selectedSupplier) =>
+    {
+        SelectedSupplier = selectedSupplier;
+    });
+    
+    public ReactiveCommand<Unit, Unit> DeselectSelectedSupplierCommand => ReactiveCommand.Create(() =>
+    {
+        SelectedSupplier = null;
+    });
+    
+    #endregion
+}

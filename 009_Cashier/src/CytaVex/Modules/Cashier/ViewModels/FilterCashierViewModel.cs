@@ -1,0 +1,169 @@
+using cytaVex.apps.MVVM.ViewModels;
+using cytaVex.Cashiers;
+using cytaVex.Cashiers.Dtos;
+using cytaVex.Modules.Cashier.Models;
+using ReactiveUI;
+using ReactiveUI.Fody.Helpers;
+using ReactiveUI.Validation.Helpers;
+using System.Collections.ObjectModel;
+using System.Reactive;
+using System.Reactive.Linq;
+using System.Threading.Tasks;
+using Avalonia.Controls.Primitives;
+using cytaVex.Modules.Cashier.ViewModels.Tabs;
+
+namespace cytaVex.Modules.Cashier.ViewModels;
+
+/// <summary>
+/// Filter popup state. Choices are written into CashierFilterLocal, which is passed to the
+/// transaction tab on Filter.
+/// </summary>
+public class FilterCashierViewModel : ViewModelBase, IRoutableViewModel
+{
+    public IEnumerable<CashierType> CashierTypes { get; } = Enum.GetValues<CashierType>();
+    public IEnumerable<CashierEntityType> CashierEntityTypes { get; } = Enum.GetValues<CashierEntityType>();
+    public IEnumerable<TransactionType> TransactionTypes { get; } = Enum.GetValues<TransactionType>();
+    [Reactive] public CashierFilterLocal CashierFilterLocal { get; set; }
+
+    public string UrlPathSegment { get; } = Guid.NewGuid().ToString()[..5];
+
+    public IScreen? HostScreen { get; }
+
+    private readonly TransactionManagementTabViewModel _cashierVm;
+    
+    [Reactive] public DateTime? SelectedStartDate { get; set; }
+    [Reactive] public DateTime? SelectedEndDate { get; set; }
+
+    private List<CashierNameDto> _cashierNames = new();
+
+    public FilterCashierViewModel(TransactionManagementTabViewModel cashierVm)
+    {
+        _cashierVm = cashierVm;
+        // This must be assigned before the subscriptions below. The SelectedCashierName one fires
+        // on subscribe and writes into it without a null check.
+        CashierFilterLocal = new CashierFilterLocal();
+
+        this.FilterButtonCommand = ReactiveCommand.CreateFromTask<Popup>(OnFilterClick);
+        this.ClearButtonCommand = ReactiveCommand.CreateFromTask<Popup>(ClearButton);
+
+        // WhereNotNull drops cleared dates, so setting a date back to null does not reset the
+        // filter. Clear replaces the whole filter instead.
+        this.WhenAnyValue(x => x.SelectedStartDate)
+            .WhereNotNull()
+            .Subscribe(_ =>
+            {
+                if (CashierFilterLocal == null) return;
+                
+                CashierFilterLocal.StartDate = SelectedStartDate!.Value;
+            });
+        
+        this.WhenAnyValue(x => x.SelectedEndDate)
+            .WhereNotNull()
+            .Subscribe(_ =>
+            {
+                if (CashierFilterLocal == null) return;
+                CashierFilterLocal.EndDate = SelectedEndDate!.Value;
+            });
+        
+        this.WhenAnyValue(x => x.SelectedCashierName)
+            .Subscribe(selectedCashierName =>
+            {
+                IsThereSelectedCashierName = selectedCashierName !=
+                                                   null;
+                CashierFilterLocal.CashierName = selectedCashierName; 
+            });
+
+
+        // Waits until typing has paused for 150 ms before refiltering the list.
+        this.WhenAnyValue(x => x.SearchCashierNameText)
+            .Throttle(TimeSpan.FromMilliseconds(150))
+            .Subscribe(async _ =>
+            {
+                IsCashierNameSearching = true; 
+                await RefreshSearchedCashierNames(); 
+                IsCashierNameSearching = false;
+            });
+    }
+
+    private async Task OnFilterClick(Popup window)
+    {
+        window.Close();
+        
+        _cashierVm.LoadData(CashierFilterLocal);
+    }
+
+    private async Task ClearButton(Popup window)
+    {
+        window.Close();
+        // The new filter is created before the fields are reset. The resets that reach the
+        // subscriptions then write into the fresh object.
+        CashierFilterLocal = new CashierFilterLocal();
+        SelectedCashierName = null;
+        SelectedStartDate = null;
+        SelectedEndDate = null;
+        SearchCashierNameText = string.Empty;
+        
+        // Passing null reloads the transactions with no filter.
+        _cashierVm.LoadData(null);
+    }
+
+    public ReactiveCommand<Popup, Unit> FilterButtonCommand { get; } 
+    public ReactiveCommand<Popup, Unit> ClearButtonCommand { get; } 
+
+    [Reactive] public string SearchCashierNameText { get; set; } = String.Empty;
+    [Reactive] public bool IsCashierNameSearching { get; set; }
+    [Reactive] public ObservableCollection<CashierNameDto>? SearchedCashierNames { get; set; }
+    [Reactive] public CashierNameDto? SelectedCashierName { get; set; }
+    [Reactive] public bool IsCashierNamesPopupOpen { get; set; }
+    [Reactive] public bool IsThereSelectedCashierName { get; set; }
+
+    public ReactiveCommand<CashierNameDto, Unit> SelectCashierNameCommand
+    {
+        get
+        {
+            return ReactiveCommand.CreateFromTask<CashierNameDto>(async selectedCashierName =>
+            {
+                SelectedCashierName = selectedCashierName;
+                IsCashierNamesPopupOpen = false;
+            });
+        }
+    }
+
+    public ReactiveCommand<Unit, Unit> UnselectCashierNameCommand
+    {
+        get
+        {
+            return ReactiveCommand.CreateFromTask(async (_) =>
+            {
+                SelectedCashierName = null;
+            });
+        }
+    }
+
+    /// <summary>
+    /// Replaces the whole name list and reapplies the current search text.
+    /// </summary>
+    public async Task SetCashierNames(List<CashierNameDto> cashierNames)
+    {
+        _cashierNames = cashierNames;
+        await RefreshSearchedCashierNames();
+    }
+
+    private Task RefreshSearchedCashierNames()
+    {
+        // An empty search shows every name. Otherwise the match is a case-insensitive substring,
+        // so "ma" matches "Main Desk".
+        if (String.IsNullOrEmpty(SearchCashierNameText))
+        {
+            SearchedCashierNames = new(_cashierNames);
+        }
+        else
+        {
+            var filteredCashierNames = _cashierNames.Where(p => p.Name.Contains(SearchCashierNameText, StringComparison.OrdinalIgnoreCase));
+            SearchedCashierNames = new ObservableCollection<CashierNameDto>(filteredCashierNames); 
+        }           
+        // The work is synchronous. A completed Task is returned only so async callers can await
+        // it.
+        return Task.CompletedTask;
+    }
+}

@@ -1,0 +1,11 @@
+namespace CytaVex.Apps.Module.Clients.Models;
+
+public enum SortType
+{
+    /// <summary>
+    /// Value zero, so an unset SortType means ascending by name.
+    /// </summary>
+    NameAscending,
+
+    NameDescending
+}

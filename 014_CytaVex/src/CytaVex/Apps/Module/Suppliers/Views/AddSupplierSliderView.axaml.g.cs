@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace CytaVex.Apps.Module.Suppliers.Views {
+    public partial class AddSupplierSliderView : global::Avalonia.Controls.Border
+    {
+        public AddSupplierSliderView()
+        {
+            InitializeComponent(true);
+        }
+    }
+}

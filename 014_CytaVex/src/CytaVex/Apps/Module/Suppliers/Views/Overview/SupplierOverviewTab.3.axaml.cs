@@ -1,0 +1,13 @@
+using Avalonia.ReactiveUI;
+using CytaVex.Apps.Module.Suppliers.ViewModels.Overview;
+
+namespace CytaVex.Apps.Module.Suppliers.Views.Overview;
+
+public partial class SupplierOverviewTab : ReactiveUserControl<SupplierOverviewTabViewModel>
+{
+    public SupplierOverviewTab()
+    {
+        // Loads the XAML layout; its bindings resolve by name at runtime.
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,15 @@
+using Avalonia.ReactiveUI;
+using System.Runtime.CompilerServices;
+using CytaVex.Apps.Module.Suppliers.ViewModels.Overview;
+
+namespace CytaVex.Apps.Module.Suppliers.Views.Overview
+{
+    public partial class SupplierOverviewTab : ReactiveUserControl<SupplierOverviewTabViewModel>
+    {
+        public SupplierOverviewTab()
+        {
+            // Loads the AXAML layout; the view model arrives later through ReactiveUserControl.
+            this.InitializeComponent();
+        }
+    }
+}

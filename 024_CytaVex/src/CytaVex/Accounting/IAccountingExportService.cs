@@ -1,0 +1,19 @@
+using CytaVex.Domain;
+using CytaVex.Accounting.Dto;
+using CytaVex.BankStatements;
+using CytaVex.Invoices;
+using CytaVex.Payments;
+using Microsoft.EntityFrameworkCore;
+
+namespace CytaVex.Accounting;
+
+/// <summary>
+/// Export FEC (Fichier des Écritures Comptables) d'un exercice.
+/// </summary>
+public interface IAccountingExportService
+{
+    /// <param name="year">
+    /// Exercice à exporter.
+    /// </param>
+    Task<AccountingExportDto> BuildFecAsync(int year);
+}

@@ -1,0 +1,22 @@
+using CytaVex.Cashiers.Dtos;
+
+namespace CytaVex.Cashiers;
+
+/// <summary>Noms des tiers des opérations de caisse.</summary>
+public interface ICashierPartyLookupService
+{
+    /// <summary>
+    /// Name of a party from its kind and id.
+    /// </summary>
+    Task<string> NameAsync(CashierEntityType kind, Guid id);
+
+    /// <summary>
+    /// Resolves several parties in one call, keyed by kind and id.
+    /// </summary>
+    Task<Dictionary<(CashierEntityType, Guid), string>> NameManyAsync(IEnumerable<(CashierEntityType, Guid)> parties);
+
+    /// <summary>
+    /// Fills the party names of the given rows in place.
+    /// </summary>
+    Task FillNamesAsync(IReadOnlyCollection<GetCashierDto> rows);
+}

@@ -1,0 +1,27 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace cytaVex.Configuration.Dto;
+
+public class CompanySettingDto
+{
+    [Required]
+    [StringLength(256)]
+    public string ImageUrl { get; set; }
+
+    [Required(ErrorMessage = "The Company Name field is required")]
+    [StringLength(128)]
+    public string Name { get; set; }
+
+    [Required]
+    [StringLength(256)]
+    public string Address { get; set; }
+
+    [Required]
+    [StringLength(256)]
+    [EmailAddress]
+    public string Email { get; set; }
+
+    [Required]
+    [StringLength(16)]
+    public string Phone { get; set; }
+}

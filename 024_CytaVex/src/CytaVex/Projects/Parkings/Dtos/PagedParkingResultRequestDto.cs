@@ -1,0 +1,8 @@
+using Abp.Application.Services.Dto;
+
+namespace cytaVex.Projects.Parkings.Dtos;
+
+public class PagedParkingResultRequestDto : PagedResultRequestDto
+{
+    public string Keyword { get; set; }
+}

@@ -1,0 +1,25 @@
+using CytaVex.Authorization;
+using CytaVex.MultiTenancy;
+using Microsoft.EntityFrameworkCore;
+using Platform.Domain.Repositories;
+
+namespace CytaVex.Purchases;
+
+/// <summary>
+/// Contract for receiving goods against purchase orders.
+/// </summary>
+public interface IGoodsReceiptService
+{
+    /// <summary>
+    /// No permission attribute; only receiving is gated.
+    /// </summary>
+    Task<ReceiptProgressDto> GetProgressAsync(Guid purchaseOrderId);
+
+    [RequiresPermission("Permissions.Achats.BonCommande.Update")]
+    Task<GoodsReceiptDto> ReceiveAsync(ReceiveGoodsDto input);
+
+    /// <summary>
+    /// Received value (incl. tax) for one order.
+    /// </summary>
+    Task<decimal> ReceivedValueInclTaxAsync(Guid purchaseOrderId);
+}

@@ -1,0 +1,18 @@
+using Abp.Application.Services.Dto;
+using Abp.AutoMapper;
+using System;
+using System.ComponentModel.DataAnnotations;
+
+namespace cytaVex.Suppliers.SupplierProjects.Dtos
+{
+    [AutoMapTo(typeof(SupplierProject))]
+    public class EditSupplierProjectDto : EntityDto<Guid>
+    {
+        [Required]
+        public Guid ProjectId { get; set; }
+
+        [Required]
+        public Guid SupplierId { get; set; }
+
+    }
+}

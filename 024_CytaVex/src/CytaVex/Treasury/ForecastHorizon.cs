@@ -1,0 +1,10 @@
+namespace CytaVex.Treasury;
+
+/// <summary>
+/// Explicit values. ThirteenWeeks is 0, so it is the default of the type.
+/// </summary>
+public enum ForecastHorizon
+{
+    ThirteenWeeks = 0,
+    SixMonths = 1
+}

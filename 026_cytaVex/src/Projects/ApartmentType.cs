@@ -1,0 +1,18 @@
+using Abp.Domain.Entities.Auditing;
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace cytaVex.Projects
+{
+    /// <summary>
+    /// Lookup of apartment kinds; each apartment must reference one by ApartmentTypeId.
+    /// </summary>
+    [Table("ApartmentTypes", Schema = "projects")]
+    public class ApartmentType : FullAuditedEntity<Guid>
+    {
+        [Required]
+        public string Name { get; set; }
+        public string Description { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Collections.ObjectModel;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+using CytaVex.Domain;
+
+namespace CytaVex.Clients;
+
+[Table("Groups", Schema = "clients")]
+public class Group : FullAuditedEntity<Guid>
+{
+    public string? Name { get; set; }
+
+    /// <summary>
+    /// Inverse side of Client.Group; no initializer, so it stays null until loaded or assigned.
+    /// </summary>
+    public Collection<Client> Clients { get; set; }
+}

@@ -1,0 +1,11 @@
+namespace CytaVex.Purchases;
+
+public enum SupplierDueKind
+{
+    /// <summary>
+    /// Zero value, so an unset SupplierDueKind reads as SituationNet.
+    /// </summary>
+    SituationNet = 0,
+    RetentionRelease = 1,
+    AdHoc = 2,
+}

@@ -1,0 +1,11 @@
+namespace CytaVex.Purchases;
+
+public enum WorkSituationStatus
+{
+    /// <summary>
+    /// Zero value, so a new work situation defaults to Draft.
+    /// </summary>
+    Draft = 0,
+    PendingApproval = 1,
+    Validated = 2,
+}

@@ -1,0 +1,12 @@
+namespace CytaVex.Rentals;
+
+/// <summary>O que acontece ao caução na saída.</summary>
+public enum DepositOutcome
+{
+    /// <summary>
+    /// Zero value, so a deposit reads as Held until an exit outcome is set.
+    /// </summary>
+    Held = 0,
+    Refunded = 1,
+    Withheld = 2,
+}

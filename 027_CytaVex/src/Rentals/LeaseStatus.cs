@@ -1,0 +1,12 @@
+namespace CytaVex.Rentals;
+
+public enum LeaseStatus
+{
+    /// <summary>
+    /// Zero value, so a new lease defaults to Draft.
+    /// </summary>
+    Draft = 0,
+    Active = 1,
+    Terminated = 2,
+    Expired = 3,
+}

@@ -1,0 +1,11 @@
+namespace CytaVex.Sav;
+
+public enum ReserveSeverity
+{
+    /// <summary>
+    /// Ordered by rising severity; the default, zero, is Minor.
+    /// </summary>
+    Minor = 0,
+    Major = 1,
+    Urgent = 2,
+}

@@ -1,0 +1,12 @@
+namespace CytaVex.Sav;
+
+public enum ReserveStatus
+{
+    /// <summary>
+    /// Zero value, so a new reserve defaults to Open.
+    /// </summary>
+    Open = 0,
+    Planned = 1,
+    Resolved = 2,
+    Rejected = 3,
+}

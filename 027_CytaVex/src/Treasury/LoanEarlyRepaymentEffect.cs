@@ -1,0 +1,10 @@
+namespace CytaVex.Treasury;
+
+public enum LoanEarlyRepaymentEffect
+{
+    /// <summary>
+    /// Zero value, so an unset effect reads as ReduceInstalment.
+    /// </summary>
+    ReduceInstalment = 0,
+    ReduceTerm = 1,
+}

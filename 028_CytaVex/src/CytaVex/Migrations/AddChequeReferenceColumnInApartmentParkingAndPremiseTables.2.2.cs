@@ -1,0 +1,10 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace cytaVex.Migrations;
+
+/// <inheritdoc />
+public partial class AddChequeReferenceColumnInApartmentParkingAndPremiseTables : Migration
+{
+}

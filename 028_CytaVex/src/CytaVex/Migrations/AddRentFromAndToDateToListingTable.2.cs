@@ -1,0 +1,11 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace CytaVex.Migrations
+{
+    /// <inheritdoc />
+    public partial class AddRentFromAndToDateToListingTable : Migration
+    {
+    }
+}

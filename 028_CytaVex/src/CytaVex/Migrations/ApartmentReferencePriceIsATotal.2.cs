@@ -1,0 +1,10 @@
+#pragma warning disable CA1814 // Prefer jagged arrays over multidimensional
+
+namespace CytaVex.Migrations;
+
+/// <inheritdoc />
+[Microsoft.EntityFrameworkCore.Infrastructure.DbContext(typeof(CytaVex.EntityFrameworkCore.PlatformDbContext))]
+[Microsoft.EntityFrameworkCore.Migrations.Migration("20260922133139_ApartmentReferencePriceIsATotal")]
+public partial class ApartmentReferencePriceIsATotal : Microsoft.EntityFrameworkCore.Migrations.Migration
+{
+}

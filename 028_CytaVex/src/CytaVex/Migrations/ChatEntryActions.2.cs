@@ -1,0 +1,10 @@
+using CytaVex.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+#nullable disable
+#pragma warning disable CA1814 // Prefer jagged arrays over multidimensional
+
+namespace CytaVex.Migrations;
+[DbContext(typeof(PlatformDbContext))]
+[Migration("20260911135314_ChatEntryActions")]
+public partial class ChatEntryActions : Migration { public ChatEntryActions() { } }

@@ -1,0 +1,21 @@
+using CytaVex.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace CytaVex.Migrations;
+
+[DbContext(typeof(PlatformDbContext))]
+[Migration("20250501132619_FixParkingAndScheduleParkingTables")]
+public partial class FixParkingAndScheduleParkingTables : Migration
+{
+    /// <summary>
+    /// EF Core creates migrations through reflection, so this public parameterless constructor must
+    /// stay and take no arguments.
+    /// </summary>
+    public FixParkingAndScheduleParkingTables()
+    {
+    }
+}

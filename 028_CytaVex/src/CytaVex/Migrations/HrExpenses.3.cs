@@ -1,0 +1,12 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace CytaVex.Migrations
+{
+    /// <inheritdoc />
+    public partial class HrExpenses : Migration
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace CytaVex.Migrations
+{
+    public partial class HrHolidaysRibAndLeaveReason : Migration
+    {
+    }
+}

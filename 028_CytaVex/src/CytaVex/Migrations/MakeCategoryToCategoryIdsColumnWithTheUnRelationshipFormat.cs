@@ -1,0 +1,102 @@
+using CytaVex.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace CytaVex.Migrations
+{
+    /// <inheritdoc />
+    [DbContext(typeof(PlatformDbContext))]
+    [Migration("20250323115613_MakeCategoryToCategoryIdsColumnWithTheUnRelationshipFormat")]
+    public partial class MakeCategoryToCategoryIdsColumnWithTheUnRelationshipFormat : Migration
+    {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.DropTable(
+                name: "SupplierCategory",
+                schema: "suppliers");
+
+            // Added as NOT NULL with no default, so on a table with existing rows SQL Server fills
+            // the column with the zero Guid, and the foreign key added below then fails unless a
+            // category with that Id exists.
+            migrationBuilder.AddColumn<Guid>(
+                name: "CategoryId",
+                schema: "suppliers",
+                table: "Supplier",
+                type: "uniqueidentifier",
+                nullable: false);
+
+            // Existing rows receive an empty string; nothing in the schema ties these ids to the
+            // Categories table.
+            migrationBuilder.AddColumn<string>(
+                name: "CategoryIds",
+                schema: "suppliers",
+                table: "Supplier",
+                type: "nvarchar(max)",
+                nullable: false);
+
+            migrationBuilder.CreateIndex(
+                name: "IX_Supplier_CategoryId",
+                schema: "suppliers",
+                table: "Supplier",
+                column: "CategoryId");
+
+            // NoAction means deleting a category that suppliers still reference fails instead of
+            // cascading to or nulling those suppliers.
+            migrationBuilder.AddForeignKey(
+                name: "FK_Supplier_Categories_CategoryId",
+                schema: "suppliers",
+                table: "Supplier",
+                column: "CategoryId",
+                principalSchema: "suppliers",
+                principalTable: "Categories",
+                principalColumn: "Id",
+                onDelete: ReferentialAction.NoAction);
+        }
+
+        /// <inheritdoc />
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            // The foreign key and index depend on CategoryId, so they are dropped before the
+            // column.
+            migrationBuilder.DropForeignKey(
+                name: "FK_Supplier_Categories_CategoryId",
+                schema: "suppliers",
+                table: "Supplier");
+
+            migrationBuilder.DropIndex(
+                name: "IX_Supplier_CategoryId",
+                schema: "suppliers",
+                table: "Supplier");
+
+            migrationBuilder.DropColumn(
+                name: "CategoryId",
+                schema: "suppliers",
+                table: "Supplier");
+
+            migrationBuilder.DropColumn(
+                name: "CategoryIds",
+                schema: "suppliers",
+                table: "Supplier");
+
+            // The table is recreated empty, with no primary key or foreign keys; supplier-category
+            // links lost in Up are not restored.
+            migrationBuilder.CreateTable(
+                name: "SupplierCategory",
+                schema: "suppliers",
+                columns: table => new
+                {
+                    SupplierId = table.Column<Guid>(type: "uniqueidentifier", nullable: false),
+                    CategoryId = table.Column<Guid>(type: "uniqueidentifier", nullable: false)
+                });
+
+            migrationBuilder.CreateIndex(
+                name: "IX_SupplierCategory_SupplierId",
+                schema: "suppliers",
+                table: "SupplierCategory",
+                column: "SupplierId");
+        }
+    }
+}

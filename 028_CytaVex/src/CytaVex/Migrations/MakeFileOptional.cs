@@ -1,0 +1,7 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace CytaVex.Migrations;
+
+public partial class MakeFileOptional : Migration
+{
+}

@@ -1,0 +1,7 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+
+namespace CytaVex.Migrations;
+
+internal partial class PlatformDbContextModelSnapshot : ModelSnapshot
+{
+}

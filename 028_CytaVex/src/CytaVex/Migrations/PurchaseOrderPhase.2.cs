@@ -1,0 +1,22 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using CytaVex.EntityFrameworkCore;
+
+#nullable disable
+
+namespace CytaVex.Migrations
+{
+    /// <inheritdoc />
+    [DbContext(typeof(PlatformDbContext))]
+    [Migration("20260920163727_PurchaseOrderPhase")]
+    public partial class PurchaseOrderPhase : Migration
+    {
+        /// <summary>
+        /// Empty constructor; EF Core migration tooling instantiates this class through the
+        /// DbContext and Migration attributes, not here.
+        /// </summary>
+        public PurchaseOrderPhase()
+        {
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using CytaVex.EntityFrameworkCore;
+
+#nullable disable
+
+namespace CytaVex.Migrations
+{
+    [DbContext(typeof(PlatformDbContext))]
+    [Migration("20260823191024_ReconciledMatches")]
+    public partial class ReconciledMatches : Migration
+    {
+    }
+}

@@ -1,0 +1,6 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace CytaVex.Migrations;
+
+public partial class RemoveIdFromApartmentModeJointTable : Migration {
+}

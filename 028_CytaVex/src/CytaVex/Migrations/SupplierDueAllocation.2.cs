@@ -1,0 +1,17 @@
+#nullable disable
+
+using CytaVex.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#pragma warning disable CA1814 // Prefer jagged arrays over multidimensional
+
+namespace CytaVex.Migrations
+{
+    /// <inheritdoc />
+    [DbContext(typeof(PlatformDbContext))]
+    [Migration("20260921071231_SupplierDueAllocation")]
+    public partial class SupplierDueAllocation : Migration
+    {
+    }
+}

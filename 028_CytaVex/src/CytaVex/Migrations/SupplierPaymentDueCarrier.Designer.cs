@@ -1,0 +1,16 @@
+using CytaVex.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+
+#nullable disable
+
+namespace CytaVex.Migrations
+{
+    [DbContext(typeof(PlatformDbContext))]
+    [Migration("20260818081301_SupplierPaymentDueCarrier")]
+    public partial class SupplierPaymentDueCarrier : Migration
+    {
+    }
+}

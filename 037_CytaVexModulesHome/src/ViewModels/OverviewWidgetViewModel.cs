@@ -1,0 +1,201 @@
+using System.Collections.ObjectModel;
+using System.Reactive;
+using System.Reactive.Linq;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Threading;
+using CytaVex.Apps.Sdk.Auth;
+using CytaVex.Apps.MVVM.Controls.ViewModels;
+using CytaVex.Apps.MVVM.Controls.Views;
+using CytaVex.Apps.MVVM.Services.Logging;
+using CytaVex.Apps.MVVM.ViewModels;
+using CytaVex.Cashiers;
+using CytaVex.Clients;
+using CytaVex.Modules.Home.Models;
+using CytaVex.Projects;
+using CytaVex.Projects.ScheduleAppartments;
+using ReactiveUI;
+using ReactiveUI.Fody.Helpers;
+
+namespace CytaVex.Modules.Home.ViewModels;
+
+public class OverviewWidgetViewModel: LazyLoadedViewModelBase
+{
+    private readonly IProjectAppService _projectAppService;
+    private readonly ICashierAppService _cashierAppService;
+    private readonly IClientAppService _clientAppService;
+    private readonly IScheduleApartmentAppService _scheduleApartmentAppService;
+    [Reactive] public HomeStats HomeStats { get; set; }
+    [Reactive] public ObservableCollection<UpcomingPayment> FilteredUpcomingPayments { get; set; }
+    private List<UpcomingPayment> TotalUpcomingPayments { get; set; }
+    [Reactive] public DateTime UpcomingPaymentDate { get; set; }
+    [Reactive] public string UpcomingPaymentPlaceHolder { get; set; }
+    
+    public ReactiveCommand<Unit, Unit> OpenProjectCommand { get; set; }
+    public ReactiveCommand<Unit, Unit> OpenClientCommand { get; set; }
+    public ReactiveCommand<Unit, Unit> OpenCashierCommand { get; set; }
+
+    public OverviewWidgetViewModel(
+        IProjectAppService projectAppService,
+        ICashierAppService cashierAppService,
+        IClientAppService clientAppService,
+        IScheduleApartmentAppService scheduleApartmentAppService,
+        IScreen screen)
+    {
+        UpcomingPaymentDate = DateTime.Now;
+        _projectAppService = projectAppService;
+        _cashierAppService = cashierAppService;
+        _clientAppService = clientAppService;
+        _scheduleApartmentAppService = scheduleApartmentAppService;
+        HostScreen = screen;
+        TotalUpcomingPayments = new List<UpcomingPayment>();
+        FilteredUpcomingPayments = new ObservableCollection<UpcomingPayment>();
+        OpenProjectCommand = ReactiveCommand.CreateFromTask(OpenProject);
+        OpenClientCommand = ReactiveCommand.CreateFromTask(OpenClient);
+        OpenCashierCommand = ReactiveCommand.CreateFromTask(OpenCashier);
+        // Runs once at subscription with the initial value, so today's payments load without a
+        // separate call.
+        this.WhenAnyValue(x => x.UpcomingPaymentDate).WhereNotNull()
+            .Subscribe(_ =>
+            {
+                // Only the calendar day is compared, so the time of day never changes the label.
+                var dateOnly = DateOnly.FromDateTime(UpcomingPaymentDate);
+                var todayOnly = DateOnly.FromDateTime(DateTime.Now);
+
+                if (dateOnly == todayOnly) {
+                    UpcomingPaymentPlaceHolder = "Today";
+                } else if (dateOnly == DateOnly.FromDateTime(DateTime.Now.Date.AddDays(1))) {
+                    UpcomingPaymentPlaceHolder = "Tomorrow";
+                } else {
+                    // Any date other than today or tomorrow, past dates included, shows as e.g.
+                    // "05 March 2025".
+                    UpcomingPaymentPlaceHolder = UpcomingPaymentDate.ToString("dd MMMM yyyy");
+                }
+
+                LoadUpcomingPayments(UpcomingPaymentDate);
+            });
+        // Fire-and-forget from the constructor; errors are handled inside, so the discarded task
+        // never faults.
+        _ = InitializeSafeAsync();
+    }
+
+    private async Task InitializeSafeAsync()
+    {
+        try
+        {
+            await InitializeAsync();
+        }
+        catch (Exception exception)
+        {
+            AppLog.Error(exception, "Dashboard overview widget failed to load");
+            // Marked loaded even on failure so the widget leaves its loading state before the
+            // alert appears.
+            Loaded(true);
+            await Dispatcher.UIThread.InvokeAsync(() => ShowErrorAlert(exception.Message));
+        }
+    }
+
+    private static async Task ShowErrorAlert(string message)
+    {
+        // Only desktop lifetimes have a main window to own the dialog; elsewhere the error is only
+        // logged.
+        if (Avalonia.Application.Current?.ApplicationLifetime is not IClassicDesktopStyleApplicationLifetime desktop)
+            return;
+
+        var alert = new AlertWindow { DataContext = new AlertWindowViewModel(message) };
+        await alert.ShowDialog(desktop.MainWindow);
+    }
+
+    protected override async Task OnLoadAsync()
+    {
+        // Two month starts are built on purpose: the project and client baselines use the UTC
+        // month start, while the revenue baseline uses the local one.
+        var now = DateTime.UtcNow;
+        var currentMonthStart = new DateTime(now.Year, now.Month, 1, 0, 0, 0, DateTimeKind.Utc);
+        var today = DateTime.Today;
+        var monthStart = new DateTime(today.Year, today.Month, 1);
+
+        var dealsTask = _projectAppService.GetActiveDealsCount();
+        var projectsTask = _projectAppService.GetProjectsCount();
+        var revenueTask = _cashierAppService.GetOverAllBalance();
+        var clientsTask = _clientAppService.GetClientsCountAsync();
+
+        var projectsBeforeTask = _projectAppService.GetProjectsCount(currentMonthStart);
+        var clientsBeforeTask = _clientAppService.GetClientsCountAsync(currentMonthStart);
+        // Revenue up to one tick before the local month start, e.g. 30 Apr 23:59:59.9999999 when
+        // today is in May, so the baseline holds last month's closing balance.
+        var revenueBeforeTask = _cashierAppService.GetOverAllBalance(to: monthStart.AddTicks(-1));
+
+        // All seven queries run at once; if any fails, the exception reaches InitializeSafeAsync
+        // and HomeStats is not set.
+        await Task.WhenAll(
+            dealsTask, projectsTask, revenueTask, clientsTask,
+            projectsBeforeTask, clientsBeforeTask, revenueBeforeTask);
+
+        // A null trend hides the change badge, and the rate and direction fall back to 0 and not
+        // increasing.
+        var projectsTrend = TrendMath.MonthOverMonth((decimal)projectsBeforeTask.Result, (decimal)projectsTask.Result);
+        var clientsTrend = TrendMath.MonthOverMonth(clientsBeforeTask.Result, clientsTask.Result);
+        var revenueTrend = TrendMath.MonthOverMonth(revenueBeforeTask.Result, revenueTask.Result);
+
+        HomeStats = new HomeStats
+        {
+            ActiveDealsAmount = dealsTask.Result,
+            HasActiveDealsTrend = false,
+            TotalProjectsAmount = projectsTask.Result,
+            HasTotalProjectsTrend = projectsTrend is not null,
+            IsTotalProjectsIncreasing = projectsTrend?.IncreasePercent ?? false,
+            RateOfTotalProjects = projectsTrend?.DeltaPercent ?? 0,
+            NetRevenueAmount = revenueTask.Result,
+            HasNetRevenueTrend = revenueTrend is not null,
+            IsNetRevenueIncreasing = revenueTrend?.IncreasePercent ?? false,
+            RateOfNetRevenue = revenueTrend?.DeltaPercent ?? 0,
+            TotalClientsAmount = clientsTask.Result,
+            HasTotalClientsTrend = clientsTrend is not null,
+            IsTotalClientsIncreasing = clientsTrend?.IncreasePercent ?? false,
+            RateOfTotalClients = clientsTrend?.DeltaPercent ?? 0,
+
+            ActvityStats = new ActivityData(_cashierAppService),
+            ApartmentsStats = new ApartmentsData(_projectAppService),
+        };
+    }
+    
+    public IScreen HostScreen { get; }
+
+    /// <summary>
+    /// async void so the date subscription can fire it without awaiting; any failure is caught
+    /// here, since an escaped exception would not reach a caller. A fault leaves an empty list
+    /// rather than the previous day's payments.
+    /// </summary>
+    private async void LoadUpcomingPayments(DateTime date)
+    {
+        try
+        {
+            // Replaced before the fetch so entries from an earlier date never mix in; an older
+            // request that finishes late can still overwrite a newer one, as nothing orders the
+            // responses.
+            TotalUpcomingPayments = new List<UpcomingPayment>();
+            var apartments = await _scheduleApartmentAppService.GetScheduleApartmentsByDateAsync(date);
+            foreach (var apartment in apartments)
+            {
+                TotalUpcomingPayments.Add(new UpcomingPayment
+                {
+                    Amount = apartment.PendingAmount ?? apartment.Cashier?.Amount ?? 0,
+                    Date = DateOnly.FromDateTime(date),
+                    FromName = apartment.Client?.FullName ?? apartment.Apartment?.Name ?? string.Empty,
+                });
+            }
+
+            // A new collection is assigned instead of adding to the old one, so the [Reactive]
+            // setter raises one change for the whole list.
+            FilteredUpcomingPayments = new ObservableCollection<UpcomingPayment>(TotalUpcomingPayments);
+        }
+        catch (Exception)
+        {
+            FilteredUpcomingPayments = new ObservableCollection<UpcomingPayment>();
+        }
+    }
+    
+    private Task OpenProject() => ContributedPages.OpenAsync(HostScreen, "ProjectListViewModel");
+    private Task OpenClient() => ContributedPages.OpenAsync(HostScreen, "ClientListViewModel");
+    private Task OpenCashier() => ContributedPages.OpenAsync(HostScreen, "CashierViewModel");
+}

@@ -1,0 +1,12 @@
+namespace CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Suppliers;
+
+/// <summary>
+/// Filter choices for the project's suppliers list; All applies no filter.
+/// </summary>
+public enum SupplierScope
+{
+    All,
+    Outstanding,
+    Overdue,
+    WithoutOrder
+}

@@ -1,0 +1,27 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Markup.Xaml;
+using Avalonia.ReactiveUI;
+using CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Overview;
+using ReactiveUI;
+
+namespace CytaVex.Modules.Promotions.Views.Project.Tabs.Clients;
+
+public class ProjectClientTab : ReactiveUserControl<OverviewTabViewModel>
+{
+    public ProjectClientTab()
+    {
+        InitializeComponent();
+        // Registering activation, even when empty, lets the view model's own activation handlers
+        // run.
+        this.WhenActivated(disposables => { });
+    }
+
+    public void InitializeComponent(bool loadXaml = true)
+    {
+        if (loadXaml)
+        {
+            global::Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
+        }
+    }
+}

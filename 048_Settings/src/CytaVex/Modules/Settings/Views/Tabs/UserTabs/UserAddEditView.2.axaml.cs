@@ -1,0 +1,15 @@
+using Avalonia.Controls;
+using Avalonia.ReactiveUI;
+using CytaVex.Apps.MVVM.Extensions;
+using CytaVex.Modules.Settings.ViewModels.Tabs.User;
+
+namespace CytaVex.Modules.Settings.Views.Tabs.UserTabs;
+
+public partial class UserAddEditView : ReactiveUserControl<UserAddEditViewModel>
+{
+    public UserAddEditView()
+    {
+        // Loads the paired XAML markup; without this call the view stays empty.
+        InitializeComponent();
+    }
+}

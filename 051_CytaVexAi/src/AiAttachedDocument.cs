@@ -1,0 +1,19 @@
+namespace CytaVex.Ai;
+
+using System.Text.Json;
+using CytaVex.Model.Mail;
+
+/// <summary>
+/// Document
+/// attached
+/// to a
+/// chat message
+/// — the
+/// original bytes plus the reading of them.
+/// </summary>
+public sealed record AiAttachedDocument(
+    Guid FileId,
+    string Name,
+    string MediaType,
+    byte[] Content,
+    DocumentUnderstanding Reading);

@@ -74,7 +74,7 @@ namespace CytaVex.ServerTray
         }
 
         /// <summary>
-        /// Any health value other than Ok or Warn, including values added later, falls back to the
+        /// Any health value other than Ok or Degraded, including values added later, falls back to the
         /// danger style.
         /// </summary>
         private static string ChipStyle(ToolHealth health)
@@ -83,7 +83,7 @@ namespace CytaVex.ServerTray
             {
                 case ToolHealth.Ok:
                     return "ChipOk";
-                case ToolHealth.Warn:
+                case ToolHealth.Degraded:
                     return "ChipWarn";
                 default:
                     return "ChipDanger";
@@ -96,7 +96,7 @@ namespace CytaVex.ServerTray
             {
                 case ToolHealth.Ok:
                     return "ChipOkText";
-                case ToolHealth.Warn:
+                case ToolHealth.Degraded:
                     return "ChipWarnText";
                 default:
                     return "ChipDangerText";

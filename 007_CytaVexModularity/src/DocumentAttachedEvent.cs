@@ -1,4 +1,3 @@
-using Platform.Contracts.Modularity;
 
 namespace CytaVex.Modularity;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Sql;
 using System.Data.SqlClient;
+using Microsoft.Data.Sql;
 using System.IO;
 using System.ServiceProcess;
 using System.Threading;
@@ -105,7 +106,7 @@ namespace CytaVex.SetupUI
 
         /// <summary>
         /// Any failure to open or query the service, including a service that does not exist, is
-        /// reported as Missing.
+        /// reported as Unknown.
         /// </summary>
         public static ServiceState ReadServiceState(string? instanceName)
         {
@@ -118,7 +119,7 @@ namespace CytaVex.SetupUI
             }
             catch
             {
-                return ServiceState.Missing;
+                return ServiceState.Unknown;
             }
         }
 

@@ -1,23 +1,26 @@
-using Abp.AutoMapper;
-using Abp.Modules;
-using Abp.Reflection.Extensions;
-using cytaVex.apps.MVVM.Startup;
+using CytaVex.Apps.MVVM.Activation;
+using CytaVex.Apps.MVVM.Services.Statistics;
+using CytaVex.Infrastructure;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 
-namespace cytaVex.apps.MVVM;
+namespace CytaVex.Apps.MVVM;
 
-[DependsOn(typeof(cytaVexApplicationModule), typeof(AbpAutoMapperModule))]
-public class CytaVexAppsMvvmModule : AbpModule
+/// <summary>
+/// Registers this library's services with the host's container: the licence service and the
+/// object mappings of this assembly; and starts the statistics relay.
+/// </summary>
+public class CytaVexAppsMvvmModule
 {
-    /// <summary>
-    /// Registers this assembly's components with the container and queues its AutoMapper profiles;
-    /// the mapper itself is built only when ConfigureAutoMapper runs.
-    /// </summary>
-    public override void Initialize()
+    public void ConfigureServices(IServiceCollection services, IConfiguration configuration)
     {
-        var thisAssembly = typeof(CytaVexAppsMvvmModule).GetAssembly();
+        var thisAssembly = typeof(CytaVexAppsMvvmModule).Assembly;
 
-        IocManager.RegisterAssemblyByConvention(thisAssembly);
+        services.AddMapsterMapping(thisAssembly);
+        services.TryAddSingleton<ICryptlexService, CryptlexService>();
 
-        AutoMapperConfiguration.RegisterAutoMapperProfiles(thisAssembly);
+        // Starts handing statistics updates on to the modules.
+        _ = StatisticsService.Instance;
     }
 }

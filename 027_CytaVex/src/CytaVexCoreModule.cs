@@ -1,5 +1,6 @@
 using CytaVex.Authorization;
 using CytaVex.Company.Services;
+using CytaVex.Identity;
 using CytaVex.Domain;
 using CytaVex.Infrastructure;
 using Microsoft.Extensions.Configuration;
@@ -22,6 +23,9 @@ public class CytaVexCoreModule : IAppModule
         // Registered here as a singleton and excluded from the scan below, which would otherwise
         // add it again with a scoped lifetime.
         services.AddSingleton<ICompanyContextService, CompanyContextService>();
+
+        // The identity managers, the login service and the claims factory it needs.
+        IdentityRegistrar.Register(services);
 
         MapsterRegistration.AddMapsterMapping(services, typeof(CytaVexCoreModule).Assembly);
 

@@ -20,7 +20,7 @@ public sealed class SuppliersModelContributor: IDbModelContributor
     public void ConfigureModel(ModelBuilder modelBuilder)
     {
         // Registers Tag as an entity even if no navigation reaches it.
-        modelBuilder.Entity<Tag>();
+        modelBuilder.Entity<CytaVex.Suppliers.Tag>();
         
         // SupplierProject <-> Supplier
         modelBuilder.Entity<SupplierProject>()

@@ -71,7 +71,7 @@ public class EntityAssignmentService : IEntityAssignmentService
         var ownRow = (await GetForAsync(subject)).FirstOrDefault(row => row.Role == EntityAssignmentRole.Owner);
         if (ownRow is not null)
         {
-            return new EntityOwnership(ownRow.UserId, ownRow.UserName, Inherited: null);
+            return new EntityOwnership(ownRow.UserId, ownRow.UserName, InheritedFrom: null);
         }
 
         // Ancestors are taken in the order the lineage returns them, and the first with an Owner

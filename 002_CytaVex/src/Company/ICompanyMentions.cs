@@ -1,6 +1,5 @@
 using CytaVex.Domain;
 using CytaVex.Enums;
-using CytaVex.Localization;
 
 namespace CytaVex.Company;
 

@@ -2,7 +2,6 @@ using CytaVex.Domain;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using CytaVex.Users;
-using CytaVex.Session;
 using Microsoft.EntityFrameworkCore;
 
 namespace CytaVex.Company

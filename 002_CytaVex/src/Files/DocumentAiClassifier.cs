@@ -1,10 +1,9 @@
 using System.Security.Cryptography;
-using CytaVex.AI;
 
 namespace CytaVex.Files;
 
 /// <summary>L'utilisateur a-t-il gardé l'analyse telle quelle, corrigée, ou ignorée ?</summary>
-public enum DocumentAiDecision { Accepted, Modified, Refused }
+public enum DocumentAiDecision { Accepted, Modified, Refused, Confirmed = Accepted, Corrected = Modified }
 
 /// <summary>
 /// Lit un document et en propose une classification. Ce service ne crée rien, il propose :

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using CytaVex.Authorization.Users;
 using CytaVex.Domain;
-using File = CytaVex.Domain.File;
+using File = CytaVex.Files.File;
 namespace CytaVex.Files;
 
 /// <summary>

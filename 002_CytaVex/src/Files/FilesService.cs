@@ -1,7 +1,6 @@
 using CytaVex.Collaboration;
 using CytaVex.Domain;
 using CytaVex.Files.Dtos;
-using CytaVex.Entities;
 using CytaVex.Enums;
 using CytaVex.Helpers;
 using CytaVex.Lists;

@@ -31,8 +31,8 @@ public class SharedFileStorageService(
             // exception here is reported as Unreachable.
             Directory.CreateDirectory(root);
             var probe = Path.Combine(root, ".cytavex-probe");
-            await File.WriteAllTextAsync(probe, DateTime.UtcNow.ToString("O"));
-            File.Delete(probe);
+            await System.IO.File.WriteAllTextAsync(probe, DateTime.UtcNow.ToString("O"));
+            System.IO.File.Delete(probe);
             return new SharedStorageStatus(SharedStorageState.Ready, root);
         }
         catch (Exception)
@@ -59,7 +59,7 @@ public class SharedFileStorageService(
         var absolute = Path.Combine(status.Root!, relative);
         // The company folder may not exist yet on first store.
         Directory.CreateDirectory(Path.GetDirectoryName(absolute)!);
-        await File.WriteAllBytesAsync(absolute, content);
+        await System.IO.File.WriteAllBytesAsync(absolute, content);
         // Only the relative path is returned; reads resolve it against whatever root is configured
         // at that time.
         return relative;
@@ -80,13 +80,13 @@ public class SharedFileStorageService(
 
         var absolute = Path.Combine(root, relativePath);
         // A missing file gives null rather than throwing; ReadAsync relies on this.
-        return File.Exists(absolute) ? absolute : null;
+        return System.IO.File.Exists(absolute) ? absolute : null;
     }
 
     public async Task<byte[]?> ReadAsync(string? relativePath)
     {
         var absolute = await ResolveAsync(relativePath);
-        return absolute is null ? null : await File.ReadAllBytesAsync(absolute);
+        return absolute is null ? null : await System.IO.File.ReadAllBytesAsync(absolute);
     }
 
     private async Task<string?> RootAsync()

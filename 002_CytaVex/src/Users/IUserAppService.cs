@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using CytaVex.Domain;
 using CytaVex.Repositories.Authentication.Dto;
 using CytaVex.Users.Dto;
-using CytaVex.Settings;
 using System.Threading.Tasks;
-using CytaVex.Entities;
 using CytaVex.Enums;
 
 namespace CytaVex.Users;

@@ -50,11 +50,11 @@ namespace CytaVex.Users
         /// <summary>The `Text.*` key for each verdict.</summary>
         public static string MessageKey(PasswordVerdict verdict) => verdict switch
         {
-            PasswordVerdict.TooShort      => nameof(Text.PasswordTooShort),
-            PasswordVerdict.TooLong       => nameof(Text.PasswordTooLong),
-            PasswordVerdict.SameAsUserName => nameof(Text.PasswordIsTheUserName),
-            PasswordVerdict.KnownDefault  => nameof(Text.PasswordIsAKnownDefault),
-            PasswordVerdict.Unchanged     => nameof(Text.PasswordIsUnchanged),
+            PasswordVerdict.TooShort      => "PasswordTooShort",
+            PasswordVerdict.TooLong       => "PasswordTooLong",
+            PasswordVerdict.SameAsUserName => "PasswordIsTheUserName",
+            PasswordVerdict.KnownDefault  => "PasswordIsAKnownDefault",
+            PasswordVerdict.Unchanged     => "PasswordIsUnchanged",
             _                             => string.Empty,
         };
     }

@@ -4,7 +4,6 @@ using CytaVex.Users.Dto;
 using CytaVex.Domain;
 using CytaVex.Repositories.Authentication;
 using CytaVex.Repositories.Authentication.Dto;
-using CytaVex.Settings;
 
 namespace CytaVex.Users
 {

@@ -1,5 +1,4 @@
 using CytaVex.Api;
-using CytaVex.Api.Dto;
 using CytaVex.Authorization;
 using CytaVex.Authorization.Roles;
 using CytaVex.Authorization.Users;
@@ -9,7 +8,6 @@ using CytaVex.Lists;
 using CytaVex.Repositories.Authentication;
 using CytaVex.Repositories.Authentication.Dto;
 using Microsoft.EntityFrameworkCore;
-using CytaVex.Settings;
 using CytaVex.Users.Dto;
 
 namespace CytaVex.Users
@@ -66,6 +64,18 @@ namespace CytaVex.Users
             }
 
             return MapToUserDto(user);
+        }
+
+        // The user's roles are read by name, as the screens select them.
+        private UserDto MapToUserDto(User user)
+        {
+            var dto = ObjectMapper.Map<UserDto>(user);
+            var roleIds = user.Roles.Select(userRole => userRole.RoleId).ToList();
+            dto.RoleNames = _roleRepository.GetAll()
+                .Where(role => roleIds.Contains(role.Id))
+                .Select(role => role.Name)
+                .ToArray();
+            return dto;
         }
 
         // Columns a grid may sort by.

@@ -1,9 +1,8 @@
-using Abp.Dependency;
 using Cryptlex;
 
-namespace cytaVex.apps.MVVM.Activation;
+namespace CytaVex.Apps.MVVM.Activation;
 
-public class CryptlexService : ICryptlexService, ISingletonDependency
+public class CryptlexService : ICryptlexService
 {
     // Schritt 0: Produktdaten setzen
     private const string ProductData = "YOUR_CRYPTLEX_PRODUCT_DATA";
@@ -20,26 +19,41 @@ public class CryptlexService : ICryptlexService, ISingletonDependency
         LexActivator.SetAppVersion(AppVersion);
     }
 
+    public int LastFaultStatus { get; private set; }
+
     public int ActivateLicense(string licenseKey)
     {
         // The key is set right before activation, and the raw LexActivator status code is returned
         // rather than a bool.
         LexActivator.SetLicenseKey(licenseKey);
-        return LexActivator.ActivateLicense();
+        return Track(LexActivator.ActivateLicense());
     }
 
-    public bool ActivateTrial()
+    public int ActivateTrial()
     {
         try
         {
-            // Exceptions from the library count as a failed trial activation.
-            int status = LexActivator.ActivateTrial();
-            return status == LexStatusCodes.LA_OK;
+            return Track(LexActivator.ActivateTrial());
         }
         catch (System.Exception)
         {
-            return false;
+            // Exceptions from the library count as a failed trial activation.
+            return Track(LexStatusCodes.LA_FAIL);
         }
+    }
+
+    /// <summary>
+    /// Checks the licence again, which asks the licence server for its state.
+    /// </summary>
+    public void RefreshFromServer() => Track(LexActivator.IsLicenseGenuine());
+
+    /// <summary>
+    /// Keeps the status of the last failed call for the licensing page.
+    /// </summary>
+    private int Track(int status)
+    {
+        if (status != LexStatusCodes.LA_OK) LastFaultStatus = status;
+        return status;
     }
 
     /// <summary>
@@ -56,13 +70,13 @@ public class CryptlexService : ICryptlexService, ISingletonDependency
     /// </summary>
     public bool IsLicenseGenuine()
     {
-        int status = LexActivator.IsLicenseGenuine();
+        int status = Track(LexActivator.IsLicenseGenuine());
         return status == LexStatusCodes.LA_OK;
     }
 
     public bool IsTrialGenuine()
     {
-        int status = LexActivator.IsTrialGenuine();
+        int status = Track(LexActivator.IsTrialGenuine());
         return status == LexStatusCodes.LA_OK;
     }
 

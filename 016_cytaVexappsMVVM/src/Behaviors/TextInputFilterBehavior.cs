@@ -9,7 +9,7 @@ using Avalonia.Interactivity;
 using Avalonia.Threading;
 using Avalonia.Xaml.Interactivity;
 
-namespace cytaVex.apps.MVVM.Behaviors
+namespace CytaVex.Apps.MVVM.Behaviors
 {
     /// <summary>
     /// Filtert Text-Eingaben nach dem gewünschten Typ. Im Falle von NumericUpDown-Kontrollen

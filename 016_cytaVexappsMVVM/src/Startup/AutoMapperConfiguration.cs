@@ -2,36 +2,46 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using AutoMapper;
+using Mapster;
+using MapsterMapper;
 
-namespace cytaVex.apps.MVVM.Startup;
+namespace CytaVex.Apps.MVVM.Startup;
 
+/// <summary>
+/// The object mapper that code outside dependency injection maps with (view models' ObjectMapper).
+/// Mapster stands where AutoMapper stood: a "profile" is a Mapster <see cref="IRegister"/>, scanned
+/// into the global configuration that the container's mapper also uses.
+/// </summary>
 public static class AutoMapperConfiguration
 {
-    private static List<Type> Profiles { get; } = new List<Type>();
+    private static readonly HashSet<Assembly> ScannedAssemblies = [];
 
     public static IMapper ObjectMapper { get; set; }
 
     /// <summary>
-    /// Only profiles registered before this call go into the mapper; profiles added later need
-    /// another call to take effect.
+    /// Builds the mapper over the global configuration, with every profile registered so far.
     /// </summary>
     public static void ConfigureAutoMapper()
     {
-        ObjectMapper = new MapperConfiguration(cfg => { foreach (var profile in Profiles) cfg.AddProfile(profile); }).CreateMapper();
+        ObjectMapper = new Mapper(TypeAdapterConfig.GlobalSettings);
     }
 
     public static void RegisterAutoMapperProfiles(List<Type> profiles)
     {
-        Profiles.AddRange(profiles);
+        foreach (var profile in profiles.Where(typeof(IRegister).IsAssignableFrom))
+            ((IRegister)Activator.CreateInstance(profile)!).Register(TypeAdapterConfig.GlobalSettings);
     }
 
+    /// <summary>
+    /// Registers the profiles of <paramref name="assembly"/>; an assembly already registered is
+    /// skipped, so its mappings are not added twice.
+    /// </summary>
     public static void RegisterAutoMapperProfiles(Assembly assembly)
     {
-        // The list keeps duplicates, so registering the same assembly twice queues its profiles
-        // twice.
-        var types = assembly.GetTypes().Where(type => typeof(Profile).IsAssignableFrom(type));
-
-        Profiles.AddRange(types);
+        lock (ScannedAssemblies)
+        {
+            if (ScannedAssemblies.Add(assembly))
+                TypeAdapterConfig.GlobalSettings.Scan(assembly);
+        }
     }
 }

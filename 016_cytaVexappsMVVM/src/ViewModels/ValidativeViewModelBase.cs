@@ -1,11 +1,11 @@
-using AutoMapper;
+using MapsterMapper;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Media;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using ReactiveUI.Validation.Helpers;
 
-namespace cytaVex.apps.MVVM.ViewModels;
+namespace CytaVex.Apps.MVVM.ViewModels;
 
 /// <summary>
 /// Same members as ViewModelBase, but derives from ReactiveValidationObject so validation rules can

@@ -20,6 +20,9 @@ public class CreditTranche : CompanyEntityBase<Guid>
     public Guid? MilestoneId { get; set; }
     /// <summary>The date the tranche counts as disbursed.</summary>
     public DateTime? DisbursedAt { get; set; }
+    /// <summary>Paid out: a disbursement date is set.</summary>
+    [NotMapped]
+    public bool IsDisbursed => DisbursedAt != null;
     /// <summary>The amount actually received for this tranche, when it differs
     /// from <see cref="Amount"/>.</summary>
     public decimal? ReceivedAmount { get; set; }

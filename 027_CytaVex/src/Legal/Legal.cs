@@ -75,6 +75,9 @@ public class LegalStep : CompanyEntityBase<Guid>
 
     //Expiry threshold for this stage, in days after ReachedAt. Overridable per legal step.
     public int WarnDays { get; set; } = 90;
+
+    [NotMapped]
+    public bool IsReached => ReachedAt.HasValue;
 }
 
 [Table("Mortgages", Schema = "legal")]

@@ -8,4 +8,10 @@ public enum ReconciliationLevel
     Covered = 0,
     Warn = 1,
     Danger = 2,
+
+    // Names the reconciliation code gives the same levels.
+    Match = Covered,
+    MinorVariance = Warn,
+    MajorVariance = Danger,
+    ApprovalRequired = Danger,
 }

@@ -8,4 +8,7 @@ public enum SupplierDueKind
     SituationNet = 0,
     RetentionRelease = 1,
     AdHoc = 2,
+
+    // Name the supplier dues give the retention release.
+    RetentionSalary = RetentionRelease,
 }

@@ -8,4 +8,7 @@ public enum WorkSituationStatus
     Draft = 0,
     PendingApproval = 1,
     Validated = 2,
+
+    // Name the situations screen gives a validation waiting for approval.
+    Suspended = PendingApproval,
 }

@@ -13,4 +13,5 @@ public enum ChargeSettlementOutcome
     Collected = 1,
     CreditedOnNextRent = 2,
     Refunded = 3,
+    CreditedOnRent = CreditedOnNextRent,
 }

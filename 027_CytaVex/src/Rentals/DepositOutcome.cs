@@ -9,4 +9,9 @@ public enum DepositOutcome
     Held = 0,
     Refunded = 1,
     Withheld = 2,
+    None = Held,
+    EnAttente = Held,
+    Rendue = Refunded,
+    Retenue = Withheld,
+    WithheldForDamages = Withheld,
 }

@@ -9,4 +9,5 @@ public enum LeaseAmendmentStatus
     Proposed = 0,
     Applied = 1,
     Declined = 2,
+    Pending = Proposed,
 }

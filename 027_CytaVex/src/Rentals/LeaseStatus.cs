@@ -9,4 +9,11 @@ public enum LeaseStatus
     Active = 1,
     Terminated = 2,
     Expired = 3,
+    Brouillon = Draft,
+    Proposed = Draft,
+    EnCours = Active,
+    Amended = Active,
+    Resilie = Terminated,
+    Ended = Terminated,
+    Expire = Expired,
 }

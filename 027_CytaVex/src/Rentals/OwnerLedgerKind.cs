@@ -10,4 +10,8 @@ public enum OwnerLedgerKind
     RentCollected = 0,
     FeeRetained = 1,
     Payout = 2,
+    Credit = RentCollected,
+    Collected = RentCollected,
+    Fee = FeeRetained,
+    PaidOut = Payout,
 }

@@ -8,4 +8,5 @@ public enum RentPeriodicity
     Monthly = 0,
     Quarterly = 1,
     Annual = 2,
+    Yearly = Annual,
 }

@@ -8,4 +8,10 @@ public enum RentStatus
     Due = 0,
     PartiallyPaid = 1,
     Paid = 2,
+    Cancelled = 3,
+    Unpaid = Due,
+    Partial = PartiallyPaid,
+    Partiellement = PartiallyPaid,
+    Paye = Paid,
+    Payee = Paid,
 }

@@ -9,4 +9,5 @@ public enum CommissionStatus
     Validated = 1,
     Paid = 2,
     Reversed = 3,
+    Pending = Provisioned,
 }

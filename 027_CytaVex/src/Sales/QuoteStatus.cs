@@ -11,4 +11,8 @@ public enum QuoteStatus
     Refused = 3,
     Expired = 4,
     Cancelled = 5,
+    Converted = 6,
+    Acceptee = Accepted,
+    Signe = Accepted,
+    Expire = Expired,
 }

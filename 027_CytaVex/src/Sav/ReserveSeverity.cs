@@ -8,4 +8,7 @@ public enum ReserveSeverity
     Minor = 0,
     Major = 1,
     Urgent = 2,
+
+    /// <summary>The urgent severity, as the SAV screens call a blocking reserve.</summary>
+    Blocking = Urgent,
 }

@@ -9,4 +9,8 @@ public enum ReserveStatus
     Planned = 1,
     Resolved = 2,
     Rejected = 3,
+
+    // The planned state under the names the SAV screens use (same stored value).
+    Assigned = Planned,
+    Working = Planned,
 }

@@ -3,7 +3,6 @@ using CytaVex.Company;
 using CytaVex.Crm;
 using CytaVex.Files;
 using CytaVex.Finance;
-using CytaVex.Users;
 using System.Collections.ObjectModel;
 using System.ComponentModel.DataAnnotations.Schema;
 

@@ -4,6 +4,7 @@ using CytaVex.Cashiers;
 using CytaVex.Company;
 using CytaVex.Enums;
 using CytaVex.Files;
+using File = CytaVex.Files.File;
 using CytaVex.Projects;
 using System;
 using System.ComponentModel.DataAnnotations;

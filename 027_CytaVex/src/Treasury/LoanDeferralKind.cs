@@ -7,4 +7,7 @@ public enum LoanDeferralKind
     /// </summary>
     InterestOnly = 0,
     Total = 1,
+
+    // Partial deferral: the interest is paid, the principal waits.
+    Partial = InterestOnly,
 }

@@ -7,4 +7,8 @@ public enum LoanEarlyRepaymentEffect
     /// </summary>
     ReduceInstalment = 0,
     ReduceTerm = 1,
+
+    // Names the schedule and the loan service give the same effects.
+    ReducedInstalment = ReduceInstalment,
+    EndLoan = ReduceTerm,
 }

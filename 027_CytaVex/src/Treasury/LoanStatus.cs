@@ -7,4 +7,9 @@ public enum LoanStatus
     /// </summary>
     Active = 0,
     Closed = 1,
+
+    // Names the loan screens and service give the same states.
+    Planned = Active,
+    Draft = Active,
+    Repaid = Closed,
 }

@@ -66,6 +66,13 @@ public readonly record struct CarrierRef : IEquatable<CarrierRef> {
         return (string.IsNullOrWhiteSpace(kind)) == (id == null || id == System.Guid.Empty);
     }
 
+    /**
+     * @throws ArgumentException Si le porteur est sans type ou avec un identifiant sans valeur.
+     */
+    public static void Validate(string kind, Guid id) {
+        _ = new CarrierRef(kind, id);
+    }
+
     /***[ Utilitaires ]*******************************************************/
 
     public static string Normalize(string kind) {

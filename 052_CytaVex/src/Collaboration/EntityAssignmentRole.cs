@@ -9,5 +9,8 @@ public enum EntityAssignmentRole
     /// Values are explicit, so keep them fixed once rows hold them.
     /// </summary>
     Owner = 0,
-    Collaborator = 1
+    Collaborator = 1,
+
+    /// <summary>The owner, as the CRM calls the one who leads a client.</summary>
+    Lead = Owner,
 }

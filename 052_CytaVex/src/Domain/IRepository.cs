@@ -1,4 +1,5 @@
 using CytaVex.Lists;
+using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,6 +20,11 @@ public interface IRepository<TEntity, TKey>
     IQueryable<TEntity> GetAllIncluding(
        params Expression<Func<TEntity, object>>[] propertySelectors);
     Task<List<TEntity>> GetAllListAsync();
+    /// <summary>
+    /// The entities matching the predicate, as one list.
+    /// </summary>
+    Task<List<TEntity>> GetAllListAsync(Expression<Func<TEntity, bool>> predicate) =>
+        GetAll().Where(predicate).ToListAsync();
     /// <summary>
     /// For a lookup that may find nothing, use FirstOrDefaultAsync.
     /// </summary>
@@ -55,4 +61,12 @@ public interface IRepository<TEntity, TKey>
     /// Compte les entités du dépôt correspondant au prédicat.
     /// </summary>
     Task<int> CountAsync(Expression<Func<TEntity, bool>> predicate = null);
+}
+
+/// <summary>
+/// Repository of an entity whose key is an int (or that has a composite key, such as UserRole).
+/// </summary>
+public interface IRepository<TEntity> : IRepository<TEntity, int>
+    where TEntity : class
+{
 }

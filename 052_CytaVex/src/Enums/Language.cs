@@ -7,5 +7,12 @@ namespace CytaVex.Enums
     {
         English,
         French,
+
+        // The same languages under their short names (same stored values).
+        En = English,
+        en = English,
+        Fr = French,
+        fr = French,
+        FR = French,
     }
 }

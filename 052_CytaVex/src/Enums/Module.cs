@@ -21,5 +21,24 @@ namespace CytaVex.Enums
         Reserve,
         Phase,
         Listing,
+
+        // The same modules under the names the screens and services use (same stored values).
+        Projects = Project,
+        Clients = Contact,
+        Client = Contact,
+        Suppliers = Supplier,
+        Employees = Employee,
+        Employe = Employee,
+        Hr = Employee,
+        Invoices = Invoice,
+        Accounting = Invoice,
+        Leases = Lease,
+        Rental = Lease,
+        Rentals = Lease,
+        Locations = Lease,
+        Units = Unit,
+        Property = Unit,
+        Reserves = Reserve,
+        Chantier = Phase,
     }
 }

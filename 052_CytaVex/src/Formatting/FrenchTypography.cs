@@ -52,7 +52,7 @@ public static class FrenchTypography
         => date.ToString("MMMM yyyy", culture ?? French);
 
     /// <summary><c>dd/MM/yyyy</c> — dossier columns.</summary>
-    public static string ShortDate(DateTime date) => date.ToString("dd/MM/yyyy", French);
+    public static string ShortDate(this DateTime date) => date.ToString("dd/MM/yyyy", French);
 
     /// <summary>
     /// A null date yields the fallback, which is empty by default, so table cells stay blank.

@@ -223,7 +223,7 @@ public sealed class SortKeyMap<T>
         return this;
     }
 
-    public IQueryable<T> Apply(IQueryable<T> query, ISortedRequest? request) =>
+    public IQueryable<T> Apply(IQueryable<T> query, ISortedRequest? request = null) =>
         Apply(query, request?.SortKey, request?.SortDescending ?? false);
 
     public IQueryable<T> Apply(IQueryable<T> query, ListSort? sort) =>

@@ -31,3 +31,31 @@ public sealed record ParagraphBlock(string Text, BlockAlign Align = BlockAlign.L
 public sealed record FieldRow(string Label, string Value);
 
 public sealed record FieldsBlock(IReadOnlyList<FieldRow> Rows) : DocumentBlock;
+
+/// <summary>
+/// A table: a header row and body rows of cells. With RepeatOver set, the body rows repeat once
+/// per item of that collection, each item named RowAlias.
+/// </summary>
+public sealed record TableBlock(IReadOnlyList<string> Headers, IReadOnlyList<IReadOnlyList<string>> Rows,
+    string? RepeatOver = null, string? RowAlias = null) : DocumentBlock;
+
+/// <summary>
+/// An image of the company's library (images.Name), at most MaxHeight pixels high.
+/// </summary>
+public sealed record ImageBlock(string Name, int MaxHeight, BlockAlign Align = BlockAlign.Left) : DocumentBlock;
+
+/// <summary>Empty vertical space, Height pixels high.</summary>
+public sealed record SpacerBlock(int Height) : DocumentBlock;
+
+/// <summary>The rest goes on the next page.</summary>
+public sealed record PageBreakBlock : DocumentBlock;
+
+/// <summary>
+/// Signature places side by side, one per caption (one or two).
+/// </summary>
+public sealed record SignatureBlock(IReadOnlyList<string> Captions) : DocumentBlock;
+
+/// <summary>
+/// Template text kept exactly as written (Liquid and HTML the blocks do not describe).
+/// </summary>
+public sealed record RawBlock(string Liquid) : DocumentBlock;

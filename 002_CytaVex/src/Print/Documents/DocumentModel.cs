@@ -4,7 +4,6 @@ namespace CytaVex.Print.Documents;
 /// Layout options for printable documents: alignment, inline style, margins, paper and typeface.
 /// </summary>
 public enum BlockAlign { Left, Center, Right }
-public enum InlineKind { Text, Bold, Italic, Token }
 public enum PageMargin { Compact, Standard, Letter }
 public enum PaperOrientation { Portrait, Landscape }
 public enum PaperSize { A4, A5 }

@@ -1,4 +1,3 @@
-using CytaVex.Print.Common;
 
 namespace CytaVex.Print.Documents;
 

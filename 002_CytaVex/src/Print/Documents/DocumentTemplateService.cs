@@ -4,7 +4,6 @@ using System.Text.RegularExpressions;
 using Fluid;
 using CytaVex.Domain;
 using CytaVex.Enums;
-using CytaVex.Print.Models;
 using CytaVex.Company;
 using Microsoft.EntityFrameworkCore;
 
@@ -48,7 +47,7 @@ public class DocumentTemplateService(
             document.Name,
             true,
             document.ChangedOn,
-            CanDelete: true) { Module = ModuleName(words, own.ModuleOf(document.SubjectKey)) })
+            IsOwn: true) { Module = ModuleName(words, own.ModuleOf(document.SubjectKey)) })
             .OrderBy(row => row.Module, StringComparer.CurrentCulture).ThenBy(row => row.Name, StringComparer.CurrentCulture);
 
         return shipped.Concat(written).ToList();

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 
-namespace cytaVex.apps.MVVM.Services.Data;
+namespace CytaVex.Apps.MVVM.Services.Data;
 
 /// <summary>
 /// Process-wide events that tell list screens to reload. Handlers run inside the Raise call.
@@ -33,12 +33,22 @@ public class ServiceNotifications
         
     public event EventHandler<bool>? IsBusyWithTaskEvent;
 
-    public void RaiseIsBusyWithTask(bool isDoingTask)
+    public void RaiseIsBusyWithTask(bool isDoingTask = true)
     {
         // Parallel.Invoke returns only after the handlers have finished.
         Parallel.Invoke(() =>
         {
             IsBusyWithTaskEvent?.Invoke(this, isDoingTask);
         });
+    }
+
+    public event EventHandler? UserDataUpdatedEvent;
+
+    /// <summary>
+    /// The signed-in user's own data changed (name, picture, language): the shell reloads it.
+    /// </summary>
+    public void UserDataUpdated()
+    {
+        UserDataUpdatedEvent?.Invoke(this, EventArgs.Empty);
     }
 }

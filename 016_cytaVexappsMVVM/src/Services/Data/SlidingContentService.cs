@@ -1,8 +1,8 @@
 using System;
 using System.Threading.Tasks;
-using cytaVex.apps.MVVM.Models;
+using CytaVex.Apps.MVVM.Models;
 
-namespace cytaVex.apps.MVVM.Services.Data;
+namespace CytaVex.Apps.MVVM.Services.Data;
 
 /// <summary>
 /// Holds at most two stacked panels: a base level (_tcs) and one on top (_tcsTop). Opening awaits
@@ -18,7 +18,28 @@ public class SlidingContentService
 
     public event EventHandler<SlidingContent>? OpenSlidingContentEvent;
 
-    public async Task<T?> OpenSlidingContentAsync<T>(object contentVm, bool closePrevious = false, bool isHorizontallyStretched = false)
+    /// <summary>
+    /// False while both levels are taken: a further panel would not open.
+    /// </summary>
+    public bool CanOpen => _tcs is null || _tcsTop is null;
+
+    /// <summary>
+    /// Callers name the panel's options in several ways: <paramref name="closeOnBlur"/> is the
+    /// same as <paramref name="isCloseWithDoubleTabOfOutsideContent"/>; the other flags are taken
+    /// and have no effect on the two-level panel host.
+    /// </summary>
+    public Task<object?> OpenSlidingContentAsync(object contentVm, bool closePrevious = false,
+        bool isHorizontallyStretched = false, bool isCloseWithDoubleTabOfOutsideContent = false,
+        bool keepHistory = false, bool isConnectedObservableCollection = false, bool isModal = false,
+        bool closeOnBlur = false) =>
+        OpenSlidingContentAsync<object>(contentVm, closePrevious, isHorizontallyStretched,
+            isCloseWithDoubleTabOfOutsideContent || closeOnBlur);
+
+    public async Task<T?> OpenSlidingContentAsync<T>(object contentVm, bool closePrevious = false,
+        bool isHorizontallyStretched = false, bool isCloseWithDoubleTabOfOutsideContent = false,
+        bool keepHistory = false, bool isMain = false, bool hasOverlayHeader = false,
+        bool toFocusFirstControl = false, bool isBottomMenuOpen = false, bool hasCarousel = false,
+        bool isRightSliding = false, bool hasRightSlidingPadding = false)
         where T : class
     {
         // avoid openning same dialog twice
@@ -53,7 +74,7 @@ public class SlidingContentService
             _tcsTop = new TaskCompletionSource<object?>();
             _tcsTopObjectType = contentVm.GetType();
             OpenSlidingContentEvent?.Invoke(this,
-                new SlidingContent { ContentVm = contentVm, IsHorizontallyStretched = isHorizontallyStretched });
+                new SlidingContent { ContentVm = contentVm, IsHorizontallyStretched = isHorizontallyStretched, IsCloseWithDoubleTabOfOutsideContent = isCloseWithDoubleTabOfOutsideContent });
 
             var topResult = await _tcsTop.Task;
             _tcsTop = null;
@@ -68,7 +89,7 @@ public class SlidingContentService
             _tcs = new TaskCompletionSource<object?>();
             _tcsObjectType = contentVm.GetType();
             OpenSlidingContentEvent?.Invoke(this,
-                new SlidingContent { ContentVm = contentVm, IsHorizontallyStretched = isHorizontallyStretched });
+                new SlidingContent { ContentVm = contentVm, IsHorizontallyStretched = isHorizontallyStretched, IsCloseWithDoubleTabOfOutsideContent = isCloseWithDoubleTabOfOutsideContent });
 
             var result = await _tcs.Task;
             _tcs = null;
@@ -84,7 +105,7 @@ public class SlidingContentService
     /// Closes only the topmost open level, handing the argument to its awaiting opener; does
     /// nothing when no panel is open.
     /// </summary>
-    public void CloseSlidingContent<T>(T slidingContentVm) where T : class
+    public void CloseSlidingContent<T>(T slidingContentVm = null) where T : class
     {
         if (_tcs is null && _tcsTop is null) // already closed
             return;

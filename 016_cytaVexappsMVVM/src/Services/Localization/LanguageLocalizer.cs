@@ -1,12 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Avalonia.Platform;
 using Newtonsoft.Json;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 
-namespace cytaVex.apps.MVVM.Services.Localization;
+namespace CytaVex.Apps.MVVM.Services.Localization;
 
 /// <summary>
 /// Key-based translations loaded from JSON assets and bound through the indexer. Lookup tries the
@@ -37,6 +38,16 @@ public class LanguageLocalizer : ReactiveObject
     [Reactive] public string Language { get; set; }
 
     /// <summary>
+    /// The culture of the loaded language, for numbers and dates.
+    /// </summary>
+    [Reactive] public CultureInfo Culture { get; set; } = CultureInfo.GetCultureInfo("en");
+
+    /// <summary>
+    /// True once a language table has been loaded.
+    /// </summary>
+    [Reactive] public bool IsLoaded { get; set; }
+
+    /// <summary>
     /// Key based indexer. This class implements a key based string localization
     /// </summary>
     /// <param name="key"></param>
@@ -65,8 +76,8 @@ public class LanguageLocalizer : ReactiveObject
     /// <param name="language">a two letter language id 'en','fr','es','de'</param>
     public void LoadLanguage(string language)
     {
-        var defaultFile = new Uri("avares://cytaVex.apps.MVVM/Assets/Languages/en.json");
-        var langFile = new Uri("avares://cytaVex.apps.MVVM/Assets/Languages/" + language + ".json");
+        var defaultFile = new Uri("avares://CytaVex.Apps.MVVM/Assets/Languages/en.json");
+        var langFile = new Uri("avares://CytaVex.Apps.MVVM/Assets/Languages/" + language + ".json");
 
         // An unknown code loads en.json, but Language is still set to the requested code.
         if (!AssetLoader.Exists(langFile))
@@ -88,8 +99,17 @@ public class LanguageLocalizer : ReactiveObject
 
         // Language changes before Invalidate, so refreshed lookups already see the new tables.
         Language = language;
+        try { Culture = CultureInfo.GetCultureInfo(language); }
+        catch (CultureNotFoundException) { Culture = CultureInfo.GetCultureInfo("en"); }
+        IsLoaded = true;
         Invalidate();
     }
+
+    /// <summary>
+    /// The pager's line, e.g. "Showing 10 of 42 results".
+    /// </summary>
+    public string ShowingResultOfResults(int shown, int total) =>
+        string.Format(Culture, this["ShowingResultOfResults"], shown, total);
 
     /// <summary>
     /// Revalidate all strings 

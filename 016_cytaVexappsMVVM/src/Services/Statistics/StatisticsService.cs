@@ -1,9 +1,8 @@
-using cytaVex.apps.MVVM.Services.Data;
-using cytaVex.Clients;
-using cytaVex.Projects;
-using cytaVex.Projects.Statistics;
+using CytaVex.Apps.MVVM.Services.Application;
+using CytaVex.Apps.MVVM.Services.Logging;
+using CytaVex.Modularity;
 
-namespace cytaVex.apps.MVVM.Services.Statistics;
+namespace CytaVex.Apps.MVVM.Services.Statistics;
 
 public class StatisticsEvent(Guid? projectId, Guid? clientId) : EventArgs
 {
@@ -12,17 +11,12 @@ public class StatisticsEvent(Guid? projectId, Guid? clientId) : EventArgs
 }
 
 /// <summary>
-/// Singleton that recalculates project and client statistics on each StatisticsViewModel update,
-/// then tells list screens to reload.
+/// Singleton that hands each StatisticsViewModel update to the modules as a
+/// <see cref="StatisticsChangedEvent"/>; the projects and clients modules recalculate their
+/// statistics from it.
 /// </summary>
 public class StatisticsService
 {
-    private readonly IProjectAppService _projectAppService;
-    private readonly IClientAppService _clientAppService;
-    private readonly IProjectStatisticsAppService _projectStatisticsAppService;
-    private readonly IClientStatsAppService _clientStatsAppService;
-        
-
     /// <summary>
     /// Lazy runs the constructor, and with it the event subscription, once, on first access to
     /// Instance; updates raised before that are not handled.
@@ -32,29 +26,20 @@ public class StatisticsService
 
     private StatisticsService()
     {
-        _projectAppService = Abp.Dependency.IocManager.Instance.Resolve<IProjectAppService>();
-        _clientAppService = Abp.Dependency.IocManager.Instance.Resolve<IClientAppService>();
-        _projectStatisticsAppService = Abp.Dependency.IocManager.Instance.Resolve<IProjectStatisticsAppService>();
-        _clientStatsAppService = Abp.Dependency.IocManager.Instance.Resolve<IClientStatsAppService>();
         StatisticsViewModel.Instance.StatisticsUpdateEvent += OnStatisticsUpdate;
     }
 
-    /// <summary>
-    /// Both ids may be set: the project is handled first, then the client. Each list notification
-    /// fires only after its recalculation has been awaited, so listeners reload updated figures.
-    /// </summary>
-    private async void OnStatisticsUpdate(object? sender, StatisticsEvent e)
+    private void OnStatisticsUpdate(object? sender, StatisticsEvent e)
     {
-        if (e.ProjectId is not null)
+        try
         {
-            await _projectStatisticsAppService.UpdateProjectStatisticsAsync(e.ProjectId);
-            ServiceNotifications.Instance.RaiseProjectsListUpdate();
+            ApplicationServiceProvider.ResolveService<IModuleEventBus>()
+                .Publish(new StatisticsChangedEvent(e.ProjectId, e.ClientId));
         }
-
-        if (e.ClientId is not null)
+        catch (Exception exception)
         {
-            await _clientStatsAppService.CalculatePayment(e.ClientId, null);
-            ServiceNotifications.Instance.RaiseClientsListUpdate();
+            AppLog.Error(exception, "Statistics update for project {ProjectId}, client {ClientId} not handed on",
+                e.ProjectId, e.ClientId);
         }
     }
 }

@@ -1,6 +1,6 @@
 using System;
 
-namespace cytaVex.apps.MVVM.Services.Statistics
+namespace CytaVex.Apps.MVVM.Services.Statistics
 {
     /// <summary>
     /// Process-wide event hub; raising an update with no subscribers does nothing.

@@ -1,7 +1,5 @@
 using CytaVex.Domain;
 using CytaVex.Authorization;
-using CytaVex.Accounting.Dto;
-using Platform.Application;
 using Mapster;
 using Microsoft.EntityFrameworkCore;
 

@@ -1,8 +1,4 @@
 using CytaVex.Domain;
-using CytaVex.Accounting.Dto;
-using CytaVex.BankStatements;
-using CytaVex.Invoices;
-using CytaVex.Payments;
 using Microsoft.EntityFrameworkCore;
 
 namespace CytaVex.Accounting;

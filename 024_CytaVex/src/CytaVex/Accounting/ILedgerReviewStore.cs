@@ -7,7 +7,7 @@ public interface ILedgerReviewStore
     Task<List<Account>> GetAccountsAsync();
 
     /// <summary>Signalements écartés (écriture et règle).</summary>
-    Task<List<(Guid EntryId, string Reason)>> GetDismissalsAsync();
+    Task<List<(Guid EntryId, string RuleKey)>> GetDismissalsAsync();
 
     /// <summary>Commentaire d'un signalement écarté pour une écriture et une règle.</summary>
     Task<string> GetDismissalCommentAsync(Guid entryId, string ruleKey);

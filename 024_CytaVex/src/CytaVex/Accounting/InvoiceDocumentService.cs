@@ -58,8 +58,8 @@ public class InvoiceDocumentService : AppServiceBase, IInvoiceDocumentService
         {
             KindKey = invoice.CreditNoteOfInvoiceId is null ? "invoice_kind_invoice" : "invoice_kind_credit",
             Number = invoice.Number,
-            Date = invoice.Date.ShortDate(),
-            DueDate = invoice.DueDate?.ShortDate(),
+            Date = FrenchTypography.ShortDate(invoice.Date),
+            DueDate = invoice.DueDate is { } due ? FrenchTypography.ShortDate(due) : null,
             ClientName = invoice.ClientName,
             ClientAddress = invoice.ClientAddress,
             ClientNif = invoice.ClientNif,
@@ -69,7 +69,7 @@ public class InvoiceDocumentService : AppServiceBase, IInvoiceDocumentService
                 line.Description,
                 line.Quantity.ToString("N0", Money),
                 line.UnitPrice.ToString("N2", Money),
-                ((decimal)line.VatRate).PercentCompact(),
+                FrenchTypography.PercentCompact(line.VatRate),
                 line.AmountExclTax.ToString("N2", Money))).ToList(),
             TotalExclTax = invoice.TotalExclTax.ToString("N2", Money),
             VatGroups = invoice.Lines.GroupBy(line => line.VatRate)

@@ -1,4 +1,3 @@
-using CytaVex.Accounting.Dtos;
 using CytaVex.Company;
 using CytaVex.Domain;
 using CytaVex.Infrastructure;

@@ -150,7 +150,7 @@ public class RecurringEntryService : AppServiceBase, IRecurringEntryService
         // month do not count.
         var done = existing.Where(r => r.EndsWith(monthTag)).ToHashSet();
 
-        var monthName = new DateTime(year, month, 1).LongMonth();
+        var monthName = FrenchTypography.LongMonth(new DateTime(year, month, 1));
 
         foreach (var template in templates)
         {

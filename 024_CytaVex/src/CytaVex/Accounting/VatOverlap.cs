@@ -1,4 +1,3 @@
-using CytaVex.Accounting.Dto;
 
 namespace CytaVex.Accounting;
 

@@ -11,5 +11,5 @@ public interface ISemanticCardsService
     /// <summary>
     /// Each pair holds an entity kind and an id, matching the embedding store's keys.
     /// </summary>
-    Task<IReadOnlyList<(string, Guid)>> DeletedAsync(DateTime since);
+    Task<IReadOnlyList<(string EntityKind, Guid EntityId)>> DeletedAsync(DateTime since);
 }

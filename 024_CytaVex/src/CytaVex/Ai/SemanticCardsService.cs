@@ -240,7 +240,7 @@ public class SemanticCardsService : ISemanticCardsService
 
     // Rows soft-deleted since the given time, as (type, id) pairs, so their
     // cards can be dropped from the search index.
-    public async Task<IReadOnlyList<(string Type, Guid Id)>> DeletedAsync(DateTime since)
+    public async Task<IReadOnlyList<(string EntityKind, Guid EntityId)>> DeletedAsync(DateTime since)
     {
         // The list holds one (type, id) pair per row. The type strings must match the ones given
         // to SemanticCard above, or the index cannot find the card to drop.

@@ -1,4 +1,3 @@
-using CytaVex.Apartments.Dto;
 using CytaVex.Company;
 using CytaVex.Domain;
 using CytaVex.Enums;

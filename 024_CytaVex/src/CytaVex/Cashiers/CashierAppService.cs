@@ -608,8 +608,8 @@ namespace CytaVex.Cashiers
         public Task<Guid?> SupplierSettlementDueOfAsync(Guid cashierId) => _duePayments.GetAll()
             .AsNoTracking()
             .Where(payment => payment.CashierId == cashierId
-                && payment.Status == SupplierSettlementDueStatus.Executed)
-            .Select(payment => payment.SupplierPaymentDueId)
+                && payment.Status == SupplierPaymentStatus.Executed)
+            .Select(payment => (Guid?)payment.SupplierPaymentDueId)
             .FirstOrDefaultAsync();
 
         /// <summary>

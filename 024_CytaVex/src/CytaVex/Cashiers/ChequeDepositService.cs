@@ -103,8 +103,8 @@ public class ChequeDepositService(
     private IQueryable<Cashier> InHand() => _cashiers.GetAll()
         .AsNoTracking()
         .Where(cashier =>
-            cashier.CashierType == CashierType.Receipt
-            && cashier.TransactionType == CashierTransactionType.Cheque
+            cashier.CashierType == CashierType.Cheque
+            && cashier.TransactionType == TransactionType.In
             && cashier.ChequeStatus == ChequeStatus.NotDeposited
             && cashier.ChequeDepositId == null);
 

@@ -13,7 +13,7 @@ public interface ICashierPartyLookupService
     /// <summary>
     /// Resolves several parties in one call, keyed by kind and id.
     /// </summary>
-    Task<Dictionary<(CashierEntityType, Guid), string>> NameManyAsync(IEnumerable<(CashierEntityType, Guid)> parties);
+    Task<Dictionary<(CashierEntityType Kind, Guid Id), string>> NameManyAsync(IEnumerable<(CashierEntityType Kind, Guid Id)> parties);
 
     /// <summary>
     /// Fills the party names of the given rows in place.

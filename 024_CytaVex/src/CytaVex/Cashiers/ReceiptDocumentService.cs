@@ -85,7 +85,7 @@ namespace CytaVex.Cashiers
                 NatureKey = NatureKey(receipt.TransactionType),
                 MeansKey = MeansKey(receipt.CashierType),
                 Reference = receipt.Reference,
-                Date = receipt.Date.ShortDate(),
+                Date = FrenchTypography.ShortDate(receipt.Date),
                 Counterparty = counterparty,
                 CounterpartyKey = counterparty is null ? null : CounterpartyKey(counterpartyType),
                 MovementLabel = receipt.CashierName?.Name,

@@ -69,6 +69,65 @@ public partial class ConstructionAppService : AppServiceBase, IConstructionAppSe
             });
     }
 
+    /// <summary>
+    /// The project's unpaid, current instalments that are not yet triggered by this milestone.
+    /// </summary>
+    public async Task<List<MilestoneInstalmentDto>> GetLinkableInstalmentsAsync(Guid projectId, Guid milestoneId)
+    {
+        var rows = await _instalments.GetAll().AsNoTracking()
+            .Include(i => i.Apartment)
+            .Include(i => i.Client)
+            .Where(i => i.Apartment.Floor.Bloc.ProjectId == projectId
+                        && i.IsLatestSchedule
+                        && i.PaymentStatus != PaymentStatus.Paid
+                        && i.MilestoneId != milestoneId)
+            .ToListAsync();
+
+        return rows
+            .Select(i => new MilestoneInstalmentDto
+            {
+                Id = i.Id,
+                ApartmentId = i.ApartmentId,
+                ApartmentLabel = i.Apartment?.Name ?? string.Empty,
+                ClientName = i.Client is null ? string.Empty : $"{i.Client.FirstName} {i.Client.LastName}".Trim(),
+                Percentage = i.Percentage,
+                Amount = i.PendingAmount,
+                DueDate = i.PendingPaymentDate,
+                PaymentTermDays = i.PaymentTermDays,
+                IsPaid = false,
+            })
+            .OrderBy(i => i.ApartmentLabel)
+            .ToList();
+    }
+
+    /// <summary>
+    /// The other open tasks of the same site, which the task may be made to wait for.
+    /// </summary>
+    public async Task<List<ConstructionBlockerDto>> GetBlockerCandidatesAsync(Guid taskId)
+    {
+        var task = await _tasks.GetAll().AsNoTracking().FirstOrDefaultAsync(t => t.Id == taskId)
+            ?? throw new AppException("TaskNotFound");
+        var candidates = await _tasks.GetAll().AsNoTracking()
+            .Where(t => t.Id != taskId && t.SiteId == task.SiteId
+                        && t.Status != ConstructionTaskStatus.Done
+                        && t.Status != ConstructionTaskStatus.Cancelled)
+            .ToListAsync();
+        var phaseIds = candidates.Select(t => t.PhaseId).Distinct().ToList();
+        var phaseNames = await _phases.GetAll().AsNoTracking()
+            .Where(p => phaseIds.Contains(p.Id))
+            .ToDictionaryAsync(p => p.Id, p => p.Name);
+        return candidates
+            .Select(t => new ConstructionBlockerDto
+            {
+                Id = t.Id,
+                Title = t.Title,
+                PhaseName = phaseNames.GetValueOrDefault(t.PhaseId, string.Empty),
+                Status = t.Status,
+            })
+            .OrderBy(b => b.PhaseName).ThenBy(b => b.Title)
+            .ToList();
+    }
+
     public async Task<ConstructionMilestoneDto> ClearMilestoneReachedAsync(Guid id)
     {
         var milestone = await _milestones.GetAll().FirstOrDefaultAsync(m => m.Id == id);

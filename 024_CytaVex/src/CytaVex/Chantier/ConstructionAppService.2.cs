@@ -9,7 +9,6 @@ using CytaVex.Domain;
 using CytaVex.Purchases;
 using CytaVex.Lists;
 using CytaVex.Projects;
-using CytaVex.Referential;
 using CytaVex.Suppliers;
 
 namespace CytaVex.Chantier

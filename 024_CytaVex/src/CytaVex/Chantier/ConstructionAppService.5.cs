@@ -1,13 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using CytaVex.Carriers;
-using CytaVex.ConstructionBlockers;
-using CytaVex.ConstructionMilestones;
-using CytaVex.ConstructionPhases;
-using CytaVex.ConstructionSites;
-using CytaVex.ConstructionTasks;
-using CytaVex.Customers;
 using CytaVex;
-using Platform.Core;
 
 namespace CytaVex.Chantier;
 

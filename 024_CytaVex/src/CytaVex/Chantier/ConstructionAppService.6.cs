@@ -1,7 +1,6 @@
 using Mapster;
 using CytaVex.Carriers;
 using CytaVex.Clients;
-using CytaVex.Comms;
 using CytaVex.Finance;
 using CytaVex.Projects;
 using CytaVex.Domain;

@@ -1,9 +1,5 @@
 using CytaVex.Carriers;
-using CytaVex.Chantier.Dto;
 using CytaVex.Domain;
-using CytaVex.Domain.Context;
-using CytaVex.Domain.Chantier;
-using CytaVex.Domain.Resources;
 using Microsoft.EntityFrameworkCore;
 
 namespace CytaVex.Chantier;

@@ -1,10 +1,7 @@
-using CytaVex.AccessPeriods;
 using CytaVex.Carriers;
 using CytaVex.Crm;
 using CytaVex.Crm.Dtos;
-using CytaVex.Documents;
 using CytaVex.Domain;
-using CytaVex.Invoicing;
 using CytaVex.Listings;
 using CytaVex.Notifications;
 using CytaVex.Projects;
@@ -368,20 +365,6 @@ public partial class ConstructionAppService : AppServiceBase, IConstructionAppSe
         foreach (var phase in phases)
             if (weights.TryGetValue(phase.Id, out var weight)) phase.Weight = weight;
         await _unitOfWork.SaveChangesAsync();
-    }
-
-    /// <summary>
-    /// Avancement du chantier : moyenne des phases pondérée par leur poids. Une phase sans
-    /// tâche avance directement à son <c>ProgressPercent</c>.
-    /// </summary>
-    public async Task<ConstructionProgressDto> GetProgressAsync(CarrierRef site)
-    {
-        var phases = await _phases.GetAll().AsNoTracking().Where(p => p.CarrierType == site.Kind && p.CarrierId == site.Id).ToListAsync();
-        var phaseIds = phases.Select(p => p.Id).ToList();
-        var phaseTasks = await _tasks.GetAll().AsNoTracking()
-            .Where(t => t.CarrierType == CarrierTypes.ConstructionPhase && phaseIds.Contains(t.CarrierId!.Value))
-            .ToListAsync();
-        return Compute(site, phases, phaseTasks);
     }
 
     /// <summary>

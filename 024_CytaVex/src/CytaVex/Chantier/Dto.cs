@@ -60,6 +60,8 @@ public sealed partial class ConstructionMilestoneDto
     public DateTime PlannedDate { get; set; }
     public DateTime? ReachedDate { get; set; }
 
+    public bool IsReached => ReachedDate.HasValue;
+
     /// <summary>Pas encore atteint alors que la date prévue est passée.
     /// Pas d'alerte une fois le jalon acquis.</summary>
     public bool IsOverdue => !IsReached && PlannedDate.Date < DateTime.Today;

@@ -30,4 +30,13 @@ public class PhaseBudgetReportDto
 
     /// <summary>Nombre de commandes de travaux concernées par <see cref="Unallocated"/>.</summary>
     public int UnallocatedOrderCount { get; set; }
+
+    public bool HasAnyBudget => Phases.Any(row => row.Budget.HasValue);
+    public decimal BudgetTotal => Phases.Sum(row => row.Budget ?? 0);
+    public decimal CommittedTotal => Phases.Sum(row => row.Committed);
+    public decimal InvoicedTotal => Phases.Sum(row => row.Invoiced);
+    public decimal PaidTotal => Phases.Sum(row => row.Paid);
+
+    /// <summary>Sum of the gaps of the budgeted phases; null when no phase has a budget.</summary>
+    public decimal? GapTotal => HasAnyBudget ? Phases.Where(row => row.Gap.HasValue).Sum(row => row.Gap!.Value) : null;
 }

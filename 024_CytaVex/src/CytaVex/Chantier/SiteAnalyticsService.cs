@@ -171,13 +171,11 @@ public class SiteAnalyticsService : AppServiceBase, ISiteAnalyticsService
     /// <summary>Sorties caisse imputées au projet, hors règlements d'échéances fournisseurs.</summary>
     private async Task<AnalyticsNatureDto> ImputedAsync(Guid projectId)
     {
-        // Collects the cash-register line ids that already settled a supplier due. Deposit dues
-        // are left out of the join, so cash lines that paid a deposit stay in the Imputed nature.
-        // Only payments made through a cashier give an id, hence the null filter before the
-        // non-null read.
+        // Collects the cash-register line ids that already settled a supplier due. Only payments
+        // made through a cashier give an id, hence the null filter before the non-null read.
         var settledBySituation = await _payments.GetAll().AsNoTracking()
             .Where(payment => payment.CashierId != null)
-            .Join(_dues.GetAll().AsNoTracking().Where(due => due.Kind != SupplierPaymentDueKind.Deposit),
+            .Join(_dues.GetAll().AsNoTracking(),
                 payment => payment.SupplierPaymentDueId, due => due.Id, (payment, _) => payment.CashierId!.Value)
             .ToListAsync();
 
@@ -186,7 +184,7 @@ public class SiteAnalyticsService : AppServiceBase, ISiteAnalyticsService
         // count. A null amount counts as zero.
         var pieces = await _cashiers.GetAll().AsNoTracking()
             .Where(cashier => cashier.ProjectId == projectId
-                              && cashier.TransactionType == CashierType.Decaissement
+                              && cashier.TransactionType == TransactionType.Out
                               && !cashier.IsRemoved
                               && !settledBySituation.Contains(cashier.Id))
             .OrderBy(cashier => cashier.Date)

@@ -419,7 +419,7 @@ public class SiteStockService : AppServiceBase, ISiteStockService
         return Map(movement, article, phaseName: null);
     }
 
-    public async Task<(StockMovementDto Exit, StockMovementDto Entry)> TransferAsync(
+    public async Task<(StockMovementDto leaving, StockMovementDto arriving)> TransferAsync(
         CarrierRef from,
         CarrierRef to,
         Guid articleId,

@@ -184,7 +184,7 @@ public class TimeSheetService : AppServiceBase, ITimeSheetService
     /// Returns how many previous-week cells were written and how many were refused; a refusal does
     /// not stop the loop.
     /// </summary>
-    public async Task<(int Copied, int Skipped)> CopyPreviousWeekAsync(CarrierRef site, DateTime weekStart)
+    public async Task<(int written, int skipped)> CopyPreviousWeekAsync(CarrierRef site, DateTime weekStart)
     {
         var monday = Monday(weekStart);
         var previous = monday.AddDays(-7);

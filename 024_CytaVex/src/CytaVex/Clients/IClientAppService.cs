@@ -1,4 +1,3 @@
-using Platform.Application.Services;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -58,7 +57,7 @@ namespace CytaVex.Clients
         /// Returns a verdict and a message instead of throwing, so the caller can explain to the
         /// user why a delete is refused.
         /// </summary>
-        Task<(bool isValid, string message)> CheckIfClientCanBeDeleted(Guid id);
+        Task<(bool CanDelete, string DisplayMessage)> CheckIfClientCanBeDeleted(Guid id);
         Task<List<GetCashierDto>> GetCashiersByClientIdAsync(Guid clientId);
     }
 }

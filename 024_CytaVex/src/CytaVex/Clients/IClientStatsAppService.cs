@@ -1,4 +1,3 @@
-using Platform.Application.Services;
 using System;
 using System.Threading.Tasks;
 using CytaVex.Clients.Dtos;

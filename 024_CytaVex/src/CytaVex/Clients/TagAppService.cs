@@ -1,6 +1,5 @@
 using CytaVex.Caching;
 using CytaVex.Exceptions;
-using CytaVex.Platform;
 using CytaVex.Clients.Dtos;
 using CytaVex.Domain;
 using Microsoft.EntityFrameworkCore;

@@ -210,7 +210,7 @@ public class ClientDuplicateAppService : AppServiceBase, IClientDuplicateAppServ
         // Cashier rows point to clients through a generic EntityType and EntityId pair rather than
         // ClientId, so only rows of the client type are moved.
         transported.Add(("règlements", await Repoint(_cashiers,
-            p => p.EntityType == (int)CashierEntityType.Client && p.EntityId == duplicateId,
+            p => p.EntityType == CashierEntityType.Client && p.EntityId == duplicateId,
             p => p.EntityId = keepId)));
 
         FillGapsFrom(keep, duplicate);

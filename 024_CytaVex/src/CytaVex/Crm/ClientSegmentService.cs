@@ -1,3 +1,4 @@
+using CytaVex.Clients;
 using System.Text.Json;
 using CytaVex.Domain;
 using Microsoft.EntityFrameworkCore;

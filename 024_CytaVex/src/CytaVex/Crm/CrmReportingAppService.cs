@@ -311,7 +311,7 @@ public class CrmReportingAppService(
             .Join(
                 _assignmentRepository.GetAll()
                     .AsNoTracking()
-                    .Where(a => a.SubjectType == ClientSubject && a.Role == AssignmentRole.Owner),
+                    .Where(a => a.SubjectType == ClientSubject && a.Role == EntityAssignmentRole.Owner),
                 client => client.Id,
                 assignment => assignment.SubjectId,
                 (client, assignment) => assignment.UserId)

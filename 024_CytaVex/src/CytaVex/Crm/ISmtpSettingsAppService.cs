@@ -1,4 +1,3 @@
-using Platform.Application.Services;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using CytaVex.Domain;

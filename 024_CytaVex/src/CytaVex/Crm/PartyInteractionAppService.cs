@@ -353,6 +353,88 @@ public partial class PartyInteractionAppService :
             IncludeCompleted = true,
         })).FirstOrDefault();
 
+    /// <summary>
+    /// Follow-ups are interactions that carry a follow-up date. Each row gets its party's name,
+    /// phone, status and owner (AssignedToUserId), and the user who must act (ResponsibleUserId:
+    /// the follow-up's own assignee, else the party's owner). Ordered by due date.
+    /// </summary>
+    private async Task<List<FollowUpDto>> QueryFollowUpsAsync(FollowUpQueryDto input)
+    {
+        var query = Repository.GetAll().AsNoTracking().Where(i => i.FollowUpDate != null);
+        if (input.InteractionId is { } interactionId) query = query.Where(i => i.Id == interactionId);
+        if (!input.IncludeCompleted) query = query.Where(i => !i.IsFollowUpCompleted);
+        if (input.DueBefore is { } dueBefore) query = query.Where(i => i.FollowUpDate <= dueBefore);
+        if (input.PartyType == PartyType.Client) query = query.Where(i => i.SupplierId == null);
+        if (input.PartyType == PartyType.Supplier) query = query.Where(i => i.SupplierId != null);
+        var interactions = await query.OrderBy(i => i.FollowUpDate).ToListAsync();
+        if (interactions.Count == 0) return [];
+
+        var clientIds = interactions.Where(i => i.SupplierId == null && i.ClientId != null)
+            .Select(i => i.ClientId!.Value).Distinct().ToList();
+        var supplierIds = interactions.Where(i => i.SupplierId != null)
+            .Select(i => i.SupplierId!.Value).Distinct().ToList();
+        var clients = await _clientRepository.GetAll().AsNoTracking()
+            .Where(c => clientIds.Contains(c.Id))
+            .Select(c => new { c.Id, c.PartyType, c.LegalName, c.FirstName, c.LastName, c.Phone, c.Status })
+            .ToDictionaryAsync(c => c.Id);
+        var suppliers = await _supplierRepository.GetAll().AsNoTracking()
+            .Where(x => supplierIds.Contains(x.Id))
+            .Select(x => new { x.Id, x.CompanyName, x.Phone, x.Status })
+            .ToDictionaryAsync(x => x.Id);
+        var clientOwners = await OwnersAsync(ClientSubject, clientIds);
+        var supplierOwners = await OwnersAsync(SupplierSubject, supplierIds);
+        var assignees = await OwnersAsync(FollowUpSubject, interactions.Select(i => i.Id).ToList());
+
+        var now = DateTime.Now;
+        var rows = new List<FollowUpDto>();
+        foreach (var interaction in interactions)
+        {
+            var party = PartyOf(interaction);
+            var row = new FollowUpDto
+            {
+                InteractionId = interaction.Id,
+                PartyType = party.Type,
+                PartyId = party.Id,
+                DueDate = interaction.FollowUpDate!.Value,
+                Note = interaction.FollowUpNote,
+                Subject = interaction.Subject,
+                Priority = interaction.FollowUpPriority,
+                Recurrence = interaction.FollowUpRecurrence,
+                IsSystemGenerated = interaction.IsSystemGenerated,
+                IsCompleted = interaction.IsFollowUpCompleted,
+                IsOverdue = !interaction.IsFollowUpCompleted && interaction.FollowUpDate < now,
+            };
+            if (party.Type == PartyType.Supplier)
+            {
+                if (suppliers.TryGetValue(party.Id, out var supplier))
+                {
+                    row.PartyName = supplier.CompanyName ?? string.Empty;
+                    row.PartyPhone = supplier.Phone;
+                    row.Status = (int)supplier.Status;
+                }
+                row.AssignedToUserId = supplierOwners.TryGetValue(party.Id, out var owner) ? owner : null;
+            }
+            else
+            {
+                if (clients.TryGetValue(party.Id, out var client))
+                {
+                    row.PartyName = ClientNaming.DisplayName(client.PartyType, client.LegalName, client.FirstName, client.LastName);
+                    row.PartyPhone = client.Phone;
+                    row.Status = (int)client.Status;
+                }
+                row.AssignedToUserId = clientOwners.TryGetValue(party.Id, out var owner) ? owner : null;
+            }
+            row.PartyName ??= string.Empty;
+            row.ResponsibleUserId = assignees.TryGetValue(interaction.Id, out var assignee) ? assignee : row.AssignedToUserId;
+            rows.Add(row);
+        }
+
+        if (input.AssignedToUserId is { } userId)
+            rows = rows.Where(r => r.ResponsibleUserId == userId || r.AssignedToUserId == userId).ToList();
+        await ResolveResponsibleNamesAsync(rows);
+        return rows;
+    }
+
     /// <summary>Resolves the display name of each row's responsible user:
     /// first and last name, or the user name when both are blank.</summary>
     private async Task ResolveResponsibleNamesAsync(List<FollowUpDto> rows)

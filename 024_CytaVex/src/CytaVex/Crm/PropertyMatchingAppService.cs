@@ -330,7 +330,7 @@ public class PropertyMatchingAppService : AppServiceBase, IPropertyMatchingAppSe
         if (kind == null || kind == PropertyKind.Listing)
         {
             var hit = await _listingRepository.GetAll().AsNoTracking()
-                .Where(l => l.Availability == ListingAvailability.Available)
+                .Where(l => l.Availability == ListingAvailabilityType.Available)
                 .Select(l => new PropertyMatchDto
                 {
                     PropertyId = l.Id,

@@ -71,7 +71,7 @@ public class GenericProjectAppService(
 
         // This runs before any field is assigned, and it gets null when creating, so the input is
         // bound to the loaded row rather than to a new one.
-        projects.ArmFor(input.Id == Guid.Empty ? null : project, input);
+        ConcurrencyArming.ArmFor(projects, input.Id == Guid.Empty ? null : project, input);
         project.Name = input.Name.Trim();
         // Blank or whitespace-only text is stored as null, not as an empty string.
         project.Address = string.IsNullOrWhiteSpace(input.Address) ? null : input.Address.Trim();

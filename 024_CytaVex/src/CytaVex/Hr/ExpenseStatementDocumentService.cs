@@ -4,7 +4,6 @@ using CytaVex.Enums;
 using CytaVex.Formatting;
 using CytaVex.Print.Documents;
 using Microsoft.EntityFrameworkCore;
-using Platform.Application;
 
 namespace CytaVex.Hr;
 

@@ -1,4 +1,3 @@
-using Platform.Application.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,7 +5,6 @@ using System.Threading.Tasks;
 using CytaVex.Authorization;
 using CytaVex.Cashiers;
 using CytaVex.Chantier;
-using CytaVex.Entities;
 
 namespace CytaVex.Hr;
 

@@ -1,11 +1,7 @@
-using Platform.Application.Services;
 using CytaVex.Cashiers;
 using CytaVex.Chantier;
 using CytaVex.Clients;
-using CytaVex.Entities;
 using CytaVex.Hr;
-using CytaVex.ProjectManagement;
-using CytaVex.Providers;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,5 @@
+using Microsoft.EntityFrameworkCore;
+using CytaVex.Domain;
 namespace CytaVex.Hr;
 
 public class PublicHolidayService : AppServiceBase, IPublicHolidayService

@@ -1,3 +1,5 @@
+using Microsoft.EntityFrameworkCore;
+using CytaVex.Domain;
 using CytaVex.Enums;
 using CytaVex.Formatting;
 using CytaVex.Print.Documents;

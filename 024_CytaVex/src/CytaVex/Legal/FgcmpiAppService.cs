@@ -1,6 +1,5 @@
 using CytaVex.Domain;
 using Microsoft.EntityFrameworkCore;
-using Platform.Contracts;
 
 namespace CytaVex.Legal;
 

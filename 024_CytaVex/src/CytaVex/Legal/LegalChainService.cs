@@ -1,7 +1,5 @@
 using Microsoft.EntityFrameworkCore;
 
-using Platform.Core;
-using Platform.Extensions;
 
 using CytaVex.Chantier;
 using CytaVex.Clients;
@@ -441,7 +439,7 @@ public partial class LegalChainService(
         var floorId = await apartments.GetAll()
             .AsNoTracking()
             .Where(apartment => apartment.Id == apartmentId)
-            .Select(apartment => apartment.FloorId)
+            .Select(apartment => (Guid?)apartment.FloorId)
             .FirstOrDefaultAsync();
 
         // A null FloorId is taken to mean the id is not an apartment; premises are tried before
@@ -452,19 +450,19 @@ public partial class LegalChainService(
                 await premises.GetAll()
                     .AsNoTracking()
                     .Where(unit => unit.Id == apartmentId)
-                    .Select(unit => unit.ProjectId)
+                    .Select(unit => (Guid?)unit.ProjectId)
                     .FirstOrDefaultAsync()
                 ?? await parkings.GetAll()
                     .AsNoTracking()
                     .Where(unit => unit.Id == apartmentId)
-                    .Select(unit => unit.ProjectId)
+                    .Select(unit => (Guid?)unit.ProjectId)
                     .FirstOrDefaultAsync();
         }
 
         var blocId = await floors.GetAll()
             .AsNoTracking()
             .Where(floor => floor.Id == floorId)
-            .Select(floor => floor.BlocId)
+            .Select(floor => (Guid?)floor.BlocId)
             .FirstOrDefaultAsync();
 
         if (blocId is null)
@@ -475,7 +473,7 @@ public partial class LegalChainService(
         return await blocs.GetAll()
             .AsNoTracking()
             .Where(bloc => bloc.Id == blocId)
-            .Select(bloc => bloc.ProjectId)
+            .Select(bloc => (Guid?)bloc.ProjectId)
             .FirstOrDefaultAsync();
     }
 
@@ -598,6 +596,25 @@ public partial class LegalChainService(
             IsLate = currentDto?.IsLate ?? false,
             IsCritical = currentDto?.IsCritical ?? false
         };
+    }
+
+    /// <summary>
+    /// The steps of a new path, none reached: reservation (off plan) or preliminary contract
+    /// (completed unit), then the deed, then the handover.
+    /// </summary>
+    private static List<LegalStep> StepsFor(LegalChainKind kind, LegalChain chain)
+    {
+        LegalStepKind[] kinds = kind == LegalChainKind.VendiCompra
+            ? [LegalStepKind.Reservation, LegalStepKind.DeedSigned, LegalStepKind.Delivery]
+            : [LegalStepKind.Compromise, LegalStepKind.DeedSigned, LegalStepKind.Delivery];
+        return kinds.Select((stepKind, index) => new LegalStep
+        {
+            Id = Guid.NewGuid(),
+            CompanyId = chain.CompanyId,
+            LegalChainId = chain.Id,
+            Kind = stepKind,
+            Order = index + 1,
+        }).ToList();
     }
 
     private static NotaryDto MapNotary(Notary notary) => new()

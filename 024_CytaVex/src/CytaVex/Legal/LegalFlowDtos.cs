@@ -65,3 +65,31 @@ public sealed class LegalChainFilterDto
     /// </summary>
     public bool IncludeClosed { get; set; }
 }
+
+/// <summary>A notary of the company's address book.</summary>
+public class NotaryDto
+{
+    public Guid Id { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public string Office { get; set; }
+    public string Phone { get; set; }
+    public string Email { get; set; }
+    public bool IsActive { get; set; } = true;
+}
+
+/// <summary>A sale authorised without a valid guarantee certificate, and its revocation.</summary>
+public class FgcmpiOverrideDto
+{
+    public Guid Id { get; set; }
+    public Guid ProjectId { get; set; }
+    public string ProjectName { get; set; } = string.Empty;
+    public Guid? ApartmentId { get; set; }
+    public string ApartmentName { get; set; }
+    public string Reason { get; set; } = string.Empty;
+    public string AuthorizedBy { get; set; } = string.Empty;
+    public DateTime AuthorizedAt { get; set; }
+    public DateTime? RevokedAt { get; set; }
+    public string RevokedBy { get; set; }
+    public string RevokeReason { get; set; }
+    public bool IsRevoked => RevokedAt.HasValue;
+}

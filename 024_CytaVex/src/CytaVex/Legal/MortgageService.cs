@@ -189,13 +189,13 @@ public class MortgageService : AppServiceBase, IMortgageService
 
     private async Task<Guid?> ProjectOfAsync(Guid apartmentId)
     {
-        var floorId = await _apartments.GetAll().AsNoTracking().Where(a => a.Id == apartmentId).Select(a => a.FloorId).FirstOrDefaultAsync();
+        var floorId = await _apartments.GetAll().AsNoTracking().Where(a => a.Id == apartmentId).Select(a => (Guid?)a.FloorId).FirstOrDefaultAsync();
         // Each hop returns null when the apartment, floor or bloc link is missing, giving a null
         // project.
         if (floorId is null) return null;
-        var blocId = await _floors.GetAll().AsNoTracking().Where(f => f.Id == floorId).Select(f => f.BlocId).FirstOrDefaultAsync();
+        var blocId = await _floors.GetAll().AsNoTracking().Where(f => f.Id == floorId).Select(f => (Guid?)f.BlocId).FirstOrDefaultAsync();
         if (blocId is null) return null;
-        return await _blocs.GetAll().AsNoTracking().Where(b => b.Id == blocId).Select(b => b.ProjectId).FirstOrDefaultAsync();
+        return await _blocs.GetAll().AsNoTracking().Where(b => b.Id == blocId).Select(b => (Guid?)b.ProjectId).FirstOrDefaultAsync();
     }
 
     // apartmentName : résolu par l'appelant (liste = 1 requête groupée, pas de N+1).

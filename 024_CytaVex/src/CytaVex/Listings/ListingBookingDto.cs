@@ -32,3 +32,25 @@ public sealed class ListingBookingDto : IHasConcurrencyToken
     public decimal RetainedAmount { get; set; }
     public decimal RefundedAmount { get; set; }
 }
+
+/// <summary>A rate season of a short-stay listing.</summary>
+public class ListingRateSeasonDto : EntityDto<Guid>
+{
+    public Guid ListingId { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public DateTime From { get; set; }
+    public DateTime To { get; set; }
+    public decimal NightlyRate { get; set; }
+    public int? MinimumNights { get; set; }
+}
+
+/// <summary>Creates (empty Id) or updates a rate season.</summary>
+public class SaveListingRateSeasonDto : EntityDto<Guid>
+{
+    public Guid ListingId { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public DateTime From { get; set; }
+    public DateTime To { get; set; }
+    public decimal NightlyRate { get; set; }
+    public int? MinimumNights { get; set; }
+}

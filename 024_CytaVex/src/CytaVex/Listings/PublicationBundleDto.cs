@@ -17,4 +17,7 @@ namespace CytaVex.Listings
         /// </summary>
         public int PhotoCount => Files.Count(file => !file.Name.EndsWith(".txt", StringComparison.OrdinalIgnoreCase));
     }
+
+    /// <summary>One file of a publication folder: its name and bytes.</summary>
+    public sealed record PublicationFile(string Name, byte[] Content);
 }

@@ -126,7 +126,7 @@ public class LotTransferService(
         var cashes = await cashiers.GetAll()
             .Where(c => c.PropertyType == CashierPropertyType.Apartment
                 && c.PropertyId == sourceApartmentId
-                && c.TransactionType == Enums.CashierTransactionType.Cash
+                && c.TransactionType == TransactionType.In
                 && !c.IsRemoved)
             .ToListAsync();
         foreach (var cash in cashes)

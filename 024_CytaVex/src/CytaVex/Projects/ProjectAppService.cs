@@ -482,6 +482,13 @@ public class ProjectAppService : CrudAppServiceBase<Project, GetProjectDto, Guid
         return true;
     }
 
+    public async Task<ProjectStatsDto> CreateProjectStatsAsync(ProjectStatsDto dto)
+    {
+        var projectStats = ObjectMapper.Map<ProjectStats>(dto);
+        var result = await _projectStatsRepository.InsertAsync(projectStats);
+        return ObjectMapper.Map<ProjectStatsDto>(result);
+    }
+
     public async Task<ProjectStatsDto> UpdateProjectStatsAsync(Guid id, ProjectStatsDto projectStatsDto)
     {
         var projectStats = ObjectMapper.Map<ProjectStats>(projectStatsDto);
@@ -613,7 +620,7 @@ public class ProjectAppService : CrudAppServiceBase<Project, GetProjectDto, Guid
         return ObjectMapper.Map<List<GetProjectDto>>(projects);
     }
 
-    public async Task<(bool IsDeleted, string ErrorMessage)> CheckIfProjectCanBeDeleted(
+    public async Task<(bool ok, string message)> CheckIfProjectCanBeDeleted(
         Guid id)
     {
         var project = await Repository.GetAll()

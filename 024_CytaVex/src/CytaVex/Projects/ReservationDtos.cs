@@ -1,3 +1,5 @@
+using CytaVex.Rentals;
+
 namespace CytaVex.Projects;
 
 public sealed class ReservationOptionDto

@@ -1,3 +1,4 @@
+using CytaVex.Rentals;
 using Microsoft.EntityFrameworkCore;
 using CytaVex.Cashiers;
 using CytaVex.Cashiers.Dtos;

@@ -18,13 +18,13 @@ public class SalesVelocityService : AppServiceBase, ISalesVelocityService
     /// </summary>
     public const string SaleEvent = "Vente confirmée";
 
-    private readonly IRepository<Domain.Models.Apartment, Guid> _apartments;
+    private readonly IRepository<Apartment, Guid> _apartments;
     private readonly IRepository<Premise, Guid> _premises;
     private readonly IRepository<Parking, Guid> _parkings;
     private readonly IRepository<PartyInteraction, Guid> _interactions;
 
     public SalesVelocityService(
-        IRepository<Domain.Models.Apartment, Guid> apartments,
+        IRepository<Apartment, Guid> apartments,
         IRepository<Premise, Guid> premises,
         IRepository<Parking, Guid> parkings,
         IRepository<PartyInteraction, Guid> interactions,
@@ -82,13 +82,13 @@ public class SalesVelocityService : AppServiceBase, ISalesVelocityService
         // Only the earliest event of each kind is kept, so a repeated reservation or sale on the
         // same unit never moves its dates. A unit with no matching event gets null for that date.
         var units = ids.Select(id => new UnitSaleDates(
-            Id: id,
-            ReservedOn: events
+            UnitId: id,
+            ReservedAt: events
                 .Where(e => e.SubjectId == id && e.Subject == "Réservation")
                 .OrderBy(e => e.OccurredAt)
                 .Select(e => (DateTime?)e.OccurredAt)
                 .FirstOrDefault(),
-            SoldOn: events
+            SoldAt: events
                 .Where(e => e.SubjectId == id && e.Subject == SaleEvent)
                 .OrderBy(e => e.OccurredAt)
                 .Select(e => (DateTime?)e.OccurredAt)
@@ -99,9 +99,9 @@ public class SalesVelocityService : AppServiceBase, ISalesVelocityService
         return SalesVelocity.Compute(
             today: DateTime.Today,
             units: units,
-            totalUnits: statuses.Count,
-            availableUnits: statuses.Count(u => u.Status == Status.Available),
-            reservedUnits: statuses.Count(u => u.Status == Status.Reserved),
-            soldUnits: statuses.Count(u => u.Status == Status.Sold));
+            unitsTotal: statuses.Count,
+            unitsAvailable: statuses.Count(u => u.Status == Status.Available),
+            unitsBooked: statuses.Count(u => u.Status == Status.Reserved),
+            unitsSold: statuses.Count(u => u.Status == Status.Sold));
     }
 }

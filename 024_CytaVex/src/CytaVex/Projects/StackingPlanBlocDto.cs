@@ -1,4 +1,3 @@
-using Platform.Contracts;
 
 namespace CytaVex.Projects;
 

@@ -318,7 +318,7 @@ public class UnitBuyerService : AppServiceBase, IUnitBuyerService
         // co-buyer's own Received amounts against this unit.
         var paid = (await _cashiers.GetAll().AsNoTracking()
                 .Where(c => !c.IsRemoved
-                    && c.TransactionType == Cashiers.CashierTransactionType.Received
+                    && c.TransactionType == Cashiers.TransactionType.In
                     && c.EntityType == Cashiers.CashierEntityType.Client
                     && c.PropertyType == propertyType
                     && c.PropertyId == unitId

@@ -15,7 +15,10 @@ public enum DueAging
     /// <summary>Due and unsettled past the grace window.</summary>
     Overdue,
     /// <summary>Settled — nothing more to expect.</summary>
-    Settled
+    Settled,
+
+    // Name the supplier dues give a due not yet reached.
+    Current = Upcoming
 }
 
 /// <summary>

@@ -1,7 +1,6 @@
 using CytaVex.Authorization;
 using CytaVex.MultiTenancy;
 using Microsoft.EntityFrameworkCore;
-using Platform.Domain.Repositories;
 
 namespace CytaVex.Purchases;
 

@@ -2,7 +2,6 @@ using CytaVex.Authorization;
 using CytaVex.Domain;
 using CytaVex.MultiTenancy;
 using Microsoft.EntityFrameworkCore;
-using Platform.Domain.Repositories;
 
 namespace CytaVex.Purchases;
 

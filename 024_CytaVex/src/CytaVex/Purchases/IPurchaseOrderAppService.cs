@@ -3,9 +3,7 @@ using CytaVex.Authorization;
 using CytaVex.Carriers;
 using CytaVex.Domain;
 using CytaVex.MultiTenancy;
-using CytaVex.Suppliers.Domain;
 using Microsoft.EntityFrameworkCore;
-using Platform.Domain.Repositories;
 
 namespace CytaVex.Purchases;
 

@@ -1,16 +1,10 @@
 using CytaVex.Authorization;
-using CytaVex.EFCore;
 using CytaVex.Files;
-using CytaVex.Files.Locations;
-using CytaVex.LookupModels;
 using CytaVex.MultiTenancy;
 using CytaVex.Print.Documents;
-using CytaVex.Print.Products;
 using CytaVex.Projects;
-using CytaVex.Suppliers.Domain;
 using Mapster;
 using Microsoft.EntityFrameworkCore;
-using Platform.Configuration;
 
 namespace CytaVex.Purchases;
 

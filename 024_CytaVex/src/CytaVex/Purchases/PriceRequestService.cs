@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Platform.Application;
 using Microsoft.EntityFrameworkCore;
 
 using Scrutor;

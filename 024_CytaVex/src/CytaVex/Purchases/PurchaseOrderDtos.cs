@@ -258,6 +258,8 @@ public sealed class SupplierDueRowDto
 
     public string SupplierName { get; set; } = string.Empty;
 
+    public Guid? PurchaseOrderId { get; set; }
+
     public string? OrderNumber { get; set; }
 
     public string? AllocationName { get; set; }

@@ -454,7 +454,7 @@ public class SupplierDueAppService : AppServiceBase, ISupplierDueAppService
             return 0m;
         }
         var held = await _situations.GetAll().AsNoTracking()
-            .Where(s => s.PurchaseOrderId == orderId && s.Status == PurchaseStatus.Paid)
+            .Where(s => s.PurchaseOrderId == orderId && s.Status == WorkSituationStatus.Validated)
             .SumAsync(s => s.VatAmount);
         // Non-retention dues of the order carry their own VAT. That share is taken off the VAT of
         // the paid situations, so the retention never deducts it a second time.

@@ -1,4 +1,3 @@
-using CytaVex.Domain.Rentals;
 
 namespace CytaVex.Rentals;
 

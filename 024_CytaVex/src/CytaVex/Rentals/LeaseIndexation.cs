@@ -172,7 +172,7 @@ public class LeaseIndexationAppService : AppServiceBase, ILeaseIndexationAppServ
         // is rescaled, whatever its payment status.
         var emitted = await _rents.GetAll()
             .Where(r => r.LeaseId == amendment.LeaseId && r.Period >= amendment.EffectiveDate
-                && r.Status != LeaseRentStatus.Cancelled)
+                && r.Status != RentStatus.Cancelled)
             .ToListAsync();
         foreach (var rent in emitted)
         {

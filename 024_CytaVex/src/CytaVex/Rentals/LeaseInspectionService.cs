@@ -284,7 +284,7 @@ public class LeaseInspectionService : AppServiceBase, ILeaseInspectionService
             "lease-inspection",
             model,
             Language.French,
-            name: $"etat-des-lieux-{lease.Number}-{inspection.Date:yyyy-MM-dd}");
+            fileName: $"etat-des-lieux-{lease.Number}-{inspection.Date:yyyy-MM-dd}");
     }
 
     /// <summary>

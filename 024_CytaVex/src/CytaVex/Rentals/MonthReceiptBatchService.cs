@@ -1,7 +1,6 @@
 using System.Text;
 using CytaVex.Crm;
 using CytaVex.Clients;
-using CytaVex.Contracts;
 using CytaVex.Domain;
 using CytaVex.Enums;
 using CytaVex.Files;
@@ -103,7 +102,7 @@ public class MonthReceiptBatchService : AppServiceBase, IMonthReceiptBatchServic
             {
                 // The attachment is written to a temp file named after the Files key, so repeated
                 // runs for the same rent reuse one path.
-                var path = Path.Combine(Path.GetTempPath(), fileKey + ".html");
+                var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), fileKey + ".html");
                 await System.IO.File.WriteAllTextAsync(path, html, new UTF8Encoding(false));
                 await _email.SendAsync(new EmailMessage(
                     To: tenant.Email.Trim(),
@@ -111,7 +110,7 @@ public class MonthReceiptBatchService : AppServiceBase, IMonthReceiptBatchServic
                     Subject: $"Quittance de loyer — {rent.Period:MM/yyyy}",
                     Body: $"Bonjour,\n\nVeuillez trouver ci-jointe votre quittance de loyer " +
                           $"pour {rent.Period:MM/yyyy} ({rent.PropertyLabel}).\n\nCordialement.",
-                    Attachments: new[] { path }), context: "quittances");
+                    AttachmentPaths: new[] { path }), context: "quittances");
                 result.Emailed++;
             }
             catch (Exception)

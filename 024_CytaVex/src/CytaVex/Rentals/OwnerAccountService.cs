@@ -80,7 +80,7 @@ public class OwnerAccountService : AppServiceBase, IOwnerAccountService
         // With no current mandate, the owner falls back to the listing's client and the fee
         // percent becomes 0. In that case no fee line is written and nothing is posted to the
         // journal.
-        var mandate = await CurrentMandateAsync(lease.ListingId, date);
+        var mandate = await CurrentMandateAsync(listing.Id, date);
         // Throws only when neither a mandate nor the listing names an owner.
         var ownerId = mandate?.OwnerId ?? listing.ClientId
             ?? throw new AppException("OwnerAccountOwnerUnknown");

@@ -83,12 +83,12 @@ public class OwnerStatementDocumentService : AppServiceBase, IOwnerStatementDocu
     private static OwnerStatementLine Line(OwnerLedgerLineDto line) => new(
         Date: FrenchTypography.ShortDate(line.Date),
         Period: line.Period?.ToString("MM/yyyy"),
-        Designation: line.ListingName,
+        Property: line.ListingName,
         NatureKey: NatureKey(line.Kind),
-        FeePercent: line.Kind == OwnerLedgerKind.Fee ? line.FeePercent.ToString("0.##") : null,
+        NatureArgument: line.Kind == OwnerLedgerKind.Fee ? line.FeePercent.ToString("0.##") : null,
         Collected: Cell(line, OwnerLedgerKind.Collected),
-        Fee: Cell(line, OwnerLedgerKind.Fee),
-        Paid: Cell(line, OwnerLedgerKind.Payout)
+        Fees: Cell(line, OwnerLedgerKind.Fee),
+        Payout: Cell(line, OwnerLedgerKind.Payout)
     );
 
     // Chaque opération n’alimente qu’une de ses trois colonnes ; les deux

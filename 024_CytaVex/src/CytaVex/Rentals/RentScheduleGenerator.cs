@@ -1,4 +1,3 @@
-using Platform.Application;
 
 namespace CytaVex.Rentals;
 

@@ -53,7 +53,7 @@ public static class CommissionSellerResolution
         // a null PerformedByUserId on that newest entry returns null even if older entries carry a
         // user.
         return propertyTimeline
-            .Where(i => i.EventType == ReservationEvent)
+            .Where(i => i.Subject == ReservationEvent)
             .OrderByDescending(i => i.OccurredAt)
             .Select(i => i.PerformedByUserId)
             .FirstOrDefault();

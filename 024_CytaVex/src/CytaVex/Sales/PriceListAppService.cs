@@ -102,7 +102,7 @@ public class PriceListAppService : AppServiceBase, IPriceListAppService
             : await _priceLists.GetAll()
                 .Include(p => p.Lines)
                 .FirstOrDefaultAsync(p => p.Id == input.Id);
-        _priceLists.ArmFor(list, input);
+        ConcurrencyArming.ArmFor(_priceLists, list, input);
 
         if (list is null)
         {

@@ -9,5 +9,6 @@ public enum PriceSource
     PropertyAmount = 0,
     PriceList = 1,
     None = 2,
-    DevelopmentGrid = 3
+    DevelopmentGrid = 3,
+    ClosingQuotation = 4
 }

@@ -195,7 +195,7 @@ public class QuoteAppService : AppServiceBase, IQuoteAppService
     public async Task<QuoteDto> UpdateDraftAsync(SaveQuoteDto input)
     {
         var quote = await LoadAsync(input.Id);
-        _quotes.ArmFor(quote, input);
+        ConcurrencyArming.ArmFor(_quotes, quote, input);
         // The status is checked only after ArmFor has run on the loaded quote.
         if (quote.Status != QuoteStatus.Draft)
             throw new AppException("Seul un brouillon se modifie — le devis est une photo (RG-6).");

@@ -360,6 +360,73 @@ public class ReserveAppService : AppServiceBase, IReserveAppService
     /// The resolution needs a note, and a photo for an urgent reserve. An appointment planned
     /// after the resolution date is removed.
     /// </summary>
+    /// <summary>
+    /// Gives the reserve to one executor — a supplier or an internal team, not both — with its
+    /// planned day and provisional cost. Moving an already planned day counts as a replanning,
+    /// kept in the history, and the appointment of the visit follows the planned day.
+    /// </summary>
+    public async Task<ReserveDto> AssignAsync(AssignReserveDto input)
+    {
+        var reserve = await LoadAsync(input.ReserveId);
+        if (!reserve.IsOpen)
+        {
+            throw new AppException("ReserveClosedIsImmutable");
+        }
+        var team = string.IsNullOrWhiteSpace(input.Team) ? null : input.Team.Trim();
+        if (input.SupplierId is null == (team is null))
+        {
+            throw new AppException("ReserveNeedsOneExecutor");
+        }
+
+        reserve.AssignedSupplierId = input.SupplierId;
+        reserve.AssignedSupplierName = input.SupplierId is { } supplierId
+            ? await _suppliers.GetAll().AsNoTracking().Where(s => s.Id == supplierId).Select(s => s.CompanyName).FirstOrDefaultAsync()
+              ?? throw new AppException("SupplierNotFound")
+            : null;
+        reserve.AssignedTeam = team;
+        reserve.ProvisionalCost = input.ProvisionalCost;
+        reserve.CostPurchaseOrderId = input.CostPurchaseOrderId;
+
+        var planned = input.PlannedDate?.Date;
+        if (reserve.PlannedDate is { } previous && planned is { } next && previous.Date != next)
+        {
+            reserve.ReplanCount++;
+            var line = $"{previous:dd/MM/yyyy} → {next:dd/MM/yyyy}";
+            reserve.PlanHistory = string.IsNullOrEmpty(reserve.PlanHistory) ? line : reserve.PlanHistory + "\n" + line;
+        }
+        reserve.PlannedDate = planned;
+        reserve.Status = ReserveStatus.Assigned;
+
+        if (planned is { } day)
+        {
+            var entry = reserve.AgendaEntryId is { } entryId
+                ? await _agendas.GetAll().FirstOrDefaultAsync(candidate => candidate.Id == entryId)
+                : null;
+            if (entry is null)
+            {
+                entry = new CytaVex.Agenda.Agenda
+                {
+                    Id = Guid.NewGuid(),
+                    CompanyId = reserve.CompanyId,
+                    AgendaType = CytaVex.Agenda.AgendaType.SAV,
+                    ClientId = reserve.ClientId,
+                    ProjectId = reserve.ProjectId,
+                };
+                await _agendas.InsertAsync(entry);
+                reserve.AgendaEntryId = entry.Id;
+            }
+            entry.Title = $"SAV {reserve.Number} — {reserve.PropertyLabel}";
+            entry.Description = reserve.Description;
+            entry.Location = reserve.Location;
+            entry.BeginTime = day.AddHours(9);
+            entry.EndTime = day.AddHours(10);
+        }
+
+        await _unitOfWork.SaveChangesAsync();
+        await PostAsync(reserve, "ReserveAssignedEvent");
+        return Map(reserve);
+    }
+
     public async Task<ReserveDto> ResolveAsync(
         Guid id,
         DateTime resolvedDate,

@@ -470,7 +470,7 @@ public class SupplierAppService : CrudAppServiceBase<Supplier, GetSupplierDto, G
     /// Checks run cheapest-first and stop at the first dependency found. A supplier that does not
     /// exist reports it can be deleted, so deletion of a missing id is left to the base delete.
     /// </summary>
-    public async Task<(bool CanDelete, string? ErrorMessage)> CheckIfSupplierCanBeDeleted(Guid id)
+    public async Task<(bool CanDelete, string? Message)> CheckIfSupplierCanBeDeleted(Guid id)
     {
         var supplier = await Repository.GetAll()
             .AsNoTracking()

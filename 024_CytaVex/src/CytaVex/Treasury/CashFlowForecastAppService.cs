@@ -11,6 +11,7 @@ using CytaVex.Rentals;
 using CytaVex.Sales;
 using Microsoft.EntityFrameworkCore;
 using CytaVex.Projects;
+using PaymentStatusEnum = CytaVex.Projects.PaymentStatus;
 
 namespace CytaVex.Treasury;
 

@@ -6,5 +6,11 @@ namespace CytaVex.Treasury;
 public enum ForecastHorizon
 {
     ThirteenWeeks = 0,
-    SixMonths = 1
+    SixMonths = 1,
+
+    // Names the forecast and its screen give the same horizons.
+    Weekly = ThirteenWeeks,
+    Weeks = ThirteenWeeks,
+    Monthly = SixMonths,
+    Months = SixMonths,
 }

@@ -3,7 +3,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 using CytaVex.Company;
 using CytaVex.Domain;
-using CytaVex.Domain.Setting.UserAccounts;
 using CytaVex.Projects.Dtos;
 
 namespace CytaVex.Cashiers.Dtos

@@ -1,3 +1,4 @@
+using CytaVex.Domain;
 using CytaVex.Projects;
 using System.ComponentModel.DataAnnotations.Schema;
 

@@ -1,3 +1,4 @@
+using CytaVex.Domain;
 using System.ComponentModel.DataAnnotations;
 using CytaVex.Enums;
 using CytaVex.Projects;

@@ -1,3 +1,4 @@
+using CytaVex.Domain;
 namespace CytaVex.Clients.Dtos;
 
 /// <summary>

@@ -1,3 +1,4 @@
+using CytaVex.Domain;
 using CytaVex.Lists;
 
 namespace CytaVex.Clients.Dtos;

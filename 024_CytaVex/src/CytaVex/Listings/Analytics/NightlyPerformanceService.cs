@@ -12,7 +12,7 @@ public class NightlyPerformanceService(
 {
     public async Task<NightlyDashboardDto> GetAsync(DateTime from, DateTime to, Guid? listingId = null)
     {
-        var propsQ = listings.GetAll().AsNoTracking().Where(l => l.Kind == ListingKind.Nightly);
+        var propsQ = listings.GetAll().AsNoTracking().Where(l => l.Kind == ListingKindType.Booking);
         if (listingId is { } id) propsQ = propsQ.Where(l => l.Id == id);
         var props = await propsQ.Select(l => new { l.Id, l.Name, l.City, l.RentFromDate, l.RentToDate }).ToListAsync();
 

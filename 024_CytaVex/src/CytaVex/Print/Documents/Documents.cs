@@ -1,7 +1,3 @@
-using Platform.Application.Accounting;
-using Platform.Application.Contracts;
-using Platform.Application.Hr.Dto;
-using Platform.Application.Hr.Services;
 
 namespace CytaVex.Print.Documents;
 

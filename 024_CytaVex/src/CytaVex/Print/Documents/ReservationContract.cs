@@ -1,7 +1,5 @@
 using CytaVex.Clients.Dtos;
 using CytaVex.Formatting;
-using CytaVex.Projects.Apartments.Dtos;
-using Platform.Application.Print;
 using CytaVex.Enums;
 
 namespace CytaVex.Print.Documents;

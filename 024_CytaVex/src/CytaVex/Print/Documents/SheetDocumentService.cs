@@ -4,7 +4,6 @@ using CytaVex.Company;
 using CytaVex.Formatting;
 using CytaVex.Repositories.Projects.Dto;
 using CytaVex.Suppliers.SupplierProjects.Dtos;
-using Platform.Application.Print;
 using CytaVex.Enums;
 using CytaVex.Projects;
 using CytaVex.Projects.Parkings.Dtos;

@@ -1,7 +1,5 @@
-using CytaVex.DTOs;
 using CytaVex.Projects;
 using CytaVex.Projects.Premises.Dtos;
-using CytaVex.Projects.Villas;
 using Mapster;
 using Microsoft.EntityFrameworkCore;
 using System;
@@ -11,7 +9,6 @@ using CytaVex.Cashiers.Dtos;
 using CytaVex.Clients.Dtos;
 using CytaVex.Crm;
 using CytaVex.Domain;
-using CytaVex.Domain.EntityFrameworkCore;
 using CytaVex.Enums;
 using CytaVex.Files;
 using System.Threading.Tasks;

@@ -2,7 +2,6 @@ using CytaVex;
 using CytaVex.Cashiers;
 using CytaVex.Cashiers.Dtos;
 using CytaVex.Clients;
-using CytaVex.Dashboard.Dtos;
 using CytaVex.Domain;
 using CytaVex.Projects.ScheduleAppartments.Dtos;
 using Mapster;

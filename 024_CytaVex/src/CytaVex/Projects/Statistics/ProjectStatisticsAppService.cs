@@ -1,6 +1,5 @@
 using CytaVex.Cashiers;
 using CytaVex.Clients;
-using CytaVex.Dashboard;
 using CytaVex.Domain;
 using CytaVex.Enums;
 using CytaVex.Projects.Dtos;
@@ -81,10 +80,10 @@ public class ProjectStatisticsAppService : CrudAppServiceBase<ProjectStats, Proj
                 .Where(instalment => instalment.Cashier != null)
                 .ToList();
 
-            statisticsRow.PaymentByCash = PaidWith(instalments, PaymentType.cash);
-            statisticsRow.PaymentByCredit = PaidWith(instalments, PaymentType.credit);
-            // Card and bank transfer are both reported as bank payments.
-            statisticsRow.PaymentByBank = PaidWith(instalments, PaymentType.card) + PaidWith(instalments, PaymentType.bank_Transfer);
+            statisticsRow.PaymentByCash = PaidWith(instalments, PaymentType.Cash);
+            statisticsRow.PaymentByCredit = PaidWith(instalments, PaymentType.Credit);
+            // Bank transfer and loan are both reported as bank payments.
+            statisticsRow.PaymentByBank = PaidWith(instalments, PaymentType.Transfer) + PaidWith(instalments, PaymentType.Loan);
             statisticsRow.TotalPrice = (project.Blocs ?? []).SelectMany(x => x.Floors).SelectMany(x => x.Apartments).Sum(x => x.Amount);
             // Floor area covers flats and shops only. Parking spaces add nothing.
             statisticsRow.TotalSize = (project.Blocs ?? []).SelectMany(x => x.Floors).SelectMany(x => x.Apartments).Sum(x => x.Size) + (project.Premises ?? []).Sum(x => x.Size);
@@ -108,7 +107,7 @@ public class ProjectStatisticsAppService : CrudAppServiceBase<ProjectStats, Proj
     /// <summary>
     /// Sums the cashier amounts of the instalments paid with the given method.
     /// </summary>
-    private static decimal PaidWith(List<Planning.ScheduleApartment> instalments, PaymentType type)
+    private static decimal PaidWith(List<ScheduleApartment> instalments, PaymentType type)
     {
         return instalments
             .Where(instalment => instalment.PaymentType == type)

@@ -139,7 +139,7 @@ public class UnitLookupService : AppServiceBase, IUnitLookupService
             .FirstOrDefault();
     }
 
-    public async Task<Dictionary<(CashierPropertyType, Guid), UnitSummaryDto>> NameManyAsync(
+    public async Task<Dictionary<(CashierPropertyType Kind, Guid Id), UnitSummaryDto>> NameManyAsync(
         IEnumerable<(CashierPropertyType Kind, Guid Id)> units)
     {
         // Duplicate kind and id pairs are collapsed before querying, so each pair is looked up
@@ -358,7 +358,7 @@ public class UnitLookupService : AppServiceBase, IUnitLookupService
         // even if unpaid.
         var rents = await _rents.GetAll()
             .AsNoTracking()
-            .Where(rent => leaseIds.Contains(rent.LeaseId) && rent.DueDate <= today && rent.Status != LeaseRentStatus.Cancelled)
+            .Where(rent => leaseIds.Contains(rent.LeaseId) && rent.DueDate <= today && rent.Status != RentStatus.Cancelled)
             .Select(rent => new { rent.LeaseId, Left = rent.Amount - rent.PaidAmount })
             .ToListAsync();
         // Summing Amount minus PaidAmount per lease: rents of 1000 paid 600 and 500 paid 500 leave

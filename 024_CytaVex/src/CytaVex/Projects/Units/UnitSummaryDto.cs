@@ -49,3 +49,6 @@ public sealed class UnitSummaryDto
     /// <summary>Pour l'affichage / les ComboBox — <c>Nom — Projet</c>.</summary>
     public string Label => string.IsNullOrWhiteSpace(ProjectName) ? Name : $"{Name} — {ProjectName}";
 }
+
+/// <summary>The rent of a let unit (rent plus charges a month) and what its leases owe today.</summary>
+public sealed record RentalFigures(decimal Monthly, decimal Overdue);

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using CytaVex.Clients;
-using CytaVex.Commons;
 using CytaVex.Enums;
 
 namespace CytaVex.Projects.Premises.Dtos;

@@ -1,5 +1,4 @@
 using System;
-using Platform.Application.Dtos;
 using System.ComponentModel.DataAnnotations;
 using CytaVex.Enums;
 

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using CytaVex.Commons;
 using CytaVex.Domain;
 
 namespace CytaVex.Projects.Premises.Dtos;

@@ -1,5 +1,4 @@
 using CytaVex.Clients.Dtos;
-using CytaVex.Commons;
 using CytaVex.Domain;
 using CytaVex.Enums;
 using CytaVex.Projects.Dtos;

@@ -2,7 +2,6 @@ using CytaVex.Clients;
 using CytaVex.Clients.Dtos;
 using CytaVex.Cashiers.Dtos;
 using CytaVex.Domain;
-using CytaVex.Schedules.Dtos;
 using System;
 using System.ComponentModel.DataAnnotations.Schema;
 using CytaVex.Enums;

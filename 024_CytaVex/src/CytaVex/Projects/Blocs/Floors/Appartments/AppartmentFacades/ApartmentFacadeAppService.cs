@@ -1,3 +1,4 @@
+using Mapster;
 using CytaVex.Projects.Blocs.Floors.Appartments.AppartmentFacades.Dtos;
 
 namespace CytaVex.Projects.Blocs.Floors.Appartments.AppartmentFacades;

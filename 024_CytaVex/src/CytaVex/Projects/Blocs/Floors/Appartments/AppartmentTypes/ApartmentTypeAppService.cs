@@ -1,3 +1,4 @@
+using Mapster;
 using CytaVex.Projects.Blocs.Floors.Appartments.AppartmentTypes.Dtos;
 using CytaVex.Projects.Blocs.Floors.Appartments.AppartmentFacades.Dtos;
 

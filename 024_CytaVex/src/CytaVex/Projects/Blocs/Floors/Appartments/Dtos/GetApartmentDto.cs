@@ -91,17 +91,17 @@ public class GetApartmentDto : EntityDto<Guid>
     /// <summary>
     /// Montant total payé en espèces.
     /// </summary>
-    public decimal TotalPaymentByCash => PaidWith(PaymentType.Cash);
+    public decimal TotalPaymentByCash => PaidWith(CytaVex.Enums.PaymentType.Cash);
 
     /// <summary>
     /// Montant total payé par crédit.
     /// </summary>
-    public decimal TotalPaymentByCredit => PaidWith(PaymentType.Credit);
+    public decimal TotalPaymentByCredit => PaidWith(CytaVex.Enums.PaymentType.Credit);
 
     /// <summary>
     /// Montant total payé par virement bancaire.
     /// </summary>
-    public decimal TotalPaymentByBank => PaidWith(PaymentType.BankTransfer) + PaidWith(PaymentType.Loan);
+    public decimal TotalPaymentByBank => PaidWith(CytaVex.Enums.PaymentType.BankTransfer) + PaidWith(CytaVex.Enums.PaymentType.Loan);
 
     /// <summary>
     /// Only schedule entries with a Cashier and the exact payment type count; a null Cashier amount

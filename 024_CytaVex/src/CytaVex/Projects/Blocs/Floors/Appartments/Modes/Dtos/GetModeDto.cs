@@ -1,18 +1,15 @@
 using System;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations.Schema;
-using Abp.Application.Services.Dto;
-using Abp.AutoMapper;
-using cytaVex.Stages;
+using CytaVex.Domain;
 using ReactiveUI;
 using Splat;
 
-namespace cytaVex.Projects.Blocs.Floors.Appartments.Modes.Dtos
+namespace CytaVex.Projects.Blocs.Floors.Appartments.Modes.Dtos
 {
     /// <summary>
-    /// AutoMapper fills matching properties from Mode.
+    /// Mapster fills matching properties from Mode (ModeMapProfile).
     /// </summary>
-    [AutoMapFrom(typeof(Mode))]
     public class GetModeDto : EntityDto<Guid>, IReactiveObject, INotifyPropertyChanged, INotifyPropertyChanging, IEnableLogger
     {
         public string Name { get; set; }

@@ -1,0 +1,48 @@
+using Microsoft.Extensions.DependencyInjection;
+
+namespace CytaVex.Apps.MVVM.Services.Application;
+
+/// <summary>
+/// The application's service locator, set once from the container that the bootstrapper builds.
+/// View models are created through it so that their constructor services are filled in.
+/// </summary>
+public static class ApplicationServiceProvider
+{
+    private static IServiceProvider _provider;
+
+    public static IServiceProvider Provider =>
+        _provider ?? throw new InvalidOperationException("ApplicationServiceProvider.Initialize has not been called.");
+
+    public static void Initialize(IServiceProvider provider) => _provider = provider;
+
+    /// <summary>
+    /// A registered service; throws when none is registered.
+    /// </summary>
+    public static T ResolveService<T>() where T : notnull => Provider.GetRequiredService<T>();
+
+    /// <summary>
+    /// A service from a new scope of its own, so scoped dependencies (the database context) are
+    /// not shared with other callers. The scope lives as long as the service is referenced.
+    /// </summary>
+    public static T CreatePerCallService<T>() where T : notnull =>
+        Provider.CreateScope().ServiceProvider.GetRequiredService<T>();
+
+    public static IServiceScope CreateScope() => Provider.CreateScope();
+
+    /// <summary>
+    /// Creates <paramref name="type"/>: the given arguments fill the constructor parameters of
+    /// their types, the container fills the rest.
+    /// </summary>
+    public static object CreateInstance(Type type, params object[] args) =>
+        ActivatorUtilities.CreateInstance(Provider, type, WithoutNulls(args));
+
+    public static T CreateInstance<T>(params object[] args) =>
+        (T)CreateInstance(typeof(T), args);
+
+    /// <summary>
+    /// A null argument carries no type to match a parameter by, so it is left to the parameter's
+    /// default or to the container.
+    /// </summary>
+    private static object[] WithoutNulls(object[] args) =>
+        args is null ? [] : args.Where(arg => arg is not null).ToArray();
+}

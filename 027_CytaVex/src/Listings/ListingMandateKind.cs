@@ -1,0 +1,7 @@
+namespace CytaVex.Listings;
+
+public enum ListingMandateKind
+{
+    Simple = 0,
+    Exclusive = 1,
+}

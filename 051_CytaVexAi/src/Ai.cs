@@ -17,6 +17,8 @@ public enum AiAvailability
     NoConsent = 2,
     ConsentOutdated = 3,
     Offline = 4,
+    /// <summary>The engine does not answer: the name the chat reads Offline by.</summary>
+    Silent = Offline,
 }
 
 /// <summary>
@@ -46,6 +48,11 @@ public enum AiDecision
     Accepted = 1,
     Refused = 2,
     Modified = 3,
+    /// <summary>The names the callers record the same decisions by.</summary>
+    Confirmed = Accepted,
+    Rejected = Refused,
+    Corrected = Modified,
+    Amended = Modified,
 }
 
 /// <summary>
@@ -55,12 +62,17 @@ public enum AiSharingLevel
 {
     Minimal = 0,
     Extended = 1,
+    /// <summary>The names the settings and the chat use for the same two levels.</summary>
+    Default = Minimal,
+    My = Extended,
 }
 
 public enum AiSpeaker
 {
     User = 0,
     Assistant = 1,
+    /// <summary>The member of staff asking: the name the chat bubbles read User by.</summary>
+    Member = User,
 }
 
 public enum AiStepKind
@@ -79,6 +91,11 @@ public enum DocumentReadingNeed
     Model = 0,
     OwnText = 1,
     Never = 2,
+    /// <summary>The names the document reading uses for the same three needs.</summary>
+    Read = Model,
+    ReadableForm = Model,
+    NotNeeded = OwnText,
+    Declined = Never,
 }
 
 public enum LocalAiModelRole

@@ -1,7 +1,6 @@
 namespace CytaVex.Ai;
 
 using System.Text.Json;
-using CytaVex.Model.Mail;
 
 /// <summary>
 /// Document

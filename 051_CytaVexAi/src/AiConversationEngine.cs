@@ -1,5 +1,4 @@
 using System.Text.RegularExpressions;
-using CytaVex.Apps.Sdk;
 using CytaVex.Modularity;
 
 namespace CytaVex.Ai;

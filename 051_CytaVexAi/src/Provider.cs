@@ -17,6 +17,20 @@ public sealed record AiAnswer(bool Succeeded, string? Text, string? Note)
     /// </summary>
     public static AiAnswer Ok(string text) => new(true, text, null);
 
+    /// <summary>A success that carries the model that answered and the tokens it reported.</summary>
+    public static AiAnswer Ok(string text, string? model, int inputTokens, int outputTokens)
+        => new(true, text, null) { Model = model, InputTokens = inputTokens, OutputTokens = outputTokens };
+
+    /// <summary>The failure note under the name the callers read it by.</summary>
+    public string? Failure => Note;
+
+    /// <summary>The model that answered, when the provider reports it.</summary>
+    public string? Model { get; init; }
+
+    public int InputTokens { get; init; }
+
+    public int OutputTokens { get; init; }
+
     /// <summary>
     /// The note is shown to users and must never contain the key or token.
     /// </summary>

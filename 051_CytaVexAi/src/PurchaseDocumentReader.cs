@@ -52,4 +52,6 @@ public enum PurchaseDocumentKind
     Quote,
     /// <summary>A supplier invoice.</summary>
     Invoice,
+    /// <summary>Read, but not an order.</summary>
+    NotAnOrder,
 }

@@ -11,4 +11,5 @@ public enum ChequeStatus
     Pending = NotDeposited,
     Rejet = Rejected,
     Rejeté = Rejected,
+    Bounced = Rejected,
 }

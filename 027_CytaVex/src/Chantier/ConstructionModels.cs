@@ -116,6 +116,13 @@ public class ConstructionMilestone : CompanyEntityBase<Guid>
     public DateTime PlannedDate { get; set; }
     public DateTime? ReachedDate { get; set; }
 
+    /// <summary>The purchase order of the final costing billed on this milestone; not stored yet.</summary>
+    [NotMapped]
+    public Guid? ExitOrderId { get; set; }
+
+    [NotMapped]
+    public bool IsReached => ReachedDate.HasValue;
+
     [Required]
     [StringLength(200)]
     public string Name { get; set; } = string.Empty;

@@ -36,6 +36,7 @@ public class SiteJournal : CompanyEntityBase<Guid>
     public string? Notes { get; set; }
     public bool IsClosed { get; set; }
     public string? ClosedBy { get; set; }
+    public DateTime? ClosedAt { get; set; }
 
     public virtual List<SiteJournalLine> Lines { get; set; } = new();
 }

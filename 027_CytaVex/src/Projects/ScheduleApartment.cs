@@ -54,6 +54,17 @@ namespace CytaVex.Projects
         public Guid? MilestoneId { get; set; }
         public int PaymentTermDays { get; set; }
 
+        /// <summary>
+        /// The invoice of this call for funds and the last automatic reminder sent on it; not stored
+        /// yet, so they stay empty.
+        /// </summary>
+        [NotMapped]
+        public Guid? PendingInvoiceId { get; set; }
+        [NotMapped]
+        public DateTime? LastInvoiceReminderOn { get; set; }
+        [NotMapped]
+        public string LastInvoiceReminderRole { get; set; }
+
         [NotMapped]
         public bool IsAwaitingMilestone => MilestoneId != null && PendingPaymentDate == null;
 

@@ -168,6 +168,7 @@ public class PurchaseOrder : CompanyEntityBase<Guid>
     public bool IsCommitted => Status is
         PurchaseOrderStatus.Sent or
         PurchaseOrderStatus.InProgress or
+        PurchaseOrderStatus.PartiallyReceived or
         PurchaseOrderStatus.Settled;
 
     /// <summary>
@@ -176,6 +177,7 @@ public class PurchaseOrder : CompanyEntityBase<Guid>
     public static Expression<Func<PurchaseOrder, bool>> Committed
         => order => order.Status == PurchaseOrderStatus.Sent
             || order.Status == PurchaseOrderStatus.InProgress
+            || order.Status == PurchaseOrderStatus.PartiallyReceived
             || order.Status == PurchaseOrderStatus.Settled;
 
     /// <summary>

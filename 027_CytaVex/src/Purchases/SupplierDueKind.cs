@@ -11,4 +11,6 @@ public enum SupplierDueKind
 
     // Name the supplier dues give the retention release.
     RetentionSalary = RetentionRelease,
+    Retention = RetentionRelease,
+    GuaranteeRetention = RetentionRelease,
 }

@@ -11,4 +11,5 @@ public enum WorkSituationStatus
 
     // Name the situations screen gives a validation waiting for approval.
     Suspended = PendingApproval,
+    Pending = PendingApproval,
 }

@@ -13,4 +13,5 @@ public enum ReserveStatus
     // The planned state under the names the SAV screens use (same stored value).
     Assigned = Planned,
     Working = Planned,
+    Withdrawn = Planned,
 }

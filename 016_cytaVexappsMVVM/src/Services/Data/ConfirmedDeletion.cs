@@ -1,3 +1,4 @@
+using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using CytaVex.Apps.MVVM.Controls.ViewModels;
 using CytaVex.Apps.MVVM.Controls.Views;
@@ -15,7 +16,7 @@ namespace CytaVex.Apps.MVVM.Services.Data;
 public static class ConfirmedDeletion
 {
     public static async Task<bool> AskAsync(string question, Func<Task> delete,
-        ConfirmationNature nature = ConfirmationNature.Delete)
+        ConfirmationNature nature = ConfirmationNature.Delete, Window owner = null)
     {
         Exception failure = null;
         var confirmed = await ConfirmationDialog.ShowAsync(new ConfirmationViewModel(async () =>
@@ -28,7 +29,7 @@ public static class ConfirmedDeletion
             {
                 failure = exception;
             }
-        }, question, nature));
+        }, question, nature), owner);
 
         if (!confirmed) return false;
         if (failure is null) return true;
@@ -52,12 +53,12 @@ public static class ConfirmedAction
 internal static class ConfirmationDialog
 {
     /// <summary>
-    /// Shows the question over the main window; with no main window nothing is asked and the
-    /// answer is no.
+    /// Shows the question over <paramref name="owner"/>, by default the main window; with no
+    /// window nothing is asked and the answer is no.
     /// </summary>
-    public static async Task<bool> ShowAsync(ConfirmationViewModel viewModel)
+    public static async Task<bool> ShowAsync(ConfirmationViewModel viewModel, Window owner = null)
     {
-        var owner = (Avalonia.Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow;
+        owner ??= (Avalonia.Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow;
         if (owner is null) return false;
 
         var window = new ConfirmationWindow { DataContext = viewModel };

@@ -131,9 +131,11 @@ public class ThemeService
         {
             if (AvaloniaXamlLoader.Load(new Uri($"avares://CytaVex.Apps.MVVM/Themes/{family}.axaml")) is not ResourceDictionary dictionary)
                 return colors;
-            foreach (var (key, value) in dictionary)
+            // Entries loaded from XAML are built on first read, so each is read through the
+            // dictionary rather than taken from its enumeration.
+            foreach (var name in dictionary.Keys.OfType<string>().ToList())
             {
-                if (key is not string name) continue;
+                if (!dictionary.TryGetResource(name, null, out var value)) continue;
                 if (value is ISolidColorBrush brush) colors[name] = brush.Color.ToString();
                 else if (value is Color color) colors[name] = color.ToString();
             }

@@ -128,6 +128,137 @@ public partial class ConstructionAppService : AppServiceBase, IConstructionAppSe
             .ToList();
     }
 
+    /// <summary>
+    /// One display row per task, in input order: phase, site and assignee names and the tasks
+    /// that block it, all read in bulk. A blocker whose row is gone shows as "—".
+    /// </summary>
+    private async Task<List<ConstructionTaskDto>> WithNamesAsync(IReadOnlyList<ConstructionTask> tasks)
+    {
+        if (tasks.Count == 0) return [];
+        var carrierNames = await _carriers.NamesAsync(
+            tasks.Where(t => t.Carrier.HasValue).Select(t => t.Carrier!.Value).Distinct().ToList());
+        var taskIds = tasks.Select(t => t.Id).ToList();
+        var deps = await _dependencies.GetAll().AsNoTracking().Where(d => taskIds.Contains(d.TaskId)).ToListAsync();
+        var blockerIds = deps.Select(d => d.BlockedByTaskId).Distinct().ToList();
+        var blockerRows = blockerIds.Count == 0
+            ? new List<ConstructionTask>()
+            : await _tasks.GetAll().AsNoTracking().Where(t => blockerIds.Contains(t.Id)).ToListAsync();
+        var phaseIds = tasks.Select(t => t.PhaseId).Concat(blockerRows.Select(t => t.PhaseId)).Distinct().ToList();
+        var phaseNames = await _phases.GetAll().AsNoTracking().Where(p => phaseIds.Contains(p.Id))
+            .ToDictionaryAsync(p => p.Id, p => p.Name);
+        var userIds = tasks.Where(t => t.AssigneeUserId.HasValue).Select(t => t.AssigneeUserId!.Value).Distinct().ToList();
+        var userNames = userIds.Count == 0
+            ? new Dictionary<long, string>()
+            : await _users.GetAll().AsNoTracking().Where(u => userIds.Contains(u.Id))
+                .ToDictionaryAsync(u => u.Id, u => (u.Name + " " + u.Surname).Trim());
+
+        return tasks.Select(t => new ConstructionTaskDto
+        {
+            Id = t.Id,
+            RowVersion = t.RowVersion,
+            PhaseId = t.PhaseId,
+            PhaseName = phaseNames.GetValueOrDefault(t.PhaseId, string.Empty),
+            SiteName = t.Carrier is { } carrier ? carrierNames.GetValueOrDefault(carrier, string.Empty) : string.Empty,
+            Carrier = t.Carrier,
+            Title = t.Title,
+            Description = t.Description,
+            AssigneeUserId = t.AssigneeUserId,
+            AssigneeName = t.AssigneeUserId is { } userId ? userNames.GetValueOrDefault(userId) : null,
+            SupplierId = t.SupplierId,
+            SupplierName = t.SupplierName,
+            StartDate = t.StartDate,
+            EndDate = t.EndDate,
+            Priority = t.Priority,
+            Status = t.Status,
+            CancelReason = t.CancelReason,
+            CreationTime = t.CreationTime,
+            DependencyOverrideReason = t.DependencyOverrideReason,
+            DependencyOverrideAt = t.DependencyOverrideAt,
+            DependencyOverrideBy = t.DependencyOverrideBy,
+            Blockers = deps.Where(d => d.TaskId == t.Id)
+                .Select(d => blockerRows.FirstOrDefault(r => r.Id == d.BlockedByTaskId) is { } b
+                    ? new ConstructionBlockerDto { Id = b.Id, Title = b.Title, PhaseName = phaseNames.GetValueOrDefault(b.PhaseId, string.Empty), Status = b.Status }
+                    : new ConstructionBlockerDto { Id = d.BlockedByTaskId, Title = "—", PhaseName = "—" })
+                .ToList(),
+        }).ToList();
+    }
+
+    /// <summary>
+    /// The site's phases in order, each with its open tasks and milestones counted; the order is
+    /// frozen once any phase of the site has progressed.
+    /// </summary>
+    public async Task<List<ConstructionPhaseDto>> GetPhasesAsync(CarrierRef site)
+    {
+        var phases = await _phases.GetAll().AsNoTracking()
+            .Where(p => p.CarrierType == site.Kind && p.CarrierId == site.Id)
+            .OrderBy(p => p.Order).ThenBy(p => p.Name)
+            .ToListAsync();
+        if (phases.Count == 0) return [];
+
+        var phaseIds = phases.Select(p => p.Id).ToList();
+        var tasks = await _tasks.GetAll().AsNoTracking()
+            .Where(t => phaseIds.Contains(t.PhaseId))
+            .ToListAsync();
+        var milestones = await _milestones.GetAll().AsNoTracking()
+            .Where(m => phaseIds.Contains(m.PhaseId))
+            .ToListAsync();
+        var frozen = phases.Any(p => p.ProgressPercent > 0);
+        return phases
+            .Select(p => MapPhase(p, tasks.Where(t => t.PhaseId == p.Id).ToList(),
+                milestones.Where(m => m.PhaseId == p.Id).ToList(), frozen))
+            .ToList();
+    }
+
+    private static ConstructionSiteDto Map(ConstructionSite site) => new()
+    {
+        Id = site.Id,
+        Name = site.Name,
+        Notes = site.Notes,
+        IsLinked = site.LinkedAt != null,
+    };
+
+    /// <summary>A phase with the counts of its open tasks (neither done nor cancelled) and milestones.</summary>
+    private static ConstructionPhaseDto MapPhase(ConstructionPhase phase, IReadOnlyList<ConstructionTask> tasks,
+        IReadOnlyList<ConstructionMilestone> milestones = null, bool isOrderFrozen = false) => new()
+    {
+        Id = phase.Id,
+        Name = phase.Name,
+        Carrier = phase.Carrier,
+        Order = phase.Order,
+        ProgressPercent = phase.ProgressPercent,
+        OpenTaskCount = tasks.Count(t => t.Status != ConstructionTaskStatus.Done && t.Status != ConstructionTaskStatus.Cancelled),
+        PlannedStart = phase.PlannedStart,
+        PlannedEnd = phase.PlannedEnd,
+        Weight = phase.Weight,
+        ProgressCorrectionReason = phase.ProgressCorrectionReason,
+        IsOrderFrozen = isOrderFrozen,
+        DaysLate = DaysLateOf(phase),
+        MilestoneCount = milestones?.Count ?? 0,
+        ReachedMilestoneCount = milestones?.Count(m => m.ReachedDate != null) ?? 0,
+    };
+
+    /// <summary>
+    /// Progress of one site from its phases and their tasks: the average of the phases weighted
+    /// by their weight, the plain average when no weight is set.
+    /// </summary>
+    private static ConstructionProgressDto Compute(CarrierRef site, IReadOnlyList<ConstructionPhase> phases,
+        IReadOnlyList<ConstructionTask> tasks)
+    {
+        var dto = new ConstructionProgressDto
+        {
+            Carrier = site,
+            PhaseCount = phases.Count,
+            LatePhaseCount = phases.Count(p => DaysLateOf(p) > 0),
+            OpenTaskCount = tasks.Count(t => t.Status != ConstructionTaskStatus.Done && t.Status != ConstructionTaskStatus.Cancelled),
+        };
+        if (phases.Count == 0) return dto;
+        var totalWeight = phases.Sum(p => p.Weight);
+        dto.ProgressPercent = totalWeight > 0
+            ? Math.Round(phases.Sum(p => p.ProgressPercent * p.Weight) / totalWeight, 1)
+            : Math.Round(phases.Average(p => p.ProgressPercent), 1);
+        return dto;
+    }
+
     public async Task<ConstructionMilestoneDto> ClearMilestoneReachedAsync(Guid id)
     {
         var milestone = await _milestones.GetAll().FirstOrDefaultAsync(m => m.Id == id);

@@ -444,7 +444,7 @@ namespace CytaVex.Chantier
             // Contrat remplacer-l'ensemble. `null` = dépendances inchangées.
             if (input.BlockedByTaskIds != null)
             {
-                await SetBlockersAsync(task, input.BlockedByTaskIds);
+                await SetTaskDependenciesAsync(task, input.BlockedByTaskIds);
             }
 
             // The agenda is synchronised before the single save, so the task and its agenda

@@ -382,40 +382,31 @@ public class ReceptionAppService : AppServiceBase, IReceptionAppService
     {
         // A final report with no approval reason was signed without open defects, and the document
         // says so.
-        var model = new ReceptionDocument
+        var model = new ReceptionAct
         {
-            CompanyName = CurrentCompany.CompanyName ?? string.Empty,
             Number = reception.Number,
-            Kind = reception.Kind == ReceptionKind.Final
-                ? "Procès-verbal de réception"
-                : "Procès-verbal de réception provisoire",
-            Scope = CompanyText(
-                string.IsNullOrWhiteSpace(reception.Scope)
-                    ? "Ouvrages de l'entrepreneur"
-                    : reception.Scope),
+            IsProvisional = reception.Kind != ReceptionKind.Final,
+            KindKey = reception.Kind.ToString(),
+            Scope = string.IsNullOrWhiteSpace(reception.Scope)
+                ? "Ouvrages de l'entrepreneur"
+                : reception.Scope,
             Date = CytaVex.Formatting.FrenchTypography.LongDate(reception.Date),
-            Signer = string.IsNullOrWhiteSpace(
-                    CurrentCompany.Legal.ExecuteePar)
-                ? CurrentCompany.CompanyName ?? string.Empty
-                : CurrentCompany.Legal.ExecuteePar!,
-            ClientTitle = CompanyText(reception.Carrier.Title),
-            ClientIdentity = CompanyText(DescribeClient(reception.Carrier)),
-            SignedAt = reception.SignedAt?.ToString(
-                "dd/MM/yyyy à HH:mm", CytaVex.Formatting.FrenchTypography.French)
-                ?? string.Empty,
+            IsRectifying = reception.RectifiesId != null,
             ApprovalReason = reception.Kind == ReceptionKind.Final
                 ? reception.ApprovalReason ?? ReceptionApprovalReasons.NoOpenReserve
                 : null,
-            ParfaitAchevementUntil = Warranty(
-                reception.WarrantyParfaitAchevementUntil),
-            BonFonctionnementUntil = Warranty(
-                reception.WarrantyBonFonctionnementUntil),
+            ParfaitAchevementUntil = Warranty(reception.WarrantyParfaitAchevementUntil),
+            BonFonctionnementUntil = Warranty(reception.WarrantyBonFonctionnementUntil),
             DecennaleUntil = Warranty(reception.WarrantyDecennaleUntil)
         };
         return (await _renderer.RenderAsync(
-            "reception", model, CytaVex.Enums.Language.Fr,
-            reception.Number)).Content;
+            DocumentKeys.ReceptionAct, model, CytaVex.Enums.Language.Fr,
+            reception.Number)).Html;
     }
+
+    /// <summary>A warranty end date as printed; empty when the warranty has not started.</summary>
+    private static string Warranty(DateTime? until) =>
+        until is { } date ? CytaVex.Formatting.FrenchTypography.ShortDate(date) : string.Empty;
 
     private async Task<Reception> LoadAsync(Guid id)
     {

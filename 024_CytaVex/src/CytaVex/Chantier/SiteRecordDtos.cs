@@ -28,7 +28,7 @@ public class ReceptionDto : EntityDto<Guid>
 /// <summary>Creates (empty Id) or updates a draft reception.</summary>
 public class SaveReceptionDto : EntityDto<Guid>
 {
-    public CarrierRef Carrier { get; set; }
+    public CarrierRef? Carrier { get; set; }
     public ReceptionKind Kind { get; set; }
     public string Scope { get; set; }
     public DateTime Date { get; set; } = DateTime.Today;

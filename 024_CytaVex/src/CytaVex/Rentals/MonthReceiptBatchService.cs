@@ -110,7 +110,7 @@ public class MonthReceiptBatchService : AppServiceBase, IMonthReceiptBatchServic
                     Subject: $"Quittance de loyer — {rent.Period:MM/yyyy}",
                     Body: $"Bonjour,\n\nVeuillez trouver ci-jointe votre quittance de loyer " +
                           $"pour {rent.Period:MM/yyyy} ({rent.PropertyLabel}).\n\nCordialement.",
-                    AttachmentPaths: new[] { path }), context: "quittances");
+                    AttachmentPaths: new[] { path }), source: "quittances");
                 result.Emailed++;
             }
             catch (Exception)

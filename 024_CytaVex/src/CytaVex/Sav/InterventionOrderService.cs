@@ -63,10 +63,10 @@ public class InterventionOrderService : AppServiceBase, IInterventionOrderServic
         // l'utilisateur vient de voir — qui y vont. Enregistrés tels quels, pas recalculés.
         await _files.ArchiveGeneratedAsync(
             FileKeyFor(reserveId), Module.Chantier, reserveId,
-            documentKey: "InterventionOrder",
-            description: $"Ordre d'intervention {reserve.Number}",
+            documentType: "InterventionOrder",
+            name: $"Ordre d'intervention {reserve.Number}",
             content: Encoding.UTF8.GetBytes(order.Html),
-            extension: ".html");
+            contentType: ".html");
 
         // Opening comes after archiving, so a failed archive means the user never sees an order
         // that was not filed.

@@ -121,7 +121,7 @@ public class ReserveAppService : AppServiceBase, IReserveAppService
                 .Include(o => o.Lines)
                 .Where(o => orderIds.Contains(o.Id))
                 .ToListAsync())
-              .ToDictionary(o => o.Id, o => (o.Number, o.TotalInclTax));
+              .ToDictionary(o => o.Id, o => (o.Number, Total: o.TotalInclTax));
 
         return reserves.Select(reserve =>
         {
@@ -157,7 +157,7 @@ public class ReserveAppService : AppServiceBase, IReserveAppService
                 {
                     Id = f.Id, Name = f.Name, FileName = f.FileName, ContentType = f.ContentType,
                     DocumentType = f.DocumentType, Length = f.Length, Version = f.Version,
-                    CreationTime = f.CreationTime, Module = f.Module, ModuleId = f.ModuleId,
+                    CreationTime = f.CreationTime, Module = f.Module, ModuleId = f.ModuleId, Url = f.Url,
                 }).ToList(),
         };
     }
@@ -575,8 +575,7 @@ public class ReserveAppService : AppServiceBase, IReserveAppService
         // A project counts as received once it has a signed reception.
         return await _receptions.GetAll().AsNoTracking()
             .Where(reception => reception.CarrierId == projectId)
-            .AnyAsync(reception => reception.Kind == ReceptionDocumentKind.Reception
-                && reception.Status == ReceptionStatus.Signed);
+            .AnyAsync(reception => reception.Status == ReceptionStatus.Signed);
     }
 
     private async Task<Reserve> LoadAsync(Guid id) =>

@@ -42,16 +42,16 @@ public class ReserveClearanceReportService(
 
     private async Task<(ClearanceReportDto Report, DocumentResult Document)> BuildBothAsync(ClearanceReportRequestDto request)
     {
-        var project = await _projects.FirstAsync(p => p.Id == request.ProjectId);
+        var project = await _projects.GetAll().FirstAsync(p => p.Id == request.ProjectId);
 
         // Loads every resolved reserve and filters in memory; nothing here restricts them to
         // request.ProjectId.
-        var all = await _reserves.GetByStatusAsync(ReserveStatus.Resolved);
+        var all = await _reserves.GetAsync(new ReserveFilterDto { Status = ReserveStatus.Resolved });
 
         // Reserves with no PropertyId are dropped even for a whole-project report, so they never
         // appear in any report.
         var resolved = all
-            .Where(r => r.PropertyId is not null)
+            .Where(r => r.PropertyId != Guid.Empty)
             .Where(r => r.ResolvedDate is { } d
                         && d.Date >= request.From.Date
                         && d.Date <= request.To.Date)
@@ -102,7 +102,7 @@ public class ReserveClearanceReportService(
             "ClearanceReport",
             title,
             content: System.Text.Encoding.UTF8.GetBytes(report.Html),
-            extension: ".html");
+            contentType: ".html");
 
         // The file id is set only after archiving succeeds; if the archive call throws, the
         // document is never opened.

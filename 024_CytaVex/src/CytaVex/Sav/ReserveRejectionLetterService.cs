@@ -1,3 +1,4 @@
+using CytaVex.Enums;
 using System.Linq.Expressions;
 using CytaVex.Clients;
 using CytaVex.Domain;
@@ -48,7 +49,7 @@ public class ReserveRejectionLetterService(
             "RejectionLetter",
             "Courrier de rejet " + reserve.Number,
             content: System.Text.Encoding.UTF8.GetBytes(letter.Html),
-            extension: ".html");
+            contentType: ".html");
 
         await _output.OpenAsync(letter);
     }

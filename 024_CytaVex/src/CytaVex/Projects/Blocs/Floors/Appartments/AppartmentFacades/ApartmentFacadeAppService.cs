@@ -1,3 +1,5 @@
+using Microsoft.EntityFrameworkCore;
+using CytaVex.Enums;
 using Mapster;
 using CytaVex.Projects.Blocs.Floors.Appartments.AppartmentFacades.Dtos;
 

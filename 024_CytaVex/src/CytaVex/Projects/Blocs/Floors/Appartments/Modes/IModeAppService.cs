@@ -1,3 +1,4 @@
+using CytaVex.Enums;
 using CytaVex.Domain;
 using CytaVex.Projects.Blocs.Floors.Appartments.AppartmentFacades.Dtos;
 using CytaVex.Projects.Blocs.Floors.Appartments.Modes.Dtos;

@@ -1,3 +1,5 @@
+using CytaVex.Enums;
+
 namespace CytaVex.Projects.Blocs.Floors.Appartments.AppartmentFacades.Dtos;
 
 public class GetApartmentFacadeDto : EntityDto<Guid>

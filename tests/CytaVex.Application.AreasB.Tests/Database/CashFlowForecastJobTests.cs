@@ -1,0 +1,60 @@
+using CytaVex.Accounting;
+using CytaVex.Cashiers;
+using CytaVex.Cashiers.Dtos;
+using CytaVex.Purchases;
+using CytaVex.Treasury;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace CytaVex.Application.AreasB.Tests.Database;
+
+/// <summary>
+/// The cash-flow forecast through the real services (Treasury): the opening balance from the
+/// cash desk, supplier dues and loan instalments placed in their weeks, the running balance and
+/// the first week under the alert threshold.
+/// </summary>
+public class CashFlowForecastJobTests(AreasBDatabase database) : IClassFixture<AreasBDatabase>
+{
+    [Fact]
+    public async Task Thirteen_weekly_buckets_roll_the_balance_from_the_cash_position()
+    {
+        using var scope = database.Services.CreateScope();
+        var provider = scope.ServiceProvider;
+        await provider.GetRequiredService<IAccountAppService>().SeedDefaultChartAsync();
+        var today = DateTime.Today;
+
+        await provider.GetRequiredService<ICashierAppService>().CreateAsync(new CreateCashierDto
+        {
+            CashierType = CashierType.Cash, TransactionType = TransactionType.CashIn, Date = today.AddDays(-3), Amount = 20_000m,
+        });
+        await provider.GetRequiredService<ISupplierDueAppService>().CreateAdHocAsync(new CreateAdHocDueDto
+        {
+            SupplierId = Guid.NewGuid(), Label = "Acompte ferraillage", Amount = 5_000m, DueDate = today.AddDays(14),
+        });
+        var loan = await provider.GetRequiredService<ILoanService>().SaveAsync(new LoanDto
+        {
+            Label = "Crédit promoteur", BankName = "BNA", Principal = 12_000m, AnnualRatePercent = 12m, DurationMonths = 12,
+            StartDate = today.AddDays(-10), Status = LoanStatus.Active,
+        });
+        var instalments = (await provider.GetRequiredService<ILoanService>().GetScheduleAsync(loan.Id)).ToList();
+
+        var forecast = await provider.GetRequiredService<ICashFlowForecastAppService>().BuildAsync(new CashFlowForecastRequestDto
+        {
+            Horizon = ForecastHorizon.ThirteenWeeks, LowBalanceThreshold = 14_000m,
+        });
+
+        Assert.Equal(20_000m, forecast.OpeningBalance);
+        Assert.Equal(13, forecast.Buckets.Count);
+        Assert.Equal(DayOfWeek.Monday, forecast.Buckets[0].Start.DayOfWeek);
+        Assert.True(forecast.Buckets[0].Start <= today && today <= forecast.Buckets[0].End);
+        var horizonEnd = forecast.Buckets[^1].End;
+        var loanOut = instalments.Where(i => i.Date <= horizonEnd).Sum(i => i.Total);
+        Assert.Equal(5_000m + loanOut, forecast.TotalOutflows);
+        Assert.Equal(20_000m - 5_000m - loanOut, forecast.Buckets[^1].ClosingBalance);
+
+        var dueWeek = forecast.Buckets.Single(b => b.Lines.Any(l => l.Source == CashFlowSource.SupplierDue));
+        Assert.True(dueWeek.Start <= today.AddDays(14) && today.AddDays(14) <= dueWeek.End);
+        Assert.Null(forecast.FirstNegativeBucket);
+        var firstLow = forecast.Buckets.First(b => b.ClosingBalance < 14_000m);
+        Assert.Same(firstLow, forecast.FirstBelowThresholdBucket);
+    }
+}

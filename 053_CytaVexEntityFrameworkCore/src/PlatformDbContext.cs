@@ -174,6 +174,12 @@ namespace CytaVex.EntityFrameworkCore
                     .OnDelete(DeleteBehavior.Cascade);
             });
 
+            // Every entity of the domain (each carries its [Table] name) is in the model, also
+            // those that no DbSet or contributor names.
+            foreach (var type in typeof(User).Assembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract && !t.IsGenericTypeDefinition
+                         && t.IsDefined(typeof(System.ComponentModel.DataAnnotations.Schema.TableAttribute), inherit: false)))
+                modelBuilder.Entity(type);
+
             // Apply model customizations from module contributors
             // Must be AFTER built-in configs so contributors can override/extend
             if (_modelContributors != null)
@@ -243,6 +249,31 @@ namespace CytaVex.EntityFrameworkCore
                         .WithMany()
                         .HasForeignKey("CompanyId")
                         .OnDelete(DeleteBehavior.Restrict));
+
+            if (!Database.IsSqlServer())
+                TranslateIndexFilters(modelBuilder);
+        }
+
+        /// <summary>
+        /// The filtered indexes are written in T-SQL ([Column], bit compared with 0/1). On another
+        /// provider (the PostgreSQL stand-in) the identifiers are quoted its way and a bit
+        /// comparison becomes a boolean one.
+        /// </summary>
+        private static void TranslateIndexFilters(ModelBuilder modelBuilder)
+        {
+            foreach (var entityType in modelBuilder.Model.GetEntityTypes())
+            {
+                foreach (var index in entityType.GetIndexes())
+                {
+                    var filter = index.GetFilter();
+                    if (string.IsNullOrEmpty(filter)) continue;
+                    filter = System.Text.RegularExpressions.Regex.Replace(filter, @"\[(\w+)\]\s*(=|<>)\s*([01])\b", m =>
+                        entityType.FindProperty(m.Groups[1].Value)?.ClrType == typeof(bool)
+                            ? $"[{m.Groups[1].Value}] {m.Groups[2].Value} {(m.Groups[3].Value == "1" ? "true" : "false")}"
+                            : m.Value);
+                    index.SetFilter(System.Text.RegularExpressions.Regex.Replace(filter, @"\[(\w+)\]", "\"$1\""));
+                }
+            }
         }
 
         /// <summary>
@@ -471,8 +502,7 @@ namespace CytaVex.EntityFrameworkCore
                 entry.Metadata.ClrType.Name,
                 entityId ?? string.Empty,
                 kind.ToString(),
-                userId,
-                CompanyId: null));
+                userId));
         }
 
         private void ApplyAuditFields()

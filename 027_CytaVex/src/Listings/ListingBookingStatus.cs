@@ -6,7 +6,7 @@ public enum ListingBookingStatus
     Tentative = Pending,
     Option = 1,
     Confirmed = 2,
-    Reserved = Confirmed,
+    Reserved = 7,
     Paid = 3,
     CheckedIn = 4,
     CheckedOut = 5,

@@ -23,13 +23,20 @@ namespace CytaVex.Projects
         public Guid? ApartmentId { get; set; }
         public virtual Apartment Apartment { get; set; }
 
+        /// <summary>
+        /// Payment date, amount and cheque reference are no longer stored on the instalment (the
+        /// cash movement holds them); kept here, unmapped, for the screens that still read them.
+        /// </summary>
+        [NotMapped]
         public DateTime PaymentDate { get; set; }
+        [NotMapped]
         public decimal Amount { get; set; }
         public double Percentage { get; set; }
         public PaymentStatus PaymentStatus { get; set; }
         public PaymentType PaymentType { get; set; }
         public bool IsLatestSchedule { get; set; }
 
+        [NotMapped]
         public string? ChequeReference { get; set; }
 
         /// <summary>

@@ -12,7 +12,7 @@ public enum LeaseStatus
     Brouillon = Draft,
     Proposed = Draft,
     EnCours = Active,
-    Amended = Active,
+    Amended = 4,
     Resilie = Terminated,
     Ended = Terminated,
     Expire = Expired,

@@ -1,6 +1,8 @@
 using CytaVex.Accounting;
 using CytaVex.Cashiers;
 using CytaVex.Cashiers.Dtos;
+using CytaVex.Domain;
+using CytaVex.Suppliers;
 using CytaVex.Purchases;
 using CytaVex.Treasury;
 using Microsoft.Extensions.DependencyInjection;
@@ -26,9 +28,12 @@ public class CashFlowForecastJobTests(AreasBDatabase database) : IClassFixture<A
         {
             CashierType = CashierType.Cash, TransactionType = TransactionType.CashIn, Date = today.AddDays(-3), Amount = 20_000m,
         });
+        var supplier = new Supplier { Id = Guid.NewGuid(), CompanyId = CytaVex.Authorization.AppSession.State.CompanyId, CompanyName = "Acier Plus" };
+        await provider.GetRequiredService<IRepository<Supplier, Guid>>().InsertAsync(supplier);
+        await provider.GetRequiredService<IUnitOfWork>().SaveChangesAsync();
         await provider.GetRequiredService<ISupplierDueAppService>().CreateAdHocAsync(new CreateAdHocDueDto
         {
-            SupplierId = Guid.NewGuid(), Label = "Acompte ferraillage", Amount = 5_000m, DueDate = today.AddDays(14),
+            SupplierId = supplier.Id, Label = "Acompte ferraillage", Amount = 5_000m, DueDate = today.AddDays(14),
         });
         var loan = await provider.GetRequiredService<ILoanService>().SaveAsync(new LoanDto
         {

@@ -5,6 +5,9 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Npgsql;
 
+// The session (AppSession) is process-wide, so the database classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace CytaVex.Domain.Tests.Database;
 
 /// <summary>

@@ -107,8 +107,19 @@ public partial class ConstructionAppService : AppServiceBase, IConstructionAppSe
     {
         var task = await _tasks.GetAll().AsNoTracking().FirstOrDefaultAsync(t => t.Id == taskId)
             ?? throw new AppException("TaskNotFound");
+        return await GetPossibleBlockersAsync(task.PhaseId, taskId);
+    }
+
+    /// <summary>
+    /// The open tasks of the phase's site — the only ones a task may wait for — without the task
+    /// itself, by phase then title.
+    /// </summary>
+    public async Task<List<ConstructionBlockerDto>> GetPossibleBlockersAsync(Guid phaseId, Guid? taskId = null)
+    {
+        var phase = await _phases.GetAll().AsNoTracking().FirstOrDefaultAsync(p => p.Id == phaseId)
+            ?? throw new AppException("ConstructionPhaseNotFound");
         var candidates = await _tasks.GetAll().AsNoTracking()
-            .Where(t => t.Id != taskId && t.SiteId == task.SiteId
+            .Where(t => t.Id != taskId && t.SiteId == phase.SiteId
                         && t.Status != ConstructionTaskStatus.Done
                         && t.Status != ConstructionTaskStatus.Cancelled)
             .ToListAsync();
@@ -267,7 +278,7 @@ public partial class ConstructionAppService : AppServiceBase, IConstructionAppSe
 
         var apartments = await _instalments.GetAll().Where(i => i.MilestoneId == id).ToListAsync();
         // Any collected payment blocks the reset, even if other instalments are still unpaid.
-        if (apartments.Any(i => i.PaymentDate != null))
+        if (apartments.Any(i => i.PaymentStatus == PaymentStatus.Paid || i.CashierId != null))
             throw new AppException("Des règlements ont été encaissés sur ce jalon : son atteinte ne peut plus être annulée.");
 
         milestone.ReachedDate = null;

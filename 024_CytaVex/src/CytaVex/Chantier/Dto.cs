@@ -142,6 +142,12 @@ public sealed class ConstructionTaskDto : IHasConcurrencyToken
     public string? DependencyOverrideBy { get; set; }
     public bool IsForced => DependencyOverrideReason is not null;
 
+    /// <summary>Done by a supplier rather than in-house.</summary>
+    public bool IsSubcontracted => SupplierId.HasValue;
+
+    /// <summary>The tasks this one waits for.</summary>
+    public List<Guid> BlockedByTaskIds => Blockers.Select(b => b.Id).ToList();
+
     /// <summary>
     /// Concurrency token sent back on update so a stale copy of the task is rejected.
     /// </summary>

@@ -99,6 +99,9 @@ public interface IConstructionAppService
 	/// <summary>Tâches susceptibles de bloquer le démarrage de <paramref name="taskId"/>.</summary>
 	Task<List<ConstructionBlockerDto>> GetBlockerCandidatesAsync(Guid taskId);
 
+	/// <summary>Tâches du chantier d'une phase qui peuvent bloquer une tâche (hors la tâche elle-même).</summary>
+	Task<List<ConstructionBlockerDto>> GetPossibleBlockersAsync(Guid phaseId, Guid? taskId = null);
+
 	/// <summary>Force le démarrage d'une tâche, avec un motif.</summary>
 	Task ForceStartAsync(Guid taskId, string reason);
 

@@ -14,7 +14,9 @@ namespace CytaVex.EntityFrameworkCore;
 public class CytaVexEntityFrameworkModule : IAppModule
 {
     public void ConfigureServices(IServiceCollection services, IConfiguration configuration)
-        => ConfigureServices(services, configuration, configureDb: null);
+        => ConfigureServices(services, configuration, PlatformDbContextConfigurer.UsesSqlServer(configuration)
+            ? null
+            : options => PlatformDbContextConfigurer.Configure(options, configuration.GetConnectionString("Default"), configuration));
 
     /// <summary>
     /// When configureDb is supplied it replaces the whole SQL Server, interceptor and latency

@@ -5,7 +5,6 @@ using CytaVex.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
-using Microsoft.EntityFrameworkCore.Migrations.Infrastructure;
 using Microsoft.EntityFrameworkCore.Metadata;
 
 namespace CytaVex.Migrations;

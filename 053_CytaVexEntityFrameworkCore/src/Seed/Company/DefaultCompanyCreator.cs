@@ -73,8 +73,10 @@ public class DefaultCompanyCreator
         var userRole = allSeededRoles.FirstOrDefault(r => r.Name == "User")
             ?? throw new Exception("User role not found");
 
-        var defaultAdmin = _context.Users.IgnoreQueryFilters().FirstOrDefault(u => u.UserName == "Admin");
-        var defaultUser = _context.Users.IgnoreQueryFilters().FirstOrDefault(u => u.UserName == "User");
+        // The seeded accounts are "admin" and "user": matched on the normalized name, so the
+        // lookup does not depend on the database collation.
+        var defaultAdmin = _context.Users.IgnoreQueryFilters().FirstOrDefault(u => u.NormalizedUserName == "ADMIN");
+        var defaultUser = _context.Users.IgnoreQueryFilters().FirstOrDefault(u => u.NormalizedUserName == "USER");
 
         if (defaultAdmin is not null)
         {

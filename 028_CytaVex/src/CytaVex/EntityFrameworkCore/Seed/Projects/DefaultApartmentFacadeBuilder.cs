@@ -1,18 +1,17 @@
 using System.Linq;
-using Abp.EntityFrameworkCore.Repositories;
 using Microsoft.EntityFrameworkCore;
-using cytaVex.Projects;
+using CytaVex.Projects;
 
-namespace cytaVex.EntityFrameworkCore.Seed.Projects
+namespace CytaVex.EntityFrameworkCore.Seed.Projects
 {
     /// <summary>
     /// Seeds the facade names "1", "2" and "3", using each name as its description too.
     /// </summary>
     public class DefaultApartmentFacadeBuilder
     {
-        private readonly cytaVexDbContext _context;
+        private readonly PlatformDbContext _context;
         
-        public DefaultApartmentFacadeBuilder(cytaVexDbContext context)
+        public DefaultApartmentFacadeBuilder(PlatformDbContext context)
         {
             _context = context;
         }
@@ -28,16 +27,16 @@ namespace cytaVex.EntityFrameworkCore.Seed.Projects
         {
             // Matching is by Name only and ignores query filters, so a soft-deleted or
             // tenant-scoped facade with the same name stops a duplicate insert.
-            var ApartmentFacade = _context.AppartmentFacades.IgnoreQueryFilters().FirstOrDefault(t => t.Name == name);
+            var ApartmentFacade = _context.Set<ApartmentFacade>().IgnoreQueryFilters().FirstOrDefault(t => t.Name == name);
 
             if (ApartmentFacade == null)
             {
-                ApartmentFacade = new global::cytaVex.Projects.ApartmentFacade
+                ApartmentFacade = new global::CytaVex.Projects.ApartmentFacade
                 {
                     Name = name,
                     Description = name,
                 };
-                _context.AppartmentFacades.Add(ApartmentFacade);
+                _context.Set<ApartmentFacade>().Add(ApartmentFacade);
                 // Saving after each insert writes every missing name separately; one failure
                 // leaves the earlier names stored.
                 _context.SaveChanges();

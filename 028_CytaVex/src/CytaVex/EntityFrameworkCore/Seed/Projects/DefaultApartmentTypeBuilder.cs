@@ -1,9 +1,8 @@
 using System.Linq;
-using Abp.EntityFrameworkCore.Repositories;
 using Microsoft.EntityFrameworkCore;
-using cytaVex.Projects;
+using CytaVex.Projects;
 
-namespace cytaVex.EntityFrameworkCore.Seed.Projects
+namespace CytaVex.EntityFrameworkCore.Seed.Projects
 {
     /// <summary>
     /// Seeds apartment types F1 to F8 plus "F1 Bis", each name also used as its description.
@@ -11,9 +10,9 @@ namespace cytaVex.EntityFrameworkCore.Seed.Projects
     public class DefaultApartmentTypeBuilder
     {
         
-        private readonly cytaVexDbContext _context;
+        private readonly PlatformDbContext _context;
 
-        public DefaultApartmentTypeBuilder(cytaVexDbContext context)
+        public DefaultApartmentTypeBuilder(PlatformDbContext context)
         {
             _context = context;
         }
@@ -35,7 +34,7 @@ namespace cytaVex.EntityFrameworkCore.Seed.Projects
         {
             // Existence is checked by Name alone across all filters, so renaming a type here adds
             // a new row and leaves the old one in place.
-            var appartmentType = _context.AppartmentTypes.IgnoreQueryFilters().FirstOrDefault(t => t.Name == name);
+            var appartmentType = _context.Set<ApartmentType>().IgnoreQueryFilters().FirstOrDefault(t => t.Name == name);
 
             if (appartmentType == null)
             {
@@ -44,7 +43,7 @@ namespace cytaVex.EntityFrameworkCore.Seed.Projects
                     Name = name,
                     Description = name,
                 };
-                _context.AppartmentTypes.Add(appartmentType);
+                _context.Set<ApartmentType>().Add(appartmentType);
                 _context.SaveChanges();
             }
         }

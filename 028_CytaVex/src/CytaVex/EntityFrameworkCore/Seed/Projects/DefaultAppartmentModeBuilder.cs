@@ -1,9 +1,8 @@
 using System.Linq;
-using Abp.EntityFrameworkCore.Repositories;
 using Microsoft.EntityFrameworkCore;
-using cytaVex.Projects;
+using CytaVex.Projects;
 
-namespace cytaVex.EntityFrameworkCore.Seed.Projects
+namespace CytaVex.EntityFrameworkCore.Seed.Projects
 {
     /// <summary>
     /// Seeds the fixed list of surroundings and views as Mode rows, each name also used as its
@@ -11,9 +10,9 @@ namespace cytaVex.EntityFrameworkCore.Seed.Projects
     /// </summary>
     public class DefaultAppartmentModeBuilder
     {
-        private readonly cytaVexDbContext _context;
+        private readonly PlatformDbContext _context;
 
-        public DefaultAppartmentModeBuilder(cytaVexDbContext context)
+        public DefaultAppartmentModeBuilder(PlatformDbContext context)
         {
             _context = context;
         }
@@ -43,7 +42,7 @@ namespace cytaVex.EntityFrameworkCore.Seed.Projects
         {
             // Query filters are ignored so a soft-deleted or filtered mode with the same name
             // still counts as present.
-            var mode = _context.Modes.IgnoreQueryFilters()
+            var mode = _context.Set<Mode>().IgnoreQueryFilters()
                 .FirstOrDefault(m => m.Name == modeName);
 
             if (mode == null)
@@ -53,7 +52,7 @@ namespace cytaVex.EntityFrameworkCore.Seed.Projects
                     Name = modeName,
                     Description = modeName
                 };
-                _context.Modes.Add(mode);
+                _context.Set<Mode>().Add(mode);
                 _context.SaveChanges();
             }
         }

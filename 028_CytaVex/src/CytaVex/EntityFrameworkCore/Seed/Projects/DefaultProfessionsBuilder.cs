@@ -1,9 +1,8 @@
 using System.Linq;
-using Abp.EntityFrameworkCore.Repositories;
 using Microsoft.EntityFrameworkCore;
-using cytaVex.Clients;
+using CytaVex.Clients;
 
-namespace cytaVex.EntityFrameworkCore.Seed.Projects;
+namespace CytaVex.EntityFrameworkCore.Seed.Projects;
 
 /// <summary>
 /// Seeds the default list of client professions by exact name; entries already present, even if
@@ -11,9 +10,9 @@ namespace cytaVex.EntityFrameworkCore.Seed.Projects;
 /// </summary>
 public class DefaultProfessionsBuilder
 {
-    private readonly cytaVexDbContext _context;
+    private readonly PlatformDbContext _context;
 
-    public DefaultProfessionsBuilder(cytaVexDbContext context)
+    public DefaultProfessionsBuilder(PlatformDbContext context)
     {
         _context = context;
     }
@@ -101,7 +100,7 @@ public class DefaultProfessionsBuilder
     {
         // Query filters are ignored so a soft-deleted or tenant-filtered profession still counts
         // as existing; names are compared exactly as written.
-        var _name = _context.Professions.IgnoreQueryFilters().FirstOrDefault(t => t.Name == name);
+        var _name = _context.Set<Profession>().IgnoreQueryFilters().FirstOrDefault(t => t.Name == name);
 
         if (_name == null)
         {
@@ -110,7 +109,7 @@ public class DefaultProfessionsBuilder
             {
                 Name = name,
             };
-            _context.Professions.Add(_name);
+            _context.Set<Profession>().Add(_name);
             // Saving each row on its own means a failure partway through leaves the professions
             // before it stored and the rest missing until the next run.
             _context.SaveChanges();

@@ -1,9 +1,8 @@
 using System.Linq;
-using Abp.EntityFrameworkCore.Repositories;
 using Microsoft.EntityFrameworkCore;
-using cytaVex.Clients;
+using CytaVex.Clients;
 
-namespace cytaVex.EntityFrameworkCore.Seed.Projects
+namespace CytaVex.EntityFrameworkCore.Seed.Projects
 {
     /// <summary>
     /// Seeds the default client tags; names are matched exactly, so the list can be extended but an
@@ -11,9 +10,9 @@ namespace cytaVex.EntityFrameworkCore.Seed.Projects
     /// </summary>
     public class DefaultTagsBuilder
     {
-        private readonly cytaVexDbContext _context;
+        private readonly PlatformDbContext _context;
 
-        public DefaultTagsBuilder(cytaVexDbContext context)
+        public DefaultTagsBuilder(PlatformDbContext context)
         {
             _context = context;
         }
@@ -96,7 +95,7 @@ namespace cytaVex.EntityFrameworkCore.Seed.Projects
         {
             // Query filters are ignored so a soft-deleted or filtered tag with the same name still
             // blocks a duplicate.
-            var _name = _context.Tags.IgnoreQueryFilters().FirstOrDefault(t => t.Name == name);
+            var _name = _context.Set<Tag>().IgnoreQueryFilters().FirstOrDefault(t => t.Name == name);
 
             if (_name == null)
             {
@@ -104,7 +103,7 @@ namespace cytaVex.EntityFrameworkCore.Seed.Projects
                 {
                     Name = name,
                 };
-                _context.Tags.Add(_name);
+                _context.Set<Tag>().Add(_name);
                 // Every missing tag takes its own round trip; when all of them already exist, a
                 // run only performs lookups and writes nothing.
                 _context.SaveChanges();

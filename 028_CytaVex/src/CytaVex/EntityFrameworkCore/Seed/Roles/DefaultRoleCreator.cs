@@ -1,20 +1,17 @@
-using Abp;
-using Abp.Authorization;
 using Microsoft.EntityFrameworkCore;
 using System.Linq;
-using cytaVex.Authorization.Roles;
-using cytaVex.Extensions;
+using CytaVex.Authorization.Roles;
 
-namespace cytaVex.EntityFrameworkCore.Seed.Roles
+namespace CytaVex.EntityFrameworkCore.Seed.Roles
 {
     /// <summary>
     /// Finds or creates a role by name for a tenant, where a null tenantId means the host.
     /// </summary>
     public class DefaultRoleCreator
     {
-        private readonly cytaVexDbContext _context;
+        private readonly PlatformDbContext _context;
 
-        public DefaultRoleCreator(cytaVexDbContext context)
+        public DefaultRoleCreator(PlatformDbContext context)
         {
             _context = context;
         }

@@ -1,11 +1,10 @@
-using Abp.Authorization.Roles;
 using Microsoft.EntityFrameworkCore;
-using cytaVex.Authorization.Roles;
-using cytaVex.Extensions;
+using CytaVex.Authorization;
+using CytaVex.Authorization.Roles;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace cytaVex.EntityFrameworkCore.Seed.Roles.Permissions
+namespace CytaVex.EntityFrameworkCore.Seed.Roles.Permissions
 {
     /// <summary>
     /// Makes a role's stored permission rows match an allowed list: allowed names end up granted
@@ -13,9 +12,9 @@ namespace cytaVex.EntityFrameworkCore.Seed.Roles.Permissions
     /// </summary>
     public class DefaultRolePermissionsCreator
     {
-        private readonly cytaVexDbContext _context;
+        private readonly PlatformDbContext _context;
 
-        public DefaultRolePermissionsCreator(cytaVexDbContext context)
+        public DefaultRolePermissionsCreator(PlatformDbContext context)
         {
             _context = context;
         }
@@ -30,9 +29,8 @@ namespace cytaVex.EntityFrameworkCore.Seed.Roles.Permissions
             // Names outside allPermissions are never revoked, so rows for permissions no longer
             // defined keep their state.
             var notAllowedPermissions = allPermissions.Where(p => !allowedPermissions.Contains(p)).ToList();
-            var grantedPermissionNames = _context.Permissions.IgnoreQueryFilters()
-                .OfType<RolePermissionSetting>()
-                .Where(p => p.TenantId == tenantId && p.RoleId == role.Id && p.IsGranted).Select(p => p.Name)
+            var grantedPermissionNames = _context.RolePermissions
+                .Where(p => p.RoleId == role.Id && p.IsGranted).Select(p => p.Name)
                 .ToList();
 
             // A name stored as revoked is not in grantedPermissionNames, so it lands here and also
@@ -42,23 +40,21 @@ namespace cytaVex.EntityFrameworkCore.Seed.Roles.Permissions
 
             // Revoking flips IsGranted on existing rows instead of deleting them, so a later run
             // can grant them again.
-            _context.Permissions.IgnoreQueryFilters()
-                .OfType<RolePermissionSetting>()
-                .Where(p => p.TenantId == tenantId && p.RoleId == role.Id && notAllowedPermissions.Contains(p.Name) && p.IsGranted)
-                .ToList().SetValue(x => x.IsGranted = false);
+            _context.RolePermissions
+                .Where(p => p.RoleId == role.Id && notAllowedPermissions.Contains(p.Name) && p.IsGranted)
+                .ToList().ForEach(x => x.IsGranted = false);
 
-            _context.Permissions.IgnoreQueryFilters().OfType<RolePermissionSetting>()
-                .Where(p => p.TenantId == tenantId && p.RoleId == role.Id && allowedPermissions.Contains(p.Name) && !p.IsGranted)
-                .ToList().SetValue(x => x.IsGranted = true);
+            _context.RolePermissions
+                .Where(p => p.RoleId == role.Id && allowedPermissions.Contains(p.Name) && !p.IsGranted)
+                .ToList().ForEach(x => x.IsGranted = true);
 
             // This is the only SaveChanges here, so the flag changes above are only written when
             // at least one permission is inserted.
             if (permissionsToAdd.Any())
             {
-                _context.Permissions.AddRange(
-                    permissionsToAdd.Select(permission => new RolePermissionSetting
+                _context.RolePermissions.AddRange(
+                    permissionsToAdd.Select(permission => new RolePermission
                     {
-                        TenantId = tenantId,
                         Name = permission,
                         IsGranted = true,
                         RoleId = role.Id

@@ -1,0 +1,20 @@
+namespace CytaVex.Projects;
+
+/// <summary>The statistics of a project as a project card holds them.</summary>
+public class ProjectStatsModel
+{
+    public int BlocCount { get; set; }
+    public int FloorCount { get; set; }
+    public int ApartmentCount { get; set; }
+    public int AvailableApartmentCount { get; set; }
+    public int ReserveApartmentCount { get; set; }
+    public int SoldApartmentCount { get; set; }
+    public int PremiseCount { get; set; }
+    public int ParkingCount { get; set; }
+    public double TotalSize { get; set; }
+    public decimal TotalPrice { get; set; }
+    public decimal TotalPayment { get; set; }
+    public decimal PaymentByClient { get; set; }
+    public decimal PaymentBySupplier { get; set; }
+    public double PrograssBar { get; set; }
+}

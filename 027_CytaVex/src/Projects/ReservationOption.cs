@@ -8,7 +8,7 @@ namespace CytaVex.Projects;
 /// A time-limited option a client holds on a unit (apartment, parking or premise) against a
 /// deposit: it is confirmed into a sale, cancelled, or expires at OptionUntil.
 /// </summary>
-[Table("ReservationOptions", Schema = "projects")]
+[Table("ReservationOptions")]
 public class ReservationOption : CompanyEntityBase<Guid>
 {
     public Guid UnitId { get; set; }

@@ -7,7 +7,7 @@ namespace CytaVex.Projects;
 /// The company's rules for options: how many days an option lasts and the deposit it requires
 /// (a percentage of the unit's price, at least the fixed amount).
 /// </summary>
-[Table("ReservationPolicies", Schema = "projects")]
+[Table("ReservationPolicies")]
 public class ReservationPolicy : CompanyEntityBase<Guid>
 {
     public int OptionDays { get; set; } = 7;

@@ -8,7 +8,7 @@ namespace CytaVex.Projects;
 /// One of the buyers of a unit, with its share of the price; the primary buyer is the unit's
 /// client.
 /// </summary>
-[Table("UnitBuyers", Schema = "projects")]
+[Table("UnitBuyers")]
 public class UnitBuyer : CompanyEntityBase<Guid>
 {
     public PropertyKind Kind { get; set; }

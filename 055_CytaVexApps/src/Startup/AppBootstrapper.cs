@@ -96,7 +96,8 @@ public static class AppBootstrapper
         ThemeService.Instance.RegisterThemes(
             Modules.ThemeContributions.Select(
                 t => new ThemeDefinition { Name = t.Name, IsDark = t.IsDark, Colors = new Dictionary<string, string>(t.Colors) }));
-        ThemeService.Instance.ApplyTheme(AppSettingsManager.Instance.Settings.Theme);
+        // Start-up runs off the UI thread; the theme changes the application's resources.
+        Dispatcher.UIThread.Invoke(() => ThemeService.Instance.ApplyTheme(AppSettingsManager.Instance.Settings.Theme));
 
         var services = BuildServiceProvider(configuration);
         AppLog.Information("Service container built");

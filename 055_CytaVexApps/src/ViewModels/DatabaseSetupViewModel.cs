@@ -40,12 +40,12 @@ public class DatabaseSetupViewModel : CytaVex.Apps.MVVM.ViewModels.ViewModelBase
             var kind = _setup.ClassifyTarget(host);
             TargetKindKey = kind switch
             {
-                DatabaseTargetKind.Azure => "DatabaseKindAzure",
+                DatabaseTargetKind.AzureSql => "DatabaseKindAzure",
                 DatabaseTargetKind.Remote => "DatabaseKindRemote",
                 DatabaseTargetKind.Lan => "DatabaseKindLan",
                 _ => "DatabaseKindLocal"
             };
-            IsAzureTarget = kind == DatabaseTargetKind.Azure;
+            IsAzureTarget = kind == DatabaseTargetKind.AzureSql;
             ShowTrustOption = kind == DatabaseTargetKind.Remote;
         });
 

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using CytaVex.Apps.MVVM.Activation;
 using CytaVex.Apps.MVVM.Services.Application;
 using CytaVex.Apps.MVVM.Services.Logging;
+using CytaVex.Apps.ViewModels.Authorization;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 

@@ -2,15 +2,12 @@ using System;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Migrations;
-using cytaVex.EntityFrameworkCore;
 
 #nullable disable
 
-namespace cytaVex.Migrations
+namespace CytaVex.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(cytaVexDbContext))]
-    [Migration("20241216073424_AddBirthDateAndPlaceToClientTable")]
     public partial class AddBirthDateAndPlaceToClientTable : Migration
     {
         /// <inheritdoc />

@@ -15,10 +15,5 @@ namespace CytaVex.Migrations
         protected override void Up(MigrationBuilder migrationBuilder)
         {
         }
-
-        /// <inheritdoc />
-        protected override void Down(MigrationBuilder migrationBuilder)
-        {
-        }
     }
 }

@@ -1,14 +1,14 @@
 using System;
-using cytaVex.EntityFrameworkCore;
+using CytaVex.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 
 #nullable disable
 
-namespace cytaVex.Migrations
+namespace CytaVex.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(cytaVexDbContext))]
+    [DbContext(typeof(PlatformDbContext))]
     [Migration("20241205055014_AddTagsRelationShipInClientTable")]
     public partial class AddTagsRelationShipInClientTable : Migration
     {

@@ -5,6 +5,4 @@ using Microsoft.EntityFrameworkCore.Migrations;
 #pragma warning disable CA1814 // Prefer jagged arrays over multidimensional
 
 namespace CytaVex.Migrations;
-[DbContext(typeof(PlatformDbContext))]
-[Migration("20260911135314_ChatEntryActions")]
 public partial class ChatEntryActions : Migration { public ChatEntryActions() { } }

@@ -6,8 +6,6 @@ using CytaVex.EntityFrameworkCore;
 
 namespace CytaVex.Migrations
 {
-    [DbContext(typeof(PlatformDbContext))]
-    [Migration("20260921135251_DocumentAiReading")]
     /// <inheritdoc />
     public partial class DocumentAiReading : Microsoft.EntityFrameworkCore.Migrations.Migration
     {

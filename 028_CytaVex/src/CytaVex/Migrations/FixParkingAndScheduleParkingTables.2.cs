@@ -7,8 +7,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace CytaVex.Migrations;
 
-[DbContext(typeof(PlatformDbContext))]
-[Migration("20250501132619_FixParkingAndScheduleParkingTables")]
 public partial class FixParkingAndScheduleParkingTables : Migration
 {
     /// <summary>

@@ -9,8 +9,6 @@ namespace CytaVex.Migrations;
 /// <summary>
 /// Généralise les interactions à toutes les parties.
 /// </summary>
-[DbContext(typeof(CytaVex.EntityFrameworkCore.PlatformDbContext))]
-[Migration("20260807154132_GeneralizeInteractionsToParties")]
 public partial class GeneralizeInteractionsToParties : Migration
 {
     // Les 24 colonnes reportées.

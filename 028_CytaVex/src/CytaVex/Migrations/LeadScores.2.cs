@@ -8,19 +8,14 @@ namespace CytaVex.Migrations
 {
     /// <summary>
     /// The Migration id orders this step among the others and is recorded in the history table;
-    /// applying or reverting it changes no schema.
+    /// applying it changes no schema.
     /// </summary>
     [DbContext(typeof(PlatformDbContext))]
     [Migration("20260827115211_LeadScores")]
-    public class LeadScores : Migration
+    public partial class LeadScores : Migration
     {
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
-        {
-        }
-
-        /// <inheritdoc />
-        protected override void Down(MigrationBuilder migrationBuilder)
         {
         }
     }

@@ -1,12 +1,12 @@
 using System;
-using cytaVex.EntityFrameworkCore;
+using CytaVex.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 
-namespace cytaVex.Migrations
+namespace CytaVex.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(cytaVexDbContext))]
+    [DbContext(typeof(PlatformDbContext))]
     [Migration("20241212071603_ProjectDateAndStatus")]
     public partial class ProjectDateAndStatus : Migration
     {

@@ -3,8 +3,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace CytaVex.Migrations
 {
-    [DbContext(typeof(CytaVex.EntityFrameworkCore.PlatformDbContext))]
-    [Migration("20241212115204_ProjectDateAndStatus2")]
     public partial class ProjectDateAndStatus2 : Migration
     {
         /// <summary>

@@ -7,8 +7,6 @@ using CytaVex.EntityFrameworkCore;
 namespace CytaVex.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(PlatformDbContext))]
-    [Migration("20260920163727_PurchaseOrderPhase")]
     public partial class PurchaseOrderPhase : Migration
     {
         /// <summary>

@@ -2,7 +2,7 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 #nullable disable
 
-namespace cytaVex.Migrations
+namespace CytaVex.Migrations
 {
     /// <inheritdoc />
     public partial class version100 : Migration

@@ -10,7 +10,6 @@ using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Apps.MVVM.Services.Logging;
 using CytaVex.Apps.Services;
-using CytaVex.Apps.UserControls;
 using CytaVex.Apps.ViewModels.Home;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;

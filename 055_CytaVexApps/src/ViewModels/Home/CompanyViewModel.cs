@@ -2,7 +2,6 @@ using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Controls.Notifications;
 using Avalonia.Media.Imaging;
 using Avalonia.Threading;
-using CytaVex.Apps.MVVM.Controls.Models;
 using CytaVex.Apps.MVVM.Controls.ViewModels;
 using CytaVex.Apps.MVVM.Controls.Views;
 using CytaVex.Apps.MVVM.Helpers;
@@ -13,7 +12,6 @@ using CytaVex.Apps.MVVM.ViewModels;
 using CytaVex.Company;
 using CytaVex.Company.Services;
 using CytaVex.Files;
-using CytaVex.Files.Enums;
 using ReactiveUI;
 using System.Collections.ObjectModel;
 using System.Reactive.Linq;
@@ -159,7 +157,7 @@ namespace CytaVex.Apps.ViewModels.Home
                     IsSelectionPopupOpen = false;
 
                     var confirmVM = new ConfirmationViewModel(
-                        onConfirm: async () =>
+                        async () =>
                         {
                             // Runs only on confirmation: makes the company current, adopts its
                             // currency, rebuilds the sidebar without it and saves it as the
@@ -172,7 +170,7 @@ namespace CytaVex.Apps.ViewModels.Home
                             AppSettingsManager.Instance.Settings.DefaultCompanyId = SelectedCompany.Dto.Id;
                             await AppSettingsManager.Instance.SaveSettings();
                         },
-                        message: LanguageLocalizer.Instance["AreYouSureYouWantToSwitchToThisCompany"],
+                        LanguageLocalizer.Instance["AreYouSureYouWantToSwitchToThisCompany"],
                         default,
                         null,
                         () => Task.CompletedTask,

@@ -113,7 +113,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
                     var entityUi = ApplicationServiceProvider.ResolveService<IEntityUi>();
                     if (entityUi.CanOpen(entity.EntityType))
                     {
-                        await entityUi.OpenDetailAsync(entity, parent: this);
+                        await entityUi.OpenDetailAsync(entity, context: this);
                         return;
                     }
                 }
@@ -917,19 +917,19 @@ public class MasterPageViewModel : ViewModelBase, IScreen
             if (userDto.ProfilePictureId is null)
             {
                 UserImageSource = new Bitmap(AssetLoader.Open(
-                    new Uri("avares://Platform.UI/Assets/default_profile_avatar.png")));
+                    new Uri("avares://CytaVex.Apps.MVVM/Assets/default_profile_avatar.png")));
                 return;
             }
 
             var file = await _filesService.GetFile(userDto.ProfilePictureId.Value);
             UserImageSource = file != null
-                ? new Bitmap(StreamBytesConvert.ToStream(file.Content))
-                : new Bitmap(AssetLoader.Open(new Uri("avares://Platform.UI/Assets/default_profile_avatar.png")));
+                ? new Bitmap(CytaVex.Apps.MVVM.Helpers.StreamBytesConvert.ToStream(file.Content))
+                : new Bitmap(AssetLoader.Open(new Uri("avares://CytaVex.Apps.MVVM/Assets/default_profile_avatar.png")));
         }
         catch (Exception)
         {
             UserImageSource = new Bitmap(AssetLoader.Open(
-                new Uri("avares://Platform.UI/Assets/default_profile_avatar.png")));
+                new Uri("avares://CytaVex.Apps.MVVM/Assets/default_profile_avatar.png")));
         }
     }
 
@@ -1187,7 +1187,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
             var entityUi = ApplicationServiceProvider.ResolveService<IEntityUi>();
             if (!entityUi.CanOpen(item.EntityType)) return;
 
-            await entityUi.OpenDetailAsync(new EntityRef(item.EntityType, item.Id), parent: this);
+            await entityUi.OpenDetailAsync(new EntityRef(item.EntityType, item.Id), context: this);
         }
         catch (Exception exception)
         {
@@ -1329,6 +1329,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
                     {
                         AutoUpdateCheckOutcome.NotConfigured => "AutoUpdateNotConfigured",
                         AutoUpdateCheckOutcome.AlreadyRunning => "AutoUpdateAlreadyRunning",
+                        AutoUpdateCheckOutcome.UpToDate => "AutoUpdateUpToDate",
                         _ => "AutoUpdateCheckFailed",
                     }]));
         }
@@ -1463,7 +1464,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
         var window = new ConfirmationWindow
         {
             DataContext = new ConfirmationViewModel(
-                onConfirm: async () =>
+                async () =>
                 {
                     // The picture is captured before ClosePicturesViewer sets FullScreenImage to
                     // null.
@@ -1471,8 +1472,8 @@ public class MasterPageViewModel : ViewModelBase, IScreen
                     ClosePicturesViewer();
                     await DeletePictureCommand.Execute(picture);
                 },
-                message: LanguageLocalizer.Instance["DeletePictureConfirmation"],
-                nature: ConfirmationNature.Delete)
+                LanguageLocalizer.Instance["DeletePictureConfirmation"],
+                ConfirmationNature.Delete)
         };
         if (Application.Current?.ApplicationLifetime is not IClassicDesktopStyleApplicationLifetime)
             return;
@@ -1485,11 +1486,11 @@ public class MasterPageViewModel : ViewModelBase, IScreen
         var window = new ConfirmationWindow
         {
             DataContext = new ConfirmationViewModel(
-                onConfirm: () =>
+                () =>
                 {
                     mainWindow.Close();
                     return Task.CompletedTask;
-                }, message: LanguageLocalizer.Instance["MasterWindowCloseConfirmation"], nature: ConfirmationNature.Close)
+                }, LanguageLocalizer.Instance["MasterWindowCloseConfirmation"], ConfirmationNature.Close)
         };
 
         await window.ShowDialog(mainWindow);

@@ -3,7 +3,6 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Data;
 using Avalonia.ReactiveUI;
 using CytaVex.Apps.MVVM.Controls;
-using CytaVex.Apps.MVVM.Controls.Templates;
 using CytaVex.Apps.ViewModels.Home;
 using ReactiveUI;
 

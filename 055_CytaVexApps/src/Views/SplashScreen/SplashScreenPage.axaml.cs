@@ -17,7 +17,7 @@ namespace CytaVex.Apps.Views.SplashScreen
     using global::System.Diagnostics.CodeAnalysis;
     
     
-    public class SplashScreenPage : global::Avalonia.Controls.UserControl
+    public partial class SplashScreenPage : global::Avalonia.Controls.UserControl
     {
         private Avalonia.Controls.Window _initialWindow;
         public SplashScreenPage()
@@ -54,16 +54,6 @@ namespace CytaVex.Apps.Views.SplashScreen
                 SetInitialWindow();
     
             _initialWindow.BeginMoveDrag(e);
-        }
-    
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.18.0")]
-        [global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverageAttribute()]
-        public void InitializeComponent(bool loadXaml = true)
-        {
-            if (loadXaml)
-            {
-                global::Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
-            }
         }
     }
 }

@@ -1,8 +1,0 @@
-using Microsoft.EntityFrameworkCore.Migrations;
-
-namespace CytaVex.Migrations
-{
-    public partial class LeaseDepositSettledAt : Migration
-    {
-    }
-}

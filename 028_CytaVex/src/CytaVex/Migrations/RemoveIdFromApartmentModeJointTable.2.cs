@@ -1,6 +1,0 @@
-using Microsoft.EntityFrameworkCore.Migrations;
-
-namespace CytaVex.Migrations;
-
-public partial class RemoveIdFromApartmentModeJointTable : Migration {
-}

@@ -75,7 +75,7 @@ public class SidebarWorkspaceStore
     public void TogglePin(SidebarEntityItem item)
     {
         if (Favorites.FirstOrDefault(item.IsSame) is { } pinned) Favorites.Remove(pinned);
-        else Favorites.Add(new SidebarEntityItem { EntityType = item.EntityType, Id = item.Id, Name = item.Name });
+        else Favorites.Add(new SidebarEntityItem { EntityType = item.EntityType, Id = item.Id, Name = item.Name, IsPage = item.IsPage, PageType = item.PageType });
         Save();
     }
 

@@ -15,8 +15,9 @@ namespace CytaVex.Apps.MVVM.Services.Data;
 /// </summary>
 public static class ConfirmedDeletion
 {
+    /// <param name="title">Text of the confirm button; null gives the text of the nature.</param>
     public static async Task<bool> AskAsync(string question, Func<Task> delete,
-        ConfirmationNature nature = ConfirmationNature.Delete, Window owner = null)
+        ConfirmationNature nature = ConfirmationNature.Delete, Window owner = null, string title = null)
     {
         Exception failure = null;
         var confirmed = await ConfirmationDialog.ShowAsync(new ConfirmationViewModel(async () =>
@@ -29,7 +30,7 @@ public static class ConfirmedDeletion
             {
                 failure = exception;
             }
-        }, question, nature), owner);
+        }, question, nature, title), owner);
 
         if (!confirmed) return false;
         if (failure is null) return true;

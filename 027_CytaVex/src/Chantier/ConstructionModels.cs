@@ -16,6 +16,7 @@ public class ConstructionSite : CompanyEntityBase<Guid>
 
     // Liaison au projet ou au bien porteur.
     public DateTime? LinkedAt { get; set; }
+    public bool IsLinked => LinkedAt.HasValue;
     /// <summary>
     /// Both links are nullable and set independently, so a site may carry a project, a listing,
     /// both or neither.

@@ -1,4 +1,5 @@
 using System.Reflection;
+using CytaVex.Authorization;
 using CytaVex.Company.Services;
 using CytaVex.EntityFrameworkCore.Seed;
 using CytaVex.EntityFrameworkCore.Seed.Company;
@@ -52,8 +53,19 @@ public static class PlatformDatabaseStartup
         new InitialHostDbBuilder(context).Create();
         // The company comes before SeedHelper, whose per-company builders seed every company.
         new DefaultCompanyCreator(context, companyContextService).Create();
-        SeedHelper.SeedHostDb(context);
-        context.SaveChanges();
+        // SeedHelper writes the defaults of every company, which the context refuses while one
+        // company is selected; the selected company is restored afterwards.
+        var selected = AppSession.CompanyId;
+        AppSession.CompanyId = null;
+        try
+        {
+            SeedHelper.SeedHostDb(context);
+            context.SaveChanges();
+        }
+        finally
+        {
+            AppSession.CompanyId = selected;
+        }
     }
 
     private static string TargetVersion()

@@ -1,6 +1,5 @@
 using Microsoft.EntityFrameworkCore;
 using CytaVex.Domain;
-using Platform.Contracts;
 using System.Linq.Expressions;
 using CytaVex.Clients;
 using CytaVex.Cashiers;

@@ -1,3 +1,4 @@
+using CytaVex.Files;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Platform.Storage;

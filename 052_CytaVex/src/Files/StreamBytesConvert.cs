@@ -8,9 +8,9 @@ namespace CytaVex.Files;
 /// </summary>
 public static class StreamBytesConvert
 {
-    public static Stream ToStream(byte[] bytes) => new MemoryStream(bytes ?? []);
+    public static Stream ToStream(this byte[] bytes) => new MemoryStream(bytes ?? []);
 
-    public static async Task<byte[]> ToByteArrayAsync(Stream stream)
+    public static async Task<byte[]> ToByteArrayAsync(this Stream stream)
     {
         using var memory = new MemoryStream();
         await stream.CopyToAsync(memory);

@@ -923,7 +923,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
 
             var file = await _filesService.GetFile(userDto.ProfilePictureId.Value);
             UserImageSource = file != null
-                ? new Bitmap(CytaVex.Apps.MVVM.Helpers.StreamBytesConvert.ToStream(file.Content))
+                ? new Bitmap(StreamBytesConvert.ToStream(file.Content))
                 : new Bitmap(AssetLoader.Open(new Uri("avares://CytaVex.Apps.MVVM/Assets/default_profile_avatar.png")));
         }
         catch (Exception)

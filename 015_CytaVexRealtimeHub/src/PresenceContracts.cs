@@ -25,12 +25,3 @@ public sealed class ViewingRequest
     [StringLength(64)]
     public string Screen { get; init; } = null!;
 }
-
-/// <summary>
-/// Het wire-contract van een presentievermelding aan collega's. <c>Screen</c> is een korte sleutel
-/// van het actieve tabblad (bv. <c>pipeline</c>, <c>tasks</c>, <c>calendar</c>) zodat elke collega "naam · Pipeline"
-/// kan tonen. Een gebruiker met meerdere connecties (meerdere vensters) geeft
-/// elke connectie zijn eigen <c>ConnectionId</c> zodat de wegvallende connectie verwijderd wordt zonder andere
-/// vensters te verstoren.
-/// </summary>
-public sealed record PresenceEntry(string ConnectionId, long UserId, string UserName, string? Screen);

@@ -2,6 +2,7 @@ using System.Collections.Concurrent;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using CytaVex.Realtime;
 
 namespace CytaVex.Realtime.Hub;
 

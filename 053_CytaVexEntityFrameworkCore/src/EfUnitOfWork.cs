@@ -1,24 +1,33 @@
 using Microsoft.EntityFrameworkCore;
 using CytaVex.Domain;
+using CytaVex.Realtime;
 
 namespace CytaVex.EntityFrameworkCore;
 
 /// <summary>
 /// Default IUnitOfWork over EF Core. Backed by the shared PlatformDbContext, so
 /// SaveChangesAsync persists the writes a command accumulates and BeginTransactionAsync
-/// opens the one transaction those writes join.
+/// opens the one transaction those writes join. The changes a save recorded go to the realtime
+/// bus, when the program has one, once the database confirmed them.
 /// </summary>
 public sealed class EfUnitOfWork : IUnitOfWork
 {
     private readonly PlatformDbContext _context;
+    private readonly IRealtimeBus _realtime;
 
-    public EfUnitOfWork(PlatformDbContext context) => _context = context;
+    public EfUnitOfWork(PlatformDbContext context, IRealtimeBus realtime = null)
+    {
+        _context = context;
+        _realtime = realtime;
+    }
 
     public async Task<int> SaveChangesAsync()
     {
         try
         {
-            return await _context.SaveChangesAsync();
+            var saved = await _context.SaveChangesAsync();
+            if (_realtime is not null) await _realtime.PublishAsync(_context.DrainChanges());
+            return saved;
         }
         catch (DbUpdateConcurrencyException)
         {

@@ -252,6 +252,26 @@ namespace CytaVex.EntityFrameworkCore
 
             if (!Database.IsSqlServer())
                 TranslateIndexFilters(modelBuilder);
+            if (Database.IsNpgsql())
+                ReadRowVersionsFromXmin(modelBuilder);
+        }
+
+        /// <summary>
+        /// SQL Server writes a new rowversion on every change of a row. PostgreSQL has no such
+        /// column, but its xmin system column changes with every write, so on the stand-in the
+        /// RowVersion tokens read it.
+        /// </summary>
+        private static void ReadRowVersionsFromXmin(ModelBuilder modelBuilder)
+        {
+            var converter = new Microsoft.EntityFrameworkCore.Storage.ValueConversion.ValueConverter<byte[], uint>(
+                value => BitConverter.ToUInt32(value, 0), value => BitConverter.GetBytes(value));
+            foreach (var property in modelBuilder.Model.GetEntityTypes().SelectMany(entity => entity.GetDeclaredProperties())
+                         .Where(property => property.Name == nameof(IHasConcurrencyToken.RowVersion) && property.ClrType == typeof(byte[])))
+            {
+                property.SetColumnName("xmin");
+                property.SetColumnType("xid");
+                property.SetValueConverter(converter);
+            }
         }
 
         /// <summary>

@@ -25,7 +25,7 @@ public static class PurchasesAiTools
             description:
                 "Les échéances fournisseurs à payer cette semaine (aujourd'hui et "
                 + "les sept jours suivants), et ce qui est déjà en retard. Sans paramètre.",
-            narration: "Je consulte les échéances fournisseurs de la semaine",
+            runningLabel: "Je consulte les échéances fournisseurs de la semaine",
             requiredPermission: "Permissions.Achats.BonCommande.View",
             async (_, _) =>
             {
@@ -74,7 +74,7 @@ public static class PurchasesAiTools
                 "La balance âgée des fournisseurs : ce qui reste dû à chacun, par "
                 + "tranche d'ancienneté (0-30, 31-60, 61-90 jours et au-delà). "
                 + "Répond à « à qui dois-je le plus, et depuis quand ». Sans paramètre.",
-            narration: "Je consulte la balance âgée des fournisseurs",
+            runningLabel: "Je consulte la balance âgée des fournisseurs",
             requiredPermission: "Permissions.Achats.SupplierSchedule.View",
             async (_, _) =>
             {
@@ -104,9 +104,9 @@ public static class PurchasesAiTools
                     new AiCell(AiToolFormat.Amount(row.Current)),
                     new AiCell(AiToolFormat.Amount(row.Days60)),
                     new AiCell(AiToolFormat.Amount(row.Days90),
-                        row.Days90 > 0 ? AiToolCellStyle.Danger : AiToolCellStyle.Normal),
+                        row.Days90 > 0 ? -1 : 0),
                     new AiCell(AiToolFormat.Amount(row.Older),
-                        row.Older > 0 ? AiToolCellStyle.Danger : AiToolCellStyle.Normal),
+                        row.Older > 0 ? -1 : 0),
                     new AiCell(AiToolFormat.Amount(row.Total)),
                 ])
                 .ToList());

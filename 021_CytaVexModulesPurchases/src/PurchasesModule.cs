@@ -12,7 +12,6 @@ using CytaVex.Files;
 using CytaVex.Modules.Purchases.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
 using CytaVex.Modularity;
-using CytaVex.Modularity.Abstractions;
 using CytaVex.Purchases;
 using CytaVex.Validations;
 using Microsoft.Extensions.Configuration;
@@ -183,8 +182,8 @@ public class SupplierDueUiProvider(ISupplierDueAppService dues) : IEntityUiProvi
         var sliding = (PayDueViewModel)ApplicationServiceProvider.CreateInstance(
             typeof(PayDueViewModel), due);
         var result = await SlidingContentService.Instance.OpenSlidingContentAsync<PayDueViewModel>(
-            sliding, viewCentering: false, viewScrolling: false,
-            addControlScroll: true, addControlBtns: true);
+            sliding, false, false,
+            true, true);
         // A suspended result means the payment was submitted for approval rather than recorded, so
         // the user is told.
         if (result is { WasSuspended: true })

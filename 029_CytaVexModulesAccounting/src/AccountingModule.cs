@@ -4,7 +4,6 @@ using CytaVex.Ai;
 using CytaVex.Accounting;
 using CytaVex.Apps.MVVM.Services.Application;
 using CytaVex.Apps.MVVM.Services.Data;
-using CytaVex.Application;
 using CytaVex.Files;
 using CytaVex.Modularity;
 using CytaVex.Modules.Accounting.ViewModels;

@@ -5,7 +5,6 @@ using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.Services.Logging;
 using CytaVex.Apps.Module.Crm.Services;
 using CytaVex.Apps.Module.Crm.ViewModels;
-using CytaVex.Apps.Sdk;
 using CytaVex.Crm;
 using CytaVex.Crm.Dtos;
 using CytaVex.Modularity;

@@ -1,5 +1,7 @@
 using System.Threading.Tasks;
 using CytaVex.Modularity;
+using ReactiveUI;
+using System.Reactive.Linq;
 using CytaVex.Modules.Promotions.ViewModels;
 using CytaVex.Modules.Promotions.ViewModels.Project;
 using CytaVex.Modules.Promotions.ViewModels.ProjectsList;
@@ -58,7 +60,7 @@ public class ProjectSearchProvider : ISearchProvider
                 var fullProject = await _projectAppService.GetProjectById(project.Id);
                 if (fullProject != null)
                 {
-                    await navigation.Host.Router.Navigate
+                    await ((IScreen)navigation.Host).Router.Navigate
                         .Execute((ProjectViewModel)ApplicationServiceProvider
                             .CreateInstance(typeof(ProjectViewModel), new object[] { fullProject, navigation.Host }));
                 }
@@ -69,7 +71,7 @@ public class ProjectSearchProvider : ISearchProvider
     private async Task NavigateToTab(ISearchNavigation navigation, int tabIndex)
     {
         // The host and tab index are handed to the created view model in this order.
-        await navigation.Host.Router.Navigate
+        await ((IScreen)navigation.Host).Router.Navigate
             .Execute((ProjectListViewModel)ApplicationServiceProvider
                 .CreateInstance(typeof(ProjectListViewModel), new object[] { navigation.Host, tabIndex }));
     }

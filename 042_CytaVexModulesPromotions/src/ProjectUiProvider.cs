@@ -6,6 +6,7 @@ using CytaVex.Apps.MVVM.Services.Application;
 using CytaVex.Modularity;
 using CytaVex.Modules.Promotions.ViewModels.Project;
 using ReactiveUI;
+using System.Reactive.Linq;
 
 namespace CytaVex.Modules.Promotions;
 

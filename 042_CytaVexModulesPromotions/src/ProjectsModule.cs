@@ -135,7 +135,7 @@ public class ProjectsModule : FeatureModuleBase
             {
                 PageViewModelType = typeof(ProjectListViewModel),
                 Text = "Projects",
-                IconResourceKey = nameof(Resources.Prefix.ProjectListIcon),
+                IconResourceKey = "ProjectListIcon",
                 RequiredPermission = "Permissions.Projects.Projects.View",
                 Order = 30,
                 Category = "Projects"
@@ -144,7 +144,7 @@ public class ProjectsModule : FeatureModuleBase
             {
                 PageViewModelType = typeof(AdvancedProjectSearchViewModel),
                 Text = "Search",
-                IconResourceKey = nameof(Resources.Prefix.AdvancedSearchIcon),
+                IconResourceKey = "AdvancedSearchIcon",
                 RequiredPermission = "Permissions.Projects.Search.View",
                 Order = 10
             }

@@ -22,9 +22,9 @@ public static class SavAiTools
             name: "reserves_ouvertes",
             description:
             "Les réserves SAV encore ouvertes (ouvertes ou planifiées) d'un programme : numéro, lot, gravité, ancienneté, désordre. Paramètres : programme (son nom, optionnel — sans lui, tous les programmes) et gravite (urgente, majeure ou mineure, optionnel).",
-            action: "Je consulte les réserves ouvertes",
+            runningLabel: "Je consulte les réserves ouvertes",
             requiredPermission: Permission,
-            execute: async (arguments, _) =>
+            run: async (arguments, _) =>
             {
                 // Keys are tried in order. The shared "parametres" fallback can feed one free-text
                 // value to both the programme and the severity lookups.
@@ -76,7 +76,7 @@ public static class SavAiTools
                 // With no open defects the result is a single line, and the summary carries no
                 // count.
                 if (open.Count == 0)
-                    return new AiToolResult(new[] { $"aucune {qualifier.Replace("réserves", "réserve")} — {scope}" }, summary: $"{qualifier}, {scope}");
+                    return new AiToolResult(new[] { $"aucune {qualifier.Replace("réserves", "réserve")} — {scope}" }, false, $"{qualifier}, {scope}");
 
                 // Each line starts with a link token, so the number can open that defect's detail
                 // panel.
@@ -91,7 +91,7 @@ public static class SavAiTools
                 // délai".
                 lines.Add($"total : {open.Count}, dont {open.Count(static r => r.IsOverdue)} hors délai");
 
-                return new AiToolResult(lines, summary: $"{qualifier}, {scope} ({open.Count})");
+                return new AiToolResult(lines, false, $"{qualifier}, {scope} ({open.Count})");
             });
     }
 

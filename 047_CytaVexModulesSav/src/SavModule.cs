@@ -14,8 +14,8 @@ public class SavModule : FeatureModuleBase
 {
     /// <inheritdoc />
     public override AiToolDomain AiDomain => new(
-        Domain: "sav",
-        Description: "réserves ouvertes des programmes");
+        Name: "sav",
+        Purpose: "réserves ouvertes des programmes");
 
     /// <inheritdoc />
     public override IEnumerable<IAiTool> GetAiTools()

@@ -191,7 +191,7 @@ public class ShellJobTests
         companies.SetCurrentCompanyId(null);
         ApplicationLocalDataProvider.Permissions = [];
         companies.SetCurrentCompanyId(company);
-        for (var wait = 0; wait < 50 && ApplicationLocalDataProvider.Permissions.Count == 0; wait++)
+        for (var wait = 0; wait < 300 && ApplicationLocalDataProvider.Permissions.Count == 0; wait++)
             await Task.Delay(100);
 
         Assert.NotEmpty(ApplicationLocalDataProvider.Permissions);

@@ -1,5 +1,4 @@
 using CytaVex.Ai;
-using CytaVex.Documents;
 using CytaVex.Domain;
 using CytaVex.Files;
 using Microsoft.EntityFrameworkCore;
@@ -54,6 +53,9 @@ public partial class DocumentReadingPassService : IDocumentReadingPass
 		}
 	}
 
+	/// <summary>The attachments not read yet: no read recorded, neither done nor given up.</summary>
+	private IQueryable<File> Waiting() => _files.GetAll().Where(file => file.AiReadAt == null);
+
 	private async Task<DocumentReadingOutcome> RunLockedAsync(int budget, CancellationToken cancellationToken)
 	{
 		IQueryable<File> waiting = Waiting();
@@ -81,7 +83,7 @@ public partial class DocumentReadingPassService : IDocumentReadingPass
 			StoredBytes stored = await _bytes.ReadBytesAsync(entry.Id);
 			if (!stored.IsAvailable)
 			{
-				if (stored.State == StoredBytesState.Absent)
+				if (stored.State == StoredBytesState.Empty)
 				{
 					await SettleAsync(entry.Id, "aucun contenu enregistré pour ce document");
 					skipped++;

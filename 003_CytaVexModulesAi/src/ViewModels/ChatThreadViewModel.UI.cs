@@ -1,7 +1,6 @@
 using System.Reactive;
 using Avalonia.Threading;
 using CytaVex.Apps.MVVM.Services.Data;
-using CytaVex.Application.Services;
 using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Apps.MVVM.Services.Logging;
 using CytaVex.Apps.MVVM.ViewModels;
@@ -9,7 +8,6 @@ using CytaVex.Ai;
 using CytaVex.Modularity;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
-using Platform.AI.Services.Host;
 
 namespace CytaVex.Modules.Ai.ViewModels;
 

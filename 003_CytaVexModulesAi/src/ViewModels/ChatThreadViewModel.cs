@@ -104,8 +104,8 @@ public class ChatThreadViewModel : ViewModelBase
                    && !generating && unavailable.Length == 0);
         SendCommand = ReactiveCommand.CreateFromTask(SendAsync, canSend);
         StopCommand = ReactiveCommand.Create(() => Engine?.Stop());
-        AttachCommand = ReactiveCommand.CreateFromTask(PickAttachmentAsync);
-        ClearAttachmentCommand = ReactiveCommand.Create(() => Attachment = null);
+        AttachCommand = ReactiveCommand.CreateFromTask(async () => { await PickAttachmentAsync(); });
+        ClearAttachmentCommand = ReactiveCommand.Create(() => { Attachment = null; });
         DetachRecordCommand = ReactiveCommand.Create(Detach);
 
         this.WhenAnyValue(vm => vm.Attachment)
@@ -635,7 +635,7 @@ public class ChatThreadViewModel : ViewModelBase
         await PrimeContextAsync();
 
         Bubbles.Add(new ChatBubble(this, isUser: true, question, attachmentName: attachment?.Name,
-            restore: question.Length > 0 ? Engine.SharedFields(question) : null));
+            shared: question.Length > 0 ? Engine.SharedFields(question) : null));
         if (History is not null && SessionId is { } sessionId)
             await History.AppendAsync(sessionId, isUser: true, question, attachmentName: attachment?.Name);
 
@@ -734,7 +734,7 @@ public class ChatThreadViewModel : ViewModelBase
                     message.Sources.Count > 0 ? string.Join(" · ", message.Sources) : null,
                     result.Action is null ? null
                         : new AiStoredAction(tool.Name, arguments, result.Action.Summary).ToJson())
-                : null;
+                : (Guid?)null;
             Bubbles.Add(new ChatBubble(this, message, storedId));
             // The first proposal replaces the "typing" step.
             RunningStep = string.Empty;

@@ -273,10 +273,4 @@ public partial class ChatThreadView : ReactiveUserControl<ChatThreadViewModel>
             textBlock.Text = value?.ToString();
     }
 
-    /// <summary>
-    /// Resolved once, when the control is built, so later resource changes are not picked up. A
-    /// missing key casts null, which throws for value types such as Thickness or double and yields
-    /// null for reference types.
-    /// </summary>
-    private T StaticResource<T>(string key) => (T)this.FindResource(key)!;
 }

@@ -16,17 +16,6 @@ public partial class ChatThreadView : ReactiveUserControl<ChatThreadViewModel>
         ViewModel = viewModel;
     }
 
-    private Control BuildMetaText()
-    {
-        var text = new TextBlock();
-        // An empty Binding targets the DataContext itself, so the item's whole value becomes the
-        // text; without Wrap long answers run off the chat column.
-        text.Bind(TextBlock.TextProperty, new Binding());
-        text.Classes.Add("Meta");
-        text.TextWrapping = TextWrapping.Wrap;
-        return text;
-    }
-
     private Control BuildTableAnswer()
     {
         var panel = new StackPanel();

@@ -9,8 +9,4 @@ namespace CytaVex.Modules.Ai.Views;
 /// <summary>Chat-Thread: eine Assistenten-Antwortblase.</summary>
 public partial class ChatThreadView : ReactiveUserControl<ChatThreadViewModel>
 {
-    /// <summary>
-    /// Loads the markup only; all states and visibility come from bindings to ChatThreadViewModel.
-    /// </summary>
-    public ChatThreadView() => AvaloniaXamlLoader.Load(this);
 }

@@ -37,6 +37,6 @@ public class OverdueMilestoneAlertService : IShellNotificationProvider
             Plural.Sentence((int)(DateTime.Today - milestone.PlannedDate.Date).TotalDays,
                 "MilestoneLateOneDay", "MilestoneLateManyDays"),
             typeof(ConstructionSitesViewModel),
-            PlannedDate: milestone.PlannedDate)).ToList();
+            At: milestone.PlannedDate)).ToList();
     }
 }

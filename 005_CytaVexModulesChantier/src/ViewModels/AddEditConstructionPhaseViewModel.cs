@@ -60,7 +60,7 @@ public class AddEditConstructionPhaseViewModel : ViewModelBase
             // À la création, l'ordre est recalculé dès que la carrière choisie change.
             this.WhenAnyValue(x => x.SelectedSite)
                 .Skip(1)
-                .Subscribe(_ => _ = this.SuggestOrderAsync());
+                .Subscribe(__ => _ = this.SuggestOrderAsync());
         }
 
         this.ConfirmCommand = ReactiveCommand.CreateFromTask(this.ConfirmAsync);

@@ -43,7 +43,7 @@ public class AddEditConstructionTaskViewModel : LazyLoadedViewModelBase
         // changes reload them without being awaited.
         this.WhenAnyValue(x => x.SelectedCarrier)
             .Skip(1)
-            .Subscribe(_ => _ = ReloadPhasesAsync());
+            .Subscribe(__ => _ = ReloadPhasesAsync());
 
         ConfirmCommand = ReactiveCommand.CreateFromTask(ConfirmAsync);
         CloseCommand = ReactiveCommand.Create(() =>
@@ -63,10 +63,10 @@ public class AddEditConstructionTaskViewModel : LazyLoadedViewModelBase
     {
         // The lists are loaded before the edited task's values, because those values are matched
         // against them by id.
-        var users = await _users.GetAllUsersAsync();
+        var users = await _users.GetAllUsers();
         Users = users.OrderBy(u => u.FullName).ToList();
 
-        var suppliers = await _suppliers.GetSelectListAsync();
+        var suppliers = await _suppliers.GetShortSuppliersListAsync();
         Suppliers = suppliers.OrderBy(supplier => supplier.Name).ToList();
 
         if (SelectedCarrier.HasValue)

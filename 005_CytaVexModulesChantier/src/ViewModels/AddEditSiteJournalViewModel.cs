@@ -96,7 +96,7 @@ public class AddEditSiteJournalViewModel : ViewModelBase
     }
 
     /// <summary>Title built from the journal's day.</summary>
-    public string EditorTitle => string.Format(LanguageLocalizer.Instance["JournalDayTitleFormat"], _journal.Date.LongDate());
+    public string EditorTitle => string.Format(LanguageLocalizer.Instance["JournalDayTitleFormat"], FrenchTypography.LongDate(_journal.Date));
 
     public string SiteName => _journal.SiteName;
 

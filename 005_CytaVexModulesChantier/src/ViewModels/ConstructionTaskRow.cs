@@ -45,6 +45,7 @@ public sealed class ConstructionTaskRow(ConstructionTaskDto dto) : ReactiveObjec
     /// kind without a type leaves the site label visible but not navigable.
     /// </summary>
     public bool CanOpenSite => Dto.Carrier is { } ownerOk && ApplicationServiceProvider.ResolveService<ICarrierRegistry>().EntityTypeOf(ownerOk.Kind) is not null;
+    public bool CanOpenSupplier => Dto.IsSubcontracted && Dto.SupplierId is not null;
 
     [Reactive] public ConstructionCostDto? Cost { get; set; }
 

@@ -145,7 +145,7 @@ public partial class ConstructionTasksViewModel : PagedListViewModelBase, IRouta
             NewMilestonePhase = Phases.FirstOrDefault();
             IsAddingMilestone = true;
         });
-        DismissAddMilestoneCommand = ReactiveCommand.Create(() => IsAddingMilestone = false);
+        DismissAddMilestoneCommand = ReactiveCommand.Create(() => { IsAddingMilestone = false; });
         AddMilestoneCommand = ReactiveCommand.CreateFromTask(AddMilestoneAsync);
         BeginReachCommand = ReactiveCommand.Create<ConstructionMilestoneRow>(row =>
         {
@@ -336,6 +336,8 @@ public partial class ConstructionTasksViewModel : PagedListViewModelBase, IRouta
                      nameof(IsTaskGridVisible), nameof(IsTaskEmptyVisible) })
             this.RaisePropertyChanged(name);
     }
+    public bool HasSelectedProject => SelectedCarrier is not null;
+    public bool HasNextMilestone => Progress?.NextMilestoneDate is not null;
     public string NextMilestoneText => Progress?.NextMilestoneDate is { } date
         ? string.Format(LanguageLocalizer.Instance["NextMilestoneOn"], Progress.NextMilestoneName,
             date.ToString("dd/MM/yyyy"))
@@ -379,6 +381,9 @@ public partial class ConstructionTasksViewModel : PagedListViewModelBase, IRouta
     #region Filtres (pagine dediee)
 
     /// <summary>Filtres actifs (tous sauf « Tous »).</summary>
+    public bool HasStatusFilter => StatusFilter?.Value is not null;
+    public bool HasAssigneeFilter => AssigneeFilter?.Value is not null;
+
     public int ActiveFilterCount => (HasStatusFilter ? 1 : 0) + (HasAssigneeFilter ? 1 : 0);
 
     public bool HasActiveFilters => ActiveFilterCount > 0;

@@ -40,7 +40,7 @@ public sealed class MilestoneInstalmentRow : ReactiveObject
     public string ClientName => Dto.ClientName;
 
     /// <summary>Le pourcentage, mis en forme.</summary>
-    public string PercentText => Percent.Format(Dto.Percentage, 0);
+    public string PercentText => Percent.Format((decimal)Dto.Percentage, 0);
 
     /// <summary>Le montant, vide s'il n'est pas connu.</summary>
     public string AmountText => Dto.Amount is { } amount ? Money.Exact(amount) : string.Empty;

@@ -210,10 +210,7 @@ public class SiteActsViewModel : PagedListViewModelBase
             typeof(AddEditSitePvViewModel), new SitePvEditorContext(_site, edit));
 
         var created = await SlidingContentService.Instance.OpenSlidingContentAsync<AddEditSitePvViewModel>(
-            viewModel,
-            isBackPressHandled: false,
-            isDirty: false,
-            isRenavigateHandled: true);
+            viewModel);
 
         // A null result means the editor was closed without saving, so no reload is needed.
         if (created == null)
@@ -251,13 +248,13 @@ public class SiteActsViewModel : PagedListViewModelBase
         }
 
         var confirmation = new ConfirmationViewModel(
-            confirmCallback: () => RunAsync(async () =>
+            deleteTask: () => RunAsync(async () =>
             {
                 await _pvs.DeleteAsync(row.Dto.Id);
                 await LoadAsync();
             }),
-            text: string.Format(LanguageLocalizer.Instance["PvDeleteConfirmFormat"], row.Number),
-            nature: ConfirmationNature.Warning,
+            message: string.Format(LanguageLocalizer.Instance["PvDeleteConfirmFormat"], row.Number),
+            actionType: ConfirmationNature.Warning,
             null,
             () => Task.CompletedTask);
 
@@ -287,10 +284,7 @@ public class SiteActsViewModel : PagedListViewModelBase
             typeof(AddEditReceptionViewModel), new ReceptionEditorContext(_site, edit));
 
         var created = await SlidingContentService.Instance.OpenSlidingContentAsync<AddEditReceptionViewModel>(
-            viewModel,
-            isBackPressHandled: false,
-            isDirty: false,
-            isRenavigateHandled: true);
+            viewModel);
 
         if (created == null)
         {
@@ -314,13 +308,13 @@ public class SiteActsViewModel : PagedListViewModelBase
         }
 
         var confirmation = new ConfirmationViewModel(
-            confirmCallback: () => RunAsync(async () =>
+            deleteTask: () => RunAsync(async () =>
             {
                 await _receptions.SignAsync(row.Dto.Id);
                 await LoadAsync();
             }),
-            text: string.Format(LanguageLocalizer.Instance["ReceptionSignConfirmFormat"], row.Number),
-            nature: ConfirmationNature.Information,
+            message: string.Format(LanguageLocalizer.Instance["ReceptionSignConfirmFormat"], row.Number),
+            actionType: ConfirmationNature.Information,
             null,
             () => Task.CompletedTask);
 

@@ -44,7 +44,7 @@ public sealed class SiteJournalRow
         }
     }
 
-    public string WorksText => Plural.Sentence(Dto.Works.Count, "JournalWorkOne", "JournalWorkMany");
+    public string WorksText => Plural.Sentence(Dto.Works.Count(), "JournalWorkOne", "JournalWorkMany");
 
     public string IncidentsText
     {
@@ -52,13 +52,13 @@ public sealed class SiteJournalRow
         {
             // Zero incidents shows a dash instead of a pluralized zero count, while works always
             // show a count, even zero.
-            return Dto.Incidents.Count == 0
+            return Dto.Incidents.Count() == 0
                 ? "—"
-                : Plural.Sentence(Dto.Incidents.Count, "JournalIncidentOne", "JournalIncidentMany");
+                : Plural.Sentence(Dto.Incidents.Count(), "JournalIncidentOne", "JournalIncidentMany");
         }
     }
 
-    public bool HasIncidents => Dto.Incidents.Count > 0;
+    public bool HasIncidents => Dto.Incidents.Count() > 0;
 
     /// <summary>
     /// The status label and brush both follow IsClosed, so the text and the colour always agree.

@@ -38,6 +38,8 @@ public partial class SiteJournalViewModel : LazyLoadedViewModelBase, IRoutableVi
     /// <summary>S'il y a des comptes rendus.</summary>
     public bool HasRows => Rows.Count > 0;
 
+    public bool HasSite => SelectedCarrier is not null;
+
     /// <summary>La synthèse affichée au-dessus de la liste.</summary>
     [Reactive]
     public string SummaryText { get; set; } = string.Empty;

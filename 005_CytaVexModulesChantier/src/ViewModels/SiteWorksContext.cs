@@ -3,7 +3,6 @@ using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Carriers;
 using CytaVex.Chantier;
-using CytaVex.Domain.Catalog;
 using CytaVex.Formatting;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;

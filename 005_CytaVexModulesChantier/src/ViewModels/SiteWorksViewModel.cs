@@ -241,6 +241,41 @@ public partial class SiteWorksViewModel : LazyLoadedViewModelBase
     /// </summary>
     protected override async Task OnLoadAsync() => await LoadAsync();
 
+    public bool HasNextMilestone => Progress?.NextMilestoneDate is not null;
+
+    /// <summary>
+    /// Reads phases, milestones, progress, cost and budget of the site. Messages of the services
+    /// are keys, shown translated.
+    /// </summary>
+    private async Task LoadAsync()
+    {
+        try
+        {
+            ErrorMessage = string.Empty;
+            // A programme (promotion) is a construction project: without phases it lacks a site.
+            IsProgramme = _site.Kind == "promotion";
+            var phases = await _construction.GetPhasesAsync(_site);
+            Phases = new ObservableCollection<SiteWorkPhaseRow>(
+                phases.OrderBy(phase => phase.Order).Select(phase => new SiteWorkPhaseRow(phase)));
+            var milestones = await _construction.GetMilestonesAsync(_site);
+            Milestones = new ObservableCollection<SiteWorkMilestoneRow>(
+                milestones.OrderBy(milestone => milestone.PlannedDate).Select(milestone => new SiteWorkMilestoneRow(milestone)));
+            Progress = await _construction.GetProgressAsync(_site);
+            Cost = await _construction.GetSiteCostAsync(_site);
+            await LoadBudgetAsync();
+        }
+        catch (Exception ex)
+        {
+            Error(ex, "Chargement des travaux du chantier");
+            ErrorMessage = LanguageLocalizer.Instance[ex.Message];
+        }
+        finally
+        {
+            Raise();
+            Loaded(true);
+        }
+    }
+
     /// <summary>
     /// Same reason as in LoadBudgetAsync. The progress, milestone, cost and error texts are
     /// computed, so the view learns of new values only through these calls.

@@ -66,7 +66,7 @@ public abstract class StockPanelBase : ViewModelBase
     protected abstract Task SaveAsync();
 
     protected async Task LoadArticlesAsync()
-        => Articles = await Stock.GetArticlesAsync(includeArchived: false);
+        => Articles = await Stock.GetArticlesAsync(includeInactive: false);
 
     /// <summary>
     /// Spaces are stripped and a comma becomes a point, then the text is parsed invariantly, so "1

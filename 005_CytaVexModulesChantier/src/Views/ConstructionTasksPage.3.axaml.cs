@@ -11,7 +11,6 @@ using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.ReactiveUI;
-using CytaVex.Apps.Controls.Controls;
 using CytaVex.Apps.MVVM.Controls;
 using CytaVex.Apps.MVVM.Extensions;
 using CytaVex.Modules.Chantier.ViewModels;
@@ -27,15 +26,6 @@ public partial class ConstructionTasksPage : ReactiveUserControl<ConstructionTas
     /// namespace prefix has to be resolvable through the service provider passed in.
     /// </summary>
     private const string PageCommandPath = "$parent[UserControl].((vm:ConstructionTasksViewModel)DataContext).";
-
-    public ConstructionTasksPage()
-    {
-        // Empty activation block, kept so the reactive view activation is set up.
-        this.WhenActivated(disposables =>
-        {
-        });
-        AvaloniaXamlLoader.Load(this);
-    }
 
     /// <summary>
     /// Builds one phase card in code from a markup service provider. Every binding path below is

@@ -8,11 +8,6 @@ namespace CytaVex.Modules.Chantier.Views;
 
 public partial class ConstructionTasksPage : ReactiveUserControl<ConstructionTasksViewModel>
 {
-    public ConstructionTasksPage()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// Builds a TextBlock whose Text follows the Name property of whatever object is its
     /// DataContext, such as a task row.

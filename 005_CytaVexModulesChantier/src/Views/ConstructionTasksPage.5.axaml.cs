@@ -6,9 +6,4 @@ namespace CytaVex.Modules.Chantier.Views;
 
 public partial class ConstructionTasksPage : ReactiveUserControl<ConstructionTasksViewModel>
 {
-    public ConstructionTasksPage()
-    {
-        // Loads the paired XAML; without it the row's controls and bindings never exist.
-        InitializeComponent();
-    }
 }

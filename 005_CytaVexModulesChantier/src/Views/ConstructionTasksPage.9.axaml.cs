@@ -8,7 +8,6 @@ using Avalonia.Layout;
 using Avalonia.ReactiveUI;
 using CytaVex.Apps.MVVM.Controls;
 using CytaVex.Apps.MVVM.Extensions;
-using CytaVex.Domain.Worksites;
 using CytaVex.Modules.Chantier.ViewModels;
 
 namespace CytaVex.Modules.Chantier.Views;

@@ -17,13 +17,6 @@ namespace CytaVex.Modules.Chantier.Views;
 
 public partial class ConstructionTasksPage : ReactiveUserControl<ConstructionTasksViewModel>
 {
-    public ConstructionTasksPage()
-    {
-        // An empty activation block still hooks the view into ReactiveUI activation.
-        this.WhenActivated(disposables => { });
-        AvaloniaXamlLoader.Load(this);
-    }
-
     /// <summary>
     /// Builds the detail area of one task row, bound by path names to the row's data context.
     /// </summary>

@@ -7,7 +7,6 @@ using CytaVex.Carriers;
 using CytaVex.Modules.Chantier.ViewModels;
 using ReactiveUI;
 using System.Reactive.Disposables;
-using System.Reactive.Disposables.Fluent;
 
 namespace CytaVex.Modules.Chantier.Views;
 

@@ -28,7 +28,7 @@ public class SharedStorageAlertService : IShellNotificationProvider
             return [];
 
         // The root path is shown as the detail, or an empty string when it is unknown.
-        if (status.State == SharedStorageState.Unavailable)
+        if (status.State == SharedStorageState.Unreachable)
             return
             [
                 new ShellNotification(

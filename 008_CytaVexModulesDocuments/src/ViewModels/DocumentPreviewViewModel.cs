@@ -69,7 +69,7 @@ public class DocumentPreviewViewModel : LazyLoadedViewModelBase
             this.WhenAnyValue(x => x.PageIndex, x => x.PageCount, (index, count) => index < count - 1));
         // Opens whichever version is on screen, which may be an older copy rather than the one
         // this preview was created for.
-        OpenExternallyCommand = ReactiveCommand.CreateFromTask(async () => await _files.OpenFileById(_shownId));
+        OpenExternallyCommand = ReactiveCommand.CreateFromTask(async () => { await _files.OpenFileById(_shownId); });
         ShowVersionCommand = ReactiveCommand.CreateFromTask<DocumentVersionRow>(row => ShowVersionAsync(row.Id));
         OpenVersionCommand = ReactiveCommand.CreateFromTask<DocumentVersionRow>(async row => await _files.OpenFileById(row.Id));
         CloseCommand = ReactiveCommand.Create(() => SlidingContentService.Instance.CloseSlidingContent<DocumentPreviewViewModel>(null));

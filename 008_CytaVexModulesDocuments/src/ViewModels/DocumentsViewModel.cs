@@ -61,7 +61,7 @@ public class DocumentsViewModel : PagedListViewModelBase, IRoutableViewModel
             .Skip(1)
             .Throttle(TimeSpan.FromMilliseconds(250))
             .ObserveOn(RxApp.MainThreadScheduler)
-            .Subscribe(_ =>
+            .Subscribe(filters =>
             {
                 // The Skip(1) drops the initial value emitted on subscription, so the
                 // constructor's own assignments do not trigger a second load; the 250 ms throttle

@@ -16,7 +16,6 @@ using CytaVex.Apps.MVVM.Services.Logging;
 using CytaVex.Files;
 using CytaVex.Helpers;
 using CytaVex.Modules.Documents.Models;
-using Platform.UI;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using Unit = System.Reactive.Unit;
@@ -339,7 +338,7 @@ public class WarrantiesViewModel : PagedListViewModelBase, IRoutableViewModel
         WarrantyOverviewViewModel overview = (WarrantyOverviewViewModel)ApplicationServiceProvider.CreateInstance(
             typeof(WarrantyOverviewViewModel), new WarrantyOverviewContext(row.Dto, row.CarrierName));
         await SlidingContentService.Instance.OpenSlidingContentAsync<WarrantyOverviewViewModel>(
-            overview, includeBackButton: false, includeTypicalPadding: false, localStyle: true);
+            overview);
     }
 
     private async Task OpenPvAsync(WarrantyRow? row)

@@ -11,7 +11,6 @@ using CytaVex.Files;
 using CytaVex.Formatting;
 using CytaVex.Helpers;
 using CytaVex.Projects.Dtos;
-using Platform.Application.UI.Services;
 using ReactiveUI;
 using Splat;
 

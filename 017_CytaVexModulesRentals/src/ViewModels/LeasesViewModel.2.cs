@@ -145,7 +145,7 @@ public class LeasesViewModel : PagedListViewModelBase, IRoutableViewModel
         // does not start a second load next to BeginLoading. After that, each filter change goes
         // back to page 1 and reloads.
         this.WhenAnyValue(x => x.StatusFilter, x => x.WithArrearsOnly, x => x.EndingWithinMonths)
-            .Skip(1).Subscribe(_ =>
+            .Skip(1).Subscribe(filters =>
             {
                 CurrentPage = 1;
                 this.RaisePropertyChanged(nameof(ActiveFilterCount));

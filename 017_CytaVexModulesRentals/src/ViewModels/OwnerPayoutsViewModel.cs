@@ -150,7 +150,7 @@ public class OwnerPayoutsViewModel : PagedListViewModelBase, IRoutableViewModel
     /// <summary>
     /// The default sort column matches the default of Order, due descending.
     /// </summary>
-    private static ListColumnSet DeclareColumns() => new("OwnerPayouts", "OwnerDue", sortByDefault: true,
+    private static ListColumnSet DeclareColumns() => new("OwnerPayouts", "OwnerDue", true,
         new ColumnOption("PropertyOwner", "PropertyOwner", visible: true, required: true),
         new ColumnOption("OwnerCollected", "OwnerCollected", visible: true),
         new ColumnOption("OwnerFees", "OwnerFees", visible: true),

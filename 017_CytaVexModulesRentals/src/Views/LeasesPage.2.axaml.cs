@@ -12,7 +12,6 @@ using Avalonia.Xaml.Interactivity;
 using CytaVex.Apps.MVVM.Behaviors;
 using CytaVex.Apps.MVVM.Controls;
 using CytaVex.Apps.MVVM.Extensions;
-using CytaVex.Apps.MVVM.Interfaces;
 using CytaVex.Modules.Rentals.ViewModels;
 
 namespace CytaVex.Modules.Rentals.Views;

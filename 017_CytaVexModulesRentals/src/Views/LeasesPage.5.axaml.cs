@@ -45,10 +45,10 @@ public partial class LeasesPage : ReactiveUserControl<LeasesViewModel>
         return rowActions;
     }
 
-    private ToolbarAction CreateRowAction(IServiceProvider serviceProvider, string iconKey, string? visibleWhen, string commandName, string textKey)
+    private static ToolbarAction CreateRowAction(IServiceProvider serviceProvider, string iconKey, string? visibleWhen, string commandName, string textKey)
     {
         var action = new ToolbarAction();
-        action.SetValue(ToolbarAction.IconProperty, this.FindResource(iconKey));
+        action.SetValue(ToolbarAction.IconProperty, Application.Current?.FindResource(iconKey));
 
         // A null condition leaves the action always visible; otherwise the named row property,
         // which may be negated with "!", drives IsVisible.

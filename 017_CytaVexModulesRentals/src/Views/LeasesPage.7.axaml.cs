@@ -31,33 +31,6 @@ namespace CytaVex.Modules.Rentals.Views
             return rowActions;
         }
 
-        private static ToolbarAction CreateRowAction(IServiceProvider provider, string iconKey, string visibilityPath, string commandName, string textKey)
-        {
-            var action = new ToolbarAction();
-
-            ApplyValue(action, ToolbarAction.IconProperty, new StaticResourceExtension(iconKey).ProvideValue(provider));
-
-            action.Bind(Visual.IsVisibleProperty, (IBinding)new Binding(visibilityPath));
-
-            // The row's DataContext is the lease itself, so the command is looked up on the
-            // enclosing UserControl's DataContext, the page view model, rather than on the row.
-            action.Bind(ToolbarAction.CommandProperty, (IBinding)new Binding("DataContext." + commandName)
-            {
-                RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
-                {
-                    AncestorType = typeof(UserControl)
-                }
-            });
-
-            // An empty binding passes the row's lease as the command parameter, telling the shared
-            // page command which lease to act on.
-            action.Bind(ToolbarAction.CommandParameterProperty, (IBinding)new Binding());
-
-            ApplyValue(action, ToolbarAction.TextProperty, new LanguageLocalizeExtension(textKey).ProvideValue(provider));
-
-            return action;
-        }
-
         /// <summary>
         /// Markup extensions may return a binding, an observable or a plain value; each needs a
         /// different way of being applied, and SetValue on a binding would store the binding object

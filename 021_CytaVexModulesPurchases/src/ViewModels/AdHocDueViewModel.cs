@@ -85,7 +85,7 @@ public class AdHocDueViewModel : LazyLoadedViewModelBase
         // lowest expense code.
         var charges = all.Where(a => a.Type == AccountType.Expense).OrderBy(a => a.Code).ToList();
         Accounts = charges.Select(a => new SelectItemDto
-            { Id = a.Id, Name = a.Label }).ToList();
+            { Id = a.Id, Name = (a.Code + " " + a.Name).Trim() }).ToList();
         // Default to the parent 60 charge account when present.
         var purchases = charges.FirstOrDefault(a => a.Code == "60") ?? charges.FirstOrDefault();
         // Stays null when the chart has no expense accounts; the due is then sent with no account.
@@ -114,7 +114,7 @@ public class AdHocDueViewModel : LazyLoadedViewModelBase
         try
         {
             Allocations = carrier is { } c
-                ? (await _allocations.SearchAsync(c)).ToList()
+                ? (await _allocations.SearchAsync(c, string.Empty)).ToList()
                 : new List<AllocationOption>();
         }
         catch (Exception)

@@ -8,7 +8,6 @@ using CytaVex.Clients.Dtos;
 using CytaVex.Apps.MVVM.Converters;
 using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Apps.MVVM.Services.Data;
-using CytaVex.Apps.MVVM.Services.Dialog;
 using CytaVex.Apps.MVVM.ViewModels;
 using CytaVex.Purchases;
 using CytaVex.Suppliers;

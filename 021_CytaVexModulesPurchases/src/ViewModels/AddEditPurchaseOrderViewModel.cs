@@ -399,7 +399,7 @@ public class AddEditPurchaseOrderViewModel : LazyLoadedViewModelBase
         try
         {
             Allocations = carrier is { } c
-                ? [.. await _allocations.SearchAsync(c)]
+                ? [.. await _allocations.SearchAsync(c, string.Empty)]
                 : [];
         }
         catch (Exception)

@@ -5,12 +5,10 @@ using System.Threading.Tasks;
 using CytaVex.Apps.MVVM.Services.Application;
 using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.Services.Localization;
-using CytaVex.Apps.MVVM.Services.UI;
 using CytaVex.Apps.MVVM.ViewModels;
 using CytaVex.Allocations;
 using CytaVex.Carriers;
 using CytaVex.Purchases;
-using Platform.Core;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 

@@ -30,13 +30,13 @@ public sealed class DuePaymentRow
 
     public string StatusText => LanguageLocalizer.Instance["SupplierPaymentStatus_" + _payment.Status];
 
-    public bool IsPending => _payment.Status == SupplierPaymentStatus.Pending;
+    public bool IsPending => _payment.Status == SupplierPaymentStatus.PendingApproval;
 
     /// <summary>
     /// Only confirmed payments can be cancelled, and only with the update permission; pending and
     /// cancelled ones never can.
     /// </summary>
-    public bool CanCancel => _payment.Status == SupplierPaymentStatus.Confirmed
+    public bool CanCancel => _payment.Status == SupplierPaymentStatus.Executed
                              && PermissionConverter.CheckPermission("Permissions.Achats.BonCommande.Update");
 
     public bool IsCancelled => _payment.Status == SupplierPaymentStatus.Cancelled;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using CytaVex.Apps.MVVM.Services.Application;
 using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.Services.Localization;
-using CytaVex.Apps.MVVM.Services.UI;
 using CytaVex.Apps.MVVM.ViewModels;
 using CytaVex.Purchases;
 using CytaVex.Suppliers;

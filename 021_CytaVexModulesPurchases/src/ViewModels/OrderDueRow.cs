@@ -31,7 +31,7 @@ public sealed class OrderDueRow
     /// permission is checked on every read.
     /// </summary>
     public bool CanPay =>
-        Dto.Aging != DueAging.Paid && Dto.Remaining > 0 &&
+        Dto.Aging != DueAging.Settled && Dto.Remaining > 0 &&
         PermissionConverter.CheckPermission("Permissions.Achats.BonCommande.Update");
 
     /// <summary>
@@ -59,7 +59,7 @@ public sealed class OrderDueRow
     {
         DueAging.Overdue => "RedBrush",
         DueAging.DueSoon => "GoldBrush",
-        DueAging.Paid    => "GreenBrush",
+        DueAging.Settled    => "GreenBrush",
         _                => "GrayBrush"
     };
 

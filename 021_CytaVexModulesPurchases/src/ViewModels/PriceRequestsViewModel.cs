@@ -143,7 +143,7 @@ public class PriceRequestsViewModel : PagedListViewModelBase, IRoutableViewModel
 
         var page = filtered.Skip(PageSkipCount).Take(PageSize).ToList();
         Rows = new(page.Select(r => new PriceRequestRow(r)));
-        UpdatePagingTotals(filtered.Count, shownCount: page.Count);
+        UpdatePagingTotals(filtered.Count, page.Count);
         // Rows is replaced rather than mutated, so HasRows, which reads its count, gets no change
         // notice of its own.
         this.RaisePropertyChanged(nameof(HasRows));

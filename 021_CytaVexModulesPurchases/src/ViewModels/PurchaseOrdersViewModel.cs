@@ -204,7 +204,7 @@ public partial class PurchaseOrdersViewModel : PagedListViewModelBase, IRoutable
         try
         {
             var vm = (AddEditPurchaseOrderViewModel)ApplicationServiceProvider.CreateInstance(
-                typeof(AddEditPurchaseOrderViewModel), new PurchaseOrderEditorContext(editing: edit?.Dto, amendmentOf: amendmentOf?.Dto, fromDocument: fromDocument));
+                typeof(AddEditPurchaseOrderViewModel), new PurchaseOrderEditorContext(Edit: edit?.Dto, AmendmentOf: amendmentOf?.Dto, StartFromDocument: fromDocument));
             var result = await SlidingContentService.Instance.OpenSlidingContentAsync<AddEditPurchaseOrderViewModel>(vm);
             // A null result means the panel was closed without saving, so there is nothing to
             // reload.
@@ -304,7 +304,7 @@ public partial class PurchaseOrdersViewModel : PagedListViewModelBase, IRoutable
             return;
         }
 
-        var vm = new ConfirmationViewModel(execute: async () =>
+        var vm = new ConfirmationViewModel(deleteTask: async () =>
         {
             try
             {
@@ -321,9 +321,9 @@ public partial class PurchaseOrdersViewModel : PagedListViewModelBase, IRoutable
             {
                 await ShowAlertAsync(ex.Message);
             }
-        }, content: LanguageLocalizer.Instance["PurchaseOrderSendConfirm"],
-            confirmationNature: ConfirmationNature.Information,
-            acceptContent: LanguageLocalizer.Instance["Send"]);
+        }, message: LanguageLocalizer.Instance["PurchaseOrderSendConfirm"],
+            actionType: ConfirmationNature.Information,
+            confirmText: LanguageLocalizer.Instance["Send"]);
 
         // Waits for the dialog to close; the send and reload run inside the confirmation's execute
         // callback.

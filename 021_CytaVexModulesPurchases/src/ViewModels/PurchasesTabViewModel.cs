@@ -47,7 +47,7 @@ public sealed class WorkSituationRow
     /// percentage before the title ends; other situations show the bare cumulative percentage.
     /// </summary>
     public string Title =>
-        Dto.Status == WorkSituationStatus.Rectificative
+        Dto.IsRectificative
             ? "n°" + Dto.Number + " — " + Percent.Format(Dto.CumulativePercent, 2).TrimEnd()
             : Percent.Format(Dto.CumulativePercent, 2);
 
@@ -131,6 +131,9 @@ public sealed partial class PurchaseOrderRow
         (Dto.SentAt ?? Dto.CreationTime).ToString("dd MMM yyyy", LanguageLocalizer.Instance.Culture);
 
     public string TotalText => Money.Exact(Dto.TotalInclTax);
+
+    /// <summary>Whether this order amends an earlier one.</summary>
+    public bool IsAmendment => Dto.AmendmentOfId is not null;
 
     public string AmendmentText => IsAmendment
         ? LanguageLocalizer.Instance["PoAmendmentOf"] + " " + (Dto.AmendmentOfNumber ?? "—")

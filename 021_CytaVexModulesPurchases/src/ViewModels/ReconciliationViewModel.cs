@@ -55,11 +55,11 @@ public class ReconciliationViewModel : PagedListViewModelBase, IRoutableViewMode
 
     private static ListColumnSet DeclareColumns() =>
         new("Reconciliation", "Date", true,
-            new ColumnOption(nameof(UnattachedInvoiceRow.Supplier), "Supplier", true, true, true),
+            new ColumnOption("Supplier", "Supplier", true, true, true),
             new ColumnOption(nameof(UnattachedInvoiceRow.Number), "Number", true, false, false),
-            new ColumnOption(nameof(UnattachedInvoiceRow.Date), "Date", true, false, true),
-            new ColumnOption(nameof(UnattachedInvoiceRow.Status), "Status", true, false, true),
-            new ColumnOption(nameof(UnattachedInvoiceRow.Total), "Total", true, false, false));
+            new ColumnOption("Date", "Date", true, false, true),
+            new ColumnOption("Status", "Status", true, false, true),
+            new ColumnOption("Total", "Total", true, false, false));
 
     /// <summary>
     /// Every page or sort change goes back to the server with the current skip, size and sort.

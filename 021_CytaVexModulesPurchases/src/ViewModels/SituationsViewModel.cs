@@ -71,7 +71,7 @@ public class SituationsViewModel : LazyLoadedViewModelBase
                 .OpenPurchaseInvoiceEditorAsync(_order.Id, _order.SupplierId);
         }
         catch (Exception e)
-        { SituationsError = LanguageLocalizer.Instance[e.Message]; RaisePropertyChanged(nameof(HasSituationsError)); }
+        { SituationsError = LanguageLocalizer.Instance[e.Message]; this.RaisePropertyChanged(nameof(HasSituationsError)); }
     }
 
     private async Task GenerateInvoiceAsync()
@@ -89,7 +89,7 @@ public class SituationsViewModel : LazyLoadedViewModelBase
         catch (Exception e) { SituationsError = LanguageLocalizer.Instance[e.Message]; }
         // Raised by hand because HasSituationsError is computed from SituationsError and gets no
         // change notification of its own when the error text is set.
-        RaisePropertyChanged(nameof(HasSituationsError));
+        this.RaisePropertyChanged(nameof(HasSituationsError));
     }
 
     public SituationsViewModel(IWorkSituationAppService situations, IInvoiceReconciliationAppService reconciliation, PurchaseOrderDto order)
@@ -119,12 +119,12 @@ public class SituationsViewModel : LazyLoadedViewModelBase
     {
         // The screen is marked loaded without data first and with data only once ReloadAsync has
         // finished.
-        Loaded(withData: false);
+        Loaded(false);
         // The sent date only pre-fills the acceptance field; ReloadAsync replaces it whenever a
         // final acceptance already exists.
         AcceptanceDate = _order.SentAt;
         await ReloadAsync();
-        Loaded(withData: true);
+        Loaded(true);
     }
 
     /// <summary>Reloads everything the screen shows: the situations,
@@ -145,8 +145,8 @@ public class SituationsViewModel : LazyLoadedViewModelBase
         // CanGenerateInvoice and BillableText are computed from BillableCount, BillableTotal and
         // the permission check, so the view only re-reads them when told to after the counts
         // change.
-        RaisePropertyChanged(nameof(CanGenerateInvoice));
-        RaisePropertyChanged(nameof(BillableText));
+        this.RaisePropertyChanged(nameof(CanGenerateInvoice));
+        this.RaisePropertyChanged(nameof(BillableText));
 
         var summary = await _situations.GetRetentionSummaryAsync(_order.Id);
         var languageLocalizer = LanguageLocalizer.Instance;
@@ -180,7 +180,7 @@ public class SituationsViewModel : LazyLoadedViewModelBase
             await ReloadAsync();
         }
         catch (Exception ex) { SituationsError = ex.Message; }
-        RaisePropertyChanged(nameof(HasSituationsError));
+        this.RaisePropertyChanged(nameof(HasSituationsError));
     }
 
     /// <summary>Validates a situation; if the validation comes back suspended, the
@@ -199,7 +199,7 @@ public class SituationsViewModel : LazyLoadedViewModelBase
             await ReloadAsync();
         }
         catch (Exception ex) { SituationsError = ex.Message; }
-        RaisePropertyChanged(nameof(HasSituationsError));
+        this.RaisePropertyChanged(nameof(HasSituationsError));
     }
 
     private async Task DeleteSituationAsync(WorkSituationRow? row)
@@ -215,7 +215,7 @@ public class SituationsViewModel : LazyLoadedViewModelBase
                     () => _situations.DeleteDraftAsync(row.Dto.Id)))
                 await ReloadAsync();
         }
-        catch (Exception ex) { SituationsError = ex.Message; RaisePropertyChanged(nameof(HasSituationsError)); }
+        catch (Exception ex) { SituationsError = ex.Message; this.RaisePropertyChanged(nameof(HasSituationsError)); }
     }
 
     /// <summary>Registers the final acceptance of the works on the chosen date,
@@ -234,6 +234,6 @@ public class SituationsViewModel : LazyLoadedViewModelBase
             await ReloadAsync();
         }
         catch (Exception ex) { SituationsError = ex.Message; }
-        RaisePropertyChanged(nameof(HasSituationsError));
+        this.RaisePropertyChanged(nameof(HasSituationsError));
     }
 }

@@ -32,8 +32,8 @@ public sealed class SupplierDueRow
     public bool IsPartial => Dto.PaidAmount > 0m;
     public string PaidText => Money.Exact(Dto.PaidAmount);
 
-    /// <summary>Rows on retention are not payable on their own.</summary>
-    public bool CanPay => Dto.Aging != DueAging.OnRetention
+    /// <summary>Settled rows are not payable.</summary>
+    public bool CanPay => Dto.Aging != DueAging.Settled
         && Dto.Remaining > 0m
         && PermissionConverter.CheckPermission("Permissions.Achats.BonCommande.Update");
 
@@ -60,7 +60,7 @@ public sealed class SupplierDueRow
     {
         DueAging.Overdue => "RedBrush",
         DueAging.DueSoon => "GoldBrush",
-        DueAging.OnRetention => "GreenBrush",
+        DueAging.Settled => "GreenBrush",
         _ => "GrayBrush",
     };
 

@@ -14,11 +14,4 @@ using CytaVex.Modules.Purchases.ViewModels;
 namespace CytaVex.Modules.Purchases.Views;
 
 public partial class AddEditPriceRequestView : ReactiveUserControl<AddEditPriceRequestViewModel>
-{
-    public AddEditPriceRequestView()
-    {
-        // Loads the markup, whose edit and remove bindings read IsOpen from an ancestor
-        // UserControl's AddEditPriceRequestViewModel.
-        InitializeComponent();
-    }
-}
+{}

@@ -17,16 +17,11 @@ namespace CytaVex.Modules.Purchases.Views
 {
     public partial class AddEditPriceRequestView : ReactiveUserControl<AddEditPriceRequestViewModel>
     {
-        public AddEditPriceRequestView()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the card for one supplier's offer, with a header row, the list of quoted prices
         /// and a notes box.
         /// </summary>
-        private Control BuildSupplierTemplate()
+        private static Control BuildSupplierTemplate()
         {
             var card = new Border();
             card.Classes.Add("CardBorder");

@@ -17,9 +17,9 @@ public partial class PurchaseOrderOverviewView : Avalonia.ReactiveUI.ReactiveUse
         /// </summary>
         public static object Build_2(IServiceProvider serviceProvider)
         {
-            // Resolves a named resource through the caller's service provider, so margins and
+            // Resolves a named resource from the application resources, so margins and
             // spacing follow the active theme instead of fixed numbers.
-            object Resource(string key) => new StaticResourceExtension(key).ProvideValue(serviceProvider);
+            object Resource(string key) => Avalonia.Application.Current?.FindResource(key);
 
             // Only column 2 is star-sized, so the details stack takes the leftover width and the
             // badge and value stay pinned at the right edge.

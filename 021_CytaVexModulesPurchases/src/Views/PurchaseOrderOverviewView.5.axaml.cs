@@ -6,7 +6,6 @@ using Avalonia.VisualTree;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Controls.Primitives;
-using CytaVex.Apps.Sdk.Interfaces;
 using CytaVex.Apps.MVVM.ViewModels;
 using Avalonia;
 namespace CytaVex.Modules.Purchases.Views;
@@ -15,11 +14,5 @@ namespace CytaVex.Modules.Purchases.Views;
 /// Row view for one purchase order; the XAML binds number, date, total and an invoice action that
 /// receives this row's data context.
 /// </summary>
-public class PurchaseOrderOverviewView : ReactiveUserControl<PurchaseOrderOverviewViewModel>
-{
-    public PurchaseOrderOverviewView()
-    {
-        // Loads the XAML markup for this control.
-        AvaloniaXamlLoader.Load(this);
-    }
-}
+public partial class PurchaseOrderOverviewView : ReactiveUserControl<PurchaseOrderOverviewViewModel>
+{}

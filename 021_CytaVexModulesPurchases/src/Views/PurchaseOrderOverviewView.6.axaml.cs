@@ -16,18 +16,6 @@ namespace CytaVex.Modules.Purchases.Views;
 
 public partial class PurchaseOrderOverviewView : ReactiveUserControl<PurchaseOrderOverviewViewModel>
 {
-	#region Konstruktoren
-
-	/// <summary>
-	/// Initialisiert die Overview des Bestellungs-Moduls.
-	/// </summary>
-	public PurchaseOrderOverviewView()
-	{
-		InitializeComponent();
-	}
-
-	#endregion
-
 	#region Vorlagen
 
 	/// <summary>

@@ -165,7 +165,7 @@ public class FixedAssetsViewModel : PagedListViewModelBase, IRoutableViewModel
             return;
 
         var confirmation = new ConfirmationViewModel(
-            onYes: async () =>
+            deleteTask: async () =>
             {
                 try
                 {
@@ -180,9 +180,9 @@ public class FixedAssetsViewModel : PagedListViewModelBase, IRoutableViewModel
                     this.RaisePropertyChanged(nameof(HasError));
                 }
             },
-            confirmationMessage: string.Format(LanguageLocalizer.Instance["AssetDeleteConfirmFormat"], row.Label),
-            confirmationNature: ConfirmationNature.Error,
-            onNo: () => Task.CompletedTask);
+            message: string.Format(LanguageLocalizer.Instance["AssetDeleteConfirmFormat"], row.Label),
+            actionType: ConfirmationNature.Error,
+            onCancel: () => Task.CompletedTask);
 
         var window = new ConfirmationWindow { DataContext = confirmation };
         await window.ShowDialog(lifetime.MainWindow!);

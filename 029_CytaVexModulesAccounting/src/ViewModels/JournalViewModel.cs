@@ -4,8 +4,6 @@ using CytaVex.Apps.MVVM.Controls.ViewModels;
 using CytaVex.Apps.MVVM.Services.Application;
 using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.Services.Localization;
-using CytaVex.Apps.MVVM.Views;
-using CytaVex.Apps.MVVM.Views.Data;
 using CytaVex.Apps.MVVM.ViewModels;
 using CytaVex.Cashiers;
 using ReactiveUI;

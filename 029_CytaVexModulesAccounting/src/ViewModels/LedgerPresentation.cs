@@ -1,9 +1,8 @@
 using CytaVex.Accounting;
 using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.Services.Localization;
-using CytaVex.Apps.Sdk.ViewModels;
+using CytaVex.Apps.MVVM.ViewModels;
 using CytaVex.Formatting;
-using CytaVex.ViewModels;
 
 namespace CytaVex.Modules.Accounting.ViewModels;
 

@@ -42,8 +42,8 @@ public class AppointmentBadgeService : IShellNotificationProvider
             .OrderBy(a => a.BeginTime)
             .Select(a => new ShellNotification(
                 Title:     a.Client != null ? a.Client.FullName : LanguageLocalizer.Instance[a.AgendaType.ToString()],
-                Message:   string.IsNullOrWhiteSpace(a.Description) ? LanguageLocalizer.Instance[a.AgendaType.ToString()] : a.Description,
-                When:      a.BeginTime.ToString("HH:mm", culture)))
+                Detail:    string.IsNullOrWhiteSpace(a.Description) ? LanguageLocalizer.Instance[a.AgendaType.ToString()] : a.Description,
+                Status:    a.BeginTime.ToString("HH:mm", culture)))
             .ToList();
     }
 }

@@ -41,10 +41,10 @@ public class FollowUpNotificationService : IShellNotificationProvider
         return followUps
             .Select(f => new ShellNotification(
                 Title:     f.PartyName,
-                Message:   string.IsNullOrWhiteSpace(f.Note)
+                Detail:    string.IsNullOrWhiteSpace(f.Note)
                     ? LanguageLocalizer.Instance[f.PartyType == PartyType.Supplier ? "Supplier" : "Client"]
                     : f.Note!,
-                When:      LanguageLocalizer.Instance[f.IsOverdue ? "Overdue" : "DueToday"]))
+                Status:    LanguageLocalizer.Instance[f.IsOverdue ? "Overdue" : "DueToday"]))
             .ToList();
     }
 }

@@ -95,7 +95,7 @@ public class LeadScoringService : ILeadScoringService
         {
             // At most 200 available properties are searched, so the count caps at 200 and can
             // undercount a large stock.
-            var available = await _matching.SearchAvailableAsync(searchText: string.Empty, client.PreferredPropertyKind, maxResults: 200);
+            var available = await _matching.SearchAvailableAsync(search: string.Empty, client.PreferredPropertyKind, maxResults: 200);
             matchedProperties = available.Count(property =>
                 property.Price <= budgetMax && (client.BudgetMin is not { } budgetMin || property.Price >= budgetMin));
         }

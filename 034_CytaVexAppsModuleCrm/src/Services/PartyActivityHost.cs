@@ -32,6 +32,8 @@ public sealed class PartyActivityHost : IPartyActivityHost, IInteractionComposer
         return await SlidingContentService.Instance.OpenSlidingContentAsync<PartyActivityViewModel>(viewModel) is not null;
     }
 
+    public bool CanCompose(EntityRef subject) => PartyOf(subject) is not null;
+
     /// <summary>
     /// The type is trimmed and lower-cased first, so " Client " and "SUPPLIER" still match. A null
     /// EntityType maps to null.
@@ -68,7 +70,6 @@ public sealed class PartyActivityHost : IPartyActivityHost, IInteractionComposer
         var context = new DealEditorContext(edit, presetClientId);
         var dialog = (AddEditDealViewModel)(object)ApplicationServiceProvider.CreateInstance(typeof(AddEditDealViewModel), context);
 
-        return await SlidingContentService.Instance.OpenSlidingContentAsync<AddEditDealViewModel>(dialog,
-            includeCustomTitleBar: false, shouldExtendsContentIntoTitleBar: false) is not null;
+        return await SlidingContentService.Instance.OpenSlidingContentAsync<AddEditDealViewModel>(dialog) is not null;
     }
 }

@@ -1,7 +1,6 @@
 using System.Reactive;
 using System.Reactive.Linq;
 using CytaVex.Apps.MVVM.Services.Data;
-using CytaVex.Apps.MVVM.Services.Go;
 using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Apps.MVVM.Services.Logging;
 using CytaVex.Apps.MVVM.ViewModels;

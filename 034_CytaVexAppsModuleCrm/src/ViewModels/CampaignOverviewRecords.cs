@@ -1,4 +1,3 @@
-using CytaVex.Application.Campaigns;
 
 namespace CytaVex.Apps.Module.Crm.ViewModels;
 

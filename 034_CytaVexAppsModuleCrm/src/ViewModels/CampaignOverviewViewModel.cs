@@ -62,7 +62,7 @@ public class CampaignOverviewViewModel : LazyLoadedViewModelBase, IEntityPage
             .Skip(1)
             .Where(busy => !busy)
             .ObserveOn(RxApp.MainThreadScheduler)
-            .Subscribe(_ => _ = LoadAsync());
+            .Subscribe(__ => { _ = LoadAsync(); });
         // Spinner central dès l'ouverture, retiré une fois le chargement
         // terminé.
         BeginLoading();
@@ -77,7 +77,7 @@ public class CampaignOverviewViewModel : LazyLoadedViewModelBase, IEntityPage
     /// <summary>
     /// Before the campaign loads, or if it no longer exists, the reference carries Guid.Empty.
     /// </summary>
-    public EntityRef? EntityRef => new("campaign", Campaign?.Id ?? Guid.Empty);
+    public EntityRef EntityRef => new("campaign", Campaign?.Id ?? Guid.Empty);
 
     public string? EntityDisplayName => Campaign?.Name ?? string.Empty;
 

@@ -13,7 +13,6 @@ using CytaVex.Apps.MVVM.Services.Export;
 using CytaVex.Apps.MVVM.ViewModels;
 using CytaVex.Apps.MVVM.Models;
 using CytaVex.Apps.MVVM.Services.Application;
-using CytaVex.Apps.Sdk;
 using CytaVex.Crm;
 using CytaVex.Crm.Dtos;
 using CytaVex.Lists;
@@ -94,7 +93,7 @@ public class ClientDealsViewModel : PagedListViewModelBase
         var sort = Columns.EffectiveSort;
         // With no effective sort the rows keep the order returned by the service.
         if (sort is null) return rows;
-        var desc = sort.Direction == SortDirection.Descending;
+        var desc = sort.IsDescending;
         return sort.Key switch
         {
             "Title" => desc ? rows.OrderByDescending(row => row.Title).ToList() : rows.OrderBy(row => row.Title).ToList(),

@@ -11,8 +11,6 @@ using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.Services.Export;
 using CytaVex.Apps.MVVM.ViewModels;
-using CytaVex.Apps.Sdk;
-using CytaVex.Apps.Sdk.Navigation;
 using CytaVex.Crm;
 using CytaVex.Modularity;
 

@@ -64,17 +64,17 @@ public class DealsViewModel : PagedListViewModelBase, IRoutableViewModel, IEnabl
         // Skip(1) drops the initial value replayed on subscription, so construction does not
         // trigger an extra load. Typing is throttled to 300 ms and marshalled back to the UI
         // thread before the paging state and the collections are touched.
-        this.WhenAnyValue(x => x.SearchText).Skip(1).Throttle(TimeSpan.FromMilliseconds(300)).ObserveOn(RxApp.MainThreadScheduler).Subscribe(_ => { CurrentPage = 1; _ = LoadAsync(); });
+        this.WhenAnyValue(x => x.SearchText).Skip(1).Throttle(TimeSpan.FromMilliseconds(300)).ObserveOn(RxApp.MainThreadScheduler).Subscribe(__ => { CurrentPage = 1; _ = LoadAsync(); });
         // Stage and open-only changes reload at once, without throttling, and reset to page 1 so
         // the new filter never lands on a page past its end. The filter badges are computed
         // properties, so they are raised here by hand.
-        this.WhenAnyValue(x => x.StageFilter).Skip(1).Subscribe(_ =>
+        this.WhenAnyValue(x => x.StageFilter).Skip(1).Subscribe(__ =>
         {
             RaiseFilterState();
             CurrentPage = 1;
             _ = LoadAsync();
         });
-        this.WhenAnyValue(x => x.OpenOnly).Skip(1).Subscribe(_ =>
+        this.WhenAnyValue(x => x.OpenOnly).Skip(1).Subscribe(__ =>
         {
             RaiseFilterState();
             CurrentPage = 1;

@@ -8,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Avalonia.Controls;
 using CytaVex.Apps.MVVM.Controls.ViewModels;
-using CytaVex.Apps.MVVM.Data;
 using CytaVex.Apps.MVVM.Services.Application;
 using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.Services.Export;
@@ -80,7 +79,7 @@ public class FollowUpTasksViewModel : PagedListViewModelBase, IRoutableViewModel
         // Changing scope changes the server query, so it triggers a full reload instead of a local
         // filter. Skip(1) drops the value emitted on subscribe, so construction starts no extra
         // load.
-        this.WhenAnyValue(x => x.MineOnly).Skip(1).Subscribe(_ => _ = LoadAsync());
+        this.WhenAnyValue(x => x.MineOnly).Skip(1).Subscribe(__ => { _ = LoadAsync(); });
         // Text and dropdown filters work only on the loaded rows. The 200 ms throttle folds a
         // burst of keystrokes into one pass. Throttle emits off the UI thread, so ObserveOn is
         // needed before ApplyFilters replaces the bound collection.
@@ -464,7 +463,7 @@ public class FollowUpTasksViewModel : PagedListViewModelBase, IRoutableViewModel
             // Reload only when the editor hands back its view model. Any other result leaves the
             // list as is. The early return still releases the lock through finally.
             if (await SlidingContentService.Instance.OpenSlidingContentAsync<AddEditFollowUpViewModel>(
-                    vm, preferDesktopWindow: false, persistentWindow: false) is not AddEditFollowUpViewModel)
+                    vm) is not AddEditFollowUpViewModel)
             {
                 return;
             }
@@ -512,7 +511,7 @@ public class FollowUpTasksViewModel : PagedListViewModelBase, IRoutableViewModel
             var vm = (FollowUpOverviewViewModel)ApplicationServiceProvider.CreateInstance(
                 typeof(FollowUpOverviewViewModel), new FollowUpOverviewContext(row.Dto));
             await SlidingContentService.Instance.OpenSlidingContentAsync<FollowUpOverviewViewModel>(
-                vm, preferDesktopWindow: false, persistentWindow: false);
+                vm);
             // The overview always reloads on close, whatever it returns.
             await LoadAsync();
         }

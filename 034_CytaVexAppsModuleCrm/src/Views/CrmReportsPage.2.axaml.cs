@@ -84,7 +84,7 @@ public partial class CrmReportsPage : ReactiveUserControl<CrmReportsViewModel>
         return action;
     }
 
-    private static Panel BuildPageContent()
+    private Panel BuildPageContent()
     {
         var sections = new StackPanel { Margin = new Thickness(0, 8, 0, 16) };
         BindResource(sections, StackPanel.SpacingProperty, "GapGroup");
@@ -155,7 +155,7 @@ public partial class CrmReportsPage : ReactiveUserControl<CrmReportsViewModel>
 
         var stages = new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<StageRow>((_, _) => BuildStageRowTemplate())
+            ItemTemplate = new FuncDataTemplate<StageRow>((_, _) => BuildPassRateRow())
         };
         stages.Bind(ItemsControl.ItemsSourceProperty, new Binding("Stages"));
 
@@ -175,7 +175,7 @@ public partial class CrmReportsPage : ReactiveUserControl<CrmReportsViewModel>
         return Card(LocalizedText("StageConversion", "SectionTitle"), empty, chart);
     }
 
-    private static Border BuildSourceCard()
+    private Border BuildSourceCard()
     {
         var chart = new CartesianChart { Height = 220 };
         chart.Bind(Visual.IsVisibleProperty, new Binding("HasSources"));
@@ -207,7 +207,7 @@ public partial class CrmReportsPage : ReactiveUserControl<CrmReportsViewModel>
 
         var sources = new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<SourceRow>((_, _) => BuildSourceRowTemplate())
+            ItemTemplate = new FuncDataTemplate<SourceRow>((_, _) => BuildConversionRow())
         };
         sources.Bind(ItemsControl.ItemsSourceProperty, new Binding("Sources"));
         sources.Bind(Visual.IsVisibleProperty, new Binding("HasSources"));

@@ -7,7 +7,6 @@ using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.ReactiveUI;
 using CytaVex.Apps.Module.Crm.ViewModels;
-using CytaVex.UI.Avalonia.Themes;
 using LiveChartsCore;
 using LiveChartsCore.Kernel;
 using LiveChartsCore.Measure;
@@ -22,11 +21,6 @@ namespace CytaVex.Apps.Module.Crm.Views;
 
 public partial class CrmReportsPage : ReactiveUserControl<CrmReportsViewModel>
 {
-    public CrmReportsPage()
-    {
-        InitializeComponent();
-    }
-
     private static Control BuildPassRateRow()
     {
         var row = new Grid

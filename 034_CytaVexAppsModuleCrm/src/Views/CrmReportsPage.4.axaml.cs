@@ -11,7 +11,6 @@ namespace CytaVex.Apps.Module.Crm.Views;
 
 public partial class CrmReportsPage : ReactiveUserControl<CrmReportsViewModel>
 {
-    public CrmReportsPage() => InitializeComponent();
 
     /// <summary>
     /// Builds one stage row with four columns: a fixed 130 px label, the counts at their natural

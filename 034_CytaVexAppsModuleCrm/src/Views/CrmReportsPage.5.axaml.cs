@@ -7,8 +7,4 @@ namespace CytaVex.Apps.Module.Crm.Views;
 
 public partial class CrmReportsPage : ReactiveUserControl<CrmReportsViewModel>
 {
-    /// <summary>
-    /// Loads the AXAML; By_stage and By_stage_2 are null until this runs.
-    /// </summary>
-    public CrmReportsPage() => InitializeComponent();
 }

@@ -3,7 +3,6 @@ namespace CytaVex.Modules.Home.Models;
 using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Apps.MVVM.Services.Logging;
 using CytaVex.Cashiers;
-using CytaVex.Dashboard.ViewModels;
 using LiveChartsCore;
 using LiveChartsCore.Kernel.Sketches;
 using LiveChartsCore.Painting;

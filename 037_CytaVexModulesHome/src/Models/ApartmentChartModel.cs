@@ -1,6 +1,5 @@
 namespace CytaVex.Modules.Home.Models;
 
-using Apps.MVVM.Infrastructure;
 using CytaVex.Projects;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;

@@ -97,19 +97,11 @@ public class AlertsWidgetViewModel : LazyLoadedViewModelBase
             // a usable window; the same value is reused in the cheque detail text.
             var cashWindow = System.Math.Max(1, AppSettingsManager.Instance.Settings.ChequePortfolioReminderDays);
 
-            // All sources are queried at once, then read in order.
-            var overdueTask = _reminders.GetOverdueAsync();
-            var expiredOptionsTask = _reservations.CountRecentlyExpiredAsync(7);
-            var balancesTask = _treasury.GetBalancesAsync();
-            var portfolioTask = _cheques.GetPortfolioAsync(cashWindow);
-            var outstandingTask = _cheques.GetOutstandingAsync();
-            var expiringTask = _files.GetExpiringAsync(30);
-            var arrearsTask = _rentArrears.GetArrearsAsync();
-            var warrantiesTask = _warranties.GetAsync();
-            var employeesTask = _employees.GetEmployeesAsync();
+            // The sources are read one after the other: they share the screen's database context,
+            // which runs one query at a time.
 
             // Overdue instalments — CRM
-            var overdue = await overdueTask;
+            var overdue = await _reminders.GetOverdueAsync();
             // A source with nothing to report adds no row at all rather than a zero-count row.
             if (overdue.Count > 0)
                 alerts.Add(new AlertRow
@@ -123,7 +115,7 @@ public class AlertsWidgetViewModel : LazyLoadedViewModelBase
                 });
 
             // Options expired in the last 7 days — promotion manager
-            var expiredOptions = await expiredOptionsTask;
+            var expiredOptions = await _reservations.CountRecentlyExpiredAsync(7);
             if (expiredOptions > 0)
                 alerts.Add(new AlertRow
                 {
@@ -134,7 +126,7 @@ public class AlertsWidgetViewModel : LazyLoadedViewModelBase
                 });
 
             // Accounts below their threshold — Treasury
-            var balances = await balancesTask;
+            var balances = await _treasury.GetBalancesAsync();
             var lowAccounts = balances.Accounts.Where(a => a.IsBelowThreshold).ToList();
             if (lowAccounts.Count > 0)
                 alerts.Add(new AlertRow
@@ -147,7 +139,7 @@ public class AlertsWidgetViewModel : LazyLoadedViewModelBase
                 });
 
             // Cheques in hand past the configured reminder window — Cashier
-            var portfolio = await portfolioTask;
+            var portfolio = await _cheques.GetPortfolioAsync(cashWindow);
             if (portfolio.OverdueCount > 0)
                 alerts.Add(new AlertRow
                 {
@@ -160,7 +152,7 @@ public class AlertsWidgetViewModel : LazyLoadedViewModelBase
 
             // A single query supplies two separate rows: pending cheques and bounced cheques.
             // Either, both or neither may appear.
-            var outstanding = await outstandingTask;
+            var outstanding = await _cheques.GetOutstandingAsync();
             if (outstanding.PendingCount > 0)
                 alerts.Add(new AlertRow
                 {
@@ -180,7 +172,7 @@ public class AlertsWidgetViewModel : LazyLoadedViewModelBase
                 });
 
             // Documents — Files (already expired, or expiring within 30 days)
-            var expiring = await expiringTask;
+            var expiring = await _files.GetExpiringAsync(30);
             // The source returns documents already expired as well as those expiring within 30
             // days; anything dated before today counts as expired and the rest as expiring soon,
             // so the two rows never count a document twice.
@@ -206,7 +198,7 @@ public class AlertsWidgetViewModel : LazyLoadedViewModelBase
                 });
 
             // Tenants in critical rental arrears — Gestion locative
-            var arrearsOverview = await arrearsTask;
+            var arrearsOverview = await _rentArrears.GetArrearsAsync();
             var criticalTenants = arrearsOverview.Count(tenant => tenant.NeedsManagerAttention);
             if (criticalTenants > 0)
                 alerts.Add(new AlertRow
@@ -218,7 +210,7 @@ public class AlertsWidgetViewModel : LazyLoadedViewModelBase
                 });
 
             // Warranties winding down — Chantier. Banded: within 30 days, else within 60.
-            var warranties = await warrantiesTask;
+            var warranties = await _warranties.GetAsync();
             var within30 = warranties.Count(w => w.ExpiresWithin30Days);
             // ExpiresWithin60Days also covers the 30-day band, so the 30-day count is subtracted
             // to keep the bands disjoint. For example, 3 within 30 and 8 within 60 gives one row
@@ -242,7 +234,7 @@ public class AlertsWidgetViewModel : LazyLoadedViewModelBase
                 });
 
             // Employee contracts ending soon — HR
-            var employees = await employeesTask;
+            var employees = await _employees.GetEmployeesAsync();
             var endingSoon = employees.Count(employee => employee.IsContractEndingSoon);
             if (endingSoon > 0)
                 alerts.Add(new AlertRow

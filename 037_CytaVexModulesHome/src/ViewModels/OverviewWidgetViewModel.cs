@@ -3,7 +3,6 @@ using System.Reactive;
 using System.Reactive.Linq;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Threading;
-using CytaVex.Apps.Sdk.Auth;
 using CytaVex.Apps.MVVM.Controls.ViewModels;
 using CytaVex.Apps.MVVM.Controls.Views;
 using CytaVex.Apps.MVVM.Services.Logging;
@@ -114,45 +113,39 @@ public class OverviewWidgetViewModel: LazyLoadedViewModelBase
         var today = DateTime.Today;
         var monthStart = new DateTime(today.Year, today.Month, 1);
 
-        var dealsTask = _projectAppService.GetActiveDealsCount();
-        var projectsTask = _projectAppService.GetProjectsCount();
-        var revenueTask = _cashierAppService.GetOverAllBalance();
-        var clientsTask = _clientAppService.GetClientsCountAsync();
+        var deals = await _projectAppService.GetActiveDealsCount();
+        var projects = await _projectAppService.GetProjectsCount();
+        var revenue = await _cashierAppService.GetOverAllBalance();
+        var clients = await _clientAppService.GetClientsCountAsync();
 
-        var projectsBeforeTask = _projectAppService.GetProjectsCount(currentMonthStart);
-        var clientsBeforeTask = _clientAppService.GetClientsCountAsync(currentMonthStart);
+        var projectsBefore = await _projectAppService.GetProjectsCount(currentMonthStart);
+        var clientsBefore = await _clientAppService.GetClientsCountAsync(currentMonthStart);
         // Revenue up to one tick before the local month start, e.g. 30 Apr 23:59:59.9999999 when
         // today is in May, so the baseline holds last month's closing balance.
-        var revenueBeforeTask = _cashierAppService.GetOverAllBalance(to: monthStart.AddTicks(-1));
-
-        // All seven queries run at once; if any fails, the exception reaches InitializeSafeAsync
-        // and HomeStats is not set.
-        await Task.WhenAll(
-            dealsTask, projectsTask, revenueTask, clientsTask,
-            projectsBeforeTask, clientsBeforeTask, revenueBeforeTask);
+        var revenueBefore = await _cashierAppService.GetOverAllBalance(null, end: monthStart.AddTicks(-1));
 
         // A null trend hides the change badge, and the rate and direction fall back to 0 and not
         // increasing.
-        var projectsTrend = TrendMath.MonthOverMonth((decimal)projectsBeforeTask.Result, (decimal)projectsTask.Result);
-        var clientsTrend = TrendMath.MonthOverMonth(clientsBeforeTask.Result, clientsTask.Result);
-        var revenueTrend = TrendMath.MonthOverMonth(revenueBeforeTask.Result, revenueTask.Result);
+        var projectsTrend = TrendMath.MonthOverMonth((decimal)projectsBefore, (decimal)projects);
+        var clientsTrend = TrendMath.MonthOverMonth(clientsBefore, clients);
+        var revenueTrend = TrendMath.MonthOverMonth(revenueBefore, revenue);
 
         HomeStats = new HomeStats
         {
-            ActiveDealsAmount = dealsTask.Result,
+            ActiveDealsAmount = deals,
             HasActiveDealsTrend = false,
-            TotalProjectsAmount = projectsTask.Result,
+            TotalProjectsAmount = projects,
             HasTotalProjectsTrend = projectsTrend is not null,
-            IsTotalProjectsIncreasing = projectsTrend?.IncreasePercent ?? false,
-            RateOfTotalProjects = projectsTrend?.DeltaPercent ?? 0,
-            NetRevenueAmount = revenueTask.Result,
+            IsTotalProjectsIncreasing = projectsTrend?.Increasing ?? false,
+            RateOfTotalProjects = projectsTrend?.Percent ?? 0,
+            NetRevenueAmount = revenue,
             HasNetRevenueTrend = revenueTrend is not null,
-            IsNetRevenueIncreasing = revenueTrend?.IncreasePercent ?? false,
-            RateOfNetRevenue = revenueTrend?.DeltaPercent ?? 0,
-            TotalClientsAmount = clientsTask.Result,
+            IsNetRevenueIncreasing = revenueTrend?.Increasing ?? false,
+            RateOfNetRevenue = revenueTrend?.Percent ?? 0,
+            TotalClientsAmount = clients,
             HasTotalClientsTrend = clientsTrend is not null,
-            IsTotalClientsIncreasing = clientsTrend?.IncreasePercent ?? false,
-            RateOfTotalClients = clientsTrend?.DeltaPercent ?? 0,
+            IsTotalClientsIncreasing = clientsTrend?.Increasing ?? false,
+            RateOfTotalClients = clientsTrend?.Percent ?? 0,
 
             ActvityStats = new ActivityData(_cashierAppService),
             ApartmentsStats = new ApartmentsData(_projectAppService),

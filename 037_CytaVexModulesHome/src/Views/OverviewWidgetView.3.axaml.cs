@@ -9,6 +9,8 @@ using Avalonia.Media.Imaging;
 using Avalonia.ReactiveUI;
 using CytaVex.Modules.Home.ViewModels;
 using System;
+using Avalonia.Markup.Xaml.MarkupExtensions;
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace CytaVex.Modules.Home.Views;
 

@@ -33,8 +33,8 @@ public class FgcmpiAlertService : IShellNotificationProvider
                 // soon.
                 var message = loc[certificate.IsValidToday ? "FgcmpiExpiringSoonAlert" : "FgcmpiExpiredAlert"];
                 var detail = certificate.ValidUntil.ToString("dd/MM/yyyy", loc.Culture);
-                return new ShellNotification(title, message, detail, typeof(LegalChainsViewModel),
-                    Until: certificate.ValidUntil);
+                return new ShellNotification(title, Detail: message + " — " + detail,
+                    PageViewModelType: typeof(LegalChainsViewModel));
             })
             .ToList();
     }

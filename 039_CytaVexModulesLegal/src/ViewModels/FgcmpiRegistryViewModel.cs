@@ -41,9 +41,9 @@ public sealed class FgcmpiRow(FgcmpiCertificateDto dto)
     /// </summary>
     public string PeriodText { get; } = string.Format(LanguageLocalizer.Instance["FgcmpiPeriodFormat"],
         dto.ObtainedAt.ToString("dd/MM/yyyy"), dto.ValidUntil.ToString("dd/MM/yyyy"));
-    public bool IsValidToday { get; } = dto.IsValidAt(DateTime.Today);
-    public bool IsExpiringSoon { get; } = dto.IsExpiringSoon();
-    public bool IsExpired { get; } = dto.IsExpired();
+    public bool IsValidToday { get; } = dto.IsValidToday;
+    public bool IsExpiringSoon { get; } = dto.IsExpiringSoon;
+    public bool IsExpired { get; } = dto.ValidUntil.Date < DateTime.Today;
     public bool HasAttachment { get; } = dto.AttachmentId != null;
 }
 

@@ -38,14 +38,14 @@ public sealed class LegalStepRow : ReactiveObject
 
   public bool IsReached => Dto.IsReached;
   public string ReachedText => Dto.ReachedAt?.ToString("dd.MM.yyyy") ?? string.Empty;
-  public bool HasAttachment => Dto.AttachmentFileId.HasValue;
+  public bool HasAttachment => Dto.AttachmentId.HasValue;
   public bool IsCurrent => Dto.IsCurrent;
   public bool IsLate => Dto.IsLate;
   public bool IsCritical => Dto.IsCritical;
   public string WaitingText => Plural.Sentence(Dto.DaysWaiting, "LegalWaitingOne", "LegalWaitingMany");
 
   /// The step needs a document — either already attached or about to be.
-  public bool NeedsDocument => Dto.IsProtocol || HasAttachment;
+  public bool NeedsDocument => Dto.Kind == LegalStepKind.DeedSigned || HasAttachment;
 }
 
 /// <summary>

@@ -43,7 +43,7 @@ public class LegalChainsViewModel : PagedListViewModelBase, IRoutableViewModel
         this.WhenAnyValue(x => x.StepFilter, x => x.NotaryFilter, x => x.LateOnly, x => x.Search)
             .Throttle(TimeSpan.FromMilliseconds(150))
             .ObserveOn(RxApp.MainThreadScheduler)
-            .Subscribe(_ =>
+            .Subscribe(filters =>
             {
                 // Any change to the four filters, free text included, reloads from the server
                 // after 150 ms of quiet, starting again from the first page of the new result.

@@ -1,5 +1,7 @@
 using System.Globalization;
-using CytaVex.Application.Services;
+using CytaVex.Apps.MVVM.Services.Data;
+using CytaVex.Apps.MVVM.Services.Localization;
+using CytaVex.Formatting;
 using CytaVex.Legal;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
@@ -20,22 +22,19 @@ public sealed class MortgageRow : ReactiveObject
     public MortgageRow(MortgageDto dto)
     {
         Dto            = dto;
-        ProjectName    = dto.Project?.Name ?? string.Empty;
-        ApartmentName  = dto.Apartment?.Name ?? string.Empty;
+        ProjectName    = dto.ProjectName;
+        ApartmentName  = dto.ApartmentName ?? string.Empty;
         // This is based on ApartmentId, not on the Apartment object, so it can be true while
         // ApartmentName is empty.
         HasApartment   = dto.ApartmentId is not null;
         BeneficiaryName= dto.BeneficiaryName;
-        RankText       = string.Format(CultureInfo.CurrentCulture, "Mortgage_Rank_Format", dto.Rank);
-        // N0 rounds to whole units and uses the current culture's grouping, e.g. 1250000 gives
-        // "1,250,000" under en-US.
-        AmountText     = string.Format(CultureInfo.CurrentCulture, "Mortgage_Amount_Format", dto.Amount.ToString("N0", CultureInfo.CurrentCulture), dto.CurrencyCode);
-        // Empty when DateCompact returns null.
-        InscribedText  = Format.DateCompact(dto.InscribedAt) ?? string.Empty;
+        RankText       = string.Format(CultureInfo.CurrentCulture, LanguageLocalizer.Instance["Mortgage_Rank_Format"], dto.Rank);
+        AmountText     = Money.Exact(dto.GuaranteedAmount);
+        InscribedText  = FrenchTypography.ShortDate(dto.InscribedAt);
         RegistryReference = dto.RegistryReference ?? string.Empty;
         IsActive       = dto.IsActive;
         // Empty while the guarantee has not been released.
-        ReleasedText   = dto.ReleasedAt is null ? string.Empty : "Mortgage_Released_At_" + Format.DateCompact(dto.ReleasedAt);
+        ReleasedText   = dto.ReleasedAt is null ? string.Empty : string.Format(LanguageLocalizer.Instance["Mortgage_Released_At"], FrenchTypography.ShortDate(dto.ReleasedAt));
     }
 
     #endregion

@@ -13,7 +13,6 @@ using System.Threading.Tasks;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using System.Reactive.Linq;
-using Platform.UI.Confirmations;
 using CytaVex.Projects.Blocs.Floors.Appartments.Modes.Dtos;
 
 namespace CytaVex.Modules.Promotions.Models;

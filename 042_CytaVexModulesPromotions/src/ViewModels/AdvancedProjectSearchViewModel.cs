@@ -1,19 +1,12 @@
 using System;
 using System.Threading.Tasks;
-using CytaVex.AdvancedSearch;
-using CytaVex.AdvancedSearch.Definitions;
-using CytaVex.Apps.MVVM.Localization;
 using CytaVex.Apps.MVVM.Services.Application;
-using CytaVex.Apps.UI.Fields;
-using CytaVex.Application.Interfaces;
 using CytaVex.Clients;
 using CytaVex.Modularity;
-using CytaVex.Modularity.Add;
 using CytaVex.Projects;
 using CytaVex.Projects.Blocs.Floors.Appartments.AppartmentFacades;
 using CytaVex.Projects.Blocs.Floors.Appartments.AppartmentTypes;
 using CytaVex.Projects.Blocs.Floors.Appartments.Modes;
-using Localization.Resources.CytaVex.Modules.Promotions;
 using ReactiveUI;
 
 namespace CytaVex.Modules.Promotions.ViewModels;

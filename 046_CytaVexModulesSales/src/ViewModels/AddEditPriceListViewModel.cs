@@ -2,8 +2,6 @@ using System.Collections.ObjectModel;
 using System.Reactive;
 using ReactiveUI.Fody.Helpers;
 using CytaVex.Sales;
-using CytaVex.Apps.MVVM.Services.Dialog;
-using CytaVex.Apps.MVVM.Services.Navigation;
 using CytaVex.Apps.MVVM.ViewModels;
 using CytaVex.Crm;
 using CytaVex.Projects.Blocs.Floors.Appartments.AppartmentTypes;

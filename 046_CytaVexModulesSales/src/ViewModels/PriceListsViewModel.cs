@@ -1,4 +1,3 @@
-using CytaVex.Application.Security;
 using CytaVex.Apps.MVVM.Controls.ViewModels;
 using CytaVex.Apps.MVVM.Controls.Views;
 using CytaVex.Apps.MVVM.Services;
@@ -6,10 +5,7 @@ using CytaVex.Apps.MVVM.Services.Application;
 using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Apps.MVVM.Services.Logging;
-using CytaVex.Apps.MVVM.Services.Navigation;
-using CytaVex.Apps.MVVM.Services.Settings;
 using CytaVex.Apps.MVVM.ViewModels;
-using CytaVex.Apps.MVVM.Views;
 using CytaVex.Clients.Dtos;
 using CytaVex.Projects;
 using CytaVex.Sales;
@@ -199,8 +195,8 @@ public class PriceListsViewModel : LazyLoadedViewModelBase, IRoutableViewModel
                 }
             },
             LanguageLocalizer.Instance["PriceListArchiveConfirm"],
-            Nature: ConfirmationNature.Delete,
-            ConfirmText: LanguageLocalizer.Instance["Archive"]);
+            actionType: ConfirmationNature.Delete,
+            confirmText: LanguageLocalizer.Instance["Archive"]);
         await window.ShowDialog(lifetime.MainWindow);
     }
 }

@@ -2,7 +2,6 @@ using CytaVex.Apps.MVVM.Helpers;
 using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Apps.MVVM.Services.Theming;
 using CytaVex.Apps.MVVM.ViewModels;
-using CytaVex.Application.Security;
 using CytaVex.Formatting;
 using CytaVex.Validations;
 

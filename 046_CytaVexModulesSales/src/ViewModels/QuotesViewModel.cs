@@ -383,7 +383,7 @@ public class QuotesViewModel : PagedListViewModelBase, IRoutableViewModel
                     }
                 },
                 LanguageLocalizer.Instance["QuoteSendConfirm"],
-                confirmLabel: LanguageLocalizer.Instance["Send"])
+                confirmText: LanguageLocalizer.Instance["Send"])
         };
 
         await dialog.ShowDialog(lifetime.MainWindow!);
@@ -466,8 +466,8 @@ public class QuotesViewModel : PagedListViewModelBase, IRoutableViewModel
                     }
                 },
                 LanguageLocalizer.Instance["QuoteCancelConfirm"],
-                confirmLabel: LanguageLocalizer.Instance["Cancel"],
-                nature: ConfirmationNature.Danger)
+                confirmText: LanguageLocalizer.Instance["Cancel"],
+                actionType: ConfirmationNature.Danger)
         };
 
         await dialog.ShowDialog(lifetime.MainWindow!);

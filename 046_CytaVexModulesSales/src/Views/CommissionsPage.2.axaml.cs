@@ -13,11 +13,18 @@ using CytaVex.Apps.MVVM.Behaviors;
 using CytaVex.Apps.MVVM.Controls;
 using CytaVex.Apps.MVVM.Extensions;
 using CytaVex.Modules.Sales.ViewModels;
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace CytaVex.Modules.Sales.Views;
 
 public partial class CommissionsPage : Avalonia.ReactiveUI.ReactiveUserControl<CommissionsViewModel>
 {
+    /// <summary>
+    /// The whole tree is built in code, and no XAML is loaded.
+    /// </summary>
+    private void InitializeComponent()
+        => BuildLayout();
+
     private void BuildLayout()
     {
         HorizontalAlignment = HorizontalAlignment.Stretch;

@@ -12,9 +12,4 @@ namespace CytaVex.Modules.Sales.Views;
 
 public partial class QuoteOverviewView : ReactiveUserControl<QuoteOverviewViewModel>
 {
-    public QuoteOverviewView()
-    {
-        // Loads the compiled layout; without this call the view shows no content.
-        InitializeComponent();
-    }
 }

@@ -1,5 +1,3 @@
-using CytaVex.Application.Messages;
-using Localization.Keys;
 using CytaVex.Apps.MVVM.Services.Localization;
 
 using System;
@@ -12,7 +10,6 @@ using System.Threading.Tasks;
 using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.Services.Logging;
 using CytaVex.Apps.MVVM.ViewModels;
-using CytaVex.Application.Common.UI;
 using CytaVex.Projects;
 using CytaVex.Projects.Dtos;
 using CytaVex.Sav;

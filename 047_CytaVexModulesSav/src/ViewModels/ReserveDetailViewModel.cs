@@ -422,6 +422,9 @@ public sealed class ReserveRow : ReactiveObject
 
     [Reactive] public string PhotoName { get; set; } = string.Empty;
 
+    /// <summary>A closing photo has been uploaded for the inline close form.</summary>
+    public bool HasPhoto => PhotoId.HasValue;
+
     /// <summary>Une gravité <b>bloquante</b> se ferme avec une photo du résultat.</summary>
     public bool NeedsPhoto => Dto.Severity == ReserveSeverity.Blocking;
 

@@ -1,5 +1,3 @@
-using CytaVex.Application.Messages;
-using Localization.Keys;
 using CytaVex.Apps.MVVM.Services.Localization;
 
 using CytaVex.Formatting;

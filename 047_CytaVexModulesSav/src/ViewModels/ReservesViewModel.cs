@@ -5,8 +5,6 @@ using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
-using CytaVex.Apps.MVVM.Factories;
-using CytaVex.Apps.MVVM.Factories.Interfaces;
 using CytaVex.Apps.MVVM.Helpers;
 using CytaVex.Apps.MVVM.Services.Application;
 using CytaVex.Apps.MVVM.Services.Data;
@@ -48,8 +46,8 @@ public class ReservesViewModel : PagedListViewModelBase, IRoutableViewModel
         HostScreen = screen!;
         // The leading null is the "all" entry, matching a null StatusFilter. Severities follows
         // the same rule.
-        Statuses = new[] { null, ReserveStatus.Open, ReserveStatus.Assigned, ReserveStatus.Resolved, ReserveStatus.Rejected };
-        Severities = new[] { null, ReserveSeverity.Major, ReserveSeverity.Normal, ReserveSeverity.Minor };
+        Statuses = new ReserveStatus?[] { null, ReserveStatus.Open, ReserveStatus.Assigned, ReserveStatus.Resolved, ReserveStatus.Rejected };
+        Severities = new ReserveSeverity?[] { null, ReserveSeverity.Urgent, ReserveSeverity.Major, ReserveSeverity.Minor };
         Search = string.Empty;
         Reserves = new ObservableCollection<ReserveRow>();
         SummaryText = string.Empty;
@@ -136,6 +134,9 @@ public class ReservesViewModel : PagedListViewModelBase, IRoutableViewModel
 
     /// <summary>Filtre : reserves en retard uniquement.</summary>
     [Reactive] public bool OverdueOnly { get; set; }
+
+    /// <summary>The page's current width, pushed by the view on every resize.</summary>
+    [Reactive] public double ViewportWidth { get; set; }
 
     /// <summary>Filtre : recherche texte libre.</summary>
     [Reactive] public string? Search { get; set; }

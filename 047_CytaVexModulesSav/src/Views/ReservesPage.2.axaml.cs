@@ -13,7 +13,6 @@ using Avalonia.Xaml.Interactivity;
 using CytaVex.Apps.MVVM.Behaviors;
 using CytaVex.Apps.MVVM.Controls;
 using CytaVex.Apps.MVVM.Extensions;
-using CytaVex.Apps.Sdk;
 using CytaVex.Modules.Sav.ViewModels;
 
 namespace CytaVex.Modules.Sav.Views;

@@ -7,9 +7,9 @@ namespace CytaVex.Modules.Sav.Views;
 
 public partial class ReservesPage : ReactiveUserControl<ReservesViewModel>
 {
-    public ReservesPage()
-    {
-        // Loads the layout from AXAML; must run before controls are accessed.
-        InitializeComponent();
-    }
+    /// <summary>
+    /// The whole tree is built in code, and no XAML is loaded.
+    /// </summary>
+    private void InitializeComponent()
+        => BuildLayout();
 }

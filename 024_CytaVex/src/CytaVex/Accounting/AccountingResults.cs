@@ -13,6 +13,7 @@ public class FiscalYearCloseResult
     public int Year { get; set; }
     public decimal TotalIncome { get; set; }
     public decimal TotalExpense { get; set; }
+    public decimal Result => TotalIncome - TotalExpense;
     public Guid ClosingEntryId { get; set; }
     public Guid AllocationEntryId { get; set; }
 }

@@ -280,6 +280,7 @@ public partial class ConstructionAppService : AppServiceBase, IConstructionAppSe
             var own = phaseTasks.Where(t => group.Any(p => p.Id == t.CarrierId)).ToList();
             progress.Add(Compute(group.Key, group.ToList(), own));
         }
+        foreach (var dto in progress) dto.SiteName = await _carriers.NameAsync(dto.Carrier!.Value);
         return progress;
     }
 

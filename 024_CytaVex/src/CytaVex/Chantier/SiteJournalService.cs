@@ -187,6 +187,7 @@ public class SiteJournalService : AppServiceBase, ISiteJournalService
         HeadCount = journal.HeadCount,
         Notes = journal.Notes,
         IsClosed = journal.IsClosed,
+        ClosedAt = journal.ClosedAt,
         ClosedBy = journal.ClosedBy,
         Lines = journal.Lines.OrderBy(l => l.Kind).ThenBy(l => l.Rank)
             .Select(l => new SiteJournalLineDto { Kind = l.Kind, Text = l.Text }).ToList(),

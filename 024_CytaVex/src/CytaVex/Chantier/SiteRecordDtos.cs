@@ -82,6 +82,7 @@ public class SiteJournalDto : EntityDto<Guid>
     public decimal HeadCount { get; set; }
     public string Notes { get; set; }
     public bool IsClosed { get; set; }
+    public DateTime? ClosedAt { get; set; }
     public string ClosedBy { get; set; }
     public List<SiteJournalLineDto> Lines { get; set; } = new();
 

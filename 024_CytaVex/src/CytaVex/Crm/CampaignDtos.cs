@@ -102,4 +102,6 @@ public class EmailTemplateDto : EntityDto<Guid>
     public string Name { get; set; } = string.Empty;
     public string Subject { get; set; } = string.Empty;
     public string Body { get; set; } = string.Empty;
+    /// <summary>A built-in template: only those carry a key (see SystemEmailTemplates).</summary>
+    public bool IsSystem => !string.IsNullOrEmpty(Key);
 }

@@ -146,6 +146,8 @@ public partial class LoanDetailViewModel : LazyLoadedViewModelBase, IEntityPage
 	/// <summary>
 	/// When a next date exists, Loan is non-null, because the pattern only matches a loaded loan.
 	/// </summary>
+	public bool HasNextInstalment => Loan?.NextInstalmentDate is not null;
+
 	public string NextInstalmentText => Loan?.NextInstalmentDate is { } next
 		? FrenchTypography.ShortDate(next) + " · " + Money.Format(Loan.NextInstalmentAmount)
 		: "—";
@@ -188,6 +190,8 @@ public partial class LoanDetailViewModel : LazyLoadedViewModelBase, IEntityPage
 	public string GuaranteesText => !string.IsNullOrWhiteSpace(Loan?.Guarantees) ? Loan.Guarantees! : "—";
 	public string NotesText => Loan?.Notes ?? string.Empty;
 	public bool HasNotes => !string.IsNullOrWhiteSpace(Loan?.Notes);
+
+	public bool HasRepaymentEffect => Loan?.EarlyRepaymentEffect is not null;
 
 	public string RepaymentEffectText => Loan?.EarlyRepaymentEffect is { } effect
 		? string.Format(LanguageLocalizer.Instance["LoanRepaymentEffectSettledFormat"], LanguageLocalizer.Instance["LoanRepaymentEffect_" + effect.ToString()])

@@ -1067,7 +1067,7 @@ public class AddEditProjectViewModel : LazyLoadedViewModelBase
         // action ran.
         if (pendingActions.Count > 0 && IsEditMode) // Only when the data has been updated
         {
-            StatisticsViewModel.Instance.OnStatisticsUpdateEvent(new StatisticsEvent(ProjectDto.Id));
+            StatisticsViewModel.Instance.OnStatisticsUpdateEvent(new StatisticsEvent(ProjectDto.Id, null));
         }
     }
 

@@ -1,16 +1,12 @@
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
-using CytaVex.Apps.MVVM.Navigation;
 using CytaVex.Apps.MVVM.ViewModels;
-using CytaVex.Apps.MVVM.Views;
 using CytaVex.Modules.Promotions.Models;
 using CytaVex.Modules.Promotions.Views.ProjectsList;
-using CytaVex.Modules.Promotions.WindowModels;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using System.Reactive;
 using System.Threading.Tasks;
-using IWindow = CytaVex.Apps.MVVM.Views.IWindow;
 
 namespace CytaVex.Modules.Promotions.ViewModels.ProjectsList;
 

@@ -97,7 +97,7 @@ public partial class ProjectPage : ReactiveUserControl<ProjectViewModel>
 
         var defaultCover = new Image
         {
-            Source = new Bitmap(AssetLoader.Open(new Uri("avares://Platform.UI/Assets/project_header.png"))),
+            Source = new Bitmap(AssetLoader.Open(new Uri("avares://CytaVex.Apps.MVVM/Assets/project_header.png"))),
             Stretch = Stretch.UniformToFill
         };
         // Exactly one image is visible at a time. The bundled header shows while CoverImage is

@@ -8,7 +8,7 @@ using ReactiveUI.Fody.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using CytaVex.Geography.Atlas;
+using static CytaVex.Geography.Atlas;
 using ReactiveUI;
 
 namespace CytaVex.Modules.Promotions.ViewModels.AddEditProject.Pages

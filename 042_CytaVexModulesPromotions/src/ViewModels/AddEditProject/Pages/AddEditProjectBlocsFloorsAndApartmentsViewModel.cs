@@ -163,13 +163,13 @@ public class AddEditProjectBlocsFloorsAndApartmentsViewModel : ViewModelBase
             .ToList();
 
         _parentVm.MergeApartmentsVm = new MergeApartmentsViewModel(
-            onMerge: async selectedApartment =>
+            mergeAction: async selectedApartment =>
             {
                 await MergeApartmentAction(apartment, selectedApartment);
                 // The merge view closes only after the merge has finished.
                 _parentVm.IsOpenMergeApartmentsView = false;
             },
-            onClose: () =>
+            cancelAction: () =>
             {
                 _parentVm.IsOpenMergeApartmentsView = false;
                 return Task.CompletedTask;

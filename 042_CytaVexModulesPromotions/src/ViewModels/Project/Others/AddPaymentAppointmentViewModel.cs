@@ -1,4 +1,3 @@
-using CytaVex.Apps.Sdk.Extensions;
 using CytaVex.Enums;
 using CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Apartments;
 using System.Collections.ObjectModel;
@@ -12,9 +11,6 @@ using CytaVex.Projects.Parkings.Dtos;
 using CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Parkings;
 using CytaVex.Projects.Premises.Dtos;
 using CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Locals;
-using CytaVex.Apps.Sdk.Navigation;
-using CytaVex.Apps.Sdk.Shell;
-using CytaVex.Apps.Sdk.Validation;
 
 
 namespace CytaVex.Modules.Promotions.ViewModels.Project.Others

@@ -30,7 +30,7 @@ public class ClientSearchProvider : ISearchProvider
                 Text = $"{client.FirstName} {client.LastName}",
                 Prefix = "Client",
                 Category = "Clients",
-                NavigateAsync = async _ =>
+                NavigateAsync = async navigation =>
                 {
                     // The full record is fetched again when the entry is chosen. If the client was
                     // deleted after the search, nothing opens.

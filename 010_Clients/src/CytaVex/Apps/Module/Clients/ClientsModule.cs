@@ -13,10 +13,10 @@ namespace CytaVex.Apps.Module.Clients
 
         // Fiches contacts (affaires, soldes, création) : chat spécialiste.
         public override AiToolDomain AiDomain => new(
-            Key: "clients",
-            ResponsibilityHint: "fiches contacts, soldes et création de fiche",
-            FastEntityTypes: new[] { ClientUiProvider.Client },
-            PromptExamples: new[]
+            Name: "clients",
+            Purpose: "fiches contacts, soldes et création de fiche",
+            Screens: new[] { ClientUiProvider.Client },
+            Questions: new[]
             {
                 "Quel est le solde de ce contact ?",
                 "Quelles affaires sont en cours pour lui ?",

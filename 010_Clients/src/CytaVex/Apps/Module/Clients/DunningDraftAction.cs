@@ -19,7 +19,7 @@ namespace CytaVex.Apps.Module.Clients;
 /// </summary>
 public sealed class DunningDraftAction(
     Func<IClientStatementService> statements,
-    DunningLevel level,
+    DunningLevel level = DunningLevel.Courteous,
     DunningThresholds? thresholds = null) : IAiQuickAction
 {
     private readonly Func<IClientStatementService> _statements = statements;
@@ -34,7 +34,7 @@ public sealed class DunningDraftAction(
     /// </summary>
     public string TitleKey => _level switch
     {
-        DunningLevel.FirmReminder => "AiActionDunningFirm",
+        DunningLevel.Firm => "AiActionDunningFirm",
         DunningLevel.FormalNotice => "AiActionDunningFormalNotice",
         _ => "AiActionDunningCourteous",
     };
@@ -48,11 +48,11 @@ public sealed class DunningDraftAction(
     /// by registered letter. The polite reminder and the firm one are
     /// free to choose.</summary>
     public AiActionChannel Channel =>
-        _level == DunningLevel.FormalNotice ? AiActionChannel.RegisteredLetter : AiActionChannel.None;
+        _level == DunningLevel.FormalNotice ? AiActionChannel.Letter : AiActionChannel.Text;
 
     public string Purpose => _level switch
     {
-        DunningLevel.FirmReminder =>
+        DunningLevel.Firm =>
             "Rédige une relance ferme en français : constate le retard, rappelle les sommes "
             + "et demande une date de règlement. Courtois mais sans détour.",
         DunningLevel.FormalNotice =>
@@ -123,7 +123,7 @@ public sealed class DunningDraftAction(
     /// what the person reads.</summary>
     private static string Label(DunningLevel value) => value switch
     {
-        DunningLevel.FirmReminder => "ferme",
+        DunningLevel.Firm => "ferme",
         DunningLevel.FormalNotice => "mise en demeure",
         _ => "courtoise",
     };

@@ -25,19 +25,23 @@ public static class SuppliersAiTools
             // Phone is an empty string, never null, when no phone-like word was found, so the
             // summary leaves it out.
             var resume = $"Fournisseur « {name} »" + (phone.Length > 0 ? $", tél. {phone}" : "");
-            var result = new AiToolResult([$"{resume} — en attente de votre confirmation."], false, "proposition de fournisseur, rien n'est créé sans confirmation");
-            result.Action = new AiPendingAction(resume,
-                AiActionTarget.Completes("Achats › Fournisseurs"),
-                async () =>
+            var result = new AiToolResult([$"{resume} — en attente de votre confirmation."], false, "proposition de fournisseur, rien n'est créé sans confirmation")
+            {
+                Action = new AiPendingAction(resume,
+                    AiActionTarget.Completes("Achats › Fournisseurs"),
+                    async () =>
+                    {
+                        // Each run of the action creates a new Guid, so running it twice would create
+                        // two records.
+                        await suppliers().CreateAsync(new Supplier { Id = System.Guid.NewGuid(), CompanyName = name, Phone = phone });
+                        return $"Fournisseur créé : {name}.";
+                    })
                 {
-                    // Each run of the action creates a new Guid, so running it twice would create
-                    // two records.
-                    await suppliers().CreateAsync(new Supplier { Id = System.Guid.NewGuid(), CompanyName = name, Phone = phone });
-                    return $"Fournisseur créé : {name}.";
-                });
-            // The phone field is listed only when one was parsed, so the displayed fields match
-            // the summary.
-            result.Action.Transmitted = phone.Length > 0 ? new[] { new AiActionField("Raison sociale", name), new AiActionField("Téléphone", phone) } : new[] { new AiActionField("Raison sociale", name) };
+                    // The phone field is listed only when one was parsed, so the displayed fields match
+                    // the summary.
+                    Transmitted = phone.Length > 0 ? new[] { new AiActionField("Raison sociale", name), new AiActionField("Téléphone", phone) } : new[] { new AiActionField("Raison sociale", name) }
+                }
+            };
             return Task.FromResult(result);
         });
     }

@@ -43,6 +43,11 @@ public class AgendaModel: ReactiveObject
     /// earlier than its start.
     /// </summary>
     public string TimeText => $"{BeginTime:HH:mm} – {EndTime:HH:mm}";
+    // The calendar card reads these names.
+    public DateTime Begin => BeginTime;
+    public DateTime End => EndTime;
+    public string TimeRangeText => TimeText;
+    public string? DescriptionPreview => Description is { Length: > 120 } d ? d[..120] + "…" : Description;
     /// <summary>
     /// Day names follow the localizer's culture rather than the thread culture.
     /// </summary>

@@ -5,7 +5,6 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
-using CalendarControl;
 using CytaVex.Agenda;
 using CytaVex.Agendas;
 using CytaVex.Agendas.Dtos;

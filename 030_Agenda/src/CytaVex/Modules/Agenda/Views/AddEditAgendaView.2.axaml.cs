@@ -18,7 +18,6 @@ using Avalonia.Xaml.Interactivity;
 using CytaVex.Apps.MVVM.Behaviors;
 using CytaVex.Apps.MVVM.Controls;
 using CytaVex.Apps.MVVM.Controls.Views;
-using CytaVex.Apps.MVVM.Core;
 using CytaVex.Apps.MVVM.Extensions;
 using CytaVex.Enums;
 using CytaVex.Modules.Agenda.ViewModels;

@@ -4,7 +4,6 @@ using Avalonia.Interactivity;
 using Avalonia.ReactiveUI;
 using Avalonia.Threading;
 using CytaVex.Modules.Agenda.ViewModels;
-using CytaVex.Modules.Agenda.ViewModels.Add;
 using ReactiveUI;
 
 namespace CytaVex.Modules.Agenda.Views

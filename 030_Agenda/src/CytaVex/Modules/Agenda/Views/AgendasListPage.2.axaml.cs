@@ -14,6 +14,7 @@ using CytaVex.Apps.MVVM.Extensions;
 using CytaVex.Modules.Agenda.ViewModels;
 using SatialInterfaces.Controls.Calendar;
 using Path = Avalonia.Controls.Shapes.Path;
+using Container = Avalonia.Styling.Container;
 
 namespace CytaVex.Modules.Agenda.Views;
 

@@ -96,7 +96,7 @@ namespace CytaVex.Modules.Agenda.Views
                 actions.Children.Add(CreateAction("EditIcon", "EditAgendaCommand", new Binding(), "Edit", false, serviceProvider));
                 // The parameter is the row Id joined to a status name by "|", e.g. Id 42 gives
                 // "42|Honored"; SetStatusCommand receives that single string.
-                actions.Children.Add(CreateAction("UserTickedIcon", "SetStatusCommand", new Binding("Id") { StringFormat = "{0}|Honored" }, "AgendaMarkHonored", true, serviceProvider));
+                actions.Children.Add(CreateAction("UserTickedIcon", "SetStatusCommand", new Binding("Id") { StringFormat = "{0}|Completed" }, "AgendaMarkHonored", true, serviceProvider));
                 actions.Children.Add(CreateAction("CancelIcon", "SetStatusCommand", new Binding("Id") { StringFormat = "{0}|Missed" }, "AgendaMarkMissed", true, serviceProvider));
 
                 return card;

@@ -12,11 +12,6 @@ namespace CytaVex.Modules.Agenda.Views;
 
 public partial class AgendasListPage : ReactiveUserControl<AgendasListViewModel>
 {
-    public AgendasListPage()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
-
     private Control BuildAgendaRowActions()
     {
         var actions = new StackPanel();
@@ -28,7 +23,7 @@ public partial class AgendasListPage : ReactiveUserControl<AgendasListViewModel>
         // The row Id and target status travel as one string, so Id 42 gives "42|Honored" for
         // SetStatusCommand.
         var markHonored = CreateToolbarAction("UserTickedIcon", "SetStatusCommand",
-            new Binding("Id") { StringFormat = "{0}|Honored" }, "AgendaMarkHonored");
+            new Binding("Id") { StringFormat = "{0}|Completed" }, "AgendaMarkHonored");
         // Kept and missed are only offered while the appointment is open; once IsClosed is true
         // both are hidden.
         markHonored.Bind(Visual.IsVisibleProperty, new Binding("!IsClosed"));

@@ -1,4 +1,4 @@
-using Avalonia.Svg;
+using Avalonia.Svg.Skia;
 using CytaVex.Apartments;
 using CytaVex.Apps.MVVM.Controls;
 using CytaVex.Apps.MVVM.Models;
@@ -576,8 +576,8 @@ namespace CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Apartments
             SelectedExportName = asType;
             var iconUri = asType switch
             {
-                "CSV" => "avares://Platform.UI/Assets/csv_icon.svg",
-                "PDF" => "avares://Platform.UI/Assets/pdf_icon.svg",
+                "CSV" => "avares://CytaVex.Apps.MVVM/Assets/csv_icon.svg",
+                "PDF" => "avares://CytaVex.Apps.MVVM/Assets/pdf_icon.svg",
                 _ => null
             };
             var source = iconUri is null

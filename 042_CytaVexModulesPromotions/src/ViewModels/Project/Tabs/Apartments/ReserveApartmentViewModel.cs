@@ -1,6 +1,5 @@
 using CytaVex.Apps.MVVM.Controls.ViewModels;
 using CytaVex.Apps.MVVM.Controls.Views;
-using CytaVex.Application;
 using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Apps.MVVM.Services.Statistics;
 using CytaVex.Apps.MVVM.ViewModels;
@@ -25,7 +24,6 @@ using DynamicData;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using EntityStatus = CytaVex.Projects.Status;
-using Platform.UI.Messages;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

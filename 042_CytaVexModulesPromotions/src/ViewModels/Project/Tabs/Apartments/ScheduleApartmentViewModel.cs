@@ -1,7 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using CytaVex.Apps.MVVM.ViewModels;
-using CytaVex.Application;
 using CytaVex.Apps.MVVM.Services.Application;
 using CytaVex.Crm;
 using CytaVex.Enums;
@@ -9,7 +8,6 @@ using CytaVex.Modules.Promotions.Models;
 using CytaVex.Modules.Promotions.Views.Project.Tabs.Apartments;
 using CytaVex.Projects;
 using CytaVex.Projects.Dtos;
-using CytaVex.Projects.SchedulePayments.Dtos;
 using CytaVex.Projects.ScheduleAppartments;
 using CytaVex.Projects.ScheduleAppartments.Dtos;
 using ReactiveUI;

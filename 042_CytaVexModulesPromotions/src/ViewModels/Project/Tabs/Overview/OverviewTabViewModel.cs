@@ -17,7 +17,7 @@ using Apps.MVVM.Services.Localization;
 using Apps.MVVM.ViewModels;
 using System.Linq;
 using Carriers;
-using Purchases;
+using CytaVex.Purchases;
 using Sav;
 
 /// <summary>

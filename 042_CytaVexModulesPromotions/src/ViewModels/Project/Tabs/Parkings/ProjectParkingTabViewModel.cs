@@ -7,8 +7,7 @@ using System.Threading.Tasks;
 using System.Reactive;
 using System.Windows.Input;
 using Avalonia.Platform;
-using Avalonia.Svg;
-using CytaVex.Application.Identities.FirmSettings.Dtos;
+using Avalonia.Svg.Skia;
 using CytaVex.Apps.MVVM.Helpers;
 using CytaVex.Apps.MVVM.Models;
 using CytaVex.Apps.MVVM.Services.Application;
@@ -16,7 +15,6 @@ using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.Services.Export;
 using CytaVex.Apps.MVVM.ViewModels;
 using CytaVex.Clients.Dtos;
-using CytaVex.Modules.Promotions.ViewModels.Chantier;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using System.Reactive.Linq;
@@ -226,8 +224,8 @@ public class ProjectParkingTabViewModel : PagedListViewModelBase
 
         var source = asType switch
         {
-            "CSV" => SvgSource.Load(AssetLoader.Open(new Uri("avares://Platform.UI/Assets/csv_icon.svg"))),
-            "PDF" => SvgSource.Load(AssetLoader.Open(new Uri("avares://Platform.UI/Assets/pdf_icon.svg"))),
+            "CSV" => SvgSource.Load(AssetLoader.Open(new Uri("avares://CytaVex.Apps.MVVM/Assets/csv_icon.svg"))),
+            "PDF" => SvgSource.Load(AssetLoader.Open(new Uri("avares://CytaVex.Apps.MVVM/Assets/pdf_icon.svg"))),
             _ => null
         };
         // Any type other than CSV or PDF leaves no icon, but the name is still stored.

@@ -80,7 +80,7 @@ public sealed class ProjectDueRow
         {
             DueAging.Overdue => "RedBrush",
             DueAging.DueSoon => "GoldBrush",
-            DueAging.Later => "GreenBrush",
+            DueAging.Upcoming => "GreenBrush",
             _ => "GrayBrush"
         };
     }

@@ -19,6 +19,7 @@ using System.Windows.Input;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using CytaVex.Apps.MVVM.ViewModels;
+using CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Purchases;
 
 namespace CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Suppliers;
 
@@ -237,7 +238,7 @@ public class ProjectSupplierTabViewModel : PagedListViewModelBase, IDisposable
     }
 
     /// <summary>Ouvre l'échéance pointée puis recharge la chaîne.</summary>
-    public ReactiveCommand<ProjectSupplierDueRow, Unit> PayDueCommand => ReactiveCommand.CreateFromTask<ProjectSupplierDueRow>(
+    public ReactiveCommand<ProjectDueRow, Unit> PayDueCommand => ReactiveCommand.CreateFromTask<ProjectDueRow>(
         async row =>
         {
             var entityUi = ApplicationServiceProvider.ResolveService<IEntityUi>();
@@ -284,7 +285,7 @@ public class ProjectSupplierTabViewModel : PagedListViewModelBase, IDisposable
                 .GroupBy(due => due.SupplierId)
                 .ToDictionary(
                     group => group.Key,
-                    group => (IReadOnlyList<ProjectSupplierDueRow>)group.OrderBy(due => due.DueDate).Select(due => new ProjectSupplierDueRow(due)).ToList());
+                    group => (IReadOnlyList<ProjectDueRow>)group.OrderBy(due => due.DueDate).Select(due => new ProjectDueRow(due)).ToList());
 
             var fromOrders = supplierTotals.Select(totals => new SupplierChainRow
             {

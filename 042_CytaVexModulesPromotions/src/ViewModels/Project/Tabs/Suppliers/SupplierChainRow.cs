@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Purchases;
 
 namespace CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Suppliers;
 
@@ -8,7 +9,7 @@ namespace CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Suppliers;
 /// One supplier holding money on this project, seen as a chain: engagements to
 /// invoices to paying — what was committed, what they invoiced, what was paid.
 /// Amounts are rendered as text at full precision (150.10 €, not 150 €).
-/// The supplier's dues are listed as <see cref="ProjectSupplierDueRow"/>s.
+/// The supplier's dues are listed as <see cref="ProjectDueRow"/>s.
 /// </summary>
 public sealed class SupplierChainRow : ReactiveUI.ReactiveObject
 {
@@ -43,7 +44,7 @@ public sealed class SupplierChainRow : ReactiveUI.ReactiveObject
     /// <summary>Gets or sets a value indicating whether is expanded.</summary>
     [ReactiveUI.Fody.Helpers.Reactive] public bool IsExpanded { get; set; }
     /// <summary>Every due of this supplier.</summary>
-    public IReadOnlyList<ProjectSupplierDueRow> Dues { get; init; } = Array.Empty<ProjectSupplierDueRow>();
+    public IReadOnlyList<ProjectDueRow> Dues { get; init; } = Array.Empty<ProjectDueRow>();
     /// <summary>Whether this supplier had any cash outlay.</summary>
     public bool HasCashSpent { get; init; }
     /// <summary>The displayed cash spent text.</summary>

@@ -10,3 +10,6 @@ public enum SupplierScope
     Overdue,
     WithoutOrder
 }
+
+/// <summary>Une entrée du filtre de portée : la portée et son libellé.</summary>
+public sealed record SupplierScopeOption(SupplierScope Value, string Label);

@@ -1,51 +1,52 @@
 using System;
 using System.Collections.Generic;
-using AutoMapper;
-using cytaVex.Clients;
-using cytaVex.Clients.Dtos;
+using Mapster;
+using CytaVex.Clients;
+using CytaVex.Clients.Dtos;
+using CytaVex.Apps.Module.Clients.Models;
 using Newtonsoft.Json;
 
-namespace cytaVex.apps.Module.Clients.Models;
+namespace CytaVex.Apps.Module.Clients.Profiles;
 
-public class ClientProfile:Profile
+public partial class ClientProfile
 {
-    public ClientProfile()
+    public void Register(TypeAdapterConfig config)
     {
         // ClientsLocal holds TagIds as a Guid list, while the DTOs hold them as JSON text. A null
         // list is written as the text "null".
-        CreateMap<ClientsLocal, CreateClientDto>()
-            .ForMember(dest => dest.TagIds, opt => opt.MapFrom(src => JsonConvert.SerializeObject(src.TagIds)));
+        config.NewConfig<ClientsLocal, CreateClientDto>()
+            .Map(dest => dest.TagIds, src => JsonConvert.SerializeObject(src.TagIds));
 
 
         // Null text stays null, and the text "null" also reads back as null. Malformed JSON throws
         // during mapping.
-        CreateMap<CreateClientDto, ClientsLocal>()
-            .ForMember(dest => dest.TagIds, opt => opt.MapFrom(src => src.TagIds == null ? null : JsonConvert.DeserializeObject<List<Guid>>(src.TagIds)));
+        config.NewConfig<CreateClientDto, ClientsLocal>()
+            .Map(dest => dest.TagIds, src => src.TagIds == null ? null : JsonConvert.DeserializeObject<List<Guid>>(src.TagIds));
 
 
-        CreateMap<ClientsLocal, EditClientDto>()
-            .ForMember(dest => dest.TagIds, opt => opt.MapFrom(src => JsonConvert.SerializeObject(src.TagIds)));
+        config.NewConfig<ClientsLocal, EditClientDto>()
+            .Map(dest => dest.TagIds, src => JsonConvert.SerializeObject(src.TagIds));
 
 
-        CreateMap<EditClientDto, ClientsLocal>()
-            .ForMember(dest => dest.TagIds, opt => opt.MapFrom(src => src.TagIds == null ? null : JsonConvert.DeserializeObject<List<Guid>>(src.TagIds)));
+        config.NewConfig<EditClientDto, ClientsLocal>()
+            .Map(dest => dest.TagIds, src => src.TagIds == null ? null : JsonConvert.DeserializeObject<List<Guid>>(src.TagIds));
 
-        CreateMap<GetClientDto, ClientsLocal>()
-            .ForMember(dest => dest.TagIds, opt => opt.MapFrom(src => src.TagIds == null ? null : JsonConvert.DeserializeObject<List<Guid>>(src.TagIds)));
+        config.NewConfig<GetClientDto, ClientsLocal>()
+            .Map(dest => dest.TagIds, src => src.TagIds == null ? null : JsonConvert.DeserializeObject<List<Guid>>(src.TagIds));
         
-        CreateMap<ClientsLocal, GetClientDto>()
-            .ForMember(dest => dest.TagIds, opt => opt.MapFrom(src => JsonConvert.SerializeObject(src.TagIds)));
+        config.NewConfig<ClientsLocal, GetClientDto>()
+            .Map(dest => dest.TagIds, src => JsonConvert.SerializeObject(src.TagIds));
 
 
         // Client maps by matching member names only, with no TagIds conversion.
-        CreateMap<Client, GetClientDto>();
-        CreateMap<GetClientDto, Client>();
+        config.NewConfig<Client, GetClientDto>();
+        config.NewConfig<GetClientDto, Client>();
 
-        CreateMap<CreateClientDto, GetClientDto>();
-        CreateMap<GetClientDto, CreateClientDto>();
+        config.NewConfig<CreateClientDto, GetClientDto>();
+        config.NewConfig<GetClientDto, CreateClientDto>();
 
         
-        CreateMap<EditClientDto, GetClientDto>();
-        CreateMap<GetClientDto, EditClientDto>();
+        config.NewConfig<EditClientDto, GetClientDto>();
+        config.NewConfig<GetClientDto, EditClientDto>();
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Reactive;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
 using CytaVex.Apps.Module.Clients.ViewModels;
 using CytaVex.Clients.Dtos;

@@ -1,13 +1,13 @@
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
-using cytaVex.apps.Module.Clients.ViewModels;
-using cytaVex.Clients.Dtos;
+using CytaVex.Apps.Module.Clients.ViewModels;
+using CytaVex.Clients.Dtos;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using ReactiveUI.Validation.Extensions;
 
-namespace cytaVex.apps.Module.Clients.Models;
+namespace CytaVex.Apps.Module.Clients.Models;
 
 public class ProfessionModel : ReactiveObject
 {

@@ -5,7 +5,7 @@ using System.ComponentModel.DataAnnotations;
 using CytaVex.Apps.MVVM.ViewModels.Interfaces;
 using CytaVex.Apps.MVVM.ViewModels;
 using CytaVex.Apps.Module.Clients.Services;
-using CytaVex.Geography.Atlas;
+using static CytaVex.Geography.Atlas;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using ReactiveUI.Validation.Helpers;

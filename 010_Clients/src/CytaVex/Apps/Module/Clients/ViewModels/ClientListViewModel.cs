@@ -192,9 +192,9 @@ namespace CytaVex.Apps.Module.Clients.ViewModels
                 new ColumnOption("Phone", nameof(ClientModel.Phone), true, false, true),
                 new ColumnOption("Address", nameof(ClientModel.Address), true, false, true),
                 new ColumnOption("Group", nameof(ClientModel.Group), true),
-                new ColumnOption("Owner", nameof(ClientModel.AssignmentOwner), true),
+                new ColumnOption("Owner", "AssignmentOwner", true),
                 new ColumnOption("Status", nameof(ClientModel.Status), true, false, true),
-                new ColumnOption("FollowUp", nameof(ClientModel.FollowUp), true, false, true),
+                new ColumnOption("FollowUp", "FollowUp", true, false, true),
                 new ColumnOption("Tags", nameof(ClientModel.Tags), true)
             );
         }

@@ -1,8 +1,8 @@
-using Abp.Application.Services.Dto;
 using Avalonia.Controls.Primitives;
-using cytaVex.apps.MVVM.ViewModels;
-using cytaVex.apps.Module.Clients.Models;
-using cytaVex.Clients.Dtos;
+using CytaVex.Apps.MVVM.ViewModels;
+using CytaVex.Clients;
+using CytaVex.Apps.Module.Clients.Models;
+using CytaVex.Clients.Dtos;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using System;
@@ -15,7 +15,7 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
 
-namespace cytaVex.apps.Module.Clients.ViewModels;
+namespace CytaVex.Apps.Module.Clients.ViewModels;
 
 /// <summary>
 /// Holds the filter choices for the client list and hands them to the parent view model; each of
@@ -74,6 +74,17 @@ public class FilterClientPopupViewModel : ViewModelBase
     public ProfessionDto SelectedProfession { get; set; }
     [Reactive]
     public TagDto SelectedTag { get; set; }
+
+    /// <summary>Statuses offered by the status choice of the filter fields.</summary>
+    public IReadOnlyList<ClientStatus> Statuses { get; } = Enum.GetValues<ClientStatus>().Distinct().ToArray();
+    [Reactive]
+    public ClientStatus? SelectedStatus { get; set; }
+    [Reactive]
+    public bool OnlyOverdueFollowUps { get; set; }
+
+    /// <summary>Number of criteria applied by the last filter, shown on the filter button.</summary>
+    [Reactive]
+    public int ActiveCount { get; set; }
 
     public FilterClientPopupViewModel(ClientListViewModel clientVm)
     {
@@ -145,7 +156,7 @@ public class FilterClientPopupViewModel : ViewModelBase
     {
         // The popup is closed before the filter runs, so it does not stay open while the list
         // reloads.
-        popup.Close();
+        popup?.Close();
 
         // A null selection becomes a null id, which leaves that criterion unset.
         FilterClientModel filterModel = new FilterClientModel
@@ -153,7 +164,11 @@ public class FilterClientPopupViewModel : ViewModelBase
             GroupId = SelectedGroup?.Id,
             ProfessionId = SelectedProfession?.Id,
             TagId = SelectedTag?.Id,
+            Status = SelectedStatus,
+            OnlyOverdueFollowUps = OnlyOverdueFollowUps,
         };
+        ActiveCount = new object[] { filterModel.GroupId, filterModel.ProfessionId, filterModel.TagId, filterModel.Status }
+            .Count(v => v is not null) + (OnlyOverdueFollowUps ? 1 : 0);
         await _parentVm.FilterClients(filterModel);
     });
 
@@ -163,8 +178,11 @@ public class FilterClientPopupViewModel : ViewModelBase
     /// </summary>
     public ReactiveCommand<Avalonia.Controls.Primitives.Popup, Unit> ResetCommand => ReactiveCommand.CreateFromTask(async (Avalonia.Controls.Primitives.Popup popup) =>
     {
-        popup.Close();
+        popup?.Close();
         SelectedGroup = null;
+        SelectedStatus = null;
+        OnlyOverdueFollowUps = false;
+        ActiveCount = 0;
         SelectedProfession = null;
         SelectedTag = null;
         // The throttled search subscriptions see these changes and rebuild each list with every

@@ -142,7 +142,7 @@ public class ImportClientsViewModel : Apps.MVVM.ViewModels.PagedListViewModelBas
             var csv = await reader.ReadToEndAsync();
 
             var preview = await _import.PreviewAsync(csv);
-            if (preview.HasProblem)
+            if (!string.IsNullOrEmpty(preview.Problem))
             {
                 FileProblem = preview.Problem;
                 return;

@@ -151,15 +151,6 @@ public partial class AddClientPage : ReactiveUserControl<AddClientViewModel>
     }
 
     /// <summary>
-    /// Resolves the key once, when the row is built, so later resource changes do not reach
-    /// controls set from it.
-    /// </summary>
-    private object? FindStaticResource(string key)
-    {
-        return this.FindResource(key);
-    }
-
-    /// <summary>
     /// A binding is attached with Bind; any other value, including null, is set directly.
     /// </summary>
     private static void ApplyValue(AvaloniaObject target, AvaloniaProperty property, object? value)

@@ -104,8 +104,6 @@ public partial class AddClientPage : ReactiveUserControl<AddClientViewModel>
         return root;
     }
 
-    private static Control BuildItemsPanel() => new StackPanel();
-
     private ToolbarAction BuildToolbarAction(string iconKey, string commandPath, string textKey, bool isDestructive)
     {
         var action = new ToolbarAction();

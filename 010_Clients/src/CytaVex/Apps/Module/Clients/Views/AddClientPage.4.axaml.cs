@@ -16,11 +16,6 @@ namespace CytaVex.Apps.Module.Clients.Views;
 
 public partial class AddClientPage : ReactiveUserControl<AddClientViewModel>
 {
-    public AddClientPage()
-    {
-        
-    }
-
     private partial class ItemTemplates
     {
         /// <summary>

@@ -14,7 +14,7 @@ public partial class AddClientPage : ReactiveUserControl<AddClientViewModel>
     {
         InitializeComponent();
         
-        this.WhenActivatedWith<AddClientViewModel>((vm, d) =>
+        ViewActivation.WhenActivatedWith<AddClientViewModel>(this, (vm, d) =>
         {
             // The registration is disposed on deactivation, so the delete prompt is only answered
             // while this page is active.

@@ -32,6 +32,11 @@ public partial class FilterClientFields : UserControl
             return CreateSelectableItem("DataContext.SelectProfessionCommand");
         }
 
+        public static Control CreateTagItem()
+        {
+            return CreateSelectableItem("DataContext.SelectTagCommand");
+        }
+
         public static Control CreateFieldsPanel()
         {
             return new StackPanel();

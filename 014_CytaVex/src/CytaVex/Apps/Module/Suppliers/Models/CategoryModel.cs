@@ -1,3 +1,4 @@
+using System.Reactive.Linq;
 using System.Reactive;
 using CytaVex.Apps.Module.Suppliers.ViewModels;
 using CytaVex.Apps.MVVM.ViewModels.Interfaces;

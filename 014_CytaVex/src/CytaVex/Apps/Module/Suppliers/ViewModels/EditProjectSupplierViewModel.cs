@@ -14,7 +14,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Reactive;
 using System.Threading.Tasks;
-using ReactiveCommand = ReactiveUI.ReactiveCommand;
+using ReactiveUI;
 
 namespace CytaVex.Apps.Module.Suppliers.ViewModels
 {

@@ -5,17 +5,14 @@ using CytaVex.Apps.MVVM.Controls.ViewModels;
 using CytaVex.Apps.MVVM.Controls.Views;
 using CytaVex.Apps.MVVM.Converters;
 using CytaVex.Apps.MVVM.Helpers;
-using CytaVex.Apps.MVVM.Resources.Languages;
 using CytaVex.Apps.MVVM.Services.Application;
 using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Apps.MVVM.Services.Logging;
 using CytaVex.Apps.MVVM.ViewModels;
-using CytaVex.Apps.Sdk.ViewModels;
 using CytaVex.Apps.Module.Suppliers.Models;
 using CytaVex.Collaboration;
 using CytaVex.Cashiers;
-using CytaVex.Application.Shared.Dtos.Files;
 using CytaVex.Files;
 using CytaVex.Suppliers.SupplierProjects;
 using CytaVex.Users;
@@ -158,7 +155,7 @@ public class SupplierListViewModel : PagedListViewModelBase, IRoutableViewModel
                 _navigationLock.Release();
             }
         });
-        SupplierLocal = new SupplierLocal();
+        SupplierLocal = new Supplier();
         CurrentPage = 1;
         Columns = DeclareColumns();
 
@@ -234,19 +231,17 @@ public class SupplierListViewModel : PagedListViewModelBase, IRoutableViewModel
     }
 
     private static ListColumnSet DeclareColumns() => new(
-        title: "Suppliers",
-        dataSource: null,
-        allowExport: true,
-        options: new[]
+        key: "Suppliers",
+        columns: new[]
         {
-            new ColumnOption(id: "CompanyName", label: "CompanyName", selected: true, required: true, sortable: true),
-            new ColumnOption(id: "City", label: "City", selected: true, required: false, sortable: true),
-            new ColumnOption(id: "Phone", label: "Phone", selected: true, required: false, sortable: true),
-            new ColumnOption(id: "Categories", label: "Categories", selected: true, required: false, sortable: false),
-            new ColumnOption(id: "Owner", label: "AssignmentOwner", selected: true, required: false, sortable: false),
-            new ColumnOption(id: "Status", label: "Status", selected: true, required: false, sortable: true),
-            new ColumnOption(id: "FollowUp", label: "FollowUp", selected: true, required: false, sortable: true),
-            new ColumnOption(id: "Tags", label: "Tags", selected: true, required: false, sortable: false),
+            new ColumnOption(id: "CompanyName", label: "CompanyName", visible: true, required: true, sortable: true),
+            new ColumnOption(id: "City", label: "City", visible: true, required: false, sortable: true),
+            new ColumnOption(id: "Phone", label: "Phone", visible: true, required: false, sortable: true),
+            new ColumnOption(id: "Categories", label: "Categories", visible: true, required: false, sortable: false),
+            new ColumnOption(id: "Owner", label: "AssignmentOwner", visible: true, required: false, sortable: false),
+            new ColumnOption(id: "Status", label: "Status", visible: true, required: false, sortable: true),
+            new ColumnOption(id: "FollowUp", label: "FollowUp", visible: true, required: false, sortable: true),
+            new ColumnOption(id: "Tags", label: "Tags", visible: true, required: false, sortable: false),
         });
 
     /// <summary>
@@ -271,7 +266,7 @@ public class SupplierListViewModel : PagedListViewModelBase, IRoutableViewModel
     public PagedResultDto<GetSupplierDto> PagedResultSupplierList { get; set; }
 
     [Reactive]
-    public SupplierLocal SupplierLocal { get; set; }
+    public Supplier SupplierLocal { get; set; }
 
     public ReactiveUI.Interaction<AddSupplierViewModel, AddSupplierViewModel> ShowDialog { get; }
     public ReactiveUI.Interaction<ConfirmationViewModel, ConfirmationViewModel> ShowDialogDelete { get; }
@@ -338,7 +333,7 @@ public class SupplierListViewModel : PagedListViewModelBase, IRoutableViewModel
             LoadOwnersAsync();
 
             UpdatePagingTotals(PagedResultSupplierList.TotalCount, SupplierList.Count);
-            TotalItems = LanguageLocalizer.Instance.ShowingResultOfResults(SupplierList.Count, OverAllCount);
+            TotalItems = LanguageLocalizer.Instance.ShowingResultOfResults(SupplierList.Count, TotalCount);
         }
 
         Loaded(isLoaded: true);

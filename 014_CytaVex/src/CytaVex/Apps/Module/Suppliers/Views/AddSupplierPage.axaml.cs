@@ -3,7 +3,6 @@ using Avalonia.Markup.Xaml;
 using Avalonia.ReactiveUI;
 using CytaVex.Apps.MVVM.Controls.ViewModels;
 using CytaVex.Apps.MVVM.Helpers;
-using CytaVex.Apps.MVVM.Views;
 using CytaVex.Apps.Module.Suppliers.ViewModels;
 using ReactiveUI;
 using System.Reactive.Concurrency;
@@ -15,7 +14,7 @@ public partial class AddSupplierPage : ReactiveUserControl<AddSupplierViewModel>
     public AddSupplierPage()
     {
         InitializeComponent();
-        this.WhenActivatedWith<AddSupplierViewModel>((vm, d) =>
+        ViewActivation.WhenActivatedWith<AddSupplierViewModel>(this, (vm, d) =>
         {
             // The registration is disposed on deactivation, so the delete confirmation handler
             // exists only while the view is active.

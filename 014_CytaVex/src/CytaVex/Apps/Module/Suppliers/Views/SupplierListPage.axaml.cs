@@ -13,7 +13,7 @@ public partial class SupplierListPage : ReactiveUserControl<SupplierListViewMode
     {
         InitializeComponent();
 
-        this.WhenActivatedWith<SupplierListViewModel>((vm, d) =>
+        ViewActivation.WhenActivatedWith<SupplierListViewModel>(this, (vm, d) =>
         {
             // The handler is registered only while the page is active; with no handler registered,
             // the delete interaction throws.

@@ -18,7 +18,7 @@ public partial class SupplierOverviewPage : ReactiveUserControl<SupplierOverview
     public SupplierOverviewPage()
     {
         InitializeComponent();
-        this.WhenActivatedWith((vm, d) =>
+        ViewActivation.WhenActivatedWith(this, (vm, d) =>
         {
             // Handed to d so the registration ends on deactivation; otherwise each re-activation
             // would add another handler.

@@ -76,12 +76,12 @@ public sealed class ClientPropertySet
             var rows = new List<ClientPropertyRow>();
             // A null result counts as an empty list. Held units are added before cancelled ones,
             // by apartments, then premises, then parkings.
-            rows.AddRange((apartmentsTask.Result ?? []).Select(dto => ClientPropertyRow.From(dto)));
-            rows.AddRange((cancelledApartmentsTask.Result ?? []).Select(dto => ClientPropertyRow.From(dto, cancelled: true)));
-            rows.AddRange((premisesTask.Result ?? []).Select(dto => ClientPropertyRow.From(dto)));
-            rows.AddRange((cancelledPremisesTask.Result ?? []).Select(dto => ClientPropertyRow.From(dto, cancelled: true)));
-            rows.AddRange((parkingsTask.Result ?? []).Select(dto => ClientPropertyRow.From(dto)));
-            rows.AddRange((cancelledParkingsTask.Result ?? []).Select(dto => ClientPropertyRow.From(dto, cancelled: true)));
+            rows.AddRange((apartmentsTask.Result ?? []).Select(dto => ClientPropertyRow.From(dto, false)));
+            rows.AddRange((cancelledApartmentsTask.Result ?? []).Select(dto => ClientPropertyRow.From(dto, isCancelled: true)));
+            rows.AddRange((premisesTask.Result ?? []).Select(dto => ClientPropertyRow.From(dto, false)));
+            rows.AddRange((cancelledPremisesTask.Result ?? []).Select(dto => ClientPropertyRow.From(dto, isCancelled: true)));
+            rows.AddRange((parkingsTask.Result ?? []).Select(dto => ClientPropertyRow.From(dto, false)));
+            rows.AddRange((cancelledParkingsTask.Result ?? []).Select(dto => ClientPropertyRow.From(dto, isCancelled: true)));
 
             // Rows is swapped in as a new list rather than filled in place, so a reader never sees
             // a half-built set. If any query throws, the old rows and IsLoaded stay as they were.

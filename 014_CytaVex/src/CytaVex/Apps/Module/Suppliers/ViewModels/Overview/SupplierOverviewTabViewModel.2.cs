@@ -232,6 +232,7 @@ public sealed partial class SupplierOrderRow
     /// </summary>
     public string DateText => (Dto.SentAt ?? Dto.CreationTime)
         .ToString("dd MMM yyyy", LanguageLocalizer.Instance.Culture);
+    public bool IsAmendment => Dto.AmendmentOfId is not null;
     public string AmendmentText => IsAmendment
         ? LanguageLocalizer.Instance["PoAmendmentOf"] + " " + (Dto.AmendmentOfNumber ?? "—")
         : string.Empty;
@@ -262,7 +263,7 @@ public sealed class SupplierDueRow2
     public string RemainingText => Money.Exact(Dto.Remaining);
 
     // P10-3 — a fully-paid row shows no Pay button (Remaining is zero).
-    public bool CanPay => Dto.Aging != DueAging.Paid && Dto.Remaining > 0;
+    public bool CanPay => Dto.Aging != DueAging.Settled && Dto.Remaining > 0;
 
     /// <summary>
     /// True whenever anything has been paid, including a fully paid due.
@@ -290,7 +291,7 @@ public sealed class SupplierDueRow2
     {
         DueAging.Overdue      => "RedBrush",
         DueAging.DueSoon      => "GoldBrush",
-        DueAging.Paid         => "GreenBrush",
+        DueAging.Settled         => "GreenBrush",
         _                     => "GrayBrush",
     };
     public string AccentBgKey => ChipPalette.Soft(AccentBrushKey);

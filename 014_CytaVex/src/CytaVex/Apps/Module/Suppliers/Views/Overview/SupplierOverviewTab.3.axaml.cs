@@ -5,9 +5,4 @@ namespace CytaVex.Apps.Module.Suppliers.Views.Overview;
 
 public partial class SupplierOverviewTab : ReactiveUserControl<SupplierOverviewTabViewModel>
 {
-    public SupplierOverviewTab()
-    {
-        // Loads the XAML layout; its bindings resolve by name at runtime.
-        InitializeComponent();
-    }
 }

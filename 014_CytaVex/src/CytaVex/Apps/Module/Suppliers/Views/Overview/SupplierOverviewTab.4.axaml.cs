@@ -6,10 +6,5 @@ namespace CytaVex.Apps.Module.Suppliers.Views.Overview
 {
     public partial class SupplierOverviewTab : ReactiveUserControl<SupplierOverviewTabViewModel>
     {
-        public SupplierOverviewTab()
-        {
-            // Loads the AXAML layout; the view model arrives later through ReactiveUserControl.
-            this.InitializeComponent();
-        }
     }
 }

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using CytaVex.Apps.MVVM.Controls.ViewModels;
 using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.Module.Clients.ViewModels.Overview.Tabs;
-using CytaVex.Apps.MVVM.Services.Data.Documents;
+using File = CytaVex.Files.File;
 using CytaVex.Files;
 using CytaVex.Apps.MVVM.Services.Data;
 

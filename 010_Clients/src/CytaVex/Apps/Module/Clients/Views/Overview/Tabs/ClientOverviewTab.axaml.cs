@@ -4,13 +4,11 @@ using Avalonia.Markup.Xaml;
 
 namespace CytaVex.Apps.Module.Clients.Views.Overview.Tabs;
 
-public class ClientOverviewTab : UserControl
+public partial class ClientOverviewTab : UserControl
 {
     public ClientOverviewTab()
     {
         // Without this load the tab shows none of its markup.
         InitializeComponent();
     }
-
-    private void InitializeComponent(bool loadXaml = true) => AvaloniaXamlLoader.Load(this);
 }

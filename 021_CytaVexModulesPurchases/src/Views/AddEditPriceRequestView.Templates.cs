@@ -1,0 +1,28 @@
+using System;
+using Avalonia.Controls;
+
+namespace CytaVex.Modules.Purchases.Views;
+
+/// <summary>
+/// Joins the view's pieces: the code-built layout (BuildLayout) and its item templates, the
+/// request line and offer price rows and the comparison cells from the view's markup files.
+/// </summary>
+public partial class AddEditPriceRequestView
+{
+    private void InitializeComponent() => BuildLayout(null, this);
+
+    // AddEditPriceRequestView.2.axaml holds, in order, the offer price row and the comparison
+    // status and award cells.
+    private static Control BuildPriceTemplate() => XamlRowTemplates.Load("AddEditPriceRequestView.2.axaml", 0);
+
+    private static class XamlClosure_1
+    {
+        public static object Build_1(IServiceProvider services) => XamlRowTemplates.Load("AddEditPriceRequestView.axaml");
+
+        public static object Build_2(IServiceProvider services) => BuildSupplierTemplate();
+
+        public static object Build_4(IServiceProvider services) => XamlRowTemplates.Load("AddEditPriceRequestView.2.axaml", 1);
+
+        public static object Build_5(IServiceProvider services) => XamlRowTemplates.Load("AddEditPriceRequestView.2.axaml", 2);
+    }
+}

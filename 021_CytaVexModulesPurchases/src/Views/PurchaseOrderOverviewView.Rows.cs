@@ -1,0 +1,15 @@
+using Avalonia.Controls;
+
+namespace CytaVex.Modules.Purchases.Views;
+
+/// <summary>The row templates of the order tabs, joined from the view's markup and code pieces.</summary>
+public partial class PurchaseOrderOverviewView
+{
+    private Control BuildOrderLineRowTemplate() => XamlRowTemplates.Load("PurchaseOrderOverviewView.axaml");
+
+    private Control BuildReceiptRowTemplate() => (Control)XamlClosure_7.Build_2(null);
+
+    private Control BuildOrderInvoiceRowTemplate() => XamlRowTemplates.Load("PurchaseOrderOverviewView.2.axaml");
+
+    private Control BuildOrderDueRowTemplate() => BuildOrderRow();
+}

@@ -1,0 +1,9 @@
+namespace CytaVex.Modules.Accounting.ViewModels;
+
+/// <summary>An account offered in the pickers, shown as "code name".</summary>
+public sealed record AccountOption(Guid Id, string Code, string Name)
+{
+    public string Display => $"{Code} {Name}";
+
+    public override string ToString() => Display;
+}

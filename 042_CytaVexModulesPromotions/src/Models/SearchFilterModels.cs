@@ -1,0 +1,83 @@
+using System.Reactive;
+using CytaVex.Enums;
+using CytaVex.Modules.Promotions.ViewModels;
+using CytaVex.Projects;
+
+namespace CytaVex.Modules.Promotions.Models;
+
+/// <summary>
+/// One pickable row of an advanced-search filter list (project, client, mode, facade, type):
+/// SelectCommand flips IsSelected and tells the owner list to recount.
+/// </summary>
+public class SearchIdBasedModel : ReactiveObject
+{
+    public SearchIdBasedModel(string name, Guid id, Action selectionChanged)
+    {
+        Name = name;
+        Id = id;
+        SelectCommand = ReactiveCommand.Create(() =>
+        {
+            IsSelected = !IsSelected;
+            selectionChanged?.Invoke();
+        });
+    }
+
+    public string Name { get; }
+    public Guid Id { get; }
+    [Reactive] public bool IsSelected { get; set; }
+    public ReactiveCommand<Unit, Unit> SelectCommand { get; }
+}
+
+/// <summary>A filter row known only by its name (bloc and floor names across projects).</summary>
+public class SearchNameBasedModel : ReactiveObject
+{
+    public SearchNameBasedModel(string name, Action selectionChanged)
+    {
+        Name = name;
+        SelectCommand = ReactiveCommand.Create(() =>
+        {
+            IsSelected = !IsSelected;
+            selectionChanged?.Invoke();
+        });
+    }
+
+    public string Name { get; }
+    [Reactive] public bool IsSelected { get; set; }
+    public ReactiveCommand<Unit, Unit> SelectCommand { get; }
+}
+
+/// <summary>A unit kind (apartment, local, parking) the search may return.</summary>
+public class SearchEntityTypeModel : ReactiveObject
+{
+    public SearchEntityTypeModel(AdvancedProjectSearchViewModelBase owner, ProjectEntityType entityType)
+    {
+        EntityType = entityType;
+        SelectCommand = ReactiveCommand.Create(() =>
+        {
+            IsSelected = !IsSelected;
+            owner.EntitySelectionChanged();
+        });
+    }
+
+    public ProjectEntityType EntityType { get; }
+    [Reactive] public bool IsSelected { get; set; }
+    public ReactiveCommand<Unit, Unit> SelectCommand { get; }
+}
+
+/// <summary>A unit status the search may return.</summary>
+public class SearchStatusModel : ReactiveObject
+{
+    public SearchStatusModel(AdvancedProjectSearchViewModelBase owner, Status status)
+    {
+        Status = status;
+        SelectCommand = ReactiveCommand.Create(() =>
+        {
+            IsSelected = !IsSelected;
+            owner.StatusSelectionChanged();
+        });
+    }
+
+    public Status Status { get; }
+    [Reactive] public bool IsSelected { get; set; }
+    public ReactiveCommand<Unit, Unit> SelectCommand { get; }
+}

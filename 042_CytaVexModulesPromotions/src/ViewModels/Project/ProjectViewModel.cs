@@ -1,0 +1,70 @@
+using System.Collections.ObjectModel;
+using System.Reactive;
+using CytaVex.Apps.MVVM.Services.Application;
+using CytaVex.Apps.MVVM.Services.Localization;
+using CytaVex.Apps.MVVM.ViewModels;
+using CytaVex.Enums;
+using CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Overview;
+using CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Suppliers;
+using CytaVex.Projects;
+using CytaVex.Projects.Dtos;
+
+namespace CytaVex.Modules.Promotions.ViewModels.Project;
+
+/// <summary>
+/// The page of one programme: its header (name, address, status) and the tab view models, each
+/// loaded for this project. The module aliases it to the projects menu entry.
+/// </summary>
+public partial class ProjectViewModel : LazyLoadedViewModelBase, IRoutableViewModel
+{
+    private readonly IProjectAppService _projectAppService;
+
+    public ProjectViewModel(IProjectAppService projectAppService, GetProjectDto project, IScreen hostScreen)
+    {
+        _projectAppService = projectAppService;
+        Project = project;
+        HostScreen = hostScreen;
+        CurrentProjectStatus = project.CurrentProjectStatus;
+
+        OverviewTabViewModel = ApplicationServiceProvider.CreateInstance<OverviewTabViewModel>();
+        ProjectSupplierTabViewModel = ApplicationServiceProvider.CreateInstance<ProjectSupplierTabViewModel>(project.Id);
+
+        // Back returns to the page the project was opened from.
+        GoBackCommand = ReactiveCommand.CreateFromObservable(() => HostScreen.Router.NavigateBack.Execute());
+
+        BeginLoading();
+    }
+
+    public string UrlPathSegment => "project";
+    public IScreen HostScreen { get; }
+
+    [Reactive] public GetProjectDto Project { get; set; }
+    public string Title => Project?.Name;
+
+    [Reactive] public ProjectStatus CurrentProjectStatus { get; set; }
+    public ObservableCollection<ProjectStatus> ProjectStatusTypes { get; } =
+        new([ProjectStatus.InProgress, ProjectStatus.Completed, ProjectStatus.Retarded, ProjectStatus.Archived]);
+    [Reactive] public bool IsStatusToggleOpen { get; set; }
+
+    public DateTime? ProjectDate => Project?.ProjectDate;
+    public string ProjectDatePlaceholder => LanguageLocalizer.Instance["ProjectDate"];
+
+    public OverviewTabViewModel OverviewTabViewModel { get; }
+    public ProjectSupplierTabViewModel ProjectSupplierTabViewModel { get; }
+
+    public ReactiveCommand<Unit, IRoutableViewModel> GoBackCommand { get; }
+
+    /// <summary>
+    /// Reloads the project, then each tab for it.
+    /// </summary>
+    protected override async Task OnLoadAsync()
+    {
+        Project = await _projectAppService.GetProjectById(Project.Id) ?? Project;
+        CurrentProjectStatus = Project.CurrentProjectStatus;
+        this.RaisePropertyChanged(nameof(Title));
+        this.RaisePropertyChanged(nameof(ProjectDate));
+
+        await OverviewTabViewModel.LoadData(Project.Id);
+        await ProjectSupplierTabViewModel.LoadData();
+    }
+}

@@ -105,24 +105,24 @@ public class PurchasesModule : FeatureModuleBase
                     {
                         case ValidationActType.PurchaseOrderSend:
                             await ApplicationServiceProvider
-                                .ResolveService<IPurchaseOrderAppService>()
+                                .CreatePerCallService<IPurchaseOrderAppService>()
                                 .ApplySendDecisionAsync(entityId, evt.Approved);
                             break;
                         case ValidationActType.WorkSituation:
                             await ApplicationServiceProvider
-                                .ResolveService<IWorkSituationAppService>()
+                                .CreatePerCallService<IWorkSituationAppService>()
                                 .ApplyValidationDecisionAsync(entityId, evt.Approved);
                             break;
                         case ValidationActType.SupplierInvoiceIssue:
                             await ApplicationServiceProvider
-                                .ResolveService<IInvoiceReconciliationAppService>()
+                                .CreatePerCallService<IInvoiceReconciliationAppService>()
                                 .ApplyIssueDecisionAsync(entityId, evt.Approved);
                             break;
                         // Because of the filter above, the only act that can reach this branch is
                         // a supplier payment departure.
                         default:
                             await ApplicationServiceProvider
-                                .ResolveService<ISupplierDueAppService>()
+                                .CreatePerCallService<ISupplierDueAppService>()
                                 .ApplyPaymentDecisionAsync(entityId, evt.Approved);
                             break;
                     }

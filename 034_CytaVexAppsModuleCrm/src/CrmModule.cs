@@ -60,7 +60,7 @@ public class CrmModule : FeatureModuleBase
                 if (lastRun is not null && lastRun >= DateTime.Today)
                     return;
                 var (scored, skipped) = await ApplicationServiceProvider
-                    .ResolveService<ILeadScoringService>().SweepAsync();
+                    .CreatePerCallService<ILeadScoringService>().SweepAsync();
                 // Recorded only after SweepAsync succeeds; if it throws, the date stays unchanged
                 // and the next start retries the same day.
                 settings.Settings.AiLeadScoringLastRun = DateTime.Now;

@@ -76,7 +76,7 @@ public class SalesModule : FeatureModuleBase
                     // The cast needs the registered IQuoteAppService to be QuoteAppService. Any
                     // other implementation throws InvalidCastException, which the catch below only
                     // logs.
-                    var quotes = (QuoteAppService)ApplicationServiceProvider.ResolveService<IQuoteAppService>();
+                    var quotes = (QuoteAppService)ApplicationServiceProvider.CreatePerCallService<IQuoteAppService>();
                     await quotes.MarkSentAsync(entityId);
                 }
                 catch (Exception ex)
@@ -90,7 +90,7 @@ public class SalesModule : FeatureModuleBase
         // (RG-5), après l'initialisation des modules.
         _ = Task.Run(async () =>
         {
-            var quotes = ApplicationServiceProvider.ResolveService<IQuoteAppService>();
+            var quotes = ApplicationServiceProvider.CreatePerCallService<IQuoteAppService>();
             // Each step has its own try, so a failed reminder pass still lets overdue quotes
             // expire.
             try { await quotes.RemindExpiringAsync(); }

@@ -298,10 +298,12 @@ public class ShellJobTests
     [AvaloniaFact]
     public async Task The_local_api_serves_the_contributions_and_keeps_its_token()
     {
-        await ShellSession.StartAsync();
+        await SignedIn.MasterAsync();
         using var http = new HttpClient();
         var index = await http.GetAsync($"http://localhost:{ShellSession.ApiPort}/");
         Assert.Equal(HttpStatusCode.OK, index.StatusCode);
+        Assert.Contains("clients", await index.Content.ReadAsStringAsync());
+        Assert.StartsWith("[", await http.GetStringAsync($"http://localhost:{ShellSession.ApiPort}/clients"));
 
         var port = 49000 + Random.Shared.Next(900);
         using var host = new LocalApiHost(ShellSession.Services,

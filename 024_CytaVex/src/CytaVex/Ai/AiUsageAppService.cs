@@ -74,8 +74,8 @@ public class AiUsageAppService(IRepository<AiUsageLog, System.Guid> entries, IUn
                 group.Sum(entry => entry.InputTokens),
                 group.Sum(entry => entry.OutputTokens),
                 group.Count(entry => entry.Decision == AiSuggestionDecision.Accepted),
-                group.Count(entry => entry.Decision == AiSuggestionDecision.Edited),
                 group.Count(entry => entry.Decision == AiSuggestionDecision.Discarded),
+                group.Count(entry => entry.Decision == AiSuggestionDecision.Edited),
                 group.Count(entry => entry.Decision == AiSuggestionDecision.Pending)));
         });
         // Ordering runs on the key and row pairs before the key is dropped, which lets the month

@@ -34,6 +34,18 @@ public class AiModule : FeatureModuleBase
         };
     }
 
+    /// <inheritdoc />
+    public override IEnumerable<DashboardContribution> GetDashboardContributions()
+    {
+        // The compact chat; the dashboard leaves it out while the assistant is unavailable.
+        yield return new DashboardContribution
+        {
+            WidgetViewModelType = typeof(AiChatWidgetViewModel),
+            Order = 10,
+            MinHeight = 420
+        };
+    }
+
     /// <summary>
     /// Every ten minutes, reads the waiting attachments, then indexes what changed since the last
     /// pass for the search by meaning. Each pass resolves its services in a scope of its own.

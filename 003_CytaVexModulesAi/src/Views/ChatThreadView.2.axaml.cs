@@ -89,7 +89,7 @@ public partial class ChatThreadView : ReactiveUserControl<ChatThreadViewModel>
 
         var sharedFields = new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<string>((_, _) => BuildSharedField())
+            ItemTemplate = new FuncDataTemplate<string>((_, _) => BuildMetaText())
         };
         sharedFields[!ItemsControl.ItemsSourceProperty] = new Binding("Shared");
         sharedFields[!Visual.IsVisibleProperty] = new Binding("AreSharedFieldsVisible");
@@ -146,7 +146,7 @@ public partial class ChatThreadView : ReactiveUserControl<ChatThreadViewModel>
 
         var tables = new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<ChatTable>((_, _) => BuildTable())
+            ItemTemplate = new FuncDataTemplate<ChatTable>((_, _) => BuildTableAnswer())
         };
         tables[!ItemsControl.ItemsSourceProperty] = new Binding("Tables");
         reply.Children.Add(tables);
@@ -178,8 +178,8 @@ public partial class ChatThreadView : ReactiveUserControl<ChatThreadViewModel>
 
         var links = new ItemsControl
         {
-            ItemsPanel = new FuncTemplate<Panel?>(BuildLinksPanel),
-            ItemTemplate = new FuncDataTemplate<ChatLink>((_, _) => BuildLink())
+            ItemsPanel = new FuncTemplate<Panel?>(BuildSuggestionsPanel),
+            ItemTemplate = new FuncDataTemplate<ChatLink>((_, _) => BuildSuggestionButton())
         };
         links[!ItemsControl.ItemsSourceProperty] = new Binding("Links");
         links[!Visual.IsVisibleProperty] = new Binding("HasLinks");
@@ -219,7 +219,7 @@ public partial class ChatThreadView : ReactiveUserControl<ChatThreadViewModel>
         var action = new ContentControl
         {
             Margin = StaticResource<Thickness>("GapTightTop"),
-            ContentTemplate = new FuncDataTemplate<ChatActionCard>((_, _) => BuildActionCard())
+            ContentTemplate = new FuncDataTemplate<ChatActionCard>((_, _) => new ChatActionCardView())
         };
         // A null Action leaves the control empty. The template applies only when the content is a
         // ChatActionCard.

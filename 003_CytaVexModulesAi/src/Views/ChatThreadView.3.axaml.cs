@@ -39,7 +39,7 @@ public partial class ChatThreadView : ReactiveUserControl<ChatThreadViewModel>
         return panel;
     }
 
-    private Control BuildSuggestionsPanel()
+    private Panel BuildSuggestionsPanel()
     {
         return new WrapPanel();
     }

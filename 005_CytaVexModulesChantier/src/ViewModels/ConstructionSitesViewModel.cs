@@ -26,12 +26,13 @@ public class ConstructionSitesViewModel : LazyLoadedViewModelBase, IRoutableView
         _construction = construction;
         HostScreen = screen;
         Filter = Filters[0];
-        RefreshCommand = ReactiveCommand.CreateFromTask(OnLoadAsync);
+        RefreshCommand = ReactiveCommand.CreateFromTask(InitializeAsync);
         NewCommand = ReactiveCommand.CreateFromTask(NewAsync);
         LinkCommand = ReactiveCommand.CreateFromTask<ConstructionSiteRow>(LinkAsync);
         this.WhenAnyValue(vm => vm.Search, vm => vm.Filter)
             .Skip(1)
             .Subscribe(_ => ApplyFilter());
+        BeginLoading();
     }
 
     public IScreen? HostScreen { get; }

@@ -242,7 +242,7 @@ public partial class LeasesPage : ReactiveUserControl<LeasesViewModel>
 
         var rowBehavior = new DataGridBehavior();
         // Row activation runs OpenCommand with the behavior attached to the grid.
-        rowBehavior[!DataGridBehavior.RowCommandProperty] = new Binding("OpenCommand");
+        rowBehavior.Bind(DataGridBehavior.RowCommandProperty, new Binding("DataContext.OpenCommand") { Source = leases });
         Interaction.GetBehaviors(leases).Add(rowBehavior);
 
         leases.Columns.Add(CreateTemplateColumn("Number", 1.3, BuildNumberCell, services));

@@ -1,3 +1,4 @@
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
@@ -11,7 +12,7 @@ namespace CytaVex.Modules.Rentals.Views;
 
 public partial class LeasesPage : ReactiveUserControl<LeasesViewModel>
 {
-    private StackPanel BuildLeaseChips()
+    private static StackPanel BuildLeaseChips()
     {
         var panel = new StackPanel
         {
@@ -20,14 +21,14 @@ public partial class LeasesPage : ReactiveUserControl<LeasesViewModel>
         };
         // Spacing is only set when the resource is a double; otherwise the panel keeps its
         // default.
-        if (this.TryFindResource("GapTight", out var gap) && gap is double spacing)
+        if (Application.Current!.TryFindResource("GapTight", out var gap) && gap is double spacing)
         {
             panel.Spacing = spacing;
         }
 
         // Null when the resource is missing or is not an IValueConverter, so the status colour
         // bindings then run with no converter.
-        var keyToBrush = this.TryFindResource("KeyToBrush", out var converter)
+        var keyToBrush = Application.Current!.TryFindResource("KeyToBrush", out var converter)
             ? converter as IValueConverter
             : null;
 
@@ -46,7 +47,7 @@ public partial class LeasesPage : ReactiveUserControl<LeasesViewModel>
         panel.Children.Add(overdue);
         overdue.Classes.Add("Chip");
         overdue.Classes.Add("ChipDanger");
-        overdue.Bind(IsVisibleProperty, new Binding("HasOverdue"));
+        overdue.Bind(Visual.IsVisibleProperty, new Binding("HasOverdue"));
         var overdueText = new TextBlock();
         overdue.Child = overdueText;
         overdueText.Bind(TextBlock.TextProperty, new Binding("OverdueText"));
@@ -55,7 +56,7 @@ public partial class LeasesPage : ReactiveUserControl<LeasesViewModel>
         var notice = new Border();
         panel.Children.Add(notice);
         notice.Classes.Add("Chip");
-        notice.Bind(IsVisibleProperty, new Binding("HasNotice"));
+        notice.Bind(Visual.IsVisibleProperty, new Binding("HasNotice"));
         // Dynamic lookup, so the background follows later resource changes.
         notice.Bind(Border.BackgroundProperty, new DynamicResourceExtension("LightYellowBrush"));
         var noticeText = new TextBlock
@@ -71,7 +72,7 @@ public partial class LeasesPage : ReactiveUserControl<LeasesViewModel>
         deposit.Classes.Add("Chip");
         // Hidden when the deposit text is null or empty. The status badge has no visibility
         // binding, so it always shows.
-        deposit.Bind(IsVisibleProperty, new Binding("DepositText") { Converter = StringConverters.IsNotNullOrEmpty });
+        deposit.Bind(Visual.IsVisibleProperty, new Binding("DepositText") { Converter = StringConverters.IsNotNullOrEmpty });
         deposit.Bind(ToolTip.TipProperty, new Binding("DepositText"));
         var depositText = new TextBlock();
         deposit.Child = depositText;

@@ -17,7 +17,7 @@ public partial class LeasesPage : ReactiveUserControl<LeasesViewModel>
     /// Child order here is the order the actions appear in the row; each visibility path must exist
     /// on the lease row type.
     /// </summary>
-    private Control BuildRowActions(IServiceProvider serviceProvider)
+    private static Control BuildRowActions(IServiceProvider serviceProvider)
     {
         var rowActions = new RowActions();
         // This style class marks the row actions as clickable.

@@ -68,7 +68,7 @@ public class AddEditPriceRequestViewModel : LazyLoadedViewModelBase
     /// <summary>
     /// A new request counts as open, so it can be saved and edited before it has a status.
     /// </summary>
-    public bool IsOpen => _edit is null || _edit.Status == PriceRequestStatus.Open;
+    public bool IsOpen => _edit is null || _edit.Status == PriceRequestStatus.Draft;
 
     public bool CanSave => IsOpen && PermissionConverter.CheckPermission("Permissions.Achats.PriceRequests.Create");
 

@@ -27,7 +27,7 @@ public sealed class PriceRequestRow
 
     public string StatusBrushKey => Dto.Status switch
     {
-        PriceRequestStatus.Open => "BlueBrush",
+        PriceRequestStatus.Draft => "BlueBrush",
         PriceRequestStatus.Awarded => "GreenBrush",
         _ => "GrayBrush"
     };

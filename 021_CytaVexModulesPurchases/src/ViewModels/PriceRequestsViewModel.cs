@@ -106,7 +106,7 @@ public class PriceRequestsViewModel : PagedListViewModelBase, IRoutableViewModel
             Slice();
             // This counts open requests in the whole working set, so the summary ignores the
             // search text and the open toggle.
-            SummaryText = Plural.Sentence(_all.Count(r => r.Status == PriceRequestStatus.Open),
+            SummaryText = Plural.Sentence(_all.Count(r => r.Status == PriceRequestStatus.Draft),
                 "PriceRequestsOpenOne", "PriceRequestsOpenMany");
         }
         catch (Exception ex)
@@ -129,7 +129,7 @@ public class PriceRequestsViewModel : PagedListViewModelBase, IRoutableViewModel
         // A null or whitespace-only search counts as no search, leaving only the toggle to filter.
         var term = Search?.Trim() ?? string.Empty;
         var filtered = _all
-            .Where(r => !OpenOnly || r.Status == PriceRequestStatus.Open)
+            .Where(r => !OpenOnly || r.Status == PriceRequestStatus.Draft)
             .Where(r => term.Length == 0
                         || r.Subject.Contains(term, StringComparison.CurrentCultureIgnoreCase)
                         || r.Number.Contains(term, StringComparison.CurrentCultureIgnoreCase)

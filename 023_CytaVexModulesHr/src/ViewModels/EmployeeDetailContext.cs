@@ -3,6 +3,7 @@ using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Files;
 using CytaVex.Hr;
 using System;
+using File = CytaVex.Files.File;
 
 namespace CytaVex.Modules.Hr.ViewModels
 {
@@ -24,6 +25,21 @@ namespace CytaVex.Modules.Hr.ViewModels
 
     public sealed class EmployeeFileRow
     {
+        /// <summary>
+        /// A document of the employee record: its type, and its expiry when it has one (30 days
+        /// ahead counts as soon).
+        /// </summary>
+        public EmployeeFileRow(File file)
+        {
+            File = file;
+            Name = string.IsNullOrEmpty(file.Name) ? file.FileName : file.Name;
+            TypeLabel = file.DocumentType ?? string.Empty;
+            HasType = !string.IsNullOrWhiteSpace(file.DocumentType);
+            HasExpiry = file.ExpiryDate.HasValue;
+            ExpiryText = CytaVex.Formatting.FrenchTypography.ShortDate(file.ExpiryDate);
+            IsExpiringSoon = file.ExpiryDate is { } expiry && expiry.Date <= DateTime.Today.AddDays(30);
+        }
+
         public File File { get; }
         public string Name { get; }
         public string TypeLabel { get; }

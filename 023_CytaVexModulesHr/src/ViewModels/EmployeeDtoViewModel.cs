@@ -33,6 +33,47 @@ public class AddEditEmployeeViewModel : LazyLoadedViewModelBase
 
 	Guid? _photoFileId;
 
+	/// <summary>
+	/// A new employee when the context carries none, else the edit of the given one, its fields
+	/// copied into the form.
+	/// </summary>
+	public AddEditEmployeeViewModel(IEmployeeService employees, IUserAppService users, IFilesService files, EmployeeEditorContext context)
+	{
+		_employees = employees;
+		_users = users;
+		_files = files;
+		_existing = context.Existing;
+
+		ContractKinds = new[] { EmployeeContractKind.Permanent, EmployeeContractKind.FixedTerm, EmployeeContractKind.Trial }
+			.Select(kind => new ContractKindOption(kind, LanguageLocalizer.Instance[$"EmployeeContract{kind}"]))
+			.ToList();
+		SelectedContract = ContractKinds[0];
+
+		if (_existing is { } existing)
+		{
+			FirstName = existing.FirstName;
+			LastName = existing.LastName;
+			Position = existing.Position ?? string.Empty;
+			HiredAt = existing.HiredAt;
+			SelectedContract = ContractKinds.FirstOrDefault(option => option.Value == existing.ContractKind) ?? ContractKinds[0];
+			ContractEndAt = existing.ContractEndAt;
+			Phone = existing.Phone ?? string.Empty;
+			Email = existing.Email ?? string.Empty;
+			Address = existing.Address ?? string.Empty;
+			Rib = existing.Rib ?? string.Empty;
+			AnnualLeaveDays = existing.AnnualLeaveDays;
+			_photoFileId = existing.PhotoFileId;
+			HasPhoto = existing.PhotoFileId.HasValue;
+		}
+
+		CloseCommand = ReactiveCommand.Create(() => SlidingContentService.Instance.CloseSlidingContent<AddEditEmployeeViewModel>());
+		SaveCommand = ReactiveCommand.CreateFromTask(SaveAsync);
+		AttachPhotoCommand = ReactiveCommand.CreateFromTask(AttachPhotoAsync);
+		this.WhenAnyValue(x => x.SelectedContract).Subscribe(OnContractChanged);
+
+		BeginLoading();
+	}
+
 	public bool IsEdit => _existing != null;
 
 	[Reactive] public string FirstName { get; set; } = string.Empty;

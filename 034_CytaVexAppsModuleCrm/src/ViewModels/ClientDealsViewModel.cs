@@ -37,6 +37,23 @@ public class ClientDealsViewModel : PagedListViewModelBase
 
     private List<DealRow> _all = [];
 
+    public ClientDealsViewModel(IDealAppService deals, IEntityUi entityUi, Guid clientId)
+    {
+        _deals = deals;
+        _entityUi = entityUi;
+        _clientId = clientId;
+
+        Columns = DeclareColumns();
+        OpenCommand = ReactiveCommand.CreateFromTask<DealRow>(OpenDealAsync);
+        NewDealCommand = ReactiveCommand.CreateFromTask(() => OpenEditorAsync(null));
+        EditDealCommand = ReactiveCommand.CreateFromTask<DealRow>(row => OpenEditorAsync(row));
+        MoveStageCommand = ReactiveCommand.CreateFromTask<DealRow>(OpenMoveStageAsync);
+        DeleteCommand = ReactiveCommand.CreateFromTask<DealRow>(DeleteAsync);
+        RefreshCommand = ReactiveCommand.CreateFromTask(LoadAsync);
+
+        BeginLoading();
+    }
+
     public ReactiveCommand<DealRow, Unit> OpenCommand { get; }
     public ReactiveCommand<Unit, Unit> NewDealCommand { get; }
     public ReactiveCommand<DealRow, Unit> EditDealCommand { get; }

@@ -241,7 +241,7 @@ public partial class PartyActivityView : ReactiveUserControl<ViewModels.PartyAct
         // Binding the popup's IsOpen two ways to the toggle's IsChecked keeps them in step. When a
         // light-dismiss click closes the popup, the toggle unchecks, and IsOpenOwnerPicker on the
         // view model follows through the toggle's own two-way binding.
-        ownerPopup.Bind(Popup.IsOpenProperty, new Binding("IsChecked") { ElementName = "OwnerToggle", Mode = BindingMode.TwoWay });
+        ownerPopup.Bind(Popup.IsOpenProperty, new Binding("IsChecked") { ElementName = "OwnerToggle", Mode = BindingMode.TwoWay, NameScope = new WeakReference<INameScope>(nameScope) });
         ownerColumn.Children.Add(ownerPopup);
 
         // MaxHeight caps the user list at 280 pixels. Longer lists scroll vertically, and
@@ -330,7 +330,7 @@ public partial class PartyActivityView : ReactiveUserControl<ViewModels.PartyAct
         // This works like the owner popup: closing by light dismiss writes false back to the
         // toggle and, through it, to IsComposerOpen. Cancel and a successful log can close the
         // form only by changing the view-model flag.
-        composerPopup.Bind(Popup.IsOpenProperty, new Binding("IsChecked") { ElementName = "ComposerToggle", Mode = BindingMode.TwoWay });
+        composerPopup.Bind(Popup.IsOpenProperty, new Binding("IsChecked") { ElementName = "ComposerToggle", Mode = BindingMode.TwoWay, NameScope = new WeakReference<INameScope>(nameScope) });
         composerRow.Children.Add(composerPopup);
 
         var composerCard = new Border { Width = 560 };

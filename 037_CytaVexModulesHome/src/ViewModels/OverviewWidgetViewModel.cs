@@ -7,6 +7,7 @@ using CytaVex.Apps.MVVM.Controls.ViewModels;
 using CytaVex.Apps.MVVM.Controls.Views;
 using CytaVex.Apps.MVVM.Services.Logging;
 using CytaVex.Apps.MVVM.ViewModels;
+using CytaVex.Apps.MVVM.Services.Application;
 using CytaVex.Cashiers;
 using CytaVex.Clients;
 using CytaVex.Modules.Home.Models;
@@ -147,8 +148,10 @@ public class OverviewWidgetViewModel: LazyLoadedViewModelBase
             IsTotalClientsIncreasing = clientsTrend?.Increasing ?? false,
             RateOfTotalClients = clientsTrend?.Percent ?? 0,
 
-            ActvityStats = new ActivityData(_cashierAppService),
-            ApartmentsStats = new ApartmentsData(_projectAppService),
+            // The charts reload on their own (when their period changes), so each reads through
+            // services of its own scope rather than this widget's.
+            ActvityStats = new ActivityData(ApplicationServiceProvider.CreatePerCallService<ICashierAppService>()),
+            ApartmentsStats = new ApartmentsData(ApplicationServiceProvider.CreatePerCallService<IProjectAppService>()),
         };
     }
     
@@ -167,7 +170,9 @@ public class OverviewWidgetViewModel: LazyLoadedViewModelBase
             // request that finishes late can still overwrite a newer one, as nothing orders the
             // responses.
             TotalUpcomingPayments = new List<UpcomingPayment>();
-            var apartments = await _scheduleApartmentAppService.GetScheduleApartmentsByDateAsync(date);
+            // The date subscription fires while the figures load, so the day's payments are read
+            // through a scope of their own.
+            var apartments = await ApplicationServiceProvider.CreatePerCallService<IScheduleApartmentAppService>().GetScheduleApartmentsByDateAsync(date);
             foreach (var apartment in apartments)
             {
                 TotalUpcomingPayments.Add(new UpcomingPayment

@@ -1,3 +1,4 @@
+using System.Reactive.Linq;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Shapes;
@@ -110,9 +111,10 @@ public partial class OverviewWidgetView : ReactiveUserControl<OverviewWidgetView
         // UniformToFill crops instead of stretching, so non-square pictures fill the circle
         // without distortion.
         var avatarBrush = new ImageBrush { Stretch = Stretch.UniformToFill };
-        // Passing the avatar as anchor lets the brush, which is not in the visual tree, take its
-        // data context from the row so ProfileImage resolves.
-        avatarBrush.Bind(ImageBrush.SourceProperty, new Binding("ProfileImage"), avatar);
+        // The brush is not in the visual tree and has no data context: it follows the avatar's
+        // row, so ProfileImage resolves.
+        avatarBrush.Bind(ImageBrush.SourceProperty, avatar.GetObservable(DataContextProperty)
+            .Select(row => (IImageBrushSource?)(row as CytaVex.Modules.Home.Models.UpcomingPayment)?.ProfileImage));
         avatar.Background = avatarBrush;
         sender.Children.Add(avatar);
 

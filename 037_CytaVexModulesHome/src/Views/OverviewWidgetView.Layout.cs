@@ -59,7 +59,7 @@ public partial class OverviewWidgetView
         header.Children.Add(UpcomingPaymentCalendar);
         var day = new TextBlock();
         day.Classes.Add("Meta");
-        day.Bind(TextBlock.TextProperty, new Binding("UpcomingPaymentPlaceHolder") { Converter = this.FindResource("Localize") as Avalonia.Data.Converters.IValueConverter });
+        day.Bind(TextBlock.TextProperty, new Binding("UpcomingPaymentPlaceHolder") { Converter = new CytaVex.Apps.MVVM.Converters.LocalizeConverter() });
         header.Children.Add(day);
         DockPanel.SetDock(header, Dock.Top);
         payments.Children.Add(header);

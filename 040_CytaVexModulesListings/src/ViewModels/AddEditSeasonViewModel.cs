@@ -40,7 +40,7 @@ public class AddEditSeasonViewModel : LazyLoadedViewModelBase
         if(!CanSave)return;
         // To is sent exclusive: a last night of 14 March gives To 15 March. A minimum below 1 is
         // sent as null, and a fraction is truncated, so 2.7 becomes 2.
-        EditorError=string.Empty;try{await _seasons.SaveAsync(new SaveListingRateSeasonDto{Id=_context.Edit?.Id,RowVersion=_context.Edit?.RowVersion,ListingId=_context.ListingId,Name=Name,From=From!.Value,To=LastNight!.Value.AddDays(1),NightlyRate=NightlyRate,MinimumNights=MinimumNights<1?null:(int)MinimumNights});SlidingContentService.Instance.CloseSlidingContent<AddEditSeasonViewModel>(this);}
+        EditorError=string.Empty;try{await _seasons.SaveAsync(new SaveListingRateSeasonDto{Id=_context.Edit?.Id ?? Guid.Empty,RowVersion=_context.Edit?.RowVersion,ListingId=_context.ListingId,Name=Name,From=From!.Value,To=LastNight!.Value.AddDays(1),NightlyRate=NightlyRate,MinimumNights=MinimumNights<1?null:(int)MinimumNights});SlidingContentService.Instance.CloseSlidingContent<AddEditSeasonViewModel>(this);}
         catch(Exception ex){EditorError=LanguageLocalizer.Instance[ex.Message];this.RaisePropertyChanged(nameof(HasError));}
     }
 }

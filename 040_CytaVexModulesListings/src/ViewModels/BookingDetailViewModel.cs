@@ -39,7 +39,7 @@ public class BookingDetailViewModel : LazyLoadedViewModelBase, IEntityPage
         OpenListingCommand = ReactiveCommand.CreateFromTask(() => OpenAsync(ListingEntityType, Booking?.ListingId));
         EditCommand = ReactiveCommand.CreateFromTask(EditAsync);
         PrintNoteCommand = ReactiveCommand.CreateFromTask(PrintNoteAsync);
-        CloseCommand = ReactiveCommand.Create(() => _ = SlidingContentService.Instance.CloseSlidingContent<BookingDetailViewModel>());
+        CloseCommand = ReactiveCommand.Create(() => SlidingContentService.Instance.CloseSlidingContent<BookingDetailViewModel>());
 
         BeginLoading();
     }
@@ -155,7 +155,7 @@ public class BookingDetailViewModel : LazyLoadedViewModelBase, IEntityPage
         // binding alone does not stop a cancelled or checked-out booking from being edited.
         if (Booking is not { } b || !CanEdit) return;
         var vm = (AddEditBookingViewModel)ApplicationServiceProvider.CreateInstance(typeof(AddEditBookingViewModel),
-            new BookingEditorContext(Booking: b));
+            new BookingEditorContext(Edit: b));
         await SlidingContentService.Instance.OpenSlidingContentAsync<AddEditBookingViewModel>(vm);
         // Rechargement : l'éditeur a pu modifier le séjour, les chiffres
         // calculés côté serveur sont donc obsolètes dans cette page.

@@ -6,14 +6,12 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
-using CytaVex.Apps.MVVM.Dialogs;
 using CytaVex.Apps.MVVM.Models;
 using CytaVex.Apps.MVVM.Services.Application;
 using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Apps.MVVM.Services.Logging;
 using CytaVex.Apps.MVVM.ViewModels;
-using CytaVex.Apps.MVVM.Views;
 using CytaVex.Cashiers;
 using CytaVex.Listings;
 using CytaVex.Listings.Dtos;
@@ -191,19 +189,19 @@ public class BookingsViewModel : PagedListViewModelBase, IRoutableViewModel
 
     private static ListColumnSet DeclareColumns() => new(
         key: "Bookings",
-        defaultSortKey: nameof(BookingRow.Period),
-        allowDescending: true,
+        defaultSortKey: "Period",
+        defaultSortDescending: true,
         columns: new[]
         {
             new ColumnOption(nameof(BookingRow.Number), "Number", defaultVisible: true, pinned: true, canHide: true),
             new ColumnOption("Property", "Property", defaultVisible: true, canHide: true),
-            new ColumnOption(nameof(BookingRow.Client), "Client", defaultVisible: true, canHide: true),
-            new ColumnOption(nameof(BookingRow.Period), "Period", defaultVisible: true, canHide: true),
-            new ColumnOption(nameof(BookingRow.Nights), "Nights", defaultVisible: true),
-            new ColumnOption(nameof(BookingRow.Status), "Status", defaultVisible: true, canHide: true),
+            new ColumnOption("Client", "Client", defaultVisible: true, canHide: true),
+            new ColumnOption("Period", "Period", defaultVisible: true, canHide: true),
+            new ColumnOption("Nights", "Nights", defaultVisible: true),
+            new ColumnOption("Status", "Status", defaultVisible: true, canHide: true),
             new ColumnOption("Settlement", "Settlement", defaultVisible: true),
-            new ColumnOption(nameof(BookingRow.Rate), "Rate", defaultVisible: true, canHide: true),
-            new ColumnOption(nameof(BookingRow.Total), "Total", defaultVisible: true, canHide: true),
+            new ColumnOption("Rate", "Rate", defaultVisible: true, canHide: true),
+            new ColumnOption("Total", "Total", defaultVisible: true, canHide: true),
         });
 
     // ------------------------------------------------------------------ loading

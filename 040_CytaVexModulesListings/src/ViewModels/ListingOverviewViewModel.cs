@@ -481,7 +481,7 @@ public class ListingOverviewViewModel : LazyLoadedViewModelBase, IEntityPage
 
         // Only File entries are decoded. One that fails to decode is skipped, so the others still
         // show.
-        foreach (var filePicture in pictures.OfType<File>())
+        foreach (var filePicture in pictures.OfType<CytaVex.Files.File>())
         {
             try
             {

@@ -13,6 +13,7 @@ using CytaVex.Apps.MVVM.Services.Application;
 using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Listings;
 using CytaVex.Listings.Dtos;
+using CytaVex.Files;
 using CytaVex.Modules.Listings.Models;
 using ReactiveUI;
 

@@ -28,8 +28,8 @@ public sealed class ListingQuoteRow
     /// The month abbreviation follows the localizer's culture, not the thread culture.
     /// </summary>
     public string ValidUntilText => string.Format(LanguageLocalizer.Instance["QuoteValidUntilFormat"], Dto.ValidUntil.ToString("dd MMM yyyy", LanguageLocalizer.Instance.Culture));
-    public bool IsDraft => Dto.Status == QuoteStatus.IsDraft;
-    public bool IsSent => Dto.Status == QuoteStatus.IsSent;
+    public bool IsDraft => Dto.Status == QuoteStatus.Draft;
+    public bool IsSent => Dto.Status == QuoteStatus.Sent;
 
     /// <summary>
     /// The key is built from the enum name, so renaming a QuoteStatus member needs a matching
@@ -38,14 +38,14 @@ public sealed class ListingQuoteRow
     public string StatusLabel => LanguageLocalizer.Instance["QuoteStatus_" + Dto.Status];
 
     /// <summary>
-    /// Statuses other than draft, sent, accepted and signed all show red.
+    /// Statuses other than draft, sent, accepted and converted all show red.
     /// </summary>
     public string AccentBrushKey => Dto.Status switch
     {
-        QuoteStatus.IsDraft => "GrayBrush",
-        QuoteStatus.IsSent => "BlueBrush",
-        QuoteStatus.IsAccepted => "GreenBrush",
-        QuoteStatus.IsSigned => "GoldBrush",
+        QuoteStatus.Draft => "GrayBrush",
+        QuoteStatus.Sent => "BlueBrush",
+        QuoteStatus.Accepted => "GreenBrush",
+        QuoteStatus.Converted => "GoldBrush",
         _ => "RedBrush",
     };
 

@@ -109,7 +109,7 @@ public class ListingSaleTabViewModel : LazyLoadedViewModelBase
         // the "sold to" format and any other state uses "agreed with". Both formats take the
         // client name and the exact price.
         AgreementText = accepted is null ? string.Empty : string.Format(
-            LanguageLocalizer.Instance[state.Availability == ListingAvailabilityType.Sold ? nameof(Resources.Strings.ListingSoldToFormat) : nameof(Resources.Strings.ListingAgreedWithFormat)], accepted.ClientName,
+            LanguageLocalizer.Instance[state.Availability == ListingAvailabilityType.Sold ? "ListingSoldToFormat" : "ListingAgreedWithFormat"], accepted.ClientName,
             Money.Exact(accepted.ProposedPrice));
         // HasRows, HasAgreement and HasInfo are computed, not [Reactive], so assigning Rows,
         // AgreementText or InfoMessage does not notify them. Any path that changes those values
@@ -174,13 +174,13 @@ public class ListingSaleTabViewModel : LazyLoadedViewModelBase
                 // shown and the state is still reloaded.
                 if (!result.Sent)
                 {
-                    InfoMessage = LanguageLocalizer.Instance[nameof(Resources.Strings.QuoteSuspendedByValidation)];
+                    InfoMessage = LanguageLocalizer.Instance["QuoteSuspendedByValidation"];
                 }
                 await RefreshAsync();
             }
             catch (Exception exception) { DisplayError(exception.Message); }
-        }, LanguageLocalizer.Instance[nameof(Resources.Strings.QuoteSendConfirm)], ConfirmationNature.Info,
-            LanguageLocalizer.Instance[nameof(Resources.Strings.Send)]) };
+        }, LanguageLocalizer.Instance["QuoteSendConfirm"], ConfirmationNature.Info,
+            LanguageLocalizer.Instance["Send"]) };
         // Awaiting the dialog keeps the command executing until the window closes, which blocks
         // repeated clicks on the same command.
         await window.ShowDialog(lifetime.MainWindow!);
@@ -243,8 +243,8 @@ public class ListingSaleTabViewModel : LazyLoadedViewModelBase
                 await RefreshAsync();
             }
             catch (Exception exception) { DisplayError(exception.Message); }
-        }, LanguageLocalizer.Instance[nameof(Resources.Strings.ListingConfirmSaleConfirm)], ConfirmationNature.Info,
-            LanguageLocalizer.Instance[nameof(Resources.Strings.ListingConfirmSale)]) };
+        }, LanguageLocalizer.Instance["ListingConfirmSaleConfirm"], ConfirmationNature.Info,
+            LanguageLocalizer.Instance["ListingConfirmSale"]) };
         await window.ShowDialog(lifetime.MainWindow!);
     }
 
@@ -267,8 +267,8 @@ public class ListingSaleTabViewModel : LazyLoadedViewModelBase
                 await RefreshAsync();
             }
             catch (Exception exception) { DisplayError(exception.Message); }
-        }, LanguageLocalizer.Instance[nameof(Resources.Strings.ListingCancelSaleConfirm)], ConfirmationNature.Warning,
-            LanguageLocalizer.Instance[nameof(Resources.Strings.ListingCancelSale)]) };
+        }, LanguageLocalizer.Instance["ListingCancelSaleConfirm"], ConfirmationNature.Warning,
+            LanguageLocalizer.Instance["ListingCancelSale"]) };
         await window.ShowDialog(lifetime.MainWindow!);
     }
 }

@@ -68,7 +68,7 @@ public class ListingSeasonsTabViewModel : LazyLoadedViewModelBase
     private async Task OpenEditorAsync(ListingRateSeasonDto? edit)
     {
         var viewModel = (AddEditSeasonViewModel)ApplicationServiceProvider.CreateInstance(
-            typeof(AddEditSeasonViewModel), new SeasonEditorContext(_listing.Id, edit));
+            typeof(AddEditSeasonViewModel), new SeasonEditorContext(_listing.Id, edit, LoadAsync));
 
         await SlidingContentService.Instance.OpenSlidingContentAsync<AddEditSeasonViewModel>(viewModel, false, false, true, true);
 

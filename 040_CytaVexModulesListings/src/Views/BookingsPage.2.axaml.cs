@@ -8,10 +8,10 @@ namespace CytaVex.Modules.Listings.Views;
 public partial class BookingsPage : ReactiveUserControl<BookingsViewModel>
 {
     /// <summary>
-    /// Builds the visual content from the .axaml whose x:Class names this type.
+    /// Builds the visual content in code (Populate); the .axaml files hold its cell templates.
     /// </summary>
     private void InitializeComponent()
     {
-        Avalonia.Markup.Xaml.XamlLoader.Load(this);
+        Populate(null, this);
     }
 }

@@ -12,7 +12,7 @@ using ReactiveUI;
 
 public partial class BookingsPage : ReactiveUserControl<BookingsViewModel>
 {
-    private RowActions BuildRowActions()
+    private static RowActions BuildRowActions()
     {
         var rowActions = new RowActions
         {
@@ -54,7 +54,7 @@ public partial class BookingsPage : ReactiveUserControl<BookingsViewModel>
         return rowActions;
     }
 
-    private ToolbarAction AddAction(Panel panel, string iconKey, string? visibilityPath, string commandName)
+    private static ToolbarAction AddAction(Panel panel, string iconKey, string? visibilityPath, string commandName)
     {
         var action = new ToolbarAction();
         panel.Children.Add(action);
@@ -85,11 +85,11 @@ public partial class BookingsPage : ReactiveUserControl<BookingsViewModel>
         return action;
     }
 
-    private object? FindIcon(string key)
+    private static object? FindIcon(string key)
     {
         // Page resources win over application resources; if neither holds the key, the icon is
         // null.
-        return this.FindResource(key) ?? Application.Current?.FindResource(key);
+        return Application.Current?.FindResource(key);
     }
 
     private static void SetLocalizedText(ToolbarAction action, string key)

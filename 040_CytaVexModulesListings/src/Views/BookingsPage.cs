@@ -1,6 +1,7 @@
 using System;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Input;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
@@ -259,7 +260,7 @@ namespace CytaVex.Modules.Listings.Views
             var rowBehavior = new DataGridBehavior();
             // Activating a row runs OpenCommand. The behavior is attached through Interaction so
             // that it follows the grid's lifetime.
-            rowBehavior.Bind(DataGridBehavior.RowCommandProperty, new Binding("OpenCommand"));
+            rowBehavior.Bind(DataGridBehavior.RowCommandProperty, new Binding("DataContext.OpenCommand") { Source = bookingsGrid });
             Interaction.GetBehaviors(bookingsGrid).Add(rowBehavior);
 
             // The last argument marks a column as clickable. Only Property and Client get the

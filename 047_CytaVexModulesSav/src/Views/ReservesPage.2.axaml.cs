@@ -200,8 +200,9 @@ public partial class ReservesPage : ReactiveUserControl<ReservesViewModel>
         dataGrid.RowDetailsVisibilityMode = DataGridRowDetailsVisibilityMode.Visible;
         dataGrid.Bind(DataGrid.ItemsSourceProperty, new Binding("Reserves"));
 
+        // A behavior has no DataContext of its own, so the command is read from the grid's.
         var behavior = new DataGridBehavior();
-        behavior.Bind(DataGridBehavior.RowCommandProperty, new Binding("DetailCommand"));
+        behavior.Bind(DataGridBehavior.RowCommandProperty, new Binding("DataContext.DetailCommand") { Source = dataGrid });
         Interaction.GetBehaviors(dataGrid).Add(behavior);
 
         dataGrid.Columns.Add(TemplateColumn("Number", 1.2, () => BuildNumberCell()));

@@ -31,10 +31,11 @@ public static class ApplicationServiceProvider
 
     /// <summary>
     /// Creates <paramref name="type"/>: the given arguments fill the constructor parameters of
-    /// their types, the container fills the rest.
+    /// their types, the container fills the rest from a scope of the instance's own, so each screen
+    /// has its own database context and two screens never use one at the same time.
     /// </summary>
     public static object CreateInstance(Type type, params object[] args) =>
-        ActivatorUtilities.CreateInstance(Provider, type, WithoutNulls(args));
+        ActivatorUtilities.CreateInstance(Provider.CreateScope().ServiceProvider, type, WithoutNulls(args));
 
     public static T CreateInstance<T>(params object[] args) =>
         (T)CreateInstance(typeof(T), args);

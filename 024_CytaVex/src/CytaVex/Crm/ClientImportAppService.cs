@@ -130,6 +130,8 @@ public class ClientImportAppService : AppServiceBase, IClientImportAppService
                 }
             }
 
+            // The row is shown and checked under the name the two name columns make.
+            row.FullName = $"{row.FirstName} {row.LastName}".Trim();
             Classify(row, byPhone, seenInFile);
             preview.Rows.Add(row);
         }

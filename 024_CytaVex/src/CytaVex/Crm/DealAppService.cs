@@ -24,7 +24,16 @@ public class DealAppService : CytaVex.AppServiceBase, IDealAppService {
 	private readonly IRepository<Premise, Guid> _premises;
 	private readonly IRepository<Parking, Guid> _parkings;
 	private readonly IRepository<LeadScore, Guid> _scores;
-	private static readonly SortKeyMap<Deal> Order;
+	private static readonly SortKeyMap<Deal> Order = SortKeyMap<Deal>
+		.KeyedBy("Newest", d => d.Id).DescendingByDefault()
+		.Add("Newest", d => d.CreationTime)
+		.Add("Title", d => d.Title)
+		.Add("Client", d => d.Client.LastName)
+		.Add("Property", d => d.PropertyName)
+		.AddNullsLast("Score", d => d.Score)
+		.AddNullsLast("ExpectedClose", d => d.ExpectedCloseDate)
+		.AddNullsLast("Amount", d => d.Amount)
+		.Add("Stage", d => d.Stage);
 	public DealAppService(IRepository<Deal, Guid> deals, IRepository<Client, Guid> clients, IRepository<DealProperty, Guid> links, IRepository<LeadScore, Guid> scores, IRepository<Apartment, Guid> apartments, IRepository<Premise, Guid> premises, IRepository<Parking, Guid> parkings, IEntityAssignmentService assignments, IUnitOfWork unitOfWork, ICurrentUser currentUser, ICurrentCompany currentCompany) : base(currentUser, currentCompany) {
 		_deals = deals;
 		_clients = clients;

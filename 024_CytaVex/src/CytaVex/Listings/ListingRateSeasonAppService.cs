@@ -42,10 +42,10 @@ namespace CytaVex.Listings
             if (input.MinimumNights is < 1) throw new AppException("SeasonMinimumNightsInvalid");
             // When editing, the season itself is left out of the overlap check so it cannot clash
             // with its own stored dates.
-            var otherSeasons = await _seasons.GetAll().AsNoTracking().Where(season => season.ListingId == input.ListingId && (input.Id == null || season.Id != input.Id)).ToListAsync();
+            var otherSeasons = await _seasons.GetAll().AsNoTracking().Where(season => season.ListingId == input.ListingId && (input.Id == Guid.Empty || season.Id != input.Id)).ToListAsync();
             if (otherSeasons.Any(season => season.OverlapsWith(input.From, input.To))) throw new AppException("SeasonOverlaps");
             ListingRateSeason season;
-            if (input.Id is Guid id)
+            if (input.Id is Guid id && id != Guid.Empty)
             {
                 var existing = await _seasons.FirstOrDefaultAsync(s => s.Id == id) ?? throw new AppException("SeasonNotFound");
                 // The edited entity is armed with the row version the client sent, so a concurrent

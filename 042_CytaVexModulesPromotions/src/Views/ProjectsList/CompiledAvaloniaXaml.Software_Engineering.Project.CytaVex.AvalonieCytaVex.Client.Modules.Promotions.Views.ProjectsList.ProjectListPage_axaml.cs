@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.Presenters;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Shapes;
+using Path = Avalonia.Controls.Shapes.Path;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
@@ -19,33 +20,34 @@ namespace CytaVex.Modules.Promotions.Views.ProjectsList
 {
     public partial class ProjectListPage : ReactiveUserControl<ProjectListViewModel>
     {
-        private static ProjectImageConverter CreateProjectImageConverter()
+        private static ProjectImageConverter BuildProjectImageConverter()
         {
             return new ProjectImageConverter();
         }
 
-        private static FuncControlTemplate CreateSurfaceTemplate()
+        /// <summary>
+        /// The look of a tab segment: a rounded surface named PART_Root around the content, which
+        /// the page's styles colour on hover and when checked.
+        /// </summary>
+        private static Control BuildSegmentTemplate(INameScope scope)
         {
-            return new FuncControlTemplate((parent, scope) =>
-            {
-                var root = new Border { Name = "PART_Root" };
-                // Registered under its name so that code looking up the PART_Root template part
-                // can find it.
-                scope.Register("PART_Root", root);
-                root.Bind(Border.BackgroundProperty, new TemplateBinding(TemplatedControl.BackgroundProperty));
-                root.Bind(Border.CornerRadiusProperty, new TemplateBinding(TemplatedControl.CornerRadiusProperty));
-                root.Bind(Decorator.PaddingProperty, new TemplateBinding(TemplatedControl.PaddingProperty));
-                root.Bind(Layoutable.HeightProperty, new TemplateBinding(Layoutable.HeightProperty));
+            var root = new Border { Name = "PART_Root" };
+            // Registered under its name so that code looking up the PART_Root template part
+            // can find it.
+            scope.Register("PART_Root", root);
+            root.Bind(Border.BackgroundProperty, new Binding("Background") { RelativeSource = new RelativeSource(RelativeSourceMode.TemplatedParent) });
+            root.Bind(Border.CornerRadiusProperty, new Binding("CornerRadius") { RelativeSource = new RelativeSource(RelativeSourceMode.TemplatedParent) });
+            root.Bind(Decorator.PaddingProperty, new Binding("Padding") { RelativeSource = new RelativeSource(RelativeSourceMode.TemplatedParent) });
+            root.Bind(Layoutable.HeightProperty, new Binding("Height") { RelativeSource = new RelativeSource(RelativeSourceMode.TemplatedParent) });
 
-                var presenter = new ContentPresenter();
-                root.Child = presenter;
-                presenter.Bind(ContentPresenter.ContentProperty, new TemplateBinding(ContentControl.ContentProperty));
-                // Set at Template priority, so a local value or style on the presenter can still
-                // override the centering.
-                presenter.SetValue(Layoutable.VerticalAlignmentProperty, VerticalAlignment.Center, BindingPriority.Template);
+            var presenter = new ContentPresenter();
+            root.Child = presenter;
+            presenter.Bind(ContentPresenter.ContentProperty, new Binding("Content") { RelativeSource = new RelativeSource(RelativeSourceMode.TemplatedParent) });
+            // Set at Template priority, so a local value or style on the presenter can still
+            // override the centering.
+            presenter.SetValue(Layoutable.VerticalAlignmentProperty, VerticalAlignment.Center, BindingPriority.Template);
 
-                return root;
-            });
+            return root;
         }
 
         private Control BuildProjectCard()

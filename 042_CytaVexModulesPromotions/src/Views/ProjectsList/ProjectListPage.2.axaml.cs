@@ -21,16 +21,6 @@ namespace CytaVex.Modules.Promotions.Views.ProjectsList;
 
 public partial class ProjectListPage : ReactiveUserControl<ProjectListViewModel>
 {
-    public ProjectListPage()
-    {
-        // The design-time view model is set before the tree is built, so the previewer has data
-        // for every binding created below.
-        if (Design.IsDesignMode)
-            DataContext = new ProjectListViewModel();
-
-        InitializeComponent();
-    }
-
     /// <summary>
     /// The whole page is built in code. The name scope is attached and completed only at the end,
     /// so names registered while building resolve once the tree is finished.
@@ -302,7 +292,8 @@ public partial class ProjectListPage : ReactiveUserControl<ProjectListViewModel>
     private static void AddSelectionBehavior(DataGrid grid, string selectedItemPath)
     {
         var behavior = new DataGridBehavior();
-        behavior.Bind(DataGridBehavior.SelectedItemProperty, new Binding(selectedItemPath));
+        // A behavior has no DataContext of its own: the path is read from the grid's.
+        behavior.Bind(DataGridBehavior.SelectedItemProperty, new Binding("DataContext." + selectedItemPath) { Source = grid });
         Interaction.GetBehaviors(grid).Add(behavior);
     }
 

@@ -5,19 +5,13 @@ using Avalonia.Data.Converters;
 using Avalonia.ReactiveUI;
 using CytaVex.Apps.MVVM.Controls;
 using CytaVex.Apps.MVVM.Extensions;
-using CytaVex.Modules.Promotions.Infrastructure.Constants;
 using CytaVex.Modules.Promotions.ViewModels.ProjectsList;
 
 namespace CytaVex.Modules.Promotions.Views.ProjectsList;
 
 public partial class ProjectListPage : ReactiveUserControl<ProjectListViewModel>
 {
-	public ProjectListPage()
-	{
-		InitializeComponent();
-	}
-
-	private Control BuildRowActions()
+	private Control BuildProjectCardActions()
 	{
 		var actions = new StackPanel();
 		actions.Children.Add(CreateAction("EditIcon", "EditProjectCommand", "Edit", "Permissions.Projects.Projects.Update"));

@@ -15,12 +15,7 @@ public partial class ProjectListPage : ReactiveUserControl<ProjectListViewModel>
     private const string UpdatePermission = "Permissions.Projects.Projects.Update";
     private const string DeletePermission = "Permissions.Projects.Projects.Delete";
 
-    public ProjectListPage()
-    {
-        InitializeComponent();
-    }
-
-    private Control CreateRowActions()
+    private Control BuildActionsCell()
     {
         var rowActions = new RowActions();
         rowActions.Classes.Add("IsClickAbleElement");

@@ -11,27 +11,15 @@ using Avalonia.Media;
 using Avalonia.ReactiveUI;
 using CytaVex.Apps.MVVM.Controls;
 using CytaVex.Apps.MVVM.Extensions;
-using CytaVex.Modules.Promotions.Controls.ProjectCard;
 using CytaVex.Modules.Promotions.ViewModels.ProjectsList;
 
 public partial class ProjectListPage : ReactiveUserControl<ProjectListViewModel>
 {
-    public ProjectListPage()
-    {
-        InitializeComponent();
-    }
-
-    [ExcludeFromCodeCoverage]
-    public void InitializeComponent()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
-
     /// <summary>
     /// Name and Address bind to each row's DataContext. Both lines trim with an ellipsis so long
     /// text stays on one line.
     /// </summary>
-    private Control BuildProjectSummaryCell()
+    private Control BuildNameCell()
     {
         var panel = new StackPanel();
         SetOrBind(panel, StackPanel.SpacingProperty, this.FindResource("GapTight"));
@@ -52,7 +40,7 @@ public partial class ProjectListPage : ReactiveUserControl<ProjectListViewModel>
         return panel;
     }
 
-    private Control BuildRowActionsCell()
+    private Control BuildDraftActionsCell()
     {
         var rowActions = new RowActions();
         rowActions.Classes.Add("IsClickAbleElement");

@@ -22,6 +22,9 @@ namespace CytaVex.Modules.Settings
             _userAppService = userAppService;
         }
 
+        /// <summary>The journal has no journal of its own.</summary>
+        public string JournalEntityNameOf(string entityType) => null;
+
         public async Task<object> OpenDetailAsync(EntityRef entity, object context = null)
         {
             // Each call builds a fresh view model, so scoping never leaks between opened panels.

@@ -1,4 +1,3 @@
-using Abp.Domain.Entities;
 using ReactiveUI;
 using System;
 using System.Collections.Generic;
@@ -7,35 +6,32 @@ using System.IO;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
-using Abp.Dependency;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Platform.Storage;
-using cytaVex.Cashiers;
-using cytaVex.Cashiers.Dtos;
-using cytaVex.Clients.Dtos;
-using cytaVex.Projects.Clients.Dtos;
-using cytaVex.Suppliers.Dtos;
-using cytaVex.Files;
-using cytaVex.Modules.Cashier.Models;
-using cytaVex.Modules.File.Models;
-using cytaVex.Modules.File.Services;
-using cytaVex.Modules.GeneralRequestPrices.Models;
-using cytaVex.apps.MVVM.Controls.ViewModels;
-using cytaVex.apps.MVVM.Controls.Views;
-using cytaVex.apps.MVVM.Helpers;
-using cytaVex.apps.MVVM.Services.Application;
-using cytaVex.apps.MVVM.Services.Data;
-using cytaVex.apps.MVVM.Utilities;
+using CytaVex.Cashiers;
+using CytaVex.Cashiers.Dtos;
+using CytaVex.Clients;
+using CytaVex.Clients.Dtos;
+using CytaVex.Suppliers;
+using CytaVex.Suppliers.Dtos;
+using CytaVex.Files;
+using CytaVex.Modules.Cashier.Models;
+using CytaVex.Apps.MVVM.Controls.ViewModels;
+using CytaVex.Apps.MVVM.Controls.Views;
+using CytaVex.Apps.MVVM.Helpers;
+using CytaVex.Apps.MVVM.Services.Application;
+using CytaVex.Apps.MVVM.Services.Data;
+using CytaVex.Apps.MVVM.Services.Localization;
+using CytaVex.Projects;
+using CytaVex.Users;
 using System.Linq;
 using Avalonia;
 using Avalonia.Controls;
-using cytaVex.apps.MVVM.ViewModels;
+using CytaVex.Apps.MVVM.ViewModels;
 using ReactiveUI.Fody.Helpers;
-using cytaVex.apps.MVVM.ViewModels.Interfaces;
-using System.Runtime;
-using Abp.Application.Services.Dto;
+using CytaVex.Apps.MVVM.ViewModels.Interfaces;
 
-namespace cytaVex.Modules.Cashier.ViewModels;
+namespace CytaVex.Modules.Cashier.ViewModels;
 
 /// <summary>
 /// Create/edit form for one cashier entry. With no existing entry it creates a new one on save;
@@ -62,10 +58,10 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
     {
         CashierLocal = new CashierLocal();
         // init services
-        _cashierAppService = IocManager.Instance.Resolve<ICashierAppService>();
+        _cashierAppService = ApplicationServiceProvider.ResolveService<ICashierAppService>();
         
         // Interactions
-        ShowDialogDelete = new Interaction<DeleteWindowViewModel, DeleteWindowViewModel?>();
+        ShowDialogDelete = new Interaction<ConfirmationViewModel, ConfirmationViewModel?>();
         
         // Commands
         SaveButtonCommand = ReactiveCommand.CreateFromTask(SaveCashier);
@@ -74,11 +70,11 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
         // Cashier Name related
         DeleteCashierNameCommand = ReactiveCommand.CreateFromTask<CashierNameModel>(async x =>
         {
-            DeleteWindowViewModel deleteWindowViewModel = new(() => DeleteCashierName(x));
+            ConfirmationViewModel deleteWindowViewModel = new(() => DeleteCashierName(x), LanguageLocalizer.Instance["AreYouSureYouWantToDelete"]);
             await ShowDialogDelete.Handle(deleteWindowViewModel);
         });
         
-        AddEditCashierNameVm = new AddEditCashierNameViewModel(this);
+        AddEditCashierNameVm = new AddEditCashierNameViewModel(ApplicationServiceProvider.ResolveService<ICashierNameAppService>(), this);
         SearchedCashierNames = [];
         
         // Client related
@@ -107,7 +103,10 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
             });
         
         // Search Client
+        // Only typed text searches: the empty start value would query the shared context while
+        // the form is still loading.
         this.WhenAnyValue(vm => vm.SearchedClientText)
+            .Where(text => !string.IsNullOrWhiteSpace(text))
             .Throttle(TimeSpan.FromMilliseconds(500))
             .Subscribe(async void (_) => await AdjustClientSearchResults());
         
@@ -120,7 +119,10 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
         this.WhenAnyValue(x => x.SelectedClient).Subscribe(_ => IsThereSelectedClient = (SelectedClient is not null));
         
         // Search Supplier
+        // Only typed text searches: the empty start value would query the shared context while
+        // the form is still loading.
         this.WhenAnyValue(vm => vm.SearchedSupplierText)
+            .Where(text => !string.IsNullOrWhiteSpace(text))
             .Throttle(TimeSpan.FromMilliseconds(500))
             .Subscribe(async void (_) => await AdjustSupplierSearchResults());
 
@@ -160,16 +162,16 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
         await LoadProjectList();
         
         // Retrieve clients and suppliers
-        var client = _existingCashier?.Client == null ? null 
-            : await ApplicationServiceProvider.ClientAppService.GetClientById(_existingCashier.Client.Value);
+        var client = _existingCashier?.EntityType != CashierEntityType.Client || _existingCashier.EntityId == null ? null 
+            : await ApplicationServiceProvider.ResolveService<IClientAppService>().GetClientByIdAsync(_existingCashier.EntityId.Value);
         
-        var supplier = _existingCashier?.Supplier == null ? null 
-            : await ApplicationServiceProvider.SupplierAppService.GetSupplierById(_existingCashier.Supplier.Value);
+        var supplier = _existingCashier?.EntityType != CashierEntityType.Supplier || _existingCashier.EntityId == null ? null 
+            : await ApplicationServiceProvider.ResolveService<ISupplierAppService>().GetSupplierByIdAsync(_existingCashier.EntityId.Value);
         
         // Load attachment if there's one
         if (_existingCashier?.AttachmentId != null)
         {
-            var fileDto = await ApplicationServiceProvider.FilesService.GetFileById(_existingCashier.AttachmentId.Value);
+            var fileDto = await ApplicationServiceProvider.ResolveService<IFilesService>().GetFile(_existingCashier.AttachmentId.Value);
             if (fileDto != null)
             {
                 AttachmentFileName = fileDto.Name;
@@ -194,7 +196,7 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
             
             // Clients && Suppliers
             SearchedClientText = client?.FirstName + " " + client?.LastName;
-            SearchedSupplierText = supplier?.Name;
+            SearchedSupplierText = supplier?.CompanyName;
         }
     }
 
@@ -223,7 +225,7 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
     
     #region Dialog
 
-    public Interaction<DeleteWindowViewModel, DeleteWindowViewModel?> ShowDialogDelete { get; }
+    public Interaction<ConfirmationViewModel, ConfirmationViewModel?> ShowDialogDelete { get; }
     
     #endregion
     
@@ -296,9 +298,9 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
         
         // The action name reads "Create …" for both create and update. A null transaction type
         // formats as an empty string, giving "Create ".
-        ApplicationServiceProvider.UserAppService.SaveAuditLogs(
-            actionName: $"Create {SelectedTransactionType.ToString()}",
-            origin: $"Cashier.{SelectedTransactionType}.Service");
+        await ApplicationServiceProvider.ResolveService<IUserAppService>().SaveAuditLogs(
+            $"Create {SelectedTransactionType.ToString()}",
+            $"Cashier.{SelectedTransactionType}.Service");
         
         // Closes this instance. Cancel closes by view-model type instead.
         SlidingContentService.Instance.CloseSlidingContent(this);
@@ -323,11 +325,11 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
     
     private async Task CancelCashier()
     {
-        ApplicationServiceProvider.UserAppService.SaveAuditLogs(
-            actionName: $"Cancel Cashier",
-            origin: $"Cashier.Cashier.Service");
+        await ApplicationServiceProvider.ResolveService<IUserAppService>().SaveAuditLogs(
+            $"Cancel Cashier",
+            $"Cashier.Cashier.Service");
         
-        SlidingContentService.Instance.CloseSlidingContent<AddCashierViewModel>();
+        SlidingContentService.Instance.CloseSlidingContent<AddCashierViewModel>(null);
     }
     
     #endregion
@@ -339,7 +341,7 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
     /// </summary>
     private async Task LoadProjectList()
     {
-        var projectList = await ApplicationServiceProvider.ProjectAppService.GetShortProjectListAsync();
+        var projectList = await ApplicationServiceProvider.ResolveService<IProjectAppService>().GetShortProjectListAsync();
         if (projectList is not null)
         {
             ProjectList = projectList;
@@ -353,9 +355,9 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
     #region Delete
     
     public async Task DoShowDeleteDialogAsync(
-        IInteractionContext<DeleteWindowViewModel, DeleteWindowViewModel?> interaction)
+        IInteractionContext<ConfirmationViewModel, ConfirmationViewModel?> interaction)
     {
-        var dialog = new DeleteWindow
+        var dialog = new ConfirmationWindow
         {
             DataContext = interaction.Input
         };
@@ -365,7 +367,7 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
             desktop)
             return;
 
-        var result = await dialog.ShowDialog<DeleteWindowViewModel>(desktop.MainWindow);
+        var result = await dialog.ShowDialog<ConfirmationViewModel>(desktop.MainWindow);
         interaction.SetOutput(result);
     }
 
@@ -427,7 +429,7 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
             string fileName = Uri.UnescapeDataString(selectedFile.Name);
             var bytes = await StreamBytesConvert.ToByteArrayAsync(stream);
             
-            var fileAttached = await ApplicationServiceProvider.FilesService.UploadFile(fileName, "Cashier Attachment", bytes);
+            var fileAttached = await ApplicationServiceProvider.ResolveService<IFilesService>().UploadFile(fileName, bytes);
 
             // A null upload result leaves the previous attachment state untouched.
             if (fileAttached != null)
@@ -445,7 +447,7 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
 
     private async Task OpenAttachment()
     {
-        await ApplicationServiceProvider.FilesService.OpenFileById(CashierLocal.AttachmentId!.Value);
+        await ApplicationServiceProvider.ResolveService<IFilesService>().OpenFileById(CashierLocal.AttachmentId!.Value);
     }
     
     public ReactiveCommand<Unit, Unit> RemoveAttachmentCommand => ReactiveCommand.CreateFromTask(RemoveAttachment);
@@ -466,7 +468,7 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
         try
         {
             if (attachmentId is not null)
-                await ApplicationServiceProvider.FilesService.DeleteFile(attachmentId.Value);
+                await ApplicationServiceProvider.ResolveService<IFilesService>().DeleteFile(attachmentId.Value);
         }
         catch (Exception e)
         {
@@ -542,7 +544,7 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
 
     private async Task ReloadCashierNames()
     {
-        var dtoQuery = await ApplicationServiceProvider.CashierNameAppService.GetAllCashierNameDto();
+        var dtoQuery = await ApplicationServiceProvider.ResolveService<ICashierNameAppService>().GetAllCashierNameDto();
         
         _cashierNames.Clear();
         foreach (var cashier in dtoQuery)
@@ -584,10 +586,10 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
     /// </summary>
     private async Task DeleteCashierName(CashierNameModel cashierName)
     {
-        await ApplicationServiceProvider.CashierNameAppService.DeleteAsync(cashierName.Dto);
-        ApplicationServiceProvider.UserAppService.SaveAuditLogs(
-            actionName: $"Delete CashierName",
-            origin: $"CashierName.CashierName.Service");
+        await ApplicationServiceProvider.ResolveService<ICashierNameAppService>().DeleteAsync(cashierName.Dto.Id);
+        await ApplicationServiceProvider.ResolveService<IUserAppService>().SaveAuditLogs(
+            $"Delete CashierName",
+            $"CashierName.CashierName.Service");
             
         _cashierNames.Remove(cashierName);
 
@@ -626,7 +628,7 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
     
     private async Task AdjustClientSearchResults()
     {
-        var clients = await ApplicationServiceProvider.ClientAppService.GetClientsBySearchAsync(SearchedClientText!);
+        var clients = await ApplicationServiceProvider.ResolveService<IClientAppService>().GetClientsBySearchAsync(SearchedClientText!);
         SearchedClients = new ObservableCollection<GetClientDto>(clients);
     }
     
@@ -652,7 +654,7 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
 
     private async Task AdjustSupplierSearchResults()
     {
-        var suppliers = await ApplicationServiceProvider.SupplierAppService.GetSuppliersBySearchAsync(SearchedSupplierText!);
+        var suppliers = await ApplicationServiceProvider.ResolveService<ISupplierAppService>().GetSuppliersBySearchAsync(SearchedSupplierText!);
         SearchedSuppliers = new ObservableCollection<GetSupplierDto>(suppliers);
     }
     

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reactive;
 using System.Threading.Tasks;
 using CytaVex.Apps.MVVM.Extensions;
-using CytaVex.Apps.MVVM.Services.Core.Interfaces;
 using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Apps.MVVM.ViewModels;

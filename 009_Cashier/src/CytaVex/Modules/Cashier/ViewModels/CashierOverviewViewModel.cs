@@ -13,8 +13,6 @@ using CytaVex.Domain;
 using CytaVex.Files;
 using CytaVex.Modularity;
 using CytaVex.Users;
-using Platform.Authorization;
-using Platform.Core.ExtendableEnums;
 using CytaVex.Modules.Cashier.Models;
 using CytaVex.Projects.Units;
 using ReactiveUI;
@@ -100,13 +98,14 @@ namespace CytaVex.Modules.Cashier.ViewModels
         {
             // Reloads by the current id so edits made elsewhere replace the dto passed to the
             // constructor.
-            CashierDto = await _cashierAppService.GetByIdAsync(CashierDto.Id);
+            CashierDto = await _cashierAppService.GetFullCashierDetails(CashierDto.Id);
 
             // A unit label is shown only when the entity is a unit with an id and the lookup
             // returns a summary. Otherwise it is empty rather than null.
             UnitLabel = CashierDto.EntityType == CashierEntityType.Unit
                         && CashierDto.EntityId is Guid unitId
-                        && await _units.GetSummaryAsync(unitId) is { } unit
+                        && CashierDto.PropertyType is { } kind
+                        && await _units.GetAsync(kind, unitId) is { } unit
                 ? unit.Label
                 : string.Empty;
 
@@ -115,7 +114,7 @@ namespace CytaVex.Modules.Cashier.ViewModels
             if(CashierDto.AttachmentId is not null)
             {
                 IsThereAttachment = true;
-                AttachmentFileName = CashierDto.AttachmentName;
+                AttachmentFileName = await _filesService.GetFileNameById(CashierDto.AttachmentId.Value);
             }
             else
             {

@@ -1,7 +1,7 @@
-using cytaVex.apps.MVVM.ViewModels;
-using cytaVex.Cashiers;
-using cytaVex.Cashiers.Dtos;
-using cytaVex.Modules.Cashier.Models;
+using CytaVex.Apps.MVVM.ViewModels;
+using CytaVex.Cashiers;
+using CytaVex.Cashiers.Dtos;
+using CytaVex.Modules.Cashier.Models;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using ReactiveUI.Validation.Helpers;
@@ -10,9 +10,8 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Avalonia.Controls.Primitives;
-using cytaVex.Modules.Cashier.ViewModels.Tabs;
 
-namespace cytaVex.Modules.Cashier.ViewModels;
+namespace CytaVex.Modules.Cashier.ViewModels;
 
 /// <summary>
 /// Filter popup state. Choices are written into CashierFilterLocal, which is passed to the
@@ -29,14 +28,14 @@ public class FilterCashierViewModel : ViewModelBase, IRoutableViewModel
 
     public IScreen? HostScreen { get; }
 
-    private readonly TransactionManagementTabViewModel _cashierVm;
+    private readonly CashierViewModel _cashierVm;
     
     [Reactive] public DateTime? SelectedStartDate { get; set; }
     [Reactive] public DateTime? SelectedEndDate { get; set; }
 
     private List<CashierNameDto> _cashierNames = new();
 
-    public FilterCashierViewModel(TransactionManagementTabViewModel cashierVm)
+    public FilterCashierViewModel(CashierViewModel cashierVm)
     {
         _cashierVm = cashierVm;
         // This must be assigned before the subscriptions below. The SelectedCashierName one fires
@@ -87,14 +86,18 @@ public class FilterCashierViewModel : ViewModelBase, IRoutableViewModel
 
     private async Task OnFilterClick(Popup window)
     {
-        window.Close();
+        window?.Close();
+        // The period counts once, when a start is chosen (the end starts at now by default).
+        ActiveCount = new object?[] { CashierFilterLocal.StartDate, CashierFilterLocal.CashierType,
+            CashierFilterLocal.TransactionType, CashierFilterLocal.EntityType, CashierFilterLocal.CashierName }.Count(v => v is not null);
         
-        _cashierVm.LoadData(CashierFilterLocal);
+        await _cashierVm.LoadData(CashierFilterLocal);
     }
 
     private async Task ClearButton(Popup window)
     {
-        window.Close();
+        window?.Close();
+        ActiveCount = 0;
         // The new filter is created before the fields are reset. The resets that reach the
         // subscriptions then write into the fresh object.
         CashierFilterLocal = new CashierFilterLocal();
@@ -104,8 +107,11 @@ public class FilterCashierViewModel : ViewModelBase, IRoutableViewModel
         SearchCashierNameText = string.Empty;
         
         // Passing null reloads the transactions with no filter.
-        _cashierVm.LoadData(null);
+        await _cashierVm.LoadData(null);
     }
+
+    /// <summary>Number of criteria applied by the last filter, shown on the filter button.</summary>
+    [Reactive] public int ActiveCount { get; set; }
 
     public ReactiveCommand<Popup, Unit> FilterButtonCommand { get; } 
     public ReactiveCommand<Popup, Unit> ClearButtonCommand { get; } 

@@ -15,17 +15,6 @@ namespace CytaVex.Modules.Cashier.Views;
 
 public partial class AddCashierPage : ReactiveUserControl<AddCashierViewModel>
 {
-    public AddCashierPage()
-    {
-        this.WhenActivated(disposables =>
-        {
-            // Creates a view model only when the host has not assigned one, so an injected
-            // instance survives every activation.
-            ViewModel ??= new AddCashierViewModel();
-        });
-        InitializeComponent();
-    }
-
     private static IDataTemplate LocalizedTextTemplate { get; } = new FuncDataTemplate<object>((_, _) => CreateLocalizedTextBlock());
 
     private static IDataTemplate LabelTemplate { get; } = new FuncDataTemplate<object>((_, _) =>
@@ -146,18 +135,9 @@ public partial class AddCashierPage : ReactiveUserControl<AddCashierViewModel>
     {
         // Only a Client selection is passed on. Clearing the selection (null) leaves the previous
         // SelectedClient in place.
-        if (ViewModel is not null && sender is Avalonia.Controls.ListBox { SelectedItem: CytaVex.Domain.Models.Person.Client cashier })
+        if (ViewModel is not null && sender is Avalonia.Controls.ListBox { SelectedItem: CytaVex.Clients.Dtos.GetClientDto cashier })
         {
             ViewModel.SelectedClient = cashier;
-        }
-    }
-
-    private void OnSearchedClientSelectClick(object? sender, RoutedEventArgs e)
-    {
-        // Inside the template the button's DataContext is the client item being shown.
-        if (ViewModel is not null && sender is Avalonia.Controls.Button { DataContext: CytaVex.Domain.Models.Person.Client petient })
-        {
-            ViewModel.SelectedClient = petient;
         }
     }
 }

@@ -5,7 +5,6 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.ReactiveUI;
-using CytaVex.Modules.Cashier.Dtos;
 using CytaVex.Modules.Cashier.ViewModels;
 using ReactiveUI;
 using System.Windows.Input;
@@ -14,27 +13,13 @@ namespace CytaVex.Modules.Cashier.Views;
 
 public partial class AddCashierPage : ReactiveUserControl<AddCashierViewModel>
 {
-    void OnSearchedSupplierSelectClick(object? sender, RoutedEventArgs e)
-    {
-        if (sender is not Button button || DataContext is not AddCashierViewModel viewModel)
-            return;
-
-        // Rows whose parameter is not a SearchedCashierDto, such as one with no DataContext yet,
-        // are ignored.
-        if (button.CommandParameter is not SearchedCashierDto model)
-            return;
-
-        if (viewModel.SearchedSupplierClickCommand is ICommand command && command.CanExecute(model))
-            command.Execute(model);
-    }
-
     void OnSearchedSupplierCloseClick(object? sender, RoutedEventArgs e)
     {
         if (DataContext is not AddCashierViewModel viewModel)
             return;
 
         // The remove command takes no parameter and clears the current selection.
-        if (viewModel.SearchedSupplierRemoveCommand is ICommand command && command.CanExecute(null))
+        if (viewModel.DeselectSelectedSupplierCommand is ICommand command && command.CanExecute(null))
             command.Execute(null);
     }
 

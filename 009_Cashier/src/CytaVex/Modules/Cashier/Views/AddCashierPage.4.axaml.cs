@@ -21,11 +21,6 @@ public partial class AddCashierPage : ReactiveUserControl<AddCashierViewModel>
 {
     private const string WindowElementName = "AddCashierWindow";
 
-    public AddCashierPage()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
-
     private Control BuildCashierItem()
     {
         // Builds one operator row: a 45-pixel content row above a 1-pixel separator row, so each

@@ -20,7 +20,7 @@ public partial class AddCashierPage : ReactiveUserControl<AddCashierViewModel>
         // Ties the delete-dialog handler to the view's activation, so it is registered only while
         // the page is shown and disposed on deactivation, avoiding duplicate handlers if the page
         // is reopened.
-        this.WhenActivatedWith((vm, d) =>
+        ViewActivation.WhenActivatedWith<AddCashierViewModel>(this, (vm, d) =>
         {
             d(vm.ShowDialogDelete.RegisterHandler(vm.DoShowDeleteDialogAsync));
         });

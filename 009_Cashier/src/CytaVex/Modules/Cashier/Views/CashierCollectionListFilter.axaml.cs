@@ -9,7 +9,6 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using CytaVex.Apps.MVVM.Extensions;
-using CytaVex.Domain.Entities;
 using CytaVex.Modules.Cashier.ViewModels;
 using Parlot.Fluent;
 using ReactiveUI;

@@ -15,11 +15,6 @@ namespace CytaVex.Modules.Cashier.Views;
 
 public partial class CashierPage : ReactiveUserControl<CashierViewModel>
 {
-    public CashierPage()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
-
     /// <summary>
     /// Builds a fresh action set for each row.
     /// </summary>

@@ -23,5 +23,7 @@ public partial class CashierPage : ReactiveUserControl<CashierViewModel>
     {
         // Loads the AXAML layout; it must run before any named control is used.
         InitializeComponent();
+        // The markup holds the row templates; the page itself is built in code.
+        BuildLayout();
     }
 }

@@ -281,8 +281,9 @@ namespace CytaVex.Modules.Cashier.Views
             grid.Bind(DataGrid.ItemsSourceProperty, new Binding("CashierList"));
 
             var selection = new DataGridBehavior();
-            selection.Bind(DataGridBehavior.SelectedItemProperty, new Binding("SelectedCashier"));
+            // The behavior has no data context of its own: the page is the binding's source.
             Interaction.GetBehaviors(grid).Add(selection);
+            selection.Bind(DataGridBehavior.SelectedItemProperty, new Binding("DataContext.SelectedCashier") { Source = this, Mode = BindingMode.TwoWay });
 
             grid.Styles.Add(new Style(x => x.OfType<DataGridRow>())
             {
@@ -349,8 +350,11 @@ namespace CytaVex.Modules.Cashier.Views
 
         private Binding CreatePermissionBinding(string permission)
         {
+            // The converter reads only the permission; the page is the source, as a grid column
+            // has no data context of its own.
             return new Binding
             {
+                Source = this,
                 Converter = FindConverter("PermissionConverter"),
                 ConverterParameter = permission
             };

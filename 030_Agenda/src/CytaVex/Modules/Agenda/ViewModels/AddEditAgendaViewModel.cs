@@ -43,6 +43,8 @@ public class AddEditAgendaViewModel : ViewModelBase, IClientAdderViewModel
     private readonly IPremiseAppService _premises;
     private readonly IParkingAppService _parkings;
     private readonly AgendaDto? _editing;
+    /// <summary>The latest client search; a save waits for it, as both use the same database context.</summary>
+    private Task _searching = Task.CompletedTask;
 
     public AddEditAgendaViewModel(IAgendaAppService agendas, IClientAppService clients,
         IApartmentAppService apartments, IPremiseAppService premises, IParkingAppService parkings)
@@ -91,12 +93,12 @@ public class AddEditAgendaViewModel : ViewModelBase, IClientAdderViewModel
             .Subscribe(c => IsThereSelectedClient = c != null);
         this.WhenAnyValue(x => x.SearchClientText).Skip(1)
             .Throttle(TimeSpan.FromMilliseconds(300)).ObserveOn(RxApp.MainThreadScheduler)
-            .Subscribe(text => { _ = SearchClientsAsync(); });
+            .Subscribe(text => { _searching = SearchClientsAsync(); });
         this.WhenAnyValue(x => x.SelectedCarrier, x => x.SelectedProjectEntity)
             .Subscribe(pair => { _ = LoadUnitsAsync(); });
         this.WhenAnyValue(x => x.IsOpenAddClientView).Subscribe(open => IsFreezeMainWindow = open);
 
-        _ = SearchClientsAsync();
+        _searching = SearchClientsAsync();
     }
 
     public string PageName => _editing == null ? "AddAgenda" : "EditAgenda";
@@ -168,7 +170,7 @@ public class AddEditAgendaViewModel : ViewModelBase, IClientAdderViewModel
     public async Task CloseAddClientView()
     {
         IsOpenAddClientView = false;
-        await SearchClientsAsync();
+        await (_searching = SearchClientsAsync());
     }
 
     private void RaiseTypeRules()
@@ -260,7 +262,7 @@ public class AddEditAgendaViewModel : ViewModelBase, IClientAdderViewModel
         }
 
         var begin = AgendaDate!.Value.Date + AgendaTime!.Value;
-        var dto = _editing ?? new AgendaDto { Status = AgendaStatus.Pending };
+        var dto = _editing ?? new AgendaDto { Id = Guid.NewGuid(), Status = AgendaStatus.Pending };
         var previousBegin = dto.BeginTime;
         dto.BeginTime = begin;
         dto.EndTime = begin + Duration!.Value;
@@ -278,6 +280,7 @@ public class AddEditAgendaViewModel : ViewModelBase, IClientAdderViewModel
         IsBusyButton = true;
         try
         {
+            await _searching;
             if (_editing == null)
             {
                 var created = await _agendas.CreateAsync(dto);

@@ -12,6 +12,8 @@ using CytaVex.Projects.Premises;
 using CytaVex.Projects.Parkings;
 using CytaVex.Users;
 using CytaVex.Users.Dto;
+using CytaVex.Apps.MVVM.Converters;
+using CytaVex.Enums;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 
@@ -51,6 +53,36 @@ public class AgendaViewModel : LazyLoadedViewModelBase
         // SetStatusAsync, so each button can pass a status name.
         SetStatusCommand = ReactiveCommand.CreateFromTask<object?>(SetStatusAsync);
         BeginLoading();
+    }
+
+    /// <summary>
+    /// Fills what the model does not carry: who planned it and the unit it concerns; then which
+    /// parts show and whether this user may move its status.
+    /// </summary>
+    protected override async Task OnLoadAsync()
+    {
+        CanChangeStatus = PermissionConverter.CheckPermission("Permissions.Agendas.Agendas.Update");
+        IsProjectVisible = HasCarrier;
+        IsClientVisible = Agenda.Client != null;
+        IsEntityVisible = Agenda.EntityId != null;
+        try
+        {
+            if (Agenda.CreatorUserId is { } creatorId)
+                Agenda.AgentName = (await _userAppService.GetAllUsers()).FirstOrDefault(u => u.Id == creatorId)?.FullName;
+            if (Agenda.EntityId is { } entityId)
+                Agenda.EntityName = Agenda.EntityType switch
+                {
+                    ProjectEntityType.Apartment => (await _apartmentAppService.GetAsync(entityId)).Name,
+                    ProjectEntityType.Local => (await _premiseAppService.GetAsync(entityId)).Name,
+                    ProjectEntityType.Parking => (await _parkingAppService.GetAsync(entityId)).Name,
+                    _ => null
+                };
+        }
+        catch (Exception e)
+        {
+            DisplayError(e.Message);
+        }
+        RaiseStatusAvailability();
     }
 
     [Reactive] public bool IsProjectVisible { get; set; }

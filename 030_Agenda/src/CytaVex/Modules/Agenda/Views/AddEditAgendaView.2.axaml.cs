@@ -501,7 +501,9 @@ public partial class AddEditAgendaView : ReactiveUserControl<AddEditAgendaViewMo
         scrim.Bind(IsVisibleProperty, new Binding("IsFreezeMainWindow"));
 
         var focusBehavior = new FocusOnConditionBehavior();
-        focusBehavior.Bind(FocusOnConditionBehavior.IsFocusedProperty, new Binding("IsFreezeMainWindow"));
+        // A behaviour has no data context of its own: it follows the scrim's visibility, which is
+        // bound to IsFreezeMainWindow above.
+        focusBehavior.Bind(FocusOnConditionBehavior.IsFocusedProperty, scrim.GetObservable(IsVisibleProperty));
         Interaction.GetBehaviors(scrim).Add(focusBehavior);
         return scrim;
     }

@@ -56,7 +56,12 @@ public partial class AgendasListPage
         calendar.Bind(CalendarControl.BeginOfTheDayProperty, new Binding("BeginOfDay"));
         calendar.Bind(CalendarControl.EndOfTheDayProperty, new Binding("EndOfDay"));
         calendar.Bind(CalendarControl.FirstDayOfWeekProperty, new Binding("FirstDayOfWeek"));
-        calendar.ItemTemplate = new FuncDataTemplate<AgendaModel>((_, _) => page.BuildAgendaItem(sp), true);
+        calendar.ItemTemplate = new FuncDataTemplate<AgendaModel>((item, _) =>
+        {
+            // The card's brushes are made while it is built, from the appointment it draws.
+            _building = item;
+            return page.BuildAgendaItem(sp);
+        }, true);
         views.Children.Add(Visible(calendar, "IsWeekView"));
 
         // Month: the weekday header over six weeks of day cells; a click opens that day.
@@ -75,9 +80,9 @@ public partial class AgendasListPage
             Background = Avalonia.Media.Brushes.Transparent
         };
         var cellStyle = new Avalonia.Styling.Style(x => x.OfType<ListBoxItem>());
-        cellStyle.Setters.Add(new Avalonia.Styling.Setter(TemplatedControl.TemplateProperty,
-            new FuncControlTemplate((_, scope) => (Control)XamlClosure_3.Build_3(new ScopeServices(sp, scope)))));
         cellStyle.Setters.Add(new Avalonia.Styling.Setter(TemplatedControl.PaddingProperty, new Thickness(0)));
+        cellStyle.Setters.Add(new Avalonia.Styling.Setter(ContentControl.HorizontalContentAlignmentProperty, HorizontalAlignment.Stretch));
+        cellStyle.Setters.Add(new Avalonia.Styling.Setter(ContentControl.VerticalContentAlignmentProperty, VerticalAlignment.Stretch));
         cells.Styles.Add(cellStyle);
         cells.Bind(ItemsControl.ItemsSourceProperty, new Binding("MonthCells"));
         cells.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("SelectedMonthCell") { Mode = BindingMode.TwoWay });
@@ -105,12 +110,11 @@ public partial class AgendasListPage
     private static IBrush CreateAgendaCardOnPressedOverBackgroundBrush() => TypeBrush(new AgendaTypeToBackgroundColorConverter(), 1);
     private static IBrush CreateAgendaCardTopLayerBackgroundBrush() => TypeBrush(new AgendaTypeToTopLayerBackgroundColorConverter(), 1);
 
-    private static IBrush TypeBrush(Avalonia.Data.Converters.IValueConverter converter, double opacity)
-    {
-        var brush = new SolidColorBrush { Opacity = opacity };
-        brush.Bind(SolidColorBrush.ColorProperty, new Binding("AgendaType") { Converter = converter });
-        return brush;
-    }
+    /// <summary>The appointment whose card is being built.</summary>
+    [ThreadStatic] private static AgendaModel? _building;
+
+    private static IBrush TypeBrush(Avalonia.Data.Converters.IValueConverter converter, double opacity) =>
+        new SolidColorBrush((Color)converter.Convert(_building?.AgendaType, typeof(Color), null, System.Globalization.CultureInfo.CurrentCulture)!, opacity);
 
     private partial class XamlClosure_3
     {
@@ -172,7 +176,7 @@ public partial class AgendasListPage
         bar.Children.Add(range);
 
         foreach (var mode in Enum.GetValues<AgendaViewMode>())
-            bar.Children.Add(CommandButton("AgendaView" + mode, "SetViewCommand", mode.ToString()));
+            bar.Children.Add(CommandButton("AgendaView" + mode, "SetViewCommand", mode.ToString(), sp));
 
         var hours = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 4 };
         hours.Bind(IsVisibleProperty, new Binding("IsHourView"));
@@ -214,9 +218,12 @@ public partial class AgendasListPage
         return bar;
     }
 
-    private static Button CommandButton(string textKey, string command, object? parameter)
+    private static Button CommandButton(string textKey, string command, object? parameter, IServiceProvider? sp = null)
     {
         var button = new Button { CommandParameter = parameter };
+        // The view switch draws its buttons with the page's flat button template.
+        if (sp != null)
+            button.Template = new FuncControlTemplate((_, scope) => (Control)XamlClosure_3.Build_3(new ScopeServices(sp, scope)));
         Localized(button, ContentProperty, textKey);
         button.Bind(Button.CommandProperty, new Binding(command));
         return button;

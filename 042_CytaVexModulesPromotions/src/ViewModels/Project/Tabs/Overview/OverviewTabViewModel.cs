@@ -92,15 +92,15 @@ public class OverviewTabViewModel : ViewModelBase
         // the raw project id.
         var carrier = PromotionCarrierProvider.Ref(projectId);
 
-        var statsTask = _projectAppService.GetProjectStatsAsync(projectId);
-        var commitmentTask = _purchaseOrders.GetProjectCommitmentAsync(projectId);
-        var phasesTask = _phaseBudgets.GetReportAsync(carrier);
-        var analyticsTask = _analytics.GetReportAsync(carrier);
-        var savTask = _reserves.GetProjectSavSummaryAsync(projectId);
-        var velocityTask = _velocity.GetAsync(projectId);
+        // The six requests run one after another: the services share one database context, which
+        // takes one operation at a time. If any of them fails, the tab keeps its previous values.
+        var statsTask = Task.FromResult(await _projectAppService.GetProjectStatsAsync(projectId));
+        var commitmentTask = Task.FromResult(await _purchaseOrders.GetProjectCommitmentAsync(projectId));
+        var phasesTask = Task.FromResult(await _phaseBudgets.GetReportAsync(carrier));
+        var analyticsTask = Task.FromResult(await _analytics.GetReportAsync(carrier));
+        var savTask = Task.FromResult(await _reserves.GetProjectSavSummaryAsync(projectId));
+        var velocityTask = Task.FromResult(await _velocity.GetAsync(projectId));
 
-        // The six requests run concurrently. If any of them fails, this await throws before any
-        // property below is assigned, so the tab keeps its previous values.
         await Task.WhenAll(statsTask, commitmentTask, phasesTask, analyticsTask, savTask, velocityTask);
         // Every task has already completed here, so each await only unwraps its result.
         ProjectStatsModel = await statsTask;

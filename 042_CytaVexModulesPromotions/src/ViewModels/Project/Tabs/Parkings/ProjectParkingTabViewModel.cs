@@ -224,8 +224,8 @@ public class ProjectParkingTabViewModel : PagedListViewModelBase
 
         var source = asType switch
         {
-            "CSV" => SvgSource.Load(AssetLoader.Open(new Uri("avares://CytaVex.Apps.MVVM/Assets/csv_icon.svg"))),
-            "PDF" => SvgSource.Load(AssetLoader.Open(new Uri("avares://CytaVex.Apps.MVVM/Assets/pdf_icon.svg"))),
+            "CSV" => SvgSource.LoadFromStream(AssetLoader.Open(new Uri("avares://CytaVex.Apps.MVVM/Assets/csv_icon.svg"))),
+            "PDF" => SvgSource.LoadFromStream(AssetLoader.Open(new Uri("avares://CytaVex.Apps.MVVM/Assets/pdf_icon.svg"))),
             _ => null
         };
         // Any type other than CSV or PDF leaves no icon, but the name is still stored.

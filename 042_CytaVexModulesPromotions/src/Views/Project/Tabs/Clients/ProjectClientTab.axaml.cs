@@ -7,7 +7,7 @@ using ReactiveUI;
 
 namespace CytaVex.Modules.Promotions.Views.Project.Tabs.Clients;
 
-public class ProjectClientTab : ReactiveUserControl<OverviewTabViewModel>
+public partial class ProjectClientTab : ReactiveUserControl<OverviewTabViewModel>
 {
     public ProjectClientTab()
     {
@@ -15,13 +15,5 @@ public class ProjectClientTab : ReactiveUserControl<OverviewTabViewModel>
         // Registering activation, even when empty, lets the view model's own activation handlers
         // run.
         this.WhenActivated(disposables => { });
-    }
-
-    public void InitializeComponent(bool loadXaml = true)
-    {
-        if (loadXaml)
-        {
-            global::Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
-        }
     }
 }

@@ -6,7 +6,7 @@ using ReactiveUI;
 
 namespace CytaVex.Modules.Promotions.Views.Project.Tabs.Documents;
 
-public class DocumentTab : ReactiveUserControl<OverviewTabViewModel>
+public partial class DocumentTab : ReactiveUserControl<OverviewTabViewModel>
 {
     public DocumentTab()
     {
@@ -15,14 +15,5 @@ public class DocumentTab : ReactiveUserControl<OverviewTabViewModel>
         // model when shown.
         this.WhenActivated(disposables => { });
 
-    }
-
-    [ExcludeFromCodeCoverage]
-    public void InitializeComponent(bool loadXaml = true)
-    {
-        if (loadXaml)
-        {
-            AvaloniaXamlLoader.Load(this);
-        }
     }
 }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using CytaVex.Apps.Sdk.Contracts;
 
 namespace CytaVex.Modules.Settings.Editors
 {

@@ -199,7 +199,7 @@ public class ApprovalsViewModel : PagedListViewModelBase, IRoutableViewModel
             DisplayLoadError(LanguageLocalizer.Instance[ex.Message]);
         }
         // Reached on failure too, since the catch does not rethrow.
-        Loaded(anyData: true);
+        Loaded(true);
     }
 
     /// <summary>L'historique des décisions, page par page — la façon de revoir ce qu'on a déjà tranché.</summary>

@@ -66,8 +66,8 @@ public class ChantierSettingsTabViewModel : LazyLoadedViewModelBase
 		try
 		{
 			decimal? num = RetentionReleaseMonths;
-			// The decimal is truncated toward zero, so 2.9 months saves as 2. An empty retention
-			// field stays null, while the other fields below save as 0.
+			// The decimal is truncated toward zero, so 2.9 months saves as 2. An empty field
+			// saves as 0, like the other fields below.
 			int? retentionReleaseMonths = ((!num.HasValue) ? ((int?)null) : new int?((int)num.GetValueOrDefault()));
 			ReceptionPolicyDto policy = await _receptions.SavePolicyAsync(new ReceptionPolicyDto
 			{
@@ -75,7 +75,7 @@ public class ChantierSettingsTabViewModel : LazyLoadedViewModelBase
 				BonFonctionnementMonths = (int)(BonFonctionnementMonths ?? 0m),
 				DecennaleYears = (int)(DecennaleYears ?? 0m),
 				MinGapMonths = (int)(MinGapMonths ?? 0m),
-				RetentionReleaseMonths = retentionReleaseMonths
+				RetentionReleaseMonths = retentionReleaseMonths ?? 0
 			}).ConfigureAwait(continueOnCapturedContext: true);
 			// Fields are reloaded from the returned policy so the form shows exactly what was
 			// stored.

@@ -7,7 +7,6 @@ using CytaVex.Apps.MVVM.Services.Application;
 using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Apps.MVVM.ViewModels;
-using CytaVex.Common.Extensions;
 using CytaVex.Company;
 using CytaVex.Company.Services;
 using CytaVex.Files;
@@ -15,6 +14,7 @@ using CytaVex.Modules.Settings.Editors;
 using CytaVex.Roles;
 using CytaVex.Roles.Dto;
 using CytaVex.Users;
+using CytaVex.Users.Dto;
 using CytaVex.Utilities;
 
 namespace CytaVex.Modules.Settings.ViewModels.Tabs.CompanySettings;

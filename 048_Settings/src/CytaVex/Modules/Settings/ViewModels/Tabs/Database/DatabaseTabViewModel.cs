@@ -150,7 +150,7 @@ public class DatabaseTabViewModel : LazyLoadedViewModelBase
             DatabaseTargetKind kind = setupService.ClassifyTarget(host);
             // Hosts on the local network count as remote too; this only controls the extra hint
             // appended to the backup status message.
-            IsRemoteServer = kind is DatabaseTargetKind.RemoteHost or DatabaseTargetKind.LocalNetworkHost;
+            IsRemoteServer = kind is DatabaseTargetKind.Remote or DatabaseTargetKind.Lan;
         }
         catch (Exception)
         {

@@ -10,7 +10,6 @@ using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Apps.MVVM.Services.Logging;
 using CytaVex.Apps.MVVM.ViewModels;
 using CytaVex.Repositories.Authentication.Dto;
-using CytaVex.Settings;
 using CytaVex.Users;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
@@ -21,6 +20,8 @@ public class LogsViewModel : PagedListViewModelBase
 {
     private readonly IUserAppService _userAppService;
     private bool _reloading;
+    private string? _scopeEntityName;
+    private string? _scopeEntityId;
 
     /// <summary>
     /// Constructs the <see cref="LogsViewModel"/>.
@@ -87,6 +88,32 @@ public class LogsViewModel : PagedListViewModelBase
     public ReactiveCommand<Unit, Unit> ResetFiltersCommand { get; }
 
     /// <summary>
+    /// Narrows the journal to the history of one record, before the first page is loaded.
+    /// </summary>
+    public void ScopeToRecord(string entityName, string entityId)
+    {
+        _scopeEntityName = entityName;
+        _scopeEntityId = entityId;
+
+        // The first page starts loading as soon as the view model is built, so it is read again,
+        // scoped, once that load is done.
+        if (IsLoaded)
+        {
+            _ = ReloadFromFirstPageAsync();
+            return;
+        }
+
+        void ReloadWhenLoaded(object sender, bool isLoaded)
+        {
+            if (!isLoaded) return;
+            LoadedEvent -= ReloadWhenLoaded;
+            _ = ReloadFromFirstPageAsync();
+        }
+
+        LoadedEvent += ReloadWhenLoaded;
+    }
+
+    /// <summary>
     /// Resets to the first page before reloading so a filter change does not start mid-pagination.
     /// </summary>
     private async Task ReloadFromFirstPageAsync()
@@ -139,6 +166,8 @@ public class LogsViewModel : PagedListViewModelBase
                     5 => "action",
                     _ => null,
                 },
+                EntityName = _scopeEntityName,
+                EntityId = _scopeEntityId,
                 MaxResultCount = PageSize,
                 SkipCount = PageSkipCount,
             };

@@ -208,7 +208,7 @@ public class SalesSettingsTabViewModel : LazyLoadedViewModelBase
                 // therefore never removes the stored rate.
                 if (row.Percent is null && row.FixedAmount is null) continue;
                 // A fixed amount with no percent is saved with a percent of 0.
-                await _commissions.SaveRateAsync(row.SellerUserId, row.Percent ?? 0m, row.FixedAmount);
+                await _commissions.SaveRateAsync(row.SellerUserId, row.Percent ?? 0m, row.FixedAmount, null);
             }
             // Reached only when every dirty row has saved. An exception stops the loop, so earlier
             // rows stay saved and later ones are not.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reactive;
-using CytaVex.Apps.MVVM.Enums.Extentions;
 using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.ViewModels;
 using CytaVex.Company;
@@ -254,7 +253,7 @@ namespace CytaVex.Modules.Settings.ViewModels.Tabs.User
                                 await _companyService.AddUserToCompany(companyId,user.Id, roleId);
                             }
 
-                            _userAppService.SaveAuditLogs("Create User", "User.User.Service");
+                            await _userAppService.SaveAuditLogs("Create User", "User.User.Service");
                         }
                         else
                         {
@@ -267,7 +266,7 @@ namespace CytaVex.Modules.Settings.ViewModels.Tabs.User
                                 return;
                             }
 
-                            _userAppService.SaveAuditLogs("Edit User", "User.User.Service");
+                            await _userAppService.SaveAuditLogs("Edit User", "User.User.Service");
                         }
                         
                         Loaded(true);

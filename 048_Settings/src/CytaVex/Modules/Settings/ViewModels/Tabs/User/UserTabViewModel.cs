@@ -6,11 +6,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
-using CytaVex.Apps.ApplicationBehaviors;
 using CytaVex.Apps.MVVM.Controls.Views;
 using CytaVex.Apps.MVVM.Controls.ViewModels;
 using CytaVex.Apps.MVVM.Helpers;
-using CytaVex.Apps.MVVM.Interfaces;
 using CytaVex.Apps.MVVM.Models;
 using CytaVex.Apps.MVVM.Services.Application;
 using CytaVex.Apps.MVVM.Services.Data;
@@ -73,16 +71,16 @@ public class UserTabViewModel : PagedListViewModelBase
     }
 
     private static ListColumnSet DeclareColumns() => new(
-        configKey: "Users",
-        initialSortKey: nameof(UserDto.Username),
-        initialDescending: false,
-        options:
+        key: "Users",
+        defaultSortKey: "Username",
+        defaultSortDescending: false,
+        columns:
         [
             new ColumnOption("Name", "Name", visible: true, locked: true),
             new ColumnOption("Role", "Role", visible: true),
             new ColumnOption("Username", "Username", visible: true, requiresExtend: true),
             new ColumnOption("Email", "Email", visible: true, requiresExtend: true),
-            new ColumnOption("Created", nameof(UserDto.DateOfCreation), visible: true, requiresExtend: true),
+            new ColumnOption("Created", "DateOfCreation", visible: true, requiresExtend: true),
         ]);
 
     protected override Task LoadPageAsync() => LoadUsersData();

@@ -11,7 +11,6 @@ using Avalonia.Media.Imaging;
 using CytaVex.Apps.MVVM.Controls.Views;
 using CytaVex.Apps.MVVM.Controls.ViewModels;
 using CytaVex.Apps.MVVM.Helpers;
-using CytaVex.Apps.MVVM.Interfaces;
 using CytaVex.Apps.MVVM.Models;
 using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.Services.Localization;

@@ -19,5 +19,9 @@ public partial class LocalEngineTabView : ReactiveUserControl<LocalEngineTabView
 		// Loads the layout from the paired markup file; without this call the control shows
 		// nothing.
 		this.InitializeComponent();
+		// The catalogue rows are built in code: a radio row for conversation models, a download
+		// row for the helper models.
+		ConversationModelList.ItemTemplate = new Avalonia.Controls.Templates.FuncDataTemplate<CatalogModelRow>((_, _) => BuildModelRow(null));
+		HelperModelList.ItemTemplate = new Avalonia.Controls.Templates.FuncDataTemplate<CatalogModelRow>((_, _) => BuildModelRow());
 	}
 }

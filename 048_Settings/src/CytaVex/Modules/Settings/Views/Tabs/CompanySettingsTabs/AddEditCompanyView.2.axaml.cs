@@ -6,12 +6,13 @@ using Avalonia.Controls.Documents;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.ReactiveUI;
-using Avalonia.Svg;
+using Avalonia.Svg.Skia;
 using CytaVex.Apps.MVVM.Controls;
 using CytaVex.Apps.MVVM.Extensions;
 using CytaVex.Modules.Settings.ViewModels.Tabs.CompanySettings;
@@ -187,7 +188,7 @@ public partial class AddEditCompanyView : ReactiveUserControl<AddEditCompanyView
             Source = new SvgImage
             {
                 Source = (SvgSource?)new SvgSourceTypeConverter().ConvertFrom(
-                    null, CultureInfo.InvariantCulture, "avares://Platform.UI/Assets/upload_profile_picture.svg")
+                    null, CultureInfo.InvariantCulture, "avares://CytaVex.Apps.MVVM/Assets/upload_profile_picture.svg")
             }
         };
         BindTo(placeholder, Visual.IsVisibleProperty, "!Logo.IsSet");

@@ -6,9 +6,4 @@ using CytaVex.Modules.Settings.ViewModels.Tabs.CompanySettings;
 #pragma warning disable CA1515
 public partial class AddEditCompanyView : ReactiveUserControl<AddEditCompanyViewModel>
 {
-    public AddEditCompanyView()
-    {
-        // Loads the AXAML layout; without this call the control renders empty.
-        this.InitializeComponent();
-    }
 }

@@ -1,5 +1,5 @@
-using CytaVex.Apps.MVVM.Services.Navigation;
 using CytaVex.Files;
+using File = CytaVex.Files.File;
 using CytaVex.Modules.Settings.ViewModels.Tabs.Documents;
 using Avalonia.Controls;
 using Avalonia.Interactivity;

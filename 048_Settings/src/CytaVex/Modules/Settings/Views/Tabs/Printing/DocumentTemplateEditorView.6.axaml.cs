@@ -17,10 +17,6 @@ namespace CytaVex.Modules.Settings.Views.Tabs.Printing;
 
 public partial class DocumentTemplateEditorView : ReactiveUserControl<DocumentTemplateEditorViewModel>
 {
-    public DocumentTemplateEditorView()
-    {
-        InitializeComponent();
-    }
 
     /// <summary>
     /// Builds one block card in code rather than XAML; markup extensions need the caller's service

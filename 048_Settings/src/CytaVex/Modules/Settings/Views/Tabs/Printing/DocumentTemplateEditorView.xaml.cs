@@ -17,10 +17,6 @@ namespace CytaVex.Modules.Settings.Views.Tabs.Printing;
 [ViewModelHost(typeof(DocumentTemplateEditorViewModel))]
 public partial class DocumentTemplateEditorView : ReactiveUserControl<DocumentTemplateEditorViewModel>
 {
-    public DocumentTemplateEditorView()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
 
     /// <summary>
     /// Item templates get the item as DataContext, so commands on the view model are reached

@@ -7,9 +7,4 @@ namespace CytaVex.Modules.Settings.Views.Tabs.UserTabs;
 
 public partial class UserAddEditView : ReactiveUserControl<UserAddEditViewModel>
 {
-    public UserAddEditView()
-    {
-        // Loads the paired XAML markup; without this call the view stays empty.
-        InitializeComponent();
-    }
 }

@@ -13,7 +13,7 @@ using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Media.Immutable;
 using Avalonia.ReactiveUI;
-using Avalonia.Svg;
+using Avalonia.Svg.Skia;
 using CytaVex.Apps;
 using CytaVex.Apps.MVVM.Behaviors;
 using CytaVex.Apps.MVVM.Controls;
@@ -28,7 +28,7 @@ namespace CytaVex.Modules.Settings.Views.Tabs.UserTabs;
 
 public partial class UserAddEditView : ReactiveUserControl<UserAddEditViewModel>
 {
-    private const string UploadPictureIconUri = "avares://Platform.UI/Assets/upload_profile_picture.svg";
+    private const string UploadPictureIconUri = "avares://CytaVex.Apps.MVVM/Assets/upload_profile_picture.svg";
 
     /// <summary>
     /// Every control that gets a name must be registered before Complete is called and before the

@@ -84,6 +84,7 @@ public class ClientInvoicesTabViewModel : PagedListViewModelBase
     {
         _invoices = invoices;
         _parentVm = parentVm;
+        Columns = DeclareColumns();
 
         OpenCommand = ReactiveCommand.CreateFromTask<ClientInvoiceRow>(async row =>
         {

@@ -1,0 +1,37 @@
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Templates;
+using Avalonia.Data;
+using Avalonia.Styling;
+using CytaVex.Modules.Cashier.Converters;
+
+namespace CytaVex.Modules.Cashier.Views;
+
+/// <summary>
+/// The cell and row templates <c>BuildLayout</c> asks for: the type and nature chips come from the
+/// page's markup (CashierPage.2.axaml), the row actions from <c>BuildRowActions</c>.
+/// </summary>
+public partial class CashierPage
+{
+    private static RemovalNoteConverter CreateRemovalNoteConverter() => new();
+
+    private IDataTemplate CreateTypeCellTemplate() => (IDataTemplate)Resources["TransactionTypeTemplate"]!;
+
+    private IDataTemplate CreateNatureCellTemplate() => (IDataTemplate)Resources["CashierTypeTemplate"]!;
+
+    /// <summary>The party kind (client, supplier, ...) under its localized name.</summary>
+    private IDataTemplate CreateEntityCellTemplate() => new FuncDataTemplate<object>((_, _) =>
+    {
+        var text = new TextBlock { VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center };
+        text.Bind(TextBlock.TextProperty, new Binding("EntityType") { Converter = FindConverter("Localize") });
+        return text;
+    });
+
+    private IDataTemplate CreateActionsCellTemplate() => new FuncDataTemplate<object>((_, services) => BuildRowActions(new System.ComponentModel.Design.ServiceContainer()));
+
+    /// <summary>Rows keep the theme's own row template.</summary>
+    private object? CreateRowTemplate() =>
+        this.TryFindResource(typeof(DataGridRow), out var theme) && theme is ControlTheme controlTheme
+            ? controlTheme.Setters.OfType<Setter>().FirstOrDefault(s => s.Property == TemplatedControl.TemplateProperty)?.Value
+            : null;
+}

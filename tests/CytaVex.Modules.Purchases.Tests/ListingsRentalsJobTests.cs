@@ -1,0 +1,150 @@
+using System.Reactive.Linq;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using CytaVex.Apps.MVVM.Services.Application;
+using CytaVex.Apps.MVVM.Services.Localization;
+using CytaVex.Apps.Tests;
+using CytaVex.Listings;
+using CytaVex.Listings.Dtos;
+using CytaVex.Modules.Listings.ViewModels;
+using CytaVex.Modules.Listings.Views;
+using CytaVex.Modules.Rentals.ViewModels;
+using CytaVex.Modules.Rentals.Views;
+
+namespace CytaVex.Modules.Purchases.Tests;
+
+/// <summary>Jobs of the listings and the rentals (jobs.md §12–§13), through their view models and services.</summary>
+public class ListingsRentalsJobTests
+{
+    private static T Service<T>() => ApplicationServiceProvider.CreatePerCallService<T>();
+
+    [AvaloniaFact]
+    public async Task The_menu_offers_the_listings_and_rentals_pages()
+    {
+        var master = await Session.MasterAsync();
+        var pages = master.MenuItems.Select(item => item.Type).ToList();
+        Assert.Contains(typeof(ListingsPageViewModel), pages);
+        Assert.Contains(typeof(NightlyDashboardViewModel), pages);
+        Assert.Contains(typeof(BookingsViewModel), pages);
+        Assert.Contains(typeof(LeasesViewModel), pages);
+        Assert.Contains(typeof(RentsViewModel), pages);
+        Assert.Contains(typeof(RentArrearsViewModel), pages);
+        Assert.Contains(typeof(OwnerPayoutsViewModel), pages);
+    }
+
+    // LI01: the editor saves a listing with its rooms, refuses one without a name
+    [AvaloniaFact]
+    public async Task The_listing_editor_saves_a_listing_with_its_rooms_and_refuses_one_without_name()
+    {
+        await Session.MasterAsync();
+        var editor = ApplicationServiceProvider.CreateInstance<AddEditListingViewModel>(ListingKindType.Rent);
+        await editor.SaveCommand.Execute();
+        Assert.False(string.IsNullOrEmpty(editor.Error));
+
+        var name = "F3 Hydra " + Guid.NewGuid().ToString("N")[..6];
+        editor.Name = name;
+        editor.City = "Alger";
+        editor.RentByMonthPrice = 80000m;
+        await editor.Pieces.AddPieceCommand.Execute();
+        editor.Pieces.Pieces[0].Size = 14m;
+        await editor.SaveCommand.Execute();
+        Assert.Equal(string.Empty, editor.Error);
+
+        var saved = await Service<IListingAppService>().GetListingWithPiecesIncludedAsync(editor.ListingDto.Id);
+        Assert.Equal(name, saved.Name);
+        Assert.Equal(ListingKindType.Rent, saved.Kind);
+        Assert.Equal("Piece 1", Assert.Single(saved.Pieces).Name);
+    }
+
+    // LI04: a season saves once, and an overlapping one is refused
+    [AvaloniaFact]
+    public async Task A_season_saves_and_an_overlapping_one_is_refused()
+    {
+        await Session.MasterAsync();
+        var listing = await Service<IListingAppService>().CreateAsync(new ListingDto { Name = "Studio plage", Kind = ListingKindType.Booking, RentByDayPrice = 6000m });
+        var refreshed = 0;
+        SeasonEditorContext Context() => new(listing.Id, null, () => { refreshed++; return Task.CompletedTask; });
+
+        var first = ApplicationServiceProvider.CreateInstance<AddEditSeasonViewModel>(Context());
+        first.Name = "Été";
+        first.From = new DateTime(2026, 7, 1);
+        first.LastNight = new DateTime(2026, 8, 31);
+        first.NightlyRate = 9000m;
+        await first.SaveCommand.Execute();
+        Assert.Equal(string.Empty, first.EditorError);
+
+        var second = ApplicationServiceProvider.CreateInstance<AddEditSeasonViewModel>(Context());
+        second.Name = "Août";
+        second.From = new DateTime(2026, 8, 1);
+        second.LastNight = new DateTime(2026, 8, 15);
+        second.NightlyRate = 9500m;
+        await second.SaveCommand.Execute();
+        Assert.False(string.IsNullOrEmpty(second.EditorError));
+    }
+
+    // LI05, LI06: the bookings page (built from its pieces) and the nightly dashboard open in a window
+    [AvaloniaFact]
+    public async Task The_bookings_page_and_the_nightly_dashboard_open_in_a_window()
+    {
+        await Session.MasterAsync();
+        var bookings = ApplicationServiceProvider.CreateInstance<BookingsViewModel>();
+        var window = new Window { Content = new BookingsPage { DataContext = bookings, ViewModel = bookings }, Width = 1200, Height = 800 };
+        window.Show();
+        await Session.LoadedAsync(bookings);
+
+        var nightly = ApplicationServiceProvider.CreateInstance<NightlyDashboardViewModel>();
+        window.Content = new NightlyDashboardPage { DataContext = nightly, ViewModel = nightly };
+        await Session.LoadedAsync(nightly);
+        Dispatcher.UIThread.RunJobs();
+        Assert.Null(nightly.LoadErrorText);
+        window.Close();
+    }
+
+    // RE1: the leases page (built from its pieces) opens in a window on its view model
+    [AvaloniaFact]
+    public async Task The_leases_page_opens_in_a_window()
+    {
+        await Session.MasterAsync();
+        var leases = ApplicationServiceProvider.CreateInstance<LeasesViewModel>();
+        var window = new Window { Content = new LeasesPage { DataContext = leases, ViewModel = leases }, Width = 1200, Height = 800 };
+        window.Show();
+        await Session.LoadedAsync(leases);
+        Dispatcher.UIThread.RunJobs();
+        Assert.Null(leases.LoadErrorText);
+        window.Close();
+    }
+
+    // LI07, LI08: a property charge is entered from the Charges tab; a mandate without owner is refused
+    [AvaloniaFact]
+    public async Task A_charge_is_entered_on_the_charges_tab_and_a_mandate_needs_an_owner()
+    {
+        await Session.MasterAsync();
+        var listing = await Service<IListingAppService>().CreateAsync(new ListingDto { Name = "F2 Kouba", Kind = ListingKindType.Rent, RentByMonthPrice = 45000m });
+
+        var charge = ApplicationServiceProvider.CreateInstance<AddEditRentalChargeViewModel>(new RentalChargeEditorContext(listing, 2026));
+        await charge.SaveCommand.Execute();
+        Assert.Equal(LanguageLocalizer.Instance["RentalChargeAmountRequired"], charge.Error);
+        charge.Nature = CytaVex.Rentals.RentalChargeNature.Water;
+        charge.Label = "Eau 1er trimestre";
+        charge.Amount = 3200m;
+        await charge.SaveCommand.Execute();
+        Assert.Equal(string.Empty, charge.Error);
+
+        var tab = ApplicationServiceProvider.CreateInstance<ListingChargesTabViewModel>(listing);
+        await Session.LoadedAsync(tab);
+        tab.Year = 2026;
+        for (var i = 0; i < 100 && tab.Charges.Count == 0; i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            await Task.Delay(25);
+        }
+        Assert.Equal(3200m, Assert.Single(tab.Charges).Dto.Amount);
+
+        var mandate = ApplicationServiceProvider.CreateInstance<AddEditMandateViewModel>(new MandateEditorContext(listing.Id, null));
+        await Session.LoadedAsync(mandate);
+        mandate.FeePercent = 7m;
+        await mandate.SaveCommand.Execute();
+        Assert.Equal(LanguageLocalizer.Instance["MandateOwnerRequired"], mandate.Error);
+    }
+}

@@ -1,0 +1,303 @@
+using Avalonia.Headless.XUnit;
+using CytaVex.Apps.MVVM.Services.Application;
+using CytaVex.Apps.Tests;
+using CytaVex.Company;
+using CytaVex.Company.Services;
+using CytaVex.Modules.Settings.Editors;
+using CytaVex.Modules.Settings.ViewModels.Tabs.Chantier;
+using CytaVex.Modules.Settings.ViewModels.Tabs.CompanySettings;
+using CytaVex.Modules.Settings.ViewModels.Tabs.EmailSettings;
+using CytaVex.Modules.Settings.ViewModels.Tabs.LogsViewModels;
+using CytaVex.Modules.Settings.ViewModels.Tabs.Roles;
+using CytaVex.Modules.Settings.ViewModels.Tabs.User;
+using CytaVex.Modules.Settings.ViewModels.Tabs.Validations;
+using CytaVex.Modules.Settings.ViewModels.Tabs.VatRates;
+using CytaVex.Roles;
+using CytaVex.Users;
+using CytaVex.Users.Dto;
+using CytaVex.Validations;
+using CytaVex.Crm;
+using CytaVex.Modules.Settings.ViewModels.Tabs.Hr;
+using CytaVex.Modules.Settings.ViewModels.Tabs.Printing;
+using CytaVex.Modules.Settings.ViewModels.Tabs.Documents;
+using CytaVex.Modules.Settings.ViewModels.Tabs.Database;
+using CytaVex.Apps.MVVM.Helpers;
+using CytaVex.Authorization;
+using System.Reactive.Linq;
+using Microsoft.Extensions.DependencyInjection;
+using Avalonia.Threading;
+using CytaVex.Apps.MVVM.ViewModels;
+
+namespace CytaVex.Modules.Settings.Tests;
+
+/// <summary>One short test a settings job, on the signed-in program's own services.</summary>
+public class SettingsJobTests : IDisposable
+{
+    // A scope of its own: the master page keeps loading in the background through the root scope.
+    private IServiceScope _scope;
+
+    private IServiceProvider Services => (_scope ??= ShellSession.Services.CreateScope()).ServiceProvider;
+
+    public void Dispose() => _scope?.Dispose();
+
+    private T Service<T>() => Services.GetRequiredService<T>();
+
+    /// <summary>Creates the view model as the program does and waits for its own first load.</summary>
+    private Task<T> OpenAsync<T>(params object[] args) where T : LazyLoadedViewModelBase =>
+        OpenAsync<T>(null, args);
+
+    private async Task<T> OpenAsync<T>(Action<T> beforeLoad, params object[] args) where T : LazyLoadedViewModelBase
+    {
+        var vm = ActivatorUtilities.CreateInstance<T>(Services, args);
+        beforeLoad?.Invoke(vm);
+        for (var i = 0; i < 500 && !vm.IsLoaded; i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            await Task.Delay(10);
+        }
+        Assert.True(vm.IsLoaded);
+        return vm;
+    }
+
+    private static async Task ReloadAsync(LazyLoadedViewModelBase vm) => await vm.InitializeAsync();
+
+    // SE02
+    [AvaloniaFact]
+    public async Task The_company_profile_is_saved_and_an_empty_address_is_refused()
+    {
+        await SignedIn.MasterAsync();
+        var tab = await OpenAsync<CompanySettingsTabViewModel>();
+
+        tab.CompanySettingDto.Address = "";
+        await tab.UpdateCommand.Execute();
+        Assert.True(tab.IsSaveMessageAnError);
+
+        tab.CompanySettingDto.Name = "Promotion Tizi";
+        tab.CompanySettingDto.Address = "12 rue des Oliviers";
+        tab.Contact.Emails.AddCommand.Execute().Subscribe();
+        tab.Contact.Emails.Rows[0].Email = "contact@tizi.example";
+        await tab.UpdateCommand.Execute();
+        Assert.False(tab.IsSaveMessageAnError);
+
+        var companies = Service<ICompanyService>();
+        var id = Service<ICompanyContextService>().GetCurrentCompanyId()!.Value;
+        var saved = await companies.GetAsync(id);
+        Assert.Equal("Promotion Tizi", saved.Name);
+        Assert.Equal(["contact@tizi.example"], saved.ContactData.Emails);
+    }
+
+    // SE05
+    [AvaloniaFact]
+    public async Task A_user_is_added_with_a_role_and_an_administrator_resets_the_password()
+    {
+        await SignedIn.MasterAsync();
+        var editor = await OpenAsync<UserAddEditViewModel>();
+        editor.SelectedUser.UserName = "nadia";
+        editor.SelectedUser.Name = "Nadia";
+        editor.SelectedUser.Surname = "Benali";
+        editor.SelectedUser.EmailAddress = "nadia@tizi.dz";
+        editor.NewPassword = editor.ConfirmPassword = "Nadia-2026!";
+        await editor.SaveCommand.Execute();
+        Assert.True(editor.IsShowSaveError); // no role chosen yet
+
+        editor.Roles.First().IsSelected = true;
+        editor.SaveErrorText = null;
+        await editor.SaveCommand.Execute();
+        Assert.Null(editor.SaveErrorText);
+        var users = Service<IUserAppService>();
+        var nadia = (await users.GetAllUsers()).Single(u => u.UserName == "nadia");
+
+        var reset = ActivatorUtilities.CreateInstance<ResetPasswordDialogWindowViewModel>(Services, nadia);
+        reset.NewPassword = "Other-2026!";
+        reset.ConfirmPassword = "Different-2026!";
+        Assert.False(await reset.ResetAsync(null));
+        Assert.True(reset.IsShowSaveError);
+        reset.ConfirmPassword = "Other-2026!";
+        Assert.True(await reset.ResetAsync(null));
+    }
+
+    // SE06
+    [AvaloniaFact]
+    public async Task A_role_is_made_from_a_template_and_a_nameless_role_is_refused()
+    {
+        await SignedIn.MasterAsync();
+        var editor = await OpenAsync<AddEditRoleViewModel>();
+        Assert.Null(await editor.SaveAsync());
+
+        editor.RoleName = "Comptable2";
+        editor.DisplayName = "Comptable bis";
+        editor.SelectedTemplate = RoleTemplates.Comptable;
+        var saved = await editor.SaveAsync();
+        Assert.NotNull(saved);
+
+        var granted = await Service<IRoleAppService>().GetAllPermissionsByRoleIdAsync(saved.Id);
+        Assert.NotEmpty(granted);
+        Assert.All(granted, p => Assert.Contains(p.Name, RoleTemplates.Comptable.Permissions));
+
+        var tab = await OpenAsync<RolesTabViewModel>();
+        Assert.Contains(tab.Roles, row => row.Role.Id == saved.Id);
+    }
+
+    // SE09
+    [AvaloniaFact]
+    public async Task The_works_acceptance_deadlines_are_saved()
+    {
+        await SignedIn.MasterAsync();
+        var tab = await OpenAsync<ChantierSettingsTabViewModel>();
+        tab.DecennaleYears = 11;
+        tab.RetentionReleaseMonths = null;
+        await tab.SaveCommand.Execute();
+
+        var again = await OpenAsync<ChantierSettingsTabViewModel>();
+        Assert.Equal(11, again.DecennaleYears);
+        Assert.Equal(0, again.RetentionReleaseMonths);
+    }
+
+    // SE10, PL2
+    [AvaloniaFact]
+    public async Task An_approval_rule_holds_a_request_and_the_approver_rejects_only_with_a_reason_then_approves()
+    {
+        await SignedIn.MasterAsync();
+        var tab = await OpenAsync<ValidationsTabViewModel>();
+        var rule = tab.Rules.Single(r => r.ActType == ValidationActType.SmsCampaign);
+        rule.IsEnabled = true;
+        rule.AlwaysRequired = true;
+        rule.SelectedRole = tab.AvailableRoles.Single(r => r.Name == "Admin");
+        await tab.SaveRulesCommand.Execute();
+
+        var executed = false;
+        var validations = Service<IValidationService>();
+        await validations.SubmitOrExecuteAsync(ValidationActType.SmsCampaign, 100m, "Campagne de printemps", Guid.NewGuid(),
+            () => { executed = true; return Task.CompletedTask; });
+        Assert.False(executed);
+
+        await ReloadAsync(tab);
+        var pending = tab.Pending.Single(p => p.Summary == "Campagne de printemps");
+        await tab.RejectCommand.Execute(pending);
+        Assert.True(tab.IsShowSaveError);
+        Assert.Contains(pending, tab.Pending);
+
+        // Separation of duties: the requester cannot approve, another administrator can.
+        await tab.ApproveCommand.Execute(pending);
+        Assert.Contains(pending, tab.Pending);
+
+        var users = Service<IUserAppService>();
+        await users.CreateAsync(new CreateUserDto
+        {
+            UserName = "karim", Name = "Karim", Surname = "Haddad", EmailAddress = "karim@tizi.dz",
+            RoleNames = ["Admin"], Password = "Karim-2026!"
+        });
+        var login = Service<LoginService>();
+        await LoginHelper.SetUserIntoSessionAsync(await LoginHelper.GetLoginResultAsync(login, "karim", "Karim-2026!"));
+        try
+        {
+            await tab.ApproveCommand.Execute(pending);
+            Assert.DoesNotContain(pending, tab.Pending);
+        }
+        finally
+        {
+            await LoginHelper.SetUserIntoSessionAsync(await LoginHelper.GetLoginResultAsync(login, SignedIn.UserName, SignedIn.NewPassword));
+        }
+        var mine = await validations.GetMineAsync();
+        Assert.Equal(ValidationStatus.Approved, mine.Single(r => r.Summary == "Campagne de printemps").Status);
+    }
+
+    // SE11
+    [AvaloniaFact]
+    public async Task A_vat_rate_is_added_from_a_date()
+    {
+        await SignedIn.MasterAsync();
+        var tab = await OpenAsync<VatRatesTabViewModel>();
+        tab.NewPercent = 7;
+        tab.NewName = "Taux réduit";
+        tab.NewEffectiveFrom = new DateTime(2031, 1, 1);
+        await tab.AddCommand.Execute();
+        Assert.False(tab.IsMessageAnError, tab.Message);
+        Assert.Contains(tab.Rows, row => row.Name == "Taux réduit");
+    }
+
+    // SE14
+    [AvaloniaFact]
+    public async Task The_sending_server_is_saved_and_a_test_without_address_is_refused()
+    {
+        await SignedIn.MasterAsync();
+        var tab = await OpenAsync<EmailSettingsTabViewModel>();
+        tab.Host = "localhost";
+        tab.Port = 2525;
+        tab.FromAddress = "erp@tizi.example";
+        await tab.SaveAsync();
+        Assert.Equal("GreenBrush", tab.StatusBrushKey);
+        Assert.Equal("localhost", (await Service<ISmtpSettingsAppService>().GetAsync()).Host);
+
+        tab.TestAddress = "";
+        await tab.TestAsync();
+        Assert.Equal("RedBrush", tab.StatusBrushKey);
+    }
+
+    // SE19
+    [AvaloniaFact]
+    public async Task The_journal_lists_changes_and_narrows_to_one_record()
+    {
+        await SignedIn.MasterAsync();
+        var deadlines = await OpenAsync<ChantierSettingsTabViewModel>();
+        deadlines.MinGapMonths = 6;
+        await deadlines.SaveCommand.Execute();
+        var journal = await OpenAsync<LogsViewModel>();
+        Assert.NotEmpty(journal.Items);
+
+        var scoped = await OpenAsync<LogsViewModel>(vm => vm.ScopeToRecord("NoSuchEntity", Guid.NewGuid().ToString()));
+        for (var i = 0; i < 200 && scoped.Items.Count > 0; i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            await Task.Delay(10);
+        }
+        Assert.Empty(scoped.Items);
+    }
+
+    // SE08
+    [AvaloniaFact]
+    public async Task A_public_holiday_is_added_to_the_year()
+    {
+        await SignedIn.MasterAsync();
+        var tab = await OpenAsync<HrSettingsTabViewModel>();
+        tab.NewHolidayDate = new DateTime(DateTime.Today.Year, 11, 1);
+        tab.NewHolidayName = "Fête de la Révolution";
+        await tab.AddHolidayCommand.Execute();
+        Assert.Contains(tab.Holidays, h => h.Name == "Fête de la Révolution");
+    }
+
+    // SE15
+    [AvaloniaFact]
+    public async Task The_printable_documents_are_listed_with_their_state()
+    {
+        await SignedIn.MasterAsync();
+        var tab = await OpenAsync<PrintingTabViewModel>();
+        Assert.Null(tab.LoadErrorText);
+        Assert.True(tab.HasDocuments);
+        Assert.All(tab.Documents, row => Assert.False(string.IsNullOrEmpty(row.State)));
+    }
+
+    // SE16
+    [AvaloniaFact]
+    public async Task The_company_reference_documents_are_listed()
+    {
+        await SignedIn.MasterAsync();
+        var files = Service<CytaVex.Files.IFilesService>();
+        await files.UploadFile("reglement.txt", "Règlement intérieur"u8.ToArray());
+        var tab = await OpenAsync<DocumentsTabViewModel>();
+        Assert.Null(tab.LoadErrorText);
+    }
+
+    // SE17
+    [AvaloniaFact]
+    public async Task Off_sql_server_the_database_section_reports_its_statistics_unreadable_and_still_locks_accounting()
+    {
+        await SignedIn.MasterAsync();
+        var tab = await OpenAsync<DatabaseTabViewModel>();
+        Assert.NotNull(tab.LoadErrorText); // the statistics read sys.database_files, which only SQL Server has
+
+        tab.AccountingLockedUntil = new DateTime(2025, 12, 31);
+        await tab.ApplyAccountingLockCommand.Execute();
+        Assert.Equal(new DateTime(2025, 12, 31), await Service<ICompanyService>().GetAccountingLockedUntilAsync());
+    }
+}

@@ -76,10 +76,10 @@ public sealed class InvoiceAttachmentAiTool(Func<IFilesService> files, Func<IDoc
         Add("Échéance", "echeance", read.DueDate?.ToString("dd/MM/yyyy"));
         Add("Total TTC", "total_ttc", read.TotalInclTax is { } total ? AiToolFormat.Amount(total) : null);
 
-        // Handled is false and the work goes into a pending action; the editor opens only when the
+        // Nothing is done yet and the work goes into a pending action; the editor opens only when the
         // user confirms it.
-        return new AiToolResult([command + " — en attente de votre confirmation."], Handled: false,
-            Detail: "proposition de facture d'achat lue sur la pièce jointe, rien n'est créé sans confirmation")
+        return new AiToolResult([command + " — en attente de votre confirmation."], Truncated: false,
+            Scope: "proposition de facture d'achat lue sur la pièce jointe, rien n'est créé sans confirmation")
         {
             Action = new AiPendingAction(
                 command,

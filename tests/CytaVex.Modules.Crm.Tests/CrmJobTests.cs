@@ -167,6 +167,37 @@ public class CrmJobTests
         Assert.Equal(ClientStatus.New, saved.Filter.Status);
     }
 
+    /// <summary>The segment screen with the user answering yes to its confirmation dialog.</summary>
+    public sealed class ConfirmingSegmentsViewModel(ICrmSegmentationAppService segments, IClientSegmentService savedSegments,
+        CytaVex.Clients.ITagAppService tags, CytaVex.Users.IUserAppService users, CytaVex.Clients.IGroupAppService groups,
+        CytaVex.Clients.IProfessionAppService professions, CytaVex.Projects.IProjectAppService projects,
+        IClientBulkActionAppService bulk, CytaVex.Modularity.IEntityUi entityUi)
+        : ClientSegmentsViewModel(segments, savedSegments, tags, users, groups, professions, projects, bulk, entityUi)
+    {
+        protected override Task<bool> AskBeforeRunningAsync(string question, CytaVex.Apps.MVVM.Controls.ViewModels.ConfirmationNature nature) => Task.FromResult(true);
+    }
+
+    // CR04: a client found in the segment preview moves stage in bulk.
+    [AvaloniaFact]
+    public async Task A_bulk_status_change_moves_the_selected_client()
+    {
+        await SignedIn.MasterAsync();
+        var name = "Bulk" + Guid.NewGuid().ToString("N")[..6];
+        var clientId = await NewClientAsync(name);
+        var segments = await LoadedAsync(Create<ConfirmingSegmentsViewModel>());
+        await segments.RefreshCommand.Execute();
+        segments.SearchText = name;
+        for (var wait = 0; wait < 100 && segments.Members.Count != 1; wait++)
+            await Task.Delay(50);
+        var member = Assert.Single(segments.Members);
+        member.IsSelected = true;
+        segments.BulkStatus = ClientStatus.Qualified;
+        await segments.BulkStatusCommand.Execute();
+
+        var status = await ApplicationServiceProvider.CreatePerCallService<IPartyInteractionAppService>().GetStatusAsync(PartyRef.Client(clientId));
+        Assert.Equal((int)ClientStatus.Qualified, status);
+    }
+
     // The module's contributions reach the program: menu pages, widgets and the record sections.
     [AvaloniaFact]
     public async Task The_crm_module_contributes_its_pages_and_the_deal_board_opens_in_a_window()

@@ -3,6 +3,7 @@ using System.Net.Http;
 using System.Reactive.Linq;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.VisualTree;
 using Avalonia.Threading;
 using CytaVex.Apps.MVVM.Controls.ViewModels;
 using CytaVex.Apps.MVVM.Services.Application;
@@ -16,6 +17,8 @@ using CytaVex.Modules.Promotions.Views.AddEditProject;
 using CytaVex.Modules.Promotions.ViewModels.ProjectsList;
 using CytaVex.Modules.Promotions.Views.ProjectsList;
 using CytaVex.Modules.Projects.ViewModels;
+using CytaVex.Modules.Projects.Views;
+using CytaVex.GenericProjects;
 using CytaVex.Projects;
 using CytaVex.Projects.Dtos;
 using ReactiveUI;
@@ -120,6 +123,174 @@ public class PromotionsJobTests
         window.Close();
     }
 
+    // PR03: the programme page loads its overview (stats, commitment, phases, analytics, reserves, velocity) and the tab shows it
+    [AvaloniaFact]
+    public async Task The_programme_page_loads_its_overview_and_the_overview_tab_shows_it()
+    {
+        var master = await SignedInAsync();
+        var project = await NewProjectAsync("Les Jardins du Port");
+        var page = (ProjectViewModel)ApplicationServiceProvider.CreateInstance(typeof(ProjectViewModel), project, master);
+        await Until(() => page.IsLoaded);
+        Assert.Null(page.LoadErrorText);
+
+        var overview = page.OverviewTabViewModel;
+        // No unit, order, phase or reserve yet: nothing to show but the sold-out velocity line.
+        Assert.False(overview.HasCommitment || overview.HasPhases || overview.HasSav || overview.HasVelocity);
+        Assert.Equal(CytaVex.Apps.MVVM.Services.Localization.LanguageLocalizer.Instance["VelocitySoldOut"], overview.VelocitySellOutText);
+
+        var window = new Window { Content = new CytaVex.Modules.Promotions.Views.Project.Tabs.Overview.OverviewTab { DataContext = overview } };
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        Assert.Contains(window.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == overview.VelocitySellOutText);
+        window.Close();
+    }
+
+    private static async Task<GetProjectDto> NewProjectWithApartmentsAsync(string name, params string[] apartments)
+    {
+        var type = await ApplicationServiceProvider.ResolveService<CytaVex.Projects.Blocs.Floors.Appartments.AppartmentTypes.IApartmentTypeAppService>()
+            .CreateAsync(new CytaVex.Projects.Blocs.Floors.Appartments.AppartmentTypes.Dtos.CreateApartmentTypeDto { Name = "F3 " + name });
+        var facade = await ApplicationServiceProvider.ResolveService<CytaVex.Projects.Blocs.Floors.Appartments.AppartmentFacades.IApartmentFacadeAppService>()
+            .CreateAsync(new CytaVex.Projects.Blocs.Floors.Appartments.AppartmentFacades.Dtos.CreateApartmentFacadeDto { Name = "Mer " + name });
+        return await Projects.CreateAsync(new CreateProjectDto
+        {
+            Name = name, Address = "3 quai Nord", Blocs =
+            [
+                new CytaVex.Projects.Blocs.Dtos.CreateBlocDto
+                {
+                    Name = "A", Floors =
+                    [
+                        new CytaVex.Projects.Blocs.Floors.Dtos.CreateFloorDto
+                        {
+                            Name = "1", Apartments = apartments.Select(a => new CytaVex.Projects.Blocs.Floors.Appartments.Dtos.CreateApartmentDto
+                            {
+                                Name = a, Size = 80, Price = 1000, Status = Status.Available,
+                                ApartmentTypeId = type.Id, ApartmentFacadeId = facade.Id, ApartmentModes = []
+                            }).ToList()
+                        }
+                    ]
+                }
+            ],
+            CurrentProjectStatus = ProjectStatus.InProgress, ProjectDate = DateTime.Today
+        });
+    }
+
+    // PR05 + PR06 + PR07: the apartments tab lists the lots; a lot is reserved for a client (not without one or without a guarantee), then its sale is confirmed with a first payment
+    [AvaloniaFact]
+    public async Task The_apartments_tab_lists_the_lots_a_lot_is_reserved_for_a_client_then_sold_with_a_first_payment()
+    {
+        await SignedInAsync();
+        var project = await NewProjectWithApartmentsAsync("Résidence Azur", "A101", "A102");
+        var tab = (CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Apartments.ProjectApartmentTabViewModel)
+            ApplicationServiceProvider.CreateInstance(typeof(CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Apartments.ProjectApartmentTabViewModel));
+        await tab.LoadData(project.Id);
+        await Until(() => tab.FilteredApartmentsList?.Count == 2);
+        var lot = tab.FilteredApartmentsList.Single(a => a.Name == "A101");
+
+        var client = await ApplicationServiceProvider.ResolveService<CytaVex.Clients.IClientAppService>()
+            .CreateAsync(new CytaVex.Clients.Dtos.CreateClientDto { FirstName = "Nadia", LastName = "Benali", Phone = "0550000001" });
+        var apartments = ApplicationServiceProvider.ResolveService<CytaVex.Projects.Blocs.Floors.Appartments.IApartmentAppService>();
+        var dialog = new CytaVex.Modules.Promotions.Views.Project.Tabs.Apartments.ReserveAppartment(await apartments.GetAppartmentByIdAsync(lot.Id));
+        dialog.Show();
+        var reserve = (CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Apartments.ReserveApartmentViewModel)dialog.DataContext;
+
+        // No client chosen: the dialog stays open and the lot stays available.
+        reserve.SaveButtonCommand.Execute(dialog).Subscribe();
+        for (var i = 0; i < 40; i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(25); }
+        Assert.True(dialog.IsVisible);
+        Assert.Equal(Status.Available, (await apartments.GetAppartmentByIdAsync(lot.Id)).Status);
+
+        // A client but no guarantee certificate on the programme: the sale rule blocks it.
+        reserve.SelectedClient = new CytaVex.Clients.Dtos.SelectItemDto { Id = client.Id };
+        reserve.SaveButtonCommand.Execute(dialog).Subscribe();
+        for (var i = 0; i < 40; i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(25); }
+        Assert.True(dialog.IsVisible);
+        Assert.Equal(Status.Available, (await apartments.GetAppartmentByIdAsync(lot.Id)).Status);
+
+        await ApplicationServiceProvider.ResolveService<CytaVex.Legal.IFgcmpiService>()
+            .SaveCertificateAsync(new CytaVex.Legal.SaveFgcmpiCertificateDto { ProjectId = project.Id, Number = "FG-2026-01" });
+        reserve.SaveButtonCommand.Execute(dialog).Subscribe();
+        await Until(() => !dialog.IsVisible);
+        var reserved = await apartments.GetAppartmentByIdAsync(lot.Id);
+        Assert.Equal(Status.Reserved, reserved.Status);
+        Assert.Equal(client.Id, reserved.ClientId);
+
+        var confirmDialog = new CytaVex.Modules.Promotions.Views.Project.Tabs.Apartments.ConfirmAppartment(reserved);
+        confirmDialog.Show();
+        var confirm = (CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Apartments.ConfirmApartmentViewModel)confirmDialog.DataContext;
+        // No amount: refused, the lot stays reserved.
+        confirm.SaveButtonCommand.Execute(confirmDialog).Subscribe();
+        for (var i = 0; i < 40; i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(25); }
+        Assert.True(confirmDialog.IsVisible);
+
+        confirm.TextBoxValue = 20000;
+        confirm.SaveButtonCommand.Execute(confirmDialog).Subscribe();
+        await Until(() => !confirmDialog.IsVisible);
+        var sold = await apartments.GetAppartmentByIdAsync(lot.Id);
+        Assert.Equal(Status.Sold, sold.Status);
+        var schedule = await ApplicationServiceProvider.ResolveService<CytaVex.Projects.ScheduleAppartments.IScheduleApartmentAppService>()
+            .GetScheduleApartmentListByApartmentIdAsync(lot.Id);
+        Assert.Contains(schedule, entry => entry.Amount == 20000m && entry.PaymentStatus == PaymentStatus.Paid);
+    }
+
+    // PR05 merge: a lot's panel shows it; from the apartments tab a lot is merged with a neighbour of its floor, taking its surface; the neighbour goes
+    [AvaloniaFact]
+    public async Task A_lot_is_merged_with_its_neighbour_which_is_removed()
+    {
+        await SignedInAsync();
+        var project = await NewProjectWithApartmentsAsync("Les Terrasses", "B101", "B102");
+        var apartments = ApplicationServiceProvider.ResolveService<CytaVex.Projects.Blocs.Floors.Appartments.IApartmentAppService>();
+        var lots = await apartments.GetClientApartmentsByProjectIdAsync(project.Id);
+        var lot = lots.Single(a => a.Name == "B101");
+        var neighbour = lots.Single(a => a.Name == "B102");
+
+        var unit = (CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Apartments.ApartmentViewModel)
+            ApplicationServiceProvider.CreateInstance(typeof(CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Apartments.ApartmentViewModel), lot, project.Id);
+        // Unit links (search, other modules) open apartments through the module's provider.
+        Assert.True(ApplicationServiceProvider.ResolveService<CytaVex.Modularity.IEntityUi>().CanOpen("apartment"));
+        // The lot's panel, as the program finds it for the view model, shows the lot.
+        var panel = (Control)CytaVex.Apps.Startup.AppBootstrapper.Views.TryCreateViewFor(unit.GetType());
+        var window = new Window { Content = panel };
+        panel.DataContext = unit;
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        Assert.Contains(window.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == "B101");
+        window.Close();
+
+        await unit.OpenMergePanelAsync();
+        Assert.True(unit.IsOpenMergeApartmentsView);
+        var merge = unit.MergeApartmentsVm;
+        merge.SelectedFloor = merge.CurrentFloor;
+        Assert.Equal(["B102"], merge.AvailableApartments.Select(a => a.Name));
+
+        merge.SelectedApartment = merge.AvailableApartments.Single();
+        await merge.MergeCommand.Execute();
+        Assert.False(unit.IsOpenMergeApartmentsView);
+        Assert.Equal(160, (await apartments.GetAppartmentByIdAsync(lot.Id)).Size);
+        Assert.DoesNotContain(await apartments.GetClientApartmentsByProjectIdAsync(project.Id), a => a.Id == neighbour.Id);
+    }
+
+    // PR10: the parkings tab lists the programme's parking spaces, and the tab shows them
+    [AvaloniaFact]
+    public async Task The_parkings_tab_lists_the_programme_parkings()
+    {
+        await SignedInAsync();
+        var project = await NewProjectAsync("Parc Lumière");
+        var parkings = ApplicationServiceProvider.ResolveService<CytaVex.Projects.Parkings.IParkingAppService>();
+        await parkings.CreateAsync(new CytaVex.Projects.Parkings.Dtos.CreateParkingDto { Name = "P-01", ProjectId = project.Id, TotalPrice = 9000 });
+        await parkings.CreateAsync(new CytaVex.Projects.Parkings.Dtos.CreateParkingDto { Name = "P-02", ProjectId = project.Id, TotalPrice = 9000 });
+
+        var tab = (CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Parkings.ProjectParkingTabViewModel)
+            ApplicationServiceProvider.CreateInstance(typeof(CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Parkings.ProjectParkingTabViewModel));
+        await tab.LoadData(project.Id);
+        await Until(() => tab.FilteredParkingsList?.Count == 2);
+        Assert.Equal(["P-01", "P-02"], tab.FilteredParkingsList.Select(p => p.Name).Order());
+
+        var window = new Window { Content = new CytaVex.Modules.Promotions.Views.Project.Tabs.Parkings.ProjectParkingTab { DataContext = tab } };
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        window.Close();
+    }
+
     // PR01 delete: an empty programme is deleted once confirmed
     [AvaloniaFact]
     public async Task Deleting_a_programme_asks_first_then_removes_it_from_the_list()
@@ -208,5 +379,47 @@ public class PromotionsJobTests
         await wizard.CancelCommand.Execute();
         Assert.Equal(AddEditProjectViewPage.LocalAndParkingPage, wizard.CurrentPage);
         window.Close();
+    }
+
+    // GP1: a generic project needs a name, then shows in the generic projects page
+    [AvaloniaFact]
+    public async Task A_generic_project_needs_a_name_then_is_listed_on_its_page()
+    {
+        var master = await SignedInAsync();
+        var editor = ApplicationServiceProvider.CreateInstance<AddEditGenericProjectViewModel>(new GenericProjectEditorContext(null));
+        editor.Name = "";
+        await editor.ConfirmCommand.Execute();
+        Assert.Null(editor.Saved);
+        Assert.True(editor.HasError);
+
+        editor.Name = "Rénovation mairie";
+        await editor.ConfirmCommand.Execute();
+        Assert.NotNull(editor.Saved);
+
+        var list = (GenericProjectsViewModel)ApplicationServiceProvider.CreateInstance(typeof(GenericProjectsViewModel), master);
+        await Until(() => list.IsLoaded && list.Projects.Any(p => p.Name == "Rénovation mairie"));
+
+        var window = new Window { Content = new GenericProjectsPage { DataContext = list } };
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        window.Close();
+    }
+
+    // PR13: the assistant's stock tool, as the loaded module offers it, asks which programme, then answers
+    [AvaloniaFact]
+    public async Task The_assistant_stock_tool_asks_which_programme_then_gives_its_stock()
+    {
+        await SignedInAsync();
+        await NewProjectAsync("Domaine des Cèdres");
+        var module = CytaVex.Apps.Startup.AppBootstrapper.Modules.Modules.OfType<ProjectsModule>().Single();
+        var stock = module.GetAiTools().Single(tool => tool.Name == "stock_biens");
+
+        var vague = await stock.ExecuteAsync(new Dictionary<string, string>());
+        Assert.StartsWith("Quel programme ?", vague.Precision);
+
+        var answer = await stock.ExecuteAsync(new Dictionary<string, string> { ["programme"] = "cèdres" });
+        Assert.Null(answer.Precision);
+        Assert.Contains("total : 0", answer.Rows);
+        Assert.Equal("stock du programme Domaine des Cèdres", answer.Scope);
     }
 }

@@ -185,4 +185,26 @@ public class PurchasesJobTests
         }
         window.Close();
     }
+
+    // PU07: a one-off due needs a supplier, then shows on the supplier schedule
+    [AvaloniaFact]
+    public async Task A_one_off_due_needs_a_supplier_and_then_shows_on_the_schedule()
+    {
+        await Session.MasterAsync();
+        var (supplier, _) = await SupplierAndProjectAsync();
+        var due = ApplicationServiceProvider.CreateInstance<AdHocDueViewModel>();
+        await Session.LoadedAsync(due);
+        due.Label = "Location échafaudage";
+        due.Amount = 45000m;
+        await due.ConfirmCommand.Execute();
+        Assert.True(due.HasError);
+
+        due.SelectedSupplier = due.Suppliers.Single(s => s.Id == supplier);
+        await due.ConfirmCommand.Execute();
+        Assert.False(due.HasError, due.Error);
+
+        var schedule = ApplicationServiceProvider.CreateInstance<SupplierDuesViewModel>();
+        await Session.LoadedAsync(schedule);
+        Assert.Contains(schedule.Dues, row => row.Dto.SupplierId == supplier && row.Dto.Remaining == 45000m);
+    }
 }

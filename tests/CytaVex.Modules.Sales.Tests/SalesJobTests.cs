@@ -3,6 +3,7 @@ using Avalonia.Headless.XUnit;
 using System.Reactive.Linq;
 using Avalonia.Threading;
 using CytaVex.Apps.MVVM.Services.Application;
+using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Authorization;
 using CytaVex.Apps.Tests;
@@ -15,6 +16,7 @@ using CytaVex.Financing;
 using CytaVex.Hr;
 using CytaVex.Legal;
 using CytaVex.Modularity;
+using CytaVex.Modules.Hr;
 using CytaVex.Modules.Financing.ViewModels;
 using CytaVex.Modules.Hr.ViewModels;
 using CytaVex.Modules.Hr.Views;
@@ -181,8 +183,7 @@ public class SalesJobTests
         await Quiet(page);
 
         // The administrator has no discount cap, so the send goes to the validation rules.
-        // Sent through the program's shared quote service, the one the pages hold.
-        var shared = ApplicationServiceProvider.ResolveService<IQuoteAppService>();
+        var shared = Service<IQuoteAppService>();
         var sent = await shared.SendAsync(row.Dto.Id);
         var quote = await shared.GetAsync(row.Dto.Id);
         if (!sent.Sent) await ((QuoteAppService)shared).MarkSentAsync(quote.Id);
@@ -264,11 +265,8 @@ public class SalesJobTests
         using (var scope = ApplicationServiceProvider.Provider.CreateScope())
             type = (await scope.ServiceProvider.GetRequiredService<PlatformDbContext>().Set<Apartment>().FirstAsync(a => a.Id == apartment)).ApartmentTypeId;
 
-        // The editor gets a scope of its own: the pages share one root-scoped context, which an
-        // earlier failed save elsewhere can leave unusable (see the report's open problems).
-        using var editorScope = ApplicationServiceProvider.CreateScope();
-        var editor = await Loaded(ActivatorUtilities.CreateInstance<AddEditPriceListViewModel>(
-            editorScope.ServiceProvider, new PriceListEditorContext(project)));
+        var editor = await Loaded((AddEditPriceListViewModel)ApplicationServiceProvider.CreateInstance(
+            typeof(AddEditPriceListViewModel), new PriceListEditorContext(project))!);
         await editor.ConfirmCommand.Execute();
         Assert.True(editor.HasError);
         editor.PhaseName = "Phase 1";
@@ -430,6 +428,34 @@ public class SalesJobTests
         Assert.False(registry.CanSave);
     }
 
+    // LE3: the bell lists a programme whose FGCMPI certificate runs out soon, and the registry shows it expiring
+    [AvaloniaFact]
+    public async Task A_certificate_running_out_raises_a_bell_alert_and_shows_in_the_registry()
+    {
+        await SignedIn.MasterAsync();
+        var (project, _, _) = await UnitAndClientAsync();
+        var number = "FG-" + Guid.NewGuid().ToString("N")[..6];
+        await Service<IFgcmpiService>().SaveCertificateAsync(new SaveFgcmpiCertificateDto
+        {
+            ProjectId = project, Number = number, ObtainedAt = DateTime.Today.AddYears(-1), ValidUntil = DateTime.Today.AddDays(5)
+        });
+        var projectName = (await Service<IProjectAppService>().GetShortProjectListAsync()).Single(p => p.Id == project).Name;
+
+        var alerts = ApplicationServiceProvider.Provider.GetServices<IShellNotificationProvider>()
+            .OfType<Legal.Services.FgcmpiAlertService>().Single();
+        var bell = await alerts.GetNotificationsAsync();
+        var alert = Assert.Single(bell, n => n.Title == projectName);
+        Assert.Equal(typeof(LegalChainsViewModel), alert.PageViewModelType);
+        Assert.StartsWith(LanguageLocalizer.Instance["FgcmpiExpiringSoonAlert"], alert.Detail);
+
+        var registry = await Loaded(ApplicationServiceProvider.CreateInstance<FgcmpiRegistryViewModel>());
+        await Until(() => registry.Rows.Any(c => c.Dto.Number == number));
+        var row = registry.Rows.Single(c => c.Dto.Number == number);
+        Assert.True(row.IsValidToday);
+        Assert.True(row.IsExpiringSoon);
+        Assert.False(row.IsExpired);
+    }
+
     // FI1/FI2: a credit file created for a client's unit lists on the credit files page; deposit moves it on
     [AvaloniaFact]
     public async Task A_credit_file_lists_on_its_page_and_is_deposited_from_the_list()
@@ -467,12 +493,16 @@ public class SalesJobTests
         Assert.Equal(file.Documents.Count, detail.Documents.Count);
     }
 
-    // FI3: an approved file gets its disbursement plan in the record; a tranche without amount is refused; a tranche is disbursed
+    // FI3: an approved file gets its disbursement plan in the record, a tranche waiting on a milestone of the
+    // programme; a tranche without amount is refused; a tranche is disbursed
     [AvaloniaFact]
     public async Task An_approved_credit_file_gets_its_plan_and_a_tranche_is_disbursed()
     {
         await SignedIn.MasterAsync();
-        var (_, apartment, client) = await UnitAndClientAsync();
+        var (project, apartment, client) = await UnitAndClientAsync();
+        var construction = Service<global::CytaVex.Chantier.IConstructionAppService>();
+        var phase = await construction.SavePhaseAsync(Guid.Empty, new global::CytaVex.Carriers.CarrierRef("promotion", project), "Gros œuvre", 1);
+        var slab = await construction.SaveMilestoneAsync(Guid.Empty, phase.Id, "Dalle RDC", DateTime.Today.AddDays(30));
         var files = Service<ICreditFileService>();
         var bank = await files.SaveBankAsync(Guid.Empty, "Banque " + Guid.NewGuid().ToString("N")[..4], "BQ", true);
         var file = await files.SaveFileAsync(new SaveCreditFileDto
@@ -496,8 +526,16 @@ public class SalesJobTests
         await detail.AddPlanRowCommand.Execute();
         detail.PlanRows[1].Label = "Dalle";
         detail.PlanRows[1].AmountText = "4000000";
+        detail.PlanRows[1].Milestone = Assert.Single(detail.Milestones, m => m.Id == slab.Id);
+        var view = Assert.IsAssignableFrom<Control>(Apps.Startup.AppBootstrapper.Views.TryCreateViewFor(typeof(CreditFileDetailViewModel)));
+        view.DataContext = detail;
+        var window = new Window { Content = view };
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        window.Close();
         await detail.SavePlanCommand.Execute();
         await Until(() => detail.Tranches.Count == 2);
+        Assert.True(detail.Tranches[1].IsAwaitingMilestone);
 
         var tranche = detail.Tranches[0];
         await detail.BeginDisburseCommand.Execute(tranche);
@@ -601,5 +639,185 @@ public class SalesJobTests
 
         Assert.DoesNotContain(page.Pending, l => l.Dto.Id == leave.Id);
         Assert.Equal(LeaveStatus.Approved, (await leaves.GetLeavesAsync(employee.Id)).Single().Status);
+    }
+
+    /// <summary>
+    /// The documents the jobs open: the OS opener (xdg-open) is a script that notes each path it is given.
+    /// </summary>
+    private static readonly Lazy<string> OpenerLog = new(() =>
+    {
+        var folder = Directory.CreateTempSubdirectory("cytavex-opener-").FullName;
+        var log = Path.Combine(folder, "opened.log");
+        var script = Path.Combine(folder, "xdg-open");
+        System.IO.File.WriteAllText(script, $"#!/bin/sh\necho \"$1\" >> '{log}'\n");
+        System.IO.File.SetUnixFileMode(script, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        Environment.SetEnvironmentVariable("PATH", folder + ":" + Environment.GetEnvironmentVariable("PATH"));
+        return log;
+    });
+
+    private static int OpenedCount() => System.IO.File.Exists(OpenerLog.Value) ? System.IO.File.ReadAllLines(OpenerLog.Value).Length : 0;
+
+    /// <summary>Runs <paramref name="job"/> and returns the text of the document it opened.</summary>
+    private static async Task<string> OpenedByAsync(Func<Task> job)
+    {
+        var before = OpenedCount();
+        await job();
+        await Until(() => OpenedCount() > before);
+        var path = System.IO.File.ReadAllLines(OpenerLog.Value)[before];
+        Assert.True(System.IO.File.Exists(path), path);
+        // A PDF is made from the HTML written beside it.
+        return await System.IO.File.ReadAllTextAsync(Path.ChangeExtension(path, ".html"));
+    }
+
+    private static async Task<CreditFileDto> CreditFileAsync(Guid apartment, Guid client)
+    {
+        var files = Service<ICreditFileService>();
+        var bank = await files.SaveBankAsync(Guid.Empty, "Banque " + Guid.NewGuid().ToString("N")[..4], "BQ", true);
+        var file = await files.SaveFileAsync(new SaveCreditFileDto
+        {
+            ApartmentId = apartment, ClientId = client, BankId = bank.Id, RequestedAmount = 6_000_000m, PersonalContribution = 3_500_000m
+        });
+        return await files.AddDocumentAsync(file.Id, "Fiches de paie", 7);
+    }
+
+    // LE4: a mortgage declared in the registry lists there; its release is refused without the bank's
+    // acknowledgement and, with it, the mortgage shows released
+    [AvaloniaFact]
+    public async Task A_mortgage_is_declared_and_released_only_with_its_acknowledgement()
+    {
+        await SignedIn.MasterAsync();
+        var (project, _, _) = await UnitAndClientAsync();
+        var beneficiary = "Banque " + Guid.NewGuid().ToString("N")[..6];
+        var registry = await Loaded(ApplicationServiceProvider.CreateInstance<MortgageRegistryViewModel>());
+        registry.SelectedProject = registry.Projects.Single(p => p.Id == project);
+        registry.Beneficiary = beneficiary;
+        registry.AmountText = "0";
+        Assert.False(registry.CanSave);
+        registry.AmountText = "50 000 000";
+        Assert.True(registry.CanSave);
+        await registry.SaveCommand.Execute();
+        var row = Assert.Single(registry.Rows, r => r.BeneficiaryName == beneficiary);
+        Assert.True(row.IsActive);
+
+        await registry.BeginReleaseCommand.Execute(row);
+        Assert.True(row.IsReleasing);
+        await registry.ConfirmReleaseCommand.Execute(row);
+        Assert.Equal(LanguageLocalizer.Instance["MortgageReleaseNeedsDocument"], registry.Message);
+        Assert.True(registry.Rows.Single(r => r.Dto.Id == row.Dto.Id).IsActive);
+
+        // The acknowledgement as the registry's picker uploads it.
+        var scan = await Service<global::CytaVex.Files.IFilesService>().UploadFile("mainlevee.pdf", "%PDF-1.4"u8.ToArray());
+        await Service<IMortgageService>().ReleaseAsync(row.Dto.Id, DateTime.Today, scan.Id, MortgageReleaseReason.Sale);
+        registry = await Loaded(ApplicationServiceProvider.CreateInstance<MortgageRegistryViewModel>());
+        var released = registry.Rows.Single(r => r.Dto.Id == row.Dto.Id);
+        Assert.False(released.IsActive);
+        Assert.NotEmpty(released.ReleasedText);
+    }
+
+    // SV2: a resolved reserve is counted for its programme and the clearance report opens with it
+    [AvaloniaFact]
+    public async Task The_clearance_report_counts_the_resolved_reserves_and_opens()
+    {
+        await SignedIn.MasterAsync();
+        var (project, apartment, client) = await UnitAndClientAsync();
+        var reserves = Service<IReserveAppService>();
+        var reserve = await reserves.SaveAsync(new SaveReserveDto
+        {
+            ProjectId = project, PropertyId = apartment, PropertyLabel = "A1", ClientId = client.Id,
+            Location = "Séjour", Description = "Plinthe décollée", Severity = ReserveSeverity.Minor
+        });
+        await Assert.ThrowsAsync<global::CytaVex.Domain.AppException>(() => reserves.ResolveAsync(reserve.Id, DateTime.Today, " "));
+        await reserves.ResolveAsync(reserve.Id, DateTime.Today, "Plinthe recollée");
+
+        var report = await Loaded((ClearanceReportViewModel)ApplicationServiceProvider.CreateInstance(
+            typeof(ClearanceReportViewModel), new ClearanceReportContext(project))!);
+        await Until(() => report.ResolvedCount == 1);
+        var html = await OpenedByAsync(async () => await report.GenerateCommand.Execute());
+        Assert.False(report.HasError, report.Error);
+        Assert.Contains("Plinthe décollée", html);
+    }
+
+    // FI4: the daily pass raises one follow-up for a file whose pieces are late, updates it on the next
+    // run, and the file's record prints the reminder letter
+    [AvaloniaFact]
+    public async Task The_reminder_pass_chases_a_file_with_late_pieces_and_the_record_prints_the_letter()
+    {
+        await SignedIn.MasterAsync();
+        var (_, apartment, client) = await UnitAndClientAsync();
+        var file = await CreditFileAsync(apartment, client.Id);
+        using (var scope = ApplicationServiceProvider.Provider.CreateScope())
+            await scope.ServiceProvider.GetRequiredService<PlatformDbContext>().Set<CreditFile>().Where(f => f.Id == file.Id)
+                .ExecuteUpdateAsync(set => set.SetProperty(f => f.CreationTime, DateTime.Now.AddDays(-20)));
+
+        var first = await Service<ICreditReminderService>().GenerateAsync();
+        Assert.True(first.Created >= 1);
+        var second = await Service<ICreditReminderService>().GenerateAsync();
+        Assert.True(second.Updated >= 1);
+        Assert.Equal(0, second.Created);
+
+        var detail = await Loaded((CreditFileDetailViewModel)ApplicationServiceProvider.CreateInstance(
+            typeof(CreditFileDetailViewModel), new CreditFileDetailContext(file.Id))!);
+        Assert.True(detail.CanRemind);
+        var letter = await OpenedByAsync(async () => await detail.ReminderLetterCommand.Execute());
+        Assert.Contains("Fiches de paie", letter);
+    }
+
+    // HR2: the employee record prints the work certificate
+    [AvaloniaFact]
+    public async Task The_employee_record_prints_the_work_certificate()
+    {
+        await SignedIn.MasterAsync();
+        var last = "Kaci" + Guid.NewGuid().ToString("N")[..4];
+        var employee = await Service<IEmployeeService>().SaveAsync(new SaveEmployeeDto
+        {
+            FirstName = "Amel", LastName = last, Position = "Comptable", HiredAt = DateTime.Today.AddYears(-3), AnnualLeaveDays = 30
+        });
+        var record = await Loaded((EmployeeDetailViewModel)ApplicationServiceProvider.CreateInstance(
+            typeof(EmployeeDetailViewModel), new EmployeeDetailContext(employee.Id))!);
+        var certificate = await OpenedByAsync(async () => await record.WorkCertificateCommand.Execute());
+        Assert.False(record.HasMessage, record.Message);
+        Assert.Contains(last, certificate);
+    }
+
+    // HR4: an expense is recorded in its form (one without amount is refused), its link opens the
+    // employee's record, and the month's statement lists it
+    [AvaloniaFact]
+    public async Task An_expense_is_recorded_and_listed_on_the_month_statement()
+    {
+        await SignedIn.MasterAsync();
+        var employee = await Service<IEmployeeService>().SaveAsync(new SaveEmployeeDto
+        {
+            FirstName = "Rachid", LastName = "Ouali" + Guid.NewGuid().ToString("N")[..4], HiredAt = DateTime.Today.AddYears(-1), AnnualLeaveDays = 30
+        });
+        var form = await Loaded(ApplicationServiceProvider.CreateInstance<AddExpenseViewModel>());
+        form.SelectedEmployee = form.Employees.Single(e => e.Id == employee.Id);
+        form.Note = "Carburant visite chantier";
+        await form.SaveCommand.Execute();
+        Assert.Equal(LanguageLocalizer.Instance["ExpenseNeedsAmount"], form.Message);
+        form.AmountText = "1 500";
+        form.Message = string.Empty;
+        await form.SaveCommand.Execute();
+        Assert.False(form.HasMessage, form.Message);
+
+        var expense = Assert.Single(await Service<IExpenseService>().GetExpensesAsync(employeeId: employee.Id));
+        Assert.Equal(1_500m, expense.Amount);
+        object shown = null;
+        EventHandler<Apps.MVVM.Models.SlidingContent> seen = (_, content) => shown = content.ContentVm;
+        SlidingContentService.Instance.OpenSlidingContentEvent += seen;
+        try
+        {
+            var opening = ApplicationServiceProvider.ResolveService<IEntityUi>().OpenDetailAsync(new EntityRef(ExpenseUiProvider.Expense, expense.Id));
+            await Until(() => shown is EmployeeDetailViewModel);
+            SlidingContentService.Instance.CloseSlidingContent((EmployeeDetailViewModel)shown);
+            await opening;
+        }
+        finally
+        {
+            SlidingContentService.Instance.OpenSlidingContentEvent -= seen;
+        }
+
+        var statement = await OpenedByAsync(() =>
+            Service<IExpenseStatementDocumentService>().OpenAsync(employee.Id, expense.Date.Year, expense.Date.Month));
+        Assert.Contains("Carburant visite chantier", statement);
     }
 }

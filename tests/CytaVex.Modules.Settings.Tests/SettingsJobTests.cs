@@ -19,6 +19,7 @@ using CytaVex.Validations;
 using CytaVex.Crm;
 using CytaVex.Modules.Settings.ViewModels.Tabs.Hr;
 using CytaVex.Modules.Settings.ViewModels.Tabs.Printing;
+using CytaVex.Modules.Settings.Views.Tabs.Printing;
 using CytaVex.Modules.Settings.ViewModels.Tabs.Documents;
 using CytaVex.Modules.Settings.ViewModels.Tabs.Database;
 using CytaVex.Apps.MVVM.Helpers;
@@ -268,13 +269,29 @@ public class SettingsJobTests : IDisposable
 
     // SE15
     [AvaloniaFact]
-    public async Task The_printable_documents_are_listed_with_their_state()
+    public async Task A_printable_document_is_edited_block_by_block_with_undo_and_saved()
     {
         await SignedIn.MasterAsync();
         var tab = await OpenAsync<PrintingTabViewModel>();
         Assert.Null(tab.LoadErrorText);
-        Assert.True(tab.HasDocuments);
-        Assert.All(tab.Documents, row => Assert.False(string.IsNullOrEmpty(row.State)));
+        var row = tab.Documents.First();
+
+        var editor = await OpenAsync<DocumentTemplateEditorViewModel>(row.Key, row.Name);
+        var window = new Avalonia.Controls.Window { Content = new DocumentTemplateEditorView { DataContext = editor, ViewModel = editor } };
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        Assert.True(editor.Blocks.Count > 1);
+
+        var first = editor.Blocks[0];
+        editor.MoveBlock(0, 1);
+        Assert.Same(first, editor.Blocks[1]);
+        Assert.True(editor.CanUndo);
+        await editor.UndoCommand.Execute();
+        Assert.Equal(first.ToBlock(), editor.Blocks[0].ToBlock());
+        window.Close();
+
+        var problems = await editor.SaveAsync();
+        Assert.Empty(problems);
     }
 
     // SE16
@@ -299,5 +316,21 @@ public class SettingsJobTests : IDisposable
         tab.AccountingLockedUntil = new DateTime(2025, 12, 31);
         await tab.ApplyAccountingLockCommand.Execute();
         Assert.Equal(new DateTime(2025, 12, 31), await Service<ICompanyService>().GetAccountingLockedUntilAsync());
+    }
+
+    // SE03
+    [AvaloniaFact]
+    public async Task A_company_is_created_and_one_without_address_is_refused()
+    {
+        await SignedIn.MasterAsync();
+        var editor = await OpenAsync<AddEditCompanyViewModel>();
+        editor.CompanyName = "Tizi Immobilier";
+        await editor.SaveCommand.Execute();
+        Assert.Equal("Address is required", editor.SaveErrorText);
+
+        editor.Address = "3 place du Marché";
+        await editor.SaveCommand.Execute();
+        var companies = (await Service<ICompanyService>().GetAllAsync(new CytaVex.Domain.PagedInputDto { MaxResultCount = 100 })).Items;
+        Assert.Contains(companies, c => c.Name == "Tizi Immobilier" && c.Address == "3 place du Marché");
     }
 }

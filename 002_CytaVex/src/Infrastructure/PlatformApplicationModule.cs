@@ -28,7 +28,6 @@ public class PlatformApplicationModule : IAppModule
         services.AddSingleton<IReferenceCache, ReferenceCache>();
         // Built from the lineage providers the modules register.
         services.AddScoped<IEntityLineage, EntityLineageRegistry>();
-        // No HTML-to-PDF engine here: documents open as HTML (see HtmlOnlyDocumentPdf).
-        services.AddSingleton<IDocumentPdf, HtmlOnlyDocumentPdf>();
+        services.AddSingleton<IDocumentPdf, ChromiumDocumentPdf>();
     }
 }

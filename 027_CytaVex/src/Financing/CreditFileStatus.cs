@@ -10,7 +10,7 @@ public enum CreditFileStatus
     Rejected = 5,
     Won = 6,
     Building = InConstitution,
-    EnCours = Deposited,
+    EnCours = InConstitution,
     Granted = Approved,
 
     Refused = Rejected,

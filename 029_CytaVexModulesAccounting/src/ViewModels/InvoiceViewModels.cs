@@ -5,12 +5,12 @@ namespace CytaVex.Modules.Accounting.ViewModels
 {
     /// <summary>What the invoice editor is opened with, and what it should therefore prefill.</summary>
     public sealed record InvoiceEditorContext(
-        InvoiceDto Edit,
-        bool IsPurchase,
+        InvoiceDto Invoice,
+        bool Purchase,
         Guid? SupplierId = null,
         Guid? PurchaseOrderId = null,
         SupplierDocumentHandover? Document = null,
-        bool StartFromDocument = false);
+        bool PurchaseImport = false);
 
     /// <summary>A supplier document handed over to the invoice editor, travelling with
     /// the invoice as an attachment.</summary>

@@ -422,7 +422,7 @@ public class InvoicesViewModel : PagedListViewModelBase, IRoutableViewModel
 
         var confirmationDialog = new ConfirmationWindow();
         confirmationDialog.DataContext = new CytaVex.Apps.MVVM.Controls.ViewModels.ConfirmationViewModel(
-            onConfirm: async () =>
+            deleteTask: async () =>
             {
                 // Purchase invoices are issued through reconciliation. When it reports that the
                 // issue was not executed, the suspension is shown as an editor error, but the list
@@ -440,8 +440,8 @@ public class InvoicesViewModel : PagedListViewModelBase, IRoutableViewModel
 
                 await LoadAsync();
             },
-            question: LanguageLocalizer.Instance["InvoiceIssueConfirm"],
-            action: LanguageLocalizer.Instance["Issue"]);
+            message: LanguageLocalizer.Instance["InvoiceIssueConfirm"],
+            confirmText: LanguageLocalizer.Instance["Issue"]);
         await confirmationDialog.ShowDialog(appLifetime.MainWindow);
     }
 
@@ -455,13 +455,13 @@ public class InvoicesViewModel : PagedListViewModelBase, IRoutableViewModel
 
         var confirmationDialog = new ConfirmationWindow();
         confirmationDialog.DataContext = new CytaVex.Apps.MVVM.Controls.ViewModels.ConfirmationViewModel(
-            onConfirm: async () =>
+            deleteTask: async () =>
             {
                 await _invoices.CreditAsync(row.Dto.Id);
                 await LoadAsync();
             },
-            question: LanguageLocalizer.Instance["InvoiceCreditConfirm"],
-            action: LanguageLocalizer.Instance["CreditNote"]);
+            message: LanguageLocalizer.Instance["InvoiceCreditConfirm"],
+            confirmText: LanguageLocalizer.Instance["CreditNote"]);
         await confirmationDialog.ShowDialog(appLifetime.MainWindow);
     }
 

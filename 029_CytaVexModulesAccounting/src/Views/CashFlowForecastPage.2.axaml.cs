@@ -112,4 +112,7 @@ public partial class CashFlowForecastPage : ReactiveUserControl<CashFlowForecast
 
         return grid;
     }
+
+    /// <summary>The action cell of a forecast line: the button that opens the line's document.</summary>
+    private static Control BuildActionCell() => BuildOpenLineButton(null!);
 }

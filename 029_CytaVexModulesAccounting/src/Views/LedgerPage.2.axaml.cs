@@ -12,11 +12,6 @@ namespace CytaVex.Modules.Accounting.Views;
 
 public partial class LedgerPage : ReactiveUserControl<LedgerViewModel>
 {
-    public LedgerPage()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
-
     /// <summary>
     /// Each call returns a new chip.
     /// </summary>

@@ -84,7 +84,7 @@ public sealed class PlanRowInput : ReactiveObject
 {
     [Reactive] public string Label { get; set; } = string.Empty;
     [Reactive] public string AmountText { get; set; } = string.Empty;
-    [Reactive] public ConstructionMilestone? Milestone { get; set; }
+    [Reactive] public ConstructionMilestoneDto? Milestone { get; set; }
 }
 
 /// <summary>
@@ -128,11 +128,19 @@ public class CreditFileDetailViewModel : LazyLoadedViewModelBase, CytaVex.Modula
     private readonly ICreditFileService _files;
     private readonly ICreditDisbursementService _disbursements;
     private readonly CytaVex.Files.IFilesService _storage;
+    private readonly ICreditReminderService _reminders;
+    private readonly CytaVex.Projects.Blocs.Floors.Appartments.IApartmentAppService _apartments;
+    private readonly IConstructionAppService _construction;
     private readonly CreditFileDetailContext _context;
 
     public CreditFileDetailViewModel(ICreditFileService files, ICreditDisbursementService disbursements,
-        CytaVex.Files.IFilesService storage, CreditFileDetailContext context)
+        CytaVex.Files.IFilesService storage, ICreditReminderService reminders,
+        CytaVex.Projects.Blocs.Floors.Appartments.IApartmentAppService apartments, IConstructionAppService construction,
+        CreditFileDetailContext context)
     {
+        _apartments = apartments;
+        _construction = construction;
+        _reminders = reminders;
         _files = files;
         _disbursements = disbursements;
         _storage = storage;
@@ -159,6 +167,11 @@ public class CreditFileDetailViewModel : LazyLoadedViewModelBase, CytaVex.Modula
             if (row?.Dto.AttachmentId is { } id) await _storage.OpenFileById(id);
         });
         AddDocumentCommand = ReactiveCommand.CreateFromTask(AddDocumentAsync);
+        ReminderLetterCommand = ReactiveCommand.CreateFromTask(async () =>
+        {
+            try { await _reminders.OpenReminderLetterAsync(_context.FileId); }
+            catch (Exception ex) { DisplayError(LanguageLocalizer.Instance[ex.Message]); }
+        });
 
         BeginLoading();
     }
@@ -170,8 +183,8 @@ public class CreditFileDetailViewModel : LazyLoadedViewModelBase, CytaVex.Modula
     [Reactive] public List<ScheduleTargetRow> ScheduleTargets { get; private set; } = [];
     public System.Collections.ObjectModel.ObservableCollection<PlanRowInput> PlanRows { get; } = [];
 
-    /// <summary>Milestones a plan row may wait for; none are offered to this screen yet.</summary>
-    public List<ConstructionMilestone> Milestones { get; } = [];
+    /// <summary>Milestones of the unit's programme a plan row may wait for.</summary>
+    [Reactive] public List<ConstructionMilestoneDto> Milestones { get; private set; } = [];
 
     [Reactive] public bool IsEditingPlan { get; set; }
     [Reactive] public string NewDocumentName { get; set; } = string.Empty;
@@ -195,8 +208,8 @@ public class CreditFileDetailViewModel : LazyLoadedViewModelBase, CytaVex.Modula
     public bool CanEdit => File?.Status == CreditFileStatus.InConstitution;
     public bool CanRedeposit => IsRejected;
 
-    /// <summary>No reminder letter document exists for a credit file yet, so the action stays hidden.</summary>
-    public bool CanRemind => false;
+    /// <summary>The reminder letter asks the client for the pieces still pending while the file is built.</summary>
+    public bool CanRemind => CanEdit && Documents.Any(d => d.IsPending);
 
     /// <summary>The plan follows the approval: an approved or disbursing file.</summary>
     public bool HasPlanSection => File?.Status is CreditFileStatus.Approved or CreditFileStatus.Disbursing or CreditFileStatus.Disbursed;
@@ -222,6 +235,7 @@ public class CreditFileDetailViewModel : LazyLoadedViewModelBase, CytaVex.Modula
     public ReactiveCommand<CreditDocumentRow, Unit> ConfirmWaiveCommand { get; }
     public ReactiveCommand<CreditDocumentRow, Unit> OpenScanCommand { get; }
     public ReactiveCommand<Unit, Unit> AddDocumentCommand { get; }
+    public ReactiveCommand<Unit, Unit> ReminderLetterCommand { get; }
 
     protected override async Task OnLoadAsync()
     {
@@ -229,11 +243,14 @@ public class CreditFileDetailViewModel : LazyLoadedViewModelBase, CytaVex.Modula
         Documents = File.Documents.Select(d => new CreditDocumentRow(d)).ToList();
         Plan = HasPlanSection ? await _disbursements.GetPlanAsync(File.Id) : null;
         Tranches = Plan?.Tranches.OrderBy(t => t.Order).Select(t => new TrancheRow(t)).ToList() ?? [];
+        if (HasPlanSection)
+            Milestones = await _construction.GetMilestonesAsync(
+                new CytaVex.Carriers.CarrierRef("promotion", (await _apartments.GetAppartmentByIdAsync(File.ApartmentId)).Floor.Bloc.ProjectId));
         foreach (var name in new[]
                  {
                      nameof(HasFile), nameof(Title), nameof(SaleText), nameof(StatusLabel), nameof(HasAdvisor),
                      nameof(AdvisorText), nameof(AmountsText), nameof(IsRejected), nameof(RejectionText),
-                     nameof(IsReadyToDeposit), nameof(CanEdit), nameof(CanRedeposit), nameof(HasPlanSection),
+                     nameof(IsReadyToDeposit), nameof(CanEdit), nameof(CanRemind), nameof(CanRedeposit), nameof(HasPlanSection),
                      nameof(CanEditPlan), nameof(HasTranches), nameof(PlanSummaryText), nameof(EntityDisplayName)
                  })
             this.RaisePropertyChanged(name);
@@ -243,7 +260,8 @@ public class CreditFileDetailViewModel : LazyLoadedViewModelBase, CytaVex.Modula
     {
         PlanRows.Clear();
         foreach (var tranche in Tranches)
-            PlanRows.Add(new PlanRowInput { Label = tranche.Dto.Label, AmountText = tranche.Dto.Amount.ToString("0.##") });
+            PlanRows.Add(new PlanRowInput { Label = tranche.Dto.Label, AmountText = tranche.Dto.Amount.ToString("0.##"),
+                Milestone = Milestones.FirstOrDefault(m => m.Id == tranche.Dto.MilestoneId) });
         if (PlanRows.Count == 0) PlanRows.Add(new PlanRowInput());
         IsEditingPlan = true;
         this.RaisePropertyChanged(nameof(CanEditPlan));

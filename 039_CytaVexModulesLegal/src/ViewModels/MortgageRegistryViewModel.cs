@@ -218,6 +218,12 @@ public partial class MortgageRegistryViewModel : PagedListViewModelBase
     public bool HasUnits => Units.Count > 0;
 
     /// <summary>
+    /// A declaration needs its project, its beneficiary and a positive amount.
+    /// </summary>
+    public override bool CanSave => base.CanSave && SelectedProject != null
+                                    && !string.IsNullOrWhiteSpace(Beneficiary) && ParseAmount(AmountText) != null;
+
+    /// <summary>
     /// The selected building unit's bank-credit files, which a mortgage part
     /// can be tied to.
     /// </summary>

@@ -132,7 +132,7 @@ public class ListingSaleTabViewModel : LazyLoadedViewModelBase
         try
         {
             var quoteUi = ApplicationServiceProvider.ResolveService<IQuoteUi>();
-            await quoteUi.OpenNewQuoteAsync(PropertyKind.Residential, _listing.Id);
+            await quoteUi.OpenNewQuoteAsync(PropertyKind.Listing, _listing.Id);
             await RefreshAsync();
         }
         catch (Exception exception)

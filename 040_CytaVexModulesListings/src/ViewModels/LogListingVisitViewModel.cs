@@ -68,7 +68,7 @@ public partial class LogListingVisitViewModel : LazyLoadedViewModelBase
         {
             var contactName = SelectedContact.FullName;
             await _interactions.LogAsync(new CytaVex.Crm.Dtos.CreatePartyInteractionDto{
-                Party = new PartyRef(CytaVex.Crm.PartyType.Person, SelectedContact.Id),
+                Party = new PartyRef(CytaVex.Crm.PartyType.Client, SelectedContact.Id),
                 Type = IsVisit ? CytaVex.Crm.InteractionType.Viewing : ExchangeType,
                 Direction = CytaVex.Crm.InteractionDirection.Unknown,
                 OccurredAt = OccurredAt!.Value,

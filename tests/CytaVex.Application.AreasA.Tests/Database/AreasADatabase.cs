@@ -6,6 +6,8 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Npgsql;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace CytaVex.Application.AreasA.Tests.Database;
 
 /// <summary>

@@ -16,9 +16,12 @@ public static class ApplicationServiceProvider
     public static void Initialize(IServiceProvider provider) => _provider = provider;
 
     /// <summary>
-    /// A registered service; throws when none is registered.
+    /// A registered service; throws when none is registered. A scoped service (an application
+    /// service and its database context) comes from a scope of its own, as each call of the
+    /// former per-call units of work had its own context: a context kept for the whole program
+    /// would serve rows other screens have changed since, and one failed save would stay in it.
     /// </summary>
-    public static T ResolveService<T>() where T : notnull => Provider.GetRequiredService<T>();
+    public static T ResolveService<T>() where T : notnull => Provider.CreateScope().ServiceProvider.GetRequiredService<T>();
 
     /// <summary>
     /// A service from a new scope of its own, so scoped dependencies (the database context) are

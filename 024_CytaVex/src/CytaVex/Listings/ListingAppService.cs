@@ -246,6 +246,7 @@ public class ListingAppService : CrudAppServiceBase<Listing, ListingDto, Guid, L
         listing.Pictures.AddRange(files);
 
         await Repository.UpdateAsync(listing);
+        await UnitOfWork.SaveChangesAsync();
     }
 
     public async Task AddPictureInGalleryAsync(Guid listingId, File file)
@@ -266,6 +267,7 @@ public class ListingAppService : CrudAppServiceBase<Listing, ListingDto, Guid, L
 
         listing.Pictures.Add(file);
         await Repository.UpdateAsync(listing);
+        await UnitOfWork.SaveChangesAsync();
     }
 
     public async Task RemovePictureFromGalleryAsync(Guid listingId, Guid fileId)
@@ -281,6 +283,7 @@ public class ListingAppService : CrudAppServiceBase<Listing, ListingDto, Guid, L
         {
             listing!.Pictures.Remove(fileToRemove);
             await Repository.UpdateAsync(listing);
+            await UnitOfWork.SaveChangesAsync();
         }
     }
 }

@@ -70,6 +70,7 @@ public class ListingPieceService(IRepository<ListingPiece, Guid> repository, IUn
 		listingPiece.Pictures ??= [];
 		listingPiece.Pictures.AddRange(files);
 		await Repository.UpdateAsync(listingPiece);
+		await UnitOfWork.SaveChangesAsync();
 	}
 
 	public async Task AddPictureInGalleryAsync(Guid listingPieceId, Files.File file)
@@ -83,6 +84,7 @@ public class ListingPieceService(IRepository<ListingPiece, Guid> repository, IUn
 		listingPiece.Pictures ??= [];
 		listingPiece.Pictures.Add(file);
 		await Repository.UpdateAsync(listingPiece);
+		await UnitOfWork.SaveChangesAsync();
 	}
 
 	public async Task RemovePictureFromGalleryAsync(Guid listingPieceId, Guid fileId)
@@ -97,5 +99,6 @@ public class ListingPieceService(IRepository<ListingPiece, Guid> repository, IUn
 		if (file == null) return;
 		listingPiece!.Pictures!.Remove(file);
 		await Repository.UpdateAsync(listingPiece);
+		await UnitOfWork.SaveChangesAsync();
 	}
 }

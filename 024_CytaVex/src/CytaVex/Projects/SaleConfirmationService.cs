@@ -48,7 +48,7 @@ public class SaleConfirmationService : AppServiceBase, ISaleConfirmationService
     {
         await using var transaction = await _unitOfWork.BeginTransactionAsync();
         await _apartments.UpdateAsync(unit);
-        await _schedules.CreateAsync(settlement);
+        await _schedules.CreateOrUpdateScheduleAppartmentAsync(settlement, projectId);
         await transaction.CommitAsync();
     }
 

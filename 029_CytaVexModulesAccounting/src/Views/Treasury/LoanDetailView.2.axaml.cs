@@ -251,6 +251,15 @@ public partial class LoanDetailView : ReactiveUserControl<LoanDetailViewModel>
         return grid;
     }
 
+    /// <summary>The state of a due in the schedule: its text in the colour of its state.</summary>
+    private Control BuildScheduleStatusCell()
+    {
+        var label = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
+        label.Bind(TextBlock.TextProperty, new Binding("StateText"));
+        label.Bind(TextBlock.ForegroundProperty, new Binding("StateBrushKey") { Converter = FindStaticResource("KeyToBrush") as IValueConverter });
+        return label;
+    }
+
     private Control BuildMovementsTab()
     {
         var grid = new DataGrid { IsReadOnly = true };

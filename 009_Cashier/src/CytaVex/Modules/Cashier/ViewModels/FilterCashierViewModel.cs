@@ -1,6 +1,13 @@
 using CytaVex.Apps.MVVM.ViewModels;
 using CytaVex.Cashiers;
 using CytaVex.Cashiers.Dtos;
+using CytaVex.Apps.MVVM.Services.Application;
+using CytaVex.Clients;
+using CytaVex.Clients.Dtos;
+using CytaVex.Projects;
+using CytaVex.Projects.Dtos;
+using CytaVex.Suppliers;
+using CytaVex.Suppliers.Dtos;
 using CytaVex.Modules.Cashier.Models;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
@@ -74,6 +81,30 @@ public class FilterCashierViewModel : ViewModelBase, IRoutableViewModel
 
 
         // Waits until typing has paused for 150 ms before refiltering the list.
+        // Projects, clients and suppliers are searched as the text is typed; the choice goes into
+        // the filter the list is loaded with.
+        SearchAs(x => x.SearchProjectText, async text => SearchedProjects = new(await ApplicationServiceProvider
+            .CreatePerCallService<IProjectAppService>().SearchProjectsAsync(text)), busy => IsProjectSearching = busy);
+        SearchAs(x => x.SearchClientText, async text => SearchedClients = new(await ApplicationServiceProvider
+            .CreatePerCallService<IClientAppService>().GetClientsBySearchAsync(text)), busy => IsClientSearching = busy);
+        SearchAs(x => x.SearchSupplierText, async text => SearchedSuppliers = new(await ApplicationServiceProvider
+            .CreatePerCallService<ISupplierAppService>().GetSuppliersBySearchAsync(text)), busy => IsSupplierSearching = busy);
+        this.WhenAnyValue(x => x.SelectedProject).Subscribe(project =>
+        {
+            IsThereSelectedProject = project is not null;
+            CashierFilterLocal.Project = project;
+        });
+        this.WhenAnyValue(x => x.SelectedClient).Subscribe(client =>
+        {
+            IsThereSelectedClient = client is not null;
+            CashierFilterLocal.Client = client;
+        });
+        this.WhenAnyValue(x => x.SelectedSupplier).Subscribe(supplier =>
+        {
+            IsThereSelectedSupplier = supplier is not null;
+            CashierFilterLocal.Supplier = supplier;
+        });
+
         this.WhenAnyValue(x => x.SearchCashierNameText)
             .Throttle(TimeSpan.FromMilliseconds(150))
             .Subscribe(async _ =>
@@ -89,7 +120,8 @@ public class FilterCashierViewModel : ViewModelBase, IRoutableViewModel
         window?.Close();
         // The period counts once, when a start is chosen (the end starts at now by default).
         ActiveCount = new object?[] { CashierFilterLocal.StartDate, CashierFilterLocal.CashierType,
-            CashierFilterLocal.TransactionType, CashierFilterLocal.EntityType, CashierFilterLocal.CashierName }.Count(v => v is not null);
+            CashierFilterLocal.TransactionType, CashierFilterLocal.EntityType, CashierFilterLocal.CashierName,
+            CashierFilterLocal.Project, CashierFilterLocal.Client, CashierFilterLocal.Supplier }.Count(v => v is not null);
         
         await _cashierVm.LoadData(CashierFilterLocal);
     }
@@ -102,6 +134,9 @@ public class FilterCashierViewModel : ViewModelBase, IRoutableViewModel
         // subscriptions then write into the fresh object.
         CashierFilterLocal = new CashierFilterLocal();
         SelectedCashierName = null;
+        SelectedProject = null;
+        SelectedClient = null;
+        SelectedSupplier = null;
         SelectedStartDate = null;
         SelectedEndDate = null;
         SearchCashierNameText = string.Empty;
@@ -149,6 +184,57 @@ public class FilterCashierViewModel : ViewModelBase, IRoutableViewModel
     /// <summary>
     /// Replaces the whole name list and reapplies the current search text.
     /// </summary>
+    private void SearchAs(System.Linq.Expressions.Expression<Func<FilterCashierViewModel, string?>> text, Func<string, Task> search, Action<bool> busy) =>
+        this.WhenAnyValue(text)
+            .Where(value => !string.IsNullOrWhiteSpace(value))
+            .Throttle(TimeSpan.FromMilliseconds(300))
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(async value =>
+            {
+                busy(true);
+                try { await search(value!.Trim()); }
+                finally { busy(false); }
+            });
+
+    [Reactive] public string? SearchProjectText { get; set; }
+    [Reactive] public bool IsProjectSearching { get; set; }
+    [Reactive] public bool IsProjectsPopupOpen { get; set; }
+    [Reactive] public ObservableCollection<GetProjectDto> SearchedProjects { get; set; } = [];
+    [Reactive] public GetProjectDto? SelectedProject { get; set; }
+    [Reactive] public bool IsThereSelectedProject { get; set; }
+    public ReactiveCommand<GetProjectDto, Unit> SelectProjectCommand => ReactiveCommand.Create<GetProjectDto>(project =>
+    {
+        SelectedProject = project;
+        IsProjectsPopupOpen = false;
+    });
+    public ReactiveCommand<Unit, Unit> UnselectProjectCommand => ReactiveCommand.Create(() => { SelectedProject = null; });
+
+    [Reactive] public string? SearchClientText { get; set; }
+    [Reactive] public bool IsClientSearching { get; set; }
+    [Reactive] public bool IsClientsPopupOpen { get; set; }
+    [Reactive] public ObservableCollection<GetClientDto> SearchedClients { get; set; } = [];
+    [Reactive] public GetClientDto? SelectedClient { get; set; }
+    [Reactive] public bool IsThereSelectedClient { get; set; }
+    public ReactiveCommand<GetClientDto, Unit> SelectClientCommand => ReactiveCommand.Create<GetClientDto>(client =>
+    {
+        SelectedClient = client;
+        IsClientsPopupOpen = false;
+    });
+    public ReactiveCommand<Unit, Unit> UnselectClientCommand => ReactiveCommand.Create(() => { SelectedClient = null; });
+
+    [Reactive] public string? SearchSupplierText { get; set; }
+    [Reactive] public bool IsSupplierSearching { get; set; }
+    [Reactive] public bool IsSuppliersPopupOpen { get; set; }
+    [Reactive] public ObservableCollection<GetSupplierDto> SearchedSuppliers { get; set; } = [];
+    [Reactive] public GetSupplierDto? SelectedSupplier { get; set; }
+    [Reactive] public bool IsThereSelectedSupplier { get; set; }
+    public ReactiveCommand<GetSupplierDto, Unit> SelectSupplierCommand => ReactiveCommand.Create<GetSupplierDto>(supplier =>
+    {
+        SelectedSupplier = supplier;
+        IsSuppliersPopupOpen = false;
+    });
+    public ReactiveCommand<Unit, Unit> UnselectSupplierCommand => ReactiveCommand.Create(() => { SelectedSupplier = null; });
+
     public async Task SetCashierNames(List<CashierNameDto> cashierNames)
     {
         _cashierNames = cashierNames;

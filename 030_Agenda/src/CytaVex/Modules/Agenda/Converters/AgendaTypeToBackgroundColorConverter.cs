@@ -40,9 +40,10 @@ public class AgendaTypeToBackgroundColorConverter : IValueConverter
 
     private static Color Resolve(string key)
     {
-        // No running Application, a missing key, or a resource that isn't a solid colour brush
-        // (eg. a gradient) all give transparent.
-        if (Application.Current?.TryGetResource(key, null, out var res) == true &&
+        // The palette lives in the theme dictionaries, so the current theme is asked. No running
+        // Application, a missing key, or a resource that isn't a solid colour brush (eg. a
+        // gradient) all give transparent.
+        if (Application.Current?.TryGetResource(key, Application.Current.ActualThemeVariant, out var res) == true &&
             res is ISolidColorBrush brush)
         {
             return brush.Color;

@@ -582,7 +582,7 @@ namespace CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Apartments
             };
             var source = iconUri is null
                 ? null
-                : SvgSource.Load(Avalonia.Platform.AssetLoader.Open(new Uri(iconUri)));
+                : SvgSource.LoadFromStream(Avalonia.Platform.AssetLoader.Open(new Uri(iconUri)));
             SelectedExportIcon = source is null ? null : new SvgImage { Source = source };
             IsExportPopupToggle = false;
         }

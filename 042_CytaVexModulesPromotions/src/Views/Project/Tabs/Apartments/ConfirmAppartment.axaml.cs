@@ -10,6 +10,9 @@ namespace CytaVex.Modules.Promotions.Views.Project.Tabs.Apartments;
 
 public partial class ConfirmAppartment : ReactiveWindow<ConfirmApartmentViewModel>
 {
+    /// <summary>The XAML loader needs a parameterless constructor; the program opens the dialog with its unit.</summary>
+    public ConfirmAppartment() => InitializeComponent();
+
     public ConfirmAppartment(object entity)
     {
         InitializeComponent();

@@ -14,6 +14,9 @@ public partial class ReserveAppartment : ReactiveWindow<ReserveApartmentViewMode
     /// </summary>
     public RoutingState Router { get; } = new RoutingState();
 
+    /// <summary>The XAML loader needs a parameterless constructor; the program opens the dialog with its unit.</summary>
+    public ReserveAppartment() => InitializeComponent();
+
     public ReserveAppartment(object entity)
     {
         InitializeComponent();

@@ -31,6 +31,18 @@ public class DocumentTemplateEditorViewModel : LazyLoadedViewModelBase
         RedoCommand = ReactiveCommand.Create(() => Restore(_history.Redo()), this.WhenAnyValue(x => x.CanRedo));
         SaveCommand = ReactiveCommand.CreateFromTask(async () => { await SaveAsync(); });
         CloseCommand = ReactiveCommand.Create(() => SlidingContentService.Instance.CloseSlidingContent<DocumentTemplateEditorViewModel>(null));
+        MoveUpCommand = ReactiveCommand.Create<BlockVm>(block => MoveBlock(Blocks.IndexOf(block), Blocks.IndexOf(block) - 1));
+        MoveDownCommand = ReactiveCommand.Create<BlockVm>(block => MoveBlock(Blocks.IndexOf(block), Blocks.IndexOf(block) + 1));
+        DeleteBlockCommand = ReactiveCommand.Create<BlockVm>(block =>
+        {
+            if (Blocks.Remove(block)) Record("delete");
+        });
+        InsertTagCommand = ReactiveCommand.Create<DocumentTag>(InsertTag);
+        InsertImageCommand = ReactiveCommand.Create<string>(name => AddBlock(new ImageBlockVm { Name = name }));
+        InsertTableForCommand = ReactiveCommand.Create<DocumentTagGroupVm>(group => AddBlock(new TableBlockVm(new TableBlock(
+            group.Group.Tags.Select(tag => tag.Name).ToList(),
+            [group.Group.Tags.Select(tag => tag.Expression).ToList()],
+            group.Group.RepeatOver, group.Group.RowAlias))));
         BeginLoading();
     }
 
@@ -51,6 +63,18 @@ public class DocumentTemplateEditorViewModel : LazyLoadedViewModelBase
     public ReactiveCommand<Unit, Unit> RedoCommand { get; }
     public ReactiveCommand<Unit, Unit> SaveCommand { get; }
     public ReactiveCommand<Unit, Unit> CloseCommand { get; }
+    public ReactiveCommand<BlockVm, Unit> MoveUpCommand { get; }
+    public ReactiveCommand<BlockVm, Unit> MoveDownCommand { get; }
+    public ReactiveCommand<BlockVm, Unit> DeleteBlockCommand { get; }
+    public ReactiveCommand<DocumentTag, Unit> InsertTagCommand { get; }
+    public ReactiveCommand<string, Unit> InsertImageCommand { get; }
+    public ReactiveCommand<DocumentTagGroupVm, Unit> InsertTableForCommand { get; }
+
+    /// <summary>The tag groups beside the blocks, each one folding open.</summary>
+    [Reactive] public IReadOnlyList<DocumentTagGroupVm> TagGroups { get; private set; } = [];
+
+    /// <summary>A tag goes into the selected heading or paragraph.</summary>
+    public bool CanInsertTag => SelectedBlock is HeadingBlockVm or ParagraphBlockVm;
 
     protected override async Task OnLoadAsync()
     {
@@ -58,6 +82,7 @@ public class DocumentTemplateEditorViewModel : LazyLoadedViewModelBase
         var editor = await _templates.GetAsync(Key, LanguageLocalizer.Instance.Language == "fr" ? Language.French : Language.English);
         TagNames = editor.TagNames;
         Tags = editor.Tags;
+        TagGroups = editor.Tags.Select(group => new DocumentTagGroupVm(group)).ToList();
         Images = editor.Images;
         SetBlocks(editor.Blocks ?? []);
         _history = new BlockHistory(State());
@@ -93,6 +118,33 @@ public class DocumentTemplateEditorViewModel : LazyLoadedViewModelBase
         foreach (var each in Blocks)
             each.IsSelected = ReferenceEquals(each, block);
         SelectedBlock = block;
+        this.RaisePropertyChanged(nameof(CanInsertTag));
+    }
+
+    /// <summary>Adds the tag's expression at the end of the selected heading or paragraph.</summary>
+    private void InsertTag(DocumentTag tag)
+    {
+        switch (SelectedBlock)
+        {
+            case HeadingBlockVm heading:
+                heading.Text += tag.Expression;
+                break;
+            case ParagraphBlockVm paragraph:
+                paragraph.Text += tag.Expression;
+                break;
+            default:
+                return;
+        }
+        Record("tag");
+    }
+
+    /// <summary>A new block goes after the selected one, or at the end.</summary>
+    private void AddBlock(BlockVm block)
+    {
+        var at = SelectedBlock is null ? Blocks.Count : Blocks.IndexOf(SelectedBlock) + 1;
+        Blocks.Insert(at, block);
+        Select(block);
+        Record("add");
     }
 
     private string State() => DocumentBlockCompiler.Serialize(Blocks.Select(block => block.ToBlock()).ToList());
@@ -117,4 +169,24 @@ public class DocumentTemplateEditorViewModel : LazyLoadedViewModelBase
         CanUndo = _history.CanUndo;
         CanRedo = _history.CanRedo;
     }
+}
+
+/// <summary>One tag group of the editor's side panel.</summary>
+public sealed class DocumentTagGroupVm : ReactiveObject
+{
+    public DocumentTagGroupVm(DocumentTagGroup group)
+    {
+        Group = group;
+        ToggleCommand = ReactiveCommand.Create(() => { IsExpanded = !IsExpanded; });
+    }
+
+    public DocumentTagGroup Group { get; }
+    public string Name => Group.Name;
+    public IReadOnlyList<DocumentTag> Tags => Group.Tags;
+
+    /// <summary>A group that repeats over rows can be dropped in as a whole table.</summary>
+    public bool ShowsTableOffer => Group.RepeatOver is not null;
+
+    [Reactive] public bool IsExpanded { get; set; }
+    public ReactiveCommand<Unit, Unit> ToggleCommand { get; }
 }

@@ -35,7 +35,9 @@ public partial class DocumentTemplateEditorView : ReactiveUserControl<DocumentTe
         SetOrBind(block, Border.CornerRadiusProperty, Resource(serviceProvider, "CornerRadiusControl"));
 
         var selectAction = new InvokeCommandAction();
-        selectAction.Bind(InvokeCommandActionBase.CommandProperty, ViewModelCommand("SelectBlockCommand"));
+        // The action is not in the visual tree, so the card anchors the ancestor lookup.
+        BindingOperations.Apply(selectAction, InvokeCommandActionBase.CommandProperty,
+            ViewModelCommand("SelectBlockCommand").Initiate(selectAction, InvokeCommandActionBase.CommandProperty, block)!);
         // An empty binding passes the block item itself, so the command knows which block was
         // pressed.
         selectAction.Bind(InvokeCommandActionBase.CommandParameterProperty, new Binding());

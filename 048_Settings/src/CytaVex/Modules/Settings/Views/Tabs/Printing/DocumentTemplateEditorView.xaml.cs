@@ -7,7 +7,6 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.ReactiveUI;
-using CytaVex.Apps.MVVM.Avalonia;
 using CytaVex.Apps.MVVM.Extensions;
 using CytaVex.Modules.Settings.ViewModels.Tabs.Printing;
 using CytaVex.Print.Documents;

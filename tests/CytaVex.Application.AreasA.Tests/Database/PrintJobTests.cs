@@ -1,11 +1,12 @@
 using CytaVex.Enums;
 using CytaVex.Print.Documents;
 using Microsoft.Extensions.DependencyInjection;
+using CytaVex.Application.AreasB.Tests.Database;
 
 namespace CytaVex.Application.AreasA.Tests.Database;
 
 /// <summary>PL3: a business document's template drawn by the headless browser, as the template editor previews it.</summary>
-public class PrintJobTests(AreasADatabase database) : IClassFixture<AreasADatabase>
+public class PrintJobTests(AreasBDatabase database) : IClassFixture<AreasBDatabase>
 {
     [Fact]
     public async Task A_rent_receipt_template_is_drawn_to_a_picture_by_the_browser()

@@ -4,11 +4,12 @@ using CytaVex.Domain;
 using CytaVex.Rentals;
 using CytaVex.Sales;
 using Microsoft.Extensions.DependencyInjection;
+using CytaVex.Application.AreasB.Tests.Database;
 
 namespace CytaVex.Application.AreasA.Tests.Database;
 
 /// <summary>Jobs of Sales and Rentals through the real services on a real database.</summary>
-public class SalesAndRentalsJobTests(AreasADatabase database) : IClassFixture<AreasADatabase>
+public class SalesAndRentalsJobTests(AreasBDatabase database) : IClassFixture<AreasBDatabase>
 {
     [Fact]
     public async Task A_sale_provisions_the_sellers_commission_which_is_validated_paid_and_reversed_on_cancel()

@@ -24,11 +24,10 @@ public static class ApplicationServiceProvider
     public static T ResolveService<T>() where T : notnull => Provider.CreateScope().ServiceProvider.GetRequiredService<T>();
 
     /// <summary>
-    /// A service from a new scope of its own, so scoped dependencies (the database context) are
-    /// not shared with other callers. The scope lives as long as the service is referenced.
+    /// A service from a new scope of its own, as <see cref="ResolveService{T}"/> gives it. The
+    /// scope lives as long as the service is referenced.
     /// </summary>
-    public static T CreatePerCallService<T>() where T : notnull =>
-        Provider.CreateScope().ServiceProvider.GetRequiredService<T>();
+    public static T CreatePerCallService<T>() where T : notnull => ResolveService<T>();
 
     public static IServiceScope CreateScope() => Provider.CreateScope();
 

@@ -190,18 +190,22 @@ public class AccountingModule : FeatureModuleBase
     }
 
     /// <summary>
-    /// Only the ledger permission is declared here, as a group node with its View leaf. The other
-    /// RequiredPermission names in the menu are not created by this method.
+    /// Each page's permission is declared as a group node with its View leaf, taken from the menu
+    /// entry that requires it, so the two strings cannot drift apart.
     /// </summary>
     public override IEnumerable<PermissionContribution> GetPermissionContributions()
     {
         // The leaf's ParentName must match the group's Name exactly, or the View leaf is not
-        // nested under the ledger group.
-        return new[]
+        // nested under its group.
+        return GetMenuContributions().SelectMany(menu =>
         {
             // Menu groupe + feuille View, reliés par ParentName.
-            new PermissionContribution { Name = "Permissions.Accounting.Ledger", DisplayName = nameof(L.Ledger) },
-            new PermissionContribution { Name = LedgerViewPermission, DisplayName = nameof(L.View), ParentName = "Permissions.Accounting.Ledger" }
-        };
+            var group = menu.RequiredPermission[..menu.RequiredPermission.LastIndexOf('.')];
+            return new[]
+            {
+                new PermissionContribution { Name = group, DisplayName = menu.Text },
+                new PermissionContribution { Name = menu.RequiredPermission, DisplayName = nameof(L.View), ParentName = group }
+            };
+        });
     }
 }

@@ -103,6 +103,7 @@ public class FilesService : CrudAppServiceBase<File, FileDto, Guid>, IFilesServi
     // bytes are kept as another row; every row is a version of the same document.
     public async Task<File> UpdateAsync(File file)
     {
+        await StoreLargeContentAsync(file);
         var existing = await Repository.GetAll().AsNoTracking().FirstOrDefaultAsync(f => f.Id == file.Id);
         var contentChanged = file.Content is { Length: > 0 } &&
             !SameContent(existing?.Content, file.Content);
@@ -159,6 +160,16 @@ public class FilesService : CrudAppServiceBase<File, FileDto, Guid>, IFilesServi
         await Repository.UpdateAsync(file);
         await CommitAsync();
         return file;
+    }
+
+    // A file above the inline limit goes to the shared storage, and its row keeps the path there
+    // instead of the bytes (LargeFileStorage); the store refuses when no shared folder is ready.
+    private async Task StoreLargeContentAsync(File file)
+    {
+        if (_sharedStorage is null || file.Content is not { } content || !LargeFileStorage.GoesToSharedStorage(content.Length)) return;
+        file.StoragePath = await _sharedStorage.StoreAsync(file.FileKey ?? file.Id.ToString("N"), file.ContentType, content);
+        file.Length = content.Length;
+        file.Content = null;
     }
 
     private static bool SameContent(byte[]? left, byte[]? right)
@@ -240,6 +251,7 @@ public class FilesService : CrudAppServiceBase<File, FileDto, Guid>, IFilesServi
     }
     public async Task<File> CreateAsync(File file)
     {
+        await StoreLargeContentAsync(file);
         var inserted = await Repository.InsertAsync(file);
         await CommitAsync();
         return inserted;

@@ -28,9 +28,9 @@ public static class LargeFileStorage
     /// </summary>
     public static string RelativePathFor(Guid companyId, string fileKey, string contentType)
     {
-        // The content type is used directly as the extension; null or blank gives a file name with
-        // no extension.
-        var extension = (contentType ?? string.Empty).Trim();
+        // The extension of the content type ("application/pdf" or "pdf" gives ".pdf"); an unknown
+        // media type, null or blank gives a file name with no extension.
+        var extension = (DocumentMedia.Extension(contentType) ?? string.Empty).Trim();
         // "pdf" becomes ".pdf"; ".pdf" is kept as is.
         if (extension.Length > 0 && !extension.StartsWith('.'))
         {

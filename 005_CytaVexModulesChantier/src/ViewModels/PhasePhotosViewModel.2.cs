@@ -73,7 +73,7 @@ public class PhasePhotosViewModel : LazyLoadedViewModelBase
         try
         {
             Error = string.Empty;
-            var photos = await _photos.GetForPhaseAsync(_context.PhaseId);
+            var photos = await _photos.GetForPhaseAsync(_context.PhaseId, withContent: true);
             // Clearing comes after the fetch, so a failing fetch leaves the previous rows on
             // screen.
             Photos.Clear();

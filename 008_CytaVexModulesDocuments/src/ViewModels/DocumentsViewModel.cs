@@ -258,7 +258,9 @@ public class DocumentsViewModel : PagedListViewModelBase, IRoutableViewModel
     /// </summary>
     public ReactiveCommand<DocumentRow, Unit> EditCommand => ReactiveCommand.CreateFromTask(async (DocumentRow row) =>
     {
-        var file = await _filesService.GetFile(row.Dto.Id);
+        // Read apart from this page's own context, as the form saves it: a copy left tracked here
+        // would keep its old row version and make a later edit or delete of it fail.
+        var file = await ApplicationServiceProvider.CreatePerCallService<IFilesService>().GetFile(row.Dto.Id);
         // The file may have been deleted since the page loaded; nothing is opened in that case.
         if (file is null)
             return;

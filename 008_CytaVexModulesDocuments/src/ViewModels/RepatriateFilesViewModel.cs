@@ -62,7 +62,6 @@ public class RepatriateFilesViewModel : LazyLoadedViewModelBase
     {
         try
         {
-            Error = string.Empty;
             var strandedDtos = await _repatriation.GetStrandedAsync();
             Files = new ObservableCollection<StrandedFileRow>(
                 strandedDtos.Select(dto => new StrandedFileRow { Dto = dto }));

@@ -468,11 +468,12 @@ public class AddEditPurchaseOrderViewModel : LazyLoadedViewModelBase
 
         // The edited order, or the order an amendment replaces.
         var source = _edit ?? _amendmentOf;
+        // Set before EditCarrier is assigned: the carrier change looks the allocation up at once.
+        _pendingAllocation = source?.Allocation ?? _prefill?.Allocation;
         EditCarrier = CarrierRef.Of(source?.CarrierType, source?.CarrierId) ?? _prefill?.Carrier;
         // Set before EditSupplier is assigned, so the framework load that the supplier change
         // triggers can pick it up.
         _pendingFrameworkId = source?.FrameworkContractId;
-        _pendingAllocation = source?.Allocation ?? _prefill?.Allocation;
         // The supplier comes from the source order first, then from the prefill. If that id is not
         // in the list, no supplier is selected.
         EditSupplier = Suppliers.FirstOrDefault(s => s.Id == (source?.SupplierId ?? _prefill?.SupplierId));

@@ -5,5 +5,8 @@ public sealed record AccountOption(Guid Id, string Code, string Name)
 {
     public string Display => $"{Code} {Name}";
 
+    /// <summary>What the invoice line's account picker shows.</summary>
+    public string Label => Display;
+
     public override string ToString() => Display;
 }

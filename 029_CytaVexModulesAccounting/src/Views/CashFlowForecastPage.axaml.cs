@@ -9,5 +9,7 @@ public partial class CashFlowForecastPage : ReactiveUserControl<CashFlowForecast
     {
         // Loads the AXAML layout; must run before any named control is used.
         InitializeComponent();
+        // Each bucket's lines show under its row once the bucket is expanded.
+        BucketsGrid.RowDetailsTemplate = new Avalonia.Controls.Templates.FuncDataTemplate<CashFlowBucketRow>((_, _) => BuildLinesGrid());
     }
 }

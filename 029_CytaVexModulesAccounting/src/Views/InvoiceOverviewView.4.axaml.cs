@@ -7,20 +7,9 @@ using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.ReactiveUI;
 using CytaVex.Apps.MVVM.Extensions;
-using CytaVex.Core.Helpers;
-using CytaVex.Domain.Entities;
-using CytaVex.Domain.Entities.Accounting;
-using CytaVex.Domain.Entities.Accounting.Specifications;
-using CytaVex.Domain.Entities.House.Specifications;
-using CytaVex.Domain.Entities.Lease.Specifications;
-using CytaVex.Domain.Persistence;
 using CytaVex.Modules.Accounting.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
-using Platform.Application.Helpers;
-using Platform.Contracts;
-using Platform.Core;
 using Splat;
-using Account = CytaVex.Domain.Entities.Accounting.Account;
 
 namespace CytaVex.Modules.Accounting.Views
 {

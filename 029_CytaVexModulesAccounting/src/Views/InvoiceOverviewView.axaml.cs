@@ -14,6 +14,7 @@ using CytaVex.Apps.MVVM.Behaviors;
 using CytaVex.Apps.MVVM.Controls;
 using CytaVex.Apps.MVVM.Extensions;
 using CytaVex.Modules.Accounting.ViewModels;
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace CytaVex.Modules.Accounting.Views;
 

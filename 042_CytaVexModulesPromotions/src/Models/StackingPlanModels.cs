@@ -40,7 +40,7 @@ public sealed class PlanUnit(GetApartmentDto dto)
     public string Name => Dto.Name;
     public Status Status => Dto.Status;
     /// <summary>The buyer when there is one, else the surface.</summary>
-    public string Detail => !string.IsNullOrEmpty(Dto.ClientName) ? Dto.ClientName : $"{Dto.Size:0.##} m²";
+    public string Detail => Dto.ClientId != null ? Dto.ClientName : $"{Dto.Size:0.##} m²";
 }
 
 /// <summary>The lots of one bloc, floor by floor, for the "by blocs and floors" view.</summary>

@@ -48,10 +48,12 @@ public abstract class AdvancedProjectSearchViewModelBase : PagedListViewModelBas
         SearchResults = new ObservableCollection<SearchProjectEntityModel>();
         ProjectEntityTypes = new ObservableCollection<SearchEntityTypeModel>(
             Enum.GetValues<ProjectEntityType>()
+                .Distinct()
                 .ToList()
                 .Select(entity => new SearchEntityTypeModel(this, entity) { IsSelected = false }));
         Statuses = new ObservableCollection<SearchStatusModel>(
             Enum.GetValues<Status>()
+                .Distinct()
                 .Where(s => s != Status.None)
                 .ToList()
                 .Select(status => new SearchStatusModel(this, status) { IsSelected = false }));
@@ -477,16 +479,17 @@ public abstract class AdvancedProjectSearchViewModelBase : PagedListViewModelBas
         var filter = SetupTheFilterModel();
         // A null reply is treated as no projects, giving an empty result set.
         var projects = (await ProjectAppService.GetAllProjectsWithFilters(filter)) ?? new List<GetProjectDto>();
+        // Unit kinds left out of the filter come back without their list.
 
         // Apartments together with the name and id of the project each one belongs to.
-        var apartments = projects.SelectMany(p => p.Blocs.SelectMany(b => b.Floors.SelectMany(f => f.Apartments.Select(
+        var apartments = projects.SelectMany(p => (p.Blocs ?? []).SelectMany(b => b.Floors.SelectMany(f => f.Apartments.Select(
                 a => (Apartment: a, ProjectName: p.Name, ProjectId: p.Id))))).ToList();
 
         // Premises together with the name and id of the project each one belongs to.
-        var locals = projects.SelectMany(p => p.Premises.Select(l => (Local: l, ProjectName: p.Name, ProjectId: p.Id))).ToList();
+        var locals = projects.SelectMany(p => (p.Premises ?? []).Select(l => (Local: l, ProjectName: p.Name, ProjectId: p.Id))).ToList();
 
         // Parkings together with the name and id of the project each one belongs to.
-        var parkings = projects.SelectMany(p => p.Parkings.Select(pk => (Parking: pk, ProjectName: p.Name, ProjectId: p.Id))).ToList();
+        var parkings = projects.SelectMany(p => (p.Parkings ?? []).Select(pk => (Parking: pk, ProjectName: p.Name, ProjectId: p.Id))).ToList();
 
         // Results are grouped by kind: all apartments first, then premises, then parkings, each in
         // project order. Missing amounts show as 0.

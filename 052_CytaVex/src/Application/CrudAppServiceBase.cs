@@ -61,6 +61,12 @@ public abstract class CrudAppServiceBase<TEntity, TEntityDto, TKey, TCreateInput
         }
         await Repository.UpdateAsync(entity);
         await CommitAsync();
+        // The caller keeps its input: it gets the saved row's token, so its next save of the same
+        // input is not taken for a stale edit.
+        if (input is IHasConcurrencyToken sent && entity is IHasConcurrencyToken saved)
+        {
+            sent.RowVersion = saved.RowVersion;
+        }
     }
 
     public virtual async Task DeleteAsync(TKey id)

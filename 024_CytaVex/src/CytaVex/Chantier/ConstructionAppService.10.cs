@@ -70,7 +70,7 @@ public partial class ConstructionAppService : AppServiceBase, IConstructionAppSe
     }
 
     /// <summary>
-    /// The project's unpaid, current instalments that are not yet triggered by this milestone.
+    /// The project's unpaid, current instalments, those this milestone already triggers marked linked.
     /// </summary>
     public async Task<List<MilestoneInstalmentDto>> GetLinkableInstalmentsAsync(Guid projectId, Guid milestoneId)
     {
@@ -79,8 +79,7 @@ public partial class ConstructionAppService : AppServiceBase, IConstructionAppSe
             .Include(i => i.Client)
             .Where(i => i.Apartment.Floor.Bloc.ProjectId == projectId
                         && i.IsLatestSchedule
-                        && i.PaymentStatus != PaymentStatus.Paid
-                        && i.MilestoneId != milestoneId)
+                        && i.PaymentStatus != PaymentStatus.Paid)
             .ToListAsync();
 
         return rows
@@ -95,6 +94,7 @@ public partial class ConstructionAppService : AppServiceBase, IConstructionAppSe
                 DueDate = i.PendingPaymentDate,
                 PaymentTermDays = i.PaymentTermDays,
                 IsPaid = false,
+                IsLinked = i.MilestoneId == milestoneId,
             })
             .OrderBy(i => i.ApartmentLabel)
             .ToList();

@@ -215,7 +215,7 @@ public partial class ConstructionAppService : AppServiceBase, IConstructionAppSe
 
         await _phases.UpdateAsync(phase);
         await _unitOfWork.SaveChangesAsync();
-        return MapPhase(phase, await _tasks.GetAll().AsNoTracking().Where(t => t.CarrierType == CarrierTypes.ConstructionPhase && t.CarrierId == phaseId).ToListAsync());
+        return MapPhase(phase, await _tasks.GetAll().AsNoTracking().Where(t => t.PhaseId == phaseId).ToListAsync());
     }
 
     private static CarrierRef SiteOf(ConstructionPhase phase)
@@ -267,7 +267,7 @@ public partial class ConstructionAppService : AppServiceBase, IConstructionAppSe
 
         var phaseIds = phases.Select(p => p.Id).ToList();
         var phaseTasks = await _tasks.GetAll().AsNoTracking()
-            .Where(t => t.CarrierType == CarrierTypes.ConstructionPhase && phaseIds.Contains(t.CarrierId!.Value))
+            .Where(t => phaseIds.Contains(t.PhaseId))
             .ToListAsync();
 
         var progress = new List<ConstructionProgressDto>();
@@ -277,7 +277,7 @@ public partial class ConstructionAppService : AppServiceBase, IConstructionAppSe
             .GroupBy(p => new CarrierRef(p.CarrierType, p.CarrierId!.Value)))
         {
             // Each carrier gets only the tasks whose phase belongs to its own group.
-            var own = phaseTasks.Where(t => group.Any(p => p.Id == t.CarrierId)).ToList();
+            var own = phaseTasks.Where(t => group.Any(p => p.Id == t.PhaseId)).ToList();
             progress.Add(Compute(group.Key, group.ToList(), own));
         }
         foreach (var dto in progress) dto.SiteName = await _carriers.NameAsync(dto.Carrier!.Value);

@@ -63,10 +63,11 @@ public class LoanService(
 
     /// <summary>
     /// Each early repayment has its own reference keyed by its Id, so several repayments on the
-    /// same date never collide.
+    /// same date never collide; 20 hex digits of it keep the reference within the 64 characters
+    /// of an entry's reference.
     /// </summary>
     public static string RepaymentReference(Guid loanId, Guid repaymentId) =>
-        $"{ReferencePrefix}{loanId}:RA:{repaymentId}";
+        $"{ReferencePrefix}{loanId}:RA:{repaymentId.ToString("N")[..20]}";
 
 
     // ----- Lecture -----

@@ -61,7 +61,7 @@ public class NewTransferViewModel : ViewModelBase
         }
         catch (Exception ex)
         {
-            EditorError = ex.Message;
+            EditorError = LanguageLocalizer.Instance[ex.Message];
         }
     }
 }

@@ -4,7 +4,14 @@ using CytaVex.Apps.MVVM.Services.Application;
 using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Apps.MVVM.ViewModels;
 using CytaVex.Enums;
+using CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Apartments;
+using CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Clients;
+using CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Documents;
+using CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Locals;
 using CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Overview;
+using CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Parkings;
+using CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Purchases;
+using CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Treasury;
 using CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Suppliers;
 using CytaVex.Projects;
 using CytaVex.Projects.Dtos;
@@ -28,6 +35,13 @@ public partial class ProjectViewModel : LazyLoadedViewModelBase, IRoutableViewMo
 
         OverviewTabViewModel = ApplicationServiceProvider.CreateInstance<OverviewTabViewModel>();
         ProjectSupplierTabViewModel = ApplicationServiceProvider.CreateInstance<ProjectSupplierTabViewModel>(project.Id);
+        ProjectApartmentTabViewModel = ApplicationServiceProvider.CreateInstance<ProjectApartmentTabViewModel>();
+        ProjectLocauxTabViewModel = ApplicationServiceProvider.CreateInstance<ProjectLocauxTabViewModel>();
+        ProjectParkingTabViewModel = ApplicationServiceProvider.CreateInstance<ProjectParkingTabViewModel>();
+        ProjectClientTabViewModel = ApplicationServiceProvider.CreateInstance<ProjectClientTabViewModel>();
+        ProjectDocumentTabViewModel = ApplicationServiceProvider.CreateInstance<ProjectDocumentTabViewModel>();
+        ProjectPurchasesTabViewModel = ApplicationServiceProvider.CreateInstance<ProjectPurchasesTabViewModel>();
+        ProjectTreasuryTabViewModel = ApplicationServiceProvider.CreateInstance<ProjectTreasuryTabViewModel>();
 
         // Back returns to the page the project was opened from.
         GoBackCommand = ReactiveCommand.CreateFromObservable(() => HostScreen.Router.NavigateBack.Execute());
@@ -51,6 +65,13 @@ public partial class ProjectViewModel : LazyLoadedViewModelBase, IRoutableViewMo
 
     public OverviewTabViewModel OverviewTabViewModel { get; }
     public ProjectSupplierTabViewModel ProjectSupplierTabViewModel { get; }
+    public ProjectApartmentTabViewModel ProjectApartmentTabViewModel { get; }
+    public ProjectLocauxTabViewModel ProjectLocauxTabViewModel { get; }
+    public ProjectParkingTabViewModel ProjectParkingTabViewModel { get; }
+    public ProjectClientTabViewModel ProjectClientTabViewModel { get; }
+    public ProjectDocumentTabViewModel ProjectDocumentTabViewModel { get; }
+    public ProjectPurchasesTabViewModel ProjectPurchasesTabViewModel { get; }
+    public ProjectTreasuryTabViewModel ProjectTreasuryTabViewModel { get; }
 
     public ReactiveCommand<Unit, IRoutableViewModel> GoBackCommand { get; }
 
@@ -66,5 +87,12 @@ public partial class ProjectViewModel : LazyLoadedViewModelBase, IRoutableViewMo
 
         await OverviewTabViewModel.LoadData(Project.Id);
         await ProjectSupplierTabViewModel.LoadData();
+        await ProjectApartmentTabViewModel.LoadData(Project.Id);
+        await ProjectLocauxTabViewModel.LoadData(Project.Id);
+        await ProjectParkingTabViewModel.LoadData(Project.Id);
+        await ProjectClientTabViewModel.LoadData(Project.Id);
+        await ProjectDocumentTabViewModel.LoadData(Project.Id);
+        await ProjectPurchasesTabViewModel.LoadData(Project.Id);
+        await ProjectTreasuryTabViewModel.LoadData(Project.Id);
     }
 }

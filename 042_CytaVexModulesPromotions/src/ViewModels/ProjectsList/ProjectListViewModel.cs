@@ -173,6 +173,12 @@ public class ProjectListViewModel : PagedListViewModelBase, IRoutableViewModel
 
     [Reactive] public int SelectedTabIndex { get; set; }
 
+    private AdvancedProjectSearchTabViewModel _advancedProjectSearchVm;
+
+    /// <summary>The search tab's view model, made the first time the tab reads it.</summary>
+    public AdvancedProjectSearchTabViewModel AdvancedProjectSearchVm =>
+        _advancedProjectSearchVm ??= ApplicationServiceProvider.CreateInstance<AdvancedProjectSearchTabViewModel>();
+
     #endregion Public Props/Fields
 
     #region Commands Declaration

@@ -29,17 +29,13 @@ using CytaVex.Modules.Promotions.Views.Project.Tabs.Parkings;
 using CytaVex.Modules.Promotions.Views.Project.Tabs.Purchases;
 using CytaVex.Modules.Promotions.Views.Project.Tabs.Suppliers;
 using CytaVex.Modules.Promotions.Views.Project.Tabs.Treasury;
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace CytaVex.Modules.Promotions.Views.Project;
 
 [RegisterView(typeof(ProjectViewModel))]
 public partial class ProjectPage : ReactiveUserControl<ProjectViewModel>
 {
-    public ProjectPage()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// The whole tree is built in code, and no XAML is loaded.
     /// </summary>
@@ -72,7 +68,7 @@ public partial class ProjectPage : ReactiveUserControl<ProjectViewModel>
         nameScope.Complete();
     }
 
-    private static Control BuildCover(INameScope nameScope)
+    private Control BuildCover(INameScope nameScope)
     {
         var coverRoot = Named(new Border
         {
@@ -192,7 +188,7 @@ public partial class ProjectPage : ReactiveUserControl<ProjectViewModel>
         return coverRoot;
     }
 
-    private static Control BuildHeaderInfo(INameScope nameScope)
+    private Control BuildHeaderInfo(INameScope nameScope)
     {
         var info = new StackPanel();
         SetResource(info, StackPanel.SpacingProperty, "GapDefault");
@@ -282,7 +278,7 @@ public partial class ProjectPage : ReactiveUserControl<ProjectViewModel>
         return info;
     }
 
-    private static Control BuildStatusSelector(INameScope nameScope)
+    private Control BuildStatusSelector(INameScope nameScope)
     {
         var selector = new Grid();
         SetResource(selector, Layoutable.MarginProperty, "GapDefaultLeft");
@@ -394,9 +390,9 @@ public partial class ProjectPage : ReactiveUserControl<ProjectViewModel>
         aiButton.VerticalAlignment = VerticalAlignment.Center;
         SetLocalized(aiButton, ContentControl.ContentProperty, new LanguageLocalizeExtension("AiActionsMenu"));
         var aiMenu = new MenuFlyout();
-        // The flyout is not part of the visual tree, so aiButton is passed as the anchor. The
+        // The flyout is not part of the visual tree, so aiButton is the binding's source. The
         // binding resolves the view model through the button's DataContext.
-        aiMenu.Bind(MenuFlyout.ItemsSourceProperty, new Binding("AiMenu.Entries"), aiButton);
+        aiMenu.Bind(MenuFlyout.ItemsSourceProperty, new Binding("DataContext.AiMenu.Entries") { Source = aiButton });
         // The theme is based on the application's MenuItem theme so that the items keep the app
         // look. Each entry's Title and RunCommand feed the generated items.
         var aiMenuItemTheme = new ControlTheme(typeof(MenuItem))

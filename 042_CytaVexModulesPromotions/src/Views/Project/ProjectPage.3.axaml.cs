@@ -1,6 +1,7 @@
 using System;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
 using Avalonia.Layout;
@@ -14,6 +15,10 @@ namespace CytaVex.Modules.Promotions.Views.Project
 {
 	public partial class ProjectPage : Avalonia.ReactiveUI.ReactiveUserControl<CytaVex.Modules.Promotions.ViewModels.Project.ProjectViewModel>
 	{
+		private ITemplate<Panel> CreateStatusItemsPanel() => new FuncTemplate<Panel>(BuildStatusItemsPanel);
+
+		private IDataTemplate CreateStatusItemTemplate() => new FuncDataTemplate<ProjectStatus>((_, _) => BuildStatusItem());
+
 		private Panel BuildStatusItemsPanel()
 		{
 			return new StackPanel { Spacing = 0 };
@@ -47,10 +52,10 @@ namespace CytaVex.Modules.Promotions.Views.Project
 				Height = 27
 			};
 			button.Content = chip;
-			chip.BindClass("IsInProgress", StatusIs(ProjectStatus.InProgress), null);
-			chip.BindClass("IsCompleted", StatusIs(ProjectStatus.Completed), null);
-			chip.BindClass("IsArchived", StatusIs(ProjectStatus.Archived), null);
-			chip.BindClass("IsRetarded", StatusIs(ProjectStatus.Retarded), null);
+			chip.BindClass("IsInProgress", StatusItemIs(ProjectStatus.InProgress), null);
+			chip.BindClass("IsCompleted", StatusItemIs(ProjectStatus.Completed), null);
+			chip.BindClass("IsArchived", StatusItemIs(ProjectStatus.Archived), null);
+			chip.BindClass("IsRetarded", StatusItemIs(ProjectStatus.Retarded), null);
 
 			var content = new StackPanel { Orientation = Orientation.Horizontal };
 			chip.Child = content;
@@ -66,10 +71,10 @@ namespace CytaVex.Modules.Promotions.Views.Project
 			content.Children.Add(dot);
 			Apply(dot, Border.CornerRadiusProperty, this.FindResource("CornerRadiusCircle"));
 			Apply(dot, Layoutable.MarginProperty, this.FindResource("GapDefaultRight"));
-			dot.BindClass("IsInProgressForDot", StatusIs(ProjectStatus.InProgress), null);
-			dot.BindClass("IsCompletedForDot", StatusIs(ProjectStatus.Completed), null);
-			dot.BindClass("IsArchivedForDot", StatusIs(ProjectStatus.Archived), null);
-			dot.BindClass("IsRetardedForDot", StatusIs(ProjectStatus.Retarded), null);
+			dot.BindClass("IsInProgressForDot", StatusItemIs(ProjectStatus.InProgress), null);
+			dot.BindClass("IsCompletedForDot", StatusItemIs(ProjectStatus.Completed), null);
+			dot.BindClass("IsArchivedForDot", StatusItemIs(ProjectStatus.Archived), null);
+			dot.BindClass("IsRetardedForDot", StatusItemIs(ProjectStatus.Retarded), null);
 
 			var label = new TextBlock
 			{
@@ -93,7 +98,7 @@ namespace CytaVex.Modules.Promotions.Views.Project
 		/// Binds to the item itself and compares it with the given status, so each class is on only
 		/// when the item equals that status.
 		/// </summary>
-		private Binding StatusIs(ProjectStatus status)
+		private Binding StatusItemIs(ProjectStatus status)
 		{
 			return new Binding(".")
 			{

@@ -1,5 +1,15 @@
 using System;
+using Avalonia.Controls;
 using Avalonia.ReactiveUI;
+using CytaVex.Modules.Promotions.Views.Project.Tabs.Apartments;
+using CytaVex.Modules.Promotions.Views.Project.Tabs.Clients;
+using CytaVex.Modules.Promotions.Views.Project.Tabs.Documents;
+using CytaVex.Modules.Promotions.Views.Project.Tabs.Locals;
+using CytaVex.Modules.Promotions.Views.Project.Tabs.Overview;
+using CytaVex.Modules.Promotions.Views.Project.Tabs.Parkings;
+using CytaVex.Modules.Promotions.Views.Project.Tabs.Purchases;
+using CytaVex.Modules.Promotions.Views.Project.Tabs.Suppliers;
+using CytaVex.Modules.Promotions.Views.Project.Tabs.Treasury;
 using CytaVex.Modules.Promotions.ViewModels.Project;
 using ReactiveUI;
 
@@ -20,6 +30,16 @@ public partial class ProjectPage : ReactiveUserControl<ProjectViewModel>
         {
         });
     }
+
+    private OverviewTab OverviewTab => this.FindControl<OverviewTab>(nameof(OverviewTab));
+    private ProjectApartmentTab ApartmentsTab => this.FindControl<ProjectApartmentTab>(nameof(ApartmentsTab));
+    private ProjectLocauxTab ProjectLocauxTab => this.FindControl<ProjectLocauxTab>(nameof(ProjectLocauxTab));
+    private ProjectParkingTab ProjectParkingsTab => this.FindControl<ProjectParkingTab>(nameof(ProjectParkingsTab));
+    private ProjectClientTab ClientTab => this.FindControl<ProjectClientTab>(nameof(ClientTab));
+    private ProjectSupplierTab SupplierTab => this.FindControl<ProjectSupplierTab>(nameof(SupplierTab));
+    private DocumentTab DocumentTab => this.FindControl<DocumentTab>(nameof(DocumentTab));
+    private ProjectPurchasesTab PurchasesTab => this.FindControl<ProjectPurchasesTab>(nameof(PurchasesTab));
+    private ProjectTreasuryTab TreasuryTab => this.FindControl<ProjectTreasuryTab>(nameof(TreasuryTab));
 
     protected override void OnDataContextChanged(EventArgs e)
     {

@@ -91,14 +91,14 @@ namespace CytaVex.Projects.Parkings
             await Repository.UpdateAsync(parking);
 
             // The refund is a single Expense entry for the whole Payments amount, dated now and
-            // tagged to the former buyer and this space.
+            // tagged to the former buyer (as a client) and this space.
             var cashierInput = new CreateCashierDto()
             {
                 ProjectId = parkingProjectId,
                 PropertyType = CashierPropertyType.Parking,
                 PropertyId = parking.Id,
                 Date = DateTime.Now,
-                EntityType = CashierEntityType.Buyer,
+                EntityType = CashierEntityType.Client,
                 EntityId = refundedClientId,
                 Amount = refundedAmount,
                 TransactionType = TransactionType.Expense,
@@ -295,7 +295,7 @@ namespace CytaVex.Projects.Parkings
             var cashierAmount = new CreateCashierDto()
             {
                 ProjectId = projectId,
-                EntityType = CashierEntityType.Buyer,
+                EntityType = CashierEntityType.Client,
                 EntityId = input.ClientId,
                 Date = input.PaymentDate,
                 Amount = input.Amount,

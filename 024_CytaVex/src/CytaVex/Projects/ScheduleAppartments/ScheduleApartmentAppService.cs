@@ -75,7 +75,7 @@ namespace CytaVex.Projects.ScheduleAppartments
                     Amount = s.Cashier?.Amount ?? 0,
                     AppartmentId = appartmentId,
                     ClientId = s.ClientId,
-                    TotalAmountOfAppartment = s.Apartment.Amount ?? 0,
+                    TotalAmountOfAppartment = UnitPricing.Agreed(s.Apartment.Amount, s.Apartment.Size, s.Apartment.Price),
                     PaymentStatus = s.PaymentStatus,
                     PaymentType = s.PaymentType,
                     PaymentDate = s.Cashier?.Date ?? DateTime.Today,
@@ -263,6 +263,8 @@ namespace CytaVex.Projects.ScheduleAppartments
                 ScheduleApartment updateSchedule = new ScheduleApartment()
                 {
                     Id = input.Id,
+                    // The row's current version, so that the update matches the stored row.
+                    RowVersion = oldShedule.RowVersion,
                     ClientId = input.ClientId,
                     ApartmentId = input.AppartmentId,
                     Percentage = input.Percentage,

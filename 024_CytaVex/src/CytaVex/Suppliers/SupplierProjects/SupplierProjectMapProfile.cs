@@ -16,8 +16,11 @@ namespace CytaVex.Suppliers.SupplierProjects
                 .Ignore(sp => sp.Carrier).Ignore(sp => sp.Allocation)   // ← le ref plat seul est mappé
                 .AfterMapping((dto, sp) => { sp.SetCarrier(dto.EffectiveCarrier); sp.SetAllocation(dto.Allocation); });
             // Edits take the same setter path as creates, so the same carrier fallback applies.
+            // The navigations of a loaded row are left as they are: copying the input's empty ones
+            // would cut the row from its supplier, and EF deletes a row cut from a required parent.
             config.NewConfig<EditSupplierProjectDto, SupplierProject>()
                 .Ignore(sp => sp.Carrier).Ignore(sp => sp.Allocation)
+                .Ignore(sp => sp.Supplier).Ignore(sp => sp.Project).Ignore(sp => sp.File).Ignore(sp => sp.Cashier).Ignore(sp => sp.Category)
                 .AfterMapping((dto, sp) => { sp.SetCarrier(dto.EffectiveCarrier); sp.SetAllocation(dto.Allocation); });
         }
     }

@@ -8,6 +8,7 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Platform.Storage;
+using CytaVex.Accounting;
 using CytaVex.Cashiers;
 using CytaVex.Cashiers.Dtos;
 using CytaVex.Clients;
@@ -42,6 +43,7 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
     #region Fields
     
     private readonly CashierLocal? _existingCashier;
+    private readonly InvoiceReceiptContext? _receipt;
     private CreateCashierDto? _newCashier;
     private readonly ICashierAppService _cashierAppService;
     private string? _tempAttachmentFilePath;
@@ -54,7 +56,11 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
 
     #region Constructor
 
-    public AddCashierViewModel(CashierLocal? existingCashier = null)
+    /// <summary>
+    /// With <paramref name="receipt"/>, a new movement is prefilled as the receipt (encaissement) of
+    /// that invoice.
+    /// </summary>
+    public AddCashierViewModel(CashierLocal? existingCashier = null, InvoiceReceiptContext? receipt = null)
     {
         CashierLocal = new CashierLocal();
         // init services
@@ -135,6 +141,7 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
 
         // Set before InitializeAsync starts, since that method reads it.
         _existingCashier = existingCashier;
+        _receipt = receipt;
 
         // Runs in the background without being awaited. A failure is rethrown as a flattened
         // AggregateException from a thread-pool continuation, not on the UI thread.
@@ -195,9 +202,36 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
             SelectedProject = ProjectList[ProjectList.IndexOf(ProjectList.FirstOrDefault(x => x.Id == _existingCashier?.ProjectId))];
             
             // Clients && Suppliers
+            SelectedEntityType = _existingCashier.EntityType;
+            SelectedClient = client;
+            SelectedSupplier = supplier;
             SearchedClientText = client?.FirstName + " " + client?.LastName;
             SearchedSupplierText = supplier?.CompanyName;
         }
+
+        if (_receipt is not null)
+            await PrefillReceiptAsync(_receipt.InvoiceId);
+    }
+
+    /// <summary>
+    /// The receipt of an invoice: an income from its client for what is still due, linked to the
+    /// invoice so that saving it settles the invoice, with the invoice's number as comment.
+    /// </summary>
+    private async Task PrefillReceiptAsync(Guid invoiceId)
+    {
+        var invoice = await ApplicationServiceProvider.ResolveService<IInvoiceAppService>().GetAsync(invoiceId);
+        CashierLocal.InvoiceId = invoice.Id;
+        CashierLocal.Amount = invoice.Outstanding;
+        CashierLocal.Comment = invoice.Number;
+        SelectedDate = DateTime.Today;
+        SelectedTransactionType = TransactionType.In;
+        if (invoice.ClientId is not { } clientId)
+            return;
+
+        var client = await ApplicationServiceProvider.ResolveService<IClientAppService>().GetClientByIdAsync(clientId);
+        SelectedEntityType = CashierEntityType.Client;
+        SelectedClient = client;
+        SearchedClientText = client?.FirstName + " " + client?.LastName;
     }
 
     public bool IsLoaded { get; set; }

@@ -1,15 +1,19 @@
 using System.Reactive;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
+using CytaVex.Apps.MVVM.Services.Application;
+using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.ViewModels;
 using CytaVex.Modules.Promotions.Models;
 using CytaVex.Modules.Promotions.ViewModels.AddEditProject;
+using CytaVex.Modules.Promotions.ViewModels.Project.Others;
 using CytaVex.Modules.Promotions.Views.Project.Tabs.Apartments;
 using CytaVex.Projects;
 using CytaVex.Projects.Blocs;
 using CytaVex.Projects.Blocs.Floors;
 using CytaVex.Projects.Blocs.Floors.Appartments;
 using CytaVex.Projects.Blocs.Floors.Appartments.Dtos;
+using CytaVex.Projects.Dtos;
 using CytaVex.Projects.ScheduleAppartments;
 
 namespace CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Apartments;
@@ -39,6 +43,18 @@ public class ApartmentViewModel : ViewModelBase
 
         ReserveCommand = ReactiveCommand.CreateFromTask(() => ShowDialogAsync(new ReserveAppartment(Apartment)));
         ConfirmCommand = ReactiveCommand.CreateFromTask(() => ShowDialogAsync(new ConfirmAppartment(Apartment)));
+        ScheduleCommand = ReactiveCommand.CreateFromTask(() => ShowDialogAsync(new ScheduleAppartment(new ClientApartmentDto
+        {
+            ApartmentId = Apartment.Id, ProjectId = ProjectId, ClientId = Apartment.ClientId,
+            Name = Apartment.Name, TotalAmount = Apartment.TotalPrice
+        })));
+        CancelCommand = ReactiveCommand.CreateFromTask(() => ShowDialogAsync(new CancelAppartment(Apartment)));
+        TransferCommand = ReactiveCommand.CreateFromTask(async () =>
+        {
+            await SlidingContentService.Instance.OpenSlidingContentAsync<LotTransferViewModel>(
+                ApplicationServiceProvider.CreateInstance(typeof(LotTransferViewModel), new LotTransferContext(Apartment.Id, Apartment.Name)), true);
+            await ReloadAsync();
+        });
     }
 
     public Guid ProjectId { get; set; }
@@ -59,6 +75,15 @@ public class ApartmentViewModel : ViewModelBase
 
     /// <summary>Opens the sale confirmation dialog with its first payment.</summary>
     public ReactiveCommand<Unit, Unit> ConfirmCommand { get; }
+
+    /// <summary>Opens the lot's payment schedule (generate, add, confirm, cancel and save instalments).</summary>
+    public ReactiveCommand<Unit, Unit> ScheduleCommand { get; }
+
+    /// <summary>Asks, then cancels the sale of the lot.</summary>
+    public ReactiveCommand<Unit, Unit> CancelCommand { get; }
+
+    /// <summary>Moves the lot's payments to another lot.</summary>
+    public ReactiveCommand<Unit, Unit> TransferCommand { get; }
 
     /// <summary>
     /// Prepares the merge panel as the wizard does: the candidates come from the lot's floor and

@@ -58,7 +58,7 @@ public class CancelApartmentViewModel : ViewModelBase
     }
 
 
-    private Guid? ProjectId { get; }
+    private Guid? ProjectId { get; set; }
     
     private object Entity { get; }
 
@@ -82,15 +82,18 @@ public class CancelApartmentViewModel : ViewModelBase
             {
                 case GetApartmentDto apartment:
                     await _apartmentAppService.CancelApartmentAsync(apartment);
+                    ProjectId = apartment.Floor.Bloc.ProjectId;
                     StatisticsViewModel.Instance.OnStatisticsUpdateEvent(new StatisticsEvent(apartment.Floor.Bloc.ProjectId, apartment.ClientId));
                     break;
                 case GetParkingDto parking:
                     await _parkingAppService.CancelParkingAsync(parking);
+                    ProjectId = parking.ProjectId;
                     StatisticsViewModel.Instance.OnStatisticsUpdateEvent(new StatisticsEvent(parking.ProjectId, parking.ClientId));
 
                     break;
                 case GetPremiseDto premise:
                     await _premiseAppService.CancelLocalAsync(premise);
+                    ProjectId = premise.ProjectId;
                     StatisticsViewModel.Instance.OnStatisticsUpdateEvent(new StatisticsEvent(premise.ProjectId, premise.ClientId));
 
                     break;
@@ -108,7 +111,7 @@ public class CancelApartmentViewModel : ViewModelBase
             // even though the window stays open.
             ApplicationLocalDataProvider.ButtonClick = "Save";
 
-            // ProjectId is never assigned in this class, so this call always receives null.
+            // A deleted scheduled payment leaves ProjectId null: its row names no programme.
             await _projectStatisticsAppService.UpdateProjectStatisticsAsync(ProjectId);
         }
         catch (Exception)

@@ -100,7 +100,7 @@ public class ConfirmationBoxViewModel : ViewModelBase
             PaymentDate      = Schedule.PaymentDate,
             Percentage       = Schedule.Percentage,
             PaymentStatus    = PaymentStatus.Paid
-        });
+        }, null);
     
     }
     

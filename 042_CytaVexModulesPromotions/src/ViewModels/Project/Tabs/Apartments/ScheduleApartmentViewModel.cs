@@ -28,7 +28,7 @@ namespace CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Apartments
         private CytaVex.Modules.Promotions.Models.CreateScheduleAmountDto _selectedItem;
 
         private readonly IUnitBuyerService _unitBuyers;
-        public ObservableCollection<CytaVex.Modules.Promotions.Models.CreateScheduleAmountDto> ListItems { get; set; }
+        [Reactive] public ObservableCollection<CytaVex.Modules.Promotions.Models.CreateScheduleAmountDto> ListItems { get; set; }
 
         // === Buyers + co-payer ===
         [Reactive] public List<UnitBuyerDto> Payers { get; set; } = [];
@@ -51,7 +51,24 @@ namespace CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Apartments
 
         public IScreen HostScreen { get; }
 
-         
+        public ScheduleApartmentViewModel(IScheduleApartmentAppService scheduleApartmentAppService, IUnitBuyerService unitBuyers,
+            ClientApartmentDto apartmentDetail, IScreen screen = null)
+        {
+            _scheduleApartmentAppService = scheduleApartmentAppService;
+            _unitBuyers = unitBuyers;
+            HostScreen = screen;
+            Apartment = apartmentDetail;
+            CancelButtonCommand = ReactiveCommand.Create<Window>(CancelButton);
+            AddNewScheduleButtonCommand = ReactiveCommand.Create(AddNewSchedule);
+            GenerateScheduleCommand = ReactiveCommand.CreateFromTask(GenerateScheduleAsync);
+            OpenCancelPopupCommand = ReactiveCommand.CreateFromTask<CytaVex.Modules.Promotions.Models.CreateScheduleAmountDto>(DoShowCancelDialogAsync);
+            ConfirmDialogCommand = ReactiveCommand.CreateFromTask<CytaVex.Modules.Promotions.Models.CreateScheduleAmountDto>(DoShowConfirmDialogAsync);
+            SavePaymentsCommand = ReactiveCommand.CreateFromTask<Window>(SavePayments);
+            CloseCommand = ReactiveCommand.Create<Window>(CloseWindow);
+            Title = "Schedule Appartment Payment";
+            LoadScheduleData();
+        }
+
         public ReactiveCommand<Window, Unit> CancelButtonCommand { get; }
         public ReactiveCommand<Unit, Unit> AddNewScheduleButtonCommand { get; }
 
@@ -116,9 +133,10 @@ namespace CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Apartments
                 {
                     Id = null,
                     Counter = ++nextId,
+                    // The total comes first: the row works its amount out of it and the percentage.
+                    TotalAppartmentAmount = total,
                     Percentage = total == 0 ? 0 : (double)Math.Round(instalment.Amount / total * 100, 2),
                     Amount = instalment.Amount,
-                    TotalAppartmentAmount = total,
                     ClientId = clientId,
                     AppartmentId = apartmentId,
                     PaymentDate = instalment.Date,
@@ -164,15 +182,17 @@ namespace CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Apartments
                         Id = item.Id,
                         Counter = count,
                         PaymentDate = item.PaymentDate,
-                        Percentage = item.Percentage,
+                        // The row works its amount out of the total and the percentage: the total first, the
+                        // percentage after the stored amount, which a waiting instalment leaves at 0.
                         TotalAppartmentAmount = item.TotalAmountOfAppartment,
+                        Amount = item.Amount,
+                        Percentage = item.Percentage,
                         PaymentStatus = item.PaymentStatus,
                         ButtonContent = item.PaymentStatus == PaymentStatus.Paid ? "Paid" : "Waiting",
                         Color = item.PaymentStatus == PaymentStatus.Paid ? "Green" : "Red",
                         AppartmentId = item.AppartmentId,
                         ClientId = item.ClientId,
                         IsPaid = item.PaymentStatus == PaymentStatus.Paid,
-                        Amount = item.Amount
                     };
                     ListItems.Add(paymentDate);
                 }
@@ -345,7 +365,7 @@ namespace CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Apartments
                         PaymentDate = amount.PaymentDate,
                         Percentage = amount.Percentage,
                         PaymentStatus = amount.PaymentStatus
-                    });
+                    }, Apartment.ProjectId);
                 }
 
                 return true;

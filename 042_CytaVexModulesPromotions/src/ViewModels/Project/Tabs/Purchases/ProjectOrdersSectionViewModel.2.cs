@@ -53,7 +53,7 @@ public sealed class ProjectOrdersSectionViewModel : PagedListViewModelBase
         // set the project id.
         this.WhenAnyValue(x => x.StatusFilter)
             .Skip(1)
-            .Subscribe(_ =>
+            .Subscribe(filter =>
             {
                 // A new filter changes the result count, so paging restarts at 1; otherwise the
                 // current page could lie past the new last page.
@@ -68,7 +68,7 @@ public sealed class ProjectOrdersSectionViewModel : PagedListViewModelBase
             .Skip(1)
             .Throttle(TimeSpan.FromMilliseconds(250))
             .ObserveOn(RxApp.MainThreadScheduler)
-            .Subscribe(_ =>
+            .Subscribe(text =>
             {
                 CurrentPage = 1;
 
@@ -136,19 +136,22 @@ public sealed class ProjectOrdersSectionViewModel : PagedListViewModelBase
     }
 
     /// <summary>
-    /// Queries the page named by Page and PageSize for the current project, filter and search, then
+    /// Queries the current page for the current project, filter and search, then
     /// replaces the rows and counts.
     /// </summary>
     private async Task ReloadAsync()
     {
-        var result = await _orders.PagedListAsync(new PurchaseOrderQueryDto
+        var result = await _orders.GetPagedAsync(new PagedPurchaseOrderRequestDto
         {
             ProjectId = _projectId,
-            Statuses = StatusFilter?.Value is { } status ? [status] : null,
-            SearchText = SearchText,
-            Page = Page,
-            PageSize = PageSize,
+            Status = StatusFilter?.Value,
+            Search = SearchText,
+            SkipCount = PageSkipCount,
+            MaxResultCount = PageSize,
         });
+        // The per-state counts come from all of the project's orders, whatever the filter.
+        var all = await _orders.GetPagedAsync(new PagedPurchaseOrderRequestDto { ProjectId = _projectId, MaxResultCount = int.MaxValue });
+        var statusCounts = all.Items.GroupBy(order => order.Status).ToDictionary(group => group.Key, group => (long)group.Count());
 
         // A new collection is assigned rather than the old one cleared, so the view rebinds once
         // per load.
@@ -157,12 +160,12 @@ public sealed class ProjectOrdersSectionViewModel : PagedListViewModelBase
 
         // Each option takes its own count from StatusCounts, as returned with this query.
         foreach (var option in StatusOptions)
-            option.Refresh(result.StatusCounts);
+            option.Refresh(statusCounts);
 
-        // ApplyPage takes the total across all pages, not the number of rows on this page.
-        ApplyPage(result.TotalCount);
+        // The total across all pages, not the number of rows on this page.
+        UpdatePagingTotals(result.TotalCount, Orders.Count);
         // The sum is over every StatusCounts entry and is cast to int, so a sum beyond int range
         // would overflow.
-        ActiveCount = (int)result.StatusCounts.Sum(count => count.Value);
+        ActiveCount = (int)statusCounts.Sum(count => count.Value);
     }
 }

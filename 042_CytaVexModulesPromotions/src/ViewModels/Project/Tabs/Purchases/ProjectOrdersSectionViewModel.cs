@@ -36,6 +36,8 @@ public sealed partial class ProjectOrderRow(PurchaseOrderDto dto)
     public bool HasAllocation => !string.IsNullOrWhiteSpace(Dto.AllocationName);
     public string AllocationName => Dto.AllocationName ?? string.Empty;
 
+    public bool IsAmendment => Dto.AmendmentOfId is not null;
+
     /// <summary>« Avenant de … » pour un avenant, vide pour un PO initial.</summary>
     public string AmendmentText => IsAmendment ? LanguageLocalizer.Instance["PoAmendmentOf"] + " " + (Dto.AmendmentOfNumber ?? "—") : string.Empty;
 
@@ -68,4 +70,11 @@ public sealed partial class ProjectOrderRow(PurchaseOrderDto dto)
 }
 
 /// <summary>Filtre d'état PO projet — <c>null</c> = tous les états.</summary>
-public sealed record ProjectOrderStatusOption(PurchaseOrderStatus? Value, string Label);
+public sealed record ProjectOrderStatusOption(PurchaseOrderStatus? Value, string Label)
+{
+    /// <summary>The project's orders in this state; all of them for the « Tous » option.</summary>
+    public long Count { get; private set; }
+
+    public void Refresh(IReadOnlyDictionary<PurchaseOrderStatus, long> counts) =>
+        Count = Value is { } status ? counts.GetValueOrDefault(status) : counts.Values.Sum();
+}

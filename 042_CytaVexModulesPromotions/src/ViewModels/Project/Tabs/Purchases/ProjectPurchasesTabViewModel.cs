@@ -127,9 +127,9 @@ public class ProjectPurchasesTabViewModel : LazyLoadedViewModelBase
     {
         // Indexes 0, 1 and 2 follow the order Sections is built in the constructor; reordering
         // that list means changing these lines too.
-        Sections[0].Text = Labelled("PurchaseOrders", OrdersSection.OverAllCount);
-        Sections[1].Text = Labelled("SupplierSchedule", DuesSection.OverAllCount);
-        Sections[2].Text = Labelled("Invoices", InvoicesSection.OverAllCount);
+        Sections[0].Text = Labelled("PurchaseOrders", OrdersSection.TotalCount);
+        Sections[1].Text = Labelled("SupplierSchedule", DuesSection.TotalCount);
+        Sections[2].Text = Labelled("Invoices", InvoicesSection.TotalCount);
     }
 
     /// <summary>

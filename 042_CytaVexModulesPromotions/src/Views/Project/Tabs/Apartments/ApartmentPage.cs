@@ -25,6 +25,9 @@ public class ApartmentPage : ReactiveUserControl<ApartmentViewModel>
         var actions = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
         actions.Children.Add(Action("Reserve", "ReserveCommand"));
         actions.Children.Add(Action("Confirm", "ConfirmCommand"));
+        actions.Children.Add(Action("PaymentAppointments", "ScheduleCommand"));
+        actions.Children.Add(Action("Transfer", "TransferCommand"));
+        actions.Children.Add(Action("Cancel", "CancelCommand"));
         panel.Children.Add(actions);
         Content = panel;
     }

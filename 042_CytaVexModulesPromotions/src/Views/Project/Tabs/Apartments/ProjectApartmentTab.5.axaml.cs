@@ -17,7 +17,7 @@ namespace CytaVex.Modules.Promotions.Views.Project.Tabs.Apartments;
 
 public partial class ProjectApartmentTab : ReactiveUserControl<OverviewTabViewModel>
 {
-    private static Control BuildFloorGroup(IServiceProvider serviceProvider)
+    private Control BuildFloorGroup(IServiceProvider serviceProvider)
     {
         var group = new StackPanel();
 
@@ -91,7 +91,7 @@ public partial class ProjectApartmentTab : ReactiveUserControl<OverviewTabViewMo
         {
             Margin = new Thickness(24, 8, 0, 4),
             ItemsPanel = new FuncTemplate<Panel?>(BuildUnitsPanel),
-            ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildUnitCard(serviceProvider))
+            ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildUnitCard())
         };
         units.Bind(ItemsControl.ItemsSourceProperty, new Binding("Units"));
         units.Bind(Visual.IsVisibleProperty, new Binding("IsExpanded"));

@@ -85,7 +85,7 @@ public partial class LocalView : ReactiveUserControl<LocalViewModel>
         // The scrim takes focus while IsFreezeView is true. Keyboard focus then leaves the
         // controls underneath while a slide-in panel is open.
         var focusBehavior = new FocusOnConditionBehavior();
-        focusBehavior.Bind(FocusOnConditionBehavior.IsFocusedProperty, new Binding("IsFreezeView"));
+        focusBehavior.Bind(FocusOnConditionBehavior.IsFocusedProperty, new Binding("DataContext.IsFreezeView") { Source = scrim });
         Interaction.GetBehaviors(scrim).Add(focusBehavior);
 
         var addClientHost = new ModuleViewHost();

@@ -28,11 +28,6 @@ namespace CytaVex.Modules.Promotions.Views.Project.Tabs.Parkings;
 /// </summary>
 public partial class ParkingView : ReactiveUserControl<ParkingViewModel>
 {
-    public ParkingView()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// Builds the whole tree in code. Children of the root grid share one cell, so their order is
     /// the z-order: the main grid is at the bottom, then the scrim over it, then the four flyouts
@@ -246,8 +241,8 @@ public partial class ParkingView : ReactiveUserControl<ParkingViewModel>
         // DataContext.
         var statusItems = new ItemsControl
         {
-            ItemsPanel = new FuncTemplate<Panel?>(BuildStatusItemsPanel),
-            ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildStatusItem())
+            ItemsPanel = StatusItemsPanel,
+            ItemTemplate = StatusItemTemplate
         };
         statusItems.Bind(ItemsControl.ItemsSourceProperty, new Binding("StatusTypes"));
         popupBorder.Child = statusItems;
@@ -465,7 +460,7 @@ public partial class ParkingView : ReactiveUserControl<ParkingViewModel>
         scrim.Bind(IsVisibleProperty, new Binding("IsFreezeView"));
 
         var focusBehavior = new FocusOnConditionBehavior();
-        focusBehavior.Bind(FocusOnConditionBehavior.IsFocusedProperty, new Binding("IsFreezeView"));
+        focusBehavior.Bind(FocusOnConditionBehavior.IsFocusedProperty, new Binding("DataContext.IsFreezeView") { Source = scrim });
         Interaction.GetBehaviors(scrim).Add(focusBehavior);
 
         return scrim;

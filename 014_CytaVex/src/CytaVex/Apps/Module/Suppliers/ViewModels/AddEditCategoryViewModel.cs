@@ -67,7 +67,11 @@ namespace CytaVex.Apps.Module.Suppliers.ViewModels
             try
             {
                 if (IsEdit)
+                {
+                    // The typed name is what the category is renamed to.
+                    Category.Dto.Name = Name;
                     await _supplierAppService.UpdateCategoryAsync(Category.Dto);
+                }
                 else
                     await _supplierAppService.AddCategoryAsync(new() { Name = Name });
             }

@@ -85,7 +85,8 @@ public class AddSupplierViewModel : LazyLoadedViewModelBase, IClientAdderViewMod
 
         UploadProfilePictureCommand = ReactiveCommand.CreateFromTask(UploadProfilePicture);
 
-        AddEditCategoryVm = (AddEditCategoryViewModel)ApplicationServiceProvider.CreateInstance(typeof(AddEditCategoryViewModel), new object[] { this });
+        // The category editor works on the form's own database context, which holds the categories.
+        AddEditCategoryVm = (AddEditCategoryViewModel)ApplicationServiceProvider.CreateInstance(typeof(AddEditCategoryViewModel), new object[] { this, _supplierAppService });
 
         DeleteCategoryCommand = ReactiveCommand.CreateFromTask<CategoryModel>(async category =>
         {

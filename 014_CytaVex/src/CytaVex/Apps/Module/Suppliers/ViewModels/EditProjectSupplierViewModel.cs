@@ -101,21 +101,19 @@ namespace CytaVex.Apps.Module.Suppliers.ViewModels
             }
             try
             {
-                var projectSuppliers = await _supplierAppService.GetProjectSuppliersAsync(Project.Id);
-
-                // Matching by supplier Id means any existing link counts as a duplicate. The
-                // update is then skipped and the error flag is raised instead.
-                var s = projectSuppliers.FindAll(a => a.Id == SelectedSupplier.Id);
-                if (s.Count == 0)
+                // Any existing link of the supplier counts as a duplicate. The create is then
+                // skipped and the error flag is raised instead.
+                if (!await IsLinkedAsync(_supplierAppService, Project.Id, SelectedSupplier.Id))
                 {
-                    var projectSupplierInput = new EditSupplierProjectDto()
+                    var projectSupplierInput = new CreateSupplierProjectDto()
                     {
                         ProjectId = Project.Id,
                         SupplierId = SelectedSupplier!.Id
                     };
 
-                    await _supplierProjectAppService.UpdateAsync(projectSupplierInput);
-                    // Closing only after the update completes keeps the dialog open when the call
+                    // The link is new, so it is created (an update needs a link that exists).
+                    await _supplierProjectAppService.CreateAsync(projectSupplierInput);
+                    // Closing only after the link is created keeps the dialog open when the call
                     // throws, so the alert can be shown over it.
                     window.Close();
 
@@ -133,6 +131,13 @@ namespace CytaVex.Apps.Module.Suppliers.ViewModels
         }
 
         #endregion
+
+        /// <summary>
+        /// Whether the supplier is already linked to the project (matched by supplier id); the
+        /// project panel's link editor asks the same.
+        /// </summary>
+        internal static async Task<bool> IsLinkedAsync(ISupplierAppService supplierAppService, Guid projectId, Guid supplierId) =>
+            (await supplierAppService.GetProjectSuppliersAsync(projectId)).Any(a => a.Id == supplierId);
 
         private static async Task ShowAlertAsync(string message)
         {

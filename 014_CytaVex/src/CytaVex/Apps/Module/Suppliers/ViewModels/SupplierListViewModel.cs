@@ -184,8 +184,6 @@ public class SupplierListViewModel : PagedListViewModelBase, IRoutableViewModel
             .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(_ => ApplyCategoryFilter());
 
-        _ = LoadCategoryFiltersAsync();
-
         BeginLoading();
     }
 
@@ -227,6 +225,8 @@ public class SupplierListViewModel : PagedListViewModelBase, IRoutableViewModel
                 }
             });
 
+        // The screen has one database context: the categories, then the page, one after the other.
+        await LoadCategoryFiltersAsync();
         await LoadData();
     }
 
@@ -302,7 +302,17 @@ public class SupplierListViewModel : PagedListViewModelBase, IRoutableViewModel
 
     protected override Task LoadPageAsync() => LoadData();
 
+    private readonly SemaphoreSlim _loadGate = new(1, 1);
+
+    /// <summary>Loads started together (first load, category, search, paging) run one after another.</summary>
     private async Task LoadData()
+    {
+        await _loadGate.WaitAsync();
+        try { await LoadPageDataAsync(); }
+        finally { _loadGate.Release(); }
+    }
+
+    private async Task LoadPageDataAsync()
     {
         Loaded(isLoaded: false);
 
@@ -422,7 +432,7 @@ public class SupplierListViewModel : PagedListViewModelBase, IRoutableViewModel
                     // remaining suppliers still load.
                     try
                     {
-                        var file = await _filesService.GetFile(supplier.ProfilePictureId.Value);
+                        var file = await ApplicationServiceProvider.CreatePerCallService<IFilesService>().GetFile(supplier.ProfilePictureId.Value);
                         var bitmap = new Bitmap(StreamBytesConvert.ToStream(file.Content));
                         // The bitmap is decoded on a worker thread, but the properties the view
                         // binds to are only set on the UI thread.

@@ -16,11 +16,6 @@ namespace CytaVex.Apps.Module.Suppliers.Views;
 
 public partial class AddEditSupplierProjectView : ReactiveUserControl<AddEditSupplierProjectViewModel>
 {
-    public AddEditSupplierProjectView()
-    {
-        InitializeComponent();
-    }
-
     private FuncDataTemplate<PaymentStatus> CreateStatusItemTemplate()
     {
         return new FuncDataTemplate<PaymentStatus>((_, _) => CreateStatusItem());

@@ -61,27 +61,24 @@ public sealed class ClientPropertySet
         await _gate.WaitAsync();
         try
         {
-            // All six queries start before any of them is awaited, so they run together rather
-            // than one after another.
-            var apartmentsTask          = _apartments.GetClientApartmentsAsync(_clientId);
-            var cancelledApartmentsTask = _apartments.GetCancelledApartmentsByClientIdAsync(_clientId);
-            var premisesTask            = _premises.GetPremisesByClient(_clientId);
-            var cancelledPremisesTask   = _premises.GetCancelledPremisesByClientIdAsync(_clientId);
-            var parkingsTask            = _parkings.GetParkingByClientIdAsync(_clientId);
-            var cancelledParkingsTask   = _parkings.GetCancelledParkingsByClientIdAsync(_clientId);
-
-            await Task.WhenAll(apartmentsTask, cancelledApartmentsTask,
-                premisesTask, cancelledPremisesTask, parkingsTask, cancelledParkingsTask);
+            // The six queries run one after another: the three services share the screen's
+            // database context, which takes one query at a time.
+            var apartments          = await _apartments.GetClientApartmentsAsync(_clientId);
+            var cancelledApartments = await _apartments.GetCancelledApartmentsByClientIdAsync(_clientId);
+            var premises            = await _premises.GetPremisesByClient(_clientId);
+            var cancelledPremises   = await _premises.GetCancelledPremisesByClientIdAsync(_clientId);
+            var parkings            = await _parkings.GetParkingByClientIdAsync(_clientId);
+            var cancelledParkings   = await _parkings.GetCancelledParkingsByClientIdAsync(_clientId);
 
             var rows = new List<ClientPropertyRow>();
             // A null result counts as an empty list. Held units are added before cancelled ones,
             // by apartments, then premises, then parkings.
-            rows.AddRange((apartmentsTask.Result ?? []).Select(dto => ClientPropertyRow.From(dto, false)));
-            rows.AddRange((cancelledApartmentsTask.Result ?? []).Select(dto => ClientPropertyRow.From(dto, isCancelled: true)));
-            rows.AddRange((premisesTask.Result ?? []).Select(dto => ClientPropertyRow.From(dto, false)));
-            rows.AddRange((cancelledPremisesTask.Result ?? []).Select(dto => ClientPropertyRow.From(dto, isCancelled: true)));
-            rows.AddRange((parkingsTask.Result ?? []).Select(dto => ClientPropertyRow.From(dto, false)));
-            rows.AddRange((cancelledParkingsTask.Result ?? []).Select(dto => ClientPropertyRow.From(dto, isCancelled: true)));
+            rows.AddRange((apartments ?? []).Select(dto => ClientPropertyRow.From(dto, false)));
+            rows.AddRange((cancelledApartments ?? []).Select(dto => ClientPropertyRow.From(dto, isCancelled: true)));
+            rows.AddRange((premises ?? []).Select(dto => ClientPropertyRow.From(dto, false)));
+            rows.AddRange((cancelledPremises ?? []).Select(dto => ClientPropertyRow.From(dto, isCancelled: true)));
+            rows.AddRange((parkings ?? []).Select(dto => ClientPropertyRow.From(dto, false)));
+            rows.AddRange((cancelledParkings ?? []).Select(dto => ClientPropertyRow.From(dto, isCancelled: true)));
 
             // Rows is swapped in as a new list rather than filled in place, so a reader never sees
             // a half-built set. If any query throws, the old rows and IsLoaded stay as they were.

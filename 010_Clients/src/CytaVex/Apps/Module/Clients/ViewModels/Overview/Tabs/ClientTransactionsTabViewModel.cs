@@ -73,10 +73,11 @@ namespace CytaVex.Apps.Module.Clients.ViewModels.Overview.Tabs
                 .Where(static id => id.HasValue)
                 .ToList();
 
-            // The lookups run concurrently. If any one of them throws, Task.WhenAll rethrows and
-            // the load fails.
-            var projects = await Task.WhenAll(projectIdsQuery.Select(async id =>
-                await _projectAppService.GetProjectByIdWithBasicProperties(id!.Value)));
+            // The lookups run one after another, as the service's database context takes one query
+            // at a time. If any one of them throws, the load fails.
+            var projects = new List<GetProjectDto>();
+            foreach (var id in projectIdsQuery)
+                projects.Add(await _projectAppService.GetProjectByIdWithBasicProperties(id!.Value));
 
             // Lookups that returned null are dropped, so the project filter lists only projects
             // that were found.

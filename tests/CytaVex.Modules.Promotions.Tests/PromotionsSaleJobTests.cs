@@ -165,6 +165,8 @@ public class PromotionsSaleJobTests
             var paid = Assert.Single(await schedules.GetScheduleApartmentListByApartmentIdAsync(sold), s => s.PaymentStatus == PaymentStatus.Paid);
             Assert.Equal(20000m, paid.Amount);
             Assert.Equal(client, paid.ClientId);
+            // The cash entry belongs to the lot's programme, so its treasury and statistics count it.
+            Assert.Equal(project.Id, (await Service<CytaVex.Cashiers.ICashierAppService>().GetAsync(paid.CashierId!.Value)).ProjectId);
             dialog.Close();
         });
     }

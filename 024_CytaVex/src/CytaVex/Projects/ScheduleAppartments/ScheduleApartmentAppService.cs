@@ -223,10 +223,10 @@ namespace CytaVex.Projects.ScheduleAppartments
             }
             else
             {
-                // This read is untracked, so the new entity with the same Id can be attached by
-                // UpdateAsync without a tracking conflict. If the Id is not found, this is null
-                // and the next line throws.
-                var oldShedule = await _repository.GetAll().AsNoTracking().Where(s => s.Id == input.Id).FirstOrDefaultAsync();
+                // This read is tracked: the project statistics refresh of a new cash entry loads
+                // this row in the same context, and both then share this one instance, which is
+                // updated below. If the Id is not found, this is null and the next line throws.
+                var oldShedule = await _repository.GetAll().Where(s => s.Id == input.Id).FirstOrDefaultAsync();
                 // Inside this branch, only a change to Paid creates a cash entry. A change from
                 // Paid to Pending keeps the CashierId sent by the caller, and no cash entry is
                 // removed here.
@@ -256,30 +256,22 @@ namespace CytaVex.Projects.ScheduleAppartments
                     input.CashierId = createdCashier.Id;
                 }
 
-                // The update is built from the input rather than the loaded row. Every mapped
-                // column is taken from the DTO, and IsLatestSchedule is forced back to true.
-                // Pending fields are set only for Pending, so for other statuses they are saved as
-                // their defaults.
-                ScheduleApartment updateSchedule = new ScheduleApartment()
-                {
-                    Id = input.Id,
-                    // The row's current version, so that the update matches the stored row.
-                    RowVersion = oldShedule.RowVersion,
-                    ClientId = input.ClientId,
-                    ApartmentId = input.AppartmentId,
-                    Percentage = input.Percentage,
-                    IsLatestSchedule = true,
-                    PaymentStatus = input.PaymentStatus,
-                    PaymentType = input.PaymentType,
-                    CashierId = input.CashierId,
-                    Origin = input.Origin,
-                };
-                if (input.PaymentStatus == PaymentStatus.Pending)
-                {
-                    updateSchedule.PendingPaymentDate = input.PendingPaymentDate;
-                    updateSchedule.PendingAmount = input.PendingAmount;
-                    updateSchedule.PendingReference = input.PendingReference;
-                }
+                // The loaded row takes its values from the input, and IsLatestSchedule is forced
+                // back to true. Pending fields are set only for Pending, so for other statuses they
+                // are saved as their defaults.
+                ScheduleApartment updateSchedule = oldShedule;
+                updateSchedule.ClientId = input.ClientId;
+                updateSchedule.ApartmentId = input.AppartmentId;
+                updateSchedule.Percentage = input.Percentage;
+                updateSchedule.IsLatestSchedule = true;
+                updateSchedule.PaymentStatus = input.PaymentStatus;
+                updateSchedule.PaymentType = input.PaymentType;
+                updateSchedule.CashierId = input.CashierId;
+                updateSchedule.Origin = input.Origin;
+                var pending = input.PaymentStatus == PaymentStatus.Pending;
+                updateSchedule.PendingPaymentDate = pending ? input.PendingPaymentDate : null;
+                updateSchedule.PendingAmount = pending ? input.PendingAmount : null;
+                updateSchedule.PendingReference = pending ? input.PendingReference : null;
 
                 await _repository.UpdateAsync(updateSchedule);
                 await UnitOfWork.SaveChangesAsync();

@@ -29,11 +29,15 @@ public class ConfirmationBoxViewModel : ViewModelBase
     [Reactive] public string Title    { get; set; }
     
     [Reactive] public CreateScheduleAmountDto Schedule { get; set; }
+
+    // The lot's programme, carried by the cash entry of the confirmed payment.
+    private readonly Guid? _projectId;
     
     public ConfirmationBoxViewModel(IScheduleApartmentAppService scheduleApartmentAppService,
-                                    CreateScheduleAmountDto schedule = null, IScreen screen = null)
+                                    CreateScheduleAmountDto schedule = null, IScreen screen = null, Guid? projectId = null)
     {
         _scheduleApartmentAppService = scheduleApartmentAppService;
+        _projectId = projectId;
         
         SaveButtonCommand      = ReactiveCommand.Create<Window>(SaveButton);
         CancelButtonCommand    = ReactiveCommand.Create<Window>(CancelButton);
@@ -100,7 +104,7 @@ public class ConfirmationBoxViewModel : ViewModelBase
             PaymentDate      = Schedule.PaymentDate,
             Percentage       = Schedule.Percentage,
             PaymentStatus    = PaymentStatus.Paid
-        }, null);
+        }, _projectId);
     
     }
     

@@ -427,7 +427,7 @@ namespace CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Apartments
             if (SelectedPayer != null && HasCoBuyers)
                 data.ClientId = SelectedPayer.ClientId;
 
-            var confirmation = new ConfirmationBox(data);
+            var confirmation = new ConfirmationBox(data, Apartment.ProjectId);
             var parentWindow = FindParentWindow(); // Méthode pour trouver la fenêtre parente
             if (parentWindow is not null)
             {

@@ -1,9 +1,11 @@
 using System.Reactive;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
+using CytaVex.Apps.MVVM.Services.Application;
 using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.ViewModels;
 using CytaVex.Modules.Promotions.Views.Project.Tabs.Apartments;
+using CytaVex.Crm;
 using CytaVex.Projects;
 using CytaVex.Projects.Premises;
 using CytaVex.Projects.Premises.Dtos;
@@ -51,6 +53,8 @@ public class LocalViewModel : ViewModelBase
             IsEditing = false;
             await ReloadAsync();
         });
+        PrintContractCommand = ReactiveCommand.CreateFromTask(() =>
+            ApplicationServiceProvider.CreatePerCallService<IContractDocumentService>().OpenUnitReservationAsync(PropertyKind.Premise, Local.Id));
         ClosePageCommand = ReactiveCommand.Create(() => SlidingContentService.Instance.CloseSlidingContent(this));
     }
 
@@ -90,6 +94,7 @@ public class LocalViewModel : ViewModelBase
     public ReactiveCommand<Unit, Unit> EditSaveCommand { get; }
     public ReactiveCommand<Unit, Unit> CancelSaveCommand { get; }
     public ReactiveCommand<Unit, Unit> ClosePageCommand { get; }
+    public ReactiveCommand<Unit, Unit> PrintContractCommand { get; }
 
     private async Task ShowDialogAsync(Window dialog)
     {

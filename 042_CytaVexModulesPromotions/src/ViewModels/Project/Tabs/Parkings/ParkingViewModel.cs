@@ -1,9 +1,11 @@
 using System.Reactive;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
+using CytaVex.Apps.MVVM.Services.Application;
 using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.ViewModels;
 using CytaVex.Modules.Promotions.Views.Project.Tabs.Apartments;
+using CytaVex.Crm;
 using CytaVex.Projects;
 using CytaVex.Projects.Parkings;
 using CytaVex.Projects.Parkings.Dtos;
@@ -51,6 +53,8 @@ public class ParkingViewModel : ViewModelBase
             IsEditing = false;
             await ReloadAsync();
         });
+        PrintContractCommand = ReactiveCommand.CreateFromTask(() =>
+            ApplicationServiceProvider.CreatePerCallService<IContractDocumentService>().OpenUnitReservationAsync(PropertyKind.Parking, Parking.Id));
         ClosePageCommand = ReactiveCommand.Create(() => SlidingContentService.Instance.CloseSlidingContent(this));
     }
 
@@ -89,6 +93,7 @@ public class ParkingViewModel : ViewModelBase
     public ReactiveCommand<Unit, Unit> EditSaveCommand { get; }
     public ReactiveCommand<Unit, Unit> CancelSaveCommand { get; }
     public ReactiveCommand<Unit, Unit> ClosePageCommand { get; }
+    public ReactiveCommand<Unit, Unit> PrintContractCommand { get; }
 
     private async Task ShowDialogAsync(Window dialog)
     {

@@ -26,7 +26,7 @@ namespace CytaVex.Modules.Promotions.Views.Project.Tabs.Apartments
             this.DataContext = (ConfirmationBoxViewModel)CytaVex.Apps.MVVM.Services.Application.ApplicationServiceProvider.CreateInstance(typeof(ConfirmationBoxViewModel), Array.Empty<object>());
         }
 
-        public ConfirmationBox(CreateScheduleAmountDto input)
+        public ConfirmationBox(CreateScheduleAmountDto input, Guid? projectId = null)
         {
             InitializeComponent();
 
@@ -34,12 +34,12 @@ namespace CytaVex.Modules.Promotions.Views.Project.Tabs.Apartments
             {
             });
 
-            // A null payload builds the view model with no arguments; otherwise the payload is its
-            // only constructor argument.
+            // A null payload builds the view model with no arguments; otherwise the payload and the
+            // lot's programme are its constructor arguments.
             this.DataContext = input switch
             {
                 null => (ConfirmationBoxViewModel)CytaVex.Apps.MVVM.Services.Application.ApplicationServiceProvider.CreateInstance(typeof(ConfirmationBoxViewModel), Array.Empty<object>()),
-                _ => (ConfirmationBoxViewModel)CytaVex.Apps.MVVM.Services.Application.ApplicationServiceProvider.CreateInstance(typeof(ConfirmationBoxViewModel), new object[] { input }),
+                _ => (ConfirmationBoxViewModel)CytaVex.Apps.MVVM.Services.Application.ApplicationServiceProvider.CreateInstance(typeof(ConfirmationBoxViewModel), new object[] { input, projectId }),
             };
         }
         void TopbarBack_PointerMoved(object sender, PointerEventArgs e)

@@ -1,0 +1,61 @@
+using System.Reactive.Threading.Tasks;
+using Avalonia.Headless.XUnit;
+using CytaVex.Apps.MVVM.Services.Application;
+using CytaVex.Apps.Tests;
+using CytaVex.Crm;
+using CytaVex.Domain;
+using CytaVex.Enums;
+using CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Locals;
+using CytaVex.Projects;
+using CytaVex.Projects.Dtos;
+using CytaVex.Projects.Premises;
+using CytaVex.Projects.Premises.Dtos;
+
+namespace CytaVex.Modules.Promotions.Tests;
+
+/// <summary>The reservation contract of a local, printed from its side panel.</summary>
+public class ContractPrintTests
+{
+    private static T Service<T>() => ApplicationServiceProvider.ResolveService<T>();
+
+    // A reserved local's panel prints its contract (buyer, unit, project, price); a local with no buyer is refused
+    [AvaloniaFact]
+    public async Task A_reserved_locals_contract_is_printed_from_its_panel()
+    {
+        await SignedIn.MasterAsync();
+        var project = await Service<IProjectAppService>().CreateAsync(new CreateProjectDto
+        {
+            Name = "Résidence Contrat", Address = "3 rue des Oliviers", Blocs = [], CurrentProjectStatus = ProjectStatus.InProgress, ProjectDate = DateTime.Today
+        });
+        var client = await Service<CytaVex.Clients.IClientAppService>()
+            .CreateAsync(new CytaVex.Clients.Dtos.CreateClientDto { FirstName = "Samia", LastName = "Brahimi", Phone = "0550000123" });
+        var premises = Service<IPremiseAppService>();
+        var reserved = await premises.CreateAsync(new CreatePremiseDto
+        {
+            Name = "L-31", ProjectId = project.Id, Size = 50, TotalPrice = 45000, Status = Status.Reserved, ClientId = client.Id
+        });
+
+        var error = await Assert.ThrowsAsync<AppException>(() =>
+            Service<IContractDocumentService>().BuildUnitReservationAsync(PropertyKind.Premise, Guid.NewGuid()));
+        Assert.Equal("UnitNotFound", error.Message);
+
+        var panel = (LocalViewModel)ApplicationServiceProvider.CreateInstance(typeof(LocalViewModel), await premises.GetPremiseById(reserved.Id), project.Id);
+        Assert.True(panel.IsThereSelectedClient);
+        if (!Environment.GetEnvironmentVariable("PATH")!.Contains("cytavex-no-opener"))
+        {
+            var folder = Directory.CreateTempSubdirectory("cytavex-no-opener-").FullName;
+            File.WriteAllText(Path.Combine(folder, "xdg-open"), "#!/bin/sh\nexit 0\n");
+            File.SetUnixFileMode(Path.Combine(folder, "xdg-open"), UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+            Environment.SetEnvironmentVariable("PATH", folder + ":" + Environment.GetEnvironmentVariable("PATH"));
+        }
+        var documents = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "CytaVexDocuments", "Documents");
+        var since = DateTime.UtcNow.AddSeconds(-1);
+        await panel.PrintContractCommand.Execute().ToTask();
+        var written = Directory.GetFiles(documents, "*.html").Where(file => File.GetLastWriteTimeUtc(file) >= since).ToList();
+        var html = System.Net.WebUtility.HtmlDecode(File.ReadAllText(Assert.Single(written)));
+        Assert.Contains("Brahimi", html);
+        Assert.Contains("L-31", html);
+        Assert.Contains("Résidence Contrat", html);
+        Assert.Contains(CytaVex.Company.CurrencyFormat.Current.Write(45000m, CytaVex.Formatting.FrenchTypography.French), html);
+    }
+}

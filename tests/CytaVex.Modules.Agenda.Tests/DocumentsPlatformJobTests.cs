@@ -577,7 +577,7 @@ public class DocumentsPlatformJobTests
         Assert.Matches("^[0-9a-f]{32}-[0-9a-f]{32}$", Path.GetFileName(LargeFileStorage.RelativePathFor(company, "///", null)));
     }
 
-    // PL5: a client is assigned from its activity panel, its follow-up inherits that owner, a collaborator joins and both leave
+    // PL5: a client is assigned from its activity panel, its follow-up inherits that owner, a collaborator joins and both leave; a note mentions a user
     [AvaloniaFact]
     public async Task A_client_is_assigned_and_its_follow_up_inherits_the_owner()
     {
@@ -616,5 +616,17 @@ public class DocumentsPlatformJobTests
         Assert.Equal(EntityOwnership.Nobody, await assignments.GetOwnershipAsync(new EntityRef("followup", call.Id)));
         await assignments.RemoveAsync(clientRef, other.Id);
         Assert.Empty(await assignments.GetForAsync(clientRef));
+
+        // Comments and mentions: a note mentioning the signed-in user stays unread until its record is read.
+        var comments = ApplicationServiceProvider.CreatePerCallService<IEntityCommentService>();
+        var note = await comments.AddAsync(clientRef, "Rappeler avant vendredi", [admin.Id]);
+        Assert.True(note.IsMine);
+        Assert.Contains(await comments.GetUnreadMentionsAsync(), c => c.Id == note.Id);
+        await comments.MarkMentionsReadAsync(clientRef);
+        Assert.DoesNotContain(await comments.GetUnreadMentionsAsync(), c => c.Id == note.Id);
+        await comments.EditAsync(note.Id, "Rappeler lundi");
+        Assert.Equal("Rappeler lundi", (await comments.GetForAsync(clientRef)).Single().Body);
+        await comments.DeleteAsync(note.Id);
+        Assert.Empty(await comments.GetForAsync(clientRef));
     }
 }

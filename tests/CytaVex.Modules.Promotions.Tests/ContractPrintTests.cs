@@ -25,7 +25,7 @@ public class ContractPrintTests
         await SignedIn.MasterAsync();
         var project = await Service<IProjectAppService>().CreateAsync(new CreateProjectDto
         {
-            Name = "Résidence Contrat", Address = "3 rue des Oliviers", Blocs = [], CurrentProjectStatus = ProjectStatus.InProgress, ProjectDate = DateTime.Today
+            Name = "Résidence Contrat", Address = "3 rue des Pins", Blocs = [], CurrentProjectStatus = ProjectStatus.InProgress, ProjectDate = DateTime.Today
         });
         var client = await Service<CytaVex.Clients.IClientAppService>()
             .CreateAsync(new CytaVex.Clients.Dtos.CreateClientDto { FirstName = "Samia", LastName = "Brahimi", Phone = "0550000123" });

@@ -60,7 +60,7 @@ public class PromotionsJobTests
 
     private static async Task Until(Func<bool> done)
     {
-        for (var i = 0; i < 400 && !done(); i++)
+        for (var i = 0; i < 200 && !done(); i++)
         {
             Dispatcher.UIThread.RunJobs();
             await Task.Delay(25);

@@ -196,7 +196,7 @@ namespace CytaVex.Installer.Core
             { "StepAiDownload", (fr: "Téléchargement du moteur IA", us: "Downloading the AI engine") },
             { "StepAiInstall", (fr: "Installation du moteur IA", us: "Installing the AI engine") },
             { "PkgApp", (fr: "CytaVex Desktop", us: "CytaVex Desktop") },
-            { "PkgSql", (fr: "SQL Server Express 2022", us: "SQL Server Express 2022") },
+            { "PkgSqlSetup", (fr: "SQL Server Express 2022", us: "SQL Server Express 2022") },
             { "PkgSqlConfig", (fr: "Configuration de SQL Server", us: "SQL Server configuration") },
             { "PkgAnyDesk", (fr: "AnyDesk (assistance à distance)", us: "AnyDesk (remote support)") },
             { "PkgOllamaConfig", (fr: "Configuration du moteur IA", us: "AI engine configuration") },

@@ -1662,6 +1662,11 @@ public class ShellViewModel : ObservableObject
         if (finishedCleanly && !IsUninstall && !IsUpdate)
             EnsureSqlAdminLogin();
 
+        // The server is kept awake and its named instance reachable by name, once the packages
+        // (SQL Express with its SQL Browser among them) are in place.
+        if (finishedCleanly && !IsUninstall && !IsUpdate)
+            ServerSetup.Run(Engine(VarConfigureLocalServer), EngineString(VarInstanceName), RunCommand);
+
         if (finishedCleanly && IsUninstall)
             EraseLocalData();
 
@@ -1861,6 +1866,34 @@ public class ShellViewModel : ObservableObject
 
         _sqlLoginWarning = Loc.F("SqlLoginFailed", login, failure.Message);
         _ba.Log("SQL login creation failed: " + failure);
+    }
+
+    /// <summary>Runs one server command without a window, as the engine's setup is run.
+    /// Best-effort: a command that fails is logged, it is not turned into a failed setup.</summary>
+    private void RunCommand(string fileName, string arguments)
+    {
+        _ba.Log("running " + fileName + " " + arguments);
+        try
+        {
+            var startInfo = new System.Diagnostics.ProcessStartInfo
+            {
+                FileName = fileName,
+                Arguments = arguments,
+                UseShellExecute = false,
+                CreateNoWindow = true
+            };
+            using (var process = System.Diagnostics.Process.Start(startInfo))
+            {
+                if (process == null || !process.WaitForExit(60000))
+                    _ba.Log(fileName + " did not finish in time");
+                else if (process.ExitCode != 0)
+                    _ba.Log($"{fileName} exited {process.ExitCode}");
+            }
+        }
+        catch (Exception ex)
+        {
+            _ba.Log(fileName + " failed: " + ex.Message);
+        }
     }
 
     /// <summary>Erase the application's own data folders on uninstall. On by

@@ -505,6 +505,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
         string? shownCategory = null;
         foreach (var contribution in userMenuItems
                      .OrderBy(contribution => categoryOrder[contribution.Category ?? ""])
+                     .ThenBy(contribution => contribution.Category ?? "", StringComparer.Ordinal)
                      .ThenBy(contribution => contribution.Order))
         {
             // A header is emitted whenever the category differs from the previous item's. Since

@@ -34,7 +34,12 @@ public class DashboardViewModel : ViewModelBase, IRoutableViewModel
                 continue;
             try
             {
-                var widget = ApplicationServiceProvider.CreateInstance(contribution.WidgetViewModelType, hostScreen);
+                // A widget that navigates takes the host screen; the others are built from services alone.
+                var takesScreen = contribution.WidgetViewModelType.GetConstructors()
+                    .Any(constructor => constructor.GetParameters().Any(parameter => parameter.ParameterType == typeof(IScreen)));
+                var widget = takesScreen
+                    ? ApplicationServiceProvider.CreateInstance(contribution.WidgetViewModelType, hostScreen)
+                    : ApplicationServiceProvider.CreateInstance(contribution.WidgetViewModelType);
                 if (widget is IConditionalWidget { IsAvailable: false }) continue;
                 Widgets.Add(new DashboardWidget(widget, contribution.MinHeight));
             }

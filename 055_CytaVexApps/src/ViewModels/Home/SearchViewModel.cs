@@ -6,6 +6,7 @@ using System.Threading;
 using Microsoft.Extensions.DependencyInjection;
 using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.Services.Logging;
+using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Apps.MVVM;
 using CytaVex.Apps.MVVM.Services.Application;
 using CytaVex.Apps.MVVM.ViewModels;
@@ -271,7 +272,7 @@ namespace CytaVex.Apps.ViewModels.Home
                 // The login page is never offered as a search result.
                 if (contribution.PageViewModelType == typeof(LoginPageViewModel)) continue;
 
-                _basicSearchItems.Add(new SearchItemModel($"{contribution.Text} Page", "Pages", NavigateToTheMainPage, "")
+                _basicSearchItems.Add(new SearchItemModel($"{LanguageLocalizer.Instance[contribution.Text]} Page", "Pages", NavigateToTheMainPage, "")
                 {
                     PageViewModelType = contribution.PageViewModelType
                 });

@@ -147,8 +147,9 @@ public sealed class LocalAiProvider : IAiProvider, IAiStreamingProvider, IAiTool
     public async Task<AiEmbeddings> EmbedAsync(IReadOnlyList<string> texts, CancellationToken cancellationToken = default)
     {
         var settings = _settings();
+        // Settings offer no choice of the embedding model: with none set, the catalogue's is used.
         if (string.IsNullOrWhiteSpace(settings.EmbeddingModel))
-            return AiEmbeddings.Unavailable("aucun modèle de plongement choisi");
+            settings = settings with { EmbeddingModel = LocalAiCatalog.DefaultEmbeddingModel };
 
         using var response = await _http.PostAsJsonAsync(Url(settings, "/api/embed"), new JsonObject
         {

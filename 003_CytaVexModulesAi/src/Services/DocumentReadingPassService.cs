@@ -121,7 +121,8 @@ public partial class DocumentReadingPassService : IDocumentReadingPass
 			{
 				// A retryable failure ends the pass early and leaves this entry unsettled, so it
 				// is picked up again on the next run.
-				return new DocumentReadingOutcome(read, skipped, distorted, Math.Max(0, total - read - skipped - distorted), failed, reading.Failure!);
+				return new DocumentReadingOutcome(Read: read, Settled: skipped + distorted, Failed: failed,
+					Remaining: Math.Max(0, total - read - skipped - distorted), Unreachable: 1, Unavailable: reading.Failure!);
 			}
 
 			if (reading.Succeeded)
@@ -138,7 +139,8 @@ public partial class DocumentReadingPassService : IDocumentReadingPass
 
 		// Remaining counts only settled rows against the total. For example, with a total of 100,
 		// 3 read, 5 skipped and 2 distorted, 90 remain; failed rows stay waiting.
-		return new DocumentReadingOutcome(read, skipped, distorted, Math.Max(0, total - read - skipped - distorted), failed, null);
+		return new DocumentReadingOutcome(Read: read, Settled: skipped + distorted, Failed: failed,
+			Remaining: Math.Max(0, total - read - skipped - distorted), Unavailable: null);
 	}
 
 	private Task StoreAsync(Guid id, DocumentReading reading) => WriteAsync(id, file =>

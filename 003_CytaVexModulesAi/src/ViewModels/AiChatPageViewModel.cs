@@ -64,14 +64,16 @@ public class AiChatPageViewModel : ViewModelBase, IRoutableViewModel
 
         _confirmDelete = confirmDelete ?? ConfirmWithWindowAsync;
 
-        // The shared ChatThreadViewModel.Current is used only when nothing is injected, so the
-        // page and the widget then show the same thread.
-        Thread = _resolveLazily && confirmDelete is null
+        // The program's page (menu, Ctrl+J) shows the shared ChatThreadViewModel.Current, which finds
+        // its services itself; a caller that brings its own confirmation gets a thread of its own on
+        // the given services and the document store.
+        Thread = confirmDelete is null
             ? ChatThreadViewModel.Current
-            : new ChatThreadViewModel(engine, history, gate: gate);
+            : new ChatThreadViewModel(engine, history, AiRuntime.Files(), gate);
         RefreshAvailability();
 
-        NewChatCommand = ReactiveCommand.Create(Thread.Reset);
+        // The conversation left is unselected, so that clicking it opens it again.
+        NewChatCommand = ReactiveCommand.Create(() => { Thread.Reset(); SelectedSession = null; });
         // Each change to the thread reloads the list so a new or renamed conversation appears; the
         // task is discarded and not awaited.
         Thread.Changed += () => _ = RefreshAsync();

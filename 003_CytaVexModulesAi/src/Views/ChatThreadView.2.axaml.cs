@@ -221,9 +221,10 @@ public partial class ChatThreadView : ReactiveUserControl<ChatThreadViewModel>
             Margin = StaticResource<Thickness>("GapTightTop"),
             ContentTemplate = new FuncDataTemplate<ChatActionCard>((_, _) => new ChatActionCardView())
         };
-        // A null Action leaves the control empty. The template applies only when the content is a
-        // ChatActionCard.
+        // The card shows only under a bubble that proposes an action: with no content the template
+        // would still be built, over the bubble itself.
         action[!ContentControl.ContentProperty] = new Binding("Action");
+        action[!Visual.IsVisibleProperty] = new Binding("HasAction");
         reply.Children.Add(action);
 
         return message;

@@ -96,4 +96,17 @@ public class Client : CompanyEntityBase<Guid>
     public PropertyKind? PreferredPropertyKind { get; set; }
     public double? MinSize { get; set; }
     public Guid? PreferredProjectId { get; set; }
+
+    // Read by the semantic cards (SemanticCardsService): the same values under the card's names,
+    // and the identity papers and notes the card carries.
+    public string? Name => FullName;
+    public ClientPartyType ClientTypeKind => PartyType;
+    public Sex Gender => Sex;
+    public string? CrNumber => RegistreCommerce;
+    public string? Mobile => Phone;
+    public string? CountryName => Country;
+    public string? CityName => City;
+    [NotMapped] public string? NationalId { get; set; }
+    [NotMapped] public string? PassportNo { get; set; }
+    [NotMapped] public string? Notes { get; set; }
 }

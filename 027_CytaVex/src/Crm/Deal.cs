@@ -36,6 +36,14 @@ public class Deal : CompanyEntityBase<Guid>
     public DateTime? ClosedAt { get; set; }
     public int? Score { get; set; }
 
+    // Read by the semantic cards (SemanticCardsService).
+    public decimal? TargetAmount => Amount;
+    public string? LostReason => LossNote;
+    [NotMapped] public ClientSource? SourceKind { get; set; }
+    [NotMapped] public string? CampaignName { get; set; }
+    /// <summary>The client's name, kept with the deal.</summary>
+    [NotMapped] public string? ClientName { get; set; }
+
     /// <summary>
     /// Any stage other than Won or Lost is open, so a new stage counts as open unless listed here.
     /// </summary>

@@ -37,4 +37,10 @@ public class Employee : CompanyEntityBase<Guid>
     /// "Ana". Both empty gives "".
     /// </summary>
     public string FullName => $"{FirstName} {LastName}".Trim();
+
+    // Read by the semantic cards (SemanticCardsService).
+    public string? Mobile => Phone;
+    [NotMapped] public CytaVex.Enums.Sex? Gender { get; set; }
+    [NotMapped] public string? NationalId { get; set; }
+    [NotMapped] public decimal Salary { get; set; }
 }

@@ -51,4 +51,15 @@ public class Listing : CompanyEntityBase<Guid>
     /// <summary>The owner who entrusted the property.</summary>
     public Guid? ClientId { get; set; }
     public virtual Client Client { get; set; }
+
+    // Read by the semantic cards (SemanticCardsService): the same values under the card's names, and
+    // the rental terms the card carries.
+    public string Title => Name;
+    public ListingAvailabilityType ListingStatus => Availability;
+    public ListingKindType PropertyKind => Kind;
+    public DateTime? LastEntryDate => RentFromDate;
+    [NotMapped] public bool IsFurnished { get; set; }
+    [NotMapped] public string? RentalFrequency { get; set; }
+    [NotMapped] public int Quantity { get; set; }
+    [NotMapped] public int ContractDurationDays { get; set; }
 }

@@ -56,5 +56,17 @@ namespace CytaVex.Projects
         /// Payment plan installments for this apartment.
         /// </summary>
         public virtual List<ScheduleApartment>? ScheduleApartment { get; set; }
+
+        // Read by the semantic cards (SemanticCardsService): the status under the card's name, and the
+        // unit's number, finishing, share and the names of its building kept with it.
+        public Status ApartmentStatusKind => Status;
+        [NotMapped] public string? UnitNo { get; set; }
+        [NotMapped] public string? FinishingKind { get; set; }
+        [NotMapped] public double Ratio { get; set; }
+        [NotMapped] public string? OwnerName { get; set; }
+        [NotMapped] public string? ProjectName { get; set; }
+        [NotMapped] public string? TowerName { get; set; }
+        [NotMapped] public int FloorNumber { get; set; }
+        [NotMapped] public int FloorOrdinalInTower { get; set; }
     }
 }

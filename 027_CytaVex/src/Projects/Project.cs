@@ -44,5 +44,9 @@ namespace CytaVex.Projects
         public decimal? ReferencePriceByM2 { get; set; }
 
         public decimal? ReferencePriceByParking { get; set; }
+
+        // Read by the semantic cards (SemanticCardsService).
+        public ProjectStatus ProjectStageKind => CurrentProjectStatus;
+        [NotMapped] public string? ProjectNo { get; set; }
     }
 }

@@ -86,4 +86,16 @@ public class Lease : CompanyEntityBase<Guid>
 
     // Renouvellement : un nouveau bail issu de celui-ci (l'original passe Renewed).
     public Guid? RenewedFromLeaseId { get; set; }
+
+    // Read by the semantic cards (SemanticCardsService): the same values under the card's names, and
+    // what has been paid and the owner's and project's names kept with the lease.
+    public decimal Amount => MonthlyRent;
+    public DateTime DateFrom => StartDate;
+    public DateTime DateTo => EndDate;
+    public LeaseStatus LeaseStatus => Status;
+    public RentPeriodicity PaymentPeriod => Periodicity;
+    public string ApartmentNo => PropertyLabel;
+    [NotMapped] public decimal TotalPaidAmount { get; set; }
+    [NotMapped] public string? OwnerName { get; set; }
+    [NotMapped] public string? ProjectName { get; set; }
 }

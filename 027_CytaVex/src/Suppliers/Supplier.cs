@@ -69,4 +69,13 @@ public class Supplier : CompanyEntityBase<Guid>
     /// Initialised to an empty list so interactions can be added without a null check.
     /// </summary>
     public ICollection<PartyInteraction> Interactions { get; set; } = new List<PartyInteraction>();
+
+    // Read by the semantic cards (SemanticCardsService).
+    public string Name => CompanyName;
+    public int? Grade => Rating;
+    public string? Cr => CompantRegistrationNumber;
+    [NotMapped] public string? TradingName { get; set; }
+    [NotMapped] public string? SupplierTypeKind { get; set; }
+    [NotMapped] public string? CurrencyKind { get; set; }
+    [NotMapped] public string? Nif { get; set; }
 }

@@ -76,4 +76,15 @@ public class File : CompanyEntityBase<Guid>
     public Guid? ParentFileId { get; set; }
     public Module? Module { get; set; }
     public Guid? ModuleId { get; set; }
+
+    // Read by the semantic cards (SemanticCardsService): the same values under the card's names, and
+    // the identity paper's number, authority and start of validity.
+    public Module? FileKindKind => Module;
+    public string? TypeOfDocument => DocumentType;
+    public long FileSize => Length;
+    public DateTime? ValidityDate => ExpiryDate;
+    [NotMapped] public string? IdentityNumber { get; set; }
+    [NotMapped] public string? IssuingAuthority { get; set; }
+    [NotMapped] public string? Number { get; set; }
+    [NotMapped] public DateTime? ValidityDateFrom { get; set; }
 }

@@ -187,7 +187,7 @@ public class SemanticCardsService : ISemanticCardsService
 
         var documents = await ChangedAudited(_files, since)
             .Select(f => new { f.Id, f.FileName, k = f.FileKindKind, f.TypeOfDocument,
-                f.IdentityNumber, f.IssuingAuthority, f.FileSize, f.Content, f.Number,
+                f.IdentityNumber, f.IssuingAuthority, f.FileSize, Content = f.AiReadText, f.Number,
                 f.ValidityDateFrom, f.ValidityDate })
             .ToListAsync();
         foreach (var f in documents)
@@ -197,7 +197,7 @@ public class SemanticCardsService : ISemanticCardsService
             // File bytes are read only when the session carries a company id; with none, the card
             // is built from the stored text alone.
             var fileBytes = AppSession.State.CompanyId is { } company
-                ? await _bytes.ReadAsync(company, f.Id)
+                ? (await _bytes.ReadBytesAsync(f.Id)).Content
                 : null;
             // A .doc is Word-Binary — parse it through its own reader so
             // a contract's amount and party names land in its card.

@@ -87,7 +87,7 @@ public partial class MasterPage : ReactiveWindow<MasterPageViewModel>, IScreen
         // row, including the pin button, and not to one child.
         root.Content = new Grid
         {
-            ColumnDefinitions = new ColumnDefinitions("Auto,Star,Auto"),
+            ColumnDefinitions = new ColumnDefinitions("Auto,*,Auto"),
             VerticalAlignment = VerticalAlignment.Center,
             Children =
             {

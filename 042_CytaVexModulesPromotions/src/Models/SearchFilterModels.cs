@@ -9,41 +9,22 @@ namespace CytaVex.Modules.Promotions.Models;
 /// One pickable row of an advanced-search filter list (project, client, mode, facade, type):
 /// SelectCommand flips IsSelected and tells the owner list to recount.
 /// </summary>
-public class SearchIdBasedModel : ReactiveObject
+public class SearchIdBasedModel : AdvancedNameAndStatusSearchViewModel
 {
-    public SearchIdBasedModel(string name, Guid id, Action selectionChanged)
+    public SearchIdBasedModel(string name, Guid id, Action selectionChanged) : base(name, selectionChanged)
     {
-        Name = name;
         Id = id;
-        SelectCommand = ReactiveCommand.Create(() =>
-        {
-            IsSelected = !IsSelected;
-            selectionChanged?.Invoke();
-        });
     }
 
-    public string Name { get; }
     public Guid Id { get; }
-    [Reactive] public bool IsSelected { get; set; }
-    public ReactiveCommand<Unit, Unit> SelectCommand { get; }
 }
 
 /// <summary>A filter row known only by its name (bloc and floor names across projects).</summary>
-public class SearchNameBasedModel : ReactiveObject
+public class SearchNameBasedModel : AdvancedNameAndStatusSearchViewModel
 {
-    public SearchNameBasedModel(string name, Action selectionChanged)
+    public SearchNameBasedModel(string name, Action selectionChanged) : base(name, selectionChanged)
     {
-        Name = name;
-        SelectCommand = ReactiveCommand.Create(() =>
-        {
-            IsSelected = !IsSelected;
-            selectionChanged?.Invoke();
-        });
     }
-
-    public string Name { get; }
-    [Reactive] public bool IsSelected { get; set; }
-    public ReactiveCommand<Unit, Unit> SelectCommand { get; }
 }
 
 /// <summary>A unit kind (apartment, local, parking) the search may return.</summary>
@@ -65,19 +46,9 @@ public class SearchEntityTypeModel : ReactiveObject
 }
 
 /// <summary>A unit status the search may return.</summary>
-public class SearchStatusModel : ReactiveObject
+public class SearchStatusModel : AdvancedGeolocalizationSearch
 {
-    public SearchStatusModel(AdvancedProjectSearchViewModelBase owner, Status status)
+    public SearchStatusModel(AdvancedProjectSearchViewModelBase owner, Status status) : base(status, owner.StatusSelectionChanged)
     {
-        Status = status;
-        SelectCommand = ReactiveCommand.Create(() =>
-        {
-            IsSelected = !IsSelected;
-            owner.StatusSelectionChanged();
-        });
     }
-
-    public Status Status { get; }
-    [Reactive] public bool IsSelected { get; set; }
-    public ReactiveCommand<Unit, Unit> SelectCommand { get; }
 }

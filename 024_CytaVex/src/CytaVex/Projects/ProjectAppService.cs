@@ -365,6 +365,9 @@ public class ProjectAppService : CrudAppServiceBase<Project, GetProjectDto, Guid
         // Database filters above select whole projects; the loops below then trim their children
         // in memory, so a kept project can end up with empty blocs, floors or lists.
         var results = await query.ToListAsync();
+        // The size and price bounds, as the database filters read them, also trim the units.
+        var bySize = (filter.MinSize > 0 || filter.MaxSize > 0) && filter.MaxSize >= filter.MinSize;
+        var byPrice = (filter.MinPrice > 0 || filter.MaxPrice > 0) && filter.MaxPrice >= filter.MinPrice;
 
         // Execute in-memory inner post-filters
         foreach (var p in results)
@@ -385,6 +388,8 @@ public class ProjectAppService : CrudAppServiceBase<Project, GetProjectDto, Guid
                             .Where(a => filter.ApartmentModeIds.Count == 0 || (a.ApartmentModes != null && a.ApartmentModes.Count > 0 && a.ApartmentModes.Select(am => am.ModeId).Any(mode => filter.ApartmentModeIds.Contains(mode))))
                             .Where(a => filter.ApartmentFacadeIds.Count == 0 || (a.ApartmentFacadeId.HasValue && filter.ApartmentFacadeIds.Contains(a.ApartmentFacadeId.Value)))
                             .Where(a => filter.ApartmentTypeIds.Count == 0 || (a.ApartmentTypeId.HasValue && filter.ApartmentTypeIds.Contains(a.ApartmentTypeId.Value)))
+                            .Where(a => !bySize || (a.Size >= filter.MinSize && a.Size <= filter.MaxSize))
+                            .Where(a => !byPrice || (a.Price >= filter.MinPrice && a.Price <= filter.MaxPrice))
                             .ToList();
                     }
                 }
@@ -397,6 +402,7 @@ public class ProjectAppService : CrudAppServiceBase<Project, GetProjectDto, Guid
                 p.Premises = p.Premises
                     .Where(pr => filter.ClientIds.Count == 0 || (pr.ClientId.HasValue && filter.ClientIds.Contains(pr.ClientId.Value)))
                     .Where(l => filter.StatusTypes.Count == 0 || filter.StatusTypes.Contains(l.Status))
+                    .Where(l => !bySize || (l.Size >= filter.MinSize && l.Size <= filter.MaxSize))
                     .ToList();
             }
 

@@ -48,6 +48,8 @@ public class SaleConfirmationService : AppServiceBase, ISaleConfirmationService
     {
         await using var transaction = await _unitOfWork.BeginTransactionAsync();
         await _apartments.UpdateAsync(unit);
+        // The status path logs the sale on the unit's timeline and provisions the seller's commission.
+        await _apartments.UpdateApartmentStatusAsync(unit.Id, unit.ClientId!.Value, (unit.PaymentType ?? CashierType.Cash).ToPaymentType(), unit.Status);
         await _schedules.CreateOrUpdateScheduleAppartmentAsync(settlement, projectId);
         await transaction.CommitAsync();
     }

@@ -51,7 +51,7 @@ namespace CytaVex.Modules.Projects.ViewModels
         /// <summary>Localized dialog title.</summary>
         public string Title => LanguageLocalizer.Instance[IsEdit ? "GenericProjectEdit" : "GenericProjectNew"];
 
-        public IEnumerable<GenericProjectStatus> Statuses { get; } = Enum.GetValues<GenericProjectStatus>();
+        public IEnumerable<GenericProjectStatus> Statuses { get; } = Enum.GetValues<GenericProjectStatus>().Distinct();
 
         /// <summary>Projet enregistré une fois confirmé, sinon <see langword="null"/>.</summary>
         public GenericProjectDto? Saved { get; private set; }

@@ -58,10 +58,10 @@ public partial class OverviewTab : ReactiveUserControl<OverviewTabViewModel>
         analyticsButton.Bind(Button.CommandProperty, new Binding("OpenAnalyticsCommand"));
         var analytics = new StackPanel { Spacing = 8 };
         analytics.Children.Add(Row(
-            Stat("Cost", "AnalyticsCostText"),
-            Stat("Revenue", "AnalyticsRevenueText"),
-            Stat("Margin", "AnalyticsMarginText"),
-            Stat("Margin", "AnalyticsMarginPercentText")));
+            Stat("AnalyticsCost", "AnalyticsCostText"),
+            Stat("AnalyticsRevenue", "AnalyticsRevenueText"),
+            Stat("AnalyticsMargin", "AnalyticsMarginText"),
+            Stat("AnalyticsMarginPercent", "AnalyticsMarginPercentText")));
         analytics.Children.Add(analyticsButton);
         panel.Children.Add(Card("SiteAnalytics", "HasAnalytics", analytics));
 

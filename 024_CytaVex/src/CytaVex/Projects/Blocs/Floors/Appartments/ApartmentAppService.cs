@@ -251,15 +251,19 @@ namespace CytaVex.Projects.Blocs.Floors.Appartments
                     Name = s.Name,
                     ClientName = s.Client.FullName,
                     Price = s.Price,
-                    TotalAmount = s.Amount,
+                    // What the buyer has paid: the cash entries of the current schedule's paid instalments.
+                    TotalAmount = s.ScheduleApartment
+                        .Where(s => s.IsLatestSchedule && s.PaymentStatus == PaymentStatus.Paid)
+                        .Sum(s => s.Cashier.Amount ?? 0),
                     Floor = s.Floor.Name,
                     Bloc = s.Floor.Bloc.Name,
                     PaymentDate = s.CreationTime.ToString("dd MMM yyyy", System.Globalization.CultureInfo.InvariantCulture),
                     Size = s.Size,
                     ApartmentType = s.ApartmentType,
                     IsSchedule = true,
-                    RestOfPayment = s.ScheduleApartment
-                        .Where(s => s.IsLatestSchedule && s.PaymentStatus != PaymentStatus.Paid)
+                    // The agreed price (its amount, else size × price per m²) less what is paid.
+                    RestOfPayment = (s.Amount > 0 ? s.Amount.Value : (decimal)s.Size * s.Price) - s.ScheduleApartment
+                        .Where(s => s.IsLatestSchedule && s.PaymentStatus == PaymentStatus.Paid)
                         .Sum(s => s.Cashier.Amount ?? 0),
                     ClientId = s.ClientId,
                     ProjectId = s.Floor.Bloc.ProjectId,

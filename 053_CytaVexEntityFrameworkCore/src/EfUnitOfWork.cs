@@ -25,8 +25,9 @@ public sealed class EfUnitOfWork : IUnitOfWork
     {
         try
         {
-            var saved = await _context.SaveChangesAsync();
-            if (_realtime is not null) await _realtime.PublishAsync(_context.DrainChanges());
+            // The save and the draining of the changes it recorded are one turn on the context.
+            var (saved, changes) = await _context.Turns.RunAsync(async () => (await _context.SaveChangesAsync(), _context.DrainChanges()));
+            if (_realtime is not null) await _realtime.PublishAsync(changes);
             return saved;
         }
         catch (DbUpdateConcurrencyException)
@@ -61,26 +62,29 @@ public sealed class EfUnitOfWork : IUnitOfWork
         {
             // Commit and dispose do nothing here, but rollback aborts the whole ambient
             // transaction, including the outer owner's writes.
-            return new JoinedTransaction(ambient);
+            return new JoinedTransaction(ambient, _context.Turns);
         }
 
-        // The caller owns this transaction. Disposing it without CommitAsync rolls it back.
-        return new EfUnitOfWorkTransaction(await _context.Database.BeginTransactionAsync());
+        // The caller owns this transaction. Disposing it without CommitAsync rolls it back. Opening,
+        // committing and rolling back take their turn on the context as its queries do.
+        return new EfUnitOfWorkTransaction(await _context.Turns.RunAsync(() => _context.Database.BeginTransactionAsync()), _context);
     }
 
     private sealed class JoinedTransaction : IUnitOfWorkTransaction
     {
         private readonly Microsoft.EntityFrameworkCore.Storage.IDbContextTransaction _ambient;
+        private readonly ContextTurns _turns;
 
-        public JoinedTransaction(Microsoft.EntityFrameworkCore.Storage.IDbContextTransaction ambient)
+        public JoinedTransaction(Microsoft.EntityFrameworkCore.Storage.IDbContextTransaction ambient, ContextTurns turns)
         {
             _ambient = ambient;
+            _turns = turns;
         }
 
         // Commit of an ambient transaction is owned by that transaction's own owner.
         public Task CommitAsync() => Task.CompletedTask;
 
-        public Task RollbackAsync() => _ambient.RollbackAsync();
+        public Task RollbackAsync() => _turns.RunAsync(() => _ambient.RollbackAsync());
 
         /// <summary>
         /// Disposal belongs to whoever opened the ambient transaction.
@@ -91,16 +95,33 @@ public sealed class EfUnitOfWork : IUnitOfWork
     private sealed class EfUnitOfWorkTransaction : IUnitOfWorkTransaction
     {
         private readonly Microsoft.EntityFrameworkCore.Storage.IDbContextTransaction _transaction;
+        private readonly PlatformDbContext _context;
+        private bool _committed;
 
-        public EfUnitOfWorkTransaction(Microsoft.EntityFrameworkCore.Storage.IDbContextTransaction transaction)
+        public EfUnitOfWorkTransaction(Microsoft.EntityFrameworkCore.Storage.IDbContextTransaction transaction, PlatformDbContext context)
         {
             _transaction = transaction;
+            _context = context;
         }
 
-        public Task CommitAsync() => _transaction.CommitAsync();
+        public async Task CommitAsync()
+        {
+            await _context.Turns.RunAsync(() => _transaction.CommitAsync());
+            _committed = true;
+        }
 
-        public Task RollbackAsync() => _transaction.RollbackAsync();
+        // A unit rolled back leaves nothing behind either: the rows its saves wrote are gone, so
+        // the context forgets them too.
+        public Task RollbackAsync() => _context.Turns.RunAsync(async () =>
+        {
+            await _transaction.RollbackAsync();
+            _context.ForgetChanges();
+        });
 
-        public ValueTask DisposeAsync() => _transaction.DisposeAsync();
+        public async ValueTask DisposeAsync() => await _context.Turns.RunAsync(async () =>
+        {
+            await _transaction.DisposeAsync();
+            if (!_committed) _context.ForgetChanges();
+        });
     }
 }

@@ -345,21 +345,70 @@ namespace CytaVex.EntityFrameworkCore
             }
         }
 
-        public override int SaveChanges()
+        /// <summary>
+        /// The queries and saves of this context take turns (see <see cref="ContextTurns"/>): a
+        /// screen's commands and its reloads share the context of the screen's scope.
+        /// </summary>
+        internal ContextTurns Turns { get; } = new();
+
+        protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {
-            ApplyCompanyId();
-            ApplyAuditFields();
-            return base.SaveChanges();
+            base.OnConfiguring(optionsBuilder);
+            optionsBuilder.ReplaceService<Microsoft.EntityFrameworkCore.Query.IAsyncQueryProvider, TurnTakingQueryProvider>();
         }
 
-        public override Task<int> SaveChangesAsync(CancellationToken cancellationToken = default)
+        public override int SaveChanges() => Turns.Run(() =>
         {
-            // ApplyCompanyId runs before ApplyAuditFields, so the cross-company check sees
-            // deletions while they are still in the Deleted state, before soft deletes are turned
-            // into updates.
-            ApplyCompanyId();
-            ApplyAuditFields();
-            return base.SaveChangesAsync(cancellationToken);
+            var recorded = _recordedChanges.Count;
+            try
+            {
+                ApplyCompanyId();
+                ApplyAuditFields();
+                return base.SaveChanges();
+            }
+            catch
+            {
+                DiscardFailedSave(recorded);
+                throw;
+            }
+        });
+
+        public override Task<int> SaveChangesAsync(CancellationToken cancellationToken = default) => Turns.RunAsync(async () =>
+        {
+            var recorded = _recordedChanges.Count;
+            try
+            {
+                // ApplyCompanyId runs before ApplyAuditFields, so the cross-company check sees
+                // deletions while they are still in the Deleted state, before soft deletes are turned
+                // into updates.
+                ApplyCompanyId();
+                ApplyAuditFields();
+                return await base.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
+            }
+            catch
+            {
+                DiscardFailedSave(recorded);
+                throw;
+            }
+        });
+
+        /// <summary>
+        /// A save that failed (a row the database refused, a stale edit, a cross-company write)
+        /// leaves nothing behind: the change tracker is emptied, with the audit rows and change
+        /// records the save staged, so the next save of the same screen writes only its own changes
+        /// instead of failing again on the refused ones. The screen reads its rows afresh.
+        /// </summary>
+        private void DiscardFailedSave(int recordedBefore)
+        {
+            ForgetChanges();
+            _recordedChanges.RemoveRange(recordedBefore, _recordedChanges.Count - recordedBefore);
+        }
+
+        /// <summary>Empties the change tracker: the rows read so far are read again when needed.</summary>
+        internal void ForgetChanges()
+        {
+            ChangeTracker.Clear();
+            HardDeleteEntities.Clear();
         }
 
         private void ApplyCompanyId()

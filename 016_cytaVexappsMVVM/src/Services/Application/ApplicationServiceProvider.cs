@@ -34,7 +34,9 @@ public static class ApplicationServiceProvider
     /// <summary>
     /// Creates <paramref name="type"/>: the given arguments fill the constructor parameters of
     /// their types, the container fills the rest from a scope of the instance's own, so each screen
-    /// has its own database context and two screens never use one at the same time.
+    /// has its own database context and two screens never use one at the same time. The screen's
+    /// own commands and reloads take turns on its context, and a save of it that fails leaves
+    /// nothing behind for the next (PlatformDbContext).
     /// </summary>
     public static object CreateInstance(Type type, params object[] args) =>
         ActivatorUtilities.CreateInstance(Provider.CreateScope().ServiceProvider, type, WithoutNulls(args));

@@ -17,7 +17,7 @@ public class AppSettingsManager
     public static AppSettingsManager Instance => LazyInstance.Value;
 
     public static string DefaultFilePath { get; } = Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "CytaVex", "settings.json");
+        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "CytaVex", "settings.json");
 
     public AppSettingsManager(string filePath)
     {

@@ -11,7 +11,8 @@ namespace CytaVex.Apps.MVVM.Services.Localization;
 
 /// <summary>
 /// Key-based translations loaded from JSON assets and bound through the indexer. Lookup tries the
-/// current language, then English, then returns "language:key".
+/// current language, then English, then returns "language:key" (or, for a text with white space,
+/// which is no key, the text itself).
 /// </summary>
 public class LanguageLocalizer : ReactiveObject
 {
@@ -64,6 +65,11 @@ public class LanguageLocalizer : ReactiveObject
 
             if (_englishLanguageValues != null && _englishLanguageValues.TryGetValue(key, out var englishValue))
                 return englishValue.Replace("\\n", "\n");
+
+            // A sentence handed over instead of a key (an exception's message, a free-text
+            // subject) is shown as it is: a key never holds white space.
+            if (key.Any(char.IsWhiteSpace))
+                return key;
 
             // e.g. Language "fr", key "Save" → "fr:Save".
             return Language + ":" + key;

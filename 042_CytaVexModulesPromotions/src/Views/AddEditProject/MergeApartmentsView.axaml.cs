@@ -1,0 +1,8 @@
+using Avalonia.Controls;
+
+namespace CytaVex.Modules.Promotions.Views.AddEditProject;
+
+public partial class MergeApartmentsView : Border
+{
+    public MergeApartmentsView() => InitializeComponent();
+}

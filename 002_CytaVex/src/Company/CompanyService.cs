@@ -155,6 +155,7 @@ public class CompanyService : CrudAppServiceBase<Company, CompanyDto, Guid>, ICo
 
         // Lưu các thay đổi vào cơ sở dữ liệu
         await Repository.UpdateAsync(company);
+        await CommitAsync();
 
         return true;
     }

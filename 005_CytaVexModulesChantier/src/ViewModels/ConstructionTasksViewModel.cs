@@ -309,7 +309,7 @@ public partial class ConstructionTasksViewModel : PagedListViewModelBase, IRouta
     /// liste — les tâches sont la raison d'être de l'écran, le Gantt en
     /// est la vue « planning » (GanttView_Title).
     /// </summary>
-    [Reactive] public ListViewMode ViewMode { get; set; }
+    [Reactive] public ListViewMode ViewMode { get; set; } = ListViewMode.Table;
 
     public bool IsTimelineVisible => ViewMode == ListViewMode.Gantt;
     [Reactive] public SiteTimelineDto? Timeline { get; set; }
@@ -599,6 +599,8 @@ public partial class ConstructionTasksViewModel : PagedListViewModelBase, IRouta
             var page = await _construction.GetPagedAsync(request);
             Tasks = new ObservableCollection<ConstructionTaskRow>(page.Items.Select(t => new ConstructionTaskRow(t)));
             HasTasks = Tasks.Count > 0;
+            this.RaisePropertyChanged(nameof(IsTaskGridVisible));
+            this.RaisePropertyChanged(nameof(IsTaskEmptyVisible));
             // Cost and orders are only fetched for subcontracted rows, one pair of calls per row,
             // after the grid is already filled.
             foreach (var row in Tasks.Where(row => row.IsSubcontracted))

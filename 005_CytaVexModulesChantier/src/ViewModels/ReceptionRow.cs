@@ -29,6 +29,9 @@ public sealed class ReceptionRow : ReactiveUI.ReactiveObject
 
     public string ScopeText => Dto.Scope ?? string.Empty;
 
+    /// <summary>A correction of a signed reception points back to it.</summary>
+    public bool IsRectificative => Dto.RectifiesId != null;
+
     /// <summary>
     /// The enum member name becomes the resource key, so renaming a status needs a matching key.
     /// </summary>
@@ -57,6 +60,9 @@ public sealed class ReceptionRow : ReactiveUI.ReactiveObject
         LanguageLocalizer.Instance["ReceptionWarrantiesFormat"],
         FrenchTypography.ShortDate(Dto.WarrantyParfaitAchevementUntil, ""),
         FrenchTypography.ShortDate(Dto.WarrantyDecennaleUntil, ""));
+
+    /// <summary>The deadlines are set when the reception is signed.</summary>
+    public bool HasWarranties => Dto.WarrantyParfaitAchevementUntil != null || Dto.WarrantyDecennaleUntil != null;
 
     public bool IsDraft => Dto.Status == ReceptionStatus.Draft;
 

@@ -177,8 +177,8 @@ public class ClientSegmentsViewModel : PagedListViewModelBase, IRoutableViewMode
     [Reactive] public List<GroupDto> Groups { get; set; } = new();
     [Reactive] public List<ProfessionDto> Professions { get; set; } = new();
     [Reactive] public List<SelectItemDto> Projects { get; set; } = new();
-    public IEnumerable<ClientStatus> Statuses { get; } = Enum.GetValues<ClientStatus>();
-    public IEnumerable<ClientSource> Sources { get; } = Enum.GetValues<ClientSource>();
+    public IEnumerable<ClientStatus> Statuses { get; } = Enum.GetValues<ClientStatus>().Distinct();
+    public IEnumerable<ClientSource> Sources { get; } = Enum.GetValues<ClientSource>().Distinct();
     public IEnumerable<PropertyKind> PropertyKinds { get; } = Enum.GetValues<PropertyKind>();
 
     // ---- Saved segments ----

@@ -43,7 +43,7 @@ public class AddEditReserveViewModel : LazyLoadedViewModelBase
         PropertyLabel = string.Empty;
         Description = string.Empty;
         Location = string.Empty;
-        Severities = Enum.GetValues<ReserveSeverity>();
+        Severities = Enum.GetValues<ReserveSeverity>().Distinct();
         // The leading null lets the user choose no invoked warranty.
         WarrantyKinds = [null, global::CytaVex.Chantier.WarrantyKind.Decennale, global::CytaVex.Chantier.WarrantyKind.BiennaleFonctionnement, global::CytaVex.Chantier.WarrantyKind.ParfaitAchevement];
         Error = string.Empty;

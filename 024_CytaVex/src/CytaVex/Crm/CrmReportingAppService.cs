@@ -207,7 +207,8 @@ public class CrmReportingAppService(
 
         // Looping over every enum value, then dropping sources with no clients, keeps the output
         // free of empty rows. It also leaves out any stored source value that is not in the enum.
-        return Enum.GetValues<ClientSource>()
+        // Distinct: NotSpecified is an alias of Unknown and would list it twice.
+        return Enum.GetValues<ClientSource>().Distinct()
             .Select(source =>
             {
                 var mine = rows.Where(r => r.Source == source).ToList();

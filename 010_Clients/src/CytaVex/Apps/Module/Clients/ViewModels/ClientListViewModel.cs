@@ -129,6 +129,9 @@ namespace CytaVex.Apps.Module.Clients.ViewModels
                     LoadData();
                 });
 
+            // The record raises this after an edit or a delete made there: the current page reloads.
+            ServiceNotifications.Instance.ClientsListUpdateEvent += async (_, _) => await LoadData();
+
             BeginLoading();
         }
 

@@ -17,6 +17,8 @@ using CytaVex.Apps.MVVM.Services.Logging;
 using CytaVex.Apps.MVVM.ViewModels;
 using CytaVex.Clients;
 using CytaVex.Clients.Dtos;
+using CytaVex.Company;
+using CytaVex.Company.Services;
 using CytaVex.Crm;
 using CytaVex.Crm.Dtos;
 using CytaVex.Files;
@@ -214,7 +216,21 @@ public class ClientOverviewViewModel : LazyLoadedViewModelBase, IEntityPage
             ["contact.fullName"] = Client.FullName ?? string.Empty,
             ["contact.email"] = dto.Email ?? string.Empty,
             ["contact.phone"] = dto.Phone ?? string.Empty,
+            // The names the seeded templates and EmailTemplateRenderer.KnownVariables use.
+            ["client.nom"] = dto.LastName ?? string.Empty,
+            ["client.prenom"] = dto.FirstName ?? string.Empty,
+            ["client.email"] = dto.Email ?? string.Empty,
+            ["client.telephone"] = dto.Phone ?? string.Empty,
+            ["date"] = DateTime.Today.ToString("dd/MM/yyyy"),
         };
+        if (ApplicationServiceProvider.ResolveService<ICompanyContextService>().CurrentCompanyId is { } companyId)
+        {
+            var company = await ApplicationServiceProvider.CreatePerCallService<ICompanyService>().GetAsync(companyId);
+            var phones = company.ContactData.PhoneNumbers;
+            data["societe.nom"] = company.Name ?? string.Empty;
+            data["societe.adresse"] = string.Join(", ", new[] { company.Address, company.City }.Where(part => !string.IsNullOrWhiteSpace(part)));
+            data["societe.telephone"] = phones.ElementAtOrDefault(company.ContactData.DefaultPhoneNumberIndex) ?? phones.FirstOrDefault() ?? string.Empty;
+        }
         var context = new SendEmailContext(dto.Email ?? string.Empty, Client.FullName, data, PartyRef.Client(Id));
         await SlidingContentService.Instance.OpenSlidingContentAsync(
             ApplicationServiceProvider.CreateInstance<SendEmailViewModel>(context));

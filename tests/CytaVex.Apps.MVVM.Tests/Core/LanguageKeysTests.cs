@@ -1,0 +1,59 @@
+using System.Text.Json;
+using System.Text.RegularExpressions;
+
+namespace CytaVex.Apps.MVVM.Tests.Core;
+
+/// <summary>
+/// Every key that the built code and markup hand the language tables by name is in both tables,
+/// so no screen shows "fr:Key".
+/// </summary>
+public class LanguageKeysTests
+{
+    private const string Key = @"([A-Za-z][A-Za-z0-9_.]*)";
+
+    private static readonly Regex[] CodeKeys =
+    [
+        new(@"LanguageLocalizer\.Instance\[""" + Key + @"""\]"),
+        new(@"\bAppException\(""" + Key + @""""),
+        new(@"\b(?:LanguageLocalizeExtension|Localize)\(""" + Key + @""""),
+    ];
+
+    private static readonly Regex MarkupKey = new(@"LanguageLocalize\s+(?:Key=)?" + Key + @"\s*[},]");
+
+    private static readonly string[] NotTheProgram =
+        ["bin", "obj", ".git", "tests", "stubs", "025_cytaVexapps", "026_cytaVex", "001_CytaVexInstallerCore", "050_CytaVexSetupUI"];
+
+    [Fact]
+    public void Every_key_named_in_the_built_code_and_markup_is_in_both_language_tables() => CheckFrom();
+
+    private static void CheckFrom([System.Runtime.CompilerServices.CallerFilePath] string thisFile = "")
+    {
+        var root = new DirectoryInfo(Path.GetDirectoryName(thisFile)!);
+        while (!File.Exists(Path.Combine(root.FullName, "CytaVex.sln"))) root = root.Parent!;
+        var languages = Path.Combine(root.FullName, "016_cytaVexappsMVVM", "src", "Assets", "Languages");
+        var tables = new[] { "en", "fr" }.Select(language =>
+            JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(Path.Combine(languages, language + ".json")))!).ToList();
+
+        // Files a project leaves out of its build (NotYetInBuild/OutOfBuild) are not the program.
+        var leftOut = Directory.EnumerateFiles(root.FullName, "*.csproj", SearchOption.AllDirectories)
+            .SelectMany(project => Regex.Matches(File.ReadAllText(project), @"Remove=""([^""*]+)""")
+                .Select(match => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(project)!, match.Groups[1].Value))))
+            .ToHashSet();
+
+        var missing = new SortedSet<string>();
+        foreach (var file in Directory.EnumerateFiles(root.FullName, "*.*", SearchOption.AllDirectories))
+        {
+            var relative = Path.GetRelativePath(root.FullName, file).Split(Path.DirectorySeparatorChar);
+            if (relative.Any(NotTheProgram.Contains) || leftOut.Contains(file)) continue;
+            var isMarkup = file.EndsWith(".axaml");
+            if (!isMarkup && !file.EndsWith(".cs")) continue;
+            var text = File.ReadAllText(file);
+            foreach (var pattern in isMarkup ? [MarkupKey, .. CodeKeys] : CodeKeys)
+            foreach (Match match in pattern.Matches(text))
+                if (tables.Any(table => !table.ContainsKey(match.Groups[1].Value)))
+                    missing.Add(match.Groups[1].Value + " (" + string.Join('/', relative) + ")");
+        }
+
+        Assert.Empty(missing);
+    }
+}

@@ -99,7 +99,7 @@ public class ClientScreenMendTests
         await NewClientAsync(name, Newtonsoft.Json.JsonConvert.SerializeObject(new[] { tag.Id }));
         var list = await Loaded(ApplicationServiceProvider.CreateInstance<ClientListViewModel>());
         list.SearchText = name;
-        for (var wait = 0; wait < 300 && list.ClientList?.SingleOrDefault()?.FirstThreeTags?.Count != 1; wait++)
+        for (var wait = 0; wait < 300 && !(list.ClientList is { Count: 1 } found && found[0].FirstThreeTags?.Count == 1); wait++)
             await Task.Delay(100);
         Assert.Single(Assert.Single(list.ClientList).FirstThreeTags);
 

@@ -29,6 +29,7 @@ public sealed class VatMonthRow(VatDeclarationDto dto, bool isLocked)
     public string PayableFgKey => Dto.IsCredit ? "GreenBrush" : "BlueBrush";
     public bool IsLocked { get; } = isLocked;
     public string StatusLabel => LanguageLocalizer.Instance[IsLocked ? "VatMonthLocked" : "VatMonthOpen"];
+    public bool IsEmpty => Collected == 0 && Deductible == 0;
 }
 
 /// <summary>One rate of the G50: turnover excluding tax and the tax collected at that rate.</summary>

@@ -10,10 +10,15 @@ using Avalonia.Media;
 using Avalonia.ReactiveUI;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using Avalonia.Controls.Templates;
+#if PLATFORM_UI
 using Platform.Core.Abstractions;
 using Platform.UI;
+#endif
 using ReactiveUI;
+#if PLATFORM_UI
 using CytaVex.Modules.Accounting.Reports;
+#endif
 using CytaVex.Modules.Accounting.ViewModels;
 
 namespace CytaVex.Modules.Accounting.Views;
@@ -24,6 +29,14 @@ public partial class VatDeclarationPage : ReactiveUserControl<VatDeclarationView
     {
         InitializeComponent();
 
+        // The cells the markup leaves empty take the page's code-built parts.
+        Cell(G50Grid, 0, BuildRateText);
+        Cell(G50Grid, 2, BuildTaxText);
+        Cell(MonthsGrid, 0, BuildMonthTitle);
+        Cell(MonthsGrid, 3, BuildPayableText);
+        Cell(MonthsGrid, 4, BuildPayableChip);
+
+#if PLATFORM_UI // another version's chrome, period form and document preview (Platform.UI, Platform.Core), which the program does not have
         // Runs once from the constructor rather than on each activation, so handlers are never
         // attached twice. They read ViewModel through ?. because it may not be set yet.
         WireChrome();
@@ -46,8 +59,13 @@ public partial class VatDeclarationPage : ReactiveUserControl<VatDeclarationView
 
             DataContext = ViewModel;
         });
+#endif
     }
 
+    private static void Cell(DataGrid grid, int column, Func<Control> build) =>
+        ((DataGridTemplateColumn)grid.Columns[column]).CellTemplate = new FuncDataTemplate<object>((_, _) => build());
+
+#if PLATFORM_UI
     private void WireChrome()
     {
         if (BackButton is not null)
@@ -136,6 +154,7 @@ public partial class VatDeclarationPage : ReactiveUserControl<VatDeclarationView
             _ => ""
         };
     }
+#endif
 
     private Control BuildRateText()
     {

@@ -173,8 +173,17 @@ public class CreditFileDetailViewModel : LazyLoadedViewModelBase, CytaVex.Modula
             catch (Exception ex) { DisplayError(LanguageLocalizer.Instance[ex.Message]); }
         });
 
+        // The panel shows the passing error under the plan while the plan is edited, else at its foot.
+        this.WhenAnyValue(x => x.SaveErrorText, x => x.IsEditingPlan).Subscribe(_ =>
+        {
+            this.RaisePropertyChanged(nameof(PlanError));
+            this.RaisePropertyChanged(nameof(Error));
+        });
         BeginLoading();
     }
+
+    public string? PlanError => IsEditingPlan ? SaveErrorText : null;
+    public string? Error => IsEditingPlan ? null : SaveErrorText;
 
     [Reactive] public CreditFileDto? File { get; private set; }
     [Reactive] public TranchePlanDto? Plan { get; private set; }

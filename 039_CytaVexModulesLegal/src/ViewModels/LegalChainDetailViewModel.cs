@@ -88,7 +88,7 @@ public class LegalChainDetailViewModel : LazyLoadedViewModelBase, IEntityPage
 
   [Reactive] public LegalChainDto? Chain { get; set; }
 
-  public EntityRef EntityRef => new("legalchain", Chain?.Id ?? Guid.Empty);
+  public EntityRef EntityRef => new("legalchain", Chain?.Id ?? _context.ChainId);
   public string EntityDisplayName => Chain?.ApartmentName ?? string.Empty;
 
   public bool HasChain => Chain != null;

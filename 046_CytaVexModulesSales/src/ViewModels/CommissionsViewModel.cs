@@ -45,6 +45,13 @@ public partial class CommissionsViewModel : PagedListViewModelBase, IRoutableVie
         OpenChangeSellerCommand = ReactiveCommand.Create<CommissionRow>(OpenChangeSeller);
         CloseChangeSellerCommand = ReactiveCommand.Create(CloseChangeSeller);
         ConfirmChangeSellerCommand = ReactiveCommand.CreateFromTask(ConfirmChangeSellerAsync);
+        DismissErrorCommand = ReactiveCommand.Create(ClearLoadError);
+        // The page's error banner shows the load error; it follows LoadErrorText.
+        this.WhenAnyValue(x => x.LoadErrorText).Subscribe(_ =>
+        {
+            this.RaisePropertyChanged(nameof(HasError));
+            this.RaisePropertyChanged(nameof(ErrorMessage));
+        });
 
         // Vendeur et état : rechargement immédiat de la première page.
         this.WhenAnyValue(x => x.SellerFilter, x => x.StatusFilter)
@@ -141,6 +148,8 @@ public partial class CommissionsViewModel : PagedListViewModelBase, IRoutableVie
     }
     [Reactive] public ObservableCollection<CommissionRow> Commissions { get; set; } = [];
     [Reactive] public bool HasCommissions { get; set; }
+    public bool HasError => HasLoadError;
+    public string? ErrorMessage => LoadErrorText;
 
     // Filtres — vendeur, état et période.
 
@@ -214,6 +223,7 @@ public partial class CommissionsViewModel : PagedListViewModelBase, IRoutableVie
     public ReactiveCommand<CommissionRow, Unit> OpenChangeSellerCommand { get; }
     public ReactiveCommand<Unit, Unit> CloseChangeSellerCommand { get; }
     public ReactiveCommand<Unit, Unit> ConfirmChangeSellerCommand { get; }
+    public ReactiveCommand<Unit, Unit> DismissErrorCommand { get; }
 
     private static ListColumnSet DeclareColumns() => new("Commissions", "Date", true,
         new ColumnOption("Property", "Property", true, true, true),

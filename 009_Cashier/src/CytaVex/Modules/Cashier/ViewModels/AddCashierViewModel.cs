@@ -276,7 +276,7 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
     [Reactive] public CashierLocal CashierLocal { get; set; }
     [Reactive] public List<SelectItemDto>? ProjectList { get; set; }
     [Reactive] public SelectItemDto? SelectedProject { get; set; }
-    [Reactive] public DateTime SelectedDate { get; set; }
+    [Reactive] public DateTime SelectedDate { get; set; } = DateTime.Today;
     [Reactive] public CashierType? SelectedCashierType { get; set; }
     [Reactive] public TransactionType? SelectedTransactionType { get; set; }
     [Reactive] public CashierEntityType? SelectedEntityType { get; set; }

@@ -29,9 +29,9 @@ public partial class CashierPage
 
     private IDataTemplate CreateActionsCellTemplate() => new FuncDataTemplate<object>((_, services) => BuildRowActions(new System.ComponentModel.Design.ServiceContainer()));
 
-    /// <summary>Rows keep the theme's own row template.</summary>
+    /// <summary>Rows keep the theme's own row template (the application's: the page is not in the tree yet).</summary>
     private object? CreateRowTemplate() =>
-        this.TryFindResource(typeof(DataGridRow), out var theme) && theme is ControlTheme controlTheme
+        Avalonia.Application.Current!.TryFindResource(typeof(DataGridRow), out var theme) && theme is ControlTheme controlTheme
             ? controlTheme.Setters.OfType<Setter>().FirstOrDefault(s => s.Property == TemplatedControl.TemplateProperty)?.Value
             : null;
 }

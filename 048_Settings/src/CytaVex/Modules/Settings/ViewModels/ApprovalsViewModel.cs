@@ -138,6 +138,8 @@ public class ApprovalsViewModel : PagedListViewModelBase, IRoutableViewModel
     public bool HasPending => Groups.Count > 0;
     [Reactive] public ObservableCollection<DecidedRow> Decided { get; set; } = [];
     public bool HasDecided => Decided.Count > 0;
+    /// <summary>The history tab's name for <see cref="HasDecided"/>: its empty message shows without a decision.</summary>
+    public bool HasAnyResult => HasDecided;
     [Reactive] public string BatchReason { get; set; } = string.Empty;
     [Reactive] public string Error { get; set; } = string.Empty;
     public bool HasError => !string.IsNullOrEmpty(Error);
@@ -219,6 +221,7 @@ public class ApprovalsViewModel : PagedListViewModelBase, IRoutableViewModel
             }));
             UpdatePagingTotals(page.TotalCount, Decided.Count);
             this.RaisePropertyChanged(nameof(HasDecided));
+            this.RaisePropertyChanged(nameof(HasAnyResult));
         }
         catch (Exception ex)
         {

@@ -38,7 +38,7 @@ public sealed class BankRow : ReactiveObject
 
 	public required Guid Id { get; init; }
 
-	public string DocumentCountText => Plural.Sentence(DocumentCount, LanguageLocalizer.Instance["BankDocumentsOne"], LanguageLocalizer.Instance["BankDocumentsMany"]);
+	public string DocumentCountText => Plural.Sentence(DocumentCount, "BankDocumentsOne", "BankDocumentsMany");
 }
 
 public sealed class BankDocumentRow : ReactiveObject

@@ -12,11 +12,14 @@ namespace CytaVex.Modules.Settings.ViewModels.Tabs.LogsViewModels
         /// <summary>Localized label for an identifier, falling back to a humanized form.</summary>
         public static string Localized(string identifier)
         {
-            // The localizer returns the key itself when no translation exists; that equality is
-            // the fallback signal.
+            // The localizer returns "language:key" when no translation exists; that is the
+            // fallback signal.
             var value = LanguageLocalizer.Instance[identifier];
-            return value == identifier ? Humanize(identifier) : value;
+            return IsMissing(value, identifier) ? Humanize(identifier) : value;
         }
+
+        private static bool IsMissing(string value, string key) =>
+            value == key || value == LanguageLocalizer.Instance.Language + ":" + key;
 
         /// <summary>
         /// "RealEstateStatus" → "Real estate status".
@@ -52,7 +55,7 @@ namespace CytaVex.Modules.Settings.ViewModels.Tabs.LogsViewModels
         public static string FieldLabel(string name)
         {
             var value = LanguageLocalizer.Instance[name];
-            if (value != name) return value;
+            if (!IsMissing(value, name)) return value;
 
             // The length check keeps a bare "Id" from becoming an empty key; "OwnerId" tries
             // "Owner" for translation before humanizing.

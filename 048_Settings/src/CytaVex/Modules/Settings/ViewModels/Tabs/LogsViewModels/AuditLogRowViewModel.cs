@@ -17,6 +17,8 @@ namespace CytaVex.Modules.Settings.ViewModels.Tabs.LogsViewModels
             UserText = string.IsNullOrWhiteSpace(dto.UserName)
                 ? $"#{dto.UserId}"
                 : dto.UserName;
+            // The way the act came in (e.g. the assistant); none for the user's own acts.
+            OriginText = string.IsNullOrEmpty(dto.Origin) ? string.Empty : LanguageLocalizer.Instance["AuditOrigin_" + dto.Origin];
 
             // Any change kind other than "Created" or "Deleted", including null, is shown as an
             // update.
@@ -58,6 +60,7 @@ namespace CytaVex.Modules.Settings.ViewModels.Tabs.LogsViewModels
         public string TimeText { get; }
         public string UserText { get; }
         public string TypeText { get; }
+        public string OriginText { get; }
 
         public bool IsEntityChange { get; }
         public AuditRowKind Kind { get; }

@@ -70,6 +70,9 @@ public class LogsViewModel : PagedListViewModelBase
 
     [Reactive] public ObservableCollection<AuditLogRowViewModel> Items { get; set; }
 
+    /// <summary>True when the page holds an entry; the journal shows it, else the empty message.</summary>
+    public bool HasAnyResult => Items?.Count > 0;
+
     [Reactive] public string? SearchText { get; set; }
 
     [Reactive] public DateTime? FromDate { get; set; }
@@ -177,6 +180,7 @@ public class LogsViewModel : PagedListViewModelBase
             await Dispatcher.UIThread.InvokeAsync(() =>
             {
                 Items = new ObservableCollection<AuditLogRowViewModel>(result.Items.Select(dto => new AuditLogRowViewModel(dto)));
+                this.RaisePropertyChanged(nameof(HasAnyResult));
                 UpdatePagingTotals(result.TotalCount, result.Items.Count); // Update total count
 
                 // True when any filter differs from the values that ResetFiltersAsync restores.

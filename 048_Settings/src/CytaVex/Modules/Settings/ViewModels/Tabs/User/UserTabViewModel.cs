@@ -38,6 +38,9 @@ public class UserTabViewModel : PagedListViewModelBase
     [Reactive]
     public UserDto? SelectedUser { get; set; }
 
+    /// <summary>True when the page holds a user; the empty message shows otherwise.</summary>
+    public bool HasAnyResult => UsersList?.Count > 0;
+
     public UserTabViewModel(IUserAppService userAppService)
     {
         _userAppService = userAppService;
@@ -102,6 +105,7 @@ public class UserTabViewModel : PagedListViewModelBase
         // The collection is replaced rather than cleared and refilled, so the list is rebound
         // through a single property change.
         UsersList = new ObservableCollection<UserDto>(result.Items);
+        this.RaisePropertyChanged(nameof(HasAnyResult));
         UpdatePagingTotals(result.TotalCount, UsersList.Count);
     }
     

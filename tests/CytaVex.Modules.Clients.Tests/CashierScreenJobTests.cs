@@ -1,0 +1,61 @@
+using System.Reactive.Linq;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using CytaVex.Apps.MVVM.Services.Application;
+using CytaVex.Cashiers;
+using CytaVex.Cashiers.Dtos;
+using CytaVex.Modules.Cashier.ViewModels;
+using CytaVex.Modules.Cashier.Views;
+using CytaVex.Projects;
+using CytaVex.Projects.Dtos;
+using static CytaVex.Modules.Clients.Tests.ClientJobTests;
+
+namespace CytaVex.Modules.Clients.Tests;
+
+/// <summary>The cash register as a user meets it: a new movement's form and the register's grid.</summary>
+public class CashierScreenJobTests
+{
+    // Issue 34: a new movement, whose date the user leaves as the form opens it, is dated today
+    [AvaloniaFact]
+    public async Task A_new_movement_is_dated_today()
+    {
+        await MasterAsync();
+        var project = await ApplicationServiceProvider.CreatePerCallService<IProjectAppService>()
+            .CreateAsync(new CreateProjectDto { Name = "Résidence " + Guid.NewGuid().ToString("N")[..6], Blocs = [] });
+        var tag = "CAD-" + Guid.NewGuid().ToString("N")[..6];
+        var form = ApplicationServiceProvider.CreateInstance<AddCashierViewModel>();
+        await Until(() => form.ProjectList is not null);
+        form.SelectedTransactionType = TransactionType.In;
+        form.SelectedCashierType = CashierType.Cash;
+        form.SelectedProject = form.ProjectList!.Single(p => p.Id == project.Id);
+        form.CashierLocal.Amount = 250m;
+        form.CashierLocal.Comment = tag;
+        await form.SaveButtonCommand.Execute();
+
+        var stored = (await ApplicationServiceProvider.CreatePerCallService<ICashierAppService>()
+            .GetCashiersAsync(new PagedCashierResultRequestDto { IsPageResult = false, MaxResultCount = 1000 })).Items.Single(c => c.Comment == tag);
+        Assert.Equal(DateTime.Today, stored.Date.Date);
+    }
+
+    // Issue 32: the register's grid draws its movements' rows
+    [AvaloniaFact]
+    public async Task The_register_draws_its_rows()
+    {
+        await MasterAsync();
+        await ApplicationServiceProvider.CreatePerCallService<ICashierAppService>().CreateAsync(new CreateCashierDto
+        {
+            TransactionType = TransactionType.In, CashierType = CashierType.Cash, Amount = 90m, Date = DateTime.Today, Comment = "Timbres",
+        });
+        var list = await Loaded(ApplicationServiceProvider.CreateInstance<CashierViewModel>());
+        var window = new Window { Content = new CashierPage { DataContext = list }, Width = 1200, Height = 800 };
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+
+        var rows = window.GetVisualDescendants().OfType<DataGridRow>().ToList();
+        Assert.NotEmpty(rows);
+        Assert.All(rows, row => Assert.True(row.Bounds.Height > 0));
+        window.Close();
+    }
+}

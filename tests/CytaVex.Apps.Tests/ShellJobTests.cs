@@ -145,6 +145,9 @@ public class ShellJobTests
         foreach (var contribution in AppBootstrapper.Modules.MenuContributions.Where(c => c.Text != "Settings"))
             Assert.Equal(contribution.RequiredPermission is null || granted.Contains(contribution.RequiredPermission),
                 pages.Any(page => page.Type == contribution.PageViewModelType));
+        // Each category has one header, also when two categories start at the same order.
+        var headers = master.MenuItems.Where(item => item.IsCategoryHeader).Select(item => item.Category).ToList();
+        Assert.Equal(headers.Distinct().Count(), headers.Count);
     }
 
     // SH07
@@ -163,6 +166,18 @@ public class ShellJobTests
         var widget = Assert.Single(dashboard.Widgets);
         Assert.Same(master, ((TestWidgetViewModel)widget.ViewModel).Screen);
         Assert.Equal(200, widget.MinHeight);
+    }
+
+    // The modules' widgets that are built from their services alone, without the host screen.
+    [AvaloniaFact]
+    public async Task The_dashboard_builds_the_contributed_widgets_that_take_no_screen()
+    {
+        var master = await SignedIn.MasterAsync();
+
+        var widgets = new DashboardViewModel(master).Widgets.Select(widget => widget.ViewModel.GetType().Name).ToList();
+
+        Assert.Contains("PipelineWidgetViewModel", widgets);
+        Assert.Contains("ConstructionProgressWidgetViewModel", widgets);
     }
 
     // SH08

@@ -161,6 +161,11 @@ public class LeasesViewModel : PagedListViewModelBase, IRoutableViewModel
 
         CurrentPage = 1;
         Columns = DeclareColumns();
+        this.WhenAnyValue(x => x.LoadErrorText).Subscribe(_ =>
+        {
+            this.RaisePropertyChanged(nameof(ErrorMessage));
+            this.RaisePropertyChanged(nameof(HasError));
+        });
         BeginLoading();
     }
 
@@ -257,6 +262,9 @@ public class LeasesViewModel : PagedListViewModelBase, IRoutableViewModel
 
     /// <summary>Y a-t-il des baux sur la page affichée.</summary>
     public bool HasLeases => Leases.Count > 0;
+    /// <summary>The page's error banner: the list's load error, if any.</summary>
+    public string ErrorMessage => LoadErrorText;
+    public bool HasError => HasLoadError;
 
     public ReactiveCommand<Unit, Unit> RefreshCommand { get; }
     public ReactiveCommand<Unit, Unit> NewLeaseCommand { get; }

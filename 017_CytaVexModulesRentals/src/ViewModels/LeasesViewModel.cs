@@ -75,6 +75,8 @@ public sealed class LeaseRow : ReactiveObject
     public string Number => Dto.Number;
     public string TenantName => Dto.TenantName;
     public string PropertyLabel => Dto.PropertyLabel;
+    /// <summary>The property is a listing record: its label is a link (otherwise plain grey text).</summary>
+    public bool HasListing => Dto.ListingId.HasValue;
     public string PeriodText => $"{Dto.StartDate:dd/MM/yyyy} → {Dto.EndDate:dd/MM/yyyy}";
     /// <summary>
     /// The displayed rent is the monthly total, rent plus charges.

@@ -22,6 +22,9 @@ public sealed class MonthRentRow
     /// <summary>L'adresse du bien, pour lever deux attendus homonymes.</summary>
     public string PropertyLabel => Dto.PropertyLabel;
 
+    /// <summary>The property is a listing record: its label is a link (otherwise plain grey text).</summary>
+    public bool HasListing => Dto.ListingId.HasValue;
+
     /// <summary>L'échéance, à la française.</summary>
     public string DueText => FrenchTypography.ShortDate(Dto.DueDate);
 

@@ -175,16 +175,14 @@ public sealed partial class PurchaseOrderRow
         Dto.Status is not PurchaseOrderStatus.Cancelled and not PurchaseOrderStatus.FullyInvoiced
         && PermissionConverter.CheckPermission("Permissions.Achats.BonCommande.Update");
 
-    /// <summary>True once the order has been committed.</summary>
-    public bool IsCommitted =>
-        Dto.Status is PurchaseOrderStatus.Committed or PurchaseOrderStatus.PartiallyInvoiced
-            or PurchaseOrderStatus.FullyInvoiced;
+    /// <summary>True once the order has been committed, by the domain's own rule.</summary>
+    public bool IsCommitted => PurchaseOrder.IsCommittedStatus(Dto.Status);
 
     public bool CanAmend =>
         IsCommitted && PermissionConverter.CheckPermission("Permissions.Achats.BonCommande.Create");
 
     /// <summary>
-    /// Situations follow the same three statuses as IsCommitted.
+    /// Situations follow the same statuses as IsCommitted.
     /// </summary>
     public bool CanHaveSituations => IsCommitted;
 

@@ -33,6 +33,8 @@ public class ReconciliationViewModel : PagedListViewModelBase, IRoutableViewMode
 
     [Reactive] public ObservableCollection<UnattachedInvoiceRow> Invoices { get; set; } = new();
     [Reactive] public bool HasInvoices { get; set; }
+    /// <summary>What the page's grid and empty state read: whether this page holds an invoice.</summary>
+    public bool HasAnyResult => HasInvoices;
 
     public ReactiveCommand<Unit, Unit> RefreshCommand { get; }
     public ReactiveCommand<UnattachedInvoiceRow, Unit> StartJustifyCommand { get; }
@@ -83,6 +85,7 @@ public class ReconciliationViewModel : PagedListViewModelBase, IRoutableViewMode
             Invoices = new ObservableCollection<UnattachedInvoiceRow>(
                 page.Items.Select(d => new UnattachedInvoiceRow(d)));
             HasInvoices = Invoices.Count > 0;
+            this.RaisePropertyChanged(nameof(HasAnyResult));
             // The server's total counts every unattached invoice, while the second figure counts
             // only this page.
             UpdatePagingTotals(page.TotalCount, Invoices.Count);

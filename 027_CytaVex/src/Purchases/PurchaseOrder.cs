@@ -165,7 +165,10 @@ public class PurchaseOrder : CompanyEntityBase<Guid>
     public bool IsEditable => Status == PurchaseOrderStatus.Draft;
 
     [NotMapped]
-    public bool IsCommitted => Status is
+    public bool IsCommitted => IsCommittedStatus(Status);
+
+    /// <summary>The statuses of a committed order, one list for the order and the screens' rows.</summary>
+    public static bool IsCommittedStatus(PurchaseOrderStatus status) => status is
         PurchaseOrderStatus.Sent or
         PurchaseOrderStatus.InProgress or
         PurchaseOrderStatus.PartiallyReceived or

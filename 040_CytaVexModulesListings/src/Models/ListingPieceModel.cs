@@ -35,12 +35,13 @@ public sealed class ListingPiecePicture
 public class ListingPieceModel : ViewModelBase
 {
     private readonly IListingPieceService _pieces;
+    private readonly IListingAppService _listings;
     private readonly IFilesService _files;
     private readonly IListingPieceAdderViewModel _parent;
     private readonly List<Guid> _removedPictures = [];
 
-    public ListingPieceModel(IListingPieceService pieces, IFilesService files, IListingPieceAdderViewModel parent, ListingPieceDto piece, bool quick = false)
-        : this(pieces, files, parent, piece.Name, quick)
+    public ListingPieceModel(IListingPieceService pieces, IListingAppService listings, IFilesService files, IListingPieceAdderViewModel parent, ListingPieceDto piece, bool quick = false)
+        : this(pieces, listings, files, parent, piece.Name, quick)
     {
         ListingPieceDto = piece;
         Type = piece.Type;
@@ -51,9 +52,10 @@ public class ListingPieceModel : ViewModelBase
         }));
     }
 
-    public ListingPieceModel(IListingPieceService pieces, IFilesService files, IListingPieceAdderViewModel parent, string name, bool quick = false)
+    public ListingPieceModel(IListingPieceService pieces, IListingAppService listings, IFilesService files, IListingPieceAdderViewModel parent, string name, bool quick = false)
     {
         _pieces = pieces;
+        _listings = listings;
         _files = files;
         _parent = parent;
         IsQuick = quick;
@@ -96,16 +98,24 @@ public class ListingPieceModel : ViewModelBase
 
     public void SetId(Guid id) => ListingPieceDto.Id = id;
 
-    /// <summary>Uploads the pictures picked since the piece was opened and attaches them; drops the removed ones.</summary>
+    /// <summary>Uploads the pictures picked since the piece was opened and attaches them to the
+    /// piece and to its listing's gallery (the one the record and the publish panel show); drops the removed ones from both.</summary>
     public async Task SaveAllPicturesOnAdd()
     {
+        var listingId = GetDto().ListingId;
         var added = new List<CytaVex.Files.File>();
         foreach (var picture in Pictures.Where(p => p.FileId is null))
             added.Add(await _files.UploadFile(picture.Name, picture.Content));
         if (added.Count > 0)
+        {
             await _pieces.AddPicturesInBulkToGalleryAsync(ListingPieceDto.Id, added);
+            await _listings.AddPicturesInBulkToGalleryAsync(listingId, added);
+        }
         foreach (var fileId in _removedPictures)
+        {
             await _pieces.RemovePictureFromGalleryAsync(ListingPieceDto.Id, fileId);
+            await _listings.RemovePictureFromGalleryAsync(listingId, fileId);
+        }
         _removedPictures.Clear();
     }
 

@@ -219,7 +219,7 @@ public class AddEditBookingViewModel : LazyLoadedViewModelBase
                 SelectedClient = booked;
             }
 
-            // Left null when the listing is not among the loaded rent listings, which keeps
+            // Left null when the listing is not among the loaded short-term listings, which keeps
             // CanSave false until one is picked.
             SelectedListing = Listings.FirstOrDefault(listing => listing.Id == _edit.ListingId);
         }
@@ -235,13 +235,13 @@ public class AddEditBookingViewModel : LazyLoadedViewModelBase
     }
 
     /// <summary>
-    /// Loads the rent listings, sorted by name — the kind that takes bookings.
+    /// Loads the short-term listings, sorted by name — the kind that takes bookings.
     /// </summary>
     private async Task LoadListingsAsync()
     {
-        // At most 500 rent listings are loaded into the picker.
+        // At most 500 short-term listings are loaded into the picker.
         var page = await _listings.GetAllListingsWithNoIncludeAsync(
-            new PagedListingsDto { MaxResultCount = 500, Kind = ListingKindType.Rent });
+            new PagedListingsDto { MaxResultCount = 500, Kind = ListingKindType.ShortTerm });
         Listings = page.Items.OrderBy(listing => listing.Name).ToList();
     }
 
@@ -252,7 +252,7 @@ public class AddEditBookingViewModel : LazyLoadedViewModelBase
     private async Task CreateListingAsync()
     {
         var result = await SlidingContentService.Instance.OpenSlidingContentAsync<AddEditListingViewModel>(
-            ApplicationServiceProvider.CreateInstance(typeof(AddEditListingViewModel), ListingKindType.Rent),
+            ApplicationServiceProvider.CreateInstance(typeof(AddEditListingViewModel), ListingKindType.ShortTerm),
             false,
             false,
             true,

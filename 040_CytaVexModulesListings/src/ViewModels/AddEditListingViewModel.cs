@@ -117,6 +117,7 @@ public class AddEditListingViewModel : ViewModelBase
                 dto = await _listings.CreateAsync(dto);
             dto.Pieces = rooms;
             ListingDto = dto;
+            Pieces.ListingDto = dto;
 
             var saved = new List<ListingPieceDto>();
             foreach (var piece in Pieces.GetListingPieceDtos())

@@ -57,11 +57,11 @@ public class BookingsViewModel : PagedListViewModelBase, IRoutableViewModel
         CheckInCommand = ReactiveCommand.CreateFromTask<BookingRow>(row => RunAsync(() => _bookings.CheckInAsync(row.Id)));
         CheckOutCommand = ReactiveCommand.CreateFromTask<BookingRow>(row => RunAsync(() => _bookings.CheckOutAsync(row.Id)));
 
-        // Advances a stay one step along the booking pipeline (reserved -> confirmed -> checked-in -> checked-out);
+        // Advances a stay one step along the booking pipeline (pending -> confirmed -> checked-in -> checked-out);
         // checked-out and cancelled stays are terminal.
         NextStepCommand = ReactiveCommand.CreateFromTask<BookingRow>(row => row.Dto.Status switch
         {
-            ListingBookingStatus.Reserved => RunAsync(() => _bookings.ConfirmAsync(row.Id)),
+            ListingBookingStatus.Pending => RunAsync(() => _bookings.ConfirmAsync(row.Id)),
             ListingBookingStatus.Confirmed => RunAsync(() => _bookings.CheckInAsync(row.Id)),
             ListingBookingStatus.CheckedIn => RunAsync(() => _bookings.CheckOutAsync(row.Id)),
             _ => Task.CompletedTask,
@@ -117,6 +117,8 @@ public class BookingsViewModel : PagedListViewModelBase, IRoutableViewModel
     /// <summary>The stays on the current page.</summary>
     [Reactive] public ObservableCollection<BookingRow> Bookings { get; set; } = new();
     public bool HasBookings => Bookings.Count > 0;
+    /// <summary>The empty state shows only when the page holds no stay.</summary>
+    public bool HasAnyResult => HasBookings;
 
     // ---- filters ------------------------------------------------------------------------
 
@@ -263,7 +265,7 @@ public class BookingsViewModel : PagedListViewModelBase, IRoutableViewModel
             var page = await _listings.GetAllListingsWithNoIncludeAsync(new PagedListingsDto
             {
                 MaxResultCount = 500,
-                Kind = ListingKindType.Real,
+                Kind = ListingKindType.ShortTerm,
             });
             Listings = page.Items.OrderBy(listing => listing.Name).ToList();
         }
@@ -412,6 +414,7 @@ public class BookingsViewModel : PagedListViewModelBase, IRoutableViewModel
     private void RaiseState()
     {
         this.RaisePropertyChanged(nameof(HasBookings));
+        this.RaisePropertyChanged(nameof(HasAnyResult));
         this.RaisePropertyChanged(nameof(IsCancelling));
         this.RaisePropertyChanged(nameof(CanConfirmCancel));
         this.RaisePropertyChanged(nameof(IsSettling));

@@ -26,6 +26,8 @@ public class ListingActivityTabViewModel : LazyLoadedViewModelBase
         BeginLoading();
     }
     [Reactive] public object? ActivityVm { get; set; }
+    /// <summary>An owner exchange can only be logged with the listing's owner.</summary>
+    public bool HasOwner => _listing.ClientId.HasValue;
     public ReactiveCommand<Unit, Unit> LogVisitCommand { get; }
     public ReactiveCommand<Unit, Unit> LogOwnerExchangeCommand { get; }
 

@@ -104,8 +104,10 @@ public class ListingPieceOverviewTabViewModel : LazyLoadedViewModelBase, IListin
     {
         // A null result is treated as no listing pictures. OfType also drops any null entries.
         var listingFilesMaybeNull = await _listingAppService.GetPicturesAsync(ListingDto.Id) ?? new System.Collections.Generic.List<CytaVex.Files.File>();
-        var listingPictures = listingFilesMaybeNull.OfType<CytaVex.Files.File>().ToList();
         var pieces = await _listingPieceService.GetPicturesByPieceAsync(ListingDto.Id);
+        // A room's photos are in the listing's gallery as well; they are shown once, with their room.
+        var listingPictures = listingFilesMaybeNull.OfType<CytaVex.Files.File>()
+            .Where(file => pieces.All(piece => piece.Pictures.All(picture => picture.Id != file.Id))).ToList();
 
         var bitmaps = new System.Collections.Generic.List<Bitmap>();
         // The order here must match GalleryStartIndex: listing pictures first, then each piece's

@@ -118,7 +118,7 @@ public class ListingsPageViewModel : PagedListViewModelBase, IRoutableViewModel
         {
             // Disponibilité « au jour » pour les locations courte durée — une requête serveur, pas de N+1.
             var rentalIds = result.Items
-                .Where(item => item.Kind.GetValueOrDefault() == ListingKindType.Rental)
+                .Where(item => item.Kind.GetValueOrDefault() == ListingKindType.ShortTerm)
                 .Select(item => item.Id)
                 .ToList();
 

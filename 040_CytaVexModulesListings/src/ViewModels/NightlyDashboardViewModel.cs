@@ -25,16 +25,17 @@ namespace CytaVex.Modules.Listings.ViewModels;
 /// Page "NightlyDashboard": how the nightly listings did over a period — occupancy, revenue,
 /// stays, cancellations, seasons, the busiest and quietest listing, month by month and per listing.
 /// </summary>
-public class NightlyDashboardViewModel : LazyLoadedViewModelBase
+public class NightlyDashboardViewModel : LazyLoadedViewModelBase, IRoutableViewModel
 {
     private readonly INightlyPerformanceService _performance;
     private readonly IEntityUi _entityUi;
     private NightlyDashboardDto _dashboard = new();
 
-    public NightlyDashboardViewModel(INightlyPerformanceService performance, IEntityUi entityUi)
+    public NightlyDashboardViewModel(INightlyPerformanceService performance, IEntityUi entityUi, IScreen screen = null)
     {
         _performance = performance;
         _entityUi = entityUi;
+        HostScreen = screen;
         var today = DateTime.Today;
         From = new DateTime(today.Year, 1, 1);
         To = new DateTime(today.Year, 12, 31);
@@ -52,6 +53,9 @@ public class NightlyDashboardViewModel : LazyLoadedViewModelBase
             .Subscribe(period => { _ = WhileLoadingAsync(OnLoadAsync); });
         BeginLoading();
     }
+
+    public string UrlPathSegment => "nightly-dashboard";
+    public IScreen HostScreen { get; }
 
     [Reactive] public DateTime? From { get; set; }
     [Reactive] public DateTime? To { get; set; }

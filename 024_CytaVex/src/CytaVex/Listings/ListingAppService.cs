@@ -81,6 +81,17 @@ public class ListingAppService : CrudAppServiceBase<Listing, ListingDto, Guid, L
             .AnyAsync(r => leaseIds.Contains(r.LeaseId) && (r.PaidAmount > 0));
     }
 
+    /// <summary>
+    /// The rooms and the pictures are saved apart (their own service, the gallery), so an update
+    /// leaves the ones the listing holds as they are.
+    /// </summary>
+    protected override void MapToEntity(ListingDto updateInput, Listing entity)
+    {
+        var (pieces, pictures) = (entity.Pieces, entity.Pictures);
+        base.MapToEntity(updateInput, entity);
+        (entity.Pieces, entity.Pictures) = (pieces, pictures);
+    }
+
     private async Task<bool> HasHistoryAsync(Guid listingId) =>
         await _leases.GetAll().AsNoTracking().AnyAsync(l => l.ListingId == listingId);
 

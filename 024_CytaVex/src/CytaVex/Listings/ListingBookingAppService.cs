@@ -134,6 +134,9 @@ public class ListingBookingAppService : CytaVex.AppServiceBase, IListingBookingA
 
         Validate(input, listing, seasons);
 
+        // An option blocks the dates as well, until it is cancelled; checked before anything is added.
+        await EnsureFreeAsync(input.ListingId, input.CheckIn, input.CheckOut, input.Id ?? Guid.Empty);
+
         ListingBooking booking;
         if (input.Id is { } id)
         {
@@ -151,9 +154,6 @@ public class ListingBookingAppService : CytaVex.AppServiceBase, IListingBookingA
             booking.Number = await _numbers.NextAsync("RESA");
             await _bookings.InsertAsync(booking);
         }
-
-        // An option blocks the dates as well, until it is cancelled.
-        await EnsureFreeAsync(input.ListingId, input.CheckIn, input.CheckOut, booking.Id);
 
         // The person must be a contact record — a stay is invoiced to someone — but the booking
         // keeps a copy of the name, so a later surname change does not rewrite history.
@@ -191,10 +191,10 @@ public class ListingBookingAppService : CytaVex.AppServiceBase, IListingBookingA
     }
 
     public Task<ListingBookingDto> ConfirmAsync(Guid id)
-        => MoveAsync(id, ListingBookingStatus.Confirmed, ListingBookingStatus.Option);
+        => MoveAsync(id, ListingBookingStatus.Confirmed, ListingBookingStatus.Pending, ListingBookingStatus.Option);
 
     public Task<ListingBookingDto> CheckInAsync(Guid id)
-        => MoveAsync(id, ListingBookingStatus.CheckedIn, ListingBookingStatus.Option, ListingBookingStatus.Confirmed);
+        => MoveAsync(id, ListingBookingStatus.CheckedIn, ListingBookingStatus.Pending, ListingBookingStatus.Option, ListingBookingStatus.Confirmed);
 
     public Task<ListingBookingDto> CheckOutAsync(Guid id)
         => MoveAsync(id, ListingBookingStatus.CheckedOut, ListingBookingStatus.CheckedIn);

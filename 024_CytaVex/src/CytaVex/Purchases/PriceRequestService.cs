@@ -21,12 +21,22 @@ public class PriceRequestService : AppServiceBase, IPriceRequestService
     private readonly IPurchaseOrderAppService _orderService;
     private readonly INumberSequenceService _numbers;
     private readonly IUnitOfWork _unitOfWork;
+    // New rows of a reopened request are added through their own store: met only through the
+    // tracked request, a row whose id is already set would be taken for a stored one and updated.
+    private readonly IRepository<PriceRequestLine, Guid> _lines;
+    private readonly IRepository<PriceRequestOffer, Guid> _offers;
+    private readonly IRepository<PriceRequestOfferLine, Guid> _prices;
 
     public PriceRequestService(IRepository<PriceRequest, Guid> requests, IRepository<Supplier, Guid> suppliers,
         IRepository<PurchaseOrder, Guid> orders, IPurchaseOrderAppService orderService,
         INumberSequenceService numbers, IUnitOfWork unitOfWork,
-        ICurrentUser currentUser, ICurrentCompany currentCompany) : base(currentUser, currentCompany)
+        ICurrentUser currentUser, ICurrentCompany currentCompany,
+        IRepository<PriceRequestLine, Guid> lines, IRepository<PriceRequestOffer, Guid> offers,
+        IRepository<PriceRequestOfferLine, Guid> prices) : base(currentUser, currentCompany)
     {
+        _lines = lines;
+        _offers = offers;
+        _prices = prices;
         _requests = requests;
         _suppliers = suppliers;
         _orders = orders;
@@ -141,6 +151,7 @@ public class PriceRequestService : AppServiceBase, IPriceRequestService
             {
                 row = new() { Id = line.Id == Guid.Empty ? Guid.NewGuid() : line.Id, PriceRequestId = request.Id };
                 request.Lines.Add(row);
+                await _lines.InsertAsync(row);
             }
             // Rank follows input order after blank designations are dropped, starting at 0, so
             // three kept lines get ranks 0, 1 and 2.
@@ -166,6 +177,7 @@ public class PriceRequestService : AppServiceBase, IPriceRequestService
             {
                 row = new() { Id = Guid.NewGuid(), PriceRequestId = request.Id, SupplierId = offer.SupplierId };
                 request.Offers.Add(row);
+                await _offers.InsertAsync(row);
             }
             row.SupplierName = suppliers[offer.SupplierId] ?? string.Empty;
             row.DelayDays = offer.DelayDays;
@@ -181,6 +193,8 @@ public class PriceRequestService : AppServiceBase, IPriceRequestService
                 Id = Guid.NewGuid(), OfferId = row.Id,
                 LineId = p.LineId, UnitPrice = p.UnitPrice, VatRate = p.VatRate,
             }));
+            foreach (var price in row.Lines)
+                await _prices.InsertAsync(price);
             // An offer counts as received only if the caller says so and at least one price
             // remains. For example, IsReceived true with every price at 0 gives received = false.
             var received = offer.IsReceived && row.Lines.Count > 0;

@@ -34,7 +34,7 @@ public class NightlyPerformanceService(
 
         return NightlyPerformance.Compute(
             props.Select(l => new NightlyPropertyInput(l.Id, l.Name ?? string.Empty, l.City ?? string.Empty, l.RentFromDate, l.RentToDate)).ToList(),
-            stays.Select(s => new NightlyStayInput(s.ListingId, s.CheckIn, s.CheckOut, s.Total, s.Status == ListingBookingStatus.Paid)).ToList(),
+            stays.Select(s => new NightlyStayInput(s.ListingId, s.CheckIn, s.CheckOut, s.Total, s.Status == ListingBookingStatus.Cancelled)).ToList(),
             seasonRows.Select(s => new NightlySeasonInput(s.ListingId, s.Name, s.From, s.To)).ToList(),
             from, to);
     }

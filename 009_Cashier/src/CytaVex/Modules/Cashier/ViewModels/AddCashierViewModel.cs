@@ -49,7 +49,7 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
     private string? _tempAttachmentFilePath;
     
     public IEnumerable<CashierType> CashierTypes { get; } = Enum.GetValues<CashierType>();
-    public IEnumerable<TransactionType> TransactionTypes { get; } = Enum.GetValues<TransactionType>();
+    public IEnumerable<TransactionType> TransactionTypes { get; } = Enum.GetValues<TransactionType>().Distinct();
     public IEnumerable<CashierEntityType> EntityTypes { get; } = Enum.GetValues<CashierEntityType>();
     
     #endregion

@@ -12,14 +12,13 @@ using CytaVex.Modules.Accounting.ViewModels.Treasury;
 using Microsoft.Extensions.DependencyInjection;
 using System.Reactive.Linq;
 
+using static CytaVex.Modules.Chantier.Tests.ChantierJobTests;
+
 namespace CytaVex.Modules.Chantier.Tests;
 
 /// <summary>Accounting pages as a user sees them: their view from the program's registry, in a window.</summary>
 public class AccountingScreenJobTests
 {
-    private static T Create<T>(params object[] args) =>
-        (T)ActivatorUtilities.CreateInstance(ApplicationServiceProvider.CreateScope().ServiceProvider, typeof(T), args);
-
     private static async Task Until(Func<bool> done)
     {
         for (var i = 0; i < 400 && !done(); i++)

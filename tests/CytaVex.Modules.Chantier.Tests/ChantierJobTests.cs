@@ -29,10 +29,10 @@ public class ChantierJobTests
     /// A view model built as the program builds it, on services of a scope of its own: pages the
     /// program has open at once share the root database context, and their loads would collide.
     /// </summary>
-    private static T Create<T>(params object[] args) =>
+    internal static T Create<T>(params object[] args) =>
         (T)ActivatorUtilities.CreateInstance(ApplicationServiceProvider.CreateScope().ServiceProvider, typeof(T), args);
 
-    private static async Task Until(Func<bool> done)
+    internal static async Task Until(Func<bool> done)
     {
         for (var i = 0; i < 200 && !done(); i++)
         {

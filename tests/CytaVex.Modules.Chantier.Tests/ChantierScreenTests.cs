@@ -14,25 +14,14 @@ using CytaVex.Chantier;
 using CytaVex.Modules.Chantier.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
 
+using static CytaVex.Modules.Chantier.Tests.ChantierJobTests;
+
 namespace CytaVex.Modules.Chantier.Tests;
 
 /// <summary>What the site screens draw, each shown in a window through the program's view registry.</summary>
 public class ChantierScreenTests
 {
     private static T Service<T>() => ApplicationServiceProvider.CreatePerCallService<T>();
-
-    private static T Create<T>(params object[] args) =>
-        (T)ActivatorUtilities.CreateInstance(ApplicationServiceProvider.CreateScope().ServiceProvider, typeof(T), args);
-
-    private static async Task Until(Func<bool> done)
-    {
-        for (var i = 0; i < 200 && !done(); i++)
-        {
-            Dispatcher.UIThread.RunJobs();
-            await Task.Delay(25);
-        }
-        Assert.True(done());
-    }
 
     private static async Task<CarrierRef> SiteAsync(string name) =>
         new("site", (await Service<IConstructionAppService>().OpenSiteAsync(name + " " + Guid.NewGuid().ToString("N")[..4])).Id);

@@ -17,12 +17,12 @@ namespace CytaVex.Modules.Clients.Tests;
 /// <summary>One test per cash register job (jobs.md §19), through the module's view models, behind the login.</summary>
 public class CashierJobTests
 {
-    private static async Task<GetProjectDto> NewProjectAsync() =>
+    internal static async Task<GetProjectDto> NewProjectAsync() =>
         await ApplicationServiceProvider.CreatePerCallService<IProjectAppService>()
             .CreateAsync(new CreateProjectDto { Name = "Résidence " + Guid.NewGuid().ToString("N")[..6], Blocs = [] });
 
-    /// <summary>Records a movement through the form, as "+" does.</summary>
-    private static async Task<AddCashierViewModel> RecordAsync(TransactionType type, decimal amount, Guid projectId, string comment)
+    /// <summary>Records a movement through the form, as "+" does, on the date the form opens with.</summary>
+    internal static async Task<AddCashierViewModel> RecordAsync(TransactionType type, decimal amount, Guid projectId, string comment)
     {
         var form = ApplicationServiceProvider.CreateInstance<AddCashierViewModel>();
         await Until(() => form.ProjectList is not null);
@@ -31,12 +31,11 @@ public class CashierJobTests
         form.SelectedProject = form.ProjectList!.Single(p => p.Id == projectId);
         form.CashierLocal.Amount = amount;
         form.CashierLocal.Comment = comment;
-        form.SelectedDate = DateTime.Today;
         await form.SaveButtonCommand.Execute();
         return form;
     }
 
-    private static async Task<List<GetCashierDto>> MovementsAsync(string comment) =>
+    internal static async Task<List<GetCashierDto>> MovementsAsync(string comment) =>
         (await ApplicationServiceProvider.CreatePerCallService<ICashierAppService>()
             .GetCashiersAsync(new PagedCashierResultRequestDto { IsPageResult = false, MaxResultCount = 1000 }))
         .Items.Where(c => c.Comment == comment).ToList();

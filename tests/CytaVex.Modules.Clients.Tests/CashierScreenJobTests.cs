@@ -8,8 +8,7 @@ using CytaVex.Cashiers;
 using CytaVex.Cashiers.Dtos;
 using CytaVex.Modules.Cashier.ViewModels;
 using CytaVex.Modules.Cashier.Views;
-using CytaVex.Projects;
-using CytaVex.Projects.Dtos;
+using static CytaVex.Modules.Clients.Tests.CashierJobTests;
 using static CytaVex.Modules.Clients.Tests.ClientJobTests;
 
 namespace CytaVex.Modules.Clients.Tests;
@@ -22,21 +21,10 @@ public class CashierScreenJobTests
     public async Task A_new_movement_is_dated_today()
     {
         await MasterAsync();
-        var project = await ApplicationServiceProvider.CreatePerCallService<IProjectAppService>()
-            .CreateAsync(new CreateProjectDto { Name = "Résidence " + Guid.NewGuid().ToString("N")[..6], Blocs = [] });
         var tag = "CAD-" + Guid.NewGuid().ToString("N")[..6];
-        var form = ApplicationServiceProvider.CreateInstance<AddCashierViewModel>();
-        await Until(() => form.ProjectList is not null);
-        form.SelectedTransactionType = TransactionType.In;
-        form.SelectedCashierType = CashierType.Cash;
-        form.SelectedProject = form.ProjectList!.Single(p => p.Id == project.Id);
-        form.CashierLocal.Amount = 250m;
-        form.CashierLocal.Comment = tag;
-        await form.SaveButtonCommand.Execute();
+        await RecordAsync(TransactionType.In, 250m, (await NewProjectAsync()).Id, tag);
 
-        var stored = (await ApplicationServiceProvider.CreatePerCallService<ICashierAppService>()
-            .GetCashiersAsync(new PagedCashierResultRequestDto { IsPageResult = false, MaxResultCount = 1000 })).Items.Single(c => c.Comment == tag);
-        Assert.Equal(DateTime.Today, stored.Date.Date);
+        Assert.Equal(DateTime.Today, Assert.Single(await MovementsAsync(tag)).Date.Date);
     }
 
     // Issue 32: the register's grid draws its movements' rows

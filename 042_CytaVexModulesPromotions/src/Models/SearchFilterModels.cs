@@ -28,21 +28,15 @@ public class SearchNameBasedModel : AdvancedNameAndStatusSearchViewModel
 }
 
 /// <summary>A unit kind (apartment, local, parking) the search may return.</summary>
-public class SearchEntityTypeModel : ReactiveObject
+public class SearchEntityTypeModel : SearchToggleRow
 {
     public SearchEntityTypeModel(AdvancedProjectSearchViewModelBase owner, ProjectEntityType entityType)
+        : base(owner.EntitySelectionChanged)
     {
         EntityType = entityType;
-        SelectCommand = ReactiveCommand.Create(() =>
-        {
-            IsSelected = !IsSelected;
-            owner.EntitySelectionChanged();
-        });
     }
 
     public ProjectEntityType EntityType { get; }
-    [Reactive] public bool IsSelected { get; set; }
-    public ReactiveCommand<Unit, Unit> SelectCommand { get; }
 }
 
 /// <summary>A unit status the search may return.</summary>

@@ -42,6 +42,6 @@ public class ListingUiProvider : IEntityUiProvider
 
         var vm = (ListingOverviewViewModel)ApplicationServiceProvider.CreateInstance(
             typeof(ListingOverviewViewModel), listing);
-        return await SlidingContentService.Instance.OpenSlidingContentAsync<ListingOverviewViewModel>(vm);
+        return await SlidingContentService.Instance.OpenSlidingContentAsync<ListingOverviewViewModel>(vm, isHorizontallyStretched: true);
     }
 }

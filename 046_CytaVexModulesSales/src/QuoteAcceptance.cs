@@ -32,7 +32,7 @@ public static class QuoteAcceptance
         }
         catch (Exception ex)
         {
-            return new QuoteAcceptanceOutcome(false, Error: ex.Message);
+            return new QuoteAcceptanceOutcome(false, Error: LanguageLocalizer.Instance[ex.Message]);
         }
 
         try
@@ -59,7 +59,7 @@ public static class QuoteAcceptance
         catch (Exception ex)
         {
             AppLog.Error(ex, "Réservation du bien du devis {Number}", quote.Number);
-            return new QuoteAcceptanceOutcome(true, Error: ex.Message);
+            return new QuoteAcceptanceOutcome(true, Error: LanguageLocalizer.Instance[ex.Message]);
         }
     }
 }

@@ -495,7 +495,7 @@ public class DocumentsPlatformJobTests
 
             var pdf = await opener.LastAsync();
             Assert.Equal(".pdf", Path.GetExtension(pdf));
-            Assert.StartsWith(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "CytaVexDocuments", "Documents"), pdf);
+            Assert.StartsWith(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create), "CytaVexDocuments", "Documents"), pdf);
             Assert.Equal("%PDF"u8.ToArray(), (await System.IO.File.ReadAllBytesAsync(pdf))[..4]);
             Assert.True(System.IO.File.Exists(Path.ChangeExtension(pdf, ".html")));
         }

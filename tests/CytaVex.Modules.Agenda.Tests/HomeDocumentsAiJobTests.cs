@@ -121,7 +121,7 @@ public class HomeDocumentsAiJobTests
             db.SaveChanges();
             var bell = New<CytaVex.Modules.Documents.Services.SharedStorageAlertService>();
             var alert = Assert.Single(await bell.GetNotificationsAsync());
-            Assert.Equal("/proc/cytavex-share", alert.Status);
+            Assert.Contains("/proc/cytavex-share", alert.Detail);
 
             company.SharedFileStoragePath = Path.Combine(Path.GetTempPath(), "cytavex-share-" + Guid.NewGuid().ToString("N"));
             db.SaveChanges();

@@ -104,7 +104,7 @@ public class ChantierWorkJobTests
             File.SetUnixFileMode(Path.Combine(folder, "xdg-open"), UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
             Environment.SetEnvironmentVariable("PATH", folder + ":" + Environment.GetEnvironmentVariable("PATH"));
         }
-        var documents = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "CytaVexDocuments", "Documents");
+        var documents = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create), "CytaVexDocuments", "Documents");
         Dictionary<string, DateTime> Html() => Directory.Exists(documents)
             ? Directory.GetFiles(documents, "*.html").ToDictionary(file => file, File.GetLastWriteTimeUtc)
             : [];

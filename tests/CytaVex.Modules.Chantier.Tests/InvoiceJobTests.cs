@@ -165,7 +165,7 @@ public class InvoiceJobTests
 
         var printedSince = DateTime.UtcNow.AddSeconds(-1);
         await sheet.LeadCommand.Execute();
-        var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "CytaVexDocuments", "Documents");
+        var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create), "CytaVexDocuments", "Documents");
         Assert.Contains(Directory.GetFiles(folder, "facture-*"), file => File.GetLastWriteTimeUtc(file) >= printedSince);
 
         await Confirming(() => sheet.CreditCommand.Execute().ToTask());

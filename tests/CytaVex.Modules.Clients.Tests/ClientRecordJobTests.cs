@@ -34,7 +34,7 @@ public class ClientRecordJobTests
     /// <summary>Runs a print and returns the PDF it wrote to the documents folder (name starting with the prefix).</summary>
     internal static async Task<string> PdfOfAsync(string prefix, Func<Task> print)
     {
-        var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "CytaVexDocuments", "Documents");
+        var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create), "CytaVexDocuments", "Documents");
         var since = DateTime.UtcNow.AddSeconds(-2);
         await print();
         var pdf = Directory.Exists(folder)

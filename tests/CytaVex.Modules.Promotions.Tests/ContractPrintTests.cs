@@ -48,7 +48,7 @@ public class ContractPrintTests
             File.SetUnixFileMode(Path.Combine(folder, "xdg-open"), UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
             Environment.SetEnvironmentVariable("PATH", folder + ":" + Environment.GetEnvironmentVariable("PATH"));
         }
-        var documents = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "CytaVexDocuments", "Documents");
+        var documents = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create), "CytaVexDocuments", "Documents");
         var since = DateTime.UtcNow.AddSeconds(-1);
         await panel.PrintContractCommand.Execute().ToTask();
         var written = Directory.GetFiles(documents, "*.html").Where(file => File.GetLastWriteTimeUtc(file) >= since).ToList();

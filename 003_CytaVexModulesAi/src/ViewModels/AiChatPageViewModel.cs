@@ -184,15 +184,14 @@ public class AiChatPageViewModel : ViewModelBase, IRoutableViewModel
 
 public class AiChatWidgetViewModel : ViewModelBase, CytaVex.Apps.MVVM.ViewModels.Interfaces.IConditionalWidget
 {
-    public AiChatWidgetViewModel(AiConversationEngine engine = null, AiGate gate = null, IAiChatHistory history = null)
+    public AiChatWidgetViewModel(AiGate gate = null)
     {
         _gate = gate;
 
-        Thread = engine is null && history is null
-            ? ChatThreadViewModel.Current
-            : new ChatThreadViewModel(engine, history, gate: gate);
-        // Opens the full assistant page, which then shares the widget's thread if neither was
-        // given services.
+        // The dashboard's compact chat is the shared conversation, with its file store, as the
+        // menu page shows it.
+        Thread = ChatThreadViewModel.Current;
+        // Opens the full assistant page, which shares the widget's thread.
         EnlargeCommand = ReactiveCommand.CreateFromTask(() => PageNavigationService.Instance.OpenPageAsync(typeof(AiChatPageViewModel)));
         RefreshAvailability();
     }

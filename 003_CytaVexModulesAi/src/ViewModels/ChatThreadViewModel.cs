@@ -114,7 +114,12 @@ public class ChatThreadViewModel : ViewModelBase
                 HasAttachment = attachment is not null;
                 AttachmentName = attachment?.Name ?? string.Empty;
             });
-        Bubbles.CollectionChanged += (_, _) => HasBubbles = Bubbles.Count > 0;
+        // A bubble more (or one replaced by its final answer) grows the thread too: the view scrolls.
+        Bubbles.CollectionChanged += (_, _) =>
+        {
+            HasBubbles = Bubbles.Count > 0;
+            Grew?.Invoke();
+        };
         // The generic suggestions are filled in before any view is attached.
         Generic();
 

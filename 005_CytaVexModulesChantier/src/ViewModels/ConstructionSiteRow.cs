@@ -36,6 +36,8 @@ public sealed class ConstructionSiteRow(ConstructionProgressDto dto)
 
     public string PhasesText => Plural.Sentence(Dto.PhaseCount, "PhaseCountOne", "PhaseCountMany");
 
+    public bool HasNextMilestone => Dto.NextMilestoneDate.HasValue;
+
     public string NextMilestoneText => Dto.NextMilestoneDate is {} date
         ? $"{Dto.NextMilestoneName} — {date:dd/MM/yyyy}"
         : string.Empty;

@@ -1,3 +1,4 @@
+using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Files;
 using CytaVex.Modularity;
@@ -27,18 +28,17 @@ public class SharedStorageAlertService : IShellNotificationProvider
         if (status.IsReady)
             return [];
 
-        // The root path is shown as the detail, or an empty string when it is unknown.
+        // The root path is shown in the detail.
         if (status.State == SharedStorageState.Unreachable)
             return
             [
                 new ShellNotification(
                     loc["SharedStorageAlertTitle"],
-                    loc["SharedStorageUnreachableHint"],
-                    status.Root ?? string.Empty)
+                    string.Format(loc["SharedStorageUnreachableFormat"], status.Root))
             ];
 
         // For any other not-ready state, the alert appears only when stranded documents exist.
-        // Their count is shown as the detail.
+        // Their count is shown in the detail.
         var stranded = await _files.CountStrandedDocumentsAsync();
         if (stranded == 0)
             return [];
@@ -47,8 +47,7 @@ public class SharedStorageAlertService : IShellNotificationProvider
         [
             new ShellNotification(
                 loc["SharedStorageAlertTitle"],
-                loc["SharedStorageStrandedHint"],
-                stranded.ToString())
+                stranded.Sentence("SharedStorageStrandedOne", "SharedStorageStrandedMany"))
         ];
     }
 }

@@ -130,6 +130,11 @@ public class LeaseDetailViewModel :
 	public string PropertyLabel => Lease?.PropertyLabel ?? string.Empty;
 
 	/// <summary>
+	/// Whether the leased property is a listing, which the property link opens.
+	/// </summary>
+	public bool HasListing => Lease?.ListingId.HasValue == true;
+
+	/// <summary>
 	/// Localised lease status.
 	/// </summary>
 	public string StatusLabel => Lease is null
@@ -471,7 +476,7 @@ public class LeaseDetailViewModel :
 		this.RaisePropertyChanged(nameof(Subtitle));
 		this.RaisePropertyChanged(nameof(TenantName));
 		this.RaisePropertyChanged(nameof(PropertyLabel));
-		this.RaisePropertyChanged("HasListing");
+		this.RaisePropertyChanged(nameof(HasListing));
 		this.RaisePropertyChanged(nameof(StatusLabel));
 		this.RaisePropertyChanged(nameof(StatusBgKey));
 		this.RaisePropertyChanged(nameof(StatusFgKey));

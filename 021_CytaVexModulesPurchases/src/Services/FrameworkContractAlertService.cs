@@ -16,7 +16,7 @@ public class FrameworkContractAlertService(IFrameworkContractService contracts) 
         return all.Where(c => c.IsNearCeiling)
             .Select(c => new ShellNotification(
                 $"{c.Number} — {c.SupplierName}",
-                string.Format(loc["FrameworkNearCeilingFormat"], c.Percent.ToString("0.#")),
+                string.Format(loc["FrameworkNearCeilingFormat"], c.Percent.ToString("0.#", loc.Culture)),
                 Money.Format(c.Remaining)))
             .ToList();
     }

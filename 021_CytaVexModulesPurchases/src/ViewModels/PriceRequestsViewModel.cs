@@ -158,7 +158,7 @@ public class PriceRequestsViewModel : PagedListViewModelBase, IRoutableViewModel
     {
         var viewModel = (AddEditPriceRequestViewModel)ApplicationServiceProvider.CreateInstance(
             typeof(AddEditPriceRequestViewModel), new PriceRequestEditorContext(request));
-        await SlidingContentService.Instance.OpenSlidingContentAsync<AddEditPriceRequestViewModel>(viewModel);
+        await SlidingContentService.Instance.OpenSlidingContentAsync<AddEditPriceRequestViewModel>(viewModel, isHorizontallyStretched: true);
         // This reloads once the pane's task completes, so a saved request shows in the list and
         // the open count.
         await LoadAsync();

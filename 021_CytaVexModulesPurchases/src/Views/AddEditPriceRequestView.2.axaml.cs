@@ -26,7 +26,7 @@ public partial class AddEditPriceRequestView : ReactiveUserControl<AddEditPriceR
 	/// </summary>
 	private static void BuildLayout(IServiceProvider services, AddEditPriceRequestView view)
 	{
-		view.SetValue(Layoutable.WidthProperty, Resource("PanelWidthWide"));
+		view.SetValue(Layoutable.MinWidthProperty, Resource("PanelWidthWide"));
 		view.VerticalAlignment = VerticalAlignment.Stretch;
 
 		// Row order matters: the header and footer take only their natural height, and the body

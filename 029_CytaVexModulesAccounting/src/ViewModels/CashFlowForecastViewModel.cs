@@ -228,12 +228,13 @@ public class CashFlowForecastViewModel : LazyLoadedViewModelBase, IRoutableViewM
             // qu'avec les hypothèses prudentes activées.
             var firstNegative = dto.FirstNegativeBucket;
             // A base-scenario overdraft takes precedence. The cautious alert needs CautiousPercent
-            // above zero, so a delay in weeks alone never raises it.
+            // above zero, so a delay in weeks alone never raises it. The balance is known at each
+            // period's close, so the warning names the last day of the first negative period.
             WarningText = firstNegative is not null
-                ? string.Format(LanguageLocalizer.Instance["CashFlowNegativeFormat"], firstNegative.Label)
+                ? string.Format(LanguageLocalizer.Instance["CashFlowNegativeFormat"], firstNegative.End.ToString("dd/MM/yyyy", culture))
                 : dto.FirstCautiousNegativeBucket is not null && IsCautious
                     ? string.Format(LanguageLocalizer.Instance["CashFlowCautiousNegativeFormat"],
-                        dto.FirstCautiousNegativeBucket.Label)
+                        dto.FirstCautiousNegativeBucket.End.ToString("dd/MM/yyyy", culture))
                     : string.Empty;
             Raise();
         }

@@ -81,7 +81,7 @@ public class FiscalYearCloseViewModel : LazyLoadedViewModelBase, IRoutableViewMo
     // confirmation de cloture
     [Reactive] public FiscalYearRow? PendingYear { get; set; }
     [Reactive] public bool IsConfirmOpen { get; set; }
-    public string ConfirmQuestion => PendingYear is null ? string.Empty : $"{LanguageLocalizer.Instance["ConfirmCloseYear"]} {PendingYear.Year} ?";
+    public string ConfirmQuestion => PendingYear is null ? string.Empty : string.Format(LanguageLocalizer.Instance["ConfirmCloseYear"], PendingYear.Year);
 
     public FiscalYearCloseViewModel(IFiscalYearService fiscalYear, IDepreciationService depreciation, IAccountingExportService export, IScreen? screen = null)
     {
@@ -172,9 +172,9 @@ public class FiscalYearCloseViewModel : LazyLoadedViewModelBase, IRoutableViewMo
             try
             {
                 var run = await _depreciation.GenerateYearAsync(DepreciationYear);
-                var localizer = LanguageLocalizer.Instance;
                 DepreciationSummary = Plural.Sentence(run.Posted, "DepreciationPostedOne", "DepreciationPostedMany") +
-                                      $" ({Money.Exact(run.TotalDotation)}), {run.AlreadyDone} {localizer["RecurringAlreadyDone"]}";
+                                      $" ({Money.Exact(run.TotalDotation)}), " +
+                                      Plural.Format(run.AlreadyDone, "DepreciationAlreadyDoneOne", "DepreciationAlreadyDoneMany");
             }
             catch (Exception exception)
             {

@@ -93,7 +93,7 @@ public class FixedAssetsViewModel : PagedListViewModelBase, IRoutableViewModel
 
     /// <summary>
     /// Charge le référentiel et résume les immobilisations non cédées : leur nombre et
-    /// leur valeur restante au début de l'exercice.
+    /// la dotation de l'exercice en cours.
     /// </summary>
     private async Task LoadAsync()
     {
@@ -109,13 +109,12 @@ public class FixedAssetsViewModel : PagedListViewModelBase, IRoutableViewModel
             // Disposed assets still appear in the list but are left out of the count and the
             // value.
             var active = _all.Where(a => !a.IsDisposed).ToList();
-            // Depreciation is cumulated through the previous year, so the total is the remaining
-            // book value at the start of the current year.
-            var expected = active.Sum(a => a.Cost - Depreciation.CumulatedThrough(
+            // The current year's depreciation charge of each asset, from its schedule.
+            var expected = active.Sum(a => Depreciation.DotationFor(
                 a.Cost,
                 a.DurationYears,
                 a.AcquisitionDate,
-                DateTime.Today.Year - 1));
+                DateTime.Today.Year));
 
             SummaryText = string.Format(LanguageLocalizer.Instance["FixedAssetsSummaryFormat"],
                 active.Count, Money.Format(expected));

@@ -180,7 +180,8 @@ public class JournalViewModel : PagedListViewModelBase, IRoutableViewModel
             // templates" message is shown instead of "0, 0".
             RecurringSummary = run.Generated == 0 && run.AlreadyDone == 0
                 ? loc["NoRecurringTemplates"]
-                : $"{run.Generated} {loc["RecurringGenerated"]}, {run.AlreadyDone} {loc["RecurringAlreadyDone"]}";
+                : Plural.Sentence(run.Generated, "RecurringGeneratedOne", "RecurringGeneratedMany") + ", " +
+                  Plural.Format(run.AlreadyDone, "RecurringAlreadyDoneOne", "RecurringAlreadyDoneMany");
             // refresh journal entries to show the new entries
             if (run.Generated > 0)
             {

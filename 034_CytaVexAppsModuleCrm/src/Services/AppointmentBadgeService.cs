@@ -37,13 +37,12 @@ public class AppointmentBadgeService : IShellNotificationProvider
             _eventBus.Publish(new MenuBadgeChangedEvent(ViewModelType, appointments.Count, GetType()));
         }
 
-        var culture = LanguageLocalizer.Instance.Culture;
         return appointments
             .OrderBy(a => a.BeginTime)
             .Select(a => new ShellNotification(
                 Title:     a.Client != null ? a.Client.FullName : LanguageLocalizer.Instance[a.AgendaType.ToString()],
                 Detail:    string.IsNullOrWhiteSpace(a.Description) ? LanguageLocalizer.Instance[a.AgendaType.ToString()] : a.Description,
-                Status:    a.BeginTime.ToString("HH:mm", culture)))
+                At:        a.BeginTime))
             .ToList();
     }
 }

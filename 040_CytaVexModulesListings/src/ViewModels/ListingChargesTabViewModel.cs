@@ -98,7 +98,9 @@ public class ListingChargesTabViewModel : LazyLoadedViewModelBase
             var charges = await _charges.GetChargesAsync(_listing.Id, From, To);
             Charges = new ObservableCollection<RentalChargeRow>(charges.Select(charge => new RentalChargeRow(charge)));
 
-            var leases = await _leases.GetAllAsync(listingId: _listing.Id);
+            // Only the leases running during the year have a settlement for it.
+            var leases = (await _leases.GetAllAsync(listingId: _listing.Id))
+                .Where(lease => lease.StartDate.Date <= To && lease.EndDate.Date >= From);
             var rows = new List<ChargeSettlementRow>();
             foreach (var lease in leases)
             {

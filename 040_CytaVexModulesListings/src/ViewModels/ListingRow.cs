@@ -69,7 +69,7 @@ public sealed class ListingRow
     {
         ListingKindType.IsForRentLong => Suffixed(Dto.RentByMonthPrice, "PerMonthShort"),
         ListingKindType.IsForRentShortTerm => Suffixed(Dto.RentByDayPrice, "PerNightShort"),
-        _ => Dto.PreferredSellingPrice is > 0 ? Money.Format(Dto.PreferredSellingPrice.Value) : string.Empty,
+        _ => Dto.ActualSellingPrice is > 0 ? Money.Format(Dto.ActualSellingPrice.Value) : string.Empty,
     };
 
     /// <summary>

@@ -251,12 +251,12 @@ public class ListingsPageViewModel : PagedListViewModelBase, IRoutableViewModel
     [Reactive]
     public ListingType? SelectedType { get; set; }
 
-    public IEnumerable<ListingKindType> KindTypes => Enum.GetValues<ListingKindType>();
+    public IEnumerable<ListingKindType> KindTypes => Enum.GetValues<ListingKindType>().Distinct();
 
     [Reactive]
     public ListingKindType? SelectedKindType { get; set; }
 
-    public IEnumerable<ListingAvailabilityType> AvailabilityTypes => Enum.GetValues<ListingAvailabilityType>();
+    public IEnumerable<ListingAvailabilityType> AvailabilityTypes => Enum.GetValues<ListingAvailabilityType>().Distinct();
 
     [Reactive]
     public ListingAvailabilityType? SelectedAvailabilityType { get; set; }

@@ -106,10 +106,9 @@ public class AddEditPriceListViewModel : LazyLoadedViewModelBase
             });
         }
 
-        // Villa carries the commercial premises row, so any kind other than Parking gets the
-        // "Premise" label. Each kind has exactly one row, filled from the first existing line of
-        // that kind.
-        foreach (var kind in new[] { PropertyKind.Villa, PropertyKind.Parking })
+        // One row for the commercial premises and one for the parkings, each filled from the first
+        // existing line of that kind.
+        foreach (var kind in new[] { PropertyKind.Premise, PropertyKind.Parking })
         {
             var line = existing.FirstOrDefault(l => l.PropertyKind == kind);
             rows.Add(new PriceListLineEditor

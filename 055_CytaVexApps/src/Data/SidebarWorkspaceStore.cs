@@ -3,6 +3,7 @@ using System.Text.Json;
 using CytaVex.Apps.Models;
 using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.Services.Logging;
+using CytaVex.Authorization;
 using CytaVex.Modularity;
 
 namespace CytaVex.Apps.MVVM.Data;
@@ -32,10 +33,23 @@ public class SidebarEntityItem : SearchTypeDefinitionBase
 public class SidebarWorkspaceStore
 {
     public const int MaxRecents = 10;
-    private static readonly Lazy<SidebarWorkspaceStore> LazyInstance = new(() =>
-        new SidebarWorkspaceStore(Path.Combine(Path.GetDirectoryName(AppSettingsManager.DefaultFilePath)!, "sidebar.json")));
+    private static readonly Dictionary<long, SidebarWorkspaceStore> Stores = new();
 
-    public static SidebarWorkspaceStore Instance => LazyInstance.Value;
+    /// <summary>The signed-in user's store: each user who signs in has a file of their own.</summary>
+    public static SidebarWorkspaceStore Instance
+    {
+        get
+        {
+            var userId = AppSession.UserId ?? 0;
+            lock (Stores)
+            {
+                if (!Stores.TryGetValue(userId, out var store))
+                    Stores[userId] = store = new SidebarWorkspaceStore(Path.Combine(
+                        Path.GetDirectoryName(AppSettingsManager.DefaultFilePath)!, $"sidebar-{userId}.json"));
+                return store;
+            }
+        }
+    }
 
     public SidebarWorkspaceStore(string filePath)
     {

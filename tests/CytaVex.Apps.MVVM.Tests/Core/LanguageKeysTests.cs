@@ -16,6 +16,8 @@ public class LanguageKeysTests
         new(@"LanguageLocalizer\.Instance\[""" + Key + @"""\]"),
         new(@"\bAppException\(""" + Key + @""""),
         new(@"\b(?:LanguageLocalizeExtension|Localize)\(""" + Key + @""""),
+        // A domain error code's name is the message key its refusal shows (CytaVexDomainErrorCodes).
+        new(@"\bCytaVexDomainErrorCodes\." + Key),
     ];
 
     private static readonly Regex MarkupKey = new(@"LanguageLocalize\s+(?:Key=)?" + Key + @"\s*[},]");

@@ -37,7 +37,7 @@ public class DocumentOutputService : IDocumentOutput
     private static string Folder()
     {
         var folder = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),
+            Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create),
             "CytaVexDocuments",
             "Documents");
 

@@ -33,9 +33,9 @@ public class DocumentTemplateService(
 
         var shipped = catalog.All.Select(document =>
         {
-            // Label keys use underscores where document keys use hyphens, e.g. "lease-renewal" is
-            // looked up as "doc_lease_renewal". When there is no label, the key itself is shown.
-            var name = words.TryGetValue($"doc_{document.Key.Replace('-', '_')}", out var label) ? label : document.Key;
+            // Label keys are the document keys as written, e.g. "phase-budget" is looked up as
+            // "doc_phase-budget", as the layout's title does. When there is no label, the key itself is shown.
+            var name = words.TryGetValue($"doc_{document.Key}", out var label) ? label : document.Key;
             // Any stored row marks the document as changed, even one created only to hold a page
             // choice.
             var changed = customised.ContainsKey(document.Key);
@@ -111,7 +111,7 @@ public class DocumentTemplateService(
 
     /// <summary>The display name of a document, kept in that document's language file. The key stands on its own if a file lacks one, which still says what the document is.</summary>
     private static string DocumentName(IReadOnlyDictionary<string, string> words, string documentKey)
-        => words.TryGetValue($"doc_{documentKey.Replace('-', '_')}", out var label) ? label : documentKey;
+        => words.TryGetValue($"doc_{documentKey}", out var label) ? label : documentKey;
 
     /// <summary>THE module a document belongs to, kept in that document's language file, so the templates list draws the same grouping the document library does.</summary>
     private static string ModuleName(IReadOnlyDictionary<string, string> words, string module)

@@ -32,6 +32,9 @@ public class SystemNotificationService
                     Position = NotificationPosition.BottomRight,
                     MaxItems = 3
                 };
+                // The manager takes its list of notices from its template, which the next layout
+                // pass would apply: applied now, the first notice is not dropped.
+                _manager.ApplyTemplate();
             }
 
             _manager.Show(new Notification(title, message, NotificationType.Information, TimeSpan.FromSeconds(8)));

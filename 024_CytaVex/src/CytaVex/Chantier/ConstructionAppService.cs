@@ -269,6 +269,11 @@ public partial class ConstructionAppService : AppServiceBase, IConstructionAppSe
         var phaseTasks = await _tasks.GetAll().AsNoTracking()
             .Where(t => phaseIds.Contains(t.PhaseId))
             .ToListAsync();
+        // A carrier's next milestone is its earliest one not yet reached, as GetProgressAsync reads it.
+        var milestones = await _milestones.GetAll().AsNoTracking()
+            .Where(m => m.ReachedDate == null)
+            .OrderBy(m => m.PlannedDate)
+            .ToListAsync();
 
         var progress = new List<ConstructionProgressDto>();
         // Phases without a CarrierId are left out of the overview, because they cannot be grouped
@@ -278,7 +283,11 @@ public partial class ConstructionAppService : AppServiceBase, IConstructionAppSe
         {
             // Each carrier gets only the tasks whose phase belongs to its own group.
             var own = phaseTasks.Where(t => group.Any(p => p.Id == t.PhaseId)).ToList();
-            progress.Add(Compute(group.Key, group.ToList(), own));
+            var dto = Compute(group.Key, group.ToList(), own);
+            var next = milestones.FirstOrDefault(m => m.CarrierType == group.Key.Kind && m.CarrierId == group.Key.Id);
+            dto.NextMilestoneName = next?.Name;
+            dto.NextMilestoneDate = next?.PlannedDate;
+            progress.Add(dto);
         }
         foreach (var dto in progress) dto.SiteName = await _carriers.NameAsync(dto.Carrier!.Value);
         return progress;

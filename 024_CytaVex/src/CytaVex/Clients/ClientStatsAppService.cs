@@ -92,15 +92,15 @@ public class ClientStatsAppService(
         // Apartments are materialised first because UnitPricing.Agreed runs in memory and cannot
         // be translated to SQL.
         var apartmentPrice = _apartmentRepo.GetAll().AsNoTracking()
-            .Where(a => a.ClientId == clientId && (a.Status == PropertyStatus.Sold || a.Status == PropertyStatus.Delivered))
+            .Where(a => a.ClientId == clientId && (a.Status == PropertyStatus.Reserved || a.Status == PropertyStatus.Sold || a.Status == PropertyStatus.Delivered))
             .Select(a => new { a.Amount, a.Size, a.Price }).ToList()
             .Sum(a => UnitPricing.Agreed(a.Amount, a.Size, a.Price));
         // Sum of a nullable column yields null when no rows match, so empty sets count as 0.
         var premisePrice = _premiseRepo.GetAll().AsNoTracking()
-            .Where(p => p.ClientId == clientId && (p.Status == PropertyStatus.Sold || p.Status == PropertyStatus.Delivered))
+            .Where(p => p.ClientId == clientId && (p.Status == PropertyStatus.Reserved || p.Status == PropertyStatus.Sold || p.Status == PropertyStatus.Delivered))
             .Sum(p => p.TotalPrice) ?? 0;
         var parkingPrice = _parkingRepo.GetAll().AsNoTracking()
-            .Where(p => p.ClientId == clientId && (p.Status == PropertyStatus.Sold || p.Status == PropertyStatus.Delivered))
+            .Where(p => p.ClientId == clientId && (p.Status == PropertyStatus.Reserved || p.Status == PropertyStatus.Sold || p.Status == PropertyStatus.Delivered))
             .Sum(p => p.TotalPrice) ?? 0;
 
         return apartmentPrice + premisePrice + parkingPrice;

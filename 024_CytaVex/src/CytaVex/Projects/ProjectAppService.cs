@@ -505,7 +505,7 @@ public class ProjectAppService : CrudAppServiceBase<Project, GetProjectDto, Guid
 
     public async Task<ProjectStatsDto> GetProjectStatsAsync(Guid id)
     {
-        var project = await Repository.GetAll()
+        var project = await Repository.GetAll().AsNoTracking()
             .Include(x => x.ProjectStats)
             .FirstOrDefaultAsync(x => x.Id == id);
 

@@ -63,7 +63,7 @@ public class PurchaseOrderDocumentService : IPurchaseOrderDocumentService {
 			// The retention rate and what it comes to: the supplier is paid less than "Total
 			// TTC", and without this line the back half of this document reads as if that were
 			// all that is owed.
-			RetentionPercent = order.RetentionPercent.ToString("0.##", Fr),
+			RetentionPercent = FrenchTypography.PercentCompact(order.RetentionPercent, Fr),
 			RetentionAmount = Money(order.RetentionAmount),
 
 			HasRetention = order.RetentionPercent > 0

@@ -202,7 +202,10 @@ public class RentalChargeAppService : AppServiceBase, IRentalChargeAppService
             .Where(l => l.StartDate.Date <= end && l.EndDate.Date >= start)
             .Select(_ => listing?.Size)
             .ToList();
-        var share = ChargeSettlement.ShareOf(listing?.Size, phaseSizes);
+        // A lease outside the period takes no share of its charges.
+        var share = lease.StartDate.Date <= end && lease.EndDate.Date >= start
+            ? ChargeSettlement.ShareOf(listing?.Size, phaseSizes)
+            : 0;
 
         var charges = await _charges.GetAll().AsNoTracking()
             .Where(charge => charge.ListingId == listingId

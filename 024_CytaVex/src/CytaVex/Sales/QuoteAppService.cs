@@ -9,6 +9,7 @@ using CytaVex.Crm.Dtos;
 using CytaVex.Domain;
 using CytaVex.Enums;
 using CytaVex.Infrastructure;
+using CytaVex.Legal;
 using CytaVex.Listings;
 using CytaVex.Validations;
 using CytaVex.Clients;
@@ -41,6 +42,7 @@ public class QuoteAppService : AppServiceBase, IQuoteAppService
     private readonly IRepository<PartyInteraction, Guid> _interactionRows;
     private readonly IRepository<User, long> _users;
     private readonly IUnitOfWork _unitOfWork;
+    private readonly IFgcmpiService _fgcmpi;
 
     public QuoteAppService(
         IRepository<Quote, Guid> quotes,
@@ -57,10 +59,12 @@ public class QuoteAppService : AppServiceBase, IQuoteAppService
         IRepository<PartyInteraction, Guid> interactionRows,
         IRepository<User, long> users,
         IUnitOfWork unitOfWork,
+        IFgcmpiService fgcmpi,
         ICurrentUser currentUser,
         ICurrentCompany currentCompany)
         : base(currentUser, currentCompany)
     {
+        _fgcmpi = fgcmpi;
         _priceLists = priceLists;
         _interactions = interactions;
         _interactionRows = interactionRows;
@@ -302,6 +306,11 @@ public class QuoteAppService : AppServiceBase, IQuoteAppService
                 ? "Ce lot est déjà vendu — le devis ne peut plus être accepté."
                 : "Ce lot est déjà réservé — le devis ne peut plus être accepté.");
         }
+
+        // The acceptance reserves the unit (QuoteAcceptance), so a unit whose sale the FGCMPI
+        // guarantee blocks is refused here, before anything changes, as its reservation would be.
+        if (availability == Status.Available && quote.ProjectId is { } projectId)
+            await _fgcmpi.EnsureSaleAllowedForProjectAsync(projectId, quote.PropertyId);
 
         // The status change, the history entry, the listing reservation and the expiry of the
         // competing quotes share one transaction. If any step throws, the transaction is disposed

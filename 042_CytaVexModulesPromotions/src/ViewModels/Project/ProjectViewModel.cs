@@ -73,6 +73,11 @@ public partial class ProjectViewModel : LazyLoadedViewModelBase, IRoutableViewMo
     public ProjectPurchasesTabViewModel ProjectPurchasesTabViewModel { get; }
     public ProjectTreasuryTabViewModel ProjectTreasuryTabViewModel { get; }
 
+    /// <summary>
+    /// The works tab's view model, made by the construction module for this programme.
+    /// </summary>
+    [Reactive] public object WorksVm { get; set; }
+
     public ReactiveCommand<Unit, IRoutableViewModel> GoBackCommand { get; }
 
     /// <summary>
@@ -84,6 +89,8 @@ public partial class ProjectViewModel : LazyLoadedViewModelBase, IRoutableViewMo
         CurrentProjectStatus = Project.CurrentProjectStatus;
         this.RaisePropertyChanged(nameof(Title));
         this.RaisePropertyChanged(nameof(ProjectDate));
+        WorksVm = ApplicationServiceProvider.ResolveService<CytaVex.Chantier.IConstructionUiHost>()
+            .CreateWorksViewModel(PromotionCarrierProvider.Ref(Project.Id));
 
         await OverviewTabViewModel.LoadData(Project.Id);
         await ProjectSupplierTabViewModel.LoadData();

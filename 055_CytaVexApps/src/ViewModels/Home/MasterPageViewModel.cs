@@ -422,7 +422,8 @@ public class MasterPageViewModel : ViewModelBase, IScreen
         // Otherwise both fields stay null, and Deactivate checks for that.
         if (Realtime is { } realtimeBus)
         {
-            _presenceChangedHandler = (_, _) => RefreshPresence();
+            // The hub raises presence on its connection's thread; the bound list is rebuilt on the UI thread.
+            _presenceChangedHandler = (_, _) => Dispatcher.UIThread.Post(RefreshPresence);
             realtimeBus.PresenceChanged += _presenceChangedHandler;
             _connectionChangedHandler = (_, _) => RefreshRealtimeIndicator();
             realtimeBus.ConnectionChanged += _connectionChangedHandler;
@@ -908,7 +909,9 @@ public class MasterPageViewModel : ViewModelBase, IScreen
     {
         var user = ApplicationLocalDataProvider.LoginResult.User;
 
-        var userDto = await _userAppService.GetAsync(user.Id);
+        // A service of its own scope: the window's long-lived context would hand back the user it
+        // already tracks, not the one just saved.
+        var userDto = await ApplicationServiceProvider.CreatePerCallService<IUserAppService>().GetAsync(user.Id);
 
         FullName = userDto.FullName;
         UserName = userDto.UserName;

@@ -156,7 +156,8 @@ public partial class MasterPage : ReactiveWindow<MasterPageViewModel>, IScreen
     {
         // A fully transparent brush, rather than no background, makes the empty areas of the panel
         // hit-testable, so pointer events there still reach it.
-        return new DockPanel
+        // The rows stand one under the other.
+        return new StackPanel
         {
             Background = new ImmutableSolidColorBrush(0x00FFFFFFu)
         };

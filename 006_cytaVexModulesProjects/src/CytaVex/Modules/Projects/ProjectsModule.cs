@@ -17,7 +17,7 @@ public class ProjectsModule : FeatureModuleBase
             IconResourceKey = "SuitCaseIcon",
             RequiredPermission = "Permissions.Projects.GenericProjects.View",
             Order = 52,
-            Category = "Projets"
+            Category = "Projects"
         }
     ];
 

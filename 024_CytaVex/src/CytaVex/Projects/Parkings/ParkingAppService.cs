@@ -89,6 +89,9 @@ namespace CytaVex.Projects.Parkings
             parking.Status = Status.Available;
             parking.ClientId = null;
             await Repository.UpdateAsync(parking);
+            // The client's record keeps the space among his cancelled units.
+            if (refundedClientId is { } clientId)
+                await _clientAppService.AddParkingToCancelledAsync(clientId, parking.Id);
 
             // The refund is a single Expense entry for the whole Payments amount, dated now and
             // tagged to the former buyer (as a client) and this space.

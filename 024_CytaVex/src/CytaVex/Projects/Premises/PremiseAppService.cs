@@ -128,10 +128,14 @@ public class PremiseAppService : CrudAppServiceBase<Premise, GetPremiseDto, Guid
 
         // Unlike RemovedClientLocalByClientIdAsync, which sets Available, a cancelled premise goes
         // back to Offer. Schedule rows and their cashier entries are not touched here.
+        var cancelledClientId = premise.ClientId;
         premise.PaymentType = null;
         premise.ClientId = null;
         premise.Status = Status.Offer;
         await Repository.UpdateAsync(premise);
+        // The client's record keeps the premise among his cancelled units.
+        if (cancelledClientId is { } clientId)
+            await _clientAppService.AddLocalToCancelledAsync(clientId, premise.Id);
 
         // The refund amount and client come from the caller's DTO, not from the stored premise or
         // its paid instalments. The refund is written after the premise update.

@@ -156,6 +156,7 @@ public class CashierViewModel : PagedListViewModelBase, IRoutableViewModel
         MaxResultCount = PageSize,
         SkipCount = PageSkipCount,
         IsPageResult = paged,
+        IsLoadWithRelationships = true,
         Search = string.IsNullOrWhiteSpace(SearchText) ? null : SearchText.Trim(),
         StartDate = Filter?.StartDate,
         EndDate = Filter?.EndDate,

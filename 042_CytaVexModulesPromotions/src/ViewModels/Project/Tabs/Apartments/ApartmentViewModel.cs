@@ -52,7 +52,7 @@ public class ApartmentViewModel : ViewModelBase
         TransferCommand = ReactiveCommand.CreateFromTask(async () =>
         {
             await SlidingContentService.Instance.OpenSlidingContentAsync<LotTransferViewModel>(
-                ApplicationServiceProvider.CreateInstance(typeof(LotTransferViewModel), new LotTransferContext(Apartment.Id, Apartment.Name)), true);
+                ApplicationServiceProvider.CreateInstance(typeof(LotTransferViewModel), new LotTransferContext(Apartment.Id, Apartment.Name)), keepHistory: true);
             await ReloadAsync();
         });
     }

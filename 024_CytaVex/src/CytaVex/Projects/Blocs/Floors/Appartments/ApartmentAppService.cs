@@ -313,11 +313,15 @@ namespace CytaVex.Projects.Blocs.Floors.Appartments
                 CashierType = CashierType.Cancel,
             });
 
+            var cancelledClientId = appartment.ClientId;
             appartment.PaymentType = null;
             appartment.ClientId = null;
             appartment.Status = Status.Annule;
             await _unitBuyers.ClearAsync(PropertyKind.Apartment, appartment.Id);
             await Repository.UpdateAsync(appartment);
+            // The client's record keeps the apartment among his cancelled units.
+            if (cancelledClientId is { } clientId)
+                await _clientAppService.AddApartmentToCancelledAsync(clientId, appartment.Id);
             // Saved before the schedule and commission updates, so they see the unit already
             // cancelled.
             await UnitOfWork.SaveChangesAsync();

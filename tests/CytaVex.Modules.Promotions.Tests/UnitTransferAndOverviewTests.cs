@@ -115,4 +115,20 @@ public class UnitTransferAndOverviewTests
         Assert.Equal(0, overview.ProjectStatsModel.AvailableApartmentCount);
         Assert.Equal(2, overview.ProjectStatsModel.SoldApartmentCount);
     }
+
+    // The lot's panel writes its status in words and its price (80 m² at 1 000) as an amount.
+    [AvaloniaFact]
+    public async Task The_lots_panel_reads_its_status_and_price()
+    {
+        var (project, sold, _) = await ProgrammeAsync("Les Oliviers");
+        var unit = (ApartmentViewModel)ApplicationServiceProvider.CreateInstance(typeof(ApartmentViewModel),
+            await Service<IApartmentAppService>().GetAppartmentByIdAsync(sold), project.Id);
+        var window = new Avalonia.Controls.Window { Content = new CytaVex.Modules.Promotions.Views.Project.Tabs.Apartments.ApartmentPage { DataContext = unit } };
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        var texts = Avalonia.VisualTree.VisualExtensions.GetVisualDescendants(window).OfType<Avalonia.Controls.TextBlock>().Select(t => t.Text).ToList();
+        window.Close();
+        Assert.Contains(CytaVex.Apps.MVVM.Services.Localization.LanguageLocalizer.Instance["Sold"], texts);
+        Assert.Contains((80_000m).ToString("N2", CytaVex.Apps.MVVM.Services.Localization.LanguageLocalizer.Instance.Culture), texts);
+    }
 }

@@ -3,6 +3,8 @@ using Avalonia.Controls;
 using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.ReactiveUI;
+using Avalonia.Data.Converters;
+using CytaVex.Apps.MVVM.Converters;
 using CytaVex.Apps.MVVM.Extensions;
 using CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Apartments;
 
@@ -18,7 +20,7 @@ public class ApartmentPage : ReactiveUserControl<ApartmentViewModel>
     {
         var panel = new StackPanel { Spacing = 8, Margin = new Thickness(16), MinWidth = 320 };
         panel.Children.Add(Text("Name", "Title"));
-        panel.Children.Add(Text("Status", "Body"));
+        panel.Children.Add(Text("Status", "Body", new LocalizeConverter()));
         panel.Children.Add(Labelled("TotalPrice", "TotalPrice"));
         panel.Children.Add(Labelled("Remaining", "RestOfPayment"));
 
@@ -32,10 +34,10 @@ public class ApartmentPage : ReactiveUserControl<ApartmentViewModel>
         Content = panel;
     }
 
-    private static TextBlock Text(string path, string cssClass)
+    private static TextBlock Text(string path, string cssClass, IValueConverter converter = null)
     {
         var text = new TextBlock { Classes = { cssClass } };
-        text.Bind(TextBlock.TextProperty, new Binding(path));
+        text.Bind(TextBlock.TextProperty, new Binding(path) { Converter = converter });
         return text;
     }
 
@@ -43,7 +45,7 @@ public class ApartmentPage : ReactiveUserControl<ApartmentViewModel>
     {
         var row = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6 };
         row.Children.Add(Localized(new TextBlock { Classes = { "Meta" } }, key));
-        row.Children.Add(Text(path, "BodyStrong"));
+        row.Children.Add(Text(path, "BodyStrong", new CurrencyConverter()));
         return row;
     }
 

@@ -87,20 +87,23 @@ public class ClientStatsAppService(
         return Convert.ToInt64(totalInPaid) - Convert.ToInt64(totalOutPaid);
     }
 
+    /// <summary>The units a client is committed to: booked, sold or delivered.</summary>
+    private static readonly PropertyStatus[] Committed = [PropertyStatus.Reserved, PropertyStatus.Sold, PropertyStatus.Delivered];
+
     private decimal CommittedPrice(Guid clientId)
     {
         // Apartments are materialised first because UnitPricing.Agreed runs in memory and cannot
         // be translated to SQL.
         var apartmentPrice = _apartmentRepo.GetAll().AsNoTracking()
-            .Where(a => a.ClientId == clientId && (a.Status == PropertyStatus.Reserved || a.Status == PropertyStatus.Sold || a.Status == PropertyStatus.Delivered))
+            .Where(a => a.ClientId == clientId && Committed.Contains(a.Status))
             .Select(a => new { a.Amount, a.Size, a.Price }).ToList()
             .Sum(a => UnitPricing.Agreed(a.Amount, a.Size, a.Price));
         // Sum of a nullable column yields null when no rows match, so empty sets count as 0.
         var premisePrice = _premiseRepo.GetAll().AsNoTracking()
-            .Where(p => p.ClientId == clientId && (p.Status == PropertyStatus.Reserved || p.Status == PropertyStatus.Sold || p.Status == PropertyStatus.Delivered))
+            .Where(p => p.ClientId == clientId && Committed.Contains(p.Status))
             .Sum(p => p.TotalPrice) ?? 0;
         var parkingPrice = _parkingRepo.GetAll().AsNoTracking()
-            .Where(p => p.ClientId == clientId && (p.Status == PropertyStatus.Reserved || p.Status == PropertyStatus.Sold || p.Status == PropertyStatus.Delivered))
+            .Where(p => p.ClientId == clientId && Committed.Contains(p.Status))
             .Sum(p => p.TotalPrice) ?? 0;
 
         return apartmentPrice + premisePrice + parkingPrice;

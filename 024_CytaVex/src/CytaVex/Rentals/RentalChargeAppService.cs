@@ -198,12 +198,12 @@ public class RentalChargeAppService : AppServiceBase, IRentalChargeAppService
             .Where(l => l.ListingId == listingId)
             .ToListAsync();
         // Only leases overlapping the requested period count towards the share.
-        var phaseSizes = leases
+        var overlapping = leases
             .Where(l => l.StartDate.Date <= end && l.EndDate.Date >= start)
-            .Select(_ => listing?.Size)
             .ToList();
+        var phaseSizes = overlapping.Select(_ => listing?.Size).ToList();
         // A lease outside the period takes no share of its charges.
-        var share = lease.StartDate.Date <= end && lease.EndDate.Date >= start
+        var share = overlapping.Any(l => l.Id == lease.Id)
             ? ChargeSettlement.ShareOf(listing?.Size, phaseSizes)
             : 0;
 

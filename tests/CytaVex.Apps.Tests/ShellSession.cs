@@ -32,13 +32,15 @@ public static class ShellSession
         AppBuilder.Configure<App>().UseSkia().WithInterFont().UseReactiveUI()
             .UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false });
 
-    /// <summary>Settings and sidebar files go to a folder of their own, not the user's.</summary>
+    /// <summary>Settings, sidebar and printed files go to a folder of their own, not the user's.</summary>
     [ModuleInitializer]
     internal static void UseOwnFolders()
     {
         var home = Path.Combine(Path.GetTempPath(), "cytavex-shell-tests-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(home);
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
+        // Printed documents too: test projects running side by side don't see each other's files.
+        Environment.SetEnvironmentVariable("HOME", home);
         Environment.SetEnvironmentVariable("ConnectionStrings__Default",
             new NpgsqlConnectionStringBuilder(BaseConnectionString) { Database = DatabaseName }.ConnectionString);
         Environment.SetEnvironmentVariable("Database__Provider", "PostgreSQL");

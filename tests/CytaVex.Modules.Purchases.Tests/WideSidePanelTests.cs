@@ -76,6 +76,8 @@ public class WideSidePanelTests
         var window = await OpenedAsync(async () => page.SelectedListing = page.Listings.Single(r => r.Dto.Id == listing.Id),
             record => new ListingOverview { DataContext = record, ViewModel = (ListingOverviewViewModel)record });
         window.GetLogicalDescendants().OfType<TabItem>().Single(tab => TabLayout.GetKey(tab) == "Works").IsSelected = true;
+        // The budget's header comes before its rows: the phase's row is waited for.
+        await ShownAsync(window, t => t.Text == "Rénovation de la façade");
         var table = await ShownAsync(window, t => t.FindAncestorOfType<Grid>()?.ColumnDefinitions.Count == 8 && t.FindAncestorOfType<TextBox>() is null
             && t.GetVisualAncestors().Any(parent => parent.GetType().Name == "SiteWorksView"));
         Assert.DoesNotContain(table, Cut);

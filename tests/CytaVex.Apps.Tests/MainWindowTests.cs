@@ -82,6 +82,33 @@ public class MainWindowTests
     }
 
     [AvaloniaFact]
+    public async Task Each_recent_and_favourite_is_drawn_once_in_the_sidebar()
+    {
+        var master = await SignedIn.MasterAsync();
+        var store = SidebarWorkspaceStore.Instance;
+        store.ClearRecents();
+        foreach (var pinned in store.Favorites.ToList()) store.TogglePin(pinned);
+        var window = Show(master);
+        // A record opened from a list is recorded on the thread its row selection runs on.
+        var opening = Task.Run(() =>
+        {
+            foreach (var name in new[] { "Amel Saidi", "Bilal Mansouri" })
+            {
+                store.Record(new EntityRef("Client", Guid.NewGuid()), name);
+                store.TogglePin(store.Recents[0]);
+            }
+        });
+        await Until(() => opening.IsCompleted);
+        Dispatcher.UIThread.RunJobs();
+        int Rows(string list) => window.FindControl<ItemsControl>(list)!.GetVisualDescendants().OfType<Button>()
+            .Count(button => button.Classes.Contains("SidebarEntity"));
+        var drawn = (Rows("RecentsList"), Rows("FavoritesList"));
+        window.Close();
+
+        Assert.Equal((2, 2), drawn);
+    }
+
+    [AvaloniaFact]
     public async Task Another_user_signing_in_sees_their_own_favourites_and_recents()
     {
         await SignedIn.MasterAsync();

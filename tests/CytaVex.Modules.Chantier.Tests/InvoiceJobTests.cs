@@ -159,6 +159,9 @@ public class InvoiceJobTests
         Assert.Equal(Money.Exact(1190m), Assert.Single(sheet.Entries).TotalText);
         Assert.Single(sheet.Lines);
         Assert.True(sheet.CanCredit);
+        // The seeded company has no trade register nor NIF: the warning names them in words.
+        Assert.Contains(LanguageLocalizer.Instance["RegistreCommerce"], sheet.MissingMentionsText);
+        Assert.DoesNotContain("company.", sheet.MissingMentionsText);
         Shows(sheet);
         await sheet.OpenEntryCommand.Execute();
         Shows(sheet);

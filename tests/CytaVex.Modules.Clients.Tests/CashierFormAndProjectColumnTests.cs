@@ -7,7 +7,18 @@ using Avalonia.Threading;
 using Avalonia.VisualTree;
 using CytaVex.Apps.MVVM.Services.Application;
 using CytaVex.Cashiers;
+using CytaVex.Cashiers.Dtos;
 using CytaVex.Modules.Cashier.ViewModels;
+using CytaVex.Projects;
+using CytaVex.Projects.Blocs.Dtos;
+using CytaVex.Projects.Blocs.Floors.Appartments;
+using CytaVex.Projects.Blocs.Floors.Appartments.AppartmentFacades;
+using CytaVex.Projects.Blocs.Floors.Appartments.AppartmentFacades.Dtos;
+using CytaVex.Projects.Blocs.Floors.Appartments.AppartmentTypes;
+using CytaVex.Projects.Blocs.Floors.Appartments.AppartmentTypes.Dtos;
+using CytaVex.Projects.Blocs.Floors.Appartments.Dtos;
+using CytaVex.Projects.Blocs.Floors.Dtos;
+using CytaVex.Projects.Dtos;
 using CytaVex.Modules.Cashier.Views;
 using static CytaVex.Modules.Clients.Tests.CashierJobTests;
 using static CytaVex.Modules.Clients.Tests.ClientJobTests;
@@ -17,6 +28,8 @@ namespace CytaVex.Modules.Clients.Tests;
 /// <summary>The cash register's project column and its new-movement form as a side panel shows it.</summary>
 public class CashierFormAndProjectColumnTests
 {
+    private static T Service<T>() => ApplicationServiceProvider.CreatePerCallService<T>();
+
     /// <summary>A new movement's form, on the right of a window of a laptop's height, as the side panel hosts it.</summary>
     private static async Task<(Window Window, AddCashierPage Page, AddCashierViewModel Form)> FormOnScreenAsync()
     {
@@ -43,6 +56,32 @@ public class CashierFormAndProjectColumnTests
         list.SearchText = tag;
         await Until(() => list.CashierList?.Count == 1);
         Assert.Equal(project.Name, list.CashierList.Single().Project?.Name);
+    }
+
+    // The register's rows name the lot a payment was taken for, as its receipt does.
+    [AvaloniaFact]
+    public async Task The_register_names_the_lot_of_a_payment()
+    {
+        await MasterAsync();
+        var tag = "CAL-" + Guid.NewGuid().ToString("N")[..6];
+        var type = await Service<IApartmentTypeAppService>().CreateAsync(new CreateApartmentTypeDto { Name = "F3 " + tag });
+        var facade = await Service<IApartmentFacadeAppService>().CreateAsync(new CreateApartmentFacadeDto { Name = "Sud " + tag });
+        var project = await Service<IProjectAppService>().CreateAsync(new CreateProjectDto
+        {
+            Name = "Résidence " + tag, Blocs = [new CreateBlocDto { Name = "A", Floors = [new CreateFloorDto { Name = "1",
+                Apartments = [new CreateApartmentDto { Name = "101", Size = 80, Price = 1000, ApartmentTypeId = type.Id, ApartmentFacadeId = facade.Id, ApartmentModes = [] }] }] }]
+        });
+        var lot = (await Service<IApartmentAppService>().GetClientApartmentsByProjectIdAsync(project.Id)).Single();
+        await Service<ICashierAppService>().CreateAsync(new CreateCashierDto
+        {
+            ProjectId = project.Id, TransactionType = TransactionType.In, CashierType = CashierType.Cash, Amount = 20_000m, Date = DateTime.Today, Comment = tag,
+            PropertyType = CashierPropertyType.Apartment, PropertyId = lot.Id
+        });
+
+        var list = await Loaded(ApplicationServiceProvider.CreateInstance<CashierViewModel>());
+        list.SearchText = tag;
+        await Until(() => list.CashierList?.Count == 1);
+        Assert.Equal("101", list.CashierList.Single().PropertyName);
     }
 
     // The form takes a panel's width, and its Save button can be reached on a window of 700 pixels.

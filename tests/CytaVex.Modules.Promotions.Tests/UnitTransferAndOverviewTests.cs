@@ -116,6 +116,24 @@ public class UnitTransferAndOverviewTests
         Assert.Equal(2, overview.ProjectStatsModel.SoldApartmentCount);
     }
 
+    // The lot read again after two payments counts their cash entries: 80 000 less 40 004 is left.
+    [AvaloniaFact]
+    public async Task A_lot_read_again_after_payments_counts_what_was_paid()
+    {
+        var (project, sold, _) = await ProgrammeAsync("Les Palmiers");
+        var apartments = Service<IApartmentAppService>();
+        var client = (await apartments.GetAppartmentByIdAsync(sold)).ClientId;
+        foreach (var amount in new[] { 20_000m, 20_004m })
+            await Service<CytaVex.Projects.ScheduleAppartments.IScheduleApartmentAppService>().CreateOrUpdateScheduleAppartmentAsync(new CytaVex.Projects.ScheduleAppartments.Dtos.ScheduleApartmentDto
+            {
+                IsCreate = true, IsLatestSchedule = true, AppartmentId = sold, ClientId = client, Amount = amount, Percentage = 25, PaymentStatus = PaymentStatus.Paid, PaymentDate = DateTime.Today
+            }, project.Id);
+
+        var lot = await apartments.GetAppartmentByIdAsync(sold);
+        Assert.Equal(40_004m, lot.TotalPaymentAmount);
+        Assert.Equal(39_996m, lot.RestOfPayments);
+    }
+
     // The lot's panel writes its status in words and its price (80 m² at 1 000) as an amount.
     [AvaloniaFact]
     public async Task The_lots_panel_reads_its_status_and_price()

@@ -1,7 +1,10 @@
 using System.Reactive.Linq;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.LogicalTree;
 using Avalonia.Threading;
+using Avalonia.VisualTree;
+using CytaVex.Apps.MVVM.Controls;
 using CytaVex.Apps.MVVM.Services.Application;
 using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Apps.Tests;
@@ -55,6 +58,30 @@ public class ListingsRentalsJobTests
         Assert.Equal(name, saved.Name);
         Assert.Equal(ListingKindType.Rent, saved.Kind);
         Assert.Equal("Piece 1", Assert.Single(saved.Pieces).Name);
+    }
+
+    // LI01: the Nature filter of the listings page names each kind a listing takes in words (no raw
+    // key, not the cash word of "Rent"), and the kind picked there is the one the list is filtered on
+    [AvaloniaFact]
+    public async Task The_listings_filter_names_its_kinds_in_words()
+    {
+        await Session.MasterAsync();
+        var page = ApplicationServiceProvider.CreateInstance<ListingsPageViewModel>();
+        var window = new Window { Content = new ListingsPage { DataContext = page, ViewModel = page }, Width = 1200, Height = 800 };
+        window.Show();
+        await Session.LoadedAsync(page);
+        window.GetVisualDescendants().OfType<FilterButton>().Single().IsOpen = true;
+        var kinds = window.GetLogicalDescendants().OfType<StackPanel>()
+            .Single(p => p.Children.FirstOrDefault() is TextBlock { Text: var label } && label == LanguageLocalizer.Instance["Kind"])
+            .Children.OfType<ComboBox>().Single();
+        kinds.IsDropDownOpen = true;
+        Dispatcher.UIThread.RunJobs();
+
+        var shown = kinds.GetRealizedContainers().Select(item => item.GetVisualDescendants().OfType<TextBlock>().First().Text).ToList();
+        Assert.Equal(new[] { "ListingForSale", "ListingForRent", "ListingShortTerm" }.Select(key => LanguageLocalizer.Instance[key]), shown);
+        kinds.SelectedIndex = 1;
+        Assert.Equal(ListingKindType.Rent, page.SelectedKindType);
+        window.Close();
     }
 
     // LI04: a season saves once, and an overlapping one is refused

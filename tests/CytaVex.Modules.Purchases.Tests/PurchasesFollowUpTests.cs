@@ -61,7 +61,8 @@ public class PurchasesFollowUpTests
 
         situations.SitPercent = 30m;
         await situations.SaveSituationCommand.Execute();
-        Assert.True(situations.HasSituationsError);
+        // The refusal reads in words, not as its key.
+        Assert.Equal(LanguageLocalizer.Instance["SitPercentBelowPrevious"], situations.SituationsError);
 
         // The supplier invoice generated from the billable situation opens in a panel of its own.
         var (invoice, generating) = await Session.PanelAsync(async () => await situations.GenerateInvoiceCommand.Execute());

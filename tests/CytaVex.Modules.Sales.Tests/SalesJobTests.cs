@@ -1,5 +1,11 @@
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.VisualTree;
+using CytaVex.Apps.MVVM.Controls;
+using CytaVex.Modules.Financing.Views;
 using System.Reactive.Linq;
 using Avalonia.Threading;
 using CytaVex.Apps.MVVM.Services.Application;
@@ -529,19 +535,35 @@ public class SalesJobTests
         detail.PlanRows[1].Milestone = Assert.Single(detail.Milestones, m => m.Id == slab.Id);
         var view = Assert.IsAssignableFrom<Control>(Apps.Startup.AppBootstrapper.Views.TryCreateViewFor(typeof(CreditFileDetailViewModel)));
         view.DataContext = detail;
-        var window = new Window { Content = view };
+        var window = new Window { Content = view, Width = 1000, Height = 1600 };
         window.Show();
         Dispatcher.UIThread.RunJobs();
-        window.Close();
         await detail.SavePlanCommand.Execute();
         await Until(() => detail.Tranches.Count == 2);
         Assert.True(detail.Tranches[1].IsAwaitingMilestone);
 
+        // The first tranche is disbursed with the pointer: its ⋮ menu's item, then the inline form's Confirm.
         var tranche = detail.Tranches[0];
-        await detail.BeginDisburseCommand.Execute(tranche);
-        Assert.True(tranche.IsDisbursing);
-        await detail.ConfirmDisburseCommand.Execute(tranche);
+        TrancheItemView item = null;
+        await Until(() => (item = window.GetVisualDescendants().OfType<TrancheItemView>().FirstOrDefault(t => t.DataContext == tranche)) is { Bounds.Width: > 0 });
+        Click(window, item.GetVisualDescendants().OfType<RowActions>().Single());
+        ToolbarAction disburse = null;
+        await Until(() => (disburse = item.GetVisualDescendants().OfType<RowActions>().Single().Actions.GetVisualDescendants().OfType<ToolbarAction>()
+            .FirstOrDefault(a => a.IsEffectivelyVisible)) is { Bounds.Width: > 0 });
+        Click((TopLevel)disburse.GetVisualRoot(), disburse);
+        await Until(() => tranche.IsDisbursing);
+        Dispatcher.UIThread.RunJobs();
+        Click(window, item.GetVisualDescendants().OfType<Button>().First(b => b.Classes.Contains("Primary") && b.IsEffectivelyVisible));
         await Until(() => detail.Tranches.Count == 2 && detail.Tranches[0].IsDisbursed);
+        window.Close();
+    }
+
+    private static void Click(TopLevel root, Control control)
+    {
+        var centre = control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), root)!.Value;
+        root.MouseDown(centre, MouseButton.Left);
+        root.MouseUp(centre, MouseButton.Left);
+        Dispatcher.UIThread.RunJobs();
     }
 
     // HR1: an employee made in the editor lists on the employees page; one without name is refused

@@ -1,5 +1,6 @@
 using Avalonia.Headless.XUnit;
 using CytaVex.Apps.MVVM.Services.Application;
+using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Apps.Tests;
 using CytaVex.Company;
 using CytaVex.Company.Services;
@@ -87,6 +88,22 @@ public class SettingsJobTests : IDisposable
         Assert.Equal(["contact@tizi.example"], saved.ContactData.Emails);
     }
 
+    // SE02, SE03: the companies tab (like the sidebar's switcher) keeps its scope while another screen renames
+    [AvaloniaFact]
+    public async Task A_renamed_company_shows_its_new_name_and_address_in_the_companies_list()
+    {
+        await SignedIn.MasterAsync();
+        var list = await OpenAsync<CompaniesManagerTabViewModel>();
+        var companies = ApplicationServiceProvider.CreatePerCallService<ICompanyService>();
+        var company = await companies.GetAsync(Service<ICompanyContextService>().GetCurrentCompanyId()!.Value);
+        company.Name = "Tizi Habitat";
+        company.Address = "8 rue des Frères Bouadou";
+        await companies.UpdateAsync(company);
+
+        await ReloadAsync(list);
+        Assert.Contains(list.Companies, c => c.Name == "Tizi Habitat" && c.Address == "8 rue des Frères Bouadou");
+    }
+
     // SE05
     [AvaloniaFact]
     public async Task A_user_is_added_with_a_role_and_an_administrator_resets_the_password()
@@ -124,6 +141,9 @@ public class SettingsJobTests : IDisposable
         await SignedIn.MasterAsync();
         var editor = await OpenAsync<AddEditRoleViewModel>();
         Assert.Null(await editor.SaveAsync());
+        // Every module and permission of the matrix is named in words (issue 50: "fr:Achats").
+        Assert.DoesNotContain(editor.Permissions.Rows.SelectMany(row => new[] { row.ModuleName, row.PermissionName }),
+            name => LanguageLocalizer.Instance[name].EndsWith(":" + name));
 
         editor.RoleName = "Comptable2";
         editor.DisplayName = "Comptable bis";

@@ -109,8 +109,11 @@ public class CompanyService : CrudAppServiceBase<Company, CompanyDto, Guid>, ICo
 
     public async Task<List<CompanyDto>> GetAllCompaniesByUserIdAsync(long userId)
     {
-        // Every company where the user has a CompanyUser row, without paging.
-        var companiesPageList = await Repository.GetAllListAsync(c => c.CompanyUsers.Any(cu => cu.UserId == userId));
+        // Every company where the user has a CompanyUser row, without paging. Read untracked: the
+        // sidebar and the companies tab keep this context for long, and a tracked row would keep
+        // the name and address it had before another screen saved them.
+        var companiesPageList = await Repository.GetAll().AsNoTracking()
+            .Where(c => c.CompanyUsers.Any(cu => cu.UserId == userId)).ToListAsync();
         return companiesPageList.Select(MapToEntityDto).ToList();
     }
 

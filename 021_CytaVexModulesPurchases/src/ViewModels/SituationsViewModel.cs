@@ -179,7 +179,7 @@ public class SituationsViewModel : LazyLoadedViewModelBase
             SitReason = string.Empty;
             await ReloadAsync();
         }
-        catch (Exception ex) { SituationsError = ex.Message; }
+        catch (Exception ex) { SituationsError = LanguageLocalizer.Instance[ex.Message]; }
         this.RaisePropertyChanged(nameof(HasSituationsError));
     }
 
@@ -198,7 +198,7 @@ public class SituationsViewModel : LazyLoadedViewModelBase
                 SituationsError = LanguageLocalizer.Instance["SitValidationSuspended"];
             await ReloadAsync();
         }
-        catch (Exception ex) { SituationsError = ex.Message; }
+        catch (Exception ex) { SituationsError = LanguageLocalizer.Instance[ex.Message]; }
         this.RaisePropertyChanged(nameof(HasSituationsError));
     }
 
@@ -215,7 +215,7 @@ public class SituationsViewModel : LazyLoadedViewModelBase
                     () => _situations.DeleteDraftAsync(row.Dto.Id)))
                 await ReloadAsync();
         }
-        catch (Exception ex) { SituationsError = ex.Message; this.RaisePropertyChanged(nameof(HasSituationsError)); }
+        catch (Exception ex) { SituationsError = LanguageLocalizer.Instance[ex.Message]; this.RaisePropertyChanged(nameof(HasSituationsError)); }
     }
 
     /// <summary>Registers the final acceptance of the works on the chosen date,
@@ -233,7 +233,7 @@ public class SituationsViewModel : LazyLoadedViewModelBase
             await _situations.RegisterFinalAcceptanceAsync(_order.Id, when, (int)GuaranteeMonths);
             await ReloadAsync();
         }
-        catch (Exception ex) { SituationsError = ex.Message; }
+        catch (Exception ex) { SituationsError = LanguageLocalizer.Instance[ex.Message]; }
         this.RaisePropertyChanged(nameof(HasSituationsError));
     }
 }

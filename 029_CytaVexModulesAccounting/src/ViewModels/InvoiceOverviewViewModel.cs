@@ -162,6 +162,18 @@ public class InvoiceOverviewViewModel : LazyLoadedViewModelBase, IEntityPage
     public string MissingMentionsText { get; private set; } = string.Empty;
     public string MissingMentionsWhere { get; private set; } = string.Empty;
 
+    /// <summary>The label key of each mandatory mention's path, as the company settings and the client's sheet name it.</summary>
+    private static readonly Dictionary<string, string> MentionKeys = new()
+    {
+        ["company.name"] = "CompanyName", ["company.address"] = "CompanyAddress", ["company.nif"] = "Nif", ["company.nis"] = "Nis",
+        ["company.rc"] = "RegistreCommerce", ["company.article_imposition"] = "ArticleImposition", ["number"] = "Number", ["client_name"] = "ClientName",
+    };
+
+    /// <summary>The warning that lists the missing mentions by their labels.</summary>
+    internal static string MissingMentionsWarning(IEnumerable<string> paths) =>
+        LanguageLocalizer.Instance["InvoiceMissingMentions"] + " "
+        + string.Join(", ", paths.Select(path => LanguageLocalizer.Instance[MentionKeys.GetValueOrDefault(path, path)]));
+
     public ReactiveCommand<Unit, Unit> CloseCommand { get; }
     public ReactiveCommand<Unit, Unit> LeadCommand { get; }
     public ReactiveCommand<Unit, Unit> CollectCommand { get; }
@@ -192,7 +204,7 @@ public class InvoiceOverviewViewModel : LazyLoadedViewModelBase, IEntityPage
             var missing = (await _documents.RenderAsync(Invoice.Id)).MissingMentions;
             if (missing.Count > 0)
             {
-                MissingMentionsText = LanguageLocalizer.Instance["InvoiceMissingMentions"] + " " + string.Join(", ", missing);
+                MissingMentionsText = MissingMentionsWarning(missing);
                 // "company.nif" is filled in the company's settings, any other path on the client's sheet.
                 MissingMentionsWhere = string.Join(" ", missing
                     .Select(path => path.StartsWith("company.", StringComparison.OrdinalIgnoreCase) ? "InvoiceMentionsInCompany" : "InvoiceMentionsInClient")
@@ -225,7 +237,7 @@ public class InvoiceOverviewViewModel : LazyLoadedViewModelBase, IEntityPage
             var document = await _documents.OpenAsync(Invoice.Id);
             MissingMentionsText = document.IsComplete
                 ? string.Empty
-                : LanguageLocalizer.Instance["InvoiceMissingMentions"] + " " + string.Join(", ", document.MissingMentions);
+                : MissingMentionsWarning(document.MissingMentions);
             this.RaisePropertyChanged(nameof(MissingMentionsText));
         }
         catch (Exception ex)

@@ -491,8 +491,7 @@ public class InvoicesViewModel : PagedListViewModelBase, IRoutableViewModel
             var document = await _documents.OpenAsync(row.Dto.Id);
             EditorError = document.IsComplete
                 ? string.Empty
-                : LanguageLocalizer.Instance["InvoiceMissingMentions"] + " "
-                  + string.Join(", ", document.MissingMentions);
+                : InvoiceOverviewViewModel.MissingMentionsWarning(document.MissingMentions);
             this.RaisePropertyChanged(nameof(HasEditorError));
         }
         catch (Exception ex)

@@ -14,8 +14,17 @@ using ReactiveUI.Fody.Helpers;
 
 namespace CytaVex.Modules.Listings.ViewModels;
 
-/// <summary>A transaction kind offered by the listing editor, with its label.</summary>
-public sealed record ListingKindOption(ListingKindType Kind, string Label);
+/// <summary>A transaction kind offered by the listing editor and the listings filter, with its label.</summary>
+public sealed record ListingKindOption(ListingKindType Kind, string Label)
+{
+    /// <summary>The kinds a listing is made as, in the words its list chips show.</summary>
+    public static IReadOnlyList<ListingKindOption> All() =>
+    [
+        new(ListingKindType.Sale, LanguageLocalizer.Instance["ListingForSale"]),
+        new(ListingKindType.Rent, LanguageLocalizer.Instance["ListingForRent"]),
+        new(ListingKindType.Booking, LanguageLocalizer.Instance["ListingShortTerm"]),
+    ];
+}
 
 /// <summary>
 /// The listing editor (new or edit): what the property is, where, its prices, and its rooms
@@ -57,12 +66,7 @@ public class AddEditListingViewModel : ViewModelBase
 
     public string Title => LanguageLocalizer.Instance[IsEditing ? "EditListing" : "AddListing"];
 
-    public IReadOnlyList<ListingKindOption> Kinds { get; } =
-    [
-        new(ListingKindType.Sale, LanguageLocalizer.Instance["ListingForSale"]),
-        new(ListingKindType.Rent, LanguageLocalizer.Instance["ListingForRent"]),
-        new(ListingKindType.Booking, LanguageLocalizer.Instance["ListingShortTerm"]),
-    ];
+    public IReadOnlyList<ListingKindOption> Kinds { get; } = ListingKindOption.All();
 
     public IReadOnlyList<ListingType> Types { get; } = Enum.GetValues<ListingType>().Distinct().ToList();
 

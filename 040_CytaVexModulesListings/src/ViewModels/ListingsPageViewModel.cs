@@ -251,7 +251,7 @@ public class ListingsPageViewModel : PagedListViewModelBase, IRoutableViewModel
     [Reactive]
     public ListingType? SelectedType { get; set; }
 
-    public IEnumerable<ListingKindType> KindTypes => Enum.GetValues<ListingKindType>().Distinct();
+    public IReadOnlyList<ListingKindOption> KindTypes { get; } = ListingKindOption.All();
 
     [Reactive]
     public ListingKindType? SelectedKindType { get; set; }

@@ -38,11 +38,11 @@ public class PrintedDocumentTests(AreasBDatabase database) : IClassFixture<Areas
     }
 
     [Fact]
-    public async Task The_showcase_sheet_prints_its_photos_as_pictures_and_names_the_city()
+    public async Task The_showcase_sheet_prints_its_photos_as_pictures_names_the_city_and_labels_its_price_once()
     {
         using var scope = database.Services.CreateScope();
         var provider = scope.ServiceProvider;
-        var listing = await provider.GetRequiredService<IListingAppService>().CreateAsync(new ListingDto { Name = "Villa Sidi Yahia", Kind = ListingKindType.Sale, City = "Alger", Size = 180 });
+        var listing = await provider.GetRequiredService<IListingAppService>().CreateAsync(new ListingDto { Name = "Villa Sidi Yahia", Kind = ListingKindType.Sale, City = "Alger", Size = 180, PreferredSellingPrice = 32_000_000m });
         var files = provider.GetRequiredService<CytaVex.Files.IFilesService>();
         var photos = new List<CytaVex.Files.File> { await files.UploadFile("facade.png", [0x89, 0x50, 0x4E, 0x47]), await files.UploadFile("salon.png", [0x89, 0x50, 0x4E, 0x48]) };
         await provider.GetRequiredService<IListingAppService>().AddPicturesInBulkToGalleryAsync(listing.Id, photos);
@@ -52,6 +52,8 @@ public class PrintedDocumentTests(AreasBDatabase database) : IClassFixture<Areas
 
         Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(html, "<img src=\"data:image/").Count);
         Assert.Contains("<td>Ville</td><td>Alger</td>", html);
+        // The price line carries its own label, printed once.
+        Assert.Single(System.Text.RegularExpressions.Regex.Matches(System.Net.WebUtility.HtmlDecode(html), "Prix"));
     }
 
     [Fact]

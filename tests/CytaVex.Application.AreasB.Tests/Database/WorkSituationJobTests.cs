@@ -43,6 +43,10 @@ public class WorkSituationJobTests(AreasBDatabase database) : IClassFixture<Area
         await situations.ValidateAsync(second.Id);
         await Assert.ThrowsAsync<AppException>(() => situations.SaveDraftAsync(
             new SaveWorkSituationDto { PurchaseOrderId = order.Id, CumulativePercent = 40m }));
+        // The cumulative progress lives between 0 and 100 %: 120 % is refused, 100 % is kept.
+        Assert.Equal("SitPercentOutOfRange", (await Assert.ThrowsAsync<AppException>(() => situations.SaveDraftAsync(
+            new SaveWorkSituationDto { PurchaseOrderId = order.Id, CumulativePercent = 120m }))).Message);
+        Assert.Equal(10_000m, (await situations.SaveDraftAsync(new SaveWorkSituationDto { PurchaseOrderId = order.Id, CumulativePercent = 100m })).CumulativeAmount);
 
         var dues = await situations.GetDuesForOrderAsync(order.Id);
         Assert.Equal(new[] { 3_420m, 2_280m }, dues.Select(due => due.Amount));

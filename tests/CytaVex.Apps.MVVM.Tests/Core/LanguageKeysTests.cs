@@ -5,7 +5,8 @@ namespace CytaVex.Apps.MVVM.Tests.Core;
 
 /// <summary>
 /// Every key that the built code and markup hand the language tables by name is in both tables,
-/// so no screen shows "fr:Key".
+/// so no screen shows "fr:Key"; and every print label a document service names (a nature, kind or
+/// status key) is in both languages' print labels, so no printed document shows a blank.
 /// </summary>
 public class LanguageKeysTests
 {
@@ -22,6 +23,10 @@ public class LanguageKeysTests
 
     private static readonly Regex MarkupKey = new(@"LanguageLocalize\s+(?:Key=)?" + Key + @"\s*[},]");
 
+    private static readonly Regex DocumentService = new(@"\b(?:IDocumentRenderer|ICompanyDocumentService)\b");
+
+    private static readonly Regex PrintLabel = new(@"(?:=>|Key =|\?|:|return)\s*""([a-z]+(?:_[a-z0-9]+)+)""");
+
     private static readonly string[] NotTheProgram =
         ["bin", "obj", ".git", "tests", "stubs", "025_cytaVexapps", "026_cytaVex", "001_CytaVexInstallerCore", "050_CytaVexSetupUI"];
 
@@ -35,6 +40,12 @@ public class LanguageKeysTests
         var languages = Path.Combine(root.FullName, "016_cytaVexappsMVVM", "src", "Assets", "Languages");
         var tables = new[] { "en", "fr" }.Select(language =>
             JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(Path.Combine(languages, language + ".json")))!).ToList();
+        // The print labels of every assembly that ships some, merged per language as the renderer reads them.
+        var printLabels = new[] { "en", "fr" }.Select(language => Directory
+            .EnumerateFiles(root.FullName, "labels-" + language + ".json", SearchOption.AllDirectories)
+            .Where(file => !Path.GetRelativePath(root.FullName, file).Split(Path.DirectorySeparatorChar).Any(NotTheProgram.Contains))
+            .SelectMany(file => JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(file))!.Keys)
+            .ToHashSet(StringComparer.OrdinalIgnoreCase)).ToList();
 
         // Files a project leaves out of its build (NotYetInBuild/OutOfBuild) are not the program.
         var leftOut = Directory.EnumerateFiles(root.FullName, "*.csproj", SearchOption.AllDirectories)
@@ -54,6 +65,10 @@ public class LanguageKeysTests
             foreach (Match match in pattern.Matches(text))
                 if (tables.Any(table => !table.ContainsKey(match.Groups[1].Value)))
                     missing.Add(match.Groups[1].Value + " (" + string.Join('/', relative) + ")");
+            if (!isMarkup && DocumentService.IsMatch(text))
+                foreach (Match match in PrintLabel.Matches(text))
+                    if (printLabels.Any(labels => !labels.Contains(match.Groups[1].Value)))
+                        missing.Add("print label " + match.Groups[1].Value + " (" + string.Join('/', relative) + ")");
         }
 
         Assert.Empty(missing);

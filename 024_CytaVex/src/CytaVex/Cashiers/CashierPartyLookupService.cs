@@ -2,6 +2,7 @@ using CytaVex.Clients;
 using CytaVex.Cashiers.Dtos;
 using CytaVex.Domain;
 using CytaVex.Hr;
+using CytaVex.Projects.Units;
 using CytaVex.Suppliers;
 using Microsoft.EntityFrameworkCore;
 
@@ -15,6 +16,7 @@ public class CashierPartyLookupService(
     IRepository<Client, Guid> clients,
     IRepository<Supplier, Guid> suppliers,
     IRepository<Employee, Guid> employees,
+    IUnitLookupService units,
     ICurrentUser currentUser,
     ICurrentCompany currentCompany)
     : AppServiceBase(currentUser, currentCompany), ICashierPartyLookupService
@@ -65,9 +67,14 @@ public class CashierPartyLookupService(
         var names = await NameManyAsync(rows
             .Where(row => row.EntityType.HasValue && row.EntityId.HasValue)
             .Select(row => (row.EntityType!.Value, row.EntityId!.Value)));
+        var lots = await units.NameManyAsync(rows
+            .Where(row => row.PropertyType.HasValue && row.PropertyId.HasValue)
+            .Select(row => (row.PropertyType!.Value, row.PropertyId!.Value)));
 
         foreach (var row in rows)
         {
+            if (row.PropertyType is CashierPropertyType unitKind && row.PropertyId is Guid unitId
+                && lots.TryGetValue((unitKind, unitId), out var unit)) row.PropertyName = unit.Name;
             // Rows missing either part of the reference were not requested, so they are skipped
             // rather than read with .Value.
             if (row.EntityType is not CashierEntityType kind || row.EntityId is not Guid id) continue;

@@ -16,7 +16,7 @@ public interface ICashierPartyLookupService
     Task<Dictionary<(CashierEntityType Kind, Guid Id), string>> NameManyAsync(IEnumerable<(CashierEntityType Kind, Guid Id)> parties);
 
     /// <summary>
-    /// Fills the party names of the given rows in place.
+    /// Fills the party and unit names of the given rows in place.
     /// </summary>
     Task FillNamesAsync(IReadOnlyCollection<GetCashierDto> rows);
 }

@@ -65,7 +65,7 @@ public class WorkSituationAppService : AppServiceBase, IWorkSituationAppService
         var order = await LoadOrderAsync(input.PurchaseOrderId);
         if (!order.IsCommitted)
             throw new AppException("SitOrderNotCommitted");
-        if (input.CumulativePercent < 0)
+        if (input.CumulativePercent is < 0 or > 100)
             throw new AppException("SitPercentOutOfRange");
         if (input.IsRectificative && string.IsNullOrWhiteSpace(input.Reason))
             throw new AppException("SitRectificativeNeedsReason");

@@ -413,8 +413,10 @@ public class MasterPageViewModel : ViewModelBase, IScreen
         // WhenAnyValue fires at once with the initial text. At that moment MenuItems is still
         // unset, so ApplySidebarSearch returns early, and it runs again after the menu is built.
         this.WhenAnyValue(x => x.SidebarSearchText).Subscribe(_ => ApplySidebarSearch());
-        _favoritesChangedHandler = (_, _) => ApplySidebarSearch();
-        _recentsChangedHandler = (_, _) => ApplySidebarSearch();
+        // The store may change off the UI thread (a list's throttled row selection opens a record);
+        // the sections it shows are refilled on the UI thread.
+        _favoritesChangedHandler = (_, _) => Dispatcher.UIThread.Invoke(ApplySidebarSearch);
+        _recentsChangedHandler = (_, _) => Dispatcher.UIThread.Invoke(ApplySidebarSearch);
         SidebarWorkspaceStore.Instance.Favorites.CollectionChanged += _favoritesChangedHandler;
         SidebarWorkspaceStore.Instance.Recents.CollectionChanged += _recentsChangedHandler;
 

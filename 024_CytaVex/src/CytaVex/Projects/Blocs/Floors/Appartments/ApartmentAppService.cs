@@ -205,6 +205,7 @@ namespace CytaVex.Projects.Blocs.Floors.Appartments
                .Include(proj => proj.ApartmentModes)
                     .ThenInclude(x => x.Mode)
                .Include(proj => proj.ScheduleApartment)
+                   .ThenInclude(s => s.Cashier)
                .Include(proj => proj.Floor)
                    .ThenInclude(fl => fl.Bloc)
                        .ThenInclude(fl => fl.Project)

@@ -26,7 +26,7 @@ public sealed class EfUnitOfWork : IUnitOfWork
         try
         {
             // The save and the draining of the changes it recorded are one turn on the context.
-            var (saved, changes) = await _context.Turns.RunAsync(async () => (await _context.SaveChangesAsync(), _context.DrainChanges()));
+            var (saved, changes) = await _context.Turns.RunAsync(async () => (await _context.SaveChangesAsync().ConfigureAwait(false), _context.DrainChanges()));
             if (_realtime is not null) await _realtime.PublishAsync(changes);
             return saved;
         }
@@ -114,13 +114,13 @@ public sealed class EfUnitOfWork : IUnitOfWork
         // the context forgets them too.
         public Task RollbackAsync() => _context.Turns.RunAsync(async () =>
         {
-            await _transaction.RollbackAsync();
+            await _transaction.RollbackAsync().ConfigureAwait(false);
             _context.ForgetChanges();
         });
 
         public async ValueTask DisposeAsync() => await _context.Turns.RunAsync(async () =>
         {
-            await _transaction.DisposeAsync();
+            await _transaction.DisposeAsync().ConfigureAwait(false);
             if (!_committed) _context.ForgetChanges();
         });
     }

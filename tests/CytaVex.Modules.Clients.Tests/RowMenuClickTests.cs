@@ -90,6 +90,7 @@ public class RowMenuClickTests
         await Until(() => register.CashierList?.Count == 1);
 
         var panel = Assert.IsType<AddCashierViewModel>(await ClickRowMenuItemAsync(new CashierPage { DataContext = register }, "Edit"));
-        Assert.Equal(tag, panel.CashierLocal.Comment);
+        // The panel takes the movement once it has loaded.
+        await Until(() => panel.CashierLocal?.Comment == tag);
     }
 }

@@ -50,12 +50,13 @@ public class AppSettingsManager
     public async Task SaveSettings()
     {
         var json = JsonConvert.SerializeObject(Settings, Newtonsoft.Json.Formatting.Indented);
-        await _writeLock.WaitAsync();
+        // The lock is taken and released without the UI thread, so a write never waits on it.
+        await _writeLock.WaitAsync().ConfigureAwait(false);
         try
         {
             Directory.CreateDirectory(Path.GetDirectoryName(FilePath)!);
             var temporary = FilePath + ".tmp";
-            await File.WriteAllTextAsync(temporary, json);
+            await File.WriteAllTextAsync(temporary, json).ConfigureAwait(false);
             File.Move(temporary, FilePath, overwrite: true);
         }
         finally

@@ -7,6 +7,9 @@ using CytaVex.Apps.Startup;
 using Npgsql;
 
 [assembly: AvaloniaTestApplication(typeof(CytaVex.Apps.Tests.ShellSession))]
+// One application and one UI thread for all tests, as the program has: the shell starts once, and
+// work a test leaves running (a save, a settings write) still finishes on that thread afterwards.
+[assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace CytaVex.Apps.Tests;

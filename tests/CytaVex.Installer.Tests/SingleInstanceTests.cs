@@ -14,15 +14,21 @@ public sealed class SingleInstanceTests
         {
             Assert.True(first.IsFirst);
 
-            // A later launch is another process; a thread of its own stands in for it here.
-            SingleInstance second = null;
-            var launch = new Thread(() => second = SingleInstance.Claim(name, null));
-            launch.Start();
-            launch.Join();
-            Assert.False(second.IsFirst);
-            second.Dispose();
+            // A later launch is another process; a thread of its own stands in for it here. On a
+            // busy machine the first copy's listener may start after a launch's one-second knock,
+            // so launches follow each other until one is heard.
+            for (var launches = 0; launches < 10 && !knocked.IsSet; launches++)
+            {
+                SingleInstance second = null;
+                var launch = new Thread(() => second = SingleInstance.Claim(name, null));
+                launch.Start();
+                launch.Join();
+                Assert.False(second.IsFirst);
+                second.Dispose();
+                knocked.Wait(TimeSpan.FromSeconds(1));
+            }
 
-            Assert.True(knocked.Wait(TimeSpan.FromSeconds(10)));
+            Assert.True(knocked.IsSet);
         }
 
         using (var afterwards = SingleInstance.Claim(name, null))

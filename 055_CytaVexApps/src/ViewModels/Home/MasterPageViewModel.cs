@@ -414,10 +414,9 @@ public class MasterPageViewModel : ViewModelBase, IScreen
         // unset, so ApplySidebarSearch returns early, and it runs again after the menu is built.
         this.WhenAnyValue(x => x.SidebarSearchText).Subscribe(_ => ApplySidebarSearch());
         // The store may change off the UI thread (a list's throttled row selection opens a record);
-        // the sections it shows are refilled on the UI thread, without waiting for it there.
-        void RefillSidebar() { if (Dispatcher.UIThread.CheckAccess()) ApplySidebarSearch(); else Dispatcher.UIThread.Post(ApplySidebarSearch); }
-        _favoritesChangedHandler = (_, _) => RefillSidebar();
-        _recentsChangedHandler = (_, _) => RefillSidebar();
+        // the sections it shows are refilled on the UI thread.
+        _favoritesChangedHandler = (_, _) => Dispatcher.UIThread.Invoke(ApplySidebarSearch);
+        _recentsChangedHandler = (_, _) => Dispatcher.UIThread.Invoke(ApplySidebarSearch);
         SidebarWorkspaceStore.Instance.Favorites.CollectionChanged += _favoritesChangedHandler;
         SidebarWorkspaceStore.Instance.Recents.CollectionChanged += _recentsChangedHandler;
 

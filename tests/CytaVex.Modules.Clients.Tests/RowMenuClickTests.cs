@@ -61,6 +61,8 @@ public class RowMenuClickTests
         finally
         {
             SlidingContentService.Instance.OpenSlidingContentEvent -= seen;
+            // The panel is closed again, so the tests after this one open theirs.
+            if (shown != null) SlidingContentService.Instance.CloseSlidingContent<object>(null);
             window.Close();
         }
     }

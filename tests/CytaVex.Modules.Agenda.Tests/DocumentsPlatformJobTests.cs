@@ -50,7 +50,7 @@ public class DocumentsPlatformJobTests
     }
 
     /// <summary>Runs <paramref name="start"/> and hands over the sliding panel it opens, with the run itself.</summary>
-    private static async Task<(T Panel, Task Opening)> PanelAsync<T>(Func<Task> start)
+    internal static async Task<(T Panel, Task Opening)> PanelAsync<T>(Func<Task> start)
     {
         object shown = null;
         EventHandler<SlidingContent> seen = (_, content) => shown = content.ContentVm;
@@ -107,7 +107,7 @@ public class DocumentsPlatformJobTests
     /// The desktop's opener (xdg-open), for the time of a test a script at the head of PATH that
     /// notes what the program asked it to open.
     /// </summary>
-    private sealed class Opener : IDisposable
+    internal sealed class Opener : IDisposable
     {
         private readonly string _path = Environment.GetEnvironmentVariable("PATH");
         private readonly string _log;

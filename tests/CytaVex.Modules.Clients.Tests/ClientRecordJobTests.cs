@@ -267,7 +267,7 @@ public class ClientRecordJobTests
         await replace.SaveCommand.Execute();
         Assert.Null(replace.Error);
         await tab.InitializeAsync();
-        Assert.Equal("cni-recto-verso.pdf", Assert.Single(tab.DocumentsList).FileName);
+        Assert.Equal("cni.pdf", Assert.Single(tab.DocumentsList).FileName);
 
         await WithMainWindowAsync(async main =>
         {

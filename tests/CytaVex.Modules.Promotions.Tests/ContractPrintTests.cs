@@ -10,6 +10,7 @@ using CytaVex.Projects;
 using CytaVex.Projects.Dtos;
 using CytaVex.Projects.Premises;
 using CytaVex.Projects.Premises.Dtos;
+using ReactiveUI;
 
 namespace CytaVex.Modules.Promotions.Tests;
 
@@ -57,5 +58,22 @@ public class ContractPrintTests
         Assert.Contains("L-31", html);
         Assert.Contains("Résidence Contrat", html);
         Assert.Contains(CytaVex.Company.CurrencyFormat.Current.Write(45000m, CytaVex.Formatting.FrenchTypography.French), html);
+    }
+
+    // A premise's sheet, printed from the programme's locals tab, labels its surface row with the label "size", not the labels' count
+    [AvaloniaFact]
+    public async Task A_premise_sheet_labels_its_surface_row()
+    {
+        await SignedIn.MasterAsync();
+        var project = await Service<IProjectAppService>().CreateAsync(new CreateProjectDto
+        {
+            Name = "Résidence Surface", Address = "5 rue des Platanes", Blocs = [], CurrentProjectStatus = ProjectStatus.InProgress, ProjectDate = DateTime.Today
+        });
+        var premises = Service<IPremiseAppService>();
+        var premise = await premises.CreateAsync(new CreatePremiseDto { Name = "L-77", ProjectId = project.Id, Size = 120, TotalPrice = 60000 });
+        var tab = (ProjectLocauxTabViewModel)ApplicationServiceProvider.CreateInstance(typeof(ProjectLocauxTabViewModel));
+        var sheet = await PromotionsSaleJobTests.PrintedAsync(async () =>
+            await ((ReactiveCommand<GetPremiseDto, System.Reactive.Unit>)tab.PrintLocalCommand).Execute(await premises.GetPremiseById(premise.Id)).ToTask());
+        Assert.Contains("<td class=\"k\">Surface</td><td class=\"v\">120 m²</td>", System.Net.WebUtility.HtmlDecode(sheet));
     }
 }

@@ -58,7 +58,7 @@ public class PromotionsJobTests
         return master;
     }
 
-    private static async Task Until(Func<bool> done)
+    internal static async Task Until(Func<bool> done)
     {
         for (var i = 0; i < 200 && !done(); i++)
         {

@@ -80,7 +80,7 @@ public class PromotionsSaleJobTests
     /// The program's main window as the desktop start sets it: the dialogs of a lot are owned by
     /// it. The headless application refuses a lifetime once started, so its field is set.
     /// </summary>
-    private static async Task WithMainWindowAsync(Func<Window, Task> run)
+    internal static async Task WithMainWindowAsync(Func<Window, Task> run)
     {
         var lifetime = typeof(Avalonia.Application).GetField("_applicationLifetime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
         var app = Avalonia.Application.Current!;
@@ -100,7 +100,7 @@ public class PromotionsSaleJobTests
         }
     }
 
-    private static async Task<T> DialogAsync<T>(Window main) where T : Window
+    internal static async Task<T> DialogAsync<T>(Window main) where T : Window
     {
         await Until(() => main.OwnedWindows.OfType<T>().Any(w => w.IsVisible));
         return main.OwnedWindows.OfType<T>().Last(w => w.IsVisible);
@@ -284,7 +284,7 @@ public class PromotionsSaleJobTests
     }
 
     /// <summary>The printed document, written under the user's documents (the opener is a no-op here).</summary>
-    private static async Task<string> PrintedAsync(Func<Task> print)
+    internal static async Task<string> PrintedAsync(Func<Task> print)
     {
         if (!Environment.GetEnvironmentVariable("PATH")!.Contains("cytavex-no-opener"))
         {
@@ -294,12 +294,13 @@ public class PromotionsSaleJobTests
             Environment.SetEnvironmentVariable("PATH", folder + ":" + Environment.GetEnvironmentVariable("PATH"));
         }
         var documents = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create), "CytaVexDocuments", "Documents");
-        var since = DateTime.UtcNow.AddSeconds(-1);
-        await print();
-        var written = Directory.Exists(documents)
-            ? Directory.GetFiles(documents, "*.html").Where(file => File.GetLastWriteTimeUtc(file) >= since).ToList()
+        Dictionary<string, DateTime> Html() => Directory.Exists(documents)
+            ? Directory.GetFiles(documents, "*.html").ToDictionary(file => file, File.GetLastWriteTimeUtc)
             : [];
-        return File.ReadAllText(Assert.Single(written));
+        var before = Html();
+        await print();
+        var written = Html().Where(file => !before.TryGetValue(file.Key, out var at) || at != file.Value).ToList();
+        return File.ReadAllText(Assert.Single(written).Key);
     }
 
     // PR12: the search page finds the units of a type and status in the chosen programme

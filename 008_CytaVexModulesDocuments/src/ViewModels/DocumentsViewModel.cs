@@ -60,6 +60,9 @@ public class DocumentsViewModel : PagedListViewModelBase, IRoutableViewModel
         this.WhenAnyValue(x => x.SearchText, x => x.SelectedModuleFilter, x => x.SelectedTypeFilter)
             .Skip(1)
             .Throttle(TimeSpan.FromMilliseconds(250))
+            // A load rebuilds the filter lists, whose boxes drop and take back the same option:
+            // only a real change reloads, else the rows are drawn again and again.
+            .DistinctUntilChanged()
             .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(filters =>
             {

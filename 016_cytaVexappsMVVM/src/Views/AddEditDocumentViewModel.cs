@@ -111,12 +111,12 @@ public class AddEditDocumentViewModel : ReactiveObject
             if (IsEdit)
             {
                 _file.Name = DocumentName.Trim();
+                _file.FileName = StoredFileName();
                 _file.DocumentType = DocumentType;
                 _file.ExpiryDate = ExpiryDate;
                 if (_content is not null)
                 {
                     _file.Content = _content;
-                    _file.FileName = PickedFileName;
                     _file.Length = _content.Length;
                     _file.ContentType = ContentTypeOf(PickedFileName);
                 }
@@ -128,7 +128,7 @@ public class AddEditDocumentViewModel : ReactiveObject
                 Saved = await files.CreateAsync(new File
                 {
                     Name = DocumentName.Trim(),
-                    FileName = PickedFileName,
+                    FileName = StoredFileName(),
                     FileKey = Guid.NewGuid().ToString("N"),
                     Content = _content,
                     Length = _content.Length,
@@ -151,6 +151,14 @@ public class AddEditDocumentViewModel : ReactiveObject
         {
             IsBusy = false;
         }
+    }
+
+    /// <summary>The typed name, which the lists show as the file's name, with the file's extension.</summary>
+    private string StoredFileName()
+    {
+        var name = DocumentName.Trim();
+        var extension = Path.GetExtension(PickedFileName ?? string.Empty);
+        return name.EndsWith(extension, StringComparison.OrdinalIgnoreCase) ? name : name + extension;
     }
 
     private static string ContentTypeOf(string fileName) => Path.GetExtension(fileName ?? string.Empty).ToLowerInvariant() switch

@@ -35,7 +35,7 @@ public sealed class CampaignRecipientRow : ReactiveObject
     /// </summary>
     public bool HasError => !string.IsNullOrWhiteSpace(Dto.Error);
 
-    public string ErrorText => Dto.Error ?? string.Empty;
+    public string ErrorText => LanguageLocalizer.Instance[Dto.Error];
 
     /// <summary>
     /// Any status not listed is shown grey.

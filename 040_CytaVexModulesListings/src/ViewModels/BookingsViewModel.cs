@@ -77,6 +77,7 @@ public class BookingsViewModel : PagedListViewModelBase, IRoutableViewModel
         });
         DismissCancelCommand = ReactiveCommand.Create(() => { CancellingBooking = null; RaiseState(); });
         ConfirmCancelCommand = ReactiveCommand.CreateFromTask(ConfirmCancelAsync);
+        this.WhenAnyValue(x => x.CancelReason, x => x.SettleAmount).Subscribe(_ => RaiseState());
         PrintNoteCommand = ReactiveCommand.CreateFromTask<BookingRow>(PrintNoteAsync);
 
         BeginSettleCommand = ReactiveCommand.Create<BookingRow>(row =>

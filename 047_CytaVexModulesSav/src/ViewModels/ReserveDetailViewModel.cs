@@ -403,6 +403,10 @@ public sealed class ReserveRow : ReactiveObject
     /// <summary>Bouton « bon de commande » — seulement une fois l'affectation faite.</summary>
     public bool HasOrder => Dto.Status == ReserveStatus.Working && Dto.HasAssignee;
 
+    public bool HasResolutionPhoto => Dto.ResolutionPhotoId is not null;
+
+    public string OrderNumber => Dto.OrderNumber;
+
     /// <summary>
     /// An empty fallback hides the date in the list, whereas the detail sheet shows a dash.
     /// </summary>

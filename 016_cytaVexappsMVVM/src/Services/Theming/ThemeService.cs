@@ -2,6 +2,7 @@ using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Styling;
+using Avalonia.Threading;
 using CytaVex.Apps.MVVM.Services.Logging;
 using Newtonsoft.Json;
 
@@ -122,10 +123,13 @@ public class ThemeService
 
     /// <summary>
     /// The solid colours of the library's brush dictionary for one family; empty when the
-    /// dictionary can't be loaded (no Avalonia runtime yet).
+    /// dictionary can't be loaded (no Avalonia runtime yet). Its brushes are made on the UI thread
+    /// (the start-up first asks off it).
     /// </summary>
     private static Dictionary<string, string> ReadBrushes(string family)
     {
+        if (global::Avalonia.Application.Current is not null && !Dispatcher.UIThread.CheckAccess())
+            return Dispatcher.UIThread.Invoke(() => ReadBrushes(family));
         var colors = new Dictionary<string, string>();
         try
         {

@@ -230,7 +230,7 @@ public class TimeSheetService : AppServiceBase, ITimeSheetService
         {
             return;
         }
-        await _locks.DeleteAsync(row);
+        await _locks.HardDeleteAsync(row);
         await _unitOfWork.SaveChangesAsync();
     }
 

@@ -5,7 +5,9 @@ using System.Globalization;
 namespace CytaVex.Formatting;
 
 /// <summary>
-/// Every language uses the same English-style word order; only the words come from the table.
+/// Every language uses the same English-style word order, except that French writes its numbers as
+/// French does (vingt et un, soixante-quinze, quatre-vingts, deux cents, mille, deux millions); the
+/// words come from the table.
 /// </summary>
 public static class MoneyConverter
 {
@@ -173,8 +175,10 @@ public static class MoneyConverter
 
             if (chunk > 0)
             {
-                var chunkText = ConvertChunkToText(chunk, translations);
-                if (!string.IsNullOrEmpty(scales[scaleIndex])) chunkText += " " + scales[scaleIndex];
+                // French writes "mille", not "un mille", and million and milliard take the plural.
+                var french = translations == Translations["fr"];
+                var chunkText = french && chunk == 1 && scaleIndex == 1 ? "" : ConvertChunkToText(chunk, translations, scaleIndex == 1);
+                if (!string.IsNullOrEmpty(scales[scaleIndex])) chunkText += " " + scales[scaleIndex] + (french && chunk > 1 && scaleIndex > 1 ? "s" : "");
                 result = chunkText + " " + result;
             }
 
@@ -187,7 +191,7 @@ public static class MoneyConverter
     /// <summary>
     /// Handles 0..999; a chunk of 0 yields an empty string.
     /// </summary>
-    private static string ConvertChunkToText(long chunk, Dictionary<string, string> translations)
+    private static string ConvertChunkToText(long chunk, Dictionary<string, string> translations, bool beforeThousand)
     {
         string[] ones =
         {
@@ -216,8 +220,10 @@ public static class MoneyConverter
         if (hundreds > 0)
         {
             // A single hundred is the bare word (100 → "hundred"), while a group of 1 before a
-            // scale is still spelled out (1000 → "one thousand").
+            // scale is still spelled out (1000 → "one thousand"; French writes "mille").
             result += hundreds == 1 ? translations["hundred"] : ones[hundreds] + " " + translations["hundred"];
+            // French: "deux cents", but "deux cent un" and "deux cent mille".
+            if (translations == Translations["fr"] && hundreds > 1 && chunk == 0 && !beforeThousand) result += "s";
             if (chunk > 0) result += " ";
         }
 
@@ -231,6 +237,17 @@ public static class MoneyConverter
             {
                 // 10–19 use their own words, offset by 10, e.g. 13 → tens[3].
                 result += tens[chunk - 10];
+            }
+            else if (translations == Translations["fr"])
+            {
+                // 70–79 and 90–99 are 60 and 80 followed by 10–19; "et" joins un/onze up to 71, a
+                // hyphen joins the rest; 80 takes an s unless units or "mille" follow.
+                var tensDigit = chunk / 10;
+                var onesDigit = chunk % 10;
+                var teens = tensDigit is 7 or 9;
+                result += tensMultiples[teens ? tensDigit - 1 : tensDigit];
+                if (teens || onesDigit > 0) result += (onesDigit == 1 && tensDigit < 8 ? " et " : "-") + (teens ? tens[onesDigit] : ones[onesDigit]);
+                else if (tensDigit == 8 && !beforeThousand) result += "s";
             }
             else
             {

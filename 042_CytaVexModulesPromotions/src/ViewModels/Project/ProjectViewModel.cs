@@ -1,6 +1,9 @@
 using System.Collections.ObjectModel;
 using System.Reactive;
+using CytaVex.Apps.MVVM.Controls.ViewModels;
+using CytaVex.Apps.MVVM.Controls.Views;
 using CytaVex.Apps.MVVM.Services.Application;
+using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Apps.MVVM.ViewModels;
 using CytaVex.Enums;
@@ -13,6 +16,7 @@ using CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Parkings;
 using CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Purchases;
 using CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Treasury;
 using CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Suppliers;
+using CytaVex.Modules.Promotions.ViewModels.ProjectsList;
 using CytaVex.Projects;
 using CytaVex.Projects.Dtos;
 
@@ -45,6 +49,19 @@ public partial class ProjectViewModel : LazyLoadedViewModelBase, IRoutableViewMo
 
         // Back returns to the page the project was opened from.
         GoBackCommand = ReactiveCommand.CreateFromObservable(() => HostScreen.Router.NavigateBack.Execute());
+
+        // The header's pencil and delete go the list's way; once deleted, the programmes list shows.
+        EditProjectCommand = ReactiveCommand.CreateFromTask(async () =>
+        {
+            await ProjectListViewModel.ShowWizardAsync(Project.Id);
+            await InitializeAsync();
+        });
+        DeleteProjectCommand = ReactiveCommand.CreateFromTask(async () =>
+        {
+            if (await ConfirmedAction.AskAsync(LanguageLocalizer.Instance["AreYouSureYouWantToDelete"], null, ConfirmationNature.Delete)
+                && await ProjectListViewModel.DeleteProject(_projectAppService, Project.Id, this))
+                await PageNavigationService.Instance.OpenPageAsync(typeof(ProjectListViewModel));
+        });
 
         BeginLoading();
     }
@@ -79,13 +96,16 @@ public partial class ProjectViewModel : LazyLoadedViewModelBase, IRoutableViewMo
     [Reactive] public object WorksVm { get; set; }
 
     public ReactiveCommand<Unit, IRoutableViewModel> GoBackCommand { get; }
+    public ReactiveCommand<Unit, Unit> EditProjectCommand { get; }
+    public ReactiveCommand<Unit, Unit> DeleteProjectCommand { get; }
 
     /// <summary>
-    /// Reloads the project, then each tab for it.
+    /// Reloads the project, read in a context of its own so that an edit saved since shows, then
+    /// each tab for it.
     /// </summary>
     protected override async Task OnLoadAsync()
     {
-        Project = await _projectAppService.GetProjectById(Project.Id) ?? Project;
+        Project = await ApplicationServiceProvider.CreatePerCallService<IProjectAppService>().GetProjectById(Project.Id) ?? Project;
         CurrentProjectStatus = Project.CurrentProjectStatus;
         this.RaisePropertyChanged(nameof(Title));
         this.RaisePropertyChanged(nameof(ProjectDate));

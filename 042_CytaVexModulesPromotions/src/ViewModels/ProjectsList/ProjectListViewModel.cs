@@ -56,11 +56,7 @@ public class ProjectListViewModel : PagedListViewModelBase, IRoutableViewModel
         // wizard with a loaded project.
         AddProjectCommand = ReactiveCommand.CreateFromTask(() => OpenWizardAsync(null));
 
-        EditProjectCommand = ReactiveCommand.CreateFromTask<GetAllProjectsDto>(async x =>
-        {
-            var project = await _projectAppService.GetAsync(x.Id);
-            await OpenWizardAsync(project);
-        });
+        EditProjectCommand = ReactiveCommand.CreateFromTask<GetAllProjectsDto>(x => OpenWizardAsync(x.Id));
 
         DeleteProjectCommand = ReactiveCommand.CreateFromTask<GetAllProjectsDto>(async x =>
         {
@@ -126,7 +122,7 @@ public class ProjectListViewModel : PagedListViewModelBase, IRoutableViewModel
             .Subscribe(async draft =>
             {
                 SelectedDraftProject = null;
-                await OpenWizardAsync(await _projectAppService.GetAsync(draft.Id));
+                await OpenWizardAsync(draft.Id);
             });
 
         BeginLoading();
@@ -243,14 +239,27 @@ public class ProjectListViewModel : PagedListViewModelBase, IRoutableViewModel
     /// <summary>
     /// Opens the project wizard in the side panel and reloads both lists once it closes.
     /// </summary>
-    private async Task OpenWizardAsync(GetProjectDto? project)
+    private async Task OpenWizardAsync(Guid? id)
     {
-        var wizard = (AddEditProjectViewModel)ApplicationServiceProvider
-            .CreateInstance(typeof(AddEditProjectViewModel), project!);
-        await SlidingContentService.Instance.OpenSlidingContentAsync(wizard);
+        await ShowWizardAsync(id);
         await LoadData();
         if (SelectedTabIndex == 1)
             await LoadDrafts();
+    }
+
+    /// <summary>
+    /// Opens the project wizard in the side panel until it closes: on a new project, or on the
+    /// project <paramref name="id"/> with its blocs, locals and parkings, read in a context of its
+    /// own so that what was saved since shows. The programme page's pencil opens it too.
+    /// </summary>
+    internal static async Task ShowWizardAsync(Guid? id)
+    {
+        var project = id is { } key
+            ? await ApplicationServiceProvider.CreatePerCallService<IProjectAppService>().GetProjectById(key)
+            : null;
+        var wizard = (AddEditProjectViewModel)ApplicationServiceProvider
+            .CreateInstance(typeof(AddEditProjectViewModel), project!);
+        await SlidingContentService.Instance.OpenSlidingContentAsync(wizard);
     }
 
     private async Task NavigateToProjectOverviewPage(GetAllProjectsDto row)
@@ -287,20 +296,27 @@ public class ProjectListViewModel : PagedListViewModelBase, IRoutableViewModel
 
     #region Delete method
 
-    /// <summary>
-    /// The service refuses a project that still has sales or payments; its message is shown.
-    /// </summary>
     private async Task DeleteProject(GetAllProjectsDto project)
     {
-        var (ok, message) = await _projectAppService.CheckIfProjectCanBeDeleted(project.Id);
+        if (await DeleteProject(_projectAppService, project.Id, this))
+            await LoadData();
+    }
+
+    /// <summary>
+    /// The service refuses a project that still has sales or payments; its message is shown on
+    /// <paramref name="screen"/>, the list or the programme's page. True once deleted.
+    /// </summary>
+    internal static async Task<bool> DeleteProject(IProjectAppService projects, Guid id, ViewModelBase screen)
+    {
+        var (ok, message) = await projects.CheckIfProjectCanBeDeleted(id);
         if (!ok)
         {
-            DisplayError(LanguageLocalizer.Instance[message]);
-            return;
+            screen.DisplayError(LanguageLocalizer.Instance[message]);
+            return false;
         }
 
-        await _projectAppService.DeleteAsync(project.Id);
-        await LoadData();
+        await projects.DeleteAsync(id);
+        return true;
     }
 
     #endregion Delete method

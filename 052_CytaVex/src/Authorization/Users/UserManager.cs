@@ -78,6 +78,9 @@ public class UserManager
 
     public async Task<IdentityResult> DeleteAsync(User user)
     {
+        // A screen's context may hold the user as read before another screen saved it (a password
+        // reset): the delete goes against the row's stamp as stored now.
+        _userRepo.SetOriginalRowVersion(user, await _userRepo.GetAll().IgnoreQueryFilters().Where(u => u.Id == user.Id).Select(u => u.RowVersion).FirstAsync());
         user.IsDeleted = true;
         await _userRepo.UpdateAsync(user);
         await _unitOfWork.SaveChangesAsync();

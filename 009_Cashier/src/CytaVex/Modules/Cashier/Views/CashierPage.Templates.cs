@@ -29,9 +29,27 @@ public partial class CashierPage
 
     private IDataTemplate CreateActionsCellTemplate() => new FuncDataTemplate<object>((_, services) => BuildRowActions(new System.ComponentModel.Design.ServiceContainer()));
 
-    /// <summary>Rows keep the theme's own row template (the application's: the page is not in the tree yet).</summary>
+    /// <summary>Rows keep the theme's own row template (the application's: the page is not in the tree yet), with a line through a removed movement.</summary>
     private object? CreateRowTemplate() =>
         Avalonia.Application.Current!.TryFindResource(typeof(DataGridRow), out var theme) && theme is ControlTheme controlTheme
-            ? controlTheme.Setters.OfType<Setter>().FirstOrDefault(s => s.Property == TemplatedControl.TemplateProperty)?.Value
+            && controlTheme.Setters.OfType<Setter>().FirstOrDefault(s => s.Property == TemplatedControl.TemplateProperty)?.Value is IControlTemplate rowTemplate
+            ? new RemovedRowTemplate(rowTemplate, CreateRemovedLine)
             : null;
+
+    private Control CreateRemovedLine()
+    {
+        var line = new Border { Height = 1, HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Stretch, VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center, Opacity = 0.5 };
+        line.Bind(IsVisibleProperty, new Binding("IsRemoved"));
+        line.Bind(ToolTip.TipProperty, new Binding { Converter = (RemovalNoteConverter)Resources["RemovalNoteConverter"]! });
+        line.Bind(Border.BackgroundProperty, new Avalonia.Markup.Xaml.MarkupExtensions.DynamicResourceExtension("RedBrush2"));
+        line.Bind(MarginProperty, new Avalonia.Markup.Xaml.MarkupExtensions.DynamicResourceExtension("GapDefaultX"));
+        return line;
+    }
+
+    /// <summary>The theme's row with the line drawn over it; the row finds its parts in the theme template's names.</summary>
+    private sealed class RemovedRowTemplate(IControlTemplate row, Func<Control> removedLine) : IControlTemplate
+    {
+        public TemplateResult<Control>? Build(TemplatedControl param) =>
+            row.Build(param) is { } built ? new(new Grid { Children = { built.Result, removedLine() } }, built.NameScope) : null;
+    }
 }

@@ -211,7 +211,7 @@ public partial class AgendasListPage
         add.Classes.Add("Primary");
         add.Bind(IsVisibleProperty, new Binding
         {
-            Source = "Permissions.Agendas.Agendas.Create",
+            ConverterParameter = "Permissions.Agendas.Agendas.Create",
             Converter = new CytaVex.Apps.MVVM.Converters.PermissionConverter()
         });
         bar.Children.Add(add);

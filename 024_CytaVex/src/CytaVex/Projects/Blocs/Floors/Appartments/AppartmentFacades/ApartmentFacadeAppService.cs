@@ -45,17 +45,14 @@ public class ApartmentFacadeAppService(IRepository<ApartmentFacade, Guid> reposi
     }
 
      /// <summary>
-     /// A null Id is turned into Guid.Empty before InsertOrUpdateAsync; CreationTime from the
-     /// request is ignored.
+     /// A null Id adds a façade; any other Id edits the stored one, as this context holds or reads
+     /// it, with its token. CreationTime from the request is ignored.
      /// </summary>
      public async Task<bool>  AddOrUpdateAsync(GetAppartmentSettingShortDto request)
     {
-       var facade = new ApartmentFacade 
-       {
-           Id=  request.Id ?? Guid.Empty ,
-           Name = request.Name,
-           Description =  request.Description,
-       };
+       var facade = request.Id is { } id ? await Repository.GetAsync(id) : new ApartmentFacade();
+       facade.Name = request.Name;
+       facade.Description =  request.Description;
        await Repository.InsertOrUpdateAsync(facade);
        await UnitOfWork.SaveChangesAsync();
        // True on every path that does not throw.

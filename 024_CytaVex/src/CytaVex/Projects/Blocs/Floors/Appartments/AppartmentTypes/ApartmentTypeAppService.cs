@@ -48,17 +48,14 @@ public class ApartmentTypeAppService(IRepository<ApartmentType, Guid> repository
     }
 
     /// <summary>
-    /// A null request Id becomes Guid.Empty before InsertOrUpdateAsync decides between insert and
-    /// update. CreationTime from the request is not copied.
+    /// A null request Id adds a type; any other Id edits the stored one, as this context holds or
+    /// reads it, with its token. CreationTime from the request is not copied.
     /// </summary>
     public async Task<bool>  AddOrUpdateAsync(GetAppartmentSettingShortDto request)
     {
-       var apartmentType = new ApartmentType 
-       {
-           Id=  request.Id ?? Guid.Empty ,
-           Name = request.Name,
-           Description =  request.Description,
-       };
+       var apartmentType = request.Id is { } id ? await Repository.GetAsync(id) : new ApartmentType();
+       apartmentType.Name = request.Name;
+       apartmentType.Description =  request.Description;
        await Repository.InsertOrUpdateAsync(apartmentType);
        // Saves synchronously inside an async method; the façade service awaits SaveChangesAsync
        // instead.

@@ -35,9 +35,11 @@ public class ModeAppService(IRepository<Mode, Guid> repository, IUnitOfWork unit
     /// </summary>
     public async Task<bool> AddOrUpdateAsync(AppartmentFacades.Dtos.GetAppartmentSettingShortDto request)
     {
-        // A null request Id becomes Guid.Empty, which InsertOrUpdateAsync receives as the key of
-        // the mode.
-        var mode = new Mode {Name = request.Name, Description = request.Description, Id = request.Id ?? Guid.Empty};
+        // A null request Id adds a mode; any other Id edits the stored one, as this context holds
+        // or reads it, with its token.
+        var mode = request.Id is { } id ? await Repository.GetAsync(id) : new Mode();
+        mode.Name = request.Name;
+        mode.Description = request.Description;
 
         await Repository.InsertOrUpdateAsync(mode);
 

@@ -2,6 +2,7 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using System.Diagnostics;
 using CytaVex.Apps.MVVM.Controls.ViewModels;
+using CytaVex.Apps.MVVM.Services.Application;
 using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.Module.Clients.ViewModels.Overview.Tabs;
 using File = CytaVex.Files.File;
@@ -82,8 +83,9 @@ public partial class ClientDocumentTab : UserControl
 
         if (button.DataContext is not File data)
             return;
-        var url = data.Url;
-            OpenDocument(url);
+        // Opened as Paramètres → Documents opens it: from the shared store, a copy on this
+        // machine, or its stored bytes (an uploaded document has no Url).
+        _ = ApplicationServiceProvider.CreatePerCallService<IFilesService>().OpenFileById(data.Id);
         }
 
         public void OpenDocument(string filePath)

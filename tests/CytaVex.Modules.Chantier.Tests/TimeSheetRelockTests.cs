@@ -1,0 +1,35 @@
+using System.Reactive.Linq;
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using CytaVex.Apps.MVVM.Services.Application;
+using CytaVex.Apps.Tests;
+using CytaVex.Carriers;
+using CytaVex.Chantier;
+using CytaVex.Modules.Chantier.ViewModels;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace CytaVex.Modules.Chantier.Tests;
+
+/// <summary>The time sheet's week lock (CH09), toggled from the page's view model.</summary>
+public class TimeSheetRelockTests
+{
+    // A week locked, unlocked and locked again is locked
+    [AvaloniaFact]
+    public async Task A_week_locked_unlocked_and_locked_again_is_locked()
+    {
+        await SignedIn.MasterAsync();
+        var construction = ApplicationServiceProvider.CreatePerCallService<IConstructionAppService>();
+        var site = new CarrierRef("site", (await construction.OpenSiteAsync("Chantier Relock " + Guid.NewGuid().ToString("N")[..4])).Id);
+        await construction.SavePhaseAsync(Guid.Empty, site, "Gros œuvre", 1);
+        var sheet = (TimeSheetViewModel)ActivatorUtilities.CreateInstance(ApplicationServiceProvider.CreateScope().ServiceProvider, typeof(TimeSheetViewModel));
+        for (var i = 0; i < 200 && !sheet.IsLoaded; i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(25); }
+        sheet.SelectedSite = sheet.Sites.Single(s => s.Carrier == site);
+        await sheet.PreviousWeekCommand.Execute();
+
+        await sheet.ToggleLockCommand.Execute();
+        await sheet.ToggleLockCommand.Execute();
+        await sheet.ToggleLockCommand.Execute();
+        Assert.True(sheet.IsLocked);
+        Assert.True((await ApplicationServiceProvider.CreatePerCallService<ITimeSheetService>().GetWeekAsync(site, sheet.WeekStart)).IsLocked);
+    }
+}

@@ -1,6 +1,11 @@
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
 using CytaVex.Apps.MVVM.Services.Application;
+using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Modules.Home.ViewModels;
+using CytaVex.Modules.Home.Views;
 using CytaVex.Projects;
 using CytaVex.Projects.Dtos;
 using LiveChartsCore.SkiaSharpView.Painting;
@@ -34,5 +39,11 @@ public class HomeChartColoursTests
         Assert.Equal(chart.Apartments.Select(a => a.Color.Color.ToUInt32()),
             chart.ApartmentsChartSeries.Select(s => (uint)((SolidColorPaint)((LiveChartsCore.SkiaSharpView.RowSeries<double>)s).Fill).Color));
         Assert.DoesNotContain(chart.Apartments, a => a.Color.Color == Avalonia.Media.Colors.Gray);
+        // The legend names each status in the user's language.
+        var window = new Window { Content = new OverviewWidgetView { DataContext = overview } };
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        Assert.Contains(window.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == LanguageLocalizer.Instance["Sold"]);
+        window.Close();
     }
 }

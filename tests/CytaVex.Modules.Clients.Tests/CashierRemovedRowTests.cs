@@ -4,6 +4,7 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using CytaVex.Apps.MVVM.Services.Application;
+using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Cashiers;
 using CytaVex.Modules.Cashier.ViewModels;
 using CytaVex.Modules.Cashier.Views;
@@ -31,6 +32,8 @@ public class CashierRemovedRowTests
 
         var row = Assert.Single(window.GetVisualDescendants().OfType<DataGridRow>(), r => r.IsVisible);
         Assert.Contains(row.GetVisualDescendants().OfType<Border>(), line => line.IsVisible && line.Height == 1 && ToolTip.GetTip(line) is string { Length: > 0 });
+        // The removal's month is written in the user's language ("décembre" in French).
+        Assert.Contains(row.GetVisualDescendants().OfType<Border>(), line => ToolTip.GetTip(line) is string tip && tip.Contains(DateTime.Now.ToString("MMMM", LanguageLocalizer.Instance.Culture)));
         window.Close();
     }
 }

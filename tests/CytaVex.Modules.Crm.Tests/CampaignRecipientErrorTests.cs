@@ -2,6 +2,7 @@ using System.Reactive.Linq;
 using Avalonia.Headless.XUnit;
 using CytaVex.Apps.Module.Crm.ViewModels;
 using CytaVex.Apps.MVVM.Services.Application;
+using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Clients;
 using CytaVex.Crm;
@@ -11,7 +12,7 @@ namespace CytaVex.Apps.Tests;
 
 public class CampaignRecipientErrorTests
 {
-    // Issue 54: a recipient the send could not reach shows its cause in words in the campaign's overview
+    // Issue 54: a recipient the send could not reach shows its cause in words in the campaign's overview, which the sidebar then names among its recents
     [AvaloniaFact]
     public async Task A_recipient_not_reached_shows_the_cause_in_words()
     {
@@ -33,9 +34,14 @@ public class CampaignRecipientErrorTests
             await editor.SaveAndSendCommand.Execute();
 
             var campaign = (await ApplicationServiceProvider.CreatePerCallService<ICampaignAppService>().GetAllAsync()).Single(c => c.Name == editor.Name);
-            var overview = await LoadedAsync(Create<CampaignOverviewViewModel>(new CampaignOverviewContext(campaign.Id)));
+            var overview = Create<CampaignOverviewViewModel>(new CampaignOverviewContext(campaign.Id));
+            _ = SlidingContentService.Instance.OpenSlidingContentAsync(overview);
+            await LoadedAsync(overview);
+            SlidingContentService.Instance.CloseSlidingContent(overview);
             var row = overview.Recipients.First(r => r.HasError);
             Assert.Equal(LanguageLocalizer.Instance["SmtpNotVerified"], row.ErrorText);
+            // Opened in the side panel, the campaign joins the sidebar's recents under its name once loaded.
+            Assert.Equal(campaign.Name, CytaVex.Apps.MVVM.Data.SidebarWorkspaceStore.Instance.Recents.First().Name);
         }
         finally
         {

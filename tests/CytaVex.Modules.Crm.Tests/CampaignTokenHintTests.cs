@@ -18,7 +18,7 @@ public class CampaignTokenHintTests
     public async Task A_campaign_written_with_the_hints_tokens_goes_out_with_the_clients_name()
     {
         await SignedIn.MasterAsync();
-        var port = 54000 + Random.Shared.Next(900);
+        var port = FreePort();
         using var smtp = netDumbster.smtp.SimpleSmtpServer.Start(port);
         var settings = Service<ISmtpSettingsAppService>();
         // The server is set back afterwards: the campaign test starts from an unverified one.

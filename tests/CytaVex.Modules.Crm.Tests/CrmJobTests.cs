@@ -26,6 +26,16 @@ public class CrmJobTests
     internal static T Create<T>(params object[] args) =>
         ActivatorUtilities.CreateInstance<T>(ApplicationServiceProvider.CreateScope().ServiceProvider, args);
 
+    /// <summary>A port no connection holds, for the stand-in mail server: a random one may be in use on a busy machine.</summary>
+    internal static int FreePort()
+    {
+        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return port;
+    }
+
     /// <summary>A screen after the first load it starts by itself (BeginLoading).</summary>
     internal static async Task<T> LoadedAsync<T>(T screen) where T : LazyLoadedViewModelBase
     {
@@ -340,7 +350,7 @@ public class CrmJobTests
         await first.SaveAndSendCommand.Execute();
         Assert.True(first.HasError);
 
-        var port = 52000 + Random.Shared.Next(900);
+        var port = FreePort();
         using var smtp = netDumbster.smtp.SimpleSmtpServer.Start(port);
         var settings = ApplicationServiceProvider.CreatePerCallService<ISmtpSettingsAppService>();
         await settings.SaveAsync(new SmtpSettingsDto { Host = "localhost", Port = port, Security = CytaVex.Security.SmtpSecurity.None, FromAddress = "agency@example.test" });

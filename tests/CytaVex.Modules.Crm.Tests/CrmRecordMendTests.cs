@@ -71,7 +71,7 @@ public class CrmRecordMendTests
     public async Task The_records_one_off_email_goes_out_with_the_company_name_in_its_subject()
     {
         await SignedIn.MasterAsync();
-        var port = 53000 + Random.Shared.Next(900);
+        var port = FreePort();
         using var smtp = netDumbster.smtp.SimpleSmtpServer.Start(port);
         var settings = Service<ISmtpSettingsAppService>();
         // The server is set back afterwards: the campaign test starts from an unverified one.

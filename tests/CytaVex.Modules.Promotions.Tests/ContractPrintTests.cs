@@ -60,7 +60,7 @@ public class ContractPrintTests
         Assert.Contains(CytaVex.Company.CurrencyFormat.Current.Write(45000m, CytaVex.Formatting.FrenchTypography.French), html);
     }
 
-    // A premise's sheet, printed from the programme's locals tab, labels its surface row with the label "size", not the labels' count
+    // A premise's sheet, printed from the programme's locals tab, labels its surface row with the label "size", not the labels' count, and names the programme
     [AvaloniaFact]
     public async Task A_premise_sheet_labels_its_surface_row()
     {
@@ -70,10 +70,12 @@ public class ContractPrintTests
             Name = "Résidence Surface", Address = "5 rue des Platanes", Blocs = [], CurrentProjectStatus = ProjectStatus.InProgress, ProjectDate = DateTime.Today
         });
         var premises = Service<IPremiseAppService>();
-        var premise = await premises.CreateAsync(new CreatePremiseDto { Name = "L-77", ProjectId = project.Id, Size = 120, TotalPrice = 60000 });
+        await premises.CreateAsync(new CreatePremiseDto { Name = "L-77", ProjectId = project.Id, Size = 120, TotalPrice = 60000 });
         var tab = (ProjectLocauxTabViewModel)ApplicationServiceProvider.CreateInstance(typeof(ProjectLocauxTabViewModel));
-        var sheet = await PromotionsSaleJobTests.PrintedAsync(async () =>
-            await ((ReactiveCommand<GetPremiseDto, System.Reactive.Unit>)tab.PrintLocalCommand).Execute(await premises.GetPremiseById(premise.Id)).ToTask());
-        Assert.Contains("<td class=\"k\">Surface</td><td class=\"v\">120 m²</td>", System.Net.WebUtility.HtmlDecode(sheet));
+        await tab.LoadData(project.Id);
+        var sheet = System.Net.WebUtility.HtmlDecode(await PromotionsSaleJobTests.PrintedAsync(async () =>
+            await ((ReactiveCommand<GetPremiseDto, System.Reactive.Unit>)tab.PrintLocalCommand).Execute(Assert.Single(tab.FilteredPremisesList)).ToTask()));
+        Assert.Contains("<td class=\"k\">Surface</td><td class=\"v\">120 m²</td>", sheet);
+        Assert.Contains("Résidence Surface", sheet);
     }
 }

@@ -9,28 +9,32 @@ using CytaVex.Apps.MVVM.Controls.Views;
 using CytaVex.Apps.MVVM.Models;
 using CytaVex.Apps.MVVM.Services.Application;
 using CytaVex.Apps.MVVM.Services.Data;
+using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Apps.Tests;
 using CytaVex.Enums;
 using CytaVex.Modules.Promotions.ViewModels.AddEditProject;
 using CytaVex.Modules.Promotions.ViewModels.Project;
 using CytaVex.Modules.Promotions.ViewModels.ProjectsList;
+using CytaVex.Modules.Promotions.Views.AddEditProject;
 using CytaVex.Modules.Promotions.Views.Project;
+using CytaVex.Modules.Promotions.Views.ProjectsList;
 using CytaVex.Projects;
 using CytaVex.Projects.Dtos;
 using ReactiveUI;
 
 namespace CytaVex.Modules.Promotions.Tests;
 
-/// <summary>Issue 53: the programme page's header edits and deletes (PR01); the list's edit wizard holds the structure (PR02).</summary>
+/// <summary>Issue 53: the programme page's header edits and deletes (PR01); the list's edit wizard holds the structure (PR02); a refused delete tells why.</summary>
 public class ProjectHeaderAndEditWizardTests
 {
     private static IProjectAppService Projects => ApplicationServiceProvider.ResolveService<IProjectAppService>();
 
-    /// <summary>Runs <paramref name="open"/> and returns the wizard it shows in the side panel, loaded; the panel is closed again.</summary>
+    /// <summary>Runs <paramref name="open"/> and returns the wizard it shows, at once in its view as the side panel shows it, loaded; the panel is closed again.</summary>
     private static async Task<AddEditProjectViewModel> WizardOpenedByAsync(Action open)
     {
         object shown = null;
-        EventHandler<SlidingContent> seen = (_, content) => shown = content.ContentVm;
+        Window panel = null;
+        EventHandler<SlidingContent> seen = (_, content) => (panel = new Window { Content = new AddEditProjectView { DataContext = shown = content.ContentVm } }).Show();
         SlidingContentService.Instance.OpenSlidingContentEvent += seen;
         try
         {
@@ -42,6 +46,7 @@ public class ProjectHeaderAndEditWizardTests
         {
             SlidingContentService.Instance.OpenSlidingContentEvent -= seen;
             SlidingContentService.Instance.CloseSlidingContent<object>(null);
+            panel?.Close();
         }
     }
 
@@ -61,6 +66,9 @@ public class ProjectHeaderAndEditWizardTests
         {
             main.Content = view;
             Dispatcher.UIThread.RunJobs();
+            // The header shows the programme's date, and no empty chip for what the page does not hold.
+            Assert.Contains(view.GetVisualDescendants().OfType<TextBlock>(), t => t.IsEffectivelyVisible && t.Text == DateTime.Today.ToString("dd MMMM yyyy", LanguageLocalizer.Instance.Culture));
+            Assert.DoesNotContain(view.GetVisualDescendants().OfType<Border>(), b => b.IsEffectivelyVisible && b.Child is TextBlock { Text: null or "" } t && t.Classes.Contains("Meta"));
             var edit = view.GetVisualDescendants().OfType<Button>().Single(b => b.Classes.Contains("HeaderAction"));
             Assert.Equal(project.Id, (await WizardOpenedByAsync(() => edit.Command!.Execute(null))).ProjectDto.Id);
 
@@ -72,14 +80,46 @@ public class ProjectHeaderAndEditWizardTests
         Assert.Null(await Projects.GetProjectById(project.Id));
     }
 
-    // PR02: the wizard opened from a row's ⋮ → Modifier shows the saved blocs, locals and parkings
+    // PR01: a programme with a sold local is not deleted, and the page and the list say why
+    [AvaloniaFact]
+    public async Task A_refused_delete_shows_its_reason_on_the_page_and_the_list()
+    {
+        var master = await SignedIn.MasterAsync();
+        var project = await Projects.CreateAsync(new CreateProjectDto
+        {
+            Name = "Les Jardins Vendus", Address = "2 rue des Jardins", Blocs = [], CurrentProjectStatus = ProjectStatus.InProgress, ProjectDate = DateTime.Today,
+            Premises = [new CytaVex.Projects.Premises.Dtos.CreatePremiseDto { Name = "L1", Size = 70, Status = Status.Sold }]
+        });
+        var page = (ProjectViewModel)ApplicationServiceProvider.CreateInstance(typeof(ProjectViewModel), project, master);
+        var list = (ProjectListViewModel)ApplicationServiceProvider.CreateInstance(typeof(ProjectListViewModel), master);
+        list.SearchText = "Jardins Vendus";
+        await PromotionsJobTests.Until(() => page.IsLoaded && list.IsLoaded && list.ProjectsList.Any(p => p.Id == project.Id));
+        await PromotionsSaleJobTests.WithMainWindowAsync(async main =>
+        {
+            async Task RefusedAsync(Control view, Action delete)
+            {
+                main.Content = view;
+                Dispatcher.UIThread.RunJobs();
+                delete();
+                await ((ConfirmationViewModel)(await PromotionsSaleJobTests.DialogAsync<ConfirmationWindow>(main)).DataContext!).ConfirmCommand.Execute();
+                await PromotionsJobTests.Until(() => view.GetVisualDescendants().OfType<SaveErrorBanner>().Single().GetVisualDescendants().OfType<TextBlock>()
+                    .Any(t => t.IsEffectivelyVisible && t.Text == LanguageLocalizer.Instance["YouCannotDeleteThisProjectBecauseOfLocal"]));
+            }
+            await RefusedAsync(new ProjectPage { DataContext = page }, () => page.DeleteProjectCommand.Execute().Subscribe());
+            await RefusedAsync(new ProjectListPage { DataContext = list },
+                () => ((System.Windows.Input.ICommand)list.DeleteProjectCommand).Execute(list.ProjectsList.Single(p => p.Id == project.Id)));
+        });
+        Assert.NotNull(await Projects.GetProjectById(project.Id));
+    }
+
+    // PR02: the wizard opened from a row's ⋮ → Modifier shows the saved blocs, locals, parkings and city; the new programme's wizard keeps its default country
     [AvaloniaFact]
     public async Task The_list_rows_edit_wizard_shows_the_saved_blocs_locals_and_parkings()
     {
         var master = await SignedIn.MasterAsync();
         var project = await Projects.CreateAsync(new CreateProjectDto
         {
-            Name = "Résidence Les Tilleuls", Address = "6 rue des Tilleuls", CurrentProjectStatus = ProjectStatus.InProgress, ProjectDate = DateTime.Today,
+            Name = "Résidence Les Tilleuls", Address = "6 rue des Tilleuls", City = "Alger", Country = "Algérie", CurrentProjectStatus = ProjectStatus.InProgress, ProjectDate = DateTime.Today,
             Premises = [new CytaVex.Projects.Premises.Dtos.CreatePremiseDto { Name = "L1", Size = 70 }],
             Parkings = [new CytaVex.Projects.Parkings.Dtos.CreateParkingDto { Name = "P1" }],
             Blocs = [new CytaVex.Projects.Blocs.Dtos.CreateBlocDto { Name = "C", Floors = [] }]
@@ -88,9 +128,11 @@ public class ProjectHeaderAndEditWizardTests
         list.SearchText = "Tilleuls";
         await PromotionsJobTests.Until(() => list.IsLoaded && list.ProjectsList.Any(p => p.Id == project.Id));
 
+        Assert.Equal(CytaVex.Geography.Atlas.DefaultCountry.NameFr, (await WizardOpenedByAsync(() => list.AddProjectCommand.Execute(null))).BasicFieldsPageVm!.Country);
         var wizard = await WizardOpenedByAsync(() => ((System.Windows.Input.ICommand)list.EditProjectCommand).Execute(list.ProjectsList.Single(p => p.Id == project.Id)));
         Assert.Equal(["L1"], wizard.LocalAndParkingPageVm!.Locals.Select(l => l.Name));
         Assert.Equal(["P1"], wizard.LocalAndParkingPageVm.Parkings.Select(p => p.Name));
         Assert.Equal(["C"], wizard.BlocsFloorsAndApartmentsPageVm!.Blocs.Select(b => b.Name));
+        Assert.Equal(("Alger", "Algérie"), (wizard.BasicFieldsPageVm!.City, wizard.BasicFieldsPageVm.Country));
     }
 }

@@ -1,3 +1,4 @@
+using System.Reactive.Linq;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
@@ -27,17 +28,52 @@ public class ReserveRowMenuTests
         var window = new Window { Content = new ReservesPage { DataContext = page, ViewModel = page }, Width = 1400, Height = 900 };
         window.Show();
         page.Search = saved.Number;
+        var shown = await MenuAsync(window, r => r.DataContext is ReserveRow row && row.Dto.Id == saved.Id);
+        Assert.Contains(LanguageLocalizer.Instance["ReserveDetailAction"], shown);
+        foreach (var key in new[] { "ReservePhotoOpen", "ReserveReassignAction", "ReserveOrderAction" })
+            Assert.DoesNotContain(LanguageLocalizer.Instance[key], shown);
+        window.Close();
+    }
+
+    /// <summary>The texts a row's ⋮ menu shows, once the row is on screen.</summary>
+    private static async Task<List<string>> MenuAsync(Window window, Func<RowActions, bool> ofRow)
+    {
         RowActions menu = null;
         for (var i = 0; i < 200 && menu is null; i++)
         {
             Dispatcher.UIThread.RunJobs();
             await Task.Delay(25);
-            menu = window.GetVisualDescendants().OfType<RowActions>().FirstOrDefault(r => r.DataContext is ReserveRow row && row.Dto.Id == saved.Id);
+            menu = window.GetVisualDescendants().OfType<RowActions>().FirstOrDefault(ofRow);
         }
-        var shown = ((Panel)menu!.Actions).Children.OfType<ToolbarAction>().Where(a => a.IsVisible).Select(a => a.Text).ToList();
-        Assert.Contains(LanguageLocalizer.Instance["ReserveDetailAction"], shown);
-        foreach (var key in new[] { "ReservePhotoOpen", "ReserveReassignAction", "ReserveOrderAction" })
-            Assert.DoesNotContain(LanguageLocalizer.Instance[key], shown);
-        window.Close();
+        return ((Panel)menu!.Actions).Children.OfType<ToolbarAction>().Where(a => a.IsVisible).Select(a => a.Text).ToList();
+    }
+
+    [AvaloniaFact]
+    public async Task A_resolved_reserves_photo_opens_from_its_stored_bytes()
+    {
+        await SignedIn.MasterAsync();
+        // The OS opener is a script that notes the path it is given.
+        var folder = Directory.CreateTempSubdirectory("cytavex-opener-").FullName;
+        var log = Path.Combine(folder, "opened");
+        System.IO.File.WriteAllText(Path.Combine(folder, "xdg-open"), $"#!/bin/sh\necho \"$1\" >> '{log}'\n");
+        System.IO.File.SetUnixFileMode(Path.Combine(folder, "xdg-open"), UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        Environment.SetEnvironmentVariable("PATH", folder + ":" + Environment.GetEnvironmentVariable("PATH"));
+
+        var reserves = ApplicationServiceProvider.CreatePerCallService<IReserveAppService>();
+        var saved = await reserves.SaveAsync(new SaveReserveDto
+        {
+            PropertyId = Guid.NewGuid(), PropertyLabel = "B2", Location = "Salle de bain", Description = "Carrelage fissuré", Severity = ReserveSeverity.Major
+        });
+        byte[] content = [0x89, 0x50, 0x4E, 0x47, 1, 2, 3];
+        var photo = await ApplicationServiceProvider.CreatePerCallService<CytaVex.Files.IFilesService>().UploadFile("carrelage.png", content);
+        await reserves.ResolveAsync(saved.Id, DateTime.Today, "Carreau remplacé", photo.Id);
+        var page = ApplicationServiceProvider.CreateInstance<ReservesViewModel>();
+        page.Search = saved.Number;
+        await page.RefreshCommand.Execute();
+
+        await page.OpenPhotoCommand.Execute(page.Reserves.Single(r => r.Dto.Id == saved.Id));
+        for (var i = 0; i < 200 && !System.IO.File.Exists(log); i++)
+            await Task.Delay(25);
+        Assert.Equal(content, System.IO.File.ReadAllBytes(System.IO.File.ReadAllLines(log).Single()));
     }
 }

@@ -20,6 +20,8 @@ namespace CytaVex.Projects
         [Required]
         public string Name { get; set; }
         public string Address { get; set; }
+        public string City { get; set; }
+        public string Country { get; set; }
         public string Latitude { get; set; }
         public string Longitute { get; set; }
         public string Description { get; set; }

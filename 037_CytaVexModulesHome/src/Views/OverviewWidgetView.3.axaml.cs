@@ -33,7 +33,7 @@ public partial class OverviewWidgetView : ReactiveUserControl<OverviewWidgetView
         panel.Children.Add(dot);
 
         var label = new TextBlock { LineHeight = 16d };
-        label.Bind(TextBlock.TextProperty, new Binding("Name"));
+        label.Bind(TextBlock.TextProperty, new Binding("Name") { Converter = new CytaVex.Apps.MVVM.Converters.LocalizeConverter() });
         label.Classes.Add("Meta");
         panel.Children.Add(label);
 

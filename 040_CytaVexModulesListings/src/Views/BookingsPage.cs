@@ -268,11 +268,12 @@ namespace CytaVex.Modules.Listings.Views
             AddTemplateColumn(bookingsGrid, serviceProvider, "Number", new DataGridLength(1.4, DataGridLengthUnitType.Star), BuildNumberCell, false);
             AddTemplateColumn(bookingsGrid, serviceProvider, "Property", new DataGridLength(2, DataGridLengthUnitType.Star), BuildPropertyCell, true);
             AddTemplateColumn(bookingsGrid, serviceProvider, "Client", new DataGridLength(2, DataGridLengthUnitType.Star), BuildClientCell, true);
-            AddTextColumn(bookingsGrid, serviceProvider, "Period", new DataGridLength(2, DataGridLengthUnitType.Star), "PeriodText");
+            // The period and the rate size to their text, so neither is cut.
+            AddTextColumn(bookingsGrid, serviceProvider, "Period", DataGridLength.Auto, "PeriodText");
             AddTextColumn(bookingsGrid, serviceProvider, "Nights", new DataGridLength(1, DataGridLengthUnitType.Star), "NightsText");
             AddTemplateColumn(bookingsGrid, serviceProvider, "Status", new DataGridLength(1.8, DataGridLengthUnitType.Star), BuildStatusCell, false);
             AddTemplateColumn(bookingsGrid, serviceProvider, "Settlement", new DataGridLength(1.8, DataGridLengthUnitType.Star), BuildSettlementCell, false);
-            AddTextColumn(bookingsGrid, serviceProvider, "Rate", new DataGridLength(1.2, DataGridLengthUnitType.Star), "RateText");
+            AddTextColumn(bookingsGrid, serviceProvider, "Rate", DataGridLength.Auto, "RateText");
             AddTemplateColumn(bookingsGrid, serviceProvider, "Total", new DataGridLength(1.4, DataGridLengthUnitType.Star), BuildTotalCell, false);
 
             // The actions column gets no ListColumns key and no header. It stays outside the
@@ -282,7 +283,7 @@ namespace CytaVex.Modules.Listings.Views
             actionsColumn.CellStyleClasses.Add("Flush");
             // A fixed pixel width keeps this column out of the star sharing. The remaining width
             // is split among the other columns by their star weights, for example 1.4 out of a
-            // total of 15.6.
+            // total of 12.4.
             actionsColumn.Width = new DataGridLength(44);
             actionsColumn.CellTemplate = new FuncDataTemplate<BookingRow>((_, _) => BuildActionsCell(serviceProvider));
             bookingsGrid.Columns.Add(actionsColumn);

@@ -360,7 +360,7 @@ public class ReservesViewModel : PagedListViewModelBase, IRoutableViewModel
         }
     }
 
-    /// <summary>Resout le lien du fichier joint (photo de cloture) et l'ouvre.</summary>
+    /// <summary>Ouvre le fichier joint (photo de cloture).</summary>
     private async Task OpenPhotoAsync(ReserveRow? row)
     {
         // Uses the photo stored on the reserve, not one just attached on the row. A null row or a
@@ -369,10 +369,8 @@ public class ReservesViewModel : PagedListViewModelBase, IRoutableViewModel
             return;
         try
         {
-            var file = await _files.GetFile(id);
-            // A missing file or an empty URL opens nothing.
-            if (!string.IsNullOrEmpty(file?.Url))
-                UrlUtils.OpenUrl(file.Url!);
+            // As stored documents open: the shared copy, a local copy, or the stored bytes.
+            await _files.OpenFileById(id);
         }
         catch (Exception ex)
         {

@@ -205,7 +205,10 @@ public partial class ReservesPage : ReactiveUserControl<ReservesViewModel>
         behavior.Bind(DataGridBehavior.RowCommandProperty, new Binding("DataContext.DetailCommand") { Source = dataGrid });
         Interaction.GetBehaviors(dataGrid).Add(behavior);
 
-        dataGrid.Columns.Add(TemplateColumn("Number", 1.2, () => BuildNumberCell()));
+        var numberColumn = TemplateColumn("Number", 1.2, () => BuildNumberCell());
+        // The number column fits the whole number; the star columns share what is left.
+        numberColumn.Width = DataGridLength.Auto;
+        dataGrid.Columns.Add(numberColumn);
         dataGrid.Columns.Add(TemplateColumn("Severity", 1.3, () => BuildSeverityCell()));
         dataGrid.Columns.Add(TextColumn("Property", 1.8, "PropertyLabel"));
         dataGrid.Columns.Add(TemplateColumn("Description", 2.6, () => BuildDescriptionCell()));
@@ -231,9 +234,9 @@ public partial class ReservesPage : ReactiveUserControl<ReservesViewModel>
     }
 
     /// <summary>
-    /// Star widths share the space left after the fixed 44-pixel actions column. The nine star
-    /// columns total 15.5. Number gets 1.2 / 15.5, about 7.7% of that space, and Description gets
-    /// 2.6 / 15.5, about 16.8%.
+    /// Star widths share the space left after the fixed 44-pixel actions column and the number
+    /// column. The eight star columns total 14.3. Description gets 2.6 / 14.3, about 18.2% of
+    /// that space.
     /// </summary>
     private DataGridTemplateColumn TemplateColumn(string headerKey, double stars, Func<Control> buildCell)
     {

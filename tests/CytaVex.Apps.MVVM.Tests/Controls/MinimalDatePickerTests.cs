@@ -1,7 +1,11 @@
 using Avalonia.Controls;
 using Avalonia.Data;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
 using CytaVex.Apps.MVVM.Controls;
+using CytaVex.Apps.MVVM.Services.Localization;
 using ReactiveUI;
 
 namespace CytaVex.Apps.MVVM.Tests.Controls;
@@ -31,5 +35,33 @@ public class MinimalDatePickerTests
         ((CalendarDatePicker)picker).SelectedDate = new DateTime(2026, 4, 2);
         Assert.Equal(new DateTime(2026, 4, 2), receipt.Date?.Date);
         window.Close();
+    }
+
+    [AvaloniaFact]
+    public void The_date_shows_and_is_typed_as_the_language_writes_it()
+    {
+        LanguageLocalizer.Instance.LoadLanguage("fr");
+        var picker = new MinimalDatePicker { SelectedDate = new DateTime(2026, 12, 14) };
+        var next = new TextBox();
+        var window = new Window { Content = new StackPanel { Children = { picker, next } } };
+        try
+        {
+            window.Show();
+            Dispatcher.UIThread.RunJobs();
+            var box = picker.GetVisualDescendants().OfType<TextBox>().Single();
+            Assert.Equal("14/12/2026", box.Text);
+
+            // The user types 2 January 2027 the French way and leaves the field.
+            box.Focus();
+            box.SelectAll();
+            window.KeyTextInput("2/1/2027");
+            next.Focus();
+            Assert.Equal(new DateTime(2027, 1, 2), ((CalendarDatePicker)picker).SelectedDate);
+        }
+        finally
+        {
+            window.Close();
+            LanguageLocalizer.Instance.LoadLanguage("en");
+        }
     }
 }

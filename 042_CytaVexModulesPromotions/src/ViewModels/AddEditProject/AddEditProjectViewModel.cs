@@ -119,9 +119,11 @@ public class AddEditProjectViewModel : LazyLoadedViewModelBase
     protected override async Task OnLoadAsync()
     {
         CurrentPage = AddEditProjectViewPage.BasicFieldsPage;
+        // Made before the first wait, so that the view binds it from the start: a picker bound
+        // while it was still missing writes its empty text back over the country and the city.
+        BasicFieldsPageVm = new AddEditProjectBasicFieldsViewModel(this);
         await SetTypesFacadesAndModes();
 
-        BasicFieldsPageVm = new AddEditProjectBasicFieldsViewModel(this);
         LocalAndParkingPageVm = new AddEditProjectLocalAndParkingViewModel(this);
         BlocsFloorsAndApartmentsPageVm =
             (AddEditProjectBlocsFloorsAndApartmentsViewModel)ApplicationServiceProvider.CreateInstance(

@@ -78,7 +78,9 @@ public partial class ProjectViewModel : LazyLoadedViewModelBase, IRoutableViewMo
     [Reactive] public bool IsStatusToggleOpen { get; set; }
 
     public DateTime? ProjectDate => Project?.ProjectDate;
-    public string ProjectDatePlaceholder => LanguageLocalizer.Instance["ProjectDate"];
+    /// <summary>The header's date: the programme's, else the field's name.</summary>
+    public string ProjectDatePlaceholder =>
+        ProjectDate?.ToString("dd MMMM yyyy", LanguageLocalizer.Instance.Culture) ?? LanguageLocalizer.Instance["ProjectDate"];
 
     public OverviewTabViewModel OverviewTabViewModel { get; }
     public ProjectSupplierTabViewModel ProjectSupplierTabViewModel { get; }
@@ -109,6 +111,7 @@ public partial class ProjectViewModel : LazyLoadedViewModelBase, IRoutableViewMo
         CurrentProjectStatus = Project.CurrentProjectStatus;
         this.RaisePropertyChanged(nameof(Title));
         this.RaisePropertyChanged(nameof(ProjectDate));
+        this.RaisePropertyChanged(nameof(ProjectDatePlaceholder));
         WorksVm = ApplicationServiceProvider.ResolveService<CytaVex.Chantier.IConstructionUiHost>()
             .CreateWorksViewModel(PromotionCarrierProvider.Ref(Project.Id));
 

@@ -57,7 +57,8 @@ public partial class ProjectPage : ReactiveUserControl<ProjectViewModel>
         shell.Bind(DetailPageShell.LoadErrorProperty, new Binding("LoadErrorText"));
         shell.Bind(DetailPageShell.RetryCommandProperty, new Binding("ReloadCommand"));
         shell.Bind(DetailPageShell.TabLayoutProperty, new Binding("TabStrip"));
-        Content = shell;
+        // The banner tells why a delete was refused (a programme with units sold or reserved).
+        Content = new Panel { Children = { shell, new SaveErrorBanner() } };
         shell.Cover = BuildCover(nameScope);
         shell.PageContent = BuildTabs(nameScope);
 
@@ -628,7 +629,7 @@ public partial class ProjectPage : ReactiveUserControl<ProjectViewModel>
     private static Border CreateChip(string textPath, IBinding foreground)
     {
         var chip = new Border();
-        chip.Bind(Visual.IsVisibleProperty, new Binding(textPath) { Converter = StringConverters.IsNotNullOrEmpty });
+        chip.Bind(Visual.IsVisibleProperty, new Binding(textPath) { Converter = StringConverters.IsNotNullOrEmpty, FallbackValue = false });
         SetResource(chip, Layoutable.MarginProperty, "GapDefaultLeft");
         SetResource(chip, Decorator.PaddingProperty, "PaddingChip");
         SetResource(chip, Border.CornerRadiusProperty, "CornerRadiusSurface");

@@ -191,6 +191,8 @@ public partial class ProjectListPage : ReactiveUserControl<ProjectListViewModel>
         advancedSearch.Bind(StyledElement.DataContextProperty, new Binding("AdvancedProjectSearchVm"));
         searchTab.Children.Add(advancedSearch);
         pageContent.Children.Add(searchTab);
+        // Why a delete was refused (a programme with units sold or reserved).
+        pageContent.Children.Add(new SaveErrorBanner());
 
         return pageContent;
     }

@@ -627,7 +627,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
             // A page announces the aggregate it displays; reaching it is this machine working (§11.3).
             if (vM is IEntityPage recorded)
             {
-                SidebarWorkspaceStore.Instance.Record(recorded.EntityRef, recorded.EntityDisplayName);
+                RecordOpened(recorded);
                 AiOpenScreen.Instance.Announce(recorded.EntityRef.EntityType, recorded.EntityRef.Id);
             }
 
@@ -701,7 +701,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
             // user works in (§11.3): creating a customer from here must say so too.
             if (slidingContent.ContentVm is IEntityPage openedPage)
             {
-                SidebarWorkspaceStore.Instance.Record(openedPage.EntityRef, openedPage.EntityDisplayName);
+                RecordOpened(openedPage);
                 AiOpenScreen.Instance.Announce(openedPage.EntityRef.EntityType, openedPage.EntityRef.Id);
                 _ = Realtime?.SetScreenAsync(ScreenKey.For(slidingContent.ContentVm!.GetType().Name,
                     openedPage.EntityRef.EntityType, openedPage.EntityRef.Id));
@@ -1113,6 +1113,18 @@ public class MasterPageViewModel : ViewModelBase, IScreen
 
         this.RaisePropertyChanged(nameof(IsSidebarSearching));
         this.RaisePropertyChanged(nameof(IsSidebarSearchEmpty));
+    }
+
+    /// <summary>
+    /// An opened record joins the recents once it is known; a page still loading its record is
+    /// recorded again once loaded, under the name it then has.
+    /// </summary>
+    private static void RecordOpened(IEntityPage page)
+    {
+        if (page.EntityRef.Id != Guid.Empty)
+            SidebarWorkspaceStore.Instance.Record(page.EntityRef, page.EntityDisplayName);
+        if (page is LazyLoadedViewModelBase { IsLoaded: false } loading)
+            loading.WhenAnyValue(x => x.IsLoaded).Where(loaded => loaded).Take(1).Subscribe(_ => RecordOpened(page));
     }
 
     /// <summary>In-place refill of what a section shows — never by reassigning the collection.</summary>

@@ -168,6 +168,7 @@ public class PremiseAppService : CrudAppServiceBase<Premise, GetPremiseDto, Guid
     public async Task<List<GetPremiseDto>> GetLocalByProjectId(Guid projectId)
     {
         var premises = await Repository.GetAll().AsNoTracking()
+            .Include(s => s.Project)
             .Include(s => s.Client)
             .Include(s => s.SchedulePremises)
             .ThenInclude(s => s.Cashier)

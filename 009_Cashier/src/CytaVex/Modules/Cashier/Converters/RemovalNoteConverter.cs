@@ -20,8 +20,8 @@ public sealed class RemovalNoteConverter : IValueConverter
             return lang["Removed"];   // fallback: just "Removed" without date
 
         // The time is converted to local time first. The pattern gives a day without a leading
-        // zero, the full month name and a four-digit year in the binding culture.
-        var date = dt.ToLocalTime().ToString("d MMMM yyyy", culture);
+        // zero, the full month name and a four-digit year in the user's language.
+        var date = dt.ToLocalTime().ToString("d MMMM yyyy", lang.Culture);
 
         // RemovedOnFormat takes the date as {0}. RemovedByOnFormat takes the name as {0} and the
         // date as {1}.

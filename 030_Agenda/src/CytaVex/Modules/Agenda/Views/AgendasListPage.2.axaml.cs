@@ -99,12 +99,11 @@ public partial class AgendasListPage : ReactiveUserControl<AgendasListViewModel>
 
         appointment.Child = cardBorder;
 
-        var bodyGrid = new Grid
+        var bodyGrid = new DockPanel
         {
             Margin = GetResource<Thickness>("GapTightAll"),
             VerticalAlignment = VerticalAlignment.Stretch,
-            HorizontalAlignment = HorizontalAlignment.Stretch,
-            RowDefinitions = new RowDefinitions("Auto,*")
+            HorizontalAlignment = HorizontalAlignment.Stretch
         };
         var bodyTextStyle = new Style(x => x.OfType<TextBlock>());
         bodyTextStyle.Setters.Add(new Setter(Layoutable.MarginProperty, new Thickness(0, 0, 0, 0)));
@@ -117,9 +116,9 @@ public partial class AgendasListPage : ReactiveUserControl<AgendasListViewModel>
             ColumnDefinitions = new ColumnDefinitions("Auto,*"),
             HorizontalAlignment = HorizontalAlignment.Stretch
         };
-        // Row 0 is the Auto header with the time and status; row 1 holds the details and fills the
-        // remaining height.
-        Grid.SetRow(headerGrid, 0);
+        // The header with the time and status is docked on top at the card's width, however wide
+        // the details are; the details fill the remaining height.
+        DockPanel.SetDock(headerGrid, Dock.Top);
         bodyGrid.Children.Add(headerGrid);
 
         var timeText = new TextBlock

@@ -182,7 +182,7 @@ public partial class AgendasListPage
         hours.Bind(IsVisibleProperty, new Binding("IsHourView"));
         foreach (var (path, max) in new[] { ("DayStartHour", 22), ("DayEndHour", 24) })
         {
-            var hour = new NumericUpDown { Minimum = 0, Maximum = max, Increment = 1, FormatString = "0", Width = 100 };
+            var hour = new NumericUpDown { Minimum = 0, Maximum = max, Increment = 1, FormatString = "0", Width = 120 };
             hour.Bind(NumericUpDown.ValueProperty, new Binding(path) { Mode = BindingMode.TwoWay });
             hours.Children.Add(hour);
         }

@@ -54,7 +54,7 @@ public partial class OverviewWidgetView
 
         var payments = new DockPanel();
         var header = new StackPanel { Spacing = 4 };
-        UpcomingPaymentCalendar = new CalendarDatePicker { Name = "UpcomingPaymentCalendar", HorizontalAlignment = HorizontalAlignment.Stretch };
+        UpcomingPaymentCalendar = new CytaVex.Apps.MVVM.Controls.MinimalDatePicker { Name = "UpcomingPaymentCalendar", HorizontalAlignment = HorizontalAlignment.Stretch };
         UpcomingPaymentCalendar.Bind(CalendarDatePicker.SelectedDateProperty, new Binding("UpcomingPaymentDate") { Mode = BindingMode.TwoWay });
         header.Children.Add(UpcomingPaymentCalendar);
         var day = new TextBlock();

@@ -215,8 +215,8 @@ public partial class ReservesPage : ReactiveUserControl<ReservesViewModel>
         dataGrid.Columns.Add(TextColumn("Location", 1.6, "Location"));
         dataGrid.Columns.Add(TextColumn("Client", 1.8, "ClientName"));
         dataGrid.Columns.Add(TemplateColumn("Planned", 1.8, () => BuildPlannedCell()));
-        dataGrid.Columns.Add(TemplateColumn("Age", 1, () => BuildAgeCell()));
-        dataGrid.Columns.Add(TemplateColumn("Status", 2.4, () => BuildStatusCell()));
+        dataGrid.Columns.Add(TemplateColumn("Age", 1.4, () => BuildAgeCell()));
+        dataGrid.Columns.Add(TemplateColumn("Status", 2, () => BuildStatusCell()));
 
         // The actions column has a fixed width and no localized header, unlike the star columns.
         var actionsColumn = new DataGridTemplateColumn

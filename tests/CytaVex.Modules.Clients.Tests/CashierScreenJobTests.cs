@@ -4,6 +4,7 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using CytaVex.Apps.MVVM.Services.Application;
+using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Cashiers;
 using CytaVex.Cashiers.Dtos;
 using CytaVex.Modules.Cashier.ViewModels;
@@ -36,14 +37,40 @@ public class CashierScreenJobTests
         {
             TransactionType = TransactionType.In, CashierType = CashierType.Cash, Amount = 90m, Date = DateTime.Today, Comment = "Timbres",
         });
-        var list = await Loaded(ApplicationServiceProvider.CreateInstance<CashierViewModel>());
-        var window = new Window { Content = new CashierPage { DataContext = list }, Width = 1200, Height = 800 };
-        window.Show();
-        Dispatcher.UIThread.RunJobs();
+        var window = Shown(await Loaded(ApplicationServiceProvider.CreateInstance<CashierViewModel>()));
 
         var rows = window.GetVisualDescendants().OfType<DataGridRow>().ToList();
         Assert.NotEmpty(rows);
         Assert.All(rows, row => Assert.True(row.Bounds.Height > 0));
         window.Close();
+    }
+
+    // Issue 55 (CA3): a removed movement's row is struck through, the line telling of the removal
+    [AvaloniaFact]
+    public async Task A_removed_movement_is_drawn_struck_through()
+    {
+        await MasterAsync();
+        var tag = "CAR-" + Guid.NewGuid().ToString("N")[..6];
+        await RecordAsync(TransactionType.In, 120m, (await NewProjectAsync()).Id, tag);
+        await ApplicationServiceProvider.CreatePerCallService<ICashierAppService>().DeleteAsync(Assert.Single(await MovementsAsync(tag)).Id);
+        var list = await Loaded(ApplicationServiceProvider.CreateInstance<CashierViewModel>());
+        list.SearchText = tag;
+        await list.FilterCashierVm.FilterButtonCommand.Execute(null!);
+        var window = Shown(list);
+
+        var row = Assert.Single(window.GetVisualDescendants().OfType<DataGridRow>(), r => r.IsVisible);
+        Assert.Contains(row.GetVisualDescendants().OfType<Border>(), line => line.IsVisible && line.Height == 1 && ToolTip.GetTip(line) is string { Length: > 0 });
+        // The removal's month is written in the user's language ("décembre" in French).
+        Assert.Contains(row.GetVisualDescendants().OfType<Border>(), line => ToolTip.GetTip(line) is string tip && tip.Contains(DateTime.Now.ToString("MMMM", LanguageLocalizer.Instance.Culture)));
+        window.Close();
+    }
+
+    /// <summary>The register's page in a window, shown and laid out.</summary>
+    private static Window Shown(CashierViewModel list)
+    {
+        var window = new Window { Content = new CashierPage { DataContext = list }, Width = 1200, Height = 800 };
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        return window;
     }
 }

@@ -55,10 +55,7 @@ public class ProjectHeaderAndEditWizardTests
     public async Task The_page_headers_pencil_opens_the_wizard_and_its_delete_removes_the_programme()
     {
         var master = await SignedIn.MasterAsync();
-        var project = await Projects.CreateAsync(new CreateProjectDto
-        {
-            Name = "Les Terrasses du Lac", Address = "4 rue du Lac", Blocs = [], CurrentProjectStatus = ProjectStatus.InProgress, ProjectDate = DateTime.Today
-        });
+        var project = await PromotionsJobTests.NewProjectAsync("Les Terrasses du Lac");
         var page = (ProjectViewModel)ApplicationServiceProvider.CreateInstance(typeof(ProjectViewModel), project, master);
         await PromotionsJobTests.Until(() => page.IsLoaded);
         var view = new ProjectPage { DataContext = page };

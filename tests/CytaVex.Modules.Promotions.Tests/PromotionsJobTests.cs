@@ -30,7 +30,7 @@ public class PromotionsJobTests
 {
     private static IProjectAppService Projects => ApplicationServiceProvider.ResolveService<IProjectAppService>();
 
-    private static Task<GetProjectDto> NewProjectAsync(string name, bool isDraft = false) =>
+    internal static Task<GetProjectDto> NewProjectAsync(string name, bool isDraft = false) =>
         Projects.CreateAsync(new CreateProjectDto
         {
             Name = name, Address = "12 rue des Lilas", IsDraft = isDraft, Blocs = [],

@@ -283,7 +283,7 @@ namespace CytaVex.Modules.Listings.Views
             actionsColumn.CellStyleClasses.Add("Flush");
             // A fixed pixel width keeps this column out of the star sharing. The remaining width
             // is split among the other columns by their star weights, for example 1.4 out of a
-            // total of 12.4.
+            // total of 11.4.
             actionsColumn.Width = new DataGridLength(44);
             actionsColumn.CellTemplate = new FuncDataTemplate<BookingRow>((_, _) => BuildActionsCell(serviceProvider));
             bookingsGrid.Columns.Add(actionsColumn);

@@ -167,6 +167,8 @@ public static class MoneyConverter
         // Index 0 is empty, so the lowest group gets no scale word.
         var scales = new[] { "", translations["thousand"], translations["million"], translations["billion"] };
         var scaleIndex = 0;
+        // French writes "mille", not "un mille", and million and milliard take the plural.
+        var french = translations == Translations["fr"];
 
         while (number > 0)
         {
@@ -175,8 +177,6 @@ public static class MoneyConverter
 
             if (chunk > 0)
             {
-                // French writes "mille", not "un mille", and million and milliard take the plural.
-                var french = translations == Translations["fr"];
                 var chunkText = french && chunk == 1 && scaleIndex == 1 ? "" : ConvertChunkToText(chunk, translations, scaleIndex == 1);
                 if (!string.IsNullOrEmpty(scales[scaleIndex])) chunkText += " " + scales[scaleIndex] + (french && chunk > 1 && scaleIndex > 1 ? "s" : "");
                 result = chunkText + " " + result;
@@ -213,6 +213,7 @@ public static class MoneyConverter
         };
 
         var result = string.Empty;
+        var french = translations == Translations["fr"];
 
         var hundreds = chunk / 100;
         chunk %= 100;
@@ -223,7 +224,7 @@ public static class MoneyConverter
             // scale is still spelled out (1000 → "one thousand"; French writes "mille").
             result += hundreds == 1 ? translations["hundred"] : ones[hundreds] + " " + translations["hundred"];
             // French: "deux cents", but "deux cent un" and "deux cent mille".
-            if (translations == Translations["fr"] && hundreds > 1 && chunk == 0 && !beforeThousand) result += "s";
+            if (french && hundreds > 1 && chunk == 0 && !beforeThousand) result += "s";
             if (chunk > 0) result += " ";
         }
 
@@ -238,7 +239,7 @@ public static class MoneyConverter
                 // 10–19 use their own words, offset by 10, e.g. 13 → tens[3].
                 result += tens[chunk - 10];
             }
-            else if (translations == Translations["fr"])
+            else if (french)
             {
                 // 70–79 and 90–99 are 60 and 80 followed by 10–19; "et" joins un/onze up to 71, a
                 // hyphen joins the rest; 80 takes an s unless units or "mille" follow.

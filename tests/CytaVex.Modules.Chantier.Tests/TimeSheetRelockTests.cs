@@ -22,14 +22,30 @@ public class TimeSheetRelockTests
         var site = new CarrierRef("site", (await construction.OpenSiteAsync("Chantier Relock " + Guid.NewGuid().ToString("N")[..4])).Id);
         await construction.SavePhaseAsync(Guid.Empty, site, "Gros œuvre", 1);
         var sheet = (TimeSheetViewModel)ActivatorUtilities.CreateInstance(ApplicationServiceProvider.CreateScope().ServiceProvider, typeof(TimeSheetViewModel));
-        for (var i = 0; i < 200 && !sheet.IsLoaded; i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(25); }
-        sheet.SelectedSite = sheet.Sites.Single(s => s.Carrier == site);
+        async Task Until(Func<bool> done) { for (var i = 0; i < 200 && !done(); i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(25); } }
+        // The week moves once the site's load is in (a load still running sets the week it read).
+        await Until(() => sheet.IsLoaded && sheet.WeekText != string.Empty);
+        var ours = sheet.Sites.Single(s => s.Carrier == site);
+        if (sheet.SelectedSite != ours)
+        {
+            sheet.WeekText = string.Empty;
+            sheet.SelectedSite = ours;
+            await Until(() => sheet.WeekText != string.Empty);
+        }
         await sheet.PreviousWeekCommand.Execute();
 
         await sheet.ToggleLockCommand.Execute();
         await sheet.ToggleLockCommand.Execute();
         await sheet.ToggleLockCommand.Execute();
-        Assert.True(sheet.IsLocked);
-        Assert.True((await ApplicationServiceProvider.CreatePerCallService<ITimeSheetService>().GetWeekAsync(site, sheet.WeekStart)).IsLocked);
+        try
+        {
+            Assert.True(sheet.IsLocked);
+            Assert.True((await ApplicationServiceProvider.CreatePerCallService<ITimeSheetService>().GetWeekAsync(site, sheet.WeekStart)).IsLocked);
+        }
+        finally
+        {
+            // The lock holds for every site of the company: the other time sheet tests find the week open.
+            if (sheet.IsLocked) await sheet.ToggleLockCommand.Execute();
+        }
     }
 }

@@ -27,20 +27,13 @@ using CytaVex.Modules.Settings.ViewModels.Tabs.Documents;
 using static CytaVex.Modules.Agenda.Tests.AgendaJobTests;
 using static CytaVex.Modules.Agenda.Tests.DocumentsPlatformJobTests;
 using StoredFile = CytaVex.Files.File;
+using static CytaVex.Apps.Tests.PointerInput;
 
 namespace CytaVex.Modules.Agenda.Tests;
 
 /// <summary>Issues 53 and 55: the documents' row menus, a warranty's record, a client document's opening and a document's typed name.</summary>
 public class DocumentsMendTests
 {
-    private static void Click(TopLevel root, Control control)
-    {
-        var centre = control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), root)!.Value;
-        root.MouseDown(centre, MouseButton.Left);
-        root.MouseUp(centre, MouseButton.Left);
-        Dispatcher.UIThread.RunJobs();
-    }
-
     /// <summary>Shows the page and lets it settle, then clicks its first row's ⋮ and that menu's item of that text, once each.</summary>
     private static async Task ClickRowMenuAsync(UserControl page, string textKey)
     {

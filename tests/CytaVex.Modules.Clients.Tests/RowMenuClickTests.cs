@@ -19,20 +19,13 @@ using CytaVex.Modules.Cashier.ViewModels;
 using CytaVex.Modules.Cashier.Views;
 using static CytaVex.Modules.Clients.Tests.CashierJobTests;
 using static CytaVex.Modules.Clients.Tests.ClientJobTests;
+using static CytaVex.Apps.Tests.PointerInput;
 
 namespace CytaVex.Modules.Clients.Tests;
 
 /// <summary>Issue 48: an item of a row's ⋮ menu, clicked with the pointer, runs its command.</summary>
 public class RowMenuClickTests
 {
-    private static void Click(TopLevel root, Control control)
-    {
-        var centre = control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), root)!.Value;
-        root.MouseDown(centre, MouseButton.Left);
-        root.MouseUp(centre, MouseButton.Left);
-        Dispatcher.UIThread.RunJobs();
-    }
-
     /// <summary>Opens the first row's ⋮ menu and clicks its item of that text; returns the panel the click opened.</summary>
     private static async Task<object> ClickRowMenuItemAsync(UserControl page, string textKey)
     {

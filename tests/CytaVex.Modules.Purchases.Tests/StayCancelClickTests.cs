@@ -14,20 +14,13 @@ using CytaVex.Listings;
 using CytaVex.Listings.Dtos;
 using CytaVex.Modules.Listings.ViewModels;
 using CytaVex.Modules.Listings.Views;
+using static CytaVex.Apps.Tests.PointerInput;
 
 namespace CytaVex.Modules.Purchases.Tests;
 
 /// <summary>Issue 53: a stay's cancel form, typed and clicked as a user does.</summary>
 public class StayCancelClickTests
 {
-    private static void Click(Window window, Control control)
-    {
-        var centre = control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), window)!.Value;
-        window.MouseDown(centre, MouseButton.Left);
-        window.MouseUp(centre, MouseButton.Left);
-        Dispatcher.UIThread.RunJobs();
-    }
-
     [AvaloniaFact]
     public async Task A_typed_reason_enables_Confirm_and_its_click_cancels_the_stay_and_the_settle_form_follows_its_amount()
     {

@@ -42,6 +42,7 @@ using CytaVex.Sales;
 using CytaVex.Sav;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using static CytaVex.Apps.Tests.PointerInput;
 
 namespace CytaVex.Modules.Sales.Tests;
 
@@ -556,14 +557,6 @@ public class SalesJobTests
         Click(window, item.GetVisualDescendants().OfType<Button>().First(b => b.Classes.Contains("Primary") && b.IsEffectivelyVisible));
         await Until(() => detail.Tranches.Count == 2 && detail.Tranches[0].IsDisbursed);
         window.Close();
-    }
-
-    private static void Click(TopLevel root, Control control)
-    {
-        var centre = control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), root)!.Value;
-        root.MouseDown(centre, MouseButton.Left);
-        root.MouseUp(centre, MouseButton.Left);
-        Dispatcher.UIThread.RunJobs();
     }
 
     // HR1: an employee made in the editor lists on the employees page; one without name is refused

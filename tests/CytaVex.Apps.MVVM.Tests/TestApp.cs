@@ -5,6 +5,8 @@ using Avalonia.ReactiveUI;
 using Avalonia.Themes.Fluent;
 
 [assembly: AvaloniaTestApplication(typeof(CytaVex.Apps.MVVM.Tests.TestApp))]
+// Tests switch the shared language (and with it the number and date culture): one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace CytaVex.Apps.MVVM.Tests;
 

@@ -42,18 +42,7 @@ public class ContractPrintTests
 
         var panel = (LocalViewModel)ApplicationServiceProvider.CreateInstance(typeof(LocalViewModel), await premises.GetPremiseById(reserved.Id), project.Id);
         Assert.True(panel.IsThereSelectedClient);
-        if (!Environment.GetEnvironmentVariable("PATH")!.Contains("cytavex-no-opener"))
-        {
-            var folder = Directory.CreateTempSubdirectory("cytavex-no-opener-").FullName;
-            File.WriteAllText(Path.Combine(folder, "xdg-open"), "#!/bin/sh\nexit 0\n");
-            File.SetUnixFileMode(Path.Combine(folder, "xdg-open"), UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
-            Environment.SetEnvironmentVariable("PATH", folder + ":" + Environment.GetEnvironmentVariable("PATH"));
-        }
-        var documents = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create), "CytaVexDocuments", "Documents");
-        var since = DateTime.UtcNow.AddSeconds(-1);
-        await panel.PrintContractCommand.Execute().ToTask();
-        var written = Directory.GetFiles(documents, "*.html").Where(file => File.GetLastWriteTimeUtc(file) >= since).ToList();
-        var html = System.Net.WebUtility.HtmlDecode(File.ReadAllText(Assert.Single(written)));
+        var html = System.Net.WebUtility.HtmlDecode(await PromotionsSaleJobTests.PrintedAsync(() => panel.PrintContractCommand.Execute().ToTask()));
         Assert.Contains("Brahimi", html);
         Assert.Contains("L-31", html);
         Assert.Contains("Résidence Contrat", html);

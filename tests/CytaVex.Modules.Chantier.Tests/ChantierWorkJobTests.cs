@@ -33,6 +33,7 @@ using CytaVex.Projects.Blocs.Floors.Appartments.Dtos;
 using CytaVex.Projects.Blocs.Floors.Dtos;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using static CytaVex.Apps.Tests.PrintedDocument;
 
 namespace CytaVex.Modules.Chantier.Tests;
 
@@ -89,29 +90,6 @@ public class ChantierWorkJobTests
         {
             SlidingContentService.Instance.OpenSlidingContentEvent -= seen;
         }
-    }
-
-    /// <summary>
-    /// The text of the document <paramref name="print"/> writes (the HTML the PDF is made from). The
-    /// system opener is replaced by one that does nothing, so no viewer starts.
-    /// </summary>
-    private static async Task<string> PrintedAsync(Func<Task> print)
-    {
-        if (!Environment.GetEnvironmentVariable("PATH")!.Contains("cytavex-no-opener"))
-        {
-            var folder = Directory.CreateTempSubdirectory("cytavex-no-opener-").FullName;
-            File.WriteAllText(Path.Combine(folder, "xdg-open"), "#!/bin/sh\nexit 0\n");
-            File.SetUnixFileMode(Path.Combine(folder, "xdg-open"), UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
-            Environment.SetEnvironmentVariable("PATH", folder + ":" + Environment.GetEnvironmentVariable("PATH"));
-        }
-        var documents = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create), "CytaVexDocuments", "Documents");
-        Dictionary<string, DateTime> Html() => Directory.Exists(documents)
-            ? Directory.GetFiles(documents, "*.html").ToDictionary(file => file, File.GetLastWriteTimeUtc)
-            : [];
-        var before = Html();
-        await print();
-        var written = Html().Where(file => !before.TryGetValue(file.Key, out var at) || at != file.Value).ToList();
-        return File.ReadAllText(Assert.Single(written).Key);
     }
 
     // CH01: a task blocked by another waits; forcing it needs a reason; done and cancelled tasks

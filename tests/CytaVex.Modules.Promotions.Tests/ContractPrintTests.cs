@@ -11,6 +11,7 @@ using CytaVex.Projects.Dtos;
 using CytaVex.Projects.Premises;
 using CytaVex.Projects.Premises.Dtos;
 using ReactiveUI;
+using static CytaVex.Apps.Tests.PrintedDocument;
 
 namespace CytaVex.Modules.Promotions.Tests;
 
@@ -42,7 +43,7 @@ public class ContractPrintTests
 
         var panel = (LocalViewModel)ApplicationServiceProvider.CreateInstance(typeof(LocalViewModel), await premises.GetPremiseById(reserved.Id), project.Id);
         Assert.True(panel.IsThereSelectedClient);
-        var html = System.Net.WebUtility.HtmlDecode(await PromotionsSaleJobTests.PrintedAsync(() => panel.PrintContractCommand.Execute().ToTask()));
+        var html = System.Net.WebUtility.HtmlDecode(await PrintedAsync(() => panel.PrintContractCommand.Execute().ToTask()));
         Assert.Contains("Brahimi", html);
         Assert.Contains("L-31", html);
         Assert.Contains("Résidence Contrat", html);
@@ -62,7 +63,7 @@ public class ContractPrintTests
         await premises.CreateAsync(new CreatePremiseDto { Name = "L-77", ProjectId = project.Id, Size = 120, TotalPrice = 60000 });
         var tab = (ProjectLocauxTabViewModel)ApplicationServiceProvider.CreateInstance(typeof(ProjectLocauxTabViewModel));
         await tab.LoadData(project.Id);
-        var sheet = System.Net.WebUtility.HtmlDecode(await PromotionsSaleJobTests.PrintedAsync(async () =>
+        var sheet = System.Net.WebUtility.HtmlDecode(await PrintedAsync(async () =>
             await ((ReactiveCommand<GetPremiseDto, System.Reactive.Unit>)tab.PrintLocalCommand).Execute(Assert.Single(tab.FilteredPremisesList)).ToTask()));
         Assert.Contains("<td class=\"k\">Surface</td><td class=\"v\">120 m²</td>", sheet);
         Assert.Contains("Résidence Surface", sheet);

@@ -22,6 +22,7 @@ using CytaVex.Projects.Blocs.Floors.Appartments;
 using CytaVex.Projects.Dtos;
 using CytaVex.Projects.ScheduleAppartments;
 using Microsoft.Extensions.DependencyInjection;
+using static CytaVex.Apps.Tests.PrintedDocument;
 
 namespace CytaVex.Modules.Promotions.Tests;
 
@@ -281,26 +282,6 @@ public class PromotionsSaleJobTests
             analytics.Costs.Single(c => c.TotalText == analytics.CostText).Label);
         var printed = await PrintedAsync(() => analytics.PrintCommand.Execute().ToTask());
         Assert.Contains("Dépenses imputées", printed);
-    }
-
-    /// <summary>The printed document, written under the user's documents (the opener is a no-op here).</summary>
-    internal static async Task<string> PrintedAsync(Func<Task> print)
-    {
-        if (!Environment.GetEnvironmentVariable("PATH")!.Contains("cytavex-no-opener"))
-        {
-            var folder = Directory.CreateTempSubdirectory("cytavex-no-opener-").FullName;
-            File.WriteAllText(Path.Combine(folder, "xdg-open"), "#!/bin/sh\nexit 0\n");
-            File.SetUnixFileMode(Path.Combine(folder, "xdg-open"), UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
-            Environment.SetEnvironmentVariable("PATH", folder + ":" + Environment.GetEnvironmentVariable("PATH"));
-        }
-        var documents = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create), "CytaVexDocuments", "Documents");
-        Dictionary<string, DateTime> Html() => Directory.Exists(documents)
-            ? Directory.GetFiles(documents, "*.html").ToDictionary(file => file, File.GetLastWriteTimeUtc)
-            : [];
-        var before = Html();
-        await print();
-        var written = Html().Where(file => !before.TryGetValue(file.Key, out var at) || at != file.Value).ToList();
-        return File.ReadAllText(Assert.Single(written).Key);
     }
 
     // PR12: the search page finds the units of a type and status in the chosen programme

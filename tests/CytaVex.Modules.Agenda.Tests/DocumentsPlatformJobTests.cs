@@ -49,7 +49,10 @@ public class DocumentsPlatformJobTests
         return folder;
     }
 
-    /// <summary>Runs <paramref name="start"/> and hands over the sliding panel it opens, with the run itself.</summary>
+    /// <summary>
+    /// Runs <paramref name="start"/> and hands over the sliding panel it opens, with the run itself; waits for the
+    /// panel, not for the run's end (a click ends before the command it starts opens its panel), unless the run fails.
+    /// </summary>
     internal static async Task<(T Panel, Task Opening)> PanelAsync<T>(Func<Task> start)
     {
         object shown = null;
@@ -58,7 +61,7 @@ public class DocumentsPlatformJobTests
         try
         {
             var opening = start();
-            await Until(() => shown is not null || opening.IsCompleted);
+            await Until(() => shown is not null || opening.IsFaulted);
             return (Assert.IsType<T>(shown), opening);
         }
         finally

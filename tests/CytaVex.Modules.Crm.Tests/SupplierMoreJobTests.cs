@@ -11,9 +11,13 @@ using Avalonia.Platform.Storage;
 using Avalonia.VisualTree;
 using CytaVex.Apps.Module.Suppliers.ViewModels;
 using CytaVex.Apps.Module.Suppliers.Views;
+using CytaVex.Apps.MVVM.Controls;
+using CytaVex.Apps.MVVM.Controls.ViewModels;
+using CytaVex.Apps.MVVM.Controls.Views;
 using CytaVex.Apps.MVVM.Models;
 using CytaVex.Apps.MVVM.Services.Application;
 using CytaVex.Apps.MVVM.Services.Data;
+using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Authorization;
 using CytaVex.Carriers;
 using CytaVex.Clients;
@@ -31,6 +35,7 @@ using CytaVex.Suppliers.SupplierProjects;
 using CytaVex.Suppliers.SupplierProjects.Dtos;
 using ReactiveUI;
 using static CytaVex.Apps.Tests.CrmJobTests;
+using static CytaVex.Apps.Tests.PointerInput;
 
 namespace CytaVex.Apps.Tests;
 
@@ -215,6 +220,69 @@ public class SupplierMoreJobTests
         Assert.False(purchases.HasInvoices);
 
         Assert.Equal(project.Id, Assert.Single(record.ProjectsList).Id);
+    }
+
+    // SU3: on the record's Documents tab, a row's ⋮ → Open hands the stored bytes to the desktop's
+    // opener, and ⋮ → Delete, once confirmed, removes the row.
+    [AvaloniaFact]
+    public async Task A_supplier_document_opens_and_is_deleted_from_the_record_tab()
+    {
+        await SignedIn.MasterAsync();
+        var supplier = await NewSupplierAsync(Unique("Étanchéité Zêta"));
+        var upload = new AddEditDocumentViewModel(CytaVex.Enums.Module.Supplier, supplier.Id);
+        upload.UseFile("devis.pdf", "%PDF-1.4 devis"u8.ToArray());
+        await upload.SaveCommand.Execute();
+        // The opener (xdg-open) is, for this test, a script that keeps the bytes it was handed.
+        var folder = Directory.CreateTempSubdirectory("cytavex-opener-").FullName;
+        var opened = Path.Combine(folder, "opened");
+        File.WriteAllText(Path.Combine(folder, "xdg-open"), $"#!/bin/sh\ncat \"$1\" > '{opened}'\n");
+        File.SetUnixFileMode(Path.Combine(folder, "xdg-open"), UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        var path = Environment.GetEnvironmentVariable("PATH");
+        Environment.SetEnvironmentVariable("PATH", folder + ":" + path);
+
+        var record = Create<SupplierOverviewViewModel>(supplier);
+        try
+        {
+            await OnDesktopAsync(null, async () =>
+            {
+                var main = ((IClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime)!.MainWindow!;
+                main.Width = 1400;
+                main.Height = 900;
+                main.Content = new SupplierOverviewPage { DataContext = record };
+                await LoadedAsync(record);
+                TabItem documents = null;
+                await Until(() => (documents = main.GetVisualDescendants().OfType<TabItem>().FirstOrDefault(tab => tab.Name == "DocumentsTab")) is { Bounds.Width: > 0 });
+                Click(main, documents);
+
+                async Task RowMenuAsync(string textKey)
+                {
+                    ToolbarAction item = null;
+                    await Until(() =>
+                    {
+                        var menu = main.GetVisualDescendants().OfType<RowActions>().FirstOrDefault(r => r.IsEffectivelyVisible);
+                        if (menu is null) return false;
+                        if (menu.GetVisualDescendants().OfType<Button>().First().Flyout is not { IsOpen: true }) Click(main, menu);
+                        item = menu.Actions.GetVisualDescendants().OfType<ToolbarAction>().FirstOrDefault(a => a.Text == LanguageLocalizer.Instance[textKey]);
+                        return item is { Bounds.Width: > 0 };
+                    });
+                    Click((TopLevel)item.GetVisualRoot()!, item);
+                }
+
+                await RowMenuAsync("Open");
+                await Until(() => File.Exists(opened) && File.ReadAllText(opened) == "%PDF-1.4 devis");
+
+                await RowMenuAsync("Delete");
+                ConfirmationWindow dialog = null;
+                await Until(() => (dialog = main.OwnedWindows.OfType<ConfirmationWindow>().FirstOrDefault()) is not null);
+                await ((ConfirmationViewModel)dialog.DataContext!).ConfirmCommand.Execute();
+                await Until(() => record.FileList.Count == 0);
+            });
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+        }
+        Assert.Empty(await Service<CytaVex.Files.IFilesService>().GetAllFileByModuleAndId(CytaVex.Enums.Module.Supplier, supplier.Id));
     }
 
     // SU4: the link dialog refuses to save without a supplier, links one to a project and refuses

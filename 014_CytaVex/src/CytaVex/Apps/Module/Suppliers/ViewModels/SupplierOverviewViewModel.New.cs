@@ -57,6 +57,13 @@ public class SupplierOverviewViewModel : LazyLoadedViewModelBase, IRoutableViewM
         EditSupplierCommand = ReactiveCommand.CreateFromTask(EditSupplierAsync);
         DeleteSupplierCommand = ReactiveCommand.CreateFromTask(ConfirmDeleteAsync);
         UploadDocumentCommand = ReactiveCommand.CreateFromTask(UploadDocumentAsync);
+        OpenDocumentCommand = ReactiveCommand.CreateFromTask<File>(async file => { await _files.OpenFileById(file.Id); });
+        EditDocumentCommand = ReactiveCommand.CreateFromTask<File>(EditDocumentAsync);
+        DeleteDocumentCommand = ReactiveCommand.CreateFromTask<File>(async file =>
+        {
+            if (await DocumentDeletion.ConfirmAndDeleteAsync(file))
+                await LoadDocumentsAsync();
+        });
         OpenEmailCommand = ReactiveCommand.Create(() =>
         {
             if (!string.IsNullOrWhiteSpace(Supplier.Email))
@@ -98,6 +105,9 @@ public class SupplierOverviewViewModel : LazyLoadedViewModelBase, IRoutableViewM
     public ReactiveCommand<Unit, Unit> EditSupplierCommand { get; }
     public ReactiveCommand<Unit, Unit> DeleteSupplierCommand { get; }
     public ReactiveCommand<Unit, Unit> UploadDocumentCommand { get; }
+    public ReactiveCommand<File, Unit> OpenDocumentCommand { get; }
+    public ReactiveCommand<File, Unit> EditDocumentCommand { get; }
+    public ReactiveCommand<File, Unit> DeleteDocumentCommand { get; }
     public ReactiveCommand<Unit, Unit> OpenEmailCommand { get; }
     public ReactiveCommand<Unit, Unit> OpenWhatsAppCommand { get; }
     public ReactiveCommand<Unit, Unit> CloseCommand { get; }
@@ -180,6 +190,12 @@ public class SupplierOverviewViewModel : LazyLoadedViewModelBase, IRoutableViewM
     {
         var viewModel = new AddEditDocumentViewModel(CytaVex.Enums.Module.Supplier, Id);
         if (await SlidingContentService.Instance.OpenSlidingContentAsync(viewModel) is not null)
+            await LoadDocumentsAsync();
+    }
+
+    private async Task EditDocumentAsync(File file)
+    {
+        if (await SlidingContentService.Instance.OpenSlidingContentAsync(new AddEditDocumentViewModel(file)) is not null)
             await LoadDocumentsAsync();
     }
 }

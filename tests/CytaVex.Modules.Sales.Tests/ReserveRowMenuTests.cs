@@ -1,15 +1,23 @@
 using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using CytaVex.Apps.MVVM.Controls;
+using CytaVex.Apps.MVVM.Models;
 using CytaVex.Apps.MVVM.Services.Application;
+using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Apps.Tests;
+using CytaVex.Carriers;
 using CytaVex.Modules.Sav.ViewModels;
 using CytaVex.Modules.Sav.Views;
+using CytaVex.Projects;
+using CytaVex.Projects.Dtos;
+using CytaVex.Purchases;
 using CytaVex.Sav;
+using CytaVex.Suppliers;
 
 namespace CytaVex.Modules.Sales.Tests;
 
@@ -75,5 +83,43 @@ public class ReserveRowMenuTests
         for (var i = 0; i < 200 && !System.IO.File.Exists(log); i++)
             await Task.Delay(25);
         Assert.Equal(content, System.IO.File.ReadAllBytes(System.IO.File.ReadAllLines(log).Single()));
+    }
+
+    // Issue 60: the row's Affecter panel offers the supplier's sent order, and the reserve keeps it
+    [AvaloniaFact]
+    public async Task The_assign_panel_offers_the_suppliers_sent_order_and_saves_it_on_the_reserve()
+    {
+        await SignedIn.MasterAsync();
+        var supplier = await ApplicationServiceProvider.CreatePerCallService<ISupplierAppService>().CreateAsync(new Supplier { CompanyName = "Plomberie " + Guid.NewGuid().ToString("N")[..6] });
+        var project = await ApplicationServiceProvider.CreatePerCallService<IProjectAppService>().CreateAsync(new CreateProjectDto { Name = "Résidence " + Guid.NewGuid().ToString("N")[..6], Blocs = [] });
+        var orders = ApplicationServiceProvider.CreatePerCallService<IPurchaseOrderAppService>();
+        var order = await orders.SendAsync((await orders.SaveDraftAsync(new CreatePurchaseOrderDto
+        {
+            SupplierId = supplier.Id, Carrier = new CarrierRef("promotion", project.Id), Subject = "Reprise plomberie",
+            Lines = [new PurchaseOrderLineDto { Designation = "Robinetterie", Quantity = 1, UnitPrice = 800m, VatRate = 19 }],
+        })).Id);
+        var saved = await ApplicationServiceProvider.CreatePerCallService<IReserveAppService>().SaveAsync(new SaveReserveDto
+        {
+            PropertyId = Guid.NewGuid(), PropertyLabel = "C3", Location = "Cuisine", Description = "Évier qui fuit", Severity = ReserveSeverity.Minor
+        });
+        var page = ApplicationServiceProvider.CreateInstance<ReservesViewModel>();
+        page.Search = saved.Number;
+        await page.RefreshCommand.Execute();
+
+        AssignReserveViewModel panel = null;
+        EventHandler<SlidingContent> seen = (_, content) => panel = content.ContentVm as AssignReserveViewModel;
+        SlidingContentService.Instance.OpenSlidingContentEvent += seen;
+        var assigning = page.AssignCommand.Execute(page.Reserves.Single(r => r.Dto.Id == saved.Id)).ToTask();
+        for (var i = 0; i < 200 && panel?.IsLoaded != true; i++)
+            await Task.Delay(25);
+        SlidingContentService.Instance.OpenSlidingContentEvent -= seen;
+        panel!.SelectedSupplier = panel.Suppliers.Single(s => s.Id == supplier.Id);
+        for (var i = 0; i < 200 && !panel.HasOrders; i++)
+            await Task.Delay(25);
+        panel.SelectedOrder = Assert.Single(panel.Orders, o => o.Id == order.Id);
+        await panel.SaveCommand.Execute();
+        await assigning;
+
+        Assert.Equal(order.Id, (await ApplicationServiceProvider.CreatePerCallService<IReserveAppService>().GetByIdAsync(saved.Id)).CostPurchaseOrderId);
     }
 }

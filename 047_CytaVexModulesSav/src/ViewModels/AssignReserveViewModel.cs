@@ -109,7 +109,7 @@ public class AssignReserveViewModel : LazyLoadedViewModelBase
         Loaded();
     }
 
-    /// <summary>The orders the selected supplier can carry — ordered/confirmed/received — plus the reserve's current one, so it stays selectable.</summary>
+    /// <summary>The orders the selected supplier can carry — sent, in progress, received or settled — plus the reserve's current one, so it stays selectable.</summary>
     private async Task LoadOrdersAsync()
     {
         if (SelectedSupplier is null)
@@ -124,7 +124,7 @@ public class AssignReserveViewModel : LazyLoadedViewModelBase
         {
             // Only the first 50 orders of the supplier are looked at.
             var page = await _orders.GetPagedAsync(new PagedPurchaseOrderRequestDto { SupplierId = SelectedSupplier.Id, MaxResultCount = 50 });
-            var offered = page.Items.Where(order => order.Status is PurchaseOrderStatus.Ordered or PurchaseOrderStatus.Confirmed or PurchaseOrderStatus.Received).ToList();
+            var offered = page.Items.Where(order => PurchaseOrder.IsCommittedStatus(order.Status)).ToList();
             // The reserve's linked order is fetched on its own only when the saved supplier is
             // reselected and the order is missing from the filtered first page. If that fetch
             // fails, it is logged and the list goes on without it.

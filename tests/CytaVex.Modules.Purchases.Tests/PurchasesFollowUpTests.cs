@@ -70,6 +70,9 @@ public class PurchasesFollowUpTests
         await generating;
         Assert.False(situations.HasSituationsError, situations.SituationsError);
         Assert.Equal(0, situations.BillableCount);
+        // It bills the situation with its VAT (4 000 HT + 760), and nothing is left to bill.
+        var bill = Assert.Single(await Service<IInvoiceAppService>().GetAllAsync(direction: InvoiceDirection.Purchase), i => i.PurchaseOrderId == order.Id);
+        Assert.Equal(4760m, bill.TotalInclTax);
 
         situations.AcceptanceDate = new DateTime(2026, 6, 15);
         await situations.RegisterAcceptanceCommand.Execute();

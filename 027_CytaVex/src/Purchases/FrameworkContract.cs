@@ -217,15 +217,15 @@ public class WorkSituation : CompanyEntityBase<Guid>
 
     #region Bills
     /// <summary>
-    /// Montant de cette situation couvert par des factures fournisseur.
+    /// Montant TTC de cette situation couvert par des factures fournisseur.
     /// </summary>
     public decimal InvoicedByBillsAmount { get; set; }
 
     /// <summary>
-    /// Reste a facturer cette situation pour etre 100 % couverte par des factures fournisseur.
+    /// Reste a facturer (TTC) cette situation pour etre 100 % couverte par des factures fournisseur.
     /// </summary>
     [NotMapped]
-    public decimal RemainingToBill => Amount - InvoicedByBillsAmount;
+    public decimal RemainingToBill => Amount + VatAmount - InvoicedByBillsAmount;
 
     /// <summary>
     /// Situation entierement facturee (validee + reste a facturer <= 0).

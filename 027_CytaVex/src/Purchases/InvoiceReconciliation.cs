@@ -4,7 +4,7 @@ namespace CytaVex.Purchases;
 /// Le rapprochement commande / validé / déjà facturé / facture – fonction pure, sans EF ni service.
 /// </summary>
 /// <remarks>
-/// Montants en HT pur. <paramref name="alreadyBilled"/> doit rester
+/// Montants TTC, comme la facture comparée. <paramref name="alreadyBilled"/> doit rester
 /// figé avant l'enregistrement de la facture qu'on compare.
 /// </remarks>
 public static class InvoiceReconciliation

@@ -69,7 +69,7 @@ public class InvoiceReconciliationAppService : AppServiceBase,
             ?? throw new AppException("Bon de commande introuvable.");
 
         var situations = await ValidatedSituationsAsync(purchaseOrderId);
-        var validatedTotal = situations.Sum(s => s.Amount);
+        var validatedTotal = situations.Sum(s => s.Amount + s.VatAmount);
         var alreadyBilled = situations.Sum(s => s.InvoicedByBillsAmount);
 
         // With no validated situation, the goods received value stands in for validated work and
@@ -358,7 +358,7 @@ public class InvoiceReconciliationAppService : AppServiceBase,
                     OrderNumber = situation?.PurchaseOrder?.Number,
                     Number = situation?.Number ?? 0,
                     Date = situation?.Date ?? default,
-                    SituationAmount = situation?.Amount ?? 0m,
+                    SituationAmount = situation is null ? 0m : situation.Amount + situation.VatAmount,
                     LinkedAmount = link.Amount,
                     Status = situation?.Status ?? default
                 };

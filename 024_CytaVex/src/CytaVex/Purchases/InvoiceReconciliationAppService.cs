@@ -464,7 +464,7 @@ public class InvoiceReconciliationAppService : AppServiceBase,
                               + CytaVex.Formatting.FrenchTypography.ShortDate(line.Date)
                               + (string.IsNullOrWhiteSpace(order.Subject) ? string.Empty : " — " + order.Subject)
                               + (line.Retention > 0
-                                    ? $" (retenue de garantie {line.Retention:N2} retenue au règlement)"
+                                    ? $" (retenue de garantie {line.Retention.ToString("N2", CytaVex.Formatting.FrenchTypography.French)} retenue au règlement)"
                                     : string.Empty),
                 Quantity = 1m,
                 UnitPrice = line.UnitPriceExclTax,

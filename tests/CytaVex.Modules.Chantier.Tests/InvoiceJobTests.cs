@@ -181,6 +181,32 @@ public class InvoiceJobTests
         await opening;
     }
 
+    // AC01: an unpaid sale credited from its row's menu leaves nothing due on its row nor on its
+    // credit note's, and the year's outstanding falls by its total once
+    [AvaloniaFact]
+    public async Task A_credited_unpaid_sale_leaves_nothing_due_on_its_rows_and_in_the_year()
+    {
+        await SignedIn.MasterAsync();
+        var invoices = Service<IInvoiceAppService>();
+        var sale = await invoices.IssueAsync((await invoices.SaveDraftAsync(new SaveInvoiceDto
+        {
+            Direction = InvoiceDirection.Sale, ClientId = await ClientAsync(), Date = DateTime.Today,
+            Lines = [new InvoiceLineDto { Description = "Appartement C4 — acompte", Quantity = 1, UnitPrice = 1000m, VatRate = 19 }]
+        })).Id);
+
+        // Dated today as its credit note will be, so both fall in the list's year.
+        var list = Create<InvoicesViewModel>();
+        await Until(() => list.IsLoaded);
+        list.SearchText = sale.ClientName;
+        await Until(() => list.IsLoaded && list.Invoices.Count == 1 && list.Invoices[0].Dto.Id == sale.Id);
+        var before = list.YearOutstanding;
+
+        await Confirming(() => list.CreditCommand.Execute(list.Invoices[0]).ToTask());
+        await Until(() => list.IsLoaded && list.Invoices.Count == 2);
+        Assert.All(list.Invoices, row => Assert.Equal(Money.Exact(0m), row.OutstandingText));
+        Assert.Equal(before - 1190m, list.YearOutstanding);
+    }
+
     // AC01: a supplier's invoice billed from a validated situation is issued through the
     // reconciliation, shows its situations and is settled on its due; Purchases opens the editor
     // for an order's invoice

@@ -143,7 +143,9 @@ public class InvoiceAppService(
         // both counted. A credit note's negative total offsets the original it credits.
         var total = rows.Sum(i => i.TotalInclTax);
         var tax = rows.Sum(i => i.TotalTax);
-        var issued = rows.Where(i => i.Status == InvoiceStatus.Issued).ToList();
+        // The credited original has left the issued pile, and its credit note offsets it: the note
+        // stays out too, or the credit would count twice.
+        var issued = rows.Where(i => i.Status == InvoiceStatus.Issued && i.CreditNoteOfInvoiceId == null).ToList();
         var issuedTotal = issued.Sum(i => i.TotalInclTax);
 
         // What the issued pile is still owed: the cashier rows pointing at an issued invoice,
@@ -160,8 +162,8 @@ public class InvoiceAppService(
                                   && issuedIds.Contains(payment.InvoiceId.Value))
                 .SumAsync(payment => (decimal?)(payment.Amount ?? 0m)) ?? 0m;
 
-        // Only issued invoices enter the outstanding figure. Example: issued totals of 1 000 with
-        // 400 paid give 600.
+        // Only issued invoices, credit notes aside, enter the outstanding figure. Example: issued
+        // totals of 1 000 with 400 paid give 600.
         return new InvoiceYearTotalsDto
         {
             Total = total,
@@ -752,6 +754,7 @@ public class InvoiceAppService(
                 OffMarketReason = i.OffMarketReason,
                 CreditNoteId = credited ? credit.Id : null,
                 CreditNoteNumber = credited ? credit.Number : null,
+                CreditNoteOfInvoiceId = i.CreditNoteOfInvoiceId,
                 Lines = i.Lines.Select(l => new InvoiceLineDto
                 {
                     Id = l.Id,

@@ -21,7 +21,8 @@ public class InvoiceDto : EntityDto<Guid>
     public decimal TotalTax { get; set; }
     public decimal TotalInclTax { get; set; }
     public decimal Paid { get; set; }
-    public decimal Outstanding => TotalInclTax - Paid;
+    /// <summary>What is still owed. A credit note offsets the original it credits, so neither is owed any more.</summary>
+    public decimal Outstanding => Status == InvoiceStatus.Credited || CreditNoteOfInvoiceId is not null ? 0m : TotalInclTax - Paid;
     public bool IsEditable { get; set; }
     public Guid? PurchaseOrderId { get; set; }
     public string PurchaseOrderNumber { get; set; }
@@ -29,6 +30,8 @@ public class InvoiceDto : EntityDto<Guid>
     public string OffMarketReason { get; set; }
     public Guid? CreditNoteId { get; set; }
     public string CreditNoteNumber { get; set; }
+    /// <summary>Set on a credit note: the invoice it cancels.</summary>
+    public Guid? CreditNoteOfInvoiceId { get; set; }
     public List<InvoiceLineDto> Lines { get; set; } = new();
 }
 

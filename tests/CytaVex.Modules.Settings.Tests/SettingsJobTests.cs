@@ -28,6 +28,10 @@ using CytaVex.Authorization;
 using System.Reactive.Linq;
 using Microsoft.Extensions.DependencyInjection;
 using Avalonia.Threading;
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.VisualTree;
+using CytaVex.Modules.Settings.Views.Tabs.UserTabs;
 using CytaVex.Apps.MVVM.ViewModels;
 
 namespace CytaVex.Modules.Settings.Tests;
@@ -132,6 +136,36 @@ public class SettingsJobTests : IDisposable
         Assert.True(reset.IsShowSaveError);
         reset.ConfirmPassword = "Other-2026!";
         Assert.True(await reset.ResetAsync(null));
+    }
+
+    // SE05: the role list sits in a popup; a press on a row picks the role
+    [AvaloniaFact]
+    public async Task A_role_pressed_in_the_user_form_is_picked_and_the_user_is_saved_with_it()
+    {
+        await SignedIn.MasterAsync();
+        var editor = await OpenAsync<UserAddEditViewModel>();
+        editor.SelectedUser.UserName = "yacine";
+        editor.SelectedUser.Name = "Yacine";
+        editor.SelectedUser.Surname = "Mansouri";
+        editor.SelectedUser.EmailAddress = "yacine@tizi.dz";
+        editor.NewPassword = editor.ConfirmPassword = "Yacine-2026!";
+        var window = new Window { Width = 900, Height = 900, Content = new UserAddEditView { DataContext = editor } };
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+
+        var toggle = window.GetVisualDescendants().OfType<ToggleButton>().Single(t => t.Name == "RolesToggleButton");
+        PointerInput.Click(window, toggle);
+        var row = window.GetVisualDescendants().OfType<Popup>().Single(p => p.PlacementTarget == toggle).Child.GetVisualDescendants().OfType<Border>()
+            .First(b => b.DataContext == editor.Roles[0] && b.Child is TextBlock);
+        PointerInput.Click(TopLevel.GetTopLevel(row), row);
+        Assert.Equal(1, editor.SelectedRolesCount);
+        await editor.SaveCommand.Execute();
+        window.Close();
+
+        Assert.Null(editor.SaveErrorText);
+        var users = Service<IUserAppService>();
+        var saved = await users.GetAsync((await users.GetAllUsers()).Single(u => u.UserName == "yacine").Id);
+        Assert.Equal([editor.Roles[0].RoleDto.Name], saved.RoleNames);
     }
 
     // SE06

@@ -6,7 +6,7 @@ using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.ReactiveUI;
-using Avalonia.VisualTree;
+using Avalonia.LogicalTree;
 using CytaVex.Apps.MVVM.Converters;
 using CytaVex.Modules.Settings.ViewModels.Tabs.User;
 
@@ -55,7 +55,7 @@ public partial class UserAddEditView : ReactiveUserControl<UserAddEditViewModel>
             row.PointerPressed += (_, _) =>
             {
                 if (row.DataContext is UserRoleModel role &&
-                    row.FindAncestorOfType<UserAddEditView>()?.DataContext is UserAddEditViewModel editor)
+                    row.FindLogicalAncestorOfType<UserAddEditView>()?.DataContext is UserAddEditViewModel editor)
                 {
                     role.SelectCommand.Execute(editor).Subscribe();
                 }

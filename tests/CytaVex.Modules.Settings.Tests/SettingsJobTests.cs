@@ -26,6 +26,9 @@ using CytaVex.Modules.Settings.ViewModels.Tabs.Database;
 using CytaVex.Apps.MVVM.Helpers;
 using CytaVex.Authorization;
 using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
+using CytaVex.Apps.MVVM.Models;
+using CytaVex.Apps.MVVM.Services.Data;
 using Microsoft.Extensions.DependencyInjection;
 using Avalonia.Threading;
 using Avalonia.Controls;
@@ -166,6 +169,44 @@ public class SettingsJobTests : IDisposable
         var users = Service<IUserAppService>();
         var saved = await users.GetAsync((await users.GetAllUsers()).Single(u => u.UserName == "yacine").Id);
         Assert.Equal([editor.Roles[0].RoleDto.Name], saved.RoleNames);
+    }
+
+    // SE05: the users tab keeps its scope while the form, in a scope of its own, changes a user's roles
+    [AvaloniaFact]
+    public async Task A_user_whose_roles_are_changed_is_listed_and_opened_again_with_the_new_role_only()
+    {
+        await SignedIn.MasterAsync();
+        var roles = (await Service<IRoleAppService>().GetAllRolesWithBasicDetails()).Select(r => r.Name).Take(2).ToArray();
+        await ApplicationServiceProvider.CreatePerCallService<IUserAppService>().CreateAsync(new CreateUserDto
+        {
+            UserName = "amel", Name = "Amel", Surname = "Kaci", EmailAddress = "amel@tizi.dz", RoleNames = [roles[0]], Password = "Amel-2026!"
+        });
+        var tab = await OpenAsync<UserTabViewModel>();
+        async Task<(UserAddEditViewModel, Task)> EditAsync()
+        {
+            UserAddEditViewModel form = null;
+            EventHandler<SlidingContent> grab = (_, content) => form = content.ContentVm as UserAddEditViewModel;
+            SlidingContentService.Instance.OpenSlidingContentEvent += grab;
+            var editing = tab.EditUserCommand.Execute(tab.UsersList.Single(u => u.UserName == "amel")).ToTask();
+            for (var i = 0; i < 500 && form?.IsLoaded != true; i++)
+            {
+                Dispatcher.UIThread.RunJobs();
+                await Task.Delay(10);
+            }
+            SlidingContentService.Instance.OpenSlidingContentEvent -= grab;
+            return (form, editing);
+        }
+
+        var (form, editing) = await EditAsync();
+        foreach (var role in form.Roles) role.IsSelected = role.RoleDto.Name == roles[1];
+        await form.SaveCommand.Execute();
+        await editing;
+        Assert.Equal([roles[1]], tab.UsersList.Single(u => u.UserName == "amel").RoleNames);
+
+        (form, editing) = await EditAsync();
+        Assert.Equal([roles[1]], form.Roles.Where(r => r.IsSelected).Select(r => r.RoleDto.Name));
+        await form.CloseCommand.Execute();
+        await editing;
     }
 
     // SE06

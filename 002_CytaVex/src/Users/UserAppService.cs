@@ -56,7 +56,7 @@ namespace CytaVex.Users
 
         public async Task<UserDto> GetAsync(long id)
         {
-            var user = await _repository.GetAllIncluding(x => x.Roles).FirstOrDefaultAsync(x => x.Id == id);
+            var user = await _repository.GetAllIncluding(x => x.Roles).AsNoTracking().FirstOrDefaultAsync(x => x.Id == id);
 
             if (user == null)
             {
@@ -87,7 +87,7 @@ namespace CytaVex.Users
 
         public async Task<PagedResultDto<UserDto>> GetAllAsync(PagedUserResultRequestDto input)
         {
-            var query = _repository.GetAllIncluding(x => x.Roles).AsQueryable();
+            var query = _repository.GetAllIncluding(x => x.Roles).AsNoTracking();
 
             if (!string.IsNullOrWhiteSpace(input.Keyword))
             {

@@ -45,7 +45,6 @@ public partial class UserAddEditView : ReactiveUserControl<UserAddEditViewModel>
 
             var row = new Border
             {
-                Background = Brushes.Transparent,
                 HorizontalAlignment = HorizontalAlignment.Stretch,
                 VerticalAlignment = VerticalAlignment.Stretch,
                 Child = name

@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using CytaVex.Apps.MVVM.Controls;
 using CytaVex.Apps.MVVM.Services.Application;
 using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Cashiers;
@@ -11,6 +12,7 @@ using CytaVex.Modules.Cashier.ViewModels;
 using CytaVex.Modules.Cashier.Views;
 using static CytaVex.Modules.Clients.Tests.CashierJobTests;
 using static CytaVex.Modules.Clients.Tests.ClientJobTests;
+using static CytaVex.Apps.Tests.PointerInput;
 
 namespace CytaVex.Modules.Clients.Tests;
 
@@ -45,7 +47,7 @@ public class CashierScreenJobTests
         window.Close();
     }
 
-    // Issue 55 (CA3): a removed movement's row is struck through, the line telling of the removal
+    // Issue 55 (CA3): a removed movement's row is struck through, the row telling of the removal
     [AvaloniaFact]
     public async Task A_removed_movement_is_drawn_struck_through()
     {
@@ -59,9 +61,32 @@ public class CashierScreenJobTests
         var window = Shown(list);
 
         var row = Assert.Single(window.GetVisualDescendants().OfType<DataGridRow>(), r => r.IsVisible);
-        Assert.Contains(row.GetVisualDescendants().OfType<Border>(), line => line.IsVisible && line.Height == 1 && ToolTip.GetTip(line) is string { Length: > 0 });
-        // The removal's month is written in the user's language ("décembre" in French).
-        Assert.Contains(row.GetVisualDescendants().OfType<Border>(), line => ToolTip.GetTip(line) is string tip && tip.Contains(DateTime.Now.ToString("MMMM", LanguageLocalizer.Instance.Culture)));
+        Assert.Contains(row.GetVisualDescendants().OfType<Border>(), line => line.IsVisible && line.Height == 1);
+        // The row tells of the removal, its month written in the user's language ("décembre" in French).
+        Assert.Contains(row.GetVisualDescendants().OfType<Control>(), part => ToolTip.GetTip(part) is string tip && tip.Contains(DateTime.Now.ToString("MMMM", LanguageLocalizer.Instance.Culture)));
+        window.Close();
+    }
+
+    // Issue 59 (CA3): a press at a removed row's ⋮ goes through the line drawn over the row and opens the menu
+    [AvaloniaFact]
+    public async Task A_removed_rows_menu_opens_at_its_centre()
+    {
+        await MasterAsync();
+        var tag = "CAM-" + Guid.NewGuid().ToString("N")[..6];
+        await RecordAsync(TransactionType.In, 80m, (await NewProjectAsync()).Id, tag);
+        await ApplicationServiceProvider.CreatePerCallService<ICashierAppService>().DeleteAsync(Assert.Single(await MovementsAsync(tag)).Id);
+        var list = await Loaded(ApplicationServiceProvider.CreateInstance<CashierViewModel>());
+        list.SearchText = tag;
+        await Until(() => list.CashierList?.Count == 1);
+        var window = Shown(list);
+
+        // The rows are drawn again when the removal's news comes back: the ⋮ is pressed until its menu opens.
+        await Until(() =>
+        {
+            var menu = window.GetVisualDescendants().OfType<RowActions>().FirstOrDefault(r => r.IsEffectivelyVisible)?.GetVisualDescendants().OfType<Button>().First();
+            if (menu is { Flyout.IsOpen: false }) Click(window, menu);
+            return menu is { Flyout.IsOpen: true };
+        });
         window.Close();
     }
 

@@ -10,9 +10,9 @@ public sealed class RemovalNoteConverter : IValueConverter
 {
     public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
     {
-        // Null, a live entry or any other type yields an empty string.
+        // Null, a live entry or any other type yields no note, so its row shows no tooltip.
         if (value is not GetCashierDto dto || !dto.IsRemoved)
-            return string.Empty;
+            return null;
 
         var lang = LanguageLocalizer.Instance;
 

@@ -33,23 +33,25 @@ public partial class CashierPage
     private object? CreateRowTemplate() =>
         Avalonia.Application.Current!.TryFindResource(typeof(DataGridRow), out var theme) && theme is ControlTheme controlTheme
             && controlTheme.Setters.OfType<Setter>().FirstOrDefault(s => s.Property == TemplatedControl.TemplateProperty)?.Value is IControlTemplate rowTemplate
-            ? new RemovedRowTemplate(rowTemplate, CreateRemovedLine)
+            ? new RemovedRowTemplate(rowTemplate, CreateStruckRow)
             : null;
 
-    private Control CreateRemovedLine()
+    /// <summary>The row under its line: presses go through the line to the cells and the ⋮, the row tells of the removal.</summary>
+    private Control CreateStruckRow(Control row)
     {
-        var line = new Border { Height = 1, HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Stretch, VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center, Opacity = 0.5 };
+        var line = new Border { Height = 1, HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Stretch, VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center, Opacity = 0.5, IsHitTestVisible = false };
         line.Bind(IsVisibleProperty, new Binding("IsRemoved"));
-        line.Bind(ToolTip.TipProperty, new Binding { Converter = (RemovalNoteConverter)Resources["RemovalNoteConverter"]! });
         line.Bind(Border.BackgroundProperty, new Avalonia.Markup.Xaml.MarkupExtensions.DynamicResourceExtension("RedBrush2"));
         line.Bind(MarginProperty, new Avalonia.Markup.Xaml.MarkupExtensions.DynamicResourceExtension("GapDefaultX"));
-        return line;
+        var struck = new Grid { Children = { row, line } };
+        struck.Bind(ToolTip.TipProperty, new Binding { Converter = (RemovalNoteConverter)Resources["RemovalNoteConverter"]! });
+        return struck;
     }
 
     /// <summary>The theme's row with the line drawn over it; the row finds its parts in the theme template's names.</summary>
-    private sealed class RemovedRowTemplate(IControlTemplate row, Func<Control> removedLine) : IControlTemplate
+    private sealed class RemovedRowTemplate(IControlTemplate row, Func<Control, Control> struckRow) : IControlTemplate
     {
         public TemplateResult<Control>? Build(TemplatedControl param) =>
-            row.Build(param) is { } built ? new(new Grid { Children = { built.Result, removedLine() } }, built.NameScope) : null;
+            row.Build(param) is { } built ? new(struckRow(built.Result), built.NameScope) : null;
     }
 }

@@ -9,6 +9,7 @@ using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.ReactiveUI;
 using CytaVex.Apps.MVVM.Extensions;
+using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Modules.Accounting.ViewModels;
 using Path = Avalonia.Controls.Shapes.Path;
 
@@ -56,7 +57,8 @@ public partial class AddEditInvoiceView : ReactiveUserControl<AddEditInvoiceView
             {
                 Minimum = 0m,
                 ShowButtonSpinner = false,
-                FormatString = "N0"
+                FormatString = "N0",
+                NumberFormat = LanguageLocalizer.Instance.Culture.NumberFormat
             };
             Grid.SetColumn(quantity, 3);
             quantity.Bind(NumericUpDown.ValueProperty, new Binding("Quantity") { Mode = BindingMode.TwoWay });
@@ -68,7 +70,8 @@ public partial class AddEditInvoiceView : ReactiveUserControl<AddEditInvoiceView
             {
                 Minimum = 0m,
                 ShowButtonSpinner = false,
-                FormatString = "N2"
+                FormatString = "N2",
+                NumberFormat = LanguageLocalizer.Instance.Culture.NumberFormat
             };
             Grid.SetColumn(unitPrice, 5);
             unitPrice.Bind(NumericUpDown.ValueProperty, new Binding("UnitPrice") { Mode = BindingMode.TwoWay });

@@ -11,6 +11,7 @@ using CytaVex.Purchases;
 using CytaVex.Suppliers;
 using CytaVex.Validations;
 using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
 
 namespace CytaVex.Modules.Purchases.Tests;
 
@@ -66,7 +67,11 @@ public class PurchasesFollowUpTests
 
         // The supplier invoice generated from the billable situation opens in a panel of its own.
         var (invoice, generating) = await Session.PanelAsync(async () => await situations.GenerateInvoiceCommand.Execute());
-        if (invoice is not null) SlidingContentService.Instance.CloseSlidingContent(invoice);
+        // Its reconciliation panel does not count the draft's own credit of the situation: no gap.
+        var editor = Assert.IsType<CytaVex.Modules.Accounting.ViewModels.AddEditInvoiceViewModel>(invoice);
+        for (var i = 0; i < 200 && !editor.HasPanel; i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(25); }
+        Assert.Equal($"{LanguageLocalizer.Instance["ApprovalGap"]} {Money.Exact(0m)} ({Percent.Format(0m, 1)})", editor.PanelGapText);
+        SlidingContentService.Instance.CloseSlidingContent(invoice);
         await generating;
         Assert.False(situations.HasSituationsError, situations.SituationsError);
         Assert.Equal(0, situations.BillableCount);

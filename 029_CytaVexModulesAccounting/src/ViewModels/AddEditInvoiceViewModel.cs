@@ -287,7 +287,7 @@ public class AddEditInvoiceViewModel : ViewModelBase
         }
         try
         {
-            var panel = await ApplicationServiceProvider.CreatePerCallService<IInvoiceReconciliationAppService>().GetPanelAsync(order.Id, Lines.Sum(l => l.AmountExclTax + l.TaxAmount));
+            var panel = await ApplicationServiceProvider.CreatePerCallService<IInvoiceReconciliationAppService>().GetPanelAsync(order.Id, Lines.Sum(l => l.AmountExclTax + l.TaxAmount), _context.Invoice?.Id);
             var accent = panel.Level switch
             {
                 ReconciliationLevel.Covered => "GreenBrush",

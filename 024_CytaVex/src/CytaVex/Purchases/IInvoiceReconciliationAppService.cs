@@ -12,9 +12,9 @@ public interface IInvoiceReconciliationAppService
 {
     /// <summary>
     /// The invoice amount is passed in separately from the order id, so the panel is built for that
-    /// amount.
+    /// amount; a saved invoice's own credits of the situations are not counted as already billed.
     /// </summary>
-    Task<ReconciliationPanelDto> GetPanelAsync(Guid purchaseOrderId, decimal invoiceAmount);
+    Task<ReconciliationPanelDto> GetPanelAsync(Guid purchaseOrderId, decimal invoiceAmount, Guid? invoiceId = null);
 
     [RequiresPermission("Permissions.Achats.BonCommande.Update")]
     Task<IssueReconciledResultDto> IssueReconciledAsync(Guid invoiceId);

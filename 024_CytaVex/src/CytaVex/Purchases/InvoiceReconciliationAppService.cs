@@ -61,7 +61,7 @@ public class InvoiceReconciliationAppService : AppServiceBase,
         _unitOfWork = unitOfWork;
     }
 
-    public async Task<ReconciliationPanelDto> GetPanelAsync(Guid purchaseOrderId, decimal invoiceAmount)
+    public async Task<ReconciliationPanelDto> GetPanelAsync(Guid purchaseOrderId, decimal invoiceAmount, Guid? invoiceId = null)
     {
         var order = await _orders.GetAll().AsNoTracking()
             .Include(o => o.Lines)
@@ -70,7 +70,9 @@ public class InvoiceReconciliationAppService : AppServiceBase,
 
         var situations = await ValidatedSituationsAsync(purchaseOrderId);
         var validatedTotal = situations.Sum(s => s.Amount + s.VatAmount);
-        var alreadyBilled = situations.Sum(s => s.InvoicedByBillsAmount);
+        var ids = situations.Select(s => s.Id).ToList();
+        var alreadyBilled = situations.Sum(s => s.InvoicedByBillsAmount) - await _links.GetAll().AsNoTracking()
+            .Where(link => link.InvoiceId == invoiceId && ids.Contains(link.WorkSituationId)).SumAsync(link => link.Amount);
 
         // With no validated situation, the goods received value stands in for validated work and
         // the order's invoiced total for what is already billed; if nothing was received either,
@@ -123,7 +125,7 @@ public class InvoiceReconciliationAppService : AppServiceBase,
             return new IssueReconciledResultDto { Executed = true };
         }
 
-        var panel = await GetPanelAsync(orderId, invoice.TotalInclTax);
+        var panel = await GetPanelAsync(orderId, invoice.TotalInclTax, invoice.Id);
         // Above tolerance, posting is deferred to the validation service, which either runs the
         // callback now or keeps the invoice in draft until ApplyIssueDecisionAsync is called.
         if (panel.Level == ReconciliationLevel.ApprovalRequired)

@@ -28,11 +28,10 @@ public class InvoiceSituationsBody : UserControl
         {
             ItemTemplate = new FuncDataTemplate<ReconciledSituationDto>((situation, _) =>
             {
-                var grid = new Grid { ColumnDefinitions = new ColumnDefinitions("*,110,130,130") };
-                Cell(grid, 0, $"{situation?.OrderNumber} · n° {situation?.Number}", TextAlignment.Left);
-                Cell(grid, 1, situation?.Date.ToString("dd MMM yyyy", LanguageLocalizer.Instance.Culture), TextAlignment.Left);
-                Cell(grid, 2, Money.Exact(situation?.SituationAmount ?? 0), TextAlignment.Right);
-                Cell(grid, 3, Money.Exact(situation?.LinkedAmount ?? 0), TextAlignment.Right);
+                var grid = new Grid { ColumnDefinitions = new ColumnDefinitions("*,130,130") };
+                Cell(grid, 0, $"{situation?.OrderNumber} · n° {situation?.Number} · {situation?.Date.ToString("dd MMM yyyy", LanguageLocalizer.Instance.Culture)}", TextAlignment.Left);
+                Cell(grid, 1, Money.Exact(situation?.SituationAmount ?? 0), TextAlignment.Right);
+                Cell(grid, 2, Money.Exact(situation?.LinkedAmount ?? 0), TextAlignment.Right);
                 return grid;
             })
         };

@@ -194,6 +194,12 @@ public class WorkSituation : CompanyEntityBase<Guid>
     /// </summary>
     public decimal NetPayable { get; set; }
 
+    /// <summary>
+    /// Montant TTC de la situation = Amount + VatAmount, ce que les factures fournisseur couvrent.
+    /// </summary>
+    [NotMapped]
+    public decimal AmountInclTax => Amount + VatAmount;
+
     #endregion Amounts
 
     #region Status
@@ -225,7 +231,7 @@ public class WorkSituation : CompanyEntityBase<Guid>
     /// Reste a facturer (TTC) cette situation pour etre 100 % couverte par des factures fournisseur.
     /// </summary>
     [NotMapped]
-    public decimal RemainingToBill => Amount + VatAmount - InvoicedByBillsAmount;
+    public decimal RemainingToBill => AmountInclTax - InvoicedByBillsAmount;
 
     /// <summary>
     /// Situation entierement facturee (validee + reste a facturer <= 0).

@@ -69,7 +69,7 @@ public class InvoiceReconciliationAppService : AppServiceBase,
             ?? throw new AppException("Bon de commande introuvable.");
 
         var situations = await ValidatedSituationsAsync(purchaseOrderId);
-        var validatedTotal = situations.Sum(s => s.Amount + s.VatAmount);
+        var validatedTotal = situations.Sum(s => s.AmountInclTax);
         var ids = situations.Select(s => s.Id).ToList();
         var alreadyBilled = situations.Sum(s => s.InvoicedByBillsAmount) - await _links.GetAll().AsNoTracking()
             .Where(link => link.InvoiceId == invoiceId && ids.Contains(link.WorkSituationId)).SumAsync(link => link.Amount);
@@ -360,7 +360,7 @@ public class InvoiceReconciliationAppService : AppServiceBase,
                     OrderNumber = situation?.PurchaseOrder?.Number,
                     Number = situation?.Number ?? 0,
                     Date = situation?.Date ?? default,
-                    SituationAmount = situation is null ? 0m : situation.Amount + situation.VatAmount,
+                    SituationAmount = situation?.AmountInclTax ?? 0m,
                     LinkedAmount = link.Amount,
                     Status = situation?.Status ?? default
                 };

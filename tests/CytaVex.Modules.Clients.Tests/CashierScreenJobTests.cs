@@ -51,14 +51,7 @@ public class CashierScreenJobTests
     [AvaloniaFact]
     public async Task A_removed_movement_is_drawn_struck_through()
     {
-        await MasterAsync();
-        var tag = "CAR-" + Guid.NewGuid().ToString("N")[..6];
-        await RecordAsync(TransactionType.In, 120m, (await NewProjectAsync()).Id, tag);
-        await ApplicationServiceProvider.CreatePerCallService<ICashierAppService>().DeleteAsync(Assert.Single(await MovementsAsync(tag)).Id);
-        var list = await Loaded(ApplicationServiceProvider.CreateInstance<CashierViewModel>());
-        list.SearchText = tag;
-        await list.FilterCashierVm.FilterButtonCommand.Execute(null!);
-        var window = Shown(list);
+        var window = await RemovedMovementShownAsync();
 
         var row = Assert.Single(window.GetVisualDescendants().OfType<DataGridRow>(), r => r.IsVisible);
         Assert.Contains(row.GetVisualDescendants().OfType<Border>(), line => line.IsVisible && line.Height == 1);
@@ -71,14 +64,7 @@ public class CashierScreenJobTests
     [AvaloniaFact]
     public async Task A_removed_rows_menu_opens_at_its_centre()
     {
-        await MasterAsync();
-        var tag = "CAM-" + Guid.NewGuid().ToString("N")[..6];
-        await RecordAsync(TransactionType.In, 80m, (await NewProjectAsync()).Id, tag);
-        await ApplicationServiceProvider.CreatePerCallService<ICashierAppService>().DeleteAsync(Assert.Single(await MovementsAsync(tag)).Id);
-        var list = await Loaded(ApplicationServiceProvider.CreateInstance<CashierViewModel>());
-        list.SearchText = tag;
-        await Until(() => list.CashierList?.Count == 1);
-        var window = Shown(list);
+        var window = await RemovedMovementShownAsync();
 
         // The rows are drawn again when the removal's news comes back: the ⋮ is pressed until its menu opens.
         await Until(() =>
@@ -88,6 +74,19 @@ public class CashierScreenJobTests
             return menu is { Flyout.IsOpen: true };
         });
         window.Close();
+    }
+
+    /// <summary>A movement recorded then removed, the register's page showing only it.</summary>
+    private static async Task<Window> RemovedMovementShownAsync()
+    {
+        await MasterAsync();
+        var tag = "CAR-" + Guid.NewGuid().ToString("N")[..6];
+        await RecordAsync(TransactionType.In, 120m, (await NewProjectAsync()).Id, tag);
+        await ApplicationServiceProvider.CreatePerCallService<ICashierAppService>().DeleteAsync(Assert.Single(await MovementsAsync(tag)).Id);
+        var list = await Loaded(ApplicationServiceProvider.CreateInstance<CashierViewModel>());
+        list.SearchText = tag;
+        await list.FilterCashierVm.FilterButtonCommand.Execute(null!);
+        return Shown(list);
     }
 
     /// <summary>The register's page in a window, shown and laid out.</summary>

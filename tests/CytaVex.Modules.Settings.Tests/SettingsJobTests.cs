@@ -70,6 +70,18 @@ public class SettingsJobTests : IDisposable
 
     private static async Task ReloadAsync(LazyLoadedViewModelBase vm) => await vm.InitializeAsync();
 
+    /// <summary>The form that adds a user, its fields filled.</summary>
+    private async Task<UserAddEditViewModel> NewUserFormAsync(string userName, string name, string surname, string password)
+    {
+        var editor = await OpenAsync<UserAddEditViewModel>();
+        editor.SelectedUser.UserName = userName;
+        editor.SelectedUser.Name = name;
+        editor.SelectedUser.Surname = surname;
+        editor.SelectedUser.EmailAddress = userName + "@tizi.dz";
+        editor.NewPassword = editor.ConfirmPassword = password;
+        return editor;
+    }
+
     // SE02
     [AvaloniaFact]
     public async Task The_company_profile_is_saved_and_an_empty_address_is_refused()
@@ -116,12 +128,7 @@ public class SettingsJobTests : IDisposable
     public async Task A_user_is_added_with_a_role_and_an_administrator_resets_the_password()
     {
         await SignedIn.MasterAsync();
-        var editor = await OpenAsync<UserAddEditViewModel>();
-        editor.SelectedUser.UserName = "nadia";
-        editor.SelectedUser.Name = "Nadia";
-        editor.SelectedUser.Surname = "Benali";
-        editor.SelectedUser.EmailAddress = "nadia@tizi.dz";
-        editor.NewPassword = editor.ConfirmPassword = "Nadia-2026!";
+        var editor = await NewUserFormAsync("nadia", "Nadia", "Benali", "Nadia-2026!");
         await editor.SaveCommand.Execute();
         Assert.True(editor.IsShowSaveError); // no role chosen yet
 
@@ -146,12 +153,7 @@ public class SettingsJobTests : IDisposable
     public async Task A_role_pressed_in_the_user_form_is_picked_and_the_user_is_saved_with_it()
     {
         await SignedIn.MasterAsync();
-        var editor = await OpenAsync<UserAddEditViewModel>();
-        editor.SelectedUser.UserName = "yacine";
-        editor.SelectedUser.Name = "Yacine";
-        editor.SelectedUser.Surname = "Mansouri";
-        editor.SelectedUser.EmailAddress = "yacine@tizi.dz";
-        editor.NewPassword = editor.ConfirmPassword = "Yacine-2026!";
+        var editor = await NewUserFormAsync("yacine", "Yacine", "Mansouri", "Yacine-2026!");
         var window = new Window { Width = 900, Height = 900, Content = new UserAddEditView { DataContext = editor } };
         window.Show();
         Dispatcher.UIThread.RunJobs();

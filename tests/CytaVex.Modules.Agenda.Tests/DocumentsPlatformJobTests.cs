@@ -390,6 +390,38 @@ public class DocumentsPlatformJobTests
         }
     }
 
+    // Issue 63: a file held open elsewhere on this machine stays where it is, and the others are still brought back
+    [AvaloniaFact]
+    public async Task A_locked_file_does_not_stop_the_others_from_being_brought_back()
+    {
+        await SignedInAsync();
+        var folder = TempFolder();
+        var (lockedPath, freePath) = (Path.Combine(folder, "Bail.pdf"), Path.Combine(folder, "Plan.pdf"));
+        await System.IO.File.WriteAllBytesAsync(lockedPath, "%PDF-1.4 bail"u8.ToArray());
+        await System.IO.File.WriteAllBytesAsync(freePath, "%PDF-1.4 plan"u8.ToArray());
+        var locked = await Files.CreateAsync(new StoredFile { Name = Unique("Bail"), FileName = "Bail.pdf", FileKey = Unique("bail"), Url = lockedPath, Length = 13, ContentType = "application/pdf" });
+        var free = await Files.CreateAsync(new StoredFile { Name = Unique("Plan"), FileName = "Plan.pdf", FileKey = Unique("plan"), Url = freePath, Length = 13, ContentType = "application/pdf" });
+
+        var before = SetSharedFolder(TempFolder());
+        try
+        {
+            var panel = New<RepatriateFilesViewModel>();
+            await Until(() => panel.IsLoaded);
+            using (new FileStream(lockedPath, FileMode.Open, FileAccess.Read, FileShare.None))
+                await panel.RepatriateAllCommand.Execute();
+
+            Assert.Empty(panel.Error);
+            Assert.Contains(panel.Files, row => row.Id == locked.Id);
+            Assert.DoesNotContain(panel.Files, row => row.Id == free.Id);
+            Assert.Equal("%PDF-1.4 plan"u8.ToArray(), await Files.GetContentAsync(free.Id));
+        }
+        finally
+        {
+            SetSharedFolder(before);
+            await Files.DeleteFile(locked.Id);
+        }
+    }
+
     // DO4: the registry lists each kind of warranty of the signed provisional receptions, filters them and exports what it shows; the archived act and the stored report open, a report no longer stored is announced
     [AvaloniaFact]
     public async Task The_warranty_registry_filters_exports_and_opens_the_archive()

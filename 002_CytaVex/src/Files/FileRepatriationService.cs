@@ -82,15 +82,30 @@ public class FileRepatriationService : IFileRepatriationService
 
         // Lost files are included too, so one found here is moved like any other.
         var rows = await Stranded().ToListAsync();
-        foreach (var file in rows)
+        try
         {
-            if (!HoldsIt(file)) { notHere++; continue; }
-            if (await MoveAsync(file)) moved++;
-            else failed++;
+            foreach (var file in rows)
+            {
+                if (!HoldsIt(file)) { notHere++; continue; }
+                // A file that cannot be read or stored is counted and the batch goes on. A shared
+                // storage that is not set or not reachable ends the batch, with its reason.
+                try
+                {
+                    if (await MoveAsync(file)) moved++;
+                    else failed++;
+                }
+                catch (Exception ex) when (ex is not AppException)
+                {
+                    failed++;
+                }
+            }
         }
-
-        // A single save at the end writes the storage paths of all moved files together.
-        await _unitOfWork.SaveChangesAsync();
+        finally
+        {
+            // A single save at the end writes the storage paths of all moved files together, also
+            // when the storage ends the batch part way.
+            await _unitOfWork.SaveChangesAsync();
+        }
         return new RepatriationResultDto(moved, notHere, failed);
     }
 

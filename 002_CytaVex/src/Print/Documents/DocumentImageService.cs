@@ -180,9 +180,10 @@ public class DocumentImageService : IDocumentImageService
     {
         var key = Regex.Escape(name);
 
-        // For the name "logo" this matches images.logo and images[ 'logo' ], but not myimages.logo
-        // or images.logo2. The lookbehind and lookahead stop a match inside a longer identifier.
-        return new Regex($@"(?<![A-Za-z0-9_])images(?:\.{key}(?![A-Za-z0-9_])|\[\s*'{key}'\s*\])", RegexOptions.Compiled);
+        // For the name "logo" this matches images.logo, images[ 'logo' ] and images["logo"], but not
+        // myimages.logo or images.logo2. The lookbehind and lookahead stop a match inside a longer
+        // identifier.
+        return new Regex($@"(?<![A-Za-z0-9_])images(?:\.{key}(?![A-Za-z0-9_])|\[\s*(?:'{key}'|""{key}"")\s*\])", RegexOptions.Compiled);
     }
 
     /// <summary>

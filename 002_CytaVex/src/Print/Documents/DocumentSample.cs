@@ -24,8 +24,13 @@ public static class DocumentSample {
         if (type == typeof(double)) return 1d;
         if (type == typeof(DateTime)) return DateTime.Today;
         if (type.IsEnum) return Enum.GetValues(type).GetValue(0);
-        // Each collection gets Rows items. String items read "« élément »".
-        if (Collection(type) is { } item_type) return List(item_type, "élément", depth);
+        // Each collection a list fits gets Rows items. String items read "« élément »". Other
+        // collections, such as sets and dictionaries, stay empty.
+        if (Collection(type) is { } item_type) {
+            var items = List(item_type, "élément", depth);
+            if (type.IsInstanceOfType(items)) return items;
+            return type.IsAbstract || type.GetConstructor(Type.EmptyTypes) is null ? null : Activator.CreateInstance(type);
+        }
 
         // The widest public constructor is used so that positional records get every parameter
         // filled. Writable properties, including init ones, are then set again with the same

@@ -190,6 +190,7 @@ public static class DocumentTagCatalog
     private static Type? ItemType(Type type)
     {
         if (type == typeof(string)) return null;
+        if (type.IsArray) return Bare(type.GetElementType() ?? typeof(object));
         return type.IsGenericType && typeof(IEnumerable).IsAssignableFrom(type)
             ? Bare(type.GetGenericArguments().FirstOrDefault() ?? typeof(object))
             : null;

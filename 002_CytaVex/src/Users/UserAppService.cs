@@ -169,6 +169,7 @@ namespace CytaVex.Users
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
+                throw;
             }
         }
 

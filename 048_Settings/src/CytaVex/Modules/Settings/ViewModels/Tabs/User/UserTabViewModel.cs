@@ -156,9 +156,17 @@ public class UserTabViewModel : PagedListViewModelBase
                     DataContext = new ConfirmationViewModel(async () =>
                     {
                         Loaded(false);
-                        await _userAppService.DeleteAsync(userDto.Id);
-                        await LoadUsersData();
-                        Loaded(true);
+                        // A failed delete still ends the loading state; its error goes on to the
+                        // app's handler.
+                        try
+                        {
+                            await _userAppService.DeleteAsync(userDto.Id);
+                            await LoadUsersData();
+                        }
+                        finally
+                        {
+                            Loaded(true);
+                        }
                     },
                     LanguageLocalizer.Instance["AreYouSureYouWantToDelete"],
                     ConfirmationNature.Cancel,

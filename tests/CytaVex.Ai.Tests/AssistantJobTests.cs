@@ -205,4 +205,15 @@ public class AssistantJobTests
         Assert.Equal((0, 1, before.Failed + 1, 0), (outcome.Read, outcome.Settled, outcome.Failed, outcome.Unreachable));
         Assert.Equal("réponse illisible du modèle", (await files.GetFile(scan.Id)).AiReadFailure);
     }
+
+    // AI5, issue 63: a model that answers a bare null for pages it cannot read gives "nothing readable", not an error
+    [Fact]
+    public async Task A_reading_answered_with_null_has_nothing_readable()
+    {
+        var reader = new DocumentReadingService(new AiClient(new Provider("null"), OpenGate));
+
+        var reading = await reader.ReadAsync([0x89, 0x50, 0x4E, 0x47], "image/png", "Scan du bail.png", "Photo");
+
+        Assert.Equal("rien de lisible sur les pages", reading.Failure);
+    }
 }

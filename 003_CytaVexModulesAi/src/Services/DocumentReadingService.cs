@@ -159,7 +159,8 @@ public class DocumentReadingService : IDocumentReader
 
     /// Texte du champ, ou nul : un document illisible n'a pas de résumé à inventer.
     private static string? Str(JsonElement element, string name)
-        => element.TryGetProperty(name, out var value)
+        => element.ValueKind == JsonValueKind.Object
+           && element.TryGetProperty(name, out var value)
            && value.ValueKind == JsonValueKind.String
            && !string.IsNullOrWhiteSpace(value.GetString())
             ? value.GetString()!.Trim()

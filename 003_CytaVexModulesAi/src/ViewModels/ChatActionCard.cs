@@ -182,6 +182,7 @@ public sealed class ChatActionCard : ViewModelBase
         // Set before the first await, so a repeated confirm hits the state guard above while the
         // action is still executing.
         State = ChatActionState.Running;
+        var executed = false;
 
         try
         {
@@ -191,6 +192,7 @@ public sealed class ChatActionCard : ViewModelBase
             // settling and tracing.
             using (AuditOrigin.Through("assistant"))
                 done = await _action.ExecuteAsync();
+            executed = true;
             // Settling comes before the trace, so the trace is only written once the card and the
             // owner have both recorded the outcome. An exception from either one lands in the
             // catch below.
@@ -199,9 +201,10 @@ public sealed class ChatActionCard : ViewModelBase
         }
         catch (Exception error)
         {
-            // Falls back to Proposed so the member can confirm again after the failure message is
-            // appended.
-            State = ChatActionState.Proposed;
+            // Falls back to Proposed only when the action itself failed, so the member can confirm
+            // again after the failure message is appended.
+            if (!executed)
+                State = ChatActionState.Proposed;
             await _owner.AppendAsync(false,
                 string.Format(LanguageLocalizer.Instance["AiActionFailedFormat"], error.Message));
         }

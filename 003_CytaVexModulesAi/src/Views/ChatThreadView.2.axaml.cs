@@ -198,7 +198,7 @@ public partial class ChatThreadView : ReactiveUserControl<ChatThreadViewModel>
         refusals.Children.Add(lockIcon);
         // The width cap stays below the reply text's 680 so the icon and the text fit within the
         // same column.
-        var refusalsText = new TextBlock { MaxWidth = 660 };
+        var refusalsText = new TextBlock { MaxWidth = 660, TextWrapping = TextWrapping.Wrap };
         refusalsText.Classes.Add("Note");
         refusalsText.Classes.Add("IsCaution");
         refusalsText[!TextBlock.TextProperty] = new Binding("Refusals");

@@ -1,4 +1,5 @@
 using System.Reactive.Linq;
+using System.Reflection;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
@@ -40,6 +41,63 @@ public class ChantierJobTests
             await Task.Delay(25);
         }
         Assert.True(done());
+    }
+
+    /// <summary>
+    /// A page's service whose answers that <c>held</c> picks (by member name and arguments) wait
+    /// until <see cref="ReleaseAsync"/>: the slow answer for a site the user has already left.
+    /// </summary>
+    public sealed class Hold(Func<string, object[], bool> held)
+    {
+        private readonly Func<string, object[], bool> _held = held;
+        private readonly TaskCompletionSource _release = new();
+        private readonly List<Task> _answers = [];
+
+        public int Waiting => _answers.Count;
+
+        public T Over<T>(T service)
+        {
+            var proxy = DispatchProxy.Create<T, Holding>();
+            ((Holding)(object)proxy).Set(service, this);
+            return proxy;
+        }
+
+        /// <summary>Lets the held answers through and waits until the page has taken them in.</summary>
+        public async Task ReleaseAsync()
+        {
+            _release.SetResult();
+            await Task.WhenAll(_answers);
+            Dispatcher.UIThread.RunJobs();
+        }
+
+        public class Holding : DispatchProxy
+        {
+            private object _service;
+            private Hold _hold;
+
+            internal void Set(object service, Hold hold) => (_service, _hold) = (service, hold);
+
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                if (!_hold._held(method.Name, args)) return Call(method, args);
+                var answer = (Task)typeof(Holding).GetMethod(nameof(Later), BindingFlags.NonPublic | BindingFlags.Instance)!
+                    .MakeGenericMethod(method.ReturnType.GetGenericArguments()[0]).Invoke(this, [method, args])!;
+                _hold._answers.Add(answer);
+                return answer;
+            }
+
+            private async Task<TResult> Later<TResult>(MethodInfo method, object[] args)
+            {
+                await _hold._release.Task;
+                return await (Task<TResult>)Call(method, args);
+            }
+
+            private object Call(MethodInfo method, object[] args)
+            {
+                try { return method.Invoke(_service, args); }
+                catch (TargetInvocationException e) { throw e.InnerException!; }
+            }
+        }
     }
 
     [AvaloniaFact]

@@ -81,6 +81,23 @@ public class ChantierScreenTests
         window.Close();
     }
 
+    // CH02: editing a task shows the tasks of its phase it can be blocked by
+    [AvaloniaFact]
+    public async Task The_task_editor_shows_the_tasks_a_task_can_wait_for()
+    {
+        await SignedIn.MasterAsync();
+        var site = await SiteAsync("Résidence Iris");
+        var construction = Service<IConstructionAppService>();
+        var phase = await construction.SavePhaseAsync(Guid.Empty, site, "Gros œuvre", 1);
+        await construction.SaveTaskAsync(new SaveConstructionTaskDto { PhaseId = phase.Id, Title = "Coffrage" });
+        var rebar = await construction.SaveTaskAsync(new SaveConstructionTaskDto { PhaseId = phase.Id, Title = "Ferraillage" });
+        var editor = Create<AddEditConstructionTaskViewModel>(new ConstructionTaskEditorContext(site, phase.Id, rebar));
+        var window = await ShownAsync(editor);
+        await Until(() => editor.Blockers.Count == 1);
+        await Until(() => Visible(window, text => text == editor.Blockers[0].Label).Any());
+        window.Close();
+    }
+
     // Issue 33: the tasks page opens on its task list, and its timeline draws the dated phases' bars
     [AvaloniaFact]
     public async Task The_tasks_page_opens_on_its_list_and_its_timeline_draws_the_dated_phase()

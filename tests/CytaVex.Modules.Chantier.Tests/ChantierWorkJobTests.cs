@@ -254,6 +254,26 @@ public class ChantierWorkJobTests
         Assert.True(saved.IsBlocked);
     }
 
+    // CH02: the phases of a site left while they load are not listed under the site chosen since,
+    // so a task is not saved into a phase of the other site
+    [AvaloniaFact]
+    public async Task The_task_editor_lists_the_phases_of_the_site_chosen_last()
+    {
+        await SignedIn.MasterAsync();
+        var (left, _) = await SiteAsync("Les Tilleuls");
+        var (chosen, chosenPhase) = await SiteAsync("Les Érables");
+        var hold = new ChantierJobTests.Hold((name, args) => name == nameof(IConstructionAppService.GetPhasesAsync) && (CarrierRef)args[0] == left);
+        var editor = await Loaded(Create<AddEditConstructionTaskViewModel>(hold.Over(Construction), new ConstructionTaskEditorContext(null, null)));
+
+        editor.SelectedCarrier = left;
+        editor.SelectedCarrier = chosen;
+        await Until(() => editor.SelectedPhase?.Id == chosenPhase.Id);
+        await hold.ReleaseAsync();
+
+        Assert.Equal(chosenPhase.Id, Assert.Single(editor.Phases).Id);
+        Assert.Equal(chosenPhase.Id, editor.SelectedPhase?.Id);
+    }
+
     // CH03: the instalments panel links a unit's instalment to a milestone; it falls due when the
     // milestone is reached, and only then does its fund-call letter print
     [AvaloniaFact]

@@ -40,10 +40,10 @@ public class AddEditConstructionTaskViewModel : LazyLoadedViewModelBase
         SelectedPriority = Priorities[1];
 
         // Skip(1) drops the value set just above, so OnLoadAsync loads the phases once. Later site
-        // changes reload them without being awaited.
+        // changes reload them without being awaited, so their failure is shown on the form.
         this.WhenAnyValue(x => x.SelectedCarrier)
             .Skip(1)
-            .Subscribe(__ => _ = ReloadPhasesAsync());
+            .Subscribe(__ => _ = ReloadPhasesAsync(showsError: true));
 
         ConfirmCommand = ReactiveCommand.CreateFromTask(ConfirmAsync);
         CloseCommand = ReactiveCommand.Create(() =>
@@ -93,20 +93,44 @@ public class AddEditConstructionTaskViewModel : LazyLoadedViewModelBase
             Blockers = new ObservableCollection<BlockerChoice>(
                 (await _construction.GetPossibleBlockersAsync(edit.PhaseId, taskToEdit))
                 .Select(c => new BlockerChoice(c, chosen.Contains(c.Id))));
+            this.RaisePropertyChanged(nameof(HasBlockerChoices));
         }
     }
 
-    private async Task ReloadPhasesAsync()
+    private async Task ReloadPhasesAsync(bool showsError = false)
     {
-        Phases = SelectedCarrier is { } site
-            ? (await _construction.GetPhasesAsync(site))
-                .OrderBy(p => p.Order)
-                .Select(p => new ConstructionPhaseOption(p.Id, p.Name))
-                .ToList()
-            : new List<ConstructionPhaseOption>();
+        var requested = SelectedCarrier;
+        var keepPhaseId = SelectedPhase?.Id;
+        Phases = new List<ConstructionPhaseOption>();
+        SelectedPhase = null;
+        List<ConstructionPhaseOption> loaded;
+        try
+        {
+            loaded = requested is { } site
+                ? (await _construction.GetPhasesAsync(site))
+                    .OrderBy(p => p.Order)
+                    .Select(p => new ConstructionPhaseOption(p.Id, p.Name))
+                    .ToList()
+                : new List<ConstructionPhaseOption>();
+        }
+        catch (Exception ex) when (showsError)
+        {
+            if (Equals(requested, SelectedCarrier))
+            {
+                ShowError(ex.Message);
+            }
+            return;
+        }
+
+        if (!Equals(requested, SelectedCarrier))
+        {
+            return;
+        }
+
+        Phases = loaded;
         // Keeps the current phase if the new site still has it, otherwise takes the first. Null
         // when the site has no phases.
-        SelectedPhase = Phases.FirstOrDefault(p => p.Id == SelectedPhase?.Id) ?? Phases.FirstOrDefault();
+        SelectedPhase = Phases.FirstOrDefault(p => p.Id == keepPhaseId) ?? Phases.FirstOrDefault();
         // HasNoPhase is computed, so the view must be told explicitly.
         this.RaisePropertyChanged(nameof(HasNoPhase));
     }

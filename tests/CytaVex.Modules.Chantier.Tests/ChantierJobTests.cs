@@ -246,6 +246,35 @@ public class ChantierJobTests
         Assert.Equal(-7.5m, Assert.Single(await ApplicationServiceProvider.CreatePerCallService<ISiteStockService>().GetStockAsync(site)).Quantity);
     }
 
+    // CH08: the movements shown are those of the site chosen last, though the site left answers later
+    [AvaloniaFact]
+    public async Task Site_stock_shows_the_movements_of_the_site_chosen_last()
+    {
+        await SignedIn.MasterAsync();
+        var stock = ApplicationServiceProvider.CreatePerCallService<ISiteStockService>();
+        async Task<(CarrierRef Site, string Article)> StockedSiteAsync(string name, string article)
+        {
+            var site = await NewSiteAsync(name);
+            await Construction.SavePhaseAsync(Guid.Empty, site, "Gros œuvre", 1);
+            var saved = await stock.SaveArticleAsync(new SaveStockArticleDto { Name = article, Unit = "t", Family = "Granulats" });
+            await stock.EnterAsync(site, saved.Id, 5m, 40m, DateTime.Today);
+            return (site, article);
+        }
+        var (left, _) = await StockedSiteAsync("Dépôt Sud", "Gravier 6/10");
+        var (chosen, chosenArticle) = await StockedSiteAsync("Dépôt Ouest", "Sable 0/2");
+        var hold = new Hold((name, args) => name == nameof(ISiteStockService.GetMovementsAsync) && (CarrierRef)args[0] == left);
+        var page = Create<SiteStockViewModel>(hold.Over(stock));
+        await Until(() => page.IsLoaded);
+
+        page.SelectedSite = page.Sites.Single(s => s.Carrier == left);
+        await Until(() => hold.Waiting == 1);
+        page.SelectedSite = page.Sites.Single(s => s.Carrier == chosen);
+        await Until(() => page.Movements.Count == 1 && page.Movements[0].ArticleName == chosenArticle);
+        await hold.ReleaseAsync();
+
+        Assert.Equal(chosenArticle, Assert.Single(page.Movements).ArticleName);
+    }
+
     [AvaloniaFact]
     public async Task Every_screen_of_the_module_opens_through_the_program_view_registry()
     {

@@ -26,6 +26,7 @@ public class SiteStockViewModel : PagedListViewModelBase, IRoutableViewModel
   private readonly ISiteStockService _stock;
   private readonly ISiteStockDocumentService _documents;
   private List<StockLine> _all = [];
+  private int _loadVersion;
 
   public SiteStockViewModel(IConstructionAppService construction, ISiteStockService stock,
       ISiteStockDocumentService documents, IScreen? screen = null)
@@ -111,15 +112,18 @@ public class SiteStockViewModel : PagedListViewModelBase, IRoutableViewModel
       // Read the selection once so the stock and movement queries use the same site, even if the
       // selection changes during an await.
       var site = SelectedSite;
+      var version = ++_loadVersion;
       var stock = site is null
           ? await _stock.GetAllStockAsync()
           : await _stock.GetStockAsync(site.Carrier);
+      if (version != _loadVersion) return;
       _all = stock.Select(dto => new StockLine(dto)).ToList();
       // The all-sites query asks for 30 movements; the single-site query has no limit, so Take(30)
       // caps both lists at 30.
       var movements = site is null
           ? await _stock.GetAllMovementsAsync(30)
           : await _stock.GetMovementsAsync(site.Carrier);
+      if (version != _loadVersion) return;
       Movements = movements.Take(30).Select(dto => new MovementLine(dto)).ToList();
       // The total covers every loaded line, whatever the search or the page.
       TotalText = string.Format(

@@ -532,6 +532,26 @@ public class ChantierWorkJobTests
         Assert.False(sheet.IsLocked);
     }
 
+    // CH09: a week still loading when the user moves to the previous one does not take the sheet back
+    [AvaloniaFact]
+    public async Task The_time_sheet_stays_on_the_week_asked_for_last()
+    {
+        await SignedIn.MasterAsync();
+        var (site, _) = await SiteAsync("Chantier Nord");
+        var monday = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7));
+        var hold = new ChantierJobTests.Hold((name, args) => name == nameof(ITimeSheetService.GetWeekAsync)
+            && (CarrierRef)args[0] == site && (DateTime)args[1] == monday);
+        var sheet = Create<TimeSheetViewModel>(hold.Over(Service<ITimeSheetService>()));
+        await Until(() => sheet.IsLoaded);
+
+        sheet.SelectedSite = sheet.Sites.Single(s => s.Carrier == site);
+        await Until(() => hold.Waiting == 1);
+        await sheet.PreviousWeekCommand.Execute();
+        await hold.ReleaseAsync();
+
+        Assert.Equal(monday.AddDays(-7), sheet.WeekStart);
+    }
+
     // CH10: a standalone site is linked from the sites list; the link needs a target that is no
     // other site, and the site then stands under the programme, once only
     [AvaloniaFact]

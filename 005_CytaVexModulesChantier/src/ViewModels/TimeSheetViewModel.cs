@@ -16,6 +16,7 @@ public class TimeSheetViewModel : ViewModelBase, IRoutableViewModel
 {
     private readonly ITimeSheetService _timeSheets;
     private readonly IConstructionAppService _construction;
+    private int _loadVersion;
 
     public TimeSheetViewModel(
         ITimeSheetService timeSheets,
@@ -151,11 +152,13 @@ public class TimeSheetViewModel : ViewModelBase, IRoutableViewModel
         // Captured once so a site change during the await does not mix two sites in one load.
         var site = SelectedSite;
         if (site is null) return;
+        var version = ++_loadVersion;
         ClearLoadError();
 
         try
         {
             var week = await _timeSheets.GetWeekAsync(site.Carrier, WeekStart);
+            if (version != _loadVersion) return;
             // The service's week start replaces the local one, so the grid dates follow what the
             // service returned.
             WeekStart = week.WeekStart;

@@ -133,10 +133,11 @@ public class BlocLocal : ReactiveObject
 				.WhereNotNull()
 				.Subscribe(_ =>
 				{
-					// Zero is remembered as the previous count but leaves Floors untouched.
+					// Zero leaves Floors untouched, so the number of floors still present is
+					// remembered as the previous count.
 					if (FloorsCount == 0)
 					{
-						_previousFloorCount = FloorsCount;
+						_previousFloorCount = Floors?.Count ?? 0;
 						return;
 					}
 

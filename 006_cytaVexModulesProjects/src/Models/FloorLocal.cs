@@ -53,9 +53,11 @@ public class FloorLocal : ReactiveObject
 			.WhereNotNull()
 			.Subscribe(_ => 
 			{
+				// Zero leaves Apartments untouched, so the number of apartments still present is
+				// remembered as the previous count.
 				if(NumberOfApartment == 0)
 				{
-					_previousNumberOfApartment = NumberOfApartment;
+					_previousNumberOfApartment = Apartments.Count;
 					return;
 				}
 				var previous = (int)_previousNumberOfApartment.GetValueOrDefault();

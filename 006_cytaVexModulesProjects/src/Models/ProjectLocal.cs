@@ -156,7 +156,10 @@ namespace cytaVex.Modules.Projects.Models
             // Setting Size on the other premises fires AutoRefresh again. This flag stops that
             // from looping back into the handler.
             var isCurrentlyUpdatingSize = false;
-            Premises.ToObservableChangeSet()
+            this.WhenAnyValue(x => x.Premises)
+            .WhereNotNull()
+            .Select(premises => premises.ToObservableChangeSet())
+            .Switch()
             .AutoRefresh(premise => premise.Size)
             .Subscribe(changes =>
             {
@@ -274,6 +277,7 @@ namespace cytaVex.Modules.Projects.Models
                 }
 
                 _previousBlocsCount = BlocsCount;
+                BlocksQty = Blocs.Count;
             });
 
             this.WhenAnyValue(x => x.NumberOfParking).WhereNotNull().Subscribe(_ =>
@@ -371,7 +375,7 @@ namespace cytaVex.Modules.Projects.Models
                                     appartment.ApartmentTypeId = BlocAppartment.ApartmentTypeId;
                                     appartment.ApartmentType = BlocAppartment.ApartmentType;
                                 }
-                                appartment.ApartmentModes = appartment.ApartmentModes ?? BlocAppartment.ApartmentModes;
+                                appartment.ApartmentModes = appartment.ApartmentModes.Count == 0 && BlocAppartment.ApartmentModes is not null ? BlocAppartment.ApartmentModes : appartment.ApartmentModes;
                             }
                         }
                     }

@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Reactive;
+using System.Reactive.Linq;
 
 namespace cytaVex.Modules.Projects.Models
 {
@@ -57,8 +58,11 @@ namespace cytaVex.Modules.Projects.Models
                 }
                 isPercentageJustEdited = true;
                 AdjustPercentage();
+                isPercentageJustEdited = false;
             });
-            this.WhenAnyValue(x => x.Percentage).Subscribe(_ =>
+            // The first percentage is the one just recomputed from the row's amount, so it is
+            // skipped rather than allowed to round the amount back.
+            this.WhenAnyValue(x => x.Percentage).Skip(1).Subscribe(_ =>
             {
                 if (isPercentageJustEdited)
                 {
@@ -67,6 +71,7 @@ namespace cytaVex.Modules.Projects.Models
                 }
                 isAmountJustEdited = true;
                 AdjustAmount();
+                isAmountJustEdited = false;
             });
             // When the project total changes, the amount is kept and only the percentage is
             // recomputed; setting the flag stops that new percentage from rewriting the amount.
@@ -74,6 +79,7 @@ namespace cytaVex.Modules.Projects.Models
             {
                 isPercentageJustEdited = true;
                 AdjustPercentage();
+                isPercentageJustEdited = false;
             });
         }
 

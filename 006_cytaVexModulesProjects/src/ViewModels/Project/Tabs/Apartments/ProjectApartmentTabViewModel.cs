@@ -188,7 +188,7 @@ public class ProjectApartmentTabViewModel : ViewModelBase
 
         filteredApartments = ApplyFilter(filteredApartments, SelectedBloc, a => a.Floor.Bloc.Name == SelectedBloc?.Name,
             "");
-        filteredApartments = ApplyFilter(filteredApartments, SelectedType, a => SelectedType != null && a.ApartmentTypeId == SelectedType.Id,
+        filteredApartments = ApplyFilter(filteredApartments, SelectedType, a => a.Name == SelectedType?.Name,
             "");
         filteredApartments = ApplyFilter(filteredApartments, SelectedFloor, a => a.Floor.Name == SelectedFloor?.Name,
             "");

@@ -185,6 +185,10 @@ public class ReserveApartmentViewModel : ViewModelBase
     /// </summary>
     private async void ReserveClientAppartment(Window window)
     {
+        if (SelectedClient == null)
+        {
+            return;
+        }
         switch (Entity)
         {
             case GetApartmentDto apartment:

@@ -32,8 +32,8 @@ public class ProjectClientTabViewModel : ViewModelBase
     public ProjectClientTabViewModel(IPrintService printService)
     {
         _printService = printService;
-        // Takes GetParkingDto as its parameter, while the list holds ClientApartmentDto rows.
-        PrintClientCommand = ReactiveCommand.CreateFromTask<GetParkingDto>(async (x) =>
+        // Takes ClientApartmentDto as its parameter, matching the rows the list holds.
+        PrintClientCommand = ReactiveCommand.CreateFromTask<ClientApartmentDto>(async (x) =>
         {
             CompanySettingDto compSetting =
                 await ApplicationServiceProvider.ConfigurationAppService.GetComapnySetting();

@@ -138,12 +138,12 @@ using File = cytaVex.Files.File;
                     FileName = fileName;
                     Extension = Path.GetExtension(FileName);
                     // Define the final path to save the file
-                    filePath = Path.Combine(documentPath, fileName);
+                    filePath = Path.Combine(documentPath, $"{System.Guid.NewGuid():N}_{fileName}");
                     // Create the file and copy the content
                     using (FileStream fileOutput = new FileStream(filePath, FileMode.Create))
                     {
-                        // FileMode.Create overwrites an existing file of the same name, so two
-                        // records holding the same file name end up sharing one stored copy.
+                        // The stored name carries a unique prefix, so records holding the same
+                        // file name each keep their own stored copy.
                         await stream.CopyToAsync(fileOutput);
                     }
                     

@@ -214,6 +214,8 @@ public class AddSupplierLinkViewModel : ViewModelBase
     }
     private async void SupplierLink(Window window)
     {
+        if (SelectedSupplier == null)
+            return;
         ServiceNotifications.Instance.RaiseIsBusyWithTask(true);
 
         var suppliers = await ApplicationServiceProvider.SupplierAppService.GetProjectSuppliersAsync(ProjectId);

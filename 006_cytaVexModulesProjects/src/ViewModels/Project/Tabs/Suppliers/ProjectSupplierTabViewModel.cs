@@ -28,7 +28,7 @@ public class ProjectSupplierTabViewModel : ViewModelBase
 
         // The company settings are fetched on every print, so each printout uses the current
         // values rather than ones cached when the tab was created.
-        PrintSupplierCommand = ReactiveCommand.CreateFromTask(async (GetParkingDto x) =>
+        PrintSupplierCommand = ReactiveCommand.CreateFromTask(async (GetSupplierDto x) =>
         {
             CompanySettingDto companySettingDto = await ApplicationServiceProvider.ConfigurationAppService.GetComapnySetting();
 

@@ -83,12 +83,10 @@ namespace cytaVex.Modules.Projects.ViewModels.ProjectsList
                     window.Close();
 
 
-                    if (await projectAppService.UpdateAsync(Project) != null)
-                    {
-                        // The busy state is cleared here on a non-null result, or in the catch
-                        // block when an exception is thrown.
-                        ServiceNotifications.Instance.RaiseIsBusyWithTask(false);
-                    }
+                    await projectAppService.UpdateAsync(Project);
+                    // The busy state is cleared here whatever the result, or in the catch block
+                    // when an exception is thrown.
+                    ServiceNotifications.Instance.RaiseIsBusyWithTask(false);
                     // The audit entry is written once the update call returns, whether or not its
                     // result was null.
                     ApplicationServiceProvider.UserAppService.SaveAuditLogs("Update Project", "Project.Project.Service");

@@ -144,7 +144,7 @@ public class ProjectListViewModel : ViewModelBase, IRoutableViewModel, ILazyLoad
             .Subscribe(
                 _ => { LoadData(); });
 
-        this.WhenAnyValue(x => x.TotalPages)
+        this.WhenAnyValue(x => x.TotalPages, x => x.CurrentPage)
             .Subscribe(
                 _ => { UpdatePageNavigationStatus(); });
 

@@ -47,7 +47,7 @@ public partial class AddScheduleAppointmentView : Border
       // button only acts inside a Popup whose DataContext exposes SelectStatusCommand.
       button.Bind(Button.CommandProperty, new Binding("DataContext.SelectStatusCommand")
       {
-        RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(Popup) }
+        RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(Popup), Tree = TreeType.Logical }
       });
       // An empty binding passes the item itself as the command argument.
       button.Bind(Button.CommandParameterProperty, new Binding());

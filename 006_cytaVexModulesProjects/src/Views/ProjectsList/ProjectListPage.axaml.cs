@@ -63,6 +63,7 @@ public partial class ProjectListPage : ReactiveUserControl<ProjectListViewModel>
         }
         catch (Exception exception)
         {
+            throw;
         }
     }
 
@@ -87,6 +88,7 @@ public partial class ProjectListPage : ReactiveUserControl<ProjectListViewModel>
         }
         catch (Exception exception)
         {
+            throw;
         }
     }
 

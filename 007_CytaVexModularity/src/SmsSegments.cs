@@ -15,7 +15,7 @@ public static class SmsSegments
     public const int UnicodeSingle = 70;
     public const int UnicodeChained = 67;
 
-    private const string Gsm = "@£$¥èéùìòÇ\nØø\rÅåÆæßÉ !\"#¤%&'()*+,-./0123456789:;<=>?¡ABCDEFGHIJKLMNOPQRSTUVWXYZÄÖÑÜ§¿abcdefghijklmnopqrstuvwxyzäöñüàΔΦΓΛΩΠΨΣΘΞ";
+    private const string Gsm = "@£$¥èéùìòÇ\nØø\rÅåÆæßÉ !\"#¤%&'()*+,-./0123456789:;<=>?¡ABCDEFGHIJKLMNOPQRSTUVWXYZÄÖÑÜ§¿abcdefghijklmnopqrstuvwxyzäöñüàΔΦΓΛΩΠΨΣΘΞ_";
 
     /// <summary>Characters that take two septets (escape plus the character).</summary>
     private const string GsmExtended = "^{}\\[~]|€\f";

@@ -34,6 +34,9 @@ public class DocumentsViewModel : PagedListViewModelBase, IRoutableViewModel
 {
     private readonly IFilesService _filesService;
 
+    // Incremented by every load; a response whose number is no longer current is dropped.
+    private int _loadVersion;
+
     public string UrlPathSegment { get; }
     public IScreen HostScreen { get; }
 
@@ -314,6 +317,7 @@ public class DocumentsViewModel : PagedListViewModelBase, IRoutableViewModel
 
     async Task LoadAsync()
     {
+        var version = ++_loadVersion;
         ClearLoadError();
 
         PagedDocumentsDto page;
@@ -338,8 +342,13 @@ public class DocumentsViewModel : PagedListViewModelBase, IRoutableViewModel
             page = new PagedDocumentsDto();
             // The exception message is used as a localization key; an unknown key goes to the
             // localizer as it stands.
-            DisplayLoadError(LanguageLocalizer.Instance[ex.Message]);
+            if (version == _loadVersion)
+                DisplayLoadError(LanguageLocalizer.Instance[ex.Message]);
         }
+
+        // A newer load has started since this one was sent; its result takes precedence.
+        if (version != _loadVersion)
+            return;
 
         TotalCount = page.StoreCount;
         TotalSizeDisplay = FileSize.Format(page.StoreSize);

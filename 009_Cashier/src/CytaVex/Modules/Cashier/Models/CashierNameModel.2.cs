@@ -43,7 +43,7 @@ namespace cytaVex.Modules.Cashier.Models
         }
         private async Task _delete(AddCashierViewModel vm)
         {
-            vm.DeleteCashierNameCommand.Execute(this);
+            await vm.DeleteCashierNameCommand.Execute(this);
         }
     }
 

@@ -107,6 +107,7 @@ public class FilterCashierViewModel : ViewModelBase, IRoutableViewModel
 
         this.WhenAnyValue(x => x.SearchCashierNameText)
             .Throttle(TimeSpan.FromMilliseconds(150))
+            .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(async _ =>
             {
                 IsCashierNameSearching = true; 

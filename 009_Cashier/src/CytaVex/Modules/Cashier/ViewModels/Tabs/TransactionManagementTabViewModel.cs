@@ -47,6 +47,7 @@ public class TransactionManagementTabViewModel : ViewModelBase, ILazyLoaderViewM
     private readonly ICashierAppService _cashierAppService;
     private int OverAllCount;
     private bool _isGoingToOverView;
+    private CashierFilterLocal? _appliedFilter;
     public TransactionManagementTabViewModel(ICashierAppService cashierAppService, IPrintService printService, IScreen screen = null)
     {
         HostScreen = screen;
@@ -86,10 +87,19 @@ public class TransactionManagementTabViewModel : ViewModelBase, ILazyLoaderViewM
          PreviousPageCommand = ReactiveCommand.Create(PreviousPage);
 
          // The constructor cannot await, so initialization starts here and runs on past
-         // construction. Faults from it are flattened in a thread-pool continuation.
+         // construction. A fault from it marks the tab loaded and goes to ReactiveUI's exception
+         // handler on the UI thread.
          InitializeAsync().ContinueWith(t =>
          {
-             if (t.Exception != null) throw t.Exception.Flatten();
+             if (t.Exception != null)
+             {
+                 var ex = t.Exception.Flatten();
+                 Dispatcher.UIThread.Post(() =>
+                 {
+                     Loaded(true);
+                     RxApp.DefaultExceptionHandler.OnNext(ex);
+                 });
+             }
          }, TaskScheduler.Default);
     }
 
@@ -107,7 +117,7 @@ public class TransactionManagementTabViewModel : ViewModelBase, ILazyLoaderViewM
         // load with CurrentPage already set to 1.
         this.WhenAnyValue(x => x.CurrentPage).Subscribe(a =>
         {
-            LoadData();
+            LoadData(_appliedFilter);
         });
 
         this.WhenAnyValue(x => x.SelectedCashier)
@@ -272,11 +282,12 @@ public class TransactionManagementTabViewModel : ViewModelBase, ILazyLoaderViewM
         }
     }
     /// <summary>
-    /// Without a filter the request carries only paging. Page changes and reloads after add, edit
-    /// or delete therefore query unfiltered.
+    /// Without a filter the request carries only paging. Page changes keep the last applied filter;
+    /// reloads after add, edit or delete query unfiltered.
     /// </summary>
     public async Task LoadData(CashierFilterLocal? filterLocal = null)
     {
+        _appliedFilter = filterLocal;
         Loaded(false);
         // With CurrentPage 3 and PageSize 10, this skips 20 rows and returns rows 21 to 30.
         var pagedReq = new PagedCashierResultRequestDto
@@ -318,7 +329,7 @@ public class TransactionManagementTabViewModel : ViewModelBase, ILazyLoaderViewM
         if (CanGoToNextPage)
         {
             CurrentPage++;
-            LoadData();
+            LoadData(_appliedFilter);
         }
         
     }
@@ -328,7 +339,7 @@ public class TransactionManagementTabViewModel : ViewModelBase, ILazyLoaderViewM
         if(CanGoToPreviousPage)
         {
             CurrentPage--;
-            LoadData();
+            LoadData(_appliedFilter);
         }
         
     }

@@ -318,7 +318,7 @@ public partial class TransactionManagementTab : UserControl
         button.Bind(Visual.IsVisibleProperty, new Binding
         {
             Converter = Converter("PermissionConverter"),
-            ConverterParameter = "Permissions.Clients.Create"
+            ConverterParameter = "Permissions.Cashier.Create"
         });
 
         return button;

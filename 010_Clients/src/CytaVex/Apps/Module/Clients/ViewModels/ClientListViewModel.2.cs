@@ -255,13 +255,15 @@ public class ClientListViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
         {
             _fullClientList = clients.Items.Select(ClientModel.ToClientModel).ToList();
 
+            // Groups and tags are assigned before filtering, so the filter can match on them.
+            await LoadCategoriesInfo();
+
             // Re-applies the last filter to the freshly loaded page, so a page change keeps the
             // active filter; with a null filter the whole page is shown.
             await FilterClients(FilterClientModel);
 
-            // Neither call is awaited, so groups, tags and pictures fill in after the page is
+            // This call is not awaited, so pictures fill in after the page is
             // already shown and after Loaded(true).
-            LoadCategoriesInfo();
             LazyLoadClientInfos();
 
             OverAllCount = await ApplicationServiceProvider.ClientAppService.GetClientsCountAsync();
@@ -534,14 +536,19 @@ public class ClientListViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
         ServiceNotifications.Instance.RaiseIsBusyWithTask(true);
 
         // Deleting the client comes before removing the project settings and writing the audit
-        // logs; the busy flag is cleared only when every step has completed.
-        await clientAppService.DeleteAsync(client);
-        ServiceNotifications.Instance.RaiseClientsListUpdate();
-        await ApplicationServiceProvider.ProjectAppService.RemovedClientAllSettingsAsync(client.Id);
-        ApplicationServiceProvider.UserAppService.SaveAuditLogs("RemovedClientAllSettingsAsync", "Project.Project.Service");
-        ApplicationServiceProvider.UserAppService.SaveAuditLogs("Delete Client", "Client.Client.Service");
-
-        ServiceNotifications.Instance.RaiseIsBusyWithTask(false);
+        // logs; the busy flag is cleared when the steps finish or one of them fails.
+        try
+        {
+            await clientAppService.DeleteAsync(client);
+            ServiceNotifications.Instance.RaiseClientsListUpdate();
+            await ApplicationServiceProvider.ProjectAppService.RemovedClientAllSettingsAsync(client.Id);
+            ApplicationServiceProvider.UserAppService.SaveAuditLogs("RemovedClientAllSettingsAsync", "Project.Project.Service");
+            ApplicationServiceProvider.UserAppService.SaveAuditLogs("Delete Client", "Client.Client.Service");
+        }
+        finally
+        {
+            ServiceNotifications.Instance.RaiseIsBusyWithTask(false);
+        }
     }
 
     #endregion

@@ -7,7 +7,9 @@ using Avalonia.Threading;
 using CytaVex.Apps.Module.Clients.ViewModels;
 using CytaVex.Apps.Module.Clients.Views;
 using CytaVex.Apps.Module.Clients.Views.Overview.Tabs;
+using CytaVex.Apps.MVVM.Models;
 using CytaVex.Apps.MVVM.Services.Application;
+using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Cashiers;
 using CytaVex.Clients;
 using CytaVex.Clients.Dtos;
@@ -107,5 +109,34 @@ public class ClientScreenMendTests
         window.Show();
         Dispatcher.UIThread.RunJobs();
         window.Close();
+    }
+
+    // Issue 63: a client picked in the list opens his record from the UI thread, not from the timer thread of the pick's throttle.
+    [AvaloniaFact]
+    public async Task A_client_picked_in_the_list_opens_his_record_on_the_ui_thread()
+    {
+        await MasterAsync();
+        var client = await NewClientAsync("PICK" + Guid.NewGuid().ToString("N")[..4]);
+        var list = await Loaded(ApplicationServiceProvider.CreateInstance<ClientListViewModel>());
+        list.SearchText = client.LastName;
+        await Until(() => list.ClientList?.Count == 1);
+        var window = new Window { Content = new ClientListPage { DataContext = list, ViewModel = list }, Width = 1400, Height = 800 };
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        bool? onUiThread = null;
+        EventHandler<SlidingContent> opened = (_, _) => onUiThread = Dispatcher.UIThread.CheckAccess();
+        SlidingContentService.Instance.OpenSlidingContentEvent += opened;
+        try
+        {
+            list.SelectedClient = list.ClientList[0];
+            await Until(() => onUiThread is not null);
+            Assert.True(onUiThread);
+        }
+        finally
+        {
+            SlidingContentService.Instance.OpenSlidingContentEvent -= opened;
+            if (onUiThread is not null) SlidingContentService.Instance.CloseSlidingContent<object>(null);
+            window.Close();
+        }
     }
 }

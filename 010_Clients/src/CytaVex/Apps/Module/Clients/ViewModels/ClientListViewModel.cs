@@ -140,6 +140,7 @@ namespace CytaVex.Apps.Module.Clients.ViewModels
             // This subscription is made in OnLoadAsync, not the constructor. The 100 ms throttle
             // merges quick selection changes into one open.
             this.WhenAnyValue(x => x.SelectedClient).WhereNotNull().Throttle(TimeSpan.FromMilliseconds(100))
+                .ObserveOn(RxApp.MainThreadScheduler)
                 .Subscribe(async (ClientModel v) =>
                 {
                     // Open the client only with read permission (the Clients
@@ -550,16 +551,21 @@ namespace CytaVex.Apps.Module.Clients.ViewModels
             // The busy indicator covers the delete, the project settings cleanup and the audit
             // entries, in that order.
             ServiceNotifications.Instance.RaiseIsBusyWithTask(true);
-            await clientAppService.DeleteAsync(client.Id);
+            try
+            {
+                await clientAppService.DeleteAsync(client.Id);
 
-            // Client settings held by projects are removed only after the client itself has been
-            // deleted.
-            await _projectAppService.RemovedClientAllSettingsAsync(client.Id);
-            _userAppService.SaveAuditLogs("RemovedClientAllSettingsAsync", "Project.Project.Service");
+                // Client settings held by projects are removed only after the client itself has been
+                // deleted.
+                await _projectAppService.RemovedClientAllSettingsAsync(client.Id);
+                _userAppService.SaveAuditLogs("RemovedClientAllSettingsAsync", "Project.Project.Service");
 
-            _userAppService.SaveAuditLogs("Delete Client", "Client.Client.Service");
-
-            ServiceNotifications.Instance.RaiseIsBusyWithTask(false);
+                _userAppService.SaveAuditLogs("Delete Client", "Client.Client.Service");
+            }
+            finally
+            {
+                ServiceNotifications.Instance.RaiseIsBusyWithTask(false);
+            }
         }
 
 

@@ -288,13 +288,19 @@ public class ClientOverviewViewModel : ViewModelBase, ILazyLoaderViewModel
             // the delete, before the project settings for this client are removed and the audit
             // entry is written.
             ServiceNotifications.Instance.RaiseIsBusyWithTask(true);
-            await _clientAppService.DeleteAsync(client);
-            ServiceNotifications.Instance.RaiseClientsListUpdate();
-            await ApplicationServiceProvider.ProjectAppService.RemovedClientAllSettingsAsync(client.Id);
-            
-            ApplicationServiceProvider.UserAppService.SaveAuditLogs("Delete Client",
-                "Client.Client.Service");
-            ServiceNotifications.Instance.RaiseIsBusyWithTask(false);
+            try
+            {
+                await _clientAppService.DeleteAsync(client);
+                ServiceNotifications.Instance.RaiseClientsListUpdate();
+                await ApplicationServiceProvider.ProjectAppService.RemovedClientAllSettingsAsync(client.Id);
+                
+                ApplicationServiceProvider.UserAppService.SaveAuditLogs("Delete Client",
+                    "Client.Client.Service");
+            }
+            finally
+            {
+                ServiceNotifications.Instance.RaiseIsBusyWithTask(false);
+            }
         }
         #endregion
         #region DoShow Dialog

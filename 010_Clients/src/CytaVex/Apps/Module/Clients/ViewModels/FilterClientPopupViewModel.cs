@@ -120,6 +120,7 @@ public class FilterClientPopupViewModel : ViewModelBase
         // text, so the list is rebuilt once per pause rather than once per keystroke.
         this.WhenAnyValue(x => x.SearchGroupText)
             .Throttle(TimeSpan.FromMilliseconds(150))
+            .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(async searchText =>
             {
                 // The flag is reset only after the refresh returns; an exception thrown inside
@@ -131,6 +132,7 @@ public class FilterClientPopupViewModel : ViewModelBase
 
         this.WhenAnyValue(x => x.SearchProfessionText)
             .Throttle(TimeSpan.FromMilliseconds(150))
+            .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(async searchText =>
             {
                 IsProfessionSearching = true;
@@ -140,6 +142,7 @@ public class FilterClientPopupViewModel : ViewModelBase
 
         this.WhenAnyValue(x => x.SearchTagText)
             .Throttle(TimeSpan.FromMilliseconds(150))
+            .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(async searchText =>
             {
                 IsTagSearching = true;

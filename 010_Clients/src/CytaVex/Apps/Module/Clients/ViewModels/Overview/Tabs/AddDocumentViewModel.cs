@@ -96,7 +96,7 @@ public class AddDocumentViewModel : ViewModelBase
                         Directory.CreateDirectory(appDocucumentFolderPath);
                     }
 
-                    var fileName = Path.GetFileName(selectedFile);
+                    var fileName = Guid.NewGuid().ToString() + "_" + Path.GetFileName(selectedFile);
                     var filePath = Path.Combine(appDocucumentFolderPath, fileName);
 
                     // FileMode.Create overwrites any file of the same name already in the
@@ -168,7 +168,7 @@ public class AddDocumentViewModel : ViewModelBase
             // means nothing else holds it. IOExceptions other than sharing or lock violations,
             // such as file not found, report the file as not locked. Other exception types
             // propagate to the caller's catch.
-            using (var stream = System.IO.File.Open(filePath, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            using (var stream = System.IO.File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.None))
             {
                 stream.Close();
             }

@@ -48,6 +48,7 @@ namespace CytaVex.Apps.Module.Clients.ViewModels.Overview.Tabs
             this.WhenAnyValue(x => x.SelectedApartment)
                 .WhereNotNull()
                 .Throttle(TimeSpan.FromMilliseconds(100))
+                .ObserveOn(RxApp.MainThreadScheduler)
                 .Subscribe(async _ =>
                 {
                     // If the lock is busy the pick is ignored and SelectedApartment stays set, so

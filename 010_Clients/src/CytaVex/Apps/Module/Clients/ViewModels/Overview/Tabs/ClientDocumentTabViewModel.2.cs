@@ -34,7 +34,7 @@ public class ClientDocumentTabViewModel : ViewModelBase, ILazyLoaderViewModel
         InitializeAsync().ContinueWith(t =>
         {
             if (t.Exception != null)
-                throw t.Exception.Flatten();
+                RxApp.DefaultExceptionHandler.OnNext(t.Exception.Flatten());
         }, TaskScheduler.Default);
 
     }

@@ -198,6 +198,23 @@ public class ClientRecordJobTests
         await PdfOfAsync("releve-", async () => await statement.OpenPdfCommand.Execute());
     }
 
+    // Issue 63: the invoices tab's retry reads the client's invoices again.
+    [AvaloniaFact]
+    public async Task The_invoices_tabs_retry_reads_the_invoices_again()
+    {
+        await MasterAsync();
+        var client = await NewClientAsync("RETRY");
+        var overview = await RecordAsync(client);
+        var invoice = await Service<IInvoiceAppService>().SaveDraftAsync(new SaveInvoiceDto
+        {
+            Direction = InvoiceDirection.Sale, ClientId = client.Id,
+            Lines = [new InvoiceLineDto { Description = "Frais de dossier", Quantity = 1, UnitPrice = 10000m, VatRate = 19 }],
+        });
+
+        await overview.InvoicesTabVm!.RefreshCommand.Execute();
+        Assert.Equal(invoice.Id, Assert.Single(overview.InvoicesTabVm.Invoices).Dto.Id);
+    }
+
     // CL08: the client's invoices, cash movements and credit files in their tabs
     [AvaloniaFact]
     public async Task The_invoices_transactions_and_credit_tabs_show_what_the_client_has()

@@ -100,6 +100,8 @@ public class ClientInvoicesTabViewModel : PagedListViewModelBase
             await OnLoadAsync();
         });
 
+        RefreshCommand = ReactiveCommand.CreateFromTask(() => OnLoadAsync());
+
         BeginLoading();
     }
 

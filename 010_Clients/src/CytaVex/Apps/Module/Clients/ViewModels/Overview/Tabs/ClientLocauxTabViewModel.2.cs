@@ -35,7 +35,7 @@ public class ClientLocauxTabViewModel : ViewModelBase, ILazyLoaderViewModel
                 throw t.Exception.Flatten();
         }, TaskScheduler.Default);
         _printService = printService;
-        PrintClientLocauxCommand = ReactiveCommand.CreateFromTask<GetApartmentDto>(async x =>
+        PrintClientLocauxCommand = ReactiveCommand.CreateFromTask<GetPremiseDto>(async x =>
         {
             // Company settings are read on each print rather than kept between prints.
             var setting = await ApplicationServiceProvider.ConfigurationAppService.GetComapnySetting();

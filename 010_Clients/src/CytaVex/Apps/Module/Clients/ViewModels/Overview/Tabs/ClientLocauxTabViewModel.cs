@@ -43,6 +43,7 @@ namespace CytaVex.Apps.Module.Clients.ViewModels.Overview.Tabs
             this.WhenAnyValue(x => x.SelectedLocal)
                 .WhereNotNull()
                 .Throttle(TimeSpan.FromMilliseconds(100))
+                .ObserveOn(RxApp.MainThreadScheduler)
                 .Subscribe(async _ =>
                 {
                     // A pick made while busy leaves SelectedLocal set; the same item cannot then

@@ -44,6 +44,7 @@ namespace CytaVex.Apps.Module.Clients.ViewModels.Overview.Tabs
             this.WhenAnyValue(x => x.SelectedParking)
                 .WhereNotNull()
                 .Throttle(TimeSpan.FromMilliseconds(100))
+                .ObserveOn(RxApp.MainThreadScheduler)
                 .Subscribe(async _ =>
                 {
                     // A pick while busy is ignored and SelectedParking is left set, so repeating

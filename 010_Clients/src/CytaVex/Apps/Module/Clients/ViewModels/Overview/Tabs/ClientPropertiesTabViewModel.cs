@@ -302,8 +302,14 @@ public class ClientPropertiesTabViewModel : PagedListViewModelBase
             // The list is marked unloaded around the re-read so the view shows loading while
             // changes made in the detail window come in.
             Loaded(false);
-            await LoadAsync(reread: true);
-            Loaded(true);
+            try
+            {
+                await LoadAsync(reread: true);
+            }
+            finally
+            {
+                Loaded(true);
+            }
         }
         catch (Exception ex)
         {

@@ -175,10 +175,11 @@ public class EditDocumentViewModel : ViewModelBase
                 var fullFilename = Path.GetFileName(SelectedFile);
                 FileName = fullFilename;
                 Extension = Path.GetExtension(FileName);
-                filePath = Path.Combine(folderPath, fullFilename);
+                var fileKey = Guid.NewGuid().ToString();
+                filePath = Path.Combine(folderPath, fileKey + "_" + fullFilename);
 
-                // FileMode.Create overwrites a stored file of the same name, so picking a file
-                // named like an earlier one replaces it.
+                // The stored name is prefixed with the new file key, so files picked under the
+                // same name are kept apart.
                 using (var fileOutput = new FileStream(filePath, FileMode.Create))
                 {
                     await stream.CopyToAsync(fileOutput);
@@ -193,7 +194,7 @@ public class EditDocumentViewModel : ViewModelBase
                     Length = stream.Length,
                     Name = Path.GetFileNameWithoutExtension(SelectedFile),
                     FileName = Path.GetFileName(SelectedFile),
-                    FileKey = Guid.NewGuid().ToString(),
+                    FileKey = fileKey,
                     Url = filePath,
                 };
             }

@@ -12,7 +12,7 @@ namespace cytaVex.apps.Module.Suppliers.Models
     /// One category entry in the supplier dialog. Its commands take the owning AddSupplierViewModel
     /// as parameter and forward this entry to it, so the entry needs no stored reference back.
     /// </summary>
-    public class CategoryModel
+    public class CategoryModel : ReactiveObject
     {
         [Reactive]
         public string Name { get; set; }

@@ -94,7 +94,11 @@ public class AddEditCategoryViewModel : ReactiveValidationObject
         try
         {
             if (IsEdit)
+            {
+                // The typed name is what the category is renamed to.
+                Category.Dto.Name = Name;
                 await ApplicationServiceProvider.SupplierAppService.UpdateCategoryAsync(Category.Dto);
+            }
             else
                 await ApplicationServiceProvider.SupplierAppService.AddCategoryAsync(new Category
                 {

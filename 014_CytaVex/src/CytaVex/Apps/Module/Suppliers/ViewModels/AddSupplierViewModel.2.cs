@@ -70,7 +70,7 @@ namespace cytaVex.apps.Module.Suppliers.ViewModels
 			SearchedCategories = new ObservableCollection<CategoryModel>();
 			// The throttle delays freezing and unfreezing the main window by 150 ms after the
 			// category editor opens or closes.
-			this.WhenAnyValue(x => x.IsOpenAddEditCategoryView).Throttle(TimeSpan.FromMilliseconds(150)).Subscribe(_ =>
+			this.WhenAnyValue(x => x.IsOpenAddEditCategoryView).Throttle(TimeSpan.FromMilliseconds(150)).ObserveOn(RxApp.MainThreadScheduler).Subscribe(_ =>
 			{
 				IsFreezeMainWindow = IsOpenAddEditCategoryView;
 			});
@@ -87,14 +87,28 @@ namespace cytaVex.apps.Module.Suppliers.ViewModels
 			});
 			// Filtering waits for 150 ms of no typing, so a burst of keystrokes leads to one
 			// refresh.
-			this.WhenAnyValue(x => x.SearchCategoryText).Throttle(TimeSpan.FromMilliseconds(150)).Subscribe(async _ =>
+			this.WhenAnyValue(x => x.SearchCategoryText).Throttle(TimeSpan.FromMilliseconds(150)).ObserveOn(RxApp.MainThreadScheduler).Subscribe(async _ =>
 			{
 				IsContactSearching = true;
 				await RefreshSearchedGroups();
 				IsContactSearching = false;
 			});
-            InitializeAsync();
+            DeleteCategoryCommand = ReactiveCommand.CreateFromTask<CategoryModel>(DeleteClientGroup);
+            _ = InitializeSafeAsync();
 		}
+
+        private async Task InitializeSafeAsync()
+        {
+            try
+            {
+                await InitializeAsync();
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+                Loaded(true);
+            }
+        }
 
         private async Task SaveSupplier()
         {
@@ -136,6 +150,7 @@ namespace cytaVex.apps.Module.Suppliers.ViewModels
             }
             catch(Exception ex) { 
                 Console.WriteLine(ex.Message);
+                ServiceNotifications.Instance.RaiseIsBusyWithTask(false);
             }
 
         }

@@ -105,6 +105,7 @@ public class AddSupplierViewModel : LazyLoadedViewModelBase, IClientAdderViewMod
         // unfrozen.
         this.WhenAnyValue(x => x.IsOpenAddEditCategoryView, x => x.IsOpenAddClientView)
             .Throttle(TimeSpan.FromMilliseconds(150))
+            .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(_ => IsFreezeMainWindow = IsOpenAddEditCategoryView || IsOpenAddClientView);
 
         this.WhenAnyValue(x => x.UserProfileImage)
@@ -119,6 +120,7 @@ public class AddSupplierViewModel : LazyLoadedViewModelBase, IClientAdderViewMod
         // The search is debounced. The filter only reruns once typing has paused for 150 ms.
         this.WhenAnyValue(x => x.SearchCategoryText)
             .Throttle(TimeSpan.FromMilliseconds(150))
+            .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(async _ =>
             {
                 IsCategorySearching = true;
@@ -128,6 +130,7 @@ public class AddSupplierViewModel : LazyLoadedViewModelBase, IClientAdderViewMod
 
         this.WhenAnyValue(x => x.SearchClientText)
             .Throttle(TimeSpan.FromMilliseconds(150))
+            .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(async _ =>
             {
                 IsClientSearching = true;
@@ -335,7 +338,7 @@ public class AddSupplierViewModel : LazyLoadedViewModelBase, IClientAdderViewMod
         if (pickedFile is null)
             return;
 
-        var filePath = Uri.UnescapeDataString(pickedFile.Path.AbsolutePath);
+        var filePath = pickedFile.Path.LocalPath;
         // This stream only feeds the preview bitmap. The upload opens its own stream inside the
         // task, because this one is disposed when the method returns.
         using var stream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
@@ -831,34 +834,43 @@ public class AddSupplierViewModel : LazyLoadedViewModelBase, IClientAdderViewMod
 
         Loaded(false);
 
-        // A pending picture upload must finish first, so that ProfilePictureId on SupplierLocal is
-        // set before the supplier is written.
-        if (_uploadPfpProcessTask is not null)
-            await _uploadPfpProcessTask;
-
-        if (_existingSupplier is not null)
+        try
         {
-            var newEditSupplierDto = new EditSupplierDto();
-            ObjectMapper.Map(SupplierLocal, newEditSupplierDto);
-            await _supplierAppService.UpdateAsync(newEditSupplierDto);
+            // A pending picture upload must finish first, so that ProfilePictureId on SupplierLocal is
+            // set before the supplier is written.
+            if (_uploadPfpProcessTask is not null)
+                await _uploadPfpProcessTask;
+
+            if (_existingSupplier is not null)
+            {
+                var newEditSupplierDto = new EditSupplierDto();
+                ObjectMapper.Map(SupplierLocal, newEditSupplierDto);
+                await _supplierAppService.UpdateAsync(newEditSupplierDto);
+            }
+            else
+            {
+                // On create the new id is copied back. The category, client and bank account calls
+                // below need it.
+                var createdSupplier = await _supplierAppService.CreateAsync(SupplierLocal);
+                SupplierLocal.Id = createdSupplier.Id;
+            }
+
+            await _supplierAppService.UpdateSupplierCategoriesAsync(SupplierLocal.Id,
+                _categories.Where(t => t.IsSelected).Select(t => t.Dto.Id).ToList());
+            await _supplierAppService.UpdateSupplierClientsAsync(SupplierLocal.Id,
+                _clients.Where(t => t.IsSelected).Select(t => t.Dto.Id).ToList());
+
+            await SaveBankAccounts();
+
+            _userAppService.SaveAuditLogs(_existingSupplier is null ? "Create Supplier" : "Edit Supplier",
+                "Supplier.Supplier.Service");
         }
-        else
+        catch (Exception ex)
         {
-            // On create the new id is copied back. The category, client and bank account calls
-            // below need it.
-            var createdSupplier = await _supplierAppService.CreateAsync(SupplierLocal);
-            SupplierLocal.Id = createdSupplier.Id;
+            Error = ex.Message;
+            Loaded(true);
+            return;
         }
-
-        await _supplierAppService.UpdateSupplierCategoriesAsync(SupplierLocal.Id,
-            _categories.Where(t => t.IsSelected).Select(t => t.Dto.Id).ToList());
-        await _supplierAppService.UpdateSupplierClientsAsync(SupplierLocal.Id,
-            _clients.Where(t => t.IsSelected).Select(t => t.Dto.Id).ToList());
-
-        await SaveBankAccounts();
-
-        _userAppService.SaveAuditLogs(_existingSupplier is null ? "Create Supplier" : "Edit Supplier",
-            "Supplier.Supplier.Service");
 
         Loaded(true);
 

@@ -124,8 +124,9 @@ namespace cytaVex.apps.Module.Suppliers.ViewModels.Overview
                     var filename = Path.GetFileName(selectedFile);
                     FileName = filename;
                     Extension = Path.GetExtension(FileName);
-                    filePath = Path.Combine(url, filename);
-                    // FileMode.Create overwrites any file of the same name already in the folder.
+                    filePath = Path.Combine(url, Guid.NewGuid().ToString("N") + "_" + filename);
+                    // The stored name gets a unique prefix, so a file of the same name already in
+                    // the folder is not overwritten.
                     using (FileStream fileOutput = new(filePath, FileMode.Create))
                     {
                         await stream.CopyToAsync(fileOutput);

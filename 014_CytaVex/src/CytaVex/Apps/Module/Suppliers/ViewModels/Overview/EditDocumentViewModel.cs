@@ -109,8 +109,9 @@ namespace cytaVex.apps.Module.Suppliers.ViewModels.Overview
                     var filename = Path.GetFileName(SelectedFile);
                     FileName = filename;
                     Extension = Path.GetExtension(FileName);
-                    // Same folder as the add dialog. A file with the same name is overwritten.
-                    filePath = Path.Combine(url, filename);
+                    // Same folder as the add dialog. The stored name gets a unique prefix, so no
+                    // existing file is overwritten.
+                    filePath = Path.Combine(url, $"{Guid.NewGuid()}_{filename}");
                     using (FileStream fileOutput = new(filePath, FileMode.Create))
                     {
                         await stream.CopyToAsync(fileOutput);

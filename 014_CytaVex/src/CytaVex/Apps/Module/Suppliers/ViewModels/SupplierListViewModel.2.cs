@@ -101,6 +101,7 @@ public class SupplierListViewModel : ViewModelBase, IRoutableViewModel
                 // triggers a reload.
                 var customerOverviewVm = new SupplierOverviewViewModel(ObjectMapper.Map<Supplier>(SelectedSupplier), HostScreen);
                 var result = await SlidingContentService.Instance.OpenSlidingContentAsync<SupplierOverviewViewModel>(customerOverviewVm, false, true);
+                SelectedSupplier = null;
                 if(result == null)
                     return;
             
@@ -199,31 +200,41 @@ public class SupplierListViewModel : ViewModelBase, IRoutableViewModel
     private async void LoadData()
     {
         ServiceNotifications.Instance.RaiseIsBusyWithTask(true);
+        try
+        {
+            // On the first load this sets the export choice to CSV so an icon is shown.
+            if (string.IsNullOrEmpty(SelectedExportName))
+                await ExportAs("CSV");
 
-        // On the first load this sets the export choice to CSV so an icon is shown.
-        if (string.IsNullOrEmpty(SelectedExportName))
-            await ExportAs("CSV");
-        
-        var input = new PagedSupplierResultRequestDto
-        {
-            MaxResultCount = PageSize,
-            SkipCount = (CurrentPage - 1) * PageSize,
-        };
-        PagedResultSupplierList = await _supplierAppService.GetAllAsync(input);
-        if(PagedResultSupplierList is not null)
-        {
-            SupplierList = new ObservableCollection<GetSupplierDto>(PagedResultSupplierList.Items);
-            OverAllCount = PagedResultSupplierList.TotalCount;
-            // Rounds up so a partial last page counts. For example, 45 items at 10 per page give 5
-            // pages.
-            TotalPages = (int)Math.Ceiling(OverAllCount / (double)PageSize);
-            TotalItems = $"Showing Results {SupplierList.Count} of {OverAllCount}";
-            // Not awaited, so the list shows at once and pictures fill in as their loads finish.
-            LazyLoadSupplierInfos();
-            UpdatePageNavigationStatus();
+            var input = new PagedSupplierResultRequestDto
+            {
+                MaxResultCount = PageSize,
+                SkipCount = (CurrentPage - 1) * PageSize,
+            };
+            PagedResultSupplierList = await _supplierAppService.GetAllAsync(input);
+            if(PagedResultSupplierList is not null)
+            {
+                SupplierList = new ObservableCollection<GetSupplierDto>(PagedResultSupplierList.Items);
+                OverAllCount = PagedResultSupplierList.TotalCount;
+                // Rounds up so a partial last page counts. For example, 45 items at 10 per page give 5
+                // pages.
+                TotalPages = (int)Math.Ceiling(OverAllCount / (double)PageSize);
+                TotalItems = $"Showing Results {SupplierList.Count} of {OverAllCount}";
+                // Not awaited, so the list shows at once and pictures fill in as their loads finish.
+                LazyLoadSupplierInfos();
+                UpdatePageNavigationStatus();
+            }
         }
-
-        ServiceNotifications.Instance.RaiseIsBusyWithTask(false);
+        catch (Exception ex)
+        {
+            // A failed load keeps the previous page; being async void, it must not let the
+            // exception escape.
+            Console.WriteLine(ex.Message);
+        }
+        finally
+        {
+            ServiceNotifications.Instance.RaiseIsBusyWithTask(false);
+        }
     }
 
     private void NextPage()

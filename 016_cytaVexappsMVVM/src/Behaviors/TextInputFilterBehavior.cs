@@ -113,10 +113,10 @@ namespace CytaVex.Apps.MVVM.Behaviors
                             // own change notification.
                             Observable.Where(numericUpDown.GetObservable(NumericUpDown.ValueProperty), value => value < numericUpDown.Minimum || value is null)
                                       .Subscribe(_ => Dispatcher.UIThread.InvokeAsync(() => numericUpDown.Value = numericUpDown.Minimum));
-                            // An emptied text becomes Minimum in invariant format, e.g. a Minimum
-                            // of 2.5 gives "2.5" regardless of the current culture.
+                            // An emptied text becomes Minimum in the current culture's format, e.g. a
+                            // Minimum of 2.5 gives "2,5" under a culture with a comma separator.
                             Observable.Where(numericUpDown.GetObservable(NumericUpDown.TextProperty), string.IsNullOrEmpty)
-                                       .Subscribe(_ => Dispatcher.UIThread.InvokeAsync(() => numericUpDown.Text = numericUpDown.Minimum.ToString(CultureInfo.InvariantCulture))); // Setze den Text auf den Minimalwert
+                                       .Subscribe(_ => Dispatcher.UIThread.InvokeAsync(() => numericUpDown.Text = numericUpDown.Minimum.ToString(CultureInfo.CurrentCulture))); // Setze den Text auf den Minimalwert
                         };
                     }
                     else
@@ -294,8 +294,8 @@ namespace CytaVex.Apps.MVVM.Behaviors
         }
 
         /// <summary>
-        /// Appends the typed text to the current text and rejects the keystroke unless the result
-        /// parses and lies in 0 to 100, e.g. "10" plus "5" gives 105 and is refused.
+        /// Inserts the typed text at the caret, replacing any selection, and rejects the keystroke
+        /// unless the result parses and lies in 0 to 100, e.g. "10" plus "5" gives 105 and is refused.
         /// </summary>
         private static void PercentageInputHandler(object sender, TextInputEventArgs e)
         {
@@ -306,7 +306,7 @@ namespace CytaVex.Apps.MVVM.Behaviors
             }
 
             // Versuch, den eingegebenen Wert als decimal zu parsen.
-            if (decimal.TryParse(currentText + e.Text, out decimal value))
+            if (decimal.TryParse(GetResultingText(currentText, e.Source, e.Text), out decimal value))
             {
                 e.Handled = value < 0 || value > 100;
             }
@@ -314,6 +314,25 @@ namespace CytaVex.Apps.MVVM.Behaviors
             {
                 e.Handled = true;
             }
+        }
+
+        private static string GetResultingText(string currentText, object source, string input)
+        {
+            if (source is not TextBox textBox)
+            {
+                return currentText + input;
+            }
+
+            int start = Math.Min(textBox.SelectionStart, textBox.SelectionEnd);
+            int end = Math.Max(textBox.SelectionStart, textBox.SelectionEnd);
+            if (start == end)
+            {
+                start = end = textBox.CaretIndex;
+            }
+
+            start = Math.Clamp(start, 0, currentText.Length);
+            end = Math.Clamp(end, start, currentText.Length);
+            return currentText.Substring(0, start) + input + currentText.Substring(end);
         }
     }
 }

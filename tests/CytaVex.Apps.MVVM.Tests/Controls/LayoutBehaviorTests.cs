@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using CytaVex.Apps.MVVM.Behaviors;
 using CytaVex.Apps.MVVM.Controls;
@@ -6,7 +7,7 @@ using CytaVex.Apps.MVVM.ViewModels;
 
 namespace CytaVex.Apps.MVVM.Tests.Controls;
 
-/// <summary>The column chooser and the tab strip: a list's ListColumnSet and a sheet's TabLayoutSet drive the view.</summary>
+/// <summary>The column chooser and the tab strip: a list's ListColumnSet and a sheet's TabLayoutSet drive the view; the percentage filter judges what a keystroke leaves.</summary>
 public class LayoutBehaviorTests
 {
     [AvaloniaFact]
@@ -55,6 +56,23 @@ public class LayoutBehaviorTests
 
         layout.SelectedKey = "Pieces";
         Assert.Same(pieces, tabs.SelectedItem);
+        window.Close();
+    }
+
+    // Issue 63: a percentage box whose whole value is selected takes the digit typed over it, as in a sale's confirmation
+    [AvaloniaFact]
+    public void A_selected_percentage_is_replaced_by_the_digit_typed_over_it()
+    {
+        var box = new TextBox { Text = "50" };
+        TextInputFilterBehavior.SetEnablePercentageInputFilter(box, true);
+        var window = new Window { Content = box };
+        window.Show();
+        box.Focus();
+        box.SelectAll();
+
+        window.KeyTextInput("7");
+
+        Assert.Equal("7", box.Text);
         window.Close();
     }
 }

@@ -76,9 +76,13 @@ public class SlidingContentService
             OpenSlidingContentEvent?.Invoke(this,
                 new SlidingContent { ContentVm = contentVm, IsHorizontallyStretched = isHorizontallyStretched, IsCloseWithDoubleTabOfOutsideContent = isCloseWithDoubleTabOfOutsideContent });
 
-            var topResult = await _tcsTop.Task;
-            _tcsTop = null;
-            _tcsTopObjectType = null;
+            var tcsTop = _tcsTop;
+            var topResult = await tcsTop.Task;
+            if (_tcsTop == tcsTop)
+            {
+                _tcsTop = null;
+                _tcsTopObjectType = null;
+            }
 
             // The result is cast with "as", so a value of another type comes back as null rather
             // than throwing.
@@ -91,9 +95,13 @@ public class SlidingContentService
             OpenSlidingContentEvent?.Invoke(this,
                 new SlidingContent { ContentVm = contentVm, IsHorizontallyStretched = isHorizontallyStretched, IsCloseWithDoubleTabOfOutsideContent = isCloseWithDoubleTabOfOutsideContent });
 
-            var result = await _tcs.Task;
-            _tcs = null;
-            _tcsObjectType = null;
+            var tcs = _tcs;
+            var result = await tcs.Task;
+            if (_tcs == tcs)
+            {
+                _tcs = null;
+                _tcsObjectType = null;
+            }
 
             return result as T;
         }

@@ -71,6 +71,7 @@ public class PrintService : IPrintService, ISingletonDependency
         }
         catch (Exception ex)
         {
+            return false;
         }
 
         return true;
@@ -105,6 +106,7 @@ public class PrintService : IPrintService, ISingletonDependency
         }
         catch (Exception e)
         {
+            throw;
         }
         
         using (WordprocessingDocument doc = WordprocessingDocument.Open(OutputPath() + @$"\{type.GetEnumDescription()}", true))

@@ -488,7 +488,18 @@ public class LeasesViewModel : PagedListViewModelBase, IRoutableViewModel
         // Rents are fetched only on the first expand. Collapsing keeps them, and expanding again
         // does not fetch them a second time.
         if (row.IsExpanded && row.Rents.Count == 0)
-            await ReloadRentsAsync(row);
+        {
+            try
+            {
+                await ReloadRentsAsync(row);
+            }
+            catch (Exception exception)
+            {
+                AppLog.Error(exception, "Chargement des loyers d'un bail");
+                row.IsExpanded = false;
+                Fail(exception);
+            }
+        }
     }
 
     private async Task ReloadRentsAsync(LeaseRow row)

@@ -8,6 +8,7 @@ using CytaVex.Listings;
 using CytaVex.Listings.Dtos;
 using CytaVex.Modules.Rentals.ViewModels;
 using CytaVex.Rentals;
+using ReactiveUI;
 
 namespace CytaVex.Modules.Purchases.Tests;
 
@@ -124,6 +125,22 @@ public class RentalsJobTests
         Assert.False(payout.HasError, payout.Error);
         var after = (await Service<IOwnerAccountService>().GetBalancesAsync()).Single(o => o.OwnerId == owner);
         Assert.Equal(0m, after.Due);
+    }
+
+    // RE4: the settle modal names the tenant and the balance of the rent it was opened on
+    [AvaloniaFact]
+    public async Task The_settle_modal_names_the_rent_it_was_opened_on()
+    {
+        await Session.MasterAsync();
+        var (lease, _) = await LeaseAsync(0);
+        var rents = ApplicationServiceProvider.CreateInstance<RentsViewModel>();
+        await Session.LoadedAsync(rents);
+        var row = Assert.Single(rents.Rents, r => r.Dto.LeaseId == lease.Id);
+        string caption = null;
+        rents.WhenAnyValue(x => x.SettleCaption).Subscribe(text => caption = text);
+
+        await rents.BeginSettleCommand.Execute(row);
+        Assert.Equal($"{row.TenantName} — {row.RemainingText}", caption);
     }
 
     // RE5: unpaid rents of past months list the tenant in arrears; the reminder round opens one reminder

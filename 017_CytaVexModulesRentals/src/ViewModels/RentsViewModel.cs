@@ -98,7 +98,11 @@ public class RentsViewModel : PagedListViewModelBase, IRoutableViewModel
             });
 
         this.WhenAnyValue(x => x.SettlingRent)
-            .Subscribe(_ => this.RaisePropertyChanged(nameof(IsSettling)));
+            .Subscribe(_ =>
+            {
+                this.RaisePropertyChanged(nameof(IsSettling));
+                this.RaisePropertyChanged(nameof(SettleCaption));
+            });
 
         Columns = DeclareColumns();
         // The initial load is started from the constructor; OnLoadAsync forwards to LoadAsync.

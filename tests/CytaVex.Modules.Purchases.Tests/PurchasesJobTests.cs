@@ -11,6 +11,7 @@ using CytaVex.Projects;
 using CytaVex.Projects.Dtos;
 using CytaVex.Purchases;
 using CytaVex.Suppliers;
+using ReactiveUI;
 
 namespace CytaVex.Modules.Purchases.Tests;
 
@@ -91,6 +92,38 @@ public class PurchasesJobTests
         Assert.Contains(page.Orders, row => row.Dto.Id == order.Id);
 
         await Assert.ThrowsAnyAsync<Exception>(() => DraftAsync(supplier, project, " "));
+    }
+
+    // PU03: in the order editor, the retention amount shown follows the percentage typed, and the
+    // remainder shown follows the framework picked
+    [AvaloniaFact]
+    public async Task The_order_editor_shows_the_retention_and_the_framework_remainder_picked()
+    {
+        await Session.MasterAsync();
+        var (supplier, _) = await SupplierAndProjectAsync();
+        await Service<IFrameworkContractService>().SaveAsync(new FrameworkContractDto { SupplierId = supplier, Subject = "Béton", Ceiling = 5_000_000m });
+        var editor = ApplicationServiceProvider.CreateInstance<AddEditPurchaseOrderViewModel>();
+        await Session.LoadedAsync(editor);
+        string retention = null, remaining = null;
+        editor.WhenAnyValue(x => x.DraftRetentionText).Subscribe(text => retention = text);
+        editor.WhenAnyValue(x => x.FrameworkRemainingText).Subscribe(text => remaining = text);
+
+        await editor.AddLineCommand.Execute();
+        editor.Lines[^1].UnitPrice = 1000m;
+        var atDefault = retention;
+        editor.EditRetention = 10;
+        Assert.NotEqual(atDefault, retention);
+        Assert.Equal(editor.DraftRetentionText, retention);
+
+        editor.EditSupplier = editor.Suppliers.Single(s => s.Id == supplier);
+        for (var i = 0; i < 100 && editor.FrameworkContracts.Count == 0; i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            await Task.Delay(25);
+        }
+        editor.EditFramework = Assert.Single(editor.FrameworkContracts);
+        Assert.False(string.IsNullOrEmpty(remaining));
+        Assert.Equal(editor.FrameworkRemainingText, remaining);
     }
 
     // PU05: the order sheet opens in a window with its tabs built from the view's pieces

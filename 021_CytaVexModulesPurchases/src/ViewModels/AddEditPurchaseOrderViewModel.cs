@@ -81,11 +81,12 @@ public class AddEditPurchaseOrderViewModel : LazyLoadedViewModelBase
         // Skip(1) drops the value WhenAnyValue emits on subscription, so building the editor
         // clears no mark.
         this.WhenAnyValue(x => x.EditSubject).Skip(1).Subscribe(_ => { if (!_applyingDocument) SubjectFromDocument = false; });
-        this.WhenAnyValue(x => x.EditRetention).Skip(1).Subscribe(_ => { if (!_applyingDocument) RetentionFromDocument = false; });
+        this.WhenAnyValue(x => x.EditRetention).Skip(1).Subscribe(_ => { if (!_applyingDocument) RetentionFromDocument = false; RaiseDraftTotals(); });
         // The basis carries no document mark. Changing it only changes the retention amount, so
         // the totals are raised again.
         this.WhenAnyValue(x => x.EditRetentionBasis).Skip(1).Subscribe(_ => RaiseDraftTotals());
         this.WhenAnyValue(x => x.EditDelay).Skip(1).Subscribe(_ => { if (!_applyingDocument) DelayFromDocument = false; });
+        this.WhenAnyValue(x => x.EditFramework).Subscribe(_ => this.RaisePropertyChanged(nameof(FrameworkRemainingText)));
 
         // The agreements are the chosen supplier's own — fetched when the supplier changes.
         this.WhenAnyValue(x => x.EditSupplier)

@@ -166,9 +166,9 @@ public class AddExpenseViewModel : LazyLoadedViewModelBase
         var picked = files.FirstOrDefault();
         if (picked == null) return;
 
-        // Unescaping turns sequences like "%20" in the URI path back into the characters the file
+        // LocalPath turns sequences like "%20" in the URI path back into the characters the file
         // system expects.
-        var path = Uri.UnescapeDataString(picked.Path.AbsolutePath);
+        var path = picked.Path.LocalPath;
         await using var stream = new FileStream(path, FileMode.Open, FileAccess.Read);
         // The whole file is buffered because UploadFile takes a byte array.
         using var memory = new MemoryStream();

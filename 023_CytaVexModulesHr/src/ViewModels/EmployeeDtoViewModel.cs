@@ -176,7 +176,7 @@ public class AddEditEmployeeViewModel : LazyLoadedViewModelBase
 
 		// The picker path is URI-escaped, so "%20" must become a space before the file can be
 		// opened.
-		var localPath = Uri.UnescapeDataString(picked.Path.AbsolutePath);
+		var localPath = picked.Path.LocalPath;
 		await using var stream = new FileStream(localPath, FileMode.Open, FileAccess.Read);
 		await using var memory = new MemoryStream();
 		await stream.CopyToAsync(memory);

@@ -316,6 +316,16 @@ public class LedgerTreasuryJobTests
         await Until(() => ledger.ReconHistory.Count == 0);
     }
 
+    // AC03: a comma-separated statement whose amounts are written with a decimal comma
+    [Fact]
+    public void A_comma_separated_statement_reads_its_decimal_comma_amounts_whole()
+    {
+        var statement = BankReconciliation.ParseCsv("12/09/2026,VIR LOYER LOT C3,650,00\n14/09/2026,FRAIS TENUE,\"-12,50\"");
+
+        Assert.Equal(new[] { 650m, -12.50m }, statement.Select(line => line.Amount));
+        Assert.Equal("VIR LOYER LOT C3", statement[0].Label);
+    }
+
     // AC05: the year's statements count a sale and a charge of the year, and the result follows
     [AvaloniaFact]
     public async Task The_financial_statements_of_the_year_take_a_new_sale_and_charge()

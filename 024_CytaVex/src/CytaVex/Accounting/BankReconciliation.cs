@@ -54,6 +54,11 @@ public static class BankReconciliation
          // amount survive.
          var separator = line.Contains(';') ? ';' : ',';
          var cells = line.Split(separator);
+         // With a comma separator, a decimal comma splits the amount in two: the last two cells are rejoined.
+         if (separator == ',' && cells.Length > 3 && IsDigits(cells[^1].Trim().TrimEnd('"')) && IsDigits(cells[^2].Trim().TrimStart('"').TrimStart('-', '+')))
+         {
+            cells = [.. cells[..^2], cells[^2] + "," + cells[^1]];
+         }
          // The amount is the last cell and the label everything between, so a header or malformed
          // line is skipped silently.
          if (cells.Length < 2 || !TryParseDate(cells[0].Trim(), out var date) || !TryParseAmount(cells[^1].Trim(), out var amount))
@@ -64,6 +69,11 @@ public static class BankReconciliation
          result.Add(new BankStatementLine { Date = date, Label = string.Join(" ", cells[1..^1]).Trim().Trim('"'), Amount = amount });
       }
       return result;
+   }
+
+   private static bool IsDigits(string value)
+   {
+      return value.Length > 0 && value.All(char.IsAsciiDigit);
    }
 
    private static bool TryParseDate(string value, out DateTime date)

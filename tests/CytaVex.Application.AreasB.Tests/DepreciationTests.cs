@@ -19,6 +19,16 @@ public class DepreciationTests
     }
 
     [Fact]
+    public void An_asset_bought_in_January_is_depreciated_over_its_duration_exactly()
+    {
+        var schedule = Depreciation.Compute(1_000m, 3, new DateTime(2024, 1, 15));
+
+        Assert.Equal(new[] { 2024, 2025, 2026 }, schedule.Select(row => row.Year));
+        Assert.Equal(333.34m, schedule[^1].Dotation);
+        Assert.Equal(0m, schedule[^1].NetBookValue);
+    }
+
+    [Fact]
     public void Disposal_year_charge_stops_at_the_disposal_month()
     {
         var acquired = new DateTime(2024, 1, 10);

@@ -32,9 +32,10 @@ public static class Depreciation
         {
             var dotation = schedule.Count == 0 ? firstYear : annual;
 
-            // Stops either when the cost is reached or after durationYears rows, so a prorated
-            // first year adds one extra year that takes the remainder.
-            if (cumulative + dotation >= cost || schedule.Count == durationYears)
+            // Stops either when the cost is reached or at the last year of the plan: durationYears
+            // rows, plus one extra year that takes the remainder when the first year is prorated.
+            if (cumulative + dotation >= cost
+                || schedule.Count == (monthsInFirstYear == 12 ? durationYears - 1 : durationYears))
             {
                 // La dernière annuité absorbe l'arrondi : le cumul amortisable est le coût au centime.
                 dotation = cost - cumulative;

@@ -33,7 +33,8 @@ public interface IJournalAppService
     Task<JournalEntry> ReverseEntryAsync(Guid id, string? reason = null);
 
     /// <summary>
-    /// Unlike creating or reversing, this declaration carries no Ledger permission attribute.
+    /// Like creating or reversing, this declaration carries the Ledger permission attribute.
     /// </summary>
+    [RequiresPermission("Permissions.Accounting.Ledger")]
     Task DeleteEntryAsync(Guid id);
 }

@@ -30,4 +30,24 @@ public class AccountingJobTests(AreasBDatabase database) : IClassFixture<AreasBD
         Assert.Equal(18m, year.Single(month => month.Month == 4).Collected);
         await Assert.ThrowsAsync<CytaVex.Domain.AppException>(() => vat.GetDeclarationAsync(2025, 13));
     }
+
+    [Fact]
+    public async Task The_G50_declares_issued_sales_a_credited_one_with_its_credit_note_and_no_draft()
+    {
+        using var scope = database.Services.CreateScope();
+        var provider = scope.ServiceProvider;
+        await provider.GetRequiredService<IAccountAppService>().SeedDefaultChartAsync();
+        var invoices = provider.GetRequiredService<IInvoiceAppService>();
+        Task<InvoiceDto> Draft(decimal price) => invoices.SaveDraftAsync(new SaveInvoiceDto
+        {
+            Direction = InvoiceDirection.Sale, Date = DateTime.Today,
+            Lines = [new InvoiceLineDto { Description = "Acompte", Quantity = 1, UnitPrice = price, VatRate = 19 }]
+        });
+        await invoices.IssueAsync((await Draft(1_000m)).Id);
+        await invoices.CreditAsync((await invoices.IssueAsync((await Draft(500m)).Id)).Id);
+        await Draft(300m);
+
+        var g50 = await provider.GetRequiredService<IVatAppService>().GetG50Async(DateTime.Today.Year, DateTime.Today.Month);
+        Assert.Equal(1_000m, g50.Collected.Single(line => line.Rate == 19).TurnoverExclTax);
+    }
 }

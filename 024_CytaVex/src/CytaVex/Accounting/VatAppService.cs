@@ -64,7 +64,7 @@ public class VatAppService : AppServiceBase, IVatAppService
     /// balance. A quantity the ledger cannot carry whole, 1.5 hours at
     /// 5.55, still declares its exact turnover here.
     ///
-    /// Only sales invoices are on it, and no proforma: a proforma carries no
+    /// Only sales invoices are on it, and no proforma or draft: neither carries
     /// VAT to declare.
     /// </summary>
     public async Task<G50DeclarationDto> GetG50Async(int year, int month)
@@ -87,6 +87,7 @@ public class VatAppService : AppServiceBase, IVatAppService
         var lines = await _invoices.GetAll().AsNoTracking()
             .Where(invoice => invoice.Direction == InvoiceDirection.Sale
                 && invoice.Status != InvoiceStatus.Proforma
+                && invoice.Status != InvoiceStatus.Draft
                 && invoice.Date >= start && invoice.Date < end)
             .SelectMany(invoice => invoice.Lines)
             .Select(line => new { line.VatRate, line.Quantity, line.UnitPrice })

@@ -47,6 +47,14 @@ public static class DocumentText
             string tag = new string(raw[(index + 1)..end].TrimStart('/').TrimStart().TakeWhile(char.IsLetter).ToArray()).ToLowerInvariant();
             if (tag is "style" or "script" or "head")
                 hidden += raw[index + 1] == '/' ? -1 : 1;
+            // Script and style hold raw text, so the next tag read is their own closing tag.
+            if (tag is "style" or "script" && raw[index + 1] != '/')
+            {
+                int close = raw.IndexOf("</" + tag, end, StringComparison.OrdinalIgnoreCase);
+                if (close < 0) break;
+                index = close - 1;
+                continue;
+            }
             // a space in place of the tag, so the words on either side do not run together
             if (hidden == 0) kept.Append(' ');
             index = end;

@@ -69,9 +69,11 @@ namespace cytaVex.Cashiers
             {
                 throw new AlreadyExistsException();
             }
-            // Builds a fresh entity from the id and new name only, so any other column on the
-            // stored row is written as its default.
-            var outTag = await Repository.UpdateAsync(new CashierName { Id = id, Name = newName});
+            // Loads the stored row and changes only its name, so any other column on the
+            // stored row keeps its value.
+            var entity = await Repository.GetAsync(id);
+            entity.Name = newName;
+            var outTag = await Repository.UpdateAsync(entity);
 
             return ObjectMapper.Map<CashierNameDto>(outTag);
         }

@@ -67,7 +67,7 @@ namespace cytaVex.Cashiers
                     break;
 
                 case DurationFilterTypes.Weekly:
-                    var startOfWeek = today.AddDays(-(int)today.DayOfWeek);
+                    var startOfWeek = today.Date.AddDays(-(int)today.DayOfWeek);
                     var endOfWeek = startOfWeek.AddDays(7);
                     cashes = cashes.Where(x => x.Date >= startOfWeek && x.Date < endOfWeek);
                     break;
@@ -103,7 +103,7 @@ namespace cytaVex.Cashiers
                     break;
 
                 case DurationFilterTypes.Weekly:
-                    var startOfWeek = today.AddDays(-(int)today.DayOfWeek);
+                    var startOfWeek = today.Date.AddDays(-(int)today.DayOfWeek);
                     var endOfWeek = startOfWeek.AddDays(7);
                     cashes = cashes.Where(x => x.Date >= startOfWeek && x.Date < endOfWeek);
                     break;
@@ -131,7 +131,7 @@ namespace cytaVex.Cashiers
                 .Where(x => x.EntityType == CashierEntityType.Supplier && x.EntityId == supplierId)
                 .OrderByDescending(s => s.CreationTime)
                 .Select(x => x.Amount)
-                .FirstOrDefaultAsync()).Value;
+                .FirstOrDefaultAsync()) ?? 0;
         }
 
         public async Task<decimal?> GetPaymentByInputAsync(InputCashPaymentDto input)

@@ -1,6 +1,7 @@
 using CytaVex.Accounting;
 using CytaVex.Cashiers;
 using CytaVex.Cashiers.Dtos;
+using CytaVex.Company;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace CytaVex.Application.AreasB.Tests.Database;
@@ -42,5 +43,30 @@ public class CashierPostingJobTests(AreasBDatabase database) : IClassFixture<Are
         await cashiers.DeleteAsync(receipt.Id);
         var original = await journal.GetEntryAsync(entry.Id);
         Assert.True(original.IsReversed);
+    }
+
+    [Fact]
+    public async Task A_movement_of_a_locked_period_is_not_moved_out_of_it_by_an_edit()
+    {
+        using var scope = database.Services.CreateScope();
+        var provider = scope.ServiceProvider;
+        var cashiers = provider.GetRequiredService<ICashierAppService>();
+        var receipt = await cashiers.CreateAsync(new CreateCashierDto
+        {
+            CashierType = CashierType.Cash, TransactionType = TransactionType.Income, Date = new DateTime(2024, 3, 4), Amount = 80m,
+        });
+        var companies = provider.GetRequiredService<ICompanyService>();
+        await companies.SetAccountingLockedUntilAsync(new DateTime(2024, 3, 31));
+        try
+        {
+            await Assert.ThrowsAsync<InvalidOperationException>(() => cashiers.UpdateAsync(new EditCashierDto
+            {
+                Id = receipt.Id, CashierType = CashierType.Cash, TransactionType = TransactionType.Income, Date = new DateTime(2024, 4, 2), Amount = 80m,
+            }));
+        }
+        finally
+        {
+            await companies.SetAccountingLockedUntilAsync(null);
+        }
     }
 }

@@ -251,8 +251,14 @@ namespace CytaVex.Cashiers
                     c.EntityType,
                     c.EntityId,
                     c.ProjectId,
+                    c.Date,
                 })
                 .FirstOrDefaultAsync();
+
+            if (before != null)
+            {
+                await EnsureAccountingUnlockedAsync(before.Date);
+            }
 
             input.ChequeStatus = input.CashierType == CashierType.Cheque ? (input.ChequeStatus ?? default(ChequeStatus)) : null;
 
@@ -311,7 +317,8 @@ namespace CytaVex.Cashiers
 
             if (to.HasValue)
             {
-                query = query.Where(c => c.Date <= to.Value.Date);
+                var end = to.Value.Date.AddDays(1);
+                query = query.Where(c => c.Date < end);
             }
 
             var result = await query.OrderByDescending(c => c.Date).ToListAsync();
@@ -621,6 +628,11 @@ namespace CytaVex.Cashiers
         public override async Task DeleteAsync(Guid id)
         {
             var cashier = await Repository.GetAsync(id);
+
+            if (cashier.IsRemoved)
+            {
+                return;
+            }
 
             // The settlement check runs before anything is changed, so a refused removal leaves
             // the row, its booking and its schedules untouched.

@@ -66,11 +66,9 @@ public class CashierNameAppService(
         // is refused because the stored name matches.
         if (taken && currentName != newName) throw new AlreadyExistsException();
         
-        var updatedCashierName = await Repository.UpdateAsync(new CashierName()
-        {
-            Id = id,
-            Name = newName
-        });
+        var cashierName = await Repository.FirstOrDefaultAsync(x => x.Id == id);
+        cashierName.Name = newName;
+        var updatedCashierName = await Repository.UpdateAsync(cashierName);
         await CommitAsync();
         _cache.Invalidate(CacheKey);
         return ObjectMapper.Map<CashierNameDto>(updatedCashierName);

@@ -57,10 +57,12 @@ namespace CytaVex.Cashiers
             }
 
             // Rounded to cents away from zero before clamping. Example: 1 234,50 at 0,25 % gives
-            // 3,08625, rounded to 3,09, then held between minimum and maximum. Math.Clamp throws
-            // if the minimum exceeds the maximum, so a maximum left at zero with a positive
-            // minimum fails here.
-            decimal computed = Math.Clamp(Math.Round(amount * duty.Rate / 100m, 2, MidpointRounding.AwayFromZero), duty.Minimum, duty.Maximum);
+            // 3,08625, rounded to 3,09, then held between minimum and maximum. A maximum left at
+            // zero means no cap, so only the minimum applies.
+            decimal rounded = Math.Round(amount * duty.Rate / 100m, 2, MidpointRounding.AwayFromZero);
+            decimal computed = duty.Maximum > decimal.Zero
+                ? Math.Clamp(rounded, duty.Minimum, duty.Maximum)
+                : Math.Max(rounded, duty.Minimum);
             duty.Amount = computed;
             // The explanation restates the inputs, not the clamped result, in French number
             // format.

@@ -25,6 +25,7 @@ public partial class ConstructionAppService : CytaVex.AppServiceBase, IConstruct
         var nextMilestones = await dbContext.ConstructionMilestones.AsNoTracking()
             .Where(m => m.IsActive && m.Status != "completed" && m.Status != "skipped"
                         && m.PlannedDate >= DateTime.UtcNow)
+            .OrderBy(m => m.PlannedDate)
             .Select(m => new { m.CarrierType, m.CarrierId, m.Name, m.PlannedDate })
             .ToListAsync();
 
@@ -91,11 +92,12 @@ public partial class ConstructionAppService : CytaVex.AppServiceBase, IConstruct
         var milestones = await dbContext.ConstructionMilestones.AsNoTracking()
             .Where(m => m.IsActive && m.PhaseId != null
                         && m.Status != "completed" && m.Status != "skipped")
+            .OrderBy(m => m.PlannedDate)
             .Select(m => new { m.PhaseId, m.Name, m.PlannedDate })
             .ToListAsync();
 
         // The query already drops milestones without a PhaseId, so reading PhaseId.Value here
-        // holds. Only one milestone is kept for each phase.
+        // holds. Only the earliest open milestone is kept for each phase.
         var milestoneByPhase = milestones
             .GroupBy(m => m.PhaseId!.Value)
             .ToDictionary(g => g.Key, g => g.First());

@@ -37,11 +37,11 @@ public partial class ConstructionAppService
             .AsNoTracking()
             .Select(d => new { d.TaskId, d.BlockedByTaskId })
             .ToListAsync();
-        // Keyed by the blocking task, so each key lists the tasks it directly blocks; tasks that
-        // block nothing have no entry and the walk ends there.
+        // Keyed by the blocked task, so each key lists the tasks that directly block it; tasks
+        // blocked by nothing have no entry and the walk ends there.
         var dependenciesByImpact = dependency
-            .GroupBy(l => l.BlockedByTaskId)
-            .ToDictionary(g => g.Key, g => g.Select(l => l.TaskId).ToList());
+            .GroupBy(l => l.TaskId)
+            .ToDictionary(g => g.Key, g => g.Select(l => l.BlockedByTaskId).ToList());
 
         // Every task reachable from taskId through "blocked by" edges; the set also stops cycles,
         // since a task is enqueued only the first time it is added.

@@ -275,6 +275,23 @@ public class ChantierJobTests
         Assert.Equal(chosenArticle, Assert.Single(page.Movements).ArticleName);
     }
 
+    // CH08: an entry into an overdrawn site is valued at its own cost
+    [AvaloniaFact]
+    public async Task An_entry_into_an_overdrawn_site_starts_the_average_from_its_own_cost()
+    {
+        await SignedIn.MasterAsync();
+        var site = await NewSiteAsync("Dépôt Sud");
+        var stock = ApplicationServiceProvider.CreatePerCallService<ISiteStockService>();
+        var article = await stock.SaveArticleAsync(new SaveStockArticleDto { Name = "Sable 0/4 " + Guid.NewGuid().ToString("N")[..4], Unit = "t", Family = "Granulats" });
+        await stock.EnterAsync(site, article.Id, 4m, 5m, new DateTime(2026, 1, 5));
+        await stock.ConsumeAsync(site, article.Id, 10m, new DateTime(2026, 1, 6), overrideReason: "Livraison non saisie");
+        await stock.EnterAsync(site, article.Id, 10m, 8m, new DateTime(2026, 1, 7));
+
+        var row = Assert.Single(await stock.GetStockAsync(site));
+        Assert.Equal(4m, row.Quantity);
+        Assert.Equal(8m, row.AverageCost);
+    }
+
     [AvaloniaFact]
     public async Task Every_screen_of_the_module_opens_through_the_program_view_registry()
     {

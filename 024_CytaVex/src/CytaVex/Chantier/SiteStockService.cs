@@ -510,8 +510,16 @@ public class SiteStockService : AppServiceBase, ISiteStockService
         {
             if (movement.Quantity > 0)
             {
+                var wasOverdrawn = quantity < 0;
                 total += movement.Quantity * movement.UnitCost;
                 quantity += movement.Quantity;
+
+                // A receipt into an overdrawn position values only what is left after covering the
+                // shortfall, at its own cost.
+                if (wasOverdrawn)
+                {
+                    total = quantity > 0 ? quantity * movement.UnitCost : 0;
+                }
             }
             else
             {

@@ -552,6 +552,34 @@ public class ChantierWorkJobTests
         Assert.Equal(monday.AddDays(-7), sheet.WeekStart);
     }
 
+    // CH09: a cell cleared in a locked week keeps a zero row with its reason
+    [AvaloniaFact]
+    public async Task A_cell_cleared_in_a_locked_week_keeps_a_zero_row_with_its_reason()
+    {
+        await SignedIn.MasterAsync();
+        var (site, _) = await SiteAsync("Chantier Sud");
+        var employee = await Service<IEmployeeService>().SaveAsync(new SaveEmployeeDto
+        {
+            FirstName = "Samir", LastName = "Benali" + Guid.NewGuid().ToString("N")[..4], HiredAt = new DateTime(2020, 1, 1), AnnualLeaveDays = 30
+        });
+        var monday = new DateTime(2021, 3, 1);
+        var sheets = Service<ITimeSheetService>();
+        await sheets.SetAsync(site, employee.Id, monday.AddDays(1), 1m);
+        await sheets.LockWeekAsync(monday);
+        try
+        {
+            await sheets.SetAsync(site, employee.Id, monday.AddDays(1), 0m, reason: "Saisie en double");
+        }
+        finally
+        {
+            await sheets.UnlockWeekAsync(monday);
+        }
+
+        var entry = Assert.Single(await sheets.EntriesAsync(site));
+        Assert.Equal(0m, entry.Fraction);
+        Assert.Equal("Saisie en double", entry.Reason);
+    }
+
     // CH10: a standalone site is linked from the sites list; the link needs a target that is no
     // other site, and the site then stands under the programme, once only
     [AvaloniaFact]

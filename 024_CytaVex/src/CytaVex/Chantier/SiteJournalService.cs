@@ -73,7 +73,7 @@ public class SiteJournalService : AppServiceBase, ISiteJournalService
         if (existing is not null) return Map(existing, name);
 
         var headCount = await _timeEntries.GetAll().AsNoTracking()
-            .Where(e => e.CarrierType == site.Kind && e.CarrierId == site.Id && e.Date == day)
+            .Where(e => e.CarrierType == site.Kind && e.CarrierId == site.Id && e.Date == day && e.Fraction > 0)
             .Select(e => e.EmployeeId).Distinct().CountAsync();
         var works = await _tasks.GetAll().AsNoTracking()
             .Where(t => t.CarrierType == site.Kind && t.CarrierId == site.Id

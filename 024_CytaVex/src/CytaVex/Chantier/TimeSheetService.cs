@@ -132,7 +132,17 @@ public class TimeSheetService : AppServiceBase, ITimeSheetService
             {
                 return;
             }
-            await _entries.DeleteAsync(existing);
+            if (locked)
+            {
+                // § 2.5 : after locking, a cleared cell keeps a zero row carrying the reason and author.
+                existing.Fraction = 0;
+                existing.Reason = reason!.Trim();
+                existing.AuthorizedBy = AuthorName();
+            }
+            else
+            {
+                await _entries.DeleteAsync(existing);
+            }
             await _unitOfWork.SaveChangesAsync();
             return;
         }
@@ -190,7 +200,7 @@ public class TimeSheetService : AppServiceBase, ITimeSheetService
         var previous = monday.AddDays(-7);
         var source = await _entries.GetAll().AsNoTracking()
             .Where(entry => entry.CarrierType == site.Kind && entry.CarrierId == site.Id
-                            && entry.Date >= previous && entry.Date < monday)
+                            && entry.Date >= previous && entry.Date < monday && entry.Fraction > 0)
             .ToListAsync();
         var copied = 0;
         var skipped = 0;

@@ -213,6 +213,23 @@ public class ClientJobTests
         Assert.Equal(1, form.SelectedTagsCount);
     }
 
+    [AvaloniaFact]
+    public async Task A_group_and_a_tag_renamed_keep_their_stored_rows()
+    {
+        await MasterAsync();
+        var groups = ApplicationServiceProvider.CreatePerCallService<IGroupAppService>();
+        var tags = ApplicationServiceProvider.CreatePerCallService<ITagAppService>();
+        var name = "Renommé-" + Guid.NewGuid().ToString("N")[..6];
+        var group = await groups.CreateAsync(name);
+        var tag = await tags.CreateAsync(name, "#FF0000");
+
+        await groups.UpdateAsync(group.Id, name, name + "-bis");
+        await tags.UpdateAsync(tag.Id, name, name + "-bis", "#00FF00");
+
+        Assert.Equal(name + "-bis", (await ApplicationServiceProvider.CreatePerCallService<IGroupAppService>().GetAsync(group.Id)).Name);
+        Assert.Equal("#00FF00", (await ApplicationServiceProvider.CreatePerCallService<ITagAppService>().GetAsync(tag.Id)).Color);
+    }
+
     // CL12
     [AvaloniaFact]
     public async Task The_assistant_finds_a_client_and_asks_for_what_a_new_card_lacks()

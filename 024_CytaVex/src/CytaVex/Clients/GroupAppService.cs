@@ -58,9 +58,10 @@ namespace CytaVex.Clients
             if( (await Repository.GetAll().AsNoTracking().Select(g => g.Name).ToListAsync()).Any((tag) => tag.Equals(newName, System.StringComparison.OrdinalIgnoreCase)) && currentName != newName)
                     throw new AlreadyExistsException();
 
-            // Replaces the group with a new object holding only the id and name, so any other
-            // fields are not carried over from the stored row.
-            var updatedGroup = await Repository.UpdateAsync(new Group{ Id = id,  Name = newName});
+            // Loads the stored group and changes only its name, so the other fields are kept.
+            var group = await Repository.GetAll().FirstAsync(g => g.Id == id);
+            group.Name = newName;
+            var updatedGroup = await Repository.UpdateAsync(group);
             await CommitAsync();
             _cache.Invalidate(CacheKey);
             return ObjectMapper.Map<GroupDto>(updatedGroup);

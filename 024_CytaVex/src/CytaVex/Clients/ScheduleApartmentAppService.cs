@@ -105,6 +105,7 @@ namespace cytaVex.Clients
         }
         public async Task<bool> CreateOrUpdateScheduleAppartmentAsync(ScheduleApartmentDto input, Guid? projectId)
         {
+            bool wasPayed = false;
             #region ADD
             if (input.IsCreate)
             {
@@ -128,6 +129,8 @@ namespace cytaVex.Clients
             #region UPDATE
             else
             {
+                wasPayed = await _repository.GetAll().AsNoTracking()
+                    .AnyAsync(s => s.Id == input.Id && s.PaymentStatus == PaymentStatus.Payed);
 
                 await _repository.UpdateAsync(new ScheduleApartment
                 {
@@ -147,7 +150,7 @@ namespace cytaVex.Clients
             }
 
             #endregion
-            if (input.PaymentStatus == PaymentStatus.Payed)
+            if (input.PaymentStatus == PaymentStatus.Payed && !wasPayed)
             {
                 await CreateCashierAmount(input, projectId);
             }

@@ -63,14 +63,12 @@ if ((await Repository.GetAll()
                 throw new AlreadyExistsException();
             }
 
-            // This builds a new Tag from the id alone, so every field not set here is written with
-            // its default value.
-            var tag = await Repository.UpdateAsync(new Tag
-            {
-                Id = id,
-                Name = newName,
-                Color = newColor
-            });
+            // This loads the stored Tag and changes only its name and colour, so every other
+            // field keeps its stored value.
+            var tag = await Repository.GetAsync(id);
+            tag.Name = newName;
+            tag.Color = newColor;
+            tag = await Repository.UpdateAsync(tag);
 
             return ObjectMapper.Map<TagDto>(tag);
         }

@@ -71,9 +71,12 @@ public class TagAppService : CrudAppServiceBase<Tag, TagDto, Guid>, ITagAppServi
             throw new AlreadyExistsException();
         }
 
-        // A new Tag carrying just Id, Name and Color is written, so any other tag fields are not
-        // taken from the stored row.
-        var updatedTag = await Repository.UpdateAsync(new Tag { Id = id, Name = newName, Color = newColor });
+        // The stored tag is loaded and only its Name and Color are changed, so its other fields are
+        // kept from the stored row.
+        var tag = await Repository.GetAll().FirstAsync(t => t.Id == id);
+        tag.Name = newName;
+        tag.Color = newColor;
+        var updatedTag = await Repository.UpdateAsync(tag);
 
         await CommitAsync();
         _cache.Invalidate(CacheKey);

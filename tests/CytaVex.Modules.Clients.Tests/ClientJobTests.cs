@@ -148,6 +148,19 @@ public class ClientJobTests
         Assert.Single(found);
     }
 
+    [AvaloniaFact]
+    public async Task A_client_imported_from_a_file_with_a_city_column_keeps_its_city()
+    {
+        await MasterAsync();
+        var import = ApplicationServiceProvider.CreatePerCallService<CytaVex.Crm.IClientImportAppService>();
+
+        var preview = await import.PreviewAsync("Prénom;Nom;Téléphone;Ville\nNadia;CITYIMPORT;0550000101;Oran\n");
+        await import.ImportAsync(preview.Rows);
+
+        var found = await ApplicationServiceProvider.CreatePerCallService<IClientAppService>().GetClientsBySearchAsync("CITYIMPORT");
+        Assert.Equal("Oran", Assert.Single(found).City);
+    }
+
     // CL05, CL07, CL08, CL09: the 360° record and its tabs, drawn in a window
     [AvaloniaFact]
     public async Task The_client_record_opens_with_its_tabs_and_draws_without_a_xaml_error()

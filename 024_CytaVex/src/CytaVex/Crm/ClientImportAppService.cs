@@ -209,6 +209,7 @@ public class ClientImportAppService : AppServiceBase, IClientImportAppService
                     LastName = row.LastName,
                     Phone = row.Phone,
                     Email = row.Email,
+                    City = row.City,
                     BudgetMax = row.BudgetMax,
                     Source = row.Source,
                     Requirements = row.Notes

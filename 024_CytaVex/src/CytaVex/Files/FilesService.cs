@@ -138,7 +138,14 @@ namespace cytaVex.Files
 
             // An existing temp copy with the same name is overwritten, so two files sharing a name
             // replace each other's copy.
-            await System.IO.File.WriteAllBytesAsync(pathFile, file.Content);
+            var content = file.Content;
+            if (content == null)
+            {
+                // Files stored through Upload keep their bytes on disk under LocalFiles/{id}/name.
+                var localPath = Path.Combine("LocalFiles", file.Id.ToString(), Path.GetFileName(file.FileName));
+                content = System.IO.File.Exists(localPath) ? await System.IO.File.ReadAllBytesAsync(localPath) : Array.Empty<byte>();
+            }
+            await System.IO.File.WriteAllBytesAsync(pathFile, content);
             
             cytaVex.Helpers.UrlUtils.OpenUrl(pathFile);
         }

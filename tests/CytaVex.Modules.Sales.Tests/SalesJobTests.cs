@@ -656,6 +656,37 @@ public class SalesJobTests
         Assert.Equal(LeaveStatus.Approved, (await leaves.GetLeavesAsync(employee.Id)).Single().Status);
     }
 
+    // HR3: a leave cancelled mid-way gives back its days after today; a public holiday of its elapsed
+    // part was never taken, and the employee stays absent up to today
+    [AvaloniaFact]
+    public async Task A_leave_cancelled_mid_way_gives_back_the_days_after_today_and_no_holiday()
+    {
+        await SignedIn.MasterAsync();
+        var employee = await Service<IEmployeeService>().SaveAsync(new SaveEmployeeDto
+        {
+            FirstName = "Karim", LastName = "Ait" + Guid.NewGuid().ToString("N")[..4], HiredAt = DateTime.Today.AddYears(-2),
+            AnnualLeaveDays = 30
+        });
+        var leaves = Service<ILeaveService>();
+        var type = (await leaves.GetTypesAsync()).First();
+        var holidays = Service<IPublicHolidayService>();
+        var holiday = await holidays.SaveAsync(Guid.Empty, DateTime.Today.AddDays(-1), "Férié " + employee.LastName, false);
+        try
+        {
+            var leave = await leaves.RecordAsync(employee.Id, type.Id, DateTime.Today.AddDays(-2), DateTime.Today.AddDays(2));
+            Assert.Equal(4m, leave.Days);
+
+            // Taken: two days before tomorrow, the holiday left out; the two after today come back.
+            Assert.Equal(2m, (await leaves.CancelAsync(leave.Id)).RefundedDays);
+            Assert.True(await leaves.IsAbsentAsync(employee.Id, DateTime.Today));
+            Assert.False(await leaves.IsAbsentAsync(employee.Id, DateTime.Today.AddDays(1)));
+        }
+        finally
+        {
+            await holidays.DeleteAsync(holiday.Id);
+        }
+    }
+
     /// <summary>
     /// The documents the jobs open: the OS opener (xdg-open) is a script that notes each path it is given.
     /// </summary>

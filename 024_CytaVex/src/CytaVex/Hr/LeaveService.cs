@@ -304,19 +304,20 @@ public class LeaveService(
         }
         else
         {
-            // Days taken are the calendar days from the start up to and including today, capped at
-            // the leave's length. Started 3 days ago with Days 5, taken is 4 and 1 day is
-            // refunded.
-            var taken = Math.Min(leave.Days, (today - leave.From.Date).Days + 1);
+            // Days taken are the working days, public holidays left out, from the start up to and
+            // including today, capped at the leave's length. Started 3 working days ago with Days 5,
+            // taken is 4 and 1 day is refunded.
+            var taken = Math.Min(leave.Days,
+                LeaveDayCount.Between(leave.From.Date, today, await holidays.GetDatesAsync(leave.From.Date, today)));
             leave.RefundedDays = leave.Days - taken;
             if (leave.AgendaId is { } agendaId)
             {
                 var entry = await agenda.FirstOrDefaultAsync(candidate => candidate.Id == agendaId);
                 if (entry is not null)
                 {
-                    // The entry is cut to 18:00 today, the same evening hour approved entries end
-                    // at.
-                    entry.EndTime = today.AddHours(18);
+                    // The entry is cut to 18:00 today, or on the last day if that came earlier, the
+                    // same evening hour approved entries end at.
+                    entry.EndTime = (leave.To.Date < today ? leave.To.Date : today).AddHours(18);
                 }
             }
         }
@@ -334,10 +335,12 @@ public class LeaveService(
                             && (leave.Status == LeaveStatus.Approved || leave.Status == LeaveStatus.Cancelled))
             .ToListAsync();
         // An approved leave covers every day from From to To. A cancelled one covers only the days
-        // it kept. From the 10th with Days 5 and RefundedDays 2, the last covered day is the 12th
-        // (10 + 3 − 1). Only approved and cancelled leaves are read.
+        // it kept, counted as its Days are, public holidays left out. From the 10th with Days 5 and
+        // RefundedDays 2, and no holiday, the last covered day is the 12th (10 + 3 − 1). Only
+        // approved and cancelled leaves are read.
+        var holidayDates = covering.Count == 0 ? [] : await holidays.GetDatesAsync(covering.Min(leave => leave.From.Date), day);
         return covering.Any(leave => leave.Status == LeaveStatus.Approved
-            || day <= leave.From.Date.AddDays((double)(leave.Days - leave.RefundedDays.GetValueOrDefault()) - 1));
+            || LeaveDayCount.Between(leave.From.Date, day.AddDays(-1), holidayDates) < leave.Days - leave.RefundedDays.GetValueOrDefault());
     }
 
     // Validates the period and measures it in working days, public holidays left out

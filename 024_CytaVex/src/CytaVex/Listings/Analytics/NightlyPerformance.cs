@@ -55,7 +55,7 @@ public static class NightlyPerformance
             {
                 var nights = (stay.CheckOut.Date - stay.CheckIn.Date).Days;
                 return nights > 0 ? stay.Total / nights : 0m;
-            });
+            }, ReferenceEqualityComparer.Instance);
 
             for (var night = start; night < endExclusive; night = night.AddDays(1))
             {

@@ -131,12 +131,14 @@ namespace cytaVex.Print
             printModel.TransactionType = currentObject.TransactionType.ToString();
 
             printModel.ProjectName = currentObject.Project?.Name;
-            // The cast throws when ProjectId is null, so a cashier entry with no project cannot be
-            // printed. The name fetched here overwrites the one taken from the Project navigation
-            // just above.
-            var project = await _projectAppService.GetAsync(new EntityDto<Guid>((Guid)currentObject.ProjectId));
-            printModel.ProjectName = project.Name;
-            printModel.ProjectAddress = project.Address;
+            // When ProjectId is set, the name fetched here overwrites the one taken from the
+            // Project navigation just above.
+            if (currentObject.ProjectId.HasValue)
+            {
+                var project = await _projectAppService.GetAsync(new EntityDto<Guid>((Guid)currentObject.ProjectId));
+                printModel.ProjectName = project.Name;
+                printModel.ProjectAddress = project.Address;
+            }
 
 
             if (currentObject.EntityType == CashierEntityType.Client)
@@ -159,10 +161,11 @@ namespace cytaVex.Print
                 printModel.ClientAddress = client.CompanyAddress; 
             }
 
-            // This check is independent of the entity checks above. For an apartment entry it
-            // fetches EntityId as a client even when EntityType is Supplier, and the cast throws
-            // if EntityId is null.
-            if (currentObject.PropertyType == CashierPropertyType.Apartment)
+            // For an apartment entry that is not a supplier entry and carries an entity id, the
+            // entity is fetched as a client.
+            if (currentObject.PropertyType == CashierPropertyType.Apartment
+                && currentObject.EntityType != CashierEntityType.Supplier
+                && currentObject.EntityId.HasValue)
             {
                 var client = await _clientAppService.GetAsync(new EntityDto<Guid>((Guid)currentObject.EntityId));
                 printModel.ClientAddress = client.Address;

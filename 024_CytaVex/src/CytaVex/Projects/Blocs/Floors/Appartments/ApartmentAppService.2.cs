@@ -62,6 +62,7 @@ public class ApartmentAppService :
         {
             var schedule = apartment.ScheduleApartment
                 .Where(s => s.IsLatestSchedule && s.PaymentStatus == PaymentStatus.NotPaid)
+                .OrderBy(s => s.PaymentDate)
                 .Select(s=>new {s.PaymentDate,s.Amount})
                 .FirstOrDefault();
 

@@ -16,6 +16,12 @@ public class CreateFloorDto
         var apartmetFaceId = IocManager.Instance.Resolve<IApartmentFacadeAppService>().GetFirstOrDefault();
 
 
+        if (apartmentType == null || apartmetFaceId == null)
+        {
+            Apartments = new List<CreateApartmentDto>();
+            return;
+        }
+
         Apartments = new List<CreateApartmentDto>() {
 
             new CreateApartmentDto (){Name = "Appartment 1",Description = "Appartment 1 Description",Size= 123.5,Price = 1.5m,ApartmentTypeId = apartmentType.Id,ApartmentFacadeId = apartmetFaceId.Id},

@@ -19,8 +19,8 @@ namespace cytaVex.Projects.Dtos;
     public string? Latitude { get; set; }
     public string? Longitute { get; set; }
     public string Description { get; set; }
-    public int BlocksQty { get { return Blocs.Count; } }
-    public int ParkingCount { get { return Parkings.Count; } }
+    public int BlocksQty { get { return Blocs?.Count ?? 0; } }
+    public int ParkingCount { get { return Parkings?.Count ?? 0; } }
     public double TotalCost { get; set; }
     public double OverAllTotal { get; set; }
     public double Progress { get; set; }

@@ -39,13 +39,9 @@ public class ParkingAppService : AsyncCrudAppService<Parking, GetParkingDto, Gui
     public async Task<List<GetParkingDto>> GetAllParkingByProjectAsync(Guid projectId)
     {
         var getParkingDtos = new List<GetParkingDto>();
-        var parkings = await Repository.InsertAsync(new Parking
-        {
-            Name = "Parking " ,
-            ProjectId = projectId
-            
-        });
-        getParkingDtos.Add(ObjectMapper.Map<GetParkingDto>(parkings));
+        var parkings = await Repository.GetAll().AsNoTracking()
+            .Where(s => s.ProjectId == projectId).ToListAsync();
+        getParkingDtos.AddRange(ObjectMapper.Map<List<GetParkingDto>>(parkings));
 
         return getParkingDtos;
     }

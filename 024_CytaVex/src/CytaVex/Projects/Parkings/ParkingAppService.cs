@@ -222,11 +222,10 @@ namespace CytaVex.Projects.Parkings
             var scheduleParkings = await _scheduleParkingRepository.GetAll().AsNoTracking().Where(s => s.ParkingId == parkingId).Include(s => s.Client).Include(c=>c.Cashier).ToListAsync();
             return ObjectMapper.Map<List<ScheduleParkingDto>>(scheduleParkings).
                 Select(s => { 
-                    // A schedule with no cashier shows today's date and a zero amount, so the
-                    // shown date and amount always come from the ledger, never from the schedule
-                    // row.
-                    s.PaymentDate = s.Cashier?.Date ?? DateTime.Today;
-                    s.Amount = s.Cashier?.Amount ?? 0;
+                    // A schedule with no cashier keeps its own planned date and amount; otherwise
+                    // the shown date and amount come from the ledger.
+                    s.PaymentDate = s.Cashier?.Date ?? s.PaymentDate;
+                    s.Amount = s.Cashier?.Amount ?? s.Amount;
                     return s; }).ToList();
         }
         public async Task<ScheduleParkingDto> CreateScheduleParkingAsync(ScheduleParkingDto input, Guid projectId)

@@ -111,6 +111,8 @@ public class PremiseAppService : AsyncCrudAppService<Premise, GetPremiseDto, Gui
     public async Task<bool> CancelLocalAsync(GetPremiseDto input)
     {
         var premise = await Repository.GetAll().FirstOrDefaultAsync(s => s.Id == input.Id);
+        var paidAmount = (decimal)(premise.Payments ?? 0);
+        var previousClientId = premise.ClientId;
 
         premise.Payments = 0;
         premise.PaymentType = null;
@@ -125,8 +127,8 @@ public class PremiseAppService : AsyncCrudAppService<Premise, GetPremiseDto, Gui
             PropertyId = premise.Id,
             Date = DateTime.Now,
             EntityType = CashierEntityType.Client,
-            EntityId = input.ClientId,
-            Amount = input.Payments,
+            EntityId = previousClientId,
+            Amount = paidAmount,
             TransactionType = TransactionType.Expence,
             CashierType = CashierType.Avance
         });

@@ -123,10 +123,10 @@ public class ProjectAppService : AsyncCrudAppService<Project, GetProjectDto, Gui
             Name = p.Name,
             Address = p.Address,
             IsDraft = p.IsDraft,
-            BlocksQty = p.ProjectStats.BlocCount,
-            OverAllTotal = p.ProjectStats.TotalPayment,
-            TotalCost = p.ProjectStats.TotalPrice,
-            Progress = p.ProjectStats.PrograssBar
+            BlocksQty = p.ProjectStats?.BlocCount ?? default,
+            OverAllTotal = p.ProjectStats?.TotalPayment ?? default,
+            TotalCost = p.ProjectStats?.TotalPrice ?? default,
+            Progress = p.ProjectStats?.PrograssBar ?? default
         }).ToList();
 
         return new PagedResultDto<GetAllProjectsDto>(totalCount, projects);

@@ -49,6 +49,13 @@ public class ProjectsScheduleTests
     }
 
     [Fact]
+    public void A_reserved_unit_without_a_holder_cannot_be_sold_without_a_buyer_but_can_be_saved_as_it_is()
+    {
+        Assert.Throws<AppException>(() => UnitStatusTransition.EnsureCanTake(Status.Reserved, null, Status.Sold, null));
+        UnitStatusTransition.EnsureCanTake(Status.Reserved, null, Status.Reserved, null);
+    }
+
+    [Fact]
     public void Stacking_plan_counts_by_bloc_and_lists_the_top_floor_first()
     {
         var units = new List<StackingPlan.Unit>

@@ -36,9 +36,15 @@ public static class UnitStatusTransition
         }
 
         // Already taken and no buyer given: the current holder stays, so the change is let
-        // through.
+        // through. With no holder either, a sale is refused, since it would name no buyer; a lot
+        // re-saved in its own status passes.
         if (taker is null || taker == Guid.Empty)
         {
+            if ((holder is null || holder == Guid.Empty) && next == Status.Sold && current != Status.Sold)
+            {
+                throw new AppException("Un lot ne peut être réservé ou vendu sans acquéreur.");
+            }
+
             return;
         }
 

@@ -35,6 +35,33 @@ public class SalesAndRentalsJobTests(AreasBDatabase database) : IClassFixture<Ar
     }
 
     [Fact]
+    public async Task A_notice_prorates_the_exit_month_once_when_the_notice_run_ends_the_lease()
+    {
+        using var scope = database.Services.CreateScope();
+        var provider = scope.ServiceProvider;
+        var tenant = new Client { Id = Guid.NewGuid(), CompanyId = CytaVex.Authorization.AppSession.State.CompanyId, FirstName = "Lina", LastName = "Mansouri" };
+        await provider.GetRequiredService<IRepository<Client, Guid>>().InsertAsync(tenant);
+        await provider.GetRequiredService<IUnitOfWork>().SaveChangesAsync();
+
+        var leases = provider.GetRequiredService<ILeaseAppService>();
+        var start = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(1);
+        var lease = await leases.SaveAsync(new SaveLeaseDto
+        {
+            TenantId = tenant.Id, PropertyKind = "listing", PropertyId = Guid.NewGuid(), PropertyLabel = "F2 Kouba",
+            StartDate = start, DurationMonths = 12, MonthlyRent = 30_000m, MonthlyCharges = 2_000m, DueDayOfMonth = 5,
+        });
+        await leases.ActivateAsync(lease.Id);
+        var effective = start.AddMonths(1).AddDays(14);
+        await leases.GiveNoticeAsync(lease.Id, DateTime.Today, effective);
+
+        await leases.TerminateDueNoticesAsync(effective.AddDays(1));
+
+        Assert.Equal(LeaseStatus.Terminated, (await leases.GetAsync(lease.Id)).Status);
+        var exit = (await leases.GetRentsAsync(lease.Id)).Single(r => r.Period == start.AddMonths(1));
+        Assert.Equal(Math.Round(32_000m * 15 / DateTime.DaysInMonth(effective.Year, effective.Month), 2, MidpointRounding.AwayFromZero), exit.Amount);
+    }
+
+    [Fact]
     public async Task An_activated_lease_bills_its_rents_and_late_rents_raise_one_reminder()
     {
         using var scope = database.Services.CreateScope();

@@ -288,7 +288,10 @@ public LeaseAppService(
         if (lease.Status != LeaseStatus.Active)
             throw new AppException("LeaseNotActive");
 
-        await TrimScheduleToAsync(lease, date);
+        // A notice already trimmed the schedule to its effective date; trimming again to the
+        // same date would prorate the exit month twice.
+        if (lease.NoticeEffectiveAt != date.Date)
+            await TrimScheduleToAsync(lease, date);
 
         lease.Status = LeaseStatus.Terminated;
         lease.TerminatedAt = date.Date;

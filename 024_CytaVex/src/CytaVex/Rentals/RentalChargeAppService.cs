@@ -340,9 +340,14 @@ public class RentalChargeAppService : AppServiceBase, IRentalChargeAppService
             .FirstOrDefaultAsync()
             ?? throw new AppException("ChargeSettlementNoRentToCredit");
 
-        // For example, with a balance of -50 on a rent of 600 of which 580 is paid, the paid
-        // amount becomes 600 and the status becomes Paid.
+        // For example, with a balance of -20 on a rent of 600 of which 580 is paid, the paid
+        // amount becomes 600 and the status becomes Paid. A credit larger than the amount still
+        // due on that rent is refused.
         var total = Math.Abs(settlement.Balance);
+        if (total > rent.Amount - rent.PaidAmount)
+        {
+            throw new AppException("ChargeSettlementNoRentToCredit");
+        }
         rent.PaidAmount = Math.Min(rent.Amount, rent.PaidAmount + total);
         rent.Status = rent.PaidAmount >= rent.Amount ? RentStatus.Paid : RentStatus.Partial;
         if (rent.Status == RentStatus.Paid)

@@ -37,7 +37,7 @@ namespace cytaVex.Suppliers
             var query = Repository.GetAll().Include(proj => proj.Country).Include(proj => proj.Category);
 
             var count = query.Count();
-            var supplier = query.PageBy(input).ToList();
+            var supplier = ApplySorting(query, input).PageBy(input).ToList();
             var suppliersDto = ObjectMapper.Map<List<GetSupplierDto>>(supplier);
 
             return new PagedResultDto<GetSupplierDto>(count, suppliersDto);

@@ -313,7 +313,7 @@ public class SupplierAppService : CrudAppServiceBase<Supplier, GetSupplierDto, G
 
     public async Task<GetSupplierDto> CreateOrUpdateWithRelations(Supplier supplier)
     {
-        var storedSupplier = await Repository.GetAll().Include(s => s.Categories).FirstOrDefaultAsync(s => s.Id == supplier.Id);
+        var storedSupplier = await Repository.GetAll().AsNoTracking().Include(s => s.Categories).FirstOrDefaultAsync(s => s.Id == supplier.Id);
         // Update categories
         var categoryIds = supplier.Categories.Select(c => c.Id).ToList();
         var categories = await _categoryRepository.GetAll().Where(c => categoryIds.Contains(c.Id)).ToListAsync();

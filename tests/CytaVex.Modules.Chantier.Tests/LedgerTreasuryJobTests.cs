@@ -476,6 +476,29 @@ public class LedgerTreasuryJobTests
         Assert.Equal(LanguageLocalizer.Instance["LoanRepaymentTooLarge"], repay.Error);
     }
 
+    // A repayment whose entry the locked period refuses is not kept: the debt stays as it was
+    [AvaloniaFact]
+    public async Task A_repayment_refused_by_the_locked_period_leaves_the_debt_as_it_was()
+    {
+        await Master();
+        var loans = Service<ILoanService>();
+        var companies = Service<ICompanyService>();
+        var loan = await loans.SaveAsync(new LoanDto { Label = "Prêt de trésorerie", Principal = 10000m, DurationMonths = 10, AnnualRatePercent = 4m, StartDate = DateTime.Today.AddMonths(-2) });
+        var lockedBefore = await companies.GetAccountingLockedUntilAsync();
+        await companies.SetAccountingLockedUntilAsync(DateTime.Today.AddDays(-1));
+        try
+        {
+            await Assert.ThrowsAsync<InvalidOperationException>(() =>
+                loans.RepayEarlyAsync(loan.Id, DateTime.Today.AddDays(-7), 2000m, LoanEarlyRepaymentEffect.ReduceInstalment));
+        }
+        finally
+        {
+            await companies.SetAccountingLockedUntilAsync(lockedBefore);
+        }
+
+        Assert.Equal(0m, (await loans.GetAsync(loan.Id)).EarlyRepaymentsTotal);
+    }
+
     // The panels and pages of these jobs open through the program's view registry
     [AvaloniaFact]
     public async Task The_ledger_and_treasury_panels_open_through_the_program_view_registry()

@@ -403,25 +403,33 @@ public class LoanService(
             Amount = Math.Round(amount, 2),
         };
         // The repayment is saved before its journal entry so that its Id exists for the reference.
-        // If CreateEntryAsync then fails, the repayment stays recorded with no posting, and this
-        // method does not post it again.
+        // If the posting then fails, the repayment is removed again so none stays without posting.
         await repayments.InsertAsync(repayment);
         await unitOfWork.SaveChangesAsync();
 
-        var bank = await BankAccountIdAsync(loan);
-        var debt = await AccountIdAsync(LoanAccountCode);
-        await journal.CreateEntryAsync(new JournalEntry
+        try
         {
-            Date = repayment.Date,
-            JournalCode = JournalCode.OperationsDiverses,
-            Reference = RepaymentReference(id, repayment.Id),
-            Description = $"Remboursement anticipé emprunt {loan.Label}",
-            Lines = new List<JournalLine>
+            var bank = await BankAccountIdAsync(loan);
+            var debt = await AccountIdAsync(LoanAccountCode);
+            await journal.CreateEntryAsync(new JournalEntry
             {
-                new() { AccountId = debt, Debit = repayment.Amount },
-                new() { AccountId = bank, Credit = repayment.Amount },
-            },
-        });
+                Date = repayment.Date,
+                JournalCode = JournalCode.OperationsDiverses,
+                Reference = RepaymentReference(id, repayment.Id),
+                Description = $"Remboursement anticipé emprunt {loan.Label}",
+                Lines = new List<JournalLine>
+                {
+                    new() { AccountId = debt, Debit = repayment.Amount },
+                    new() { AccountId = bank, Credit = repayment.Amount },
+                },
+            });
+        }
+        catch
+        {
+            await repayments.DeleteAsync(repayment);
+            await unitOfWork.SaveChangesAsync();
+            throw;
+        }
 
         return await GetScheduleAsync(id);
     }

@@ -62,4 +62,22 @@ public class CashFlowForecastJobTests(AreasBDatabase database) : IClassFixture<A
         var firstLow = forecast.Buckets.First(b => b.ClosingBalance < 14_000m);
         Assert.Same(firstLow, forecast.FirstBelowThresholdBucket);
     }
+
+    // The month's facts, which the forecast's narrative reads: a movement of the last day's
+    // afternoon counts in that month.
+    [Fact]
+    public async Task The_months_facts_count_the_cash_movements_of_its_last_afternoon()
+    {
+        using var scope = database.Services.CreateScope();
+        var provider = scope.ServiceProvider;
+        var cashier = provider.GetRequiredService<ICashierAppService>();
+        var lastAfternoon = new DateTime(2024, 3, 31, 15, 30, 0);
+        await cashier.CreateAsync(new CreateCashierDto { CashierType = CashierType.Cash, TransactionType = TransactionType.Income, Date = lastAfternoon, Amount = 700m });
+        await cashier.CreateAsync(new CreateCashierDto { CashierType = CashierType.Cash, TransactionType = TransactionType.Expense, Date = lastAfternoon, Amount = 700m });
+
+        var facts = (await provider.GetRequiredService<ITreasuryMonthlyFactsService>().FactsAsync(2024, 3)).Facts;
+
+        Assert.Equal(700m, facts.Single(f => f.Key == "Collected").Amount);
+        Assert.Equal(700m, facts.Single(f => f.Key == "Disbursed").Amount);
+    }
 }

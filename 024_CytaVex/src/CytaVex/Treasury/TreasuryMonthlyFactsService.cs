@@ -28,13 +28,14 @@ public class TreasuryMonthlyFactsService(
     public async Task<TreasuryMonthlyFactsDto> FactsAsync(int year, int month)
     {
         var start = new DateTime(year, month, 1);
-        // The end is midnight on the month's last day, so inclusive comparisons on timestamps with
-        // a time of day drop that day's later entries.
+        // The end is midnight on the month's last day; timestamp filters with a time of day compare
+        // against the next month's start instead so that day's later entries are kept.
         var end = start.AddMonths(1).AddDays(-1);
+        var next = start.AddMonths(1);
         var dto = new TreasuryMonthlyFactsDto { Year = year, Month = month };
 
         var deals = await _deals.GetAll().AsNoTracking()
-            .Where(deal => deal.Stage == DealStage.Won && deal.ClosedAt != null && deal.ClosedAt >= start && deal.ClosedAt <= end)
+            .Where(deal => deal.Stage == DealStage.Won && deal.ClosedAt != null && deal.ClosedAt >= start && deal.ClosedAt < next)
             .ToListAsync();
         // The sales and overdue facts are omitted when zero, while collected and disbursed are
         // always added, even as zero amounts.
@@ -42,12 +43,12 @@ public class TreasuryMonthlyFactsService(
             dto.Facts.Add(new MonthlyFactDto { Key = "Sales", Amount = deals.Sum(deal => deal.Amount ?? 0), Text = $"{deals.Count} {(deals.Count > 1 ? "ventes signées" : "vente signée")} pour {Amount(deals.Sum(deal => deal.Amount ?? 0))}", SourceLabelKey = "Deals" });
 
         var collected = await _cashiers.GetAll().AsNoTracking()
-            .Where(cashier => !cashier.IsRemoved && cashier.TransactionType == TransactionType.Income && cashier.Date >= start && cashier.Date <= end)
+            .Where(cashier => !cashier.IsRemoved && cashier.TransactionType == TransactionType.Income && cashier.Date >= start && cashier.Date < next)
             .SumAsync(cashier => cashier.Amount ?? 0);
         dto.Facts.Add(new MonthlyFactDto { Key = "Collected", Amount = collected, Text = $"{Amount(collected)} encaissés", SourceLabelKey = "Cashier" });
 
         var disbursed = await _cashiers.GetAll().AsNoTracking()
-            .Where(cashier => !cashier.IsRemoved && cashier.TransactionType == TransactionType.Expense && cashier.Date >= start && cashier.Date <= end)
+            .Where(cashier => !cashier.IsRemoved && cashier.TransactionType == TransactionType.Expense && cashier.Date >= start && cashier.Date < next)
             .SumAsync(cashier => cashier.Amount ?? 0);
         dto.Facts.Add(new MonthlyFactDto { Key = "Disbursed", Amount = disbursed, Text = $"{Amount(disbursed)} décaissés", SourceLabelKey = "Cashier" });
 

@@ -133,7 +133,8 @@ public class SearchViewModel : ViewModelBase
         // so clearing the text still reaches the empty branch of AnalyzeSearchText and wipes the
         // results.
         this.WhenAnyValue(x => x.SearchText).WhereNotNull()
-            .Throttle(TimeSpan.FromMilliseconds(500)).Subscribe(_ => { HandleSearchText(); });
+            .Throttle(TimeSpan.FromMilliseconds(500)).ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(_ => { HandleSearchText(); });
 
         // Fires only when FilteredSearchResults gets a new collection, as SetFilteredSearch does.
         // Calls to Clear() do not fire it, so the clearing paths set IsSearchHasValue themselves.

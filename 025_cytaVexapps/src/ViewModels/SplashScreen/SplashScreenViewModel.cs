@@ -48,35 +48,38 @@ public class SplashScreenViewModel : ViewModelBase
         {
             if (task.IsFaulted)
             {
-                ErrorText = "An unknown error has occurred.";
-
-                if (task.Exception != null)
+                Dispatcher.UIThread.Post(() =>
                 {
-                    // Only the first inner exception is inspected. Any type not listed keeps the
-                    // generic message.
-                    if (task.Exception.InnerException is SqlException)
-                    {
-                        ErrorText = "Unable to communicate with the database.";
-                    }
-                    else if (task.Exception.InnerException is TimeoutException)
-                    {
-                        ErrorText = "The operation timed out. Please try again later.";
-                    }
-                    else if (task.Exception.InnerException is InvalidOperationException)
-                    {
-                        ErrorText = "An invalid operation was attempted. Please check your configuration.";
-                    }
-                    else if (task.Exception.InnerException is UnauthorizedAccessException)
-                    {
-                        ErrorText = "Access denied. Ensure you have the proper permissions.";
-                    }
-                    else if (task.Exception.InnerException is System.IO.IOException)
-                    {
-                        ErrorText = "A file or network I/O error occurred. Please check your resources.";
-                    }
-                }
+                    ErrorText = "An unknown error has occurred.";
 
-                IsError = true;
+                    if (task.Exception != null)
+                    {
+                        // Only the first inner exception is inspected. Any type not listed keeps the
+                        // generic message.
+                        if (task.Exception.InnerException is SqlException)
+                        {
+                            ErrorText = "Unable to communicate with the database.";
+                        }
+                        else if (task.Exception.InnerException is TimeoutException)
+                        {
+                            ErrorText = "The operation timed out. Please try again later.";
+                        }
+                        else if (task.Exception.InnerException is InvalidOperationException)
+                        {
+                            ErrorText = "An invalid operation was attempted. Please check your configuration.";
+                        }
+                        else if (task.Exception.InnerException is UnauthorizedAccessException)
+                        {
+                            ErrorText = "Access denied. Ensure you have the proper permissions.";
+                        }
+                        else if (task.Exception.InnerException is System.IO.IOException)
+                        {
+                            ErrorText = "A file or network I/O error occurred. Please check your resources.";
+                        }
+                    }
+
+                    IsError = true;
+                });
                 // The label counts from 30 down to 1, changing once a second. Wait blocks until
                 // the countdown ends, and then the process exits with code 0.
                 _ = Task.Run(async () =>
@@ -107,11 +110,11 @@ public class SplashScreenViewModel : ViewModelBase
         // taken.
         await EnsureDatabaseCreated();
 
-        using (var bootstrapper = AbpBootstrapper.Create<CytaVexAppsModule>())
-        {
-            bootstrapper.IocManager.IocContainer.AddFacility<Castle.Facilities.Logging.LoggingFacility>();
-            bootstrapper.Initialize();
-        }
+        // Not disposed here: disposing the bootstrapper shuts the modules down, and the program
+        // runs on them until it exits.
+        var bootstrapper = AbpBootstrapper.Create<CytaVexAppsModule>();
+        bootstrapper.IocManager.IocContainer.AddFacility<Castle.Facilities.Logging.LoggingFacility>();
+        bootstrapper.Initialize();
         // Raised on the UI thread because the handlers set bound properties.
         await Dispatcher.UIThread.InvokeAsync(() =>
         {

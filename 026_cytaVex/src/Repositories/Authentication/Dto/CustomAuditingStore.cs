@@ -50,6 +50,7 @@ public class CustomAuditingStore : IAuditingStore
         var auditLog = AuditLog.CreateFromAuditInfo(auditInfo);
         auditLog.UserId = _userRepository.GetUserId();
 
+        auditLog.CustomData = $"{auditLog.MethodName.Replace("Async", "")} - {auditLog.ServiceName.Replace("cytaVex.", "").Split('.').FirstOrDefault()}";
         await _auditLogRepository.InsertAsync(auditLog);
     }
 }

@@ -52,7 +52,9 @@ public static class LegacyDatabaseAdopter
                 @"SELECT CASE WHEN EXISTS (
                     SELECT 1 FROM INFORMATION_SCHEMA.TABLES
                     WHERE TABLE_NAME = '__EFMigrationsHistory')
-                AND EXISTS (
+                THEN 1 ELSE 0 END")
+                && await ScalarBoolAsync(connection,
+                @"SELECT CASE WHEN EXISTS (
                     SELECT 1 FROM [__EFMigrationsHistory]
                     WHERE [MigrationId] = '" + BaselineMigrationId + @"')
                 THEN 1 ELSE 0 END");
@@ -88,7 +90,7 @@ public static class LegacyDatabaseAdopter
                 // is thrown and neither the history table nor the row is created.
                 if (takeBackup)
                 {
-                    if (await IsAzureSqlDatabaseAsync(connection)) await CreateAzureCopyAsync(connection);
+                    if (await IsAzureSqlDatabaseAsync(connection)) await CreateAzureCopyAsync(connection, database.GetConnectionString());
                     else await BackupAsync(connection);
                 }
                 // Both statements are guarded by IF NOT EXISTS, so running them again after a
@@ -146,7 +148,7 @@ VALUES ('" + BaselineMigrationId + @"', N'adopted');");
     /// CREATE DATABASE ... AS COPY OF, run against master (the app's own user must then be a
     /// server administrator — reported in the failure message).
     /// </summary>
-    private static async Task CreateAzureCopyAsync(DbConnection connection)
+    private static async Task CreateAzureCopyAsync(DbConnection connection, string connectionString)
     {
         var databaseName = connection.Database;
         // The stamp has minute precision, so two attempts within the same minute produce the same
@@ -157,8 +159,9 @@ VALUES ('" + BaselineMigrationId + @"', N'adopted');");
         try
         {
             // This is a separate connection to master, because CREATE DATABASE AS COPY OF must be
-            // run there. It uses the same credentials as the app connection.
-            var masterStr = new SqlConnectionStringBuilder(connection.ConnectionString) { InitialCatalog = "master" }.ConnectionString;
+            // run there. It uses the same credentials as the app connection, taken from the
+            // configured connection string: an opened connection no longer shows its password.
+            var masterStr = new SqlConnectionStringBuilder(connectionString) { InitialCatalog = "master" }.ConnectionString;
             await using var master = new SqlConnection(masterStr);
             await master.OpenAsync();
 

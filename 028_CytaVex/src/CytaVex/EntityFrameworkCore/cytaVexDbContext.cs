@@ -89,9 +89,9 @@ namespace cytaVex.EntityFrameworkCore
 
             modelBuilder.Entity<Floor>().HasMany(flr=>flr.Apartments).WithOne(aprt=>aprt.Floor).OnDelete(DeleteBehavior.Cascade);
 
-            // Deleting a client also deletes its apartments, not only the link to them. The
-            // apartments can also be reached from a floor, so there are two cascade paths.
-            modelBuilder.Entity<Client>().HasMany(clt=>clt.Apartments).WithOne(aprt=>aprt.Client).OnDelete(DeleteBehavior.Cascade);
+            // Deleting a client only clears the link to its apartments; the apartments stay on
+            // their floors.
+            modelBuilder.Entity<Client>().HasMany(clt=>clt.Apartments).WithOne(aprt=>aprt.Client).OnDelete(DeleteBehavior.SetNull);
 
 
 

@@ -7,8 +7,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace CytaVex.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(PlatformDbContext))]
-    [Migration("20241205052826_AddProfessionRelationShipInClientTable")]
     public partial class AddProfessionRelationShipInClientTable : Migration
     {
         /// <inheritdoc />

@@ -8,8 +8,6 @@ using Microsoft.EntityFrameworkCore.Infrastructure;
 namespace cytaVex.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(cytaVexDbContext))]
-    [Migration("20250204115318_AddReferenceColumnInCashierTable")]
     public partial class AddReferenceColumnInCashierTable : Microsoft.EntityFrameworkCore.Migrations.Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)

@@ -16,15 +16,13 @@ namespace cytaVex.Migrations
         protected override void Up(MigrationBuilder migrationBuilder)
         {   
             // Supprimer les clés étrangères existantes
-            migrationBuilder.DropForeignKey(
-                name: "FK_ClientTags_Client_ClientId",
-                table: "ClientTags",
-                schema: "clients");
+            migrationBuilder.Sql(
+                "IF OBJECT_ID(N'[clients].[FK_ClientTags_Client_ClientId]', N'F') IS NOT NULL " +
+                "ALTER TABLE [clients].[ClientTags] DROP CONSTRAINT [FK_ClientTags_Client_ClientId];");
 
-            migrationBuilder.DropForeignKey(
-                name: "FK_ClientTags_Tags_TagId",
-                table: "ClientTags",
-                schema: "clients");
+            migrationBuilder.Sql(
+                "IF OBJECT_ID(N'[clients].[FK_ClientTags_Tags_TagId]', N'F') IS NOT NULL " +
+                "ALTER TABLE [clients].[ClientTags] DROP CONSTRAINT [FK_ClientTags_Tags_TagId];");
 
             // Ajouter les nouvelles clés étrangères avec ON DELETE CASCADE
             migrationBuilder.AddForeignKey(
@@ -71,7 +69,7 @@ namespace cytaVex.Migrations
                 schema: "clients",
                 principalSchema: "clients",
                 principalColumn: "Id",
-                onDelete: ReferentialAction.SetNull); // On applique ON DELETE SET NULL dans le Down
+                onDelete: ReferentialAction.NoAction); // On applique ON DELETE NO ACTION dans le Down
 
             migrationBuilder.AddForeignKey(
                 name: "FK_ClientTags_Tags_TagId",
@@ -81,7 +79,7 @@ namespace cytaVex.Migrations
                 schema: "clients",
                 principalSchema: "clients",
                 principalColumn: "Id",
-                onDelete: ReferentialAction.SetNull); // On applique ON DELETE SET NULL dans le Down
+                onDelete: ReferentialAction.NoAction); // On applique ON DELETE NO ACTION dans le Down
 
             
         }

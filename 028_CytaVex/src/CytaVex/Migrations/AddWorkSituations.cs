@@ -7,8 +7,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace CytaVex.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(PlatformDbContext))]
-    [Migration("20260811085118_AddWorkSituations")]
     public partial class AddWorkSituations : Migration
     {
         /// <inheritdoc />

@@ -9,8 +9,6 @@ using CytaVex.EntityFrameworkCore;
 namespace CytaVex.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(PlatformDbContext))]
-    [Migration("20260807152435_BackfillInteractionStatusChangeText")]
     public partial class BackfillInteractionStatusChangeText : Migration
     {
         // CrmLeadStage en base : Lead=0, Contacted=1, Qualified=2, Negotiating=3, Client=4, Lost=5

@@ -183,9 +183,10 @@ namespace cytaVex.Migrations
                 });
 
             // Existing rows are checked when this constraint is added. CashierName is created
-            // empty just above, so the step only succeeds when every CashierNameId (the values
-            // carried over from ParkingId) is null. NoAction means a CashierName row that a
-            // cashier still references cannot be deleted.
+            // empty just above, so the values carried over from ParkingId are cleared first.
+            // NoAction means a CashierName row that a cashier still references cannot be deleted.
+            migrationBuilder.Sql("UPDATE [cashiers].[Cashier] SET [CashierNameId] = NULL");
+
             migrationBuilder.AddForeignKey(
                 name: "FK_Cashier_CashierName_CashierNameId",
                 schema: "cashiers",

@@ -113,8 +113,10 @@ namespace CytaVex.Migrations
 
             // The column is renamed, not recreated, so its existing values carry over as
             // CashierNameId. The foreign key added at the end checks those values against
-            // CashierName, which is created empty just above. So the column must be null in every
+            // CashierName, which is created empty just above. So the column is cleared in every
             // row before this runs.
+            migrationBuilder.Sql("UPDATE [cashiers].[Cashier] SET [ParkingId] = NULL");
+
             migrationBuilder.RenameColumn(
                 name: "ParkingId",
                 schema: "cashiers",

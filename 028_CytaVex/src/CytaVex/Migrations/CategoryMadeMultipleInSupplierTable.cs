@@ -27,13 +27,6 @@ namespace CytaVex.Migrations
                 table: "Supplier",
                 schema: "suppliers");
 
-            // Existing single category values are discarded here, not copied into
-            // SupplierCategory, so each supplier starts with no categories after this runs.
-            migrationBuilder.DropColumn(
-                name: "CategoryId",
-                table: "Supplier",
-                schema: "suppliers");
-
             migrationBuilder.DropColumn(
                 name: "TagIds",
                 table: "Supplier",
@@ -49,6 +42,17 @@ namespace CytaVex.Migrations
                     SupplierId = table.Column<Guid>(type: "uniqueidentifier", nullable: false),
                     CategoryId = table.Column<Guid>(type: "uniqueidentifier", nullable: false)
                 });
+
+            // Existing single category values are copied into SupplierCategory before the
+            // column is dropped, so each supplier keeps its category after this runs.
+            migrationBuilder.Sql(
+                "INSERT INTO [suppliers].[SupplierCategory] ([SupplierId], [CategoryId]) " +
+                "SELECT [Id], [CategoryId] FROM [suppliers].[Supplier] WHERE [CategoryId] IS NOT NULL");
+
+            migrationBuilder.DropColumn(
+                name: "CategoryId",
+                table: "Supplier",
+                schema: "suppliers");
 
             migrationBuilder.CreateIndex(
                 name: "IX_SupplierCategory_SupplierId",

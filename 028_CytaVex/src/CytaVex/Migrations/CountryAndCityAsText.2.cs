@@ -27,12 +27,11 @@ namespace CytaVex.Migrations
 
         protected override void Up(MigrationBuilder migrationBuilder)
         {
-            // 1. ADD the new free-text columns (kept NULL).
+            // 1. ADD the new free-text columns (nullable) and fill them from the lookups.
             foreach (var table in LegacyTables)
             {
-                // The new columns are nullable because existing rows get no value here. Nothing
-                // copies the old lookup names into them, so every row starts with Country and City
-                // as NULL.
+                // The new columns are nullable because rows without a linked lookup get no value.
+                // The old lookup names are copied into them below, before any id column is dropped.
                 migrationBuilder.AddColumn<string>(
                     name: "Country",
                     table: table,
@@ -46,6 +45,22 @@ namespace CytaVex.Migrations
                     type: "nvarchar(200)",
                     maxLength: 200,
                     nullable: true);
+
+                foreach (var (idColumn, textColumn) in new[] { ("CountryId", "Country"), ("ClientCountryId", "Country"), ("CityId", "City"), ("ClientCityId", "City") })
+                {
+                    migrationBuilder.Sql(
+                        $@"DECLARE @refId int, @key nvarchar(128), @sql nvarchar(max);
+SELECT TOP 1 @refId = fkc.referenced_object_id, @key = COL_NAME(fkc.referenced_object_id, fkc.referenced_column_id)
+FROM sys.foreign_key_columns fkc
+WHERE fkc.parent_object_id = OBJECT_ID('{table}') AND COL_NAME(fkc.parent_object_id, fkc.parent_column_id) = '{idColumn}';
+IF @refId IS NOT NULL AND EXISTS (SELECT 1 FROM sys.columns WHERE object_id = @refId AND name = 'Name')
+BEGIN
+    SET @sql = N'UPDATE t SET t.[{textColumn}] = LEFT(r.[Name], 200) FROM [{table}] t JOIN '
+        + QUOTENAME(OBJECT_SCHEMA_NAME(@refId)) + N'.' + QUOTENAME(OBJECT_NAME(@refId))
+        + N' r ON r.' + QUOTENAME(@key) + N' = t.[{idColumn}] WHERE t.[{textColumn}] IS NULL;';
+    EXEC sp_executesql @sql;
+END;");
+                }
             }
 
             // 2. DROP FK constraints, indexes, and the legacy ID columns.

@@ -81,7 +81,7 @@ namespace CytaVex.Migrations
             // This changes only the index name. The index still covers the renamed RecordType
             // column.
             migrationBuilder.RenameIndex(
-                name: "IX_SuppliersInteractions_RecordType",
+                name: "IX_SuppliersInteractions_Type",
                 table: "SuppliersInteractions",
                 newName: "IX_SuppliersInteractions_InteractionType");
 

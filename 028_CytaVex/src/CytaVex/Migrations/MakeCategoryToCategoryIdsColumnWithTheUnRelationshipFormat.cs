@@ -18,15 +18,14 @@ namespace CytaVex.Migrations
                 name: "SupplierCategory",
                 schema: "suppliers");
 
-            // Added as NOT NULL with no default, so on a table with existing rows SQL Server fills
-            // the column with the zero Guid, and the foreign key added below then fails unless a
-            // category with that Id exists.
+            // Nullable, so existing rows take NULL rather than a Guid that no category has, and the
+            // foreign key added below holds on a table that already has suppliers.
             migrationBuilder.AddColumn<Guid>(
                 name: "CategoryId",
                 schema: "suppliers",
                 table: "Supplier",
                 type: "uniqueidentifier",
-                nullable: false);
+                nullable: true);
 
             // Existing rows receive an empty string; nothing in the schema ties these ids to the
             // Categories table.
@@ -35,7 +34,8 @@ namespace CytaVex.Migrations
                 schema: "suppliers",
                 table: "Supplier",
                 type: "nvarchar(max)",
-                nullable: false);
+                nullable: false,
+                defaultValue: "");
 
             migrationBuilder.CreateIndex(
                 name: "IX_Supplier_CategoryId",

@@ -82,7 +82,14 @@ namespace CytaVex.Migrations
                 END");
 
             // Drop Abp/AspNet legacy intermediate tables (EOC-60d)
-            migrationBuilder.Sql("IF OBJECT_ID('AbpUserRoles','U')   IS NOT NULL DROP TABLE AbpUserRoles;");
+            // The legacy user-role tables are kept until UserRoles exists and their rows are copied.
+            // Their foreign keys are removed here so they do not block the role table drops in 3d.
+            migrationBuilder.Sql(@"
+                DECLARE @dropURFKs NVARCHAR(MAX) = N'';
+                SELECT @dropURFKs += N'ALTER TABLE ' + QUOTENAME(OBJECT_NAME(fk.parent_object_id)) + N' DROP CONSTRAINT ' + QUOTENAME(fk.name) + N'; '
+                FROM sys.foreign_keys fk
+                WHERE fk.parent_object_id IN (OBJECT_ID('AbpUserRoles'), OBJECT_ID('AspNetUserRoles'));
+                IF @dropURFKs <> N'' EXEC(@dropURFKs);");
             // The claim, login and token rows are discarded. No native table receives them.
             migrationBuilder.Sql("IF OBJECT_ID('AbpUserClaims','U')  IS NOT NULL DROP TABLE AbpUserClaims;");
             // Role claims are dropped before the legacy role tables in 3d, which they would
@@ -93,9 +100,8 @@ namespace CytaVex.Migrations
             // Token rows are removed with no replacement table.
             migrationBuilder.Sql("IF OBJECT_ID('AbpUserTokens','U')  IS NOT NULL DROP TABLE AbpUserTokens;");
 
-            // User-role rows from this table are not copied. UserRoles is created empty later in
-            // Up.
-            migrationBuilder.Sql("IF OBJECT_ID('AspNetUserRoles','U')  IS NOT NULL DROP TABLE AspNetUserRoles;");
+            // User-role rows from AspNetUserRoles are copied into UserRoles once it is created later
+            // in Up, and the table is dropped then.
             // This is the AspNet counterpart of AbpUserClaims. Its rows are discarded.
             migrationBuilder.Sql("IF OBJECT_ID('AspNetUserClaims','U') IS NOT NULL DROP TABLE AspNetUserClaims;");
             // This must be dropped before AspNetRoles in 3d, because it references that table.
@@ -119,12 +125,14 @@ namespace CytaVex.Migrations
                                 WHERE object_id = OBJECT_ID('AbpUsers') AND name = 'Password')
                         EXEC sp_rename 'AbpUsers.Password', 'PasswordHash', 'COLUMN';
 
-                    -- Drop non-clustered indexes before rename to avoid orphaned index metadata
+                    -- Drop non-clustered indexes before rename to avoid orphaned index metadata;
+                    -- those backing a key or unique constraint cannot be dropped as indexes
                     DECLARE @sqlDropIdx NVARCHAR(MAX) = N'';
                     SELECT @sqlDropIdx += N'DROP INDEX ' + QUOTENAME(i.name) + N' ON AbpUsers; '
                     FROM sys.indexes i
                     JOIN sys.tables t ON i.object_id = t.object_id
-                    WHERE t.name = 'AbpUsers' AND i.type_desc = 'NONCLUSTERED';
+                    WHERE t.name = 'AbpUsers' AND i.type_desc = 'NONCLUSTERED'
+                      AND i.is_primary_key = 0 AND i.is_unique_constraint = 0;
                     IF @sqlDropIdx <> N'' EXEC(@sqlDropIdx);
 
                     EXEC sp_rename 'AbpUsers', 'Users';
@@ -150,12 +158,13 @@ namespace CytaVex.Migrations
                     IF EXISTS (SELECT 1 FROM sys.columns WHERE object_id = OBJECT_ID('AspNetUsers') AND name = 'LockoutEnd')
                         EXEC sp_rename 'AspNetUsers.LockoutEnd', 'LockoutEndDateUtc', 'COLUMN';
 
-                    -- Drop non-clustered indexes
+                    -- Drop non-clustered indexes, except those backing a key or unique constraint
                     DECLARE @sqlDropIdxAsp NVARCHAR(MAX) = N'';
                     SELECT @sqlDropIdxAsp += N'DROP INDEX ' + QUOTENAME(i.name) + N' ON AspNetUsers; '
                     FROM sys.indexes i
                     JOIN sys.tables t ON i.object_id = t.object_id
-                    WHERE t.name = 'AspNetUsers' AND i.type_desc = 'NONCLUSTERED';
+                    WHERE t.name = 'AspNetUsers' AND i.type_desc = 'NONCLUSTERED'
+                      AND i.is_primary_key = 0 AND i.is_unique_constraint = 0;
                     IF @sqlDropIdxAsp <> N'' EXEC(@sqlDropIdxAsp);
 
                     EXEC sp_rename 'AspNetUsers', 'Users';
@@ -400,6 +409,33 @@ namespace CytaVex.Migrations
                         CONSTRAINT FK_UserRoles_Roles_RoleId
                             FOREIGN KEY (RoleId) REFERENCES Roles(Id) ON DELETE CASCADE
                     );
+                END");
+
+            // Copy the legacy user-role links into UserRoles, then drop the legacy tables.
+            migrationBuilder.Sql(@"
+                IF OBJECT_ID('AbpUserRoles','U') IS NOT NULL
+                BEGIN
+                    EXEC(N'
+                        INSERT INTO UserRoles (UserId, RoleId)
+                        SELECT DISTINCT CAST(ur.UserId AS bigint), CAST(ur.RoleId AS bigint)
+                        FROM AbpUserRoles ur
+                        WHERE NOT EXISTS (SELECT 1 FROM UserRoles x
+                                          WHERE x.UserId = CAST(ur.UserId AS bigint)
+                                            AND x.RoleId = CAST(ur.RoleId AS bigint));');
+                    DROP TABLE AbpUserRoles;
+                END");
+
+            migrationBuilder.Sql(@"
+                IF OBJECT_ID('AspNetUserRoles','U') IS NOT NULL
+                BEGIN
+                    EXEC(N'
+                        INSERT INTO UserRoles (UserId, RoleId)
+                        SELECT DISTINCT CAST(ur.UserId AS bigint), CAST(ur.RoleId AS bigint)
+                        FROM AspNetUserRoles ur
+                        WHERE NOT EXISTS (SELECT 1 FROM UserRoles x
+                                          WHERE x.UserId = CAST(ur.UserId AS bigint)
+                                            AND x.RoleId = CAST(ur.RoleId AS bigint));');
+                    DROP TABLE AspNetUserRoles;
                 END");
 
             // ======================================================

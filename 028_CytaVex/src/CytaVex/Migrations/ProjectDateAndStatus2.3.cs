@@ -6,8 +6,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace cytaVex.Migrations;
 
 /// <inheritdoc />
-[DbContext(typeof(cytaVexDbContext))]
-[Migration("20241212115204_ProjectDateAndStatus2")]
 public partial class ProjectDateAndStatus2 : Migration
 {
     /// <inheritdoc />

@@ -7,8 +7,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace cytaVex.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(cytaVexDbContext))]
-    [Migration("20250204122108_ReferencePrice")]
     public partial class ReferencePrice : Migration
     {
         /// <inheritdoc />

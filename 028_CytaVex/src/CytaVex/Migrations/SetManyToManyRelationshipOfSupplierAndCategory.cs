@@ -49,6 +49,7 @@ public partial class SetManyToManyRelationshipOfSupplierAndCategory : Migration
             },
             constraints: table =>
             {
+                table.PrimaryKey("PK_SupplierCategory", x => new { x.CategoriesId, x.SupplierId });
                 // Restrict means a category cannot be deleted while any supplier is still linked
                 // to it.
                 table.ForeignKey(

@@ -18,7 +18,7 @@ namespace CytaVex.Migrations
             migrationBuilder.DropColumn(
                 name: "Website",
                 schema: "suppliers",
-                table: "Suppliers");
+                table: "Supplier");
         }
 
         /// <inheritdoc />
@@ -30,7 +30,7 @@ namespace CytaVex.Migrations
             migrationBuilder.AddColumn<string>(
                 name: "Website",
                 schema: "suppliers",
-                table: "Suppliers",
+                table: "Supplier",
                 type: "nvarchar(max)",
                 nullable: true);
         }

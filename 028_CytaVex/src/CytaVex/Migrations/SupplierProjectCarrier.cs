@@ -39,7 +39,7 @@ namespace CytaVex.Migrations
                 table: "SupplierProjects",
                 type: "nvarchar(50)",
                 maxLength: 50,
-                nullable: false);
+                nullable: true);
 
             migrationBuilder.Sql(
                 "UPDATE [suppliers].[SupplierProjects] SET [CarrierType] = 'promotion', [CarrierId] = [ProjectId] WHERE [ProjectId] IS NOT NULL AND [CarrierType] IS NULL;");

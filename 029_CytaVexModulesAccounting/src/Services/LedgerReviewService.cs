@@ -319,9 +319,11 @@ public class LedgerReviewService : ILedgerReviewService
                     continue;
                 }
 
-                // A non-integral or out-of-range number throws FormatException here, which the
-                // JsonException handler does not catch.
-                var index = indexElement.GetInt32();
+                // A non-integral or out-of-range number is skipped like a missing index.
+                if (!indexElement.TryGetInt32(out var index))
+                {
+                    continue;
+                }
                 // Out-of-range indexes are ignored, and an index repeated in the answer keeps only
                 // its first alert.
                 if (index < 0 || index >= candidates.Count || !seen.Add(index))
@@ -338,10 +340,9 @@ public class LedgerReviewService : ILedgerReviewService
                     continue;
                 }
 
-                // An unknown severity value falls back to Check; a severity that is present but
-                // not a string makes GetString throw InvalidOperationException, which the handler
-                // does not catch.
+                // An unknown or non-string severity value falls back to Check.
                 var severity = element.TryGetProperty("severity", out var severityElement)
+                               && severityElement.ValueKind == JsonValueKind.String
                     ? severityElement.GetString() switch
                     {
                         "critical" => ReviewSeverity.Critical,

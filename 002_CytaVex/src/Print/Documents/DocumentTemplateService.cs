@@ -287,8 +287,8 @@ public static class DocumentTemplateValidator
     /// <summary>A word a template prints, in either syntax: <c>{{ t.key }}</c> may be written as <c>{{ t['key'] }}</c>, and a dot reads the liquid way.</summary>
     private static readonly Regex Word = new(@"(?<![A-Za-z0-9_])t(?:\.([a-z_][a-z0-9_]*)|\[\s*'([^']+)'\s*\])", RegexOptions.Compiled);
 
-    /// <summary>The small images a template prints, in either syntax.</summary>
-    private static readonly Regex Image = new(@"(?<![A-Za-z0-9_])images(?:\.([a-z_][a-z0-9_]*)|\[\s*'([^']+)'\s*\])", RegexOptions.Compiled);
+    /// <summary>The small images a template prints, in either syntax, the bracket one with either quote (group 2 in both).</summary>
+    private static readonly Regex Image = new(@"(?<![A-Za-z0-9_])images(?:\.([a-z_][a-z0-9_]*)|\[\s*(?:'(?<name>[^']+)'|""(?<name>[^""]+)"")\s*\])", RegexOptions.Compiled);
 
     /// <summary>A partial a template includes, in <c>{% include 'name' %}</c>.</summary>
     private static readonly Regex Include = new(@"\{%-?\s*include\s+'([^']+)'", RegexOptions.Compiled);

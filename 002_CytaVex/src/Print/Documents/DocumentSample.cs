@@ -24,11 +24,12 @@ public static class DocumentSample {
         if (type == typeof(double)) return 1d;
         if (type == typeof(DateTime)) return DateTime.Today;
         if (type.IsEnum) return Enum.GetValues(type).GetValue(0);
-        // Each collection a list fits gets Rows items. String items read "« élément »". Other
-        // collections, such as sets and dictionaries, stay empty.
+        // Each collection a list or an array fits gets Rows items. String items read "« élément »".
+        // Other collections, such as sets and dictionaries, stay empty.
         if (Collection(type) is { } item_type) {
             var items = List(item_type, "élément", depth);
             if (type.IsInstanceOfType(items)) return items;
+            if (type.IsArray) { var array = Array.CreateInstance(item_type, Rows); ((IList)items).CopyTo(array, 0); return array; }
             return type.IsAbstract || type.GetConstructor(Type.EmptyTypes) is null ? null : Activator.CreateInstance(type);
         }
 
@@ -65,6 +66,7 @@ public static class DocumentSample {
     }
 
     private static Type? Collection(Type type) {
+        if (type.IsArray) return type.GetElementType();
         if (type == typeof(string) || !type.IsGenericType) return null;
         return typeof(IEnumerable).IsAssignableFrom(type) ? type.GetGenericArguments().FirstOrDefault() : null;
     }

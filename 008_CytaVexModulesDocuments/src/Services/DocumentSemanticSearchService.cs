@@ -104,7 +104,7 @@ public class DocumentSemanticSearchService : IDocumentSemanticSearchService
             }
 
             var root = JsonDocument.Parse(json.Trim()).RootElement;
-            if (!root.TryGetProperty("results", out var results) || results.ValueKind != JsonValueKind.Array)
+            if (root.ValueKind != JsonValueKind.Object || !root.TryGetProperty("results", out var results) || results.ValueKind != JsonValueKind.Array)
                 return [];
 
             var hits = new List<SemanticHit>();
@@ -113,7 +113,7 @@ public class DocumentSemanticSearchService : IDocumentSemanticSearchService
             {
                 // Entries without a numeric index are skipped. Out-of-range indexes are dropped,
                 // and for a repeated index only the first occurrence is kept.
-                if (!item.TryGetProperty("index", out var indexElement) || indexElement.ValueKind != JsonValueKind.Number) continue;
+                if (item.ValueKind != JsonValueKind.Object || !item.TryGetProperty("index", out var indexElement) || indexElement.ValueKind != JsonValueKind.Number) continue;
                 var index = indexElement.GetInt32();
                 if (index < 0 || index >= candidates.Count || !used.Add(index)) continue;
                 var reason = item.TryGetProperty("reason", out var r) && r.ValueKind == JsonValueKind.String ? r.GetString() : null;

@@ -239,13 +239,15 @@ public class StockExitViewModel : StockPanelBase
 
     private async Task ReloadPhasesAsync()
     {
+        var site = Carrier;
         try
         {
             // With no site there are no phases, and a failed load also leaves an empty list so the
-            // picker is never stale.
-            var list = Carrier is { } carrier
+            // picker is never stale. A site left while its phases load drops them.
+            var list = site is { } carrier
                 ? await _construction.GetPhasesAsync(carrier)
                 : new List<ConstructionPhaseDto>();
+            if (site != Carrier) return;
             Phases = list;
         }
         catch (Exception)

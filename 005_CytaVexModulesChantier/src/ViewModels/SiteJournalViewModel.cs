@@ -102,6 +102,8 @@ public partial class SiteJournalViewModel : LazyLoadedViewModelBase, IRoutableVi
         try
         {
             var journals = await _journals.GetForSiteAsync(carrier);
+            // A site left while its days load drops them.
+            if (SelectedCarrier != carrier) return;
             // The collection is replaced, not refilled. HasRows reads Rows.Count and does not
             // notify by itself, so RaiseState must follow.
             Rows = new ObservableCollection<SiteJournalRow>(journals.Select(j => new SiteJournalRow(j)));

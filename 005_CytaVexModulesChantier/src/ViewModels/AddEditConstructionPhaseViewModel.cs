@@ -99,6 +99,8 @@ public class AddEditConstructionPhaseViewModel : ViewModelBase
         try
         {
             var phases = await this._construction.GetPhasesAsync(site);
+            // A site left while its phases load keeps the order of the site chosen since.
+            if (this.SelectedSite != site) return;
             // This is the next slot after the existing phases: three phases on the site give order
             // 4.
             this.Order = phases.Count + 1;

@@ -539,14 +539,18 @@ public partial class ConstructionTasksViewModel : PagedListViewModelBase, IRouta
                 Acts = (SiteActsViewModel)ApplicationServiceProvider.CreateInstance(
                     typeof(SiteActsViewModel), new SiteActsContext(carrier));
             var phases = await _construction.GetPhasesAsync(carrier);
+            // A site left while it loads drops what it read; the site chosen since loads its own.
+            if (SelectedCarrier != carrier) return;
             // Each card gets a callback that saves its progress; it is fire-and-forget, so errors
             // are handled inside ApplyProgressAsync.
             Phases = new ObservableCollection<ConstructionPhaseCard>(phases.OrderBy(p => p.Order)
                 .Select(p => new ConstructionPhaseCard(p, card => _ = ApplyProgressAsync(card))));
             HasPhases = Phases.Count > 0;
             var progress = await _construction.GetProgressAsync(carrier);
+            if (SelectedCarrier != carrier) return;
             Progress = progress;
             var siteCost = await _construction.GetSiteCostAsync(carrier);
+            if (SelectedCarrier != carrier) return;
             SiteCost = siteCost;
             RaiseProgressState();
             var milestones = await _construction.GetMilestonesAsync(carrier);
@@ -560,6 +564,7 @@ public partial class ConstructionTasksViewModel : PagedListViewModelBase, IRouta
                 row.InstalmentCount = instalments.Count;
                 rows.Add(row);
             }
+            if (SelectedCarrier != carrier) return;
             Milestones = new ObservableCollection<ConstructionMilestoneRow>(rows);
             this.RaisePropertyChanged(nameof(HasMilestones));
             // Kept for BuildTimeline; the timeline is only rebuilt now when it is on screen,
@@ -597,6 +602,7 @@ public partial class ConstructionTasksViewModel : PagedListViewModelBase, IRouta
                 SortDescending = CurrentSort?.IsDescending == true
             };
             var page = await _construction.GetPagedAsync(request);
+            if (SelectedCarrier != request.Carrier) return;
             Tasks = new ObservableCollection<ConstructionTaskRow>(page.Items.Select(t => new ConstructionTaskRow(t)));
             HasTasks = Tasks.Count > 0;
             this.RaisePropertyChanged(nameof(IsTaskGridVisible));

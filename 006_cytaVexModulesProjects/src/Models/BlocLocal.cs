@@ -122,8 +122,8 @@ public class BlocLocal : ReactiveObject
 								? preSelectedFloor.ApartmentType : appartment.ApartmentType;
 							appartment.ApartmentFacade = appartment.ApartmentFacade.Id == Guid.Empty 
 								? preSelectedFloor.ApartmentFacade : appartment.ApartmentFacade;
-							appartment.ApartmentModes = 
-								appartment.ApartmentModes ?? preSelectedFloor.ApartmentModes;
+							appartment.ApartmentModes = appartment.ApartmentModes.Count == 0 && preSelectedFloor.ApartmentModes is not null
+								? preSelectedFloor.ApartmentModes : appartment.ApartmentModes;
 						}
 					
 					}

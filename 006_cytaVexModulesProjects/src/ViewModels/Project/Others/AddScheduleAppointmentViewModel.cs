@@ -114,8 +114,7 @@ namespace cytaVex.Modules.Projects.ViewModels.Project.Others
                 .Subscribe(_ =>
                 {
                     // WhenAnyValue fires once on subscribe with the current value, so at
-                    // construction this runs AdjustPercentage on Amount 0 and then consumes the
-                    // Percentage flag on its initial emission.
+                    // construction this runs AdjustPercentage on Amount 0.
                     if (isAmountJustEdited)
                     {
                         isAmountJustEdited = false; // Reset the flag
@@ -124,6 +123,7 @@ namespace cytaVex.Modules.Projects.ViewModels.Project.Others
 
                     isPercentageJustEdited = true; // Prevent Percentage from updating Amount again
                     AdjustPercentage();
+                    isPercentageJustEdited = false;
                 });
 
             // Subscribe to Percentage changes
@@ -136,11 +136,9 @@ namespace cytaVex.Modules.Projects.ViewModels.Project.Others
                         return;
                     }
 
-                    // If AdjustAmount produces the same Amount as before, no change notification
-                    // fires and this flag stays set, so the next user edit of Amount is ignored
-                    // once.
                     isAmountJustEdited = true; // Prevent Amount from updating Percentage again
                     AdjustAmount();
+                    isAmountJustEdited = false;
                 });
         }
 

@@ -51,7 +51,8 @@ public partial class ApartmentView : ReactiveUserControl<ApartmentViewModel>
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
             {
-                AncestorType = typeof(Popup)
+                AncestorType = typeof(Popup),
+                Tree = TreeType.Logical
             }
         });
         // An empty binding passes the item's own DataContext, the payment type, as the command

@@ -121,7 +121,9 @@ public class BlocLocal : ReactiveObject
                             ? apartmentValuesToCopyInOtherApartments.ApartmentFacade
                             : apartment.ApartmentFacade;
                         apartment.ApartmentModes =
-                            apartment.ApartmentModes ?? apartmentValuesToCopyInOtherApartments.ApartmentModes;
+                            apartment.ApartmentModes.Count == 0 && apartmentValuesToCopyInOtherApartments.ApartmentModes is not null
+                                ? apartmentValuesToCopyInOtherApartments.ApartmentModes
+                                : apartment.ApartmentModes;
                     }
                 }
             });
@@ -135,10 +137,11 @@ public class BlocLocal : ReactiveObject
                 if (isSkipInitially)
                     return;
 
-                // A count of zero only moves the baseline; no floors are added or removed.
+                // Zero leaves Floors untouched, so the number of floors still present is
+                // remembered as the previous count.
                 if (FloorsCount == 0)
                 {
-                    _previousFloorCount = FloorsCount;
+                    _previousFloorCount = Floors?.Count ?? 0;
                     return;
                 }
 

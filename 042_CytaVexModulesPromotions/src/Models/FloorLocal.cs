@@ -65,11 +65,11 @@ public class FloorLocal : ReactiveObject
             .WhereNotNull()
             .Subscribe(_ =>
             {
-                // Zero only resets the baseline and keeps Apartments as they are, so a later value
-                // adds from "1" again.
+                // Zero leaves Apartments untouched, so the number of apartments still present is
+                // remembered as the previous count.
                 if (NumberOfApartment == 0)
                 {
-                    _previousNumberOfApartment = NumberOfApartment;
+                    _previousNumberOfApartment = Apartments.Count;
                     return;
                 }
 

@@ -102,7 +102,10 @@ public class ProjectLocal : ReactiveObject
         // that write from fanning out again.
         var isCurrentlyUpdatingSize = false;
 
-        Premises.ToObservableChangeSet()
+        this.WhenAnyValue(x => x.Premises)
+            .WhereNotNull()
+            .Select(premises => premises.ToObservableChangeSet())
+            .Switch()
             .AutoRefresh(x => x.Size)
             .Subscribe(changes =>
             {
@@ -204,6 +207,7 @@ public class ProjectLocal : ReactiveObject
                 }
 
                 _previousBlocsCount = BlocsCount;
+                BlocksQty = Blocs.Count;
             });
 
         this.WhenAnyValue(x => x.NumberOfParking)
@@ -323,8 +327,9 @@ public class ProjectLocal : ReactiveObject
                             }
 
                             selectedBlocAppartment.ApartmentModes =
-                                selectedBlocAppartment.ApartmentModes ??
-                                correspondingApartment.ApartmentModes;
+                                selectedBlocAppartment.ApartmentModes.Count == 0 && correspondingApartment.ApartmentModes is not null
+                                    ? correspondingApartment.ApartmentModes
+                                    : selectedBlocAppartment.ApartmentModes;
                         }
                     }
                 }

@@ -37,13 +37,11 @@ namespace CytaVex.Modules.Promotions.ViewModels.Project.Others
             Percentage = 0;
             // These flags break the feedback loop between the two subscriptions. Each flag marks
             // that the next change of the other property was made by this code, so that change is
-            // swallowed instead of recomputing back. A flag is cleared only by the next
-            // notification of that property.
+            // swallowed instead of recomputing back.
             bool isPercentageJustEdited = false;
             bool isAmountJustEdited = false;
 
-            // Amount is subscribed first. Its initial emission sets isPercentageJustEdited, and
-            // the Percentage subscription's own initial emission then consumes it.
+            // Amount is subscribed first; its initial emission runs AdjustPercentage on Amount 0.
             this.WhenAnyValue(x => x.Amount)
                 .Subscribe(_ =>
                 {
@@ -54,6 +52,7 @@ namespace CytaVex.Modules.Promotions.ViewModels.Project.Others
                     }
                     isPercentageJustEdited = true;
                     AdjustPercentage();
+                    isPercentageJustEdited = false;
                 });
 
             this.WhenAnyValue(x => x.Percentage)
@@ -66,6 +65,7 @@ namespace CytaVex.Modules.Promotions.ViewModels.Project.Others
                     }
                     isAmountJustEdited = true;
                     AdjustAmount();
+                    isAmountJustEdited = false;
                 });
         }
 

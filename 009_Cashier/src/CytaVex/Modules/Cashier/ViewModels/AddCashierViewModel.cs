@@ -143,14 +143,14 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
         _existingCashier = existingCashier;
         _receipt = receipt;
 
-        // Runs in the background without being awaited. A failure is rethrown as a flattened
-        // AggregateException from a thread-pool continuation, not on the UI thread.
+        // Runs in the background without being awaited. A failure goes, flattened, to ReactiveUI's
+        // exception handler.
         InitializeAsync()
             .ContinueWith(t =>
             {
                 if (t.Exception != null)
                 {
-                    throw t.Exception.Flatten();
+                    RxApp.DefaultExceptionHandler.OnNext(t.Exception.Flatten());
                 }
             }, TaskScheduler.Default);
     }

@@ -101,6 +101,7 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
         // Search CashierName
         this.WhenAnyValue(x => x.SearchCashierNameText)
             .Throttle(TimeSpan.FromMilliseconds(150))
+            .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(async void (_) =>
             {
                 IsCashierNameSearching = true;
@@ -114,6 +115,7 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
         this.WhenAnyValue(vm => vm.SearchedClientText)
             .Where(text => !string.IsNullOrWhiteSpace(text))
             .Throttle(TimeSpan.FromMilliseconds(500))
+            .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(async void (_) => await AdjustClientSearchResults());
         
         this.WhenAnyValue(x => x.SearchedClients).Subscribe(_ =>
@@ -130,6 +132,7 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
         this.WhenAnyValue(vm => vm.SearchedSupplierText)
             .Where(text => !string.IsNullOrWhiteSpace(text))
             .Throttle(TimeSpan.FromMilliseconds(500))
+            .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(async void (_) => await AdjustSupplierSearchResults());
 
         this.WhenAnyValue(x => x.SearchedSuppliers).Subscribe(_ =>

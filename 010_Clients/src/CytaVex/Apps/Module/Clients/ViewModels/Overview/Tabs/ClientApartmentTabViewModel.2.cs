@@ -38,7 +38,7 @@ public class ClientApartmentTabViewModel : ViewModelBase, ILazyLoaderViewModel
         InitializeAsync().ContinueWith(t =>
         {
             if (t.Exception != null)
-                throw t.Exception.Flatten();
+                RxApp.DefaultExceptionHandler.OnNext(t.Exception.Flatten());
         }, TaskScheduler.Default);
         ClientPrintApartmentCommand = ReactiveCommand.CreateFromTask<GetApartmentDto>(async x =>
         {
@@ -65,7 +65,7 @@ public class ClientApartmentTabViewModel : ViewModelBase, ILazyLoaderViewModel
         InitializeAsync().ContinueWith(t =>
         {
             if (t.Exception != null)
-                throw t.Exception.Flatten();
+                RxApp.DefaultExceptionHandler.OnNext(t.Exception.Flatten());
         }, TaskScheduler.Default);
     }
 

@@ -32,7 +32,7 @@ public class ClientLocauxTabViewModel : ViewModelBase, ILazyLoaderViewModel
         InitializeAsync().ContinueWith(t =>
         {
             if (t.Exception != null)
-                throw t.Exception.Flatten();
+                RxApp.DefaultExceptionHandler.OnNext(t.Exception.Flatten());
         }, TaskScheduler.Default);
         _printService = printService;
         PrintClientLocauxCommand = ReactiveCommand.CreateFromTask<GetPremiseDto>(async x =>
@@ -68,7 +68,7 @@ public class ClientLocauxTabViewModel : ViewModelBase, ILazyLoaderViewModel
         InitializeAsync().ContinueWith(t =>
         {
             if (t.Exception != null)
-                throw t.Exception.Flatten();
+                RxApp.DefaultExceptionHandler.OnNext(t.Exception.Flatten());
         }, TaskScheduler.Default);
     }
 

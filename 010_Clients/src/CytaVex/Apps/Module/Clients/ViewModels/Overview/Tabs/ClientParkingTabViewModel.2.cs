@@ -36,7 +36,7 @@ public class ClientParkingTabViewModel : ViewModelBase, ILazyLoaderViewModel
         InitializeAsync().ContinueWith(t =>
         {
             if (t.Exception != null)
-                throw t.Exception.Flatten();
+                RxApp.DefaultExceptionHandler.OnNext(t.Exception.Flatten());
         }, TaskScheduler.Default);
         _printService = printService;
         // Each print fetches the company settings again before passing them to the print service
@@ -73,7 +73,7 @@ public class ClientParkingTabViewModel : ViewModelBase, ILazyLoaderViewModel
         InitializeAsync().ContinueWith(t =>
         {
             if (t.Exception != null)
-                throw t.Exception.Flatten();
+                RxApp.DefaultExceptionHandler.OnNext(t.Exception.Flatten());
         }, TaskScheduler.Default);
     }
 

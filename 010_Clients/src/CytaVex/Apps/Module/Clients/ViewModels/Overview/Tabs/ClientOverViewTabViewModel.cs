@@ -28,7 +28,7 @@ public class ClientOverViewTabViewModel : ViewModelBase, ILazyLoaderViewModel
         InitializeAsync().ContinueWith(t =>
         {
             if (t.Exception != null)
-                throw t.Exception.Flatten();
+                RxApp.DefaultExceptionHandler.OnNext(t.Exception.Flatten());
         }, TaskScheduler.Default);
     }
     public async Task InitializeAsync()

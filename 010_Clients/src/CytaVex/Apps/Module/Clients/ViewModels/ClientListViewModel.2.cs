@@ -100,13 +100,12 @@ public class ClientListViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
         SortClientVm = new SortClientPopupViewModel(this);
         FilterClientVm = new FilterClientPopupViewModel(this);
 
-        // Faults from initialisation are rethrown on a pool thread inside the continuation, so
-        // they end up on the returned task and not in the caller.
+        // Faults from initialisation go, flattened, to ReactiveUI's exception handler.
         InitializeAsync().ContinueWith(t =>
         {
             if (t.Exception != null)
             {
-                throw t.Exception.Flatten();
+                RxApp.DefaultExceptionHandler.OnNext(t.Exception.Flatten());
             }
         }, TaskScheduler.Default);
     }

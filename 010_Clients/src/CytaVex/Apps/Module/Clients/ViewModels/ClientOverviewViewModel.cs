@@ -179,7 +179,7 @@ public class ClientOverviewViewModel : ViewModelBase, ILazyLoaderViewModel
                 {
                     if (t.Exception != null)
                     {
-                        throw t.Exception.Flatten();
+                        RxApp.DefaultExceptionHandler.OnNext(t.Exception.Flatten());
                     }
                 },
                 TaskScheduler.Default);

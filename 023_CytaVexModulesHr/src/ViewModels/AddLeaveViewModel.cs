@@ -148,9 +148,9 @@ namespace CytaVex.Modules.Hr.ViewModels
                 FileTypeFilter = [new Avalonia.Platform.Storage.FilePickerFileType("Documents (*.pdf, *.jpg, *.png)") { Patterns = ["*.pdf", "*.jpg", "*.jpeg", "*.png"] }]
             })).FirstOrDefault();
             if (picked == null) return;
-            // The picker gives a file URI whose path is percent-encoded. Decoding it turns "%20"
-            // back into a space before the file is opened.
-            var path = Uri.UnescapeDataString(picked.Path.AbsolutePath);
+            // The picker gives a file URI whose path is percent-encoded. LocalPath decodes it, so
+            // "%20" is a space again, and drops the slash before a Windows drive letter.
+            var path = picked.Path.LocalPath;
             await using var stream = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read);
             await using var memory = new System.IO.MemoryStream();
             await stream.CopyToAsync(memory);

@@ -205,9 +205,9 @@ namespace cytaVex.apps.Module.Suppliers.ViewModels
 			var result = await TopLevel.GetTopLevel(desktop.MainWindow!).StorageProvider.OpenFilePickerAsync(options);
 			var pickedFile = result.FirstOrDefault();
 			if (pickedFile is null) return;
-			// The picker path is URI-escaped, so characters such as spaces arrive as %20 and must
-			// be unescaped before FileStream can open the file.
-			var filePath = Uri.UnescapeDataString(pickedFile.Path.AbsolutePath);
+			// The picker path is URI-escaped, so characters such as spaces arrive as %20; LocalPath
+			// unescapes them and drops the slash before a Windows drive letter.
+			var filePath = pickedFile.Path.LocalPath;
 
 			await using (var stream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
 			{

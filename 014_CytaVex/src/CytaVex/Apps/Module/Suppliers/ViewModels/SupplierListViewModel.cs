@@ -304,11 +304,12 @@ public class SupplierListViewModel : PagedListViewModelBase, IRoutableViewModel
 
     private readonly SemaphoreSlim _loadGate = new(1, 1);
 
-    /// <summary>Loads started together (first load, category, search, paging) run one after another.</summary>
+    /// <summary>Loads started together (first load, category, search, paging) run one after another.
+    /// A failed load shows the load error and leaves the loading state.</summary>
     private async Task LoadData()
     {
         await _loadGate.WaitAsync();
-        try { await LoadPageDataAsync(); }
+        try { await WhileLoadingAsync(LoadPageDataAsync); }
         finally { _loadGate.Release(); }
     }
 

@@ -80,9 +80,10 @@ public class ProfessionAppService : CrudAppServiceBase<Profession, ProfessionDto
         if (existing.Any(tag => tag.Equals(newName, StringComparison.OrdinalIgnoreCase)) && currentName != newName)
             throw new AlreadyExistsException();
 
-        // Builds a fresh entity from id and newName alone, so any other Profession fields are not
-        // taken from the stored row.
-        var updatedProfession = await Repository.UpdateAsync(new Profession { Id = id, Name = newName });
+        // Loads the stored profession and changes only its name, so the other fields are kept.
+        var profession = await Repository.GetAll().FirstAsync(p => p.Id == id);
+        profession.Name = newName;
+        var updatedProfession = await Repository.UpdateAsync(profession);
         await CommitAsync();
         _cache.Invalidate(CacheKey);
         return ObjectMapper.Map<ProfessionDto>(updatedProfession);

@@ -54,8 +54,10 @@ public class ProfessionAppService(IRepository<Profession, Guid> repository) : As
             throw new AlreadyExistsException();
         }
 
-        // The entity is built from id and newName alone.
-        var result = await Repository.UpdateAsync(new Profession { Id = id, Name = newName });
+        // The stored entity is loaded and only its name is changed.
+        var profession = await Repository.GetAsync(id);
+        profession.Name = newName;
+        var result = await Repository.UpdateAsync(profession);
         return ObjectMapper.Map<ProfessionDto>(result);
     }
 }

@@ -42,9 +42,11 @@ namespace cytaVex.Clients
             if (tags.Any(tag => tag.Equals(newName, StringComparison.OrdinalIgnoreCase)) && currentName != newName) {
                 throw new AlreadyExistsException();
             }
-            // The entity is rebuilt from only Id and Name; any other Group properties take their
-            // defaults.
-            var group = await Repository.UpdateAsync(new Group { Id = id ,Name = newName});
+            // The stored group is loaded and only its Name is changed; its other properties are
+            // kept.
+            var group = await Repository.GetAsync(id);
+            group.Name = newName;
+            group = await Repository.UpdateAsync(group);
             return ObjectMapper.Map<GroupDto>(group);
         }
     }

@@ -102,6 +102,19 @@ public class LedgerTreasuryJobTests
         await Until(() => ledger.Lines.Where(l => l.Label.EndsWith("L-07")).All(l => l.IsLettered));
     }
 
+    // AC03: an entry stamped during the last day of a period is read with that period
+    [AvaloniaFact]
+    public async Task The_entries_of_a_period_take_one_stamped_late_on_its_last_day()
+    {
+        await Master();
+        var year = DateTime.Today.Year - 1;
+        var entry = await Post(new DateTime(year, 5, 31, 16, 30, 0), "Encaissement guichet", ("53", 90m, 0), ("70", 0, 90m));
+
+        var entries = await Service<IJournalAppService>().GetEntriesAsync(new DateTime(year, 5, 1), new DateTime(year, 5, 31));
+
+        Assert.Contains(entries, e => e.Id == entry.Id);
+    }
+
     // AC03 rules: lines that don't net to zero, or of two accounts, are refused by the service
     [AvaloniaFact]
     public async Task Lettering_refuses_unbalanced_lines_and_lines_of_two_accounts()

@@ -65,15 +65,15 @@ public class JournalAppService : CrudAppServiceBase<JournalEntry, JournalEntry, 
         var query = Repository.GetAll().AsNoTracking().Include(e => e.Lines).AsQueryable();
         if (from.HasValue)
         {
-            // Both bounds are truncated to midnight and both are inclusive. Example: to = 31/03
-            // 14:00 becomes 31/03 00:00, so an entry stamped later that day is excluded.
+            // Both bounds are whole days and both are inclusive. Example: to = 31/03 takes an
+            // entry stamped 31/03 14:00.
             var f = from.Value.Date;
             query = query.Where(e => e.Date >= f);
         }
         if (to.HasValue)
         {
-            var t = to.Value.Date;
-            query = query.Where(e => e.Date <= t);
+            var t = to.Value.Date.AddDays(1);
+            query = query.Where(e => e.Date < t);
         }
         return await query.OrderByDescending(e => e.Date).ToListAsync();
     }

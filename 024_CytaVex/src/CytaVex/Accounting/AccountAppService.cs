@@ -181,7 +181,7 @@ public class AccountAppService : CrudAppServiceBase<Account, Account, Guid>, IAc
         var balances = await _journalEntries.GetAll()
             .AsNoTracking()
             .Where(e => (from == null || e.Date >= from.Value.Date)
-                     && (to == null || e.Date <= to.Value.Date))
+                     && (to == null || e.Date < to.Value.Date.AddDays(1)))
             .SelectMany(e => e.Lines)
             .GroupBy(l => l.AccountId)
             .Select(g => new

@@ -148,10 +148,12 @@ namespace CytaVex.Projects.Blocs.Floors.Appartments
 
             foreach (var edl in res)
             {
-                // Only the first unpaid instalment of the latest schedule is shown as the next
-                // payment. With none, NextPayment and NextPaymentDate keep their mapped values.
+                // Only the earliest due unpaid instalment of the latest schedule is shown as the
+                // next payment, one without a date last. With none, NextPayment and NextPaymentDate
+                // keep their mapped values.
                 var schedule = edl.ScheduleApartment
                     .Where(s => s.IsLatestSchedule && s.PaymentStatus == PaymentStatus.NotPaid)
+                    .OrderBy(s => s.PendingPaymentDate ?? DateTime.MaxValue)
                     .Select(s => new
                     {
                         s.PendingPaymentDate,

@@ -336,10 +336,10 @@ public class PremiseAppService : CrudAppServiceBase<Premise, GetPremiseDto, Guid
         return ObjectMapper.Map<List<SchedulePremiseDto>>(schedulePremises)
             .Select(s =>
             {
-                // An unpaid instalment has no cashier entry, so it shows today's date and an
-                // amount of 0 rather than null.
-                s.PaymentDate = s.Cashier?.Date ?? DateTime.Today;
-                s.Amount = s.Cashier?.Amount ?? 0;
+                // An unpaid instalment has no cashier entry, so it keeps its own planned date and
+                // amount; otherwise the shown date and amount come from the ledger.
+                s.PaymentDate = s.Cashier?.Date ?? s.PaymentDate;
+                s.Amount = s.Cashier?.Amount ?? s.Amount;
                 return s;
             })
             .ToList();

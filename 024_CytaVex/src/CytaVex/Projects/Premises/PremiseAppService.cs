@@ -137,8 +137,8 @@ public class PremiseAppService : CrudAppServiceBase<Premise, GetPremiseDto, Guid
         if (cancelledClientId is { } clientId)
             await _clientAppService.AddLocalToCancelledAsync(clientId, premise.Id);
 
-        // The refund amount and client come from the caller's DTO, not from the stored premise or
-        // its paid instalments. The refund is written after the premise update.
+        // The refund goes to the client that held the premise, for what its instalments paid, both
+        // read from the stored premise. The refund is written after the premise update.
         await _cashierAppService.CreateAsync(new CreateCashierDto()
         {
             ProjectId = input.ProjectId,
@@ -146,8 +146,8 @@ public class PremiseAppService : CrudAppServiceBase<Premise, GetPremiseDto, Guid
             PropertyId = premise.Id,
             Date = DateTime.Now,
             EntityType = CashierEntityType.Client,
-            EntityId = input.ClientId,
-            Amount = input.TotalPaymentAmount,
+            EntityId = cancelledClientId,
+            Amount = premise.SchedulePremises?.Sum(s => s.Cashier?.Amount ?? 0) ?? 0,
             TransactionType = TransactionType.Debit,
             CashierType = CashierType.Cash
         });

@@ -17,16 +17,15 @@ namespace CytaVex.Migrations
         protected override void Up(MigrationBuilder migrationBuilder)
         {
             // SQL Server cannot alter a constraint's delete rule in place, so each key is dropped
-            // and re-added under the same name.
-            migrationBuilder.DropForeignKey(
-                name: "FK_ClientTags_Client_ClientId",
-                table: "ClientTags",
-                schema: "clients");
+            // and re-added under the same name. AddTagsRelationShipInClientTable created the table
+            // without them, so each is dropped only where it exists.
+            migrationBuilder.Sql(
+                "IF OBJECT_ID(N'[clients].[FK_ClientTags_Client_ClientId]', N'F') IS NOT NULL " +
+                "ALTER TABLE [clients].[ClientTags] DROP CONSTRAINT [FK_ClientTags_Client_ClientId];");
 
-            migrationBuilder.DropForeignKey(
-                name: "FK_ClientTags_Tags_TagId",
-                table: "ClientTags",
-                schema: "clients");
+            migrationBuilder.Sql(
+                "IF OBJECT_ID(N'[clients].[FK_ClientTags_Tags_TagId]', N'F') IS NOT NULL " +
+                "ALTER TABLE [clients].[ClientTags] DROP CONSTRAINT [FK_ClientTags_Tags_TagId];");
 
             migrationBuilder.AddForeignKey(
                 name: "FK_ClientTags_Client_ClientId",
@@ -50,8 +49,8 @@ namespace CytaVex.Migrations
         }
 
         /// <summary>
-        /// Restores the previous rule: deleting a Client or Tag keeps its ClientTags rows and
-        /// clears the matching ClientId or TagId.
+        /// Replaces the cascade with no action: deleting a Client or Tag that still has ClientTags
+        /// rows is refused.
         /// </summary>
         protected override void Down(MigrationBuilder migrationBuilder)
         {
@@ -65,8 +64,8 @@ namespace CytaVex.Migrations
                 table: "ClientTags",
                 schema: "clients");
 
-            // SetNull only works if ClientId and TagId accept nulls; if either column is
-            // non-nullable, deleting the referenced row fails once this rollback is applied.
+            // ClientId and TagId are not nullable, so the keys come back with no action: SQL Server
+            // refuses a SetNull rule on them.
             migrationBuilder.AddForeignKey(
                 name: "FK_ClientTags_Client_ClientId",
                 table: "ClientTags",
@@ -75,7 +74,7 @@ namespace CytaVex.Migrations
                 principalSchema: "clients",
                 schema: "clients",
                 principalColumn: "Id",
-                onDelete: ReferentialAction.SetNull);
+                onDelete: ReferentialAction.NoAction);
 
             migrationBuilder.AddForeignKey(
                 name: "FK_ClientTags_Tags_TagId",
@@ -85,7 +84,7 @@ namespace CytaVex.Migrations
                 principalSchema: "clients",
                 schema: "clients",
                 principalColumn: "Id",
-                onDelete: ReferentialAction.SetNull);
+                onDelete: ReferentialAction.NoAction);
         }
     }
 }

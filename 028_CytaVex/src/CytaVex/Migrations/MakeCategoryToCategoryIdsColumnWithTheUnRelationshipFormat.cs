@@ -14,10 +14,6 @@ namespace CytaVex.Migrations
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
-            migrationBuilder.DropTable(
-                name: "SupplierCategory",
-                schema: "suppliers");
-
             // Nullable, so existing rows take NULL rather than a Guid that no category has, and the
             // foreign key added below holds on a table that already has suppliers.
             migrationBuilder.AddColumn<Guid>(
@@ -36,6 +32,16 @@ namespace CytaVex.Migrations
                 type: "nvarchar(max)",
                 nullable: false,
                 defaultValue: "");
+
+            // Each supplier's category is carried from the link table into CategoryId before the
+            // table is dropped.
+            migrationBuilder.Sql(
+                "UPDATE s SET s.[CategoryId] = (SELECT TOP 1 sc.[CategoryId] FROM [suppliers].[SupplierCategory] sc " +
+                "WHERE sc.[SupplierId] = s.[Id]) FROM [suppliers].[Supplier] s");
+
+            migrationBuilder.DropTable(
+                name: "SupplierCategory",
+                schema: "suppliers");
 
             migrationBuilder.CreateIndex(
                 name: "IX_Supplier_CategoryId",

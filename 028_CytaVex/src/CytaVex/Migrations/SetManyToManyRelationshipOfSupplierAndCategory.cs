@@ -17,8 +17,8 @@ public partial class SetManyToManyRelationshipOfSupplierAndCategory : Migration
     protected override void Up(MigrationBuilder migrationBuilder)
     {
         // The foreign key goes first and the index second, because SQL Server will not drop a
-        // column that a constraint or index still refers to. Existing category values are not
-        // copied into the new join table.
+        // column that a constraint or index still refers to. Existing category values are
+        // copied into the new join table before CategoryId is dropped.
         migrationBuilder.DropForeignKey(
             name: "FK_Supplier_Categories_CategoryId",
             table: "Supplier",
@@ -26,11 +26,6 @@ public partial class SetManyToManyRelationshipOfSupplierAndCategory : Migration
 
         migrationBuilder.DropIndex(
             name: "IX_Supplier_CategoryId",
-            table: "Supplier",
-            schema: "suppliers");
-
-        migrationBuilder.DropColumn(
-            name: "CategoryId",
             table: "Supplier",
             schema: "suppliers");
 
@@ -68,6 +63,15 @@ public partial class SetManyToManyRelationshipOfSupplierAndCategory : Migration
                     principalColumn: "Id",
                     onDelete: ReferentialAction.Cascade);
             });
+
+        migrationBuilder.Sql(
+            "INSERT INTO [suppliers].[SupplierCategory] ([SupplierId], [CategoriesId]) " +
+            "SELECT [Id], [CategoryId] FROM [suppliers].[Supplier] WHERE [CategoryId] IS NOT NULL");
+
+        migrationBuilder.DropColumn(
+            name: "CategoryId",
+            table: "Supplier",
+            schema: "suppliers");
 
         migrationBuilder.CreateIndex(
             name: "IX_SupplierCategory_SupplierId",

@@ -70,7 +70,7 @@ public class EfDatabaseBackupService : IDatabaseBackupService
         // to master over the same server.
         var connection = _context.Database.GetDbConnection();
         var dbName = connection.Database;
-        var builder = new SqlConnectionStringBuilder(connection.ConnectionString) { InitialCatalog = "master" };
+        var builder = new SqlConnectionStringBuilder(_context.Database.GetConnectionString()) { InitialCatalog = "master" };
 
         await using var master = new SqlConnection(builder.ConnectionString);
         await master.OpenAsync();
@@ -170,7 +170,7 @@ public class EfDatabaseBackupService : IDatabaseBackupService
         // CREATE DATABASE then fails.
         var copyName = $"{dbName}{CopyInfix}{DateTime.Now:yyyyMMdd_HHmm}";
 
-        await using var master = OpenMaster(connection.ConnectionString);
+        await using var master = OpenMaster(_context.Database.GetConnectionString());
         await master.OpenAsync();
 
         // AS COPY creates a transactionally consistent copy of the live database — no source downtime, no
@@ -221,7 +221,7 @@ public class EfDatabaseBackupService : IDatabaseBackupService
         var connection = _context.Database.GetDbConnection();
         var result = new List<string>();
 
-        await using var master = OpenMaster(connection.ConnectionString);
+        await using var master = OpenMaster(_context.Database.GetConnectionString());
         await master.OpenAsync();
 
         var command = master.CreateCommand();
@@ -255,7 +255,7 @@ public class EfDatabaseBackupService : IDatabaseBackupService
             throw new ArgumentException("Seules les copies créées par CytaVex peuvent être supprimées ici.", nameof(copyName));
         }
 
-        await using var master = OpenMaster(connection.ConnectionString);
+        await using var master = OpenMaster(_context.Database.GetConnectionString());
         await master.OpenAsync();
 
         var command = master.CreateCommand();

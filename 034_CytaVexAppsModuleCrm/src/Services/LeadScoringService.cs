@@ -162,8 +162,10 @@ public class LeadScoringService : ILeadScoringService
                 if (start >= 0 && end > start) body = body[(start + 1)..end];
             }
             var root = JsonDocument.Parse(body.Trim()).RootElement;
-            if (!root.TryGetProperty("score", out var scoreElement)
-                || scoreElement.ValueKind != JsonValueKind.Number)
+            if (root.ValueKind != JsonValueKind.Object
+                || !root.TryGetProperty("score", out var scoreElement)
+                || scoreElement.ValueKind != JsonValueKind.Number
+                || !scoreElement.TryGetDecimal(out var score))
             {
                 return null;
             }
@@ -173,8 +175,8 @@ public class LeadScoringService : ILeadScoringService
                 && explanationElement.ValueKind == JsonValueKind.String
                 ? explanationElement.GetString() ?? string.Empty : string.Empty;
             // Decimal scores are truncated toward zero, e.g. 72.9 gives 72; a number too large for
-            // decimal throws FormatException, which this catch does not handle.
-            return ((int)scoreElement.GetDecimal(), explanation);
+            // decimal is no score, and one beyond 0–100 is brought into it before the cast.
+            return ((int)Math.Clamp(score, 0, 100), explanation);
         }
         catch (JsonException)
         {

@@ -755,9 +755,9 @@ public class AddProjectViewModel : ViewModelBase, ILazyLoaderViewModel
                                 apartment.ApartmentType = apartment.ApartmentType.Id == Guid.Empty ? appartmentSettings.ApartmentType : apartment.ApartmentType;
                                 apartment.ApartmentFacade = apartment.ApartmentFacade.Id == Guid.Empty ? appartmentSettings.ApartmentFacade : apartment.ApartmentFacade;
                                 // ApartmentModes was already set to an empty collection above if
-                                // it was null, so this never falls through to the template's
-                                // modes.
-                                apartment.ApartmentModes = apartment.ApartmentModes ?? appartmentSettings.ApartmentModes;
+                                // it was null, so an empty one takes the template's modes.
+                                apartment.ApartmentModes = apartment.ApartmentModes.Count == 0 && appartmentSettings.ApartmentModes is not null
+                                    ? appartmentSettings.ApartmentModes : apartment.ApartmentModes;
                             }
                         }
                     }

@@ -188,9 +188,9 @@ public class LegalChainDetailViewModel : LazyLoadedViewModelBase, IEntityPage
     if (picked == null)
       return;
 
-    // The picked path comes escaped as a URI, so it is unescaped before opening it as a local
-    // file.
-    var localPath = Uri.UnescapeDataString(picked.Path.AbsolutePath);
+    // The picked path comes escaped as a URI, so its local path is opened: unescaped, with no
+    // slash before a Windows drive letter.
+    var localPath = picked.Path.LocalPath;
     await using var stream = new FileStream(localPath, FileMode.Open, FileAccess.Read);
     using var memory = new MemoryStream();
     // The whole file is copied into memory because UploadFile takes a byte array.

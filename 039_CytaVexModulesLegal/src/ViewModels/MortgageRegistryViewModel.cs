@@ -465,9 +465,9 @@ public partial class MortgageRegistryViewModel : PagedListViewModelBase
             return null;
         }
 
-        // The storage path is a URI, so escaped characters are decoded before opening. For
-        // example, %20 becomes a space.
-        var path = System.Uri.UnescapeDataString(file.Path.AbsolutePath);
+        // The storage path is a URI; its local path has escaped characters decoded (%20 becomes
+        // a space) and no slash before a Windows drive letter.
+        var path = file.Path.LocalPath;
         await using var stream = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read);
         // The upload takes a byte array, so the whole file is buffered in memory first.
         await using var memory = new System.IO.MemoryStream();

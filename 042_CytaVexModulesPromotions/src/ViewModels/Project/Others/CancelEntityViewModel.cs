@@ -169,9 +169,9 @@ namespace CytaVex.Modules.Promotions.ViewModels.Project.Others
             if (file is null)
                 return;
 
-            // The URI path is unescaped, so %20 becomes a space, before it is used as a local file
-            // path.
-            _attachmentFilePath = Uri.UnescapeDataString(file.Path.AbsolutePath);
+            // The URI's local path is unescaped, so %20 becomes a space, and has no slash before a
+            // Windows drive letter.
+            _attachmentFilePath = file.Path.LocalPath;
             AttachmentFileName = Uri.UnescapeDataString(file.Name);
             IsThereAttachment = true;
         }

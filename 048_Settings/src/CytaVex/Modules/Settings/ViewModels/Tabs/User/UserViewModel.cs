@@ -77,7 +77,7 @@ public class UserViewModel : LazyLoadedViewModelBase
         var pickedFile = selectedFiles.FirstOrDefault();
         if (pickedFile is null) return;
         
-        var filePath = Uri.UnescapeDataString(pickedFile.Path.AbsolutePath);
+        var filePath = pickedFile.Path.LocalPath;
 
         // This stream only feeds the immediate preview and is disposed when the method returns, so
         // the upload task opens its own stream.

@@ -107,12 +107,12 @@ public class AddEditProjectViewModel : LazyLoadedViewModelBase
 
         PropertiesObservation();
 
-        // This construction is fire-and-forget. A faulted load is rethrown on a pool thread
-        // instead of being observed by a caller.
+        // This construction is fire-and-forget. A faulted load goes to the app's exception
+        // handler, which logs it and tells the user.
         var task = InitializeAsync();
         task.ContinueWith(t =>
         {
-            if (t.Exception != null) throw t.Exception.Flatten();
+            if (t.Exception != null) RxApp.DefaultExceptionHandler.OnNext(t.Exception.Flatten());
         }, TaskScheduler.Default);
     }
 

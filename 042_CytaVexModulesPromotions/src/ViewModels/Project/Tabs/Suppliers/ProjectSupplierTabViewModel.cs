@@ -97,13 +97,13 @@ public class ProjectSupplierTabViewModel : PagedListViewModelBase, IDisposable
                 }
             });
 
-        // Initialization is not awaited in the constructor. A failure is rethrown, flattened, on
-        // the thread pool.
+        // Initialization is not awaited in the constructor. A failure goes, flattened, to the
+        // app's exception handler, which logs it and tells the user.
         InitializeAsync().ContinueWith(t =>
         {
             if (t.Exception != null)
             {
-                throw t.Exception.Flatten();
+                RxApp.DefaultExceptionHandler.OnNext(t.Exception.Flatten());
             }
         }, TaskScheduler.Default);
     }

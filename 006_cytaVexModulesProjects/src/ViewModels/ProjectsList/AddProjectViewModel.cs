@@ -145,13 +145,13 @@ public class AddProjectViewModel : ViewModelBase, ILazyLoaderViewModel
         this.WhenAnyValue(x => x.SelectedProjectStatus)
             .Subscribe(selected => { ProjectLocal.CurrentProjectStatus = selected; });
 
-        // Loading starts in the constructor without being awaited. Any failure is rethrown on a
-        // thread-pool continuation instead of reaching the caller.
+        // Loading starts in the constructor without being awaited. Any failure goes to
+        // ReactiveUI's exception handler.
         InitializeAsync().ContinueWith(t =>
         {
             if (t.Exception is { })
             {
-                throw t.Exception.Flatten();
+                RxApp.DefaultExceptionHandler.OnNext(t.Exception.Flatten());
             }
         }, TaskScheduler.Default);
     }

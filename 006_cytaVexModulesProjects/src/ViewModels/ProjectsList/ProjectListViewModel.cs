@@ -118,7 +118,7 @@ public class ProjectListViewModel : ViewModelBase, IRoutableViewModel, ILazyLoad
                 {
                     if (t.Exception != null)
                     {
-                        throw t.Exception.Flatten();
+                        RxApp.DefaultExceptionHandler.OnNext(t.Exception.Flatten());
                     }
                 },
                 TaskScheduler.Default);

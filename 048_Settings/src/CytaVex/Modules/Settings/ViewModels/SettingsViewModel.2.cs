@@ -63,11 +63,9 @@ public class SettingsViewModel : ViewModelBase,
         // call async initialization
         InitializeAsync().ContinueWith(t =>
         {
-            // Rethrowing inside the continuation only faults the continuation task, which nothing
-            // awaits, so the exception is not seen by the caller.
+            // Nothing awaits this continuation, so a failure goes to ReactiveUI's exception handler.
             if (t.Exception != null)
-                // Rethrow the exception
-                throw t.Exception.Flatten();
+                RxApp.DefaultExceptionHandler.OnNext(t.Exception.Flatten());
         }, TaskScheduler.Default);
     }
 

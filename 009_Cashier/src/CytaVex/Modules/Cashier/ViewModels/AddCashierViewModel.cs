@@ -454,9 +454,9 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
         if (selectedFile == null)
             return;
         
-        // Path is a file URI with percent-encoding. For example, "My%20File.pdf" becomes "My
-        // File.pdf" before opening.
-        var path = Uri.UnescapeDataString(selectedFile.Path.AbsolutePath);
+        // Path is a file URI with percent-encoding; its local path has it decoded, so
+        // "My%20File.pdf" becomes "My File.pdf", and no slash before a Windows drive letter.
+        var path = selectedFile.Path.LocalPath;
         
         // Marks the view busy for the duration of the read and upload, and is reset by
         // Loaded(true).

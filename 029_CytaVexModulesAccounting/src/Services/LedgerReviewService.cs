@@ -303,7 +303,8 @@ public class LedgerReviewService : ILedgerReviewService
             // Malformed JSON falls into the JsonException handler and the whole semantic result is
             // dropped.
             var root = JsonDocument.Parse(json.Trim()).RootElement;
-            if (!root.TryGetProperty("alerts", out var alertsElement)
+            if (root.ValueKind != JsonValueKind.Object
+                || !root.TryGetProperty("alerts", out var alertsElement)
                 || alertsElement.ValueKind != JsonValueKind.Array)
             {
                 return new List<ReviewAlertDto>();
@@ -313,7 +314,8 @@ public class LedgerReviewService : ILedgerReviewService
             var seen = new HashSet<int>();
             foreach (var element in alertsElement.EnumerateArray())
             {
-                if (!element.TryGetProperty("index", out var indexElement)
+                if (element.ValueKind != JsonValueKind.Object
+                    || !element.TryGetProperty("index", out var indexElement)
                     || indexElement.ValueKind != JsonValueKind.Number)
                 {
                     continue;

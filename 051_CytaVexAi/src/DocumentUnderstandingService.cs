@@ -162,7 +162,8 @@ public sealed class DocumentUnderstandingService : IDocumentUnderstanding, IPurc
         try
         {
             // The model's answer may be wrapped in a markdown code fence, so it is unwrapped
-            // first. A value that is not valid JSON lands in the catch below.
+            // first. A value that is not valid JSON, not an object where one is read, or a number
+            // too large for a decimal lands in the catch below.
             var root = JsonDocument.Parse(Strip(text)).RootElement;
 
             var lines = new List<ExtractedPurchaseLine>();
@@ -258,7 +259,7 @@ public sealed class DocumentUnderstandingService : IDocumentUnderstanding, IPurc
 
             return (understanding, confident);
         }
-        catch (JsonException)
+        catch (Exception exception) when (exception is JsonException or InvalidOperationException or FormatException)
         {
             // The id is left empty here because Validate replaces it with the entry id of this
             // call at line 234.

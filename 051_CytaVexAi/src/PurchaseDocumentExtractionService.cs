@@ -176,7 +176,8 @@ public sealed class PurchaseDocumentExtractionService : IPurchaseDocumentExtract
                 Lines = lines,
             };
         }
-        catch (JsonException)
+        // Not valid JSON, not an object where one is read, or a number too large for a decimal.
+        catch (Exception exception) when (exception is JsonException or InvalidOperationException or FormatException)
         {
             return PurchaseDocumentExtraction.Rejected("AiDocUnreadable");
         }

@@ -111,10 +111,10 @@ public class DocumentSemanticSearchService : IDocumentSemanticSearchService
             var used = new HashSet<int>();
             foreach (var item in results.EnumerateArray())
             {
-                // Entries without a numeric index are skipped. Out-of-range indexes are dropped,
+                // Entries without a whole-number index are skipped. Out-of-range indexes are dropped,
                 // and for a repeated index only the first occurrence is kept.
-                if (item.ValueKind != JsonValueKind.Object || !item.TryGetProperty("index", out var indexElement) || indexElement.ValueKind != JsonValueKind.Number) continue;
-                var index = indexElement.GetInt32();
+                if (item.ValueKind != JsonValueKind.Object || !item.TryGetProperty("index", out var indexElement) || indexElement.ValueKind != JsonValueKind.Number
+                    || !indexElement.TryGetInt32(out var index)) continue;
                 if (index < 0 || index >= candidates.Count || !used.Add(index)) continue;
                 var reason = item.TryGetProperty("reason", out var r) && r.ValueKind == JsonValueKind.String ? r.GetString() : null;
                 hits.Add(new SemanticHit(candidates[index], reason));

@@ -29,8 +29,9 @@ public class InvoiceReconciliationAppService : AppServiceBase,
     private readonly IUnitOfWork _unitOfWork;
 
     /// <summary>
-    /// Paging falls back to the invoice id as the default key, sorted descending; the "Status" key
-    /// sorts on whether the invoice is a draft, not on the status value itself.
+    /// Paging falls back to the date as the default key, sorted descending, with the invoice id
+    /// breaking ties; the "Status" key sorts on whether the invoice is a draft, not on the status
+    /// value itself.
     /// </summary>
     private static readonly SortKeyMap<Invoice> Order = SortKeyMap<Invoice>
         .KeyedBy("Date", i => i.Id)

@@ -72,6 +72,7 @@ public class AddProjectViewModel : ViewModelBase, ILazyLoaderViewModel
         // after it settles, not on every rapid change.
         this.WhenAnyValue(x => x.IsOpenConfirmView)
             .Throttle(TimeSpan.FromMilliseconds(150))
+            .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(_ => IsFreezeView = IsOpenConfirmView);
 
         // Skip(1) drops the value WhenAnyValue emits on subscription, so the confirmation opens

@@ -194,6 +194,7 @@ public class SupplierListViewModel : PagedListViewModelBase, IRoutableViewModel
         this.WhenAnyValue(x => x.SelectedSupplier)
             .WhereNotNull()
             .Throttle(TimeSpan.FromMilliseconds(100))
+            .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(async _ =>
             {
                 if (!CytaVex.Apps.MVVM.Converters.PermissionConverter.CheckPermission("Permissions.Suppliers.Suppliers.View")) return;

@@ -143,6 +143,7 @@ public class ApartmentModel : ReactiveObject, IHasConcurrencyToken
         // Filters only after the text has stayed unchanged for 150 ms, not on every keystroke.
         this.WhenAnyValue(x => x.SearchModeText)
             .Throttle(TimeSpan.FromMilliseconds(150))
+            .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(async _ =>
             {
                 IsModeSearching = true;

@@ -159,6 +159,7 @@ public class AddEditProjectViewModel : LazyLoadedViewModelBase
         // open/close changes into one update.
         this.WhenAnyValue(x => x.IsOpenConfirmView, x => x.IsOpenMergeApartmentsView, x => x.IsOpenRenameView)
             .Throttle(TimeSpan.FromMilliseconds(150))
+            .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(_ =>
             {
                 IsFreezeView = IsOpenConfirmView || IsOpenMergeApartmentsView || IsOpenRenameView;

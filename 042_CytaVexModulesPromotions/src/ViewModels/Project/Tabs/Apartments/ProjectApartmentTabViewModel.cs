@@ -209,6 +209,7 @@ namespace CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Apartments
             this.WhenAnyValue(x => x.SelectedApartment)
                 .WhereNotNull()
                 .Throttle(TimeSpan.FromMilliseconds(100))
+                .ObserveOn(RxApp.MainThreadScheduler)
                 .Subscribe(async _ =>
                 {
                     // WaitAsync(0) returns at once if a panel is already opening, so a second

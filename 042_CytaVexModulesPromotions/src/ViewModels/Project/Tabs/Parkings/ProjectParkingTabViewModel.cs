@@ -83,6 +83,7 @@ public class ProjectParkingTabViewModel : PagedListViewModelBase
         this.WhenAnyValue(x => x.SelectedParking)
             .WhereNotNull()
             .Throttle(TimeSpan.FromMilliseconds(100))
+            .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(async _ =>
             {
                 // A click while a panel is still opening would raise the shared panel again on

@@ -72,6 +72,7 @@ public class ProjectSupplierTabViewModel : PagedListViewModelBase, IDisposable
         this.WhenAnyValue(x => x.SelectedSupplier)
             .WhereNotNull()
             .Throttle(TimeSpan.FromMilliseconds(100))
+            .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(async _ =>
             {
                 // A zero timeout drops a selection that arrives while a detail is already open,

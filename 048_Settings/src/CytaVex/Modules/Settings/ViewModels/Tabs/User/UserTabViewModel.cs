@@ -51,6 +51,7 @@ public class UserTabViewModel : PagedListViewModelBase
         this.WhenAnyValue(x => x.SelectedUser)
             .WhereNotNull()
             .Throttle(TimeSpan.FromMilliseconds(100))
+            .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(async _ =>
             {
                 // If another panel or dialog holds the lock, this selection is ignored.

@@ -78,9 +78,11 @@ public class TreasuryNarrativeService(AiClient ai, AiGate gate,
         };
         // A prose figure may round a fact: 12,875 M€ for 12 874 999,46 € is not an invention. One is a prefix of
         // the other, whichever the scales.
-        return Regex.Matches(text, @"[0-9][0-9 ., /]*[0-9]|[0-9]")
-            .Select(match => Canonical(match.Value))
-            .All(number => known.Any(fact => Matches(fact, number)));
+        // A percentage has no scale to round against, so it must equal a known figure exactly.
+        return Regex.Matches(text, @"([0-9][0-9 ., /]*[0-9]|[0-9])(\s*%)?")
+            .All(match => match.Groups[2].Success
+                ? known.Contains(Canonical(match.Value))
+                : known.Any(fact => Matches(fact, Canonical(match.Value))));
     }
 
     private static bool Matches(string known, string candidate)

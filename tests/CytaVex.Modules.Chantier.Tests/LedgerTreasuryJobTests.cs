@@ -469,6 +469,27 @@ public class LedgerTreasuryJobTests
         Assert.StartsWith("Résumé de", forecast.NarrativeText);
     }
 
+    // AC12: the months, picked while the weeks of an edited assumption are still on their way, stay on the forecast
+    [AvaloniaFact]
+    public async Task The_forecast_keeps_its_months_when_the_weeks_of_an_edited_assumption_answer_late()
+    {
+        var master = await Master();
+        var forecast = Held<ICashFlowForecastAppService>.Over(Service<ICashFlowForecastAppService>(),
+            (_, args) => args![0] is CashFlowForecastRequestDto { Horizon: ForecastHorizon.Weeks, CautiousPercent: 15m, ApplyObservedDelays: true });
+        var page = Create<CashFlowForecastViewModel>(forecast.Service, master);
+        await Until(() => page.IsLoaded && page.HasBuckets);
+
+        page.CautiousPercent = 15m;
+        await Until(() => forecast.IsHolding);
+        await page.ShowMonthsCommand.Execute();
+        forecast.Release.SetResult();
+        await Until(() => forecast.Answered);
+        await Settle();
+
+        Assert.True(page.IsMonthly);
+        Assert.All(page.Buckets, bucket => Assert.False(bucket.Dto.IsWeekly));
+    }
+
     // Refusals the loan and transfer jobs rest on: no loan without principal, no repayment above what is owed
     [AvaloniaFact]
     public async Task A_loan_without_principal_and_a_repayment_on_its_start_or_above_what_is_owed_are_refused()

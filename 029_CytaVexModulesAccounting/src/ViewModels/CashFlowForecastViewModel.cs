@@ -32,6 +32,7 @@ public class CashFlowForecastViewModel : LazyLoadedViewModelBase, IRoutableViewM
     private readonly ICashFlowForecastAppService _forecast;
     private readonly IEntityUi _entityUi;
     private TreasuryMonthlyFactsDto? _lastFacts;
+    private int _loadVersion;
 
     public CashFlowForecastViewModel(ICashFlowForecastAppService forecast, IEntityUi entityUi, IScreen? screen = null)
     {
@@ -179,6 +180,7 @@ public class CashFlowForecastViewModel : LazyLoadedViewModelBase, IRoutableViewM
 
     private async Task LoadAsync()
     {
+        var version = ++_loadVersion;
         ClearLoadError();
         try
         {
@@ -210,6 +212,11 @@ public class CashFlowForecastViewModel : LazyLoadedViewModelBase, IRoutableViewM
                 ApplyObservedDelays = true,
                 LowBalanceThreshold = thresholdValue
             });
+            if (version != _loadVersion)
+            {
+                return;
+            }
+
             BuildScenarioChart(optimistic, dto, thresholdValue);
 
             var culture = LanguageLocalizer.Instance.Culture;
@@ -241,6 +248,10 @@ public class CashFlowForecastViewModel : LazyLoadedViewModelBase, IRoutableViewM
         catch (Exception exception)
         {
             AppLog.Error(exception, "Plan de trésorerie");
+            if (version != _loadVersion)
+            {
+                return;
+            }
             ErrorMessage = LanguageLocalizer.Instance[exception.Message];
             Raise();
             DisplayLoadError(LanguageLocalizer.Instance[exception.Message]);

@@ -66,7 +66,17 @@ public class ChartOfAccountsViewModel : PagedListViewModelBase, IRoutableViewMod
         this.WhenAnyValue(x => x.FromDate, x => x.ToDate)
             .Throttle(TimeSpan.FromMilliseconds(150))
             .ObserveOn(RxApp.MainThreadScheduler)
-            .Subscribe(_ => LoadAsync());
+            .Subscribe(async _ =>
+            {
+                try
+                {
+                    await LoadAsync();
+                }
+                catch (Exception ex)
+                {
+                    DisplayError(ex.Message);
+                }
+            });
 
         this.WhenAnyValue(x => x.SelectedRow)
             .WhereNotNull()

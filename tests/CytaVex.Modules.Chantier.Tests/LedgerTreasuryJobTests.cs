@@ -356,6 +356,32 @@ public class LedgerTreasuryJobTests
         Assert.Equal(page.TotalIncome - page.TotalExpense, page.NetResult);
     }
 
+    // AC05: two quick clicks on the year arrows leave the figures of the year the page names
+    [AvaloniaFact]
+    public async Task The_financial_statements_keep_the_year_shown_when_the_year_left_answers_late()
+    {
+        var master = await Master();
+        var year = DateTime.Today.Year;
+        await Post(new DateTime(year - 1, 12, 5), "Vente box B2", ("41", 3000m, 0), ("70", 0, 3000m));
+        await Post(new DateTime(year, 2, 3), "Vente box B3", ("41", 3500m, 0), ("70", 0, 3500m));
+        var journal = Held<IJournalAppService>.Over(Service<IJournalAppService>(),
+            (method, args) => args is { Length: 2 } && (DateTime?)args[1] == new DateTime(year - 1, 12, 31));
+        var page = Create<FinancialStatementsViewModel>(journal.Service, master);
+        await Until(() => !page.IsLoading);
+        var income = page.TotalIncome;
+
+        await page.PreviousYearCommand.Execute();
+        await Until(() => journal.IsHolding);
+        await page.NextYearCommand.Execute();
+        await Until(() => !page.IsLoading);
+        journal.Release.SetResult();
+        await Until(() => journal.Answered);
+        await Settle();
+
+        Assert.Equal(year, page.Year);
+        Assert.Equal(income, page.TotalIncome);
+    }
+
     // AC10 + AC08: an asset with its schedule, the year's depreciation run (once), and its disposal
     [AvaloniaFact]
     public async Task A_fixed_asset_is_depreciated_once_a_year_and_disposed()

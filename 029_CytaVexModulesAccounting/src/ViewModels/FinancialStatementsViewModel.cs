@@ -25,6 +25,7 @@ public class FinancialStatementsViewModel : ViewModelBase, IRoutableViewModel {
     private readonly IAccountAppService _accountAppService;
     private readonly ICashierAppService _cashierAppService;
     private readonly IJournalAppService _journalAppService;
+    private int _loadVersion;
 
     [Reactive] public int Year { get; set; }
 
@@ -130,6 +131,7 @@ public class FinancialStatementsViewModel : ViewModelBase, IRoutableViewModel {
     /// so that the balance always balances.
     /// </summary>
     private async Task LoadAsync() {
+        var version = ++_loadVersion;
         IsLoading = true;
         ClearLoadError();
 
@@ -139,6 +141,8 @@ public class FinancialStatementsViewModel : ViewModelBase, IRoutableViewModel {
             // Entries are read from the very start up to 31 December of the chosen year, so
             // balance-sheet accounts carry every earlier year's movements.
             var entries = await _journalAppService.GetEntriesAsync(null, new DateTime(Year, 12, 31));
+            // A newer load has started meanwhile; its results take precedence.
+            if (version != _loadVersion) return;
 
             var period = new Dictionary<Guid, decimal>();
             var cumulative = new Dictionary<Guid, decimal>();
@@ -243,14 +247,17 @@ public class FinancialStatementsViewModel : ViewModelBase, IRoutableViewModel {
             // this call.
             RaiseDerived();
         } catch (Exception ex) {
+            if (version != _loadVersion) return;
             DisplayError(ex.Message, 2);
             // The exception message is used as the localization key.
             DisplayLoadError(LanguageLocalizer.Instance[ex.Message]);
         } finally {
-            IsLoading = false;
-            // These are raised even after a failure, because both depend on IsLoading.
-            this.RaisePropertyChanged(nameof(IsEmpty));
-            this.RaisePropertyChanged(nameof(HasAnything));
+            if (version == _loadVersion) {
+                IsLoading = false;
+                // These are raised even after a failure, because both depend on IsLoading.
+                this.RaisePropertyChanged(nameof(IsEmpty));
+                this.RaisePropertyChanged(nameof(HasAnything));
+            }
         }
     }
 

@@ -98,6 +98,8 @@ public class FixedAssetsViewModel : PagedListViewModelBase, IRoutableViewModel
     private async Task LoadAsync()
     {
         ClearLoadError();
+        ErrorMessage = string.Empty;
+        this.RaisePropertyChanged(nameof(HasError));
 
         try
         {

@@ -207,6 +207,35 @@ public class InvoiceJobTests
         Assert.Equal(before - 1190m, list.YearOutstanding);
     }
 
+    // AC01: the purchases tab, picked while the sales asked for just before are still on their way, lists purchases only
+    [AvaloniaFact]
+    public async Task The_purchases_tab_lists_no_sale_when_the_sales_asked_for_before_answer_late()
+    {
+        await SignedIn.MasterAsync();
+        var invoices = Service<IInvoiceAppService>();
+        var sale = await invoices.SaveDraftAsync(new SaveInvoiceDto
+        {
+            Direction = InvoiceDirection.Sale, ClientId = await ClientAsync(), Date = DateTime.Today,
+            Lines = [new InvoiceLineDto { Description = "Parking P7", Quantity = 1, UnitPrice = 800m, VatRate = 19 }]
+        });
+        var hold = false;
+        var held = LedgerTreasuryJobTests.Held<IInvoiceAppService>.Over(invoices,
+            (method, args) => hold && method.Name == nameof(IInvoiceAppService.GetPagedAsync));
+        var list = Create<InvoicesViewModel>(held.Service);
+        await Until(() => list.IsLoaded && list.Invoices.Any(row => row.Dto.Id == sale.Id));
+
+        hold = true;
+        var refresh = list.RefreshCommand.Execute().ToTask();
+        await Until(() => held.IsHolding);
+        hold = false;
+        list.SelectedDirection = "purchases";
+        await Until(() => list.IsLoaded && list.ShowPurchases);
+        held.Release.SetResult();
+        await refresh;
+
+        Assert.DoesNotContain(list.Invoices, row => row.Dto.Direction == InvoiceDirection.Sale);
+    }
+
     // AC01: a supplier's invoice billed from a validated situation is issued through the
     // reconciliation, shows its situations and is settled on its due; Purchases opens the editor
     // for an order's invoice

@@ -39,6 +39,7 @@ public class InvoicesViewModel : PagedListViewModelBase, IRoutableViewModel
     private readonly ISupplierAppService _suppliers;
     private readonly IInvoiceReconciliationAppService _reconciliation;
     private readonly SemaphoreSlim _navigationLock = new(1, 1);
+    private int _loadVersion;
     private const string SalesKey = "sales";
     private const string PurchasesKey = "purchases";
 
@@ -277,11 +278,12 @@ public class InvoicesViewModel : PagedListViewModelBase, IRoutableViewModel
     /// <summary>
     /// Fetches the page, then the payable dues for the rows on it, then the per-direction counts
     /// and the year totals, in that order. If any step throws, the fields set before it keep their
-    /// new values and the ones after keep their old values. Loaded(true) runs after the catch, so
-    /// the busy state always ends.
+    /// new values and the ones after keep their old values. A load superseded by a newer one stops
+    /// writing; Loaded(true) runs after the catch of the latest load, so the busy state ends with it.
     /// </summary>
     private async Task LoadAsync()
     {
+        var version = ++_loadVersion;
         ClearLoadError();
 
         try
@@ -307,12 +309,14 @@ public class InvoicesViewModel : PagedListViewModelBase, IRoutableViewModel
             var payableDues = ShowPurchases && page.Items.Count > 0
                 ? await _reconciliation.GetPayableDuesAsync(page.Items.Select(i => i.Id).ToList())
                 : new Dictionary<Guid, Guid>();
+            if (version != _loadVersion) return;
             Invoices = new ObservableCollection<InvoiceRow>(page.Items.Select(i =>
                 new InvoiceRow(i, i.PurchaseOrderNumber, payableDues.TryGetValue(i.Id, out var dueId) ? dueId : null)));
             HasInvoices = Invoices.Count > 0;
             UpdatePagingTotals(page.TotalCount, Invoices.Count);
 
             var counts = await _invoices.CountByDirectionAsync(Year);
+            if (version != _loadVersion) return;
             SalesCount = counts.GetValueOrDefault(InvoiceDirection.Sale);
             PurchasesCount = counts.GetValueOrDefault(InvoiceDirection.Purchase);
             // The tab labels are pushed into the items directly, since SalesTabText and
@@ -321,6 +325,7 @@ public class InvoicesViewModel : PagedListViewModelBase, IRoutableViewModel
             Directions[1].Text = PurchasesTabText;
 
             var totals = await _invoices.GetYearTotalsAsync(Year, direction);
+            if (version != _loadVersion) return;
             YearTotal = totals.Total;
             YearTax = totals.Tax;
             YearOutstanding = totals.Outstanding;
@@ -332,13 +337,14 @@ public class InvoicesViewModel : PagedListViewModelBase, IRoutableViewModel
         }
         catch (Exception ex)
         {
+            if (version != _loadVersion) return;
             DisplayError(ex.Message);
             // The raw message goes to the general error display, and the same message is also used
             // as a localization key for the load error banner.
             DisplayLoadError(LanguageLocalizer.Instance[ex.Message]);
         }
 
-        Loaded(true);
+        if (version == _loadVersion) Loaded(true);
     }
 
     private void RaiseTotals()

@@ -34,6 +34,16 @@ public class LedgerTreasuryJobTests
         Assert.True(done());
     }
 
+    /// <summary>Lets the UI thread run what a late answer set going.</summary>
+    private static async Task Settle()
+    {
+        for (var i = 0; i < 8; i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            await Task.Delay(25);
+        }
+    }
+
     /// <summary>Signed in, once the master page's first notification pass (which opens the main bank account) is over.</summary>
     private static async Task<CytaVex.Apps.ViewModels.Home.MasterPageViewModel> Master()
     {
@@ -130,6 +140,31 @@ public class LedgerTreasuryJobTests
         Assert.Equal("LetteringNotBalanced", unbalanced.Message);
         var twoAccounts = await Assert.ThrowsAsync<AppException>(() => lettering.LetterAsync([saleLine, sale.Lines.Single(l => l.AccountId != client).Id]));
         Assert.Equal("LetteringSingleAccount", twoAccounts.Message);
+    }
+
+    // AC03: an account picked while the previous one's lines are still on their way keeps its own lines
+    [AvaloniaFact]
+    public async Task Lettering_shows_the_lines_of_the_account_picked_last_when_the_one_before_answers_late()
+    {
+        await Master();
+        var sale = await Post(new DateTime(2026, 8, 4), "Vente lot L-12", ("41", 800m, 0), ("70", 0, 800m));
+        var purchase = await Post(new DateTime(2026, 8, 5), "Facture béton", ("61", 300m, 0), ("40", 0, 300m));
+        var clients = await Account("41");
+        var lettering = Held<ILetteringService>.Over(Service<ILetteringService>(),
+            (method, args) => method.Name == nameof(ILetteringService.GetLinesAsync) && (Guid)args![0]! == clients);
+        var panel = Create<LetteringViewModel>(lettering.Service);
+        await Until(() => panel.IsLoaded && panel.Accounts.Count >= 2);
+
+        panel.SelectedAccount = panel.Accounts.Single(a => a.Code == "41");
+        await Until(() => lettering.IsHolding);
+        panel.SelectedAccount = panel.Accounts.Single(a => a.Code == "40");
+        await Until(() => panel.OpenLines.Any(l => l.Dto.EntryId == purchase.Id));
+        lettering.Release.SetResult();
+        await Until(() => lettering.Answered);
+        await Settle();
+
+        Assert.Contains(panel.OpenLines, l => l.Dto.EntryId == purchase.Id);
+        Assert.DoesNotContain(panel.OpenLines, l => l.Dto.EntryId == sale.Id);
     }
 
     // AC04: an account added from the chart's panel shows in the chart with its balance, then is deleted
@@ -592,6 +627,41 @@ public class LedgerTreasuryJobTests
             Dispatcher.UIThread.RunJobs();
             Assert.True(view.IsMeasureValid, viewModel.GetType().Name);
             window.Close();
+        }
+    }
+    /// <summary>A service that answers as the real one, except the calls <c>holds</c> picks, which wait until released: a slow server.</summary>
+    public class Held<T> : System.Reflection.DispatchProxy where T : class
+    {
+        private T _real = null!;
+        private Func<System.Reflection.MethodInfo, object?[]?, bool> _holds = null!;
+
+        public static Held<T> Over(T real, Func<System.Reflection.MethodInfo, object?[]?, bool> holds)
+        {
+            var held = (Held<T>)(object)Create<T, Held<T>>();
+            held._real = real;
+            held._holds = holds;
+            return held;
+        }
+
+        public T Service => (T)(object)this;
+        public TaskCompletionSource Release { get; } = new();
+        public bool IsHolding { get; private set; }
+        public bool Answered { get; private set; }
+
+        protected override object? Invoke(System.Reflection.MethodInfo? method, object?[]? args)
+        {
+            if (!_holds(method!, args)) return method!.Invoke(_real, args);
+            IsHolding = true;
+            return typeof(Held<T>).GetMethod(nameof(Later), System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!
+                .MakeGenericMethod(method!.ReturnType.GetGenericArguments()[0]).Invoke(this, [method, args]);
+        }
+
+        private async Task<TResult> Later<TResult>(System.Reflection.MethodInfo method, object?[]? args)
+        {
+            await Release.Task;
+            var result = await (Task<TResult>)method.Invoke(_real, args)!;
+            Answered = true;
+            return result;
         }
     }
 }

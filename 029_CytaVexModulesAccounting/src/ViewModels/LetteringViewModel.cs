@@ -182,7 +182,14 @@ public class LetteringViewModel : LazyLoadedViewModelBase
         {
             // Both at once: the not-yet-lettered lines to tick, and the letters already posed,
             // because undo needs a whole letter.
-            var everything = await _lettering.GetLinesAsync(SelectedAccount.Id, true);
+            var account = SelectedAccount;
+            var everything = await _lettering.GetLinesAsync(account.Id, true);
+
+            // A newer account was picked while this one loaded; its own load fills the lists.
+            if (!ReferenceEquals(account, SelectedAccount))
+            {
+                return;
+            }
 
             var open = everything.Where(l => !l.IsLettered)
                                  .Select(l => new LetterableRow(l))

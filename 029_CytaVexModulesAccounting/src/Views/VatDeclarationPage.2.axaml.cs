@@ -1,4 +1,5 @@
 using System;
+using System.Reactive.Disposables;
 using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls;
@@ -53,9 +54,11 @@ public partial class VatDeclarationPage : ReactiveUserControl<VatDeclarationView
                     FormBackdrop.IsVisible = ViewModel.ShowForm;
                 RenderPeriods();
             }));
-            ExportJsonButton.Click += async (_, __) =>
+            EventHandler<RoutedEventArgs> exportJson = async (_, __) =>
                 await Task.Run(() => PdfPreviewWindow.ShowJsonAsync(
                     ViewModel.ExportJson(), "MwSt-Abrechnung", this.GetVisualRoot() as Window));
+            ExportJsonButton.Click += exportJson;
+            d(Disposable.Create(() => ExportJsonButton.Click -= exportJson));
 
             DataContext = ViewModel;
         });
@@ -113,12 +116,12 @@ public partial class VatDeclarationPage : ReactiveUserControl<VatDeclarationView
         var input = ViewModel?.PendingForm ?? BuildFormFromControls() ?? VatDeclarationDocument.FormInput.Empty();
         var doc = await Task.Run(() => BuildDocument(input));
 
+        ViewModel.PendingGeneration = doc;
         doc.Subtitle = GetPeriodSubtitle();
 
         if (DocumentImage is not null)
             DocumentImage.Source = await Task.Run(() => doc.RenderBitmapAsync());
 
-        ViewModel.PendingGeneration = doc;
         Navigate(project: false);
     }
 

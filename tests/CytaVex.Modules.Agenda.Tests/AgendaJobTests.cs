@@ -120,6 +120,24 @@ public class AgendaJobTests
         Assert.Contains(list.Agendas, a => a.Title == "Visite bureau 1");
     }
 
+    // AG1: the month grid runs six weeks from a Monday; its last days after the month show their agendas too
+    [AvaloniaFact]
+    public async Task The_month_grid_shows_an_appointment_on_its_last_day_in_the_next_month()
+    {
+        var master = await SignedInAsync();
+        // February 2026 starts on a Sunday: its grid runs from 26 January to 8 March.
+        await NewAsync("Visite fin de grille", new DateTime(2026, 3, 8, 10, 0, 0));
+        var list = New<AgendasListViewModel>(master);
+        await Until(() => list.IsLoaded);
+
+        list.Anchor = new DateTime(2026, 2, 10);
+        await list.SetViewCommand.Execute("Month");
+        await list.RefreshCommand.Execute();
+        var last = list.MonthCells[41];
+        Assert.Equal(new DateTime(2026, 3, 8), last.Date);
+        Assert.Contains(last.All, a => a.Title == "Visite fin de grille");
+    }
+
     // AG1: the page opens on its view model in every view
     [AvaloniaFact]
     public async Task The_agenda_page_and_the_editor_open_in_a_window()

@@ -173,10 +173,10 @@ public partial class AgendasListViewModel : LazyLoadedViewModelBase, IRoutableVi
         try
         {
             var (start, end) = VisibleRange();
-            // The month view asks for whole weeks around the month, from the week start of day 1
-            // to one week past the week start of the next month. This lets the grid show agendas
-            // on the leading and trailing days.
-            var (s, e) = IsMonthView ? (WeekStart(start), WeekStart(end).AddDays(7)) : (start, end);
+            // The month view asks for the whole six-week Monday-start grid that BuildMonth draws.
+            // This lets the grid show agendas on the leading and trailing days.
+            var gridStart = start.AddDays(-(((int)start.DayOfWeek - 1 + 7) % 7));
+            var (s, e) = IsMonthView ? (gridStart, gridStart.AddDays(42)) : (start, end);
             var dtos = await _agendaAppService.GetAgendasByDateRange(s, e);
             // _loaded keeps the unfiltered result sorted by start time. ApplyFilters builds the
             // visible list from it.

@@ -221,7 +221,7 @@ public partial class AgendasListPage : ReactiveUserControl<AgendasListViewModel>
         nameScope.Register("ClientWrapPanel", clientWrapPanel);
         // The client row is shown only when a client object exists. The project, location and
         // description rows are shown only when their strings are non-empty.
-        clientWrapPanel.Bind(Visual.IsVisibleProperty, new Binding("Client") { Converter = ObjectConverters.IsNotNull });
+        clientWrapPanel.Bind(Visual.IsVisibleProperty, new Binding("Client") { Converter = ObjectConverters.IsNotNull, Priority = BindingPriority.Style });
         var clientText = new TextBlock();
         clientText.Bind(TextBlock.TextProperty, new Binding("Client.Name"));
         clientWrapPanel.Children.Add(clientText);
@@ -230,7 +230,7 @@ public partial class AgendasListPage : ReactiveUserControl<AgendasListViewModel>
         var projectWrapPanel = new WrapPanel { Name = "ProjectWrapPanel" };
         Grid.SetRow(projectWrapPanel, 2);
         nameScope.Register("ProjectWrapPanel", projectWrapPanel);
-        projectWrapPanel.Bind(Visual.IsVisibleProperty, new Binding("Project") { Converter = StringConverters.IsNotNullOrEmpty });
+        projectWrapPanel.Bind(Visual.IsVisibleProperty, new Binding("Project") { Converter = StringConverters.IsNotNullOrEmpty, Priority = BindingPriority.Style });
         var projectText = new TextBlock();
         projectText.Bind(TextBlock.TextProperty, new Binding("Project"));
         projectWrapPanel.Children.Add(projectText);
@@ -239,7 +239,7 @@ public partial class AgendasListPage : ReactiveUserControl<AgendasListViewModel>
         var locationText = new TextBlock { Name = "LocationText" };
         Grid.SetRow(locationText, 3);
         nameScope.Register("LocationText", locationText);
-        locationText.Bind(Visual.IsVisibleProperty, new Binding("Location") { Converter = StringConverters.IsNotNullOrEmpty });
+        locationText.Bind(Visual.IsVisibleProperty, new Binding("Location") { Converter = StringConverters.IsNotNullOrEmpty, Priority = BindingPriority.Style });
         locationText.Bind(TextBlock.TextProperty, new Binding("Location"));
         detailsRows.Children.Add(locationText);
 
@@ -254,7 +254,7 @@ public partial class AgendasListPage : ReactiveUserControl<AgendasListViewModel>
         Grid.SetRow(descriptionText, 4);
         nameScope.Register("DescriptionText", descriptionText);
         // Visibility follows Description, while the text comes from DescriptionPreview.
-        descriptionText.Bind(Visual.IsVisibleProperty, new Binding("Description") { Converter = StringConverters.IsNotNullOrEmpty });
+        descriptionText.Bind(Visual.IsVisibleProperty, new Binding("Description") { Converter = StringConverters.IsNotNullOrEmpty, Priority = BindingPriority.Style });
         descriptionText.Bind(TextBlock.TextProperty, new Binding("DescriptionPreview"));
         descriptionText.HorizontalAlignment = HorizontalAlignment.Stretch;
         detailsRows.Children.Add(descriptionText);

@@ -57,10 +57,11 @@ public class AddEditCampaignViewModel : LazyLoadedViewModelBase
         _segments = segments;
         _savedSegments = savedSegments;
         _edit = context?.Edit;
-        // The edited campaign's own filter comes first, then the caller's filter, then an empty
-        // filter, so the target is never null.
+        // The edited campaign's own filter comes first, then the caller's filter, then the
+        // caller's segment's filter, then an empty filter, so the target is never null.
         _filter = context?.Edit?.Filter
             ?? context?.Filter
+            ?? context?.Segment?.Filter
             ?? new SegmentFilterDto();
         // The segment id follows the same order: the edited campaign's id, then the caller's
         // segment.
@@ -100,9 +101,9 @@ public class AddEditCampaignViewModel : LazyLoadedViewModelBase
             // HasSavedSegments is computed and is not raised by the SavedSegments setter.
             this.RaisePropertyChanged(nameof(HasSavedSegments));
 
-            // Leaving here skips the count, so TargetCount stays at 0 until a segment is picked.
-            if (SavedSegments.Count == 0)
-                return; // nothing to pick; the free filter is the target
+            // CanSave depends on whether there is anything to pick; with nothing to pick, the free
+            // filter is the target.
+            this.RaisePropertyChanged(nameof(CanSave));
         }
 
         await RecountAsync();
@@ -189,9 +190,9 @@ public class AddEditCampaignViewModel : LazyLoadedViewModelBase
     /// <summary>True when the campaign can be saved: it has a name and a subject.</summary>
     public bool CanSave => !string.IsNullOrWhiteSpace(Name)
         && !string.IsNullOrWhiteSpace(Subject)
-        // a picker must have a segment chosen; without a picker,
+        // a picker with saved segments must have a segment chosen; otherwise,
         // the free filter the caller passed in is the target
-        && (!PicksSegment || SelectedSegment is not null);
+        && (!PicksSegment || !HasSavedSegments || SelectedSegment is not null);
 
     /// <summary>Saves the campaign and closes the editor.</summary>
     public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> SaveCommand { get; }

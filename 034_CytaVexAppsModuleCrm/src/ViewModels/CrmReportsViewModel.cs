@@ -26,6 +26,7 @@ namespace CytaVex.Apps.Module.Crm.ViewModels
     {
         private readonly ICrmReportingAppService _reporting;
         private readonly IAgendaAppService _agendas;
+        private int _loadVersion;
 
         [Reactive] public ObservableCollection<SourceRow> Sources { get; set; } = new();
         [Reactive] public ObservableCollection<StageRow> Stages { get; set; } = new();
@@ -84,9 +85,8 @@ namespace CytaVex.Apps.Module.Crm.ViewModels
                 .Skip(1)
                 .Subscribe(days =>
                 {
-                    // The reload is fire-and-forget; errors are caught inside LoadAsync, but
-                    // quickly changing the period can start overlapping loads whose results land
-                    // in whatever order they finish.
+                    // The reload is fire-and-forget; errors are caught inside LoadAsync, and a
+                    // load superseded by a newer one discards its results.
                     _ = LoadAsync();
                 });
 
@@ -106,6 +106,7 @@ namespace CytaVex.Apps.Module.Crm.ViewModels
         private async Task LoadAsync()
         {
             ClearLoadError();
+            var version = ++_loadVersion;
             try
             {
                 // Sources, stages and losses take no period and do not change when PeriodDays
@@ -119,6 +120,7 @@ namespace CytaVex.Apps.Module.Crm.ViewModels
                 // First response ends at today's midnight, unlike the other ranges, so today's
                 // contacts are excluded from these figures.
                 var response = await _reporting.GetFirstResponseAsync(DateTime.Now.Date.AddDays(-PeriodDays), DateTime.Now.Date);
+                if (version != _loadVersion) return;
 
                 Sources = new ObservableCollection<SourceRow>(sources.Select(s => new SourceRow(s)));
                 Stages = new ObservableCollection<StageRow>(stages.Select(s => new StageRow(s)));
@@ -127,6 +129,7 @@ namespace CytaVex.Apps.Module.Crm.ViewModels
                 HasLosses = Losses.Count > 0;
 
                 var viewings = await _reporting.GetViewingReportAsync(DateTime.Now.Date.AddDays(-PeriodDays), DateTime.Now.Date.AddDays(1));
+                if (version != _loadVersion) return;
                 Viewings = new ObservableCollection<ViewingRow>(viewings.Feedback.Select(f => new ViewingRow(f, viewings.TotalViewings)));
                 HasViewings = viewings.TotalViewings > 0;
                 ViewingsTotalText = viewings.TotalViewings.ToString();
@@ -136,6 +139,7 @@ namespace CytaVex.Apps.Module.Crm.ViewModels
                 ViewingsPerWonText = viewings.ViewingsPerWonClient <= 0 ? "—" : viewings.ViewingsPerWonClient.ToString("0.#");
 
                 var appointments = await _agendas.GetOutcomeReportAsync(DateTime.Now.Date.AddDays(-PeriodDays), DateTime.Now.Date.AddDays(1));
+                if (version != _loadVersion) return;
                 HasAppointments = appointments.Total > 0;
                 AppointmentsTotalText = appointments.Total.ToString();
                 AppointmentsHonoredText = appointments.Honored.ToString();
@@ -161,6 +165,7 @@ namespace CytaVex.Apps.Module.Crm.ViewModels
             }
             catch (Exception ex)
             {
+                if (version != _loadVersion) return;
                 DisplayError(ex.Message);
                 // The message is used as a localization key, so the displayed load error is only
                 // translated when the message matches a known key.

@@ -89,6 +89,18 @@ public class CrmJobTests
         Assert.True(widget.OpenCount >= 1);
     }
 
+    // CR01: an export whose file cannot be written shows why, and the program carries on.
+    [AvaloniaFact]
+    public async Task A_deals_export_to_a_folder_that_no_longer_exists_shows_the_error()
+    {
+        await SignedIn.MasterAsync();
+        await NewDealAsync("Export " + Guid.NewGuid().ToString("N")[..5]);
+        var board = await LoadedAsync(Create<DealsViewModel>());
+        var gone = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "deals.csv");
+        await SupplierMoreJobTests.OnDesktopAsync(gone, async () => await board.ExportCommand.Execute());
+        Assert.True(board.IsShowSaveError);
+    }
+
     // CR02: a deal needs a title; moving it to Lost keeps the reason.
     [AvaloniaFact]
     public async Task A_deal_is_refused_without_a_title_and_moves_to_lost_with_its_reason()

@@ -374,7 +374,7 @@ public class SupplierMoreJobTests
     }
 
     /// <summary>Runs <paramref name="run"/> under a desktop main window whose save dialog answers <paramref name="saveAs"/>.</summary>
-    private static async Task OnDesktopAsync(string saveAs, Func<Task> run)
+    internal static async Task OnDesktopAsync(string saveAs, Func<Task> run)
     {
         // The locator's binding members are left out of Avalonia's reference assemblies.
         ((dynamic)typeof(Avalonia.AvaloniaLocator).GetProperty("CurrentMutable")!.GetValue(null)).Bind<IStorageProviderFactory>().ToConstant((IStorageProviderFactory)new SaveDialog(saveAs));

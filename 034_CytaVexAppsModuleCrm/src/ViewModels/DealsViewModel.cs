@@ -390,25 +390,33 @@ public class DealsViewModel : PagedListViewModelBase, IRoutableViewModel, IEnabl
 
     private async Task ExportAsync()
     {
-        // The export repeats the list's filters and sort but starts at the first row and asks for
-        // up to 100,000 rows in one request, so it covers all pages of the current view rather
-        // than just the visible one.
-        var page = await _deals.GetPagedAsync(new PagedDealRequestDto
+        try
         {
-            SkipCount = 0,
-            MaxResultCount = 100_000,
-            OpenOnly = OpenOnly,
-            Stage = StageFilter?.Value,
-            Search = string.IsNullOrWhiteSpace(SearchText) ? null : SearchText.Trim(),
-            SortKey = CurrentSort?.Key,
-            SortDescending = CurrentSort?.IsDescending == true,
-        });
-        await CsvExporter.ExportAsync(
-            "deals",
-            ["Client", "Deal", "Property", "Project", "Stage", "Amount", "Expected", "LossReason"],
-            page.Items.Select(d => new object[]
+            // The export repeats the list's filters and sort but starts at the first row and asks for
+            // up to 100,000 rows in one request, so it covers all pages of the current view rather
+            // than just the visible one.
+            var page = await _deals.GetPagedAsync(new PagedDealRequestDto
             {
-                d.ClientName, d.Title, d.PropertyName, d.ProjectName, d.Stage, d.Amount, d.ExpectedCloseDate, d.LossReason
-            }).ToList());
+                SkipCount = 0,
+                MaxResultCount = 100_000,
+                OpenOnly = OpenOnly,
+                Stage = StageFilter?.Value,
+                Search = string.IsNullOrWhiteSpace(SearchText) ? null : SearchText.Trim(),
+                SortKey = CurrentSort?.Key,
+                SortDescending = CurrentSort?.IsDescending == true,
+            });
+            await CsvExporter.ExportAsync(
+                "deals",
+                ["Client", "Deal", "Property", "Project", "Stage", "Amount", "Expected", "LossReason"],
+                page.Items.Select(d => new object[]
+                {
+                    d.ClientName, d.Title, d.PropertyName, d.ProjectName, d.Stage, d.Amount, d.ExpectedCloseDate, d.LossReason
+                }).ToList());
+        }
+        catch (Exception ex)
+        {
+            AppLog.Error(ex, "Deals export failed");
+            DisplayError(ex.Message);
+        }
     }
 }

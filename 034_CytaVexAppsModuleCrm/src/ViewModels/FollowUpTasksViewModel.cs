@@ -36,6 +36,7 @@ public class FollowUpTasksViewModel : PagedListViewModelBase, IRoutableViewModel
     private readonly SemaphoreSlim _navigationLock = new(1, 1);
     private List<FollowUpTaskRow> _allTasks = new();
     private List<FollowUpTaskRow> _filtered = new();
+    private int _loadVersion;
 
     /// <summary>
     /// A follow-up's default clock time. Snoozing is day-grained, so the
@@ -273,6 +274,7 @@ public class FollowUpTasksViewModel : PagedListViewModelBase, IRoutableViewModel
 
     private async Task LoadAsync()
     {
+        var version = Interlocked.Increment(ref _loadVersion);
         ClearLoadError();
         try
         {
@@ -284,6 +286,11 @@ public class FollowUpTasksViewModel : PagedListViewModelBase, IRoutableViewModel
                 AssignedToUserId = MineOnly ? AppSession.UserId : null,
                 IncludeCompleted = true
             });
+            // A newer load has started since this one; its results take precedence.
+            if (version != Volatile.Read(ref _loadVersion))
+            {
+                return;
+            }
             _allTasks = results.ConvertAll(r =>
             {
                 var row = new FollowUpTaskRow(r);

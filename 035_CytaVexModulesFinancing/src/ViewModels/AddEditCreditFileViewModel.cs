@@ -128,19 +128,32 @@ public class AddEditCreditFileViewModel : LazyLoadedViewModelBase
 
     private async Task LoadApartmentsAsync(GetClientDto? client)
     {
+        Apartments = [];
+        SelectedApartment = null;
         if (client is null)
         {
-            Apartments = [];
-            SelectedApartment = null;
             return;
         }
-        Apartments = await _apartments.GetClientApartmentsAsync(client.Id);
-        var seed = _context.Redeposit;
-        // A re-submission keeps the refused file's apartment, or none if the client no longer owns
-        // it. Otherwise a lone apartment is picked automatically.
-        SelectedApartment = seed is not null
-            ? Apartments.FirstOrDefault(apartment => apartment.Id == seed.ApartmentId)
-            : Apartments.Count == 1 ? Apartments[0] : null;
+        try
+        {
+            var apartments = await _apartments.GetClientApartmentsAsync(client.Id);
+            // A load for a client that is no longer selected is ignored.
+            if (!ReferenceEquals(client, SelectedClient)) return;
+            Apartments = apartments;
+            var seed = _context.Redeposit;
+            // A re-submission keeps the refused file's apartment, or none if the client no longer owns
+            // it. Otherwise a lone apartment is picked automatically.
+            SelectedApartment = seed is not null
+                ? Apartments.FirstOrDefault(apartment => apartment.Id == seed.ApartmentId)
+                : Apartments.Count == 1 ? Apartments[0] : null;
+        }
+        catch (Exception ex)
+        {
+            if (!ReferenceEquals(client, SelectedClient)) return;
+            // The exception message is used as a localization key.
+            Error = LanguageLocalizer.Instance[ex.Message];
+            this.RaisePropertyChanged(nameof(HasError));
+        }
     }
 
     private async Task SaveAsync()

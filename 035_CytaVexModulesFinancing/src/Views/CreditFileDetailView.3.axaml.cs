@@ -8,6 +8,6 @@ namespace CytaVex.Modules.Financing.Views;
 /// <summary>
 /// Markup binds tranche fields directly but routes commands through CreditFileDetailViewModel.
 /// </summary>
-public class CreditFileDetailView : ReactiveUserControl<CreditFileDetailViewModel>
+public partial class CreditFileDetailView : ReactiveUserControl<CreditFileDetailViewModel>
 {
 }

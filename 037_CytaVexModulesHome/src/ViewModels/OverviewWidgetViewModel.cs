@@ -164,18 +164,18 @@ public class OverviewWidgetViewModel: LazyLoadedViewModelBase
     /// </summary>
     private async void LoadUpcomingPayments(DateTime date)
     {
+        // Each fetch fills a list of its own, and only the latest fetch is shown, so an earlier
+        // date's answer that comes late neither mixes in nor replaces the newer one.
+        var payments = new List<UpcomingPayment>();
+        TotalUpcomingPayments = payments;
         try
         {
-            // Replaced before the fetch so entries from an earlier date never mix in; an older
-            // request that finishes late can still overwrite a newer one, as nothing orders the
-            // responses.
-            TotalUpcomingPayments = new List<UpcomingPayment>();
             // The date subscription fires while the figures load, so the day's payments are read
             // through a scope of their own.
             var apartments = await ApplicationServiceProvider.CreatePerCallService<IScheduleApartmentAppService>().GetScheduleApartmentsByDateAsync(date);
             foreach (var apartment in apartments)
             {
-                TotalUpcomingPayments.Add(new UpcomingPayment
+                payments.Add(new UpcomingPayment
                 {
                     Amount = apartment.PendingAmount ?? apartment.Cashier?.Amount ?? 0,
                     Date = DateOnly.FromDateTime(date),
@@ -183,12 +183,14 @@ public class OverviewWidgetViewModel: LazyLoadedViewModelBase
                 });
             }
 
+            if (!ReferenceEquals(payments, TotalUpcomingPayments)) return;
             // A new collection is assigned instead of adding to the old one, so the [Reactive]
             // setter raises one change for the whole list.
-            FilteredUpcomingPayments = new ObservableCollection<UpcomingPayment>(TotalUpcomingPayments);
+            FilteredUpcomingPayments = new ObservableCollection<UpcomingPayment>(payments);
         }
         catch (Exception)
         {
+            if (!ReferenceEquals(payments, TotalUpcomingPayments)) return;
             FilteredUpcomingPayments = new ObservableCollection<UpcomingPayment>();
         }
     }

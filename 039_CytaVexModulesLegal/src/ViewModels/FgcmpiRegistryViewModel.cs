@@ -243,18 +243,25 @@ public class FgcmpiRegistryViewModel : PagedListViewModelBase
         });
         var file = picked.FirstOrDefault();
         if (file is null) return;
-        await using var stream = await file.OpenReadAsync();
-        // The whole file is buffered in memory because the upload takes a byte array.
-        using var memory = new MemoryStream();
-        await stream.CopyToAsync(memory);
-        // Percent escapes such as %20 are turned back into plain characters for the stored and
-        // displayed name.
-        var name = Uri.UnescapeDataString(file.Name);
-        var uploaded = await _files.UploadFile(name, memory.ToArray());
-        // A failed upload leaves any previous attachment and its file name unchanged.
-        if (uploaded is null) return;
-        _certAttachmentId = uploaded.Id;
-        CertificateFileName = name;
+        try
+        {
+            await using var stream = await file.OpenReadAsync();
+            // The whole file is buffered in memory because the upload takes a byte array.
+            using var memory = new MemoryStream();
+            await stream.CopyToAsync(memory);
+            // Percent escapes such as %20 are turned back into plain characters for the stored and
+            // displayed name.
+            var name = Uri.UnescapeDataString(file.Name);
+            var uploaded = await _files.UploadFile(name, memory.ToArray());
+            // A failed upload leaves any previous attachment and its file name unchanged.
+            if (uploaded is null) return;
+            _certAttachmentId = uploaded.Id;
+            CertificateFileName = name;
+        }
+        catch (Exception ex)
+        {
+            Report(LanguageLocalizer.Instance[ex.Message], true);
+        }
     }
 
     /// <summary>Ouvre le justificatif d'une attestation dans le visualiseur de documents.</summary>

@@ -8,6 +8,8 @@ using CytaVex.Apps.MVVM.Controls;
 using CytaVex.Apps.MVVM.Services.Application;
 using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Apps.Tests;
+using CytaVex.Clients;
+using CytaVex.Clients.Dtos;
 using CytaVex.Listings;
 using CytaVex.Listings.Dtos;
 using CytaVex.Modules.Listings.ViewModels;
@@ -108,6 +110,33 @@ public class ListingsRentalsJobTests
         second.NightlyRate = 9500m;
         await second.SaveCommand.Execute();
         Assert.False(string.IsNullOrEmpty(second.EditorError));
+    }
+
+    // LI04: on the calendar tab a booked night takes the colour of its stay's status, as the stay's chip shows it
+    [AvaloniaFact]
+    public async Task A_booked_night_on_the_calendar_takes_the_colour_of_its_pending_confirmed_or_checked_in_stay()
+    {
+        await Session.MasterAsync();
+        var tag = Guid.NewGuid().ToString("N")[..6];
+        var listing = await Service<IListingAppService>().CreateAsync(new ListingDto { Name = "Studio Zéralda " + tag, Kind = ListingKindType.ShortTerm, RentByDayPrice = 7000m });
+        var client = await Service<IClientAppService>().CreateAsync(new CreateClientDto
+        {
+            FirstName = "Nadia", LastName = "Belkacem " + tag, Phone = "0660" + tag[..4], Email = "", Address = "", BirthPlace = ""
+        });
+        var stays = Service<IListingBookingAppService>();
+        var first = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+        Task<ListingBookingDto> StayAsync(int day) => stays.SaveAsync(new SaveListingBookingDto
+        {
+            ListingId = listing.Id, ClientId = client.Id, CheckIn = first.AddDays(day), CheckOut = first.AddDays(day + 2)
+        });
+        await StayAsync(0);
+        await stays.ConfirmAsync((await StayAsync(3)).Id);
+        await stays.CheckInAsync((await StayAsync(6)).Id);
+
+        var calendar = ApplicationServiceProvider.CreateInstance<ListingCalendarTabViewModel>(listing);
+        await Session.LoadedAsync(calendar);
+        string Colour(int day) => calendar.Nights.Single(n => n.Date == first.AddDays(day)).BgKey;
+        Assert.Equal(("GoldSoftBrush", "BlueSoftBrush", "GreenSoftBrush"), (Colour(0), Colour(3), Colour(6)));
     }
 
     // LI05, LI06: the bookings page (built from its pieces) and the nightly dashboard open in a window

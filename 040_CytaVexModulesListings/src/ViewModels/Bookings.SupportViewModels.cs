@@ -98,7 +98,7 @@ public class ListingCalendarTabViewModel : LazyLoadedViewModelBase
         return state switch
         {
             NightlyAvailabilityState.Closed => "GrayBackgroundBrush",
-            NightlyAvailabilityState.Booked => Apps.MVVM.Services.Theming.ChipPalette.Soft(status switch { ListingBookingStatus.Tentative => "GoldBrush", ListingBookingStatus.Reserved => "BlueBrush", ListingBookingStatus.Confirmed => "GreenBrush", _ => "GrayBrush" }),
+            NightlyAvailabilityState.Booked => Apps.MVVM.Services.Theming.ChipPalette.Soft(status switch { ListingBookingStatus.Pending => "GoldBrush", ListingBookingStatus.Confirmed => "BlueBrush", ListingBookingStatus.CheckedIn => "GreenBrush", _ => "GrayBrush" }),
             _ => "AppCardBrush",
         };
     }

@@ -28,6 +28,7 @@ public class BookingsViewModel : PagedListViewModelBase, IRoutableViewModel
     private readonly IListingBookingAppService _bookings;
     private readonly IListingAppService _listings;
     private readonly IEntityUi _entityUi;
+    private int _loadVersion;
 
     /// <summary>The cross-module entity-kind keys this hub opens (registered by the module that owns
     /// each entity); free strings so this module needs no reference to the owning modules.</summary>
@@ -224,6 +225,7 @@ public class BookingsViewModel : PagedListViewModelBase, IRoutableViewModel
     private async Task LoadAsync()
     {
         ClearLoadError();
+        var version = ++_loadVersion;
         try
         {
             var page = await _bookings.GetPagedAsync(new PagedBookingsRequestDto
@@ -237,6 +239,7 @@ public class BookingsViewModel : PagedListViewModelBase, IRoutableViewModel
                 SortKey = CurrentSort?.Key,
                 SortDescending = CurrentSort?.IsDescending ?? false,
             });
+            if (version != _loadVersion) return;
 
             // The collection is replaced rather than changed in place, so HasBookings only updates
             // when RaiseState raises it.
@@ -247,6 +250,7 @@ public class BookingsViewModel : PagedListViewModelBase, IRoutableViewModel
         catch (Exception ex)
         {
             AppLog.Error(ex, "Chargement des réservations");
+            if (version != _loadVersion) return;
             Report(ex.Message, isError: true);
             // The raw exception message is used as the localization key; Report above shows the
             // unlocalized text in the message bar.

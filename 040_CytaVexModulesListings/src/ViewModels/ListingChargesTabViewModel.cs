@@ -27,6 +27,7 @@ public class ListingChargesTabViewModel : LazyLoadedViewModelBase
     private readonly IChargeNoticeDocumentService _notices;
     private readonly ILeaseAppService _leases;
     private readonly ListingDto _listing;
+    private int _loadVersion;
 
     public ListingChargesTabViewModel(
         IRentalChargeAppService charges, IChargeNoticeDocumentService notices, ILeaseAppService leases, ListingDto listing)
@@ -92,15 +93,20 @@ public class ListingChargesTabViewModel : LazyLoadedViewModelBase
     private async Task LoadAsync()
     {
         ClearLoadError();
+        var version = ++_loadVersion;
+        var from = From;
+        var to = To;
         try
         {
             ErrorMessage = string.Empty;
-            var charges = await _charges.GetChargesAsync(_listing.Id, From, To);
+            var charges = await _charges.GetChargesAsync(_listing.Id, from, to);
+            if (version != _loadVersion)
+                return;
             Charges = new ObservableCollection<RentalChargeRow>(charges.Select(charge => new RentalChargeRow(charge)));
 
             // Only the leases running during the year have a settlement for it.
             var leases = (await _leases.GetAllAsync(listingId: _listing.Id))
-                .Where(lease => lease.StartDate.Date <= To && lease.EndDate.Date >= From);
+                .Where(lease => lease.StartDate.Date <= to && lease.EndDate.Date >= from);
             var rows = new List<ChargeSettlementRow>();
             foreach (var lease in leases)
             {
@@ -108,9 +114,11 @@ public class ListingChargesTabViewModel : LazyLoadedViewModelBase
                 // Otherwise the lease shows a fresh preview. This costs one or two service calls
                 // per lease.
                 var existing = (await _charges.GetSettlementsAsync(lease.Id))
-                    .FirstOrDefault(s => s.PeriodStart == From && s.PeriodEnd == To);
-                rows.Add(new ChargeSettlementRow(existing ?? await _charges.PreviewAsync(lease.Id, From, To)));
+                    .FirstOrDefault(s => s.PeriodStart == from && s.PeriodEnd == to);
+                rows.Add(new ChargeSettlementRow(existing ?? await _charges.PreviewAsync(lease.Id, from, to)));
             }
+            if (version != _loadVersion)
+                return;
             Settlements = new ObservableCollection<ChargeSettlementRow>(rows);
             // HasCharges, HasSettlements and TotalText are computed from the collections and are
             // not notified by [Reactive], so they are raised by hand.
@@ -120,6 +128,8 @@ public class ListingChargesTabViewModel : LazyLoadedViewModelBase
         catch (Exception ex)
         {
             AppLog.Error(ex, "Chargement des charges du bien {ListingId}", _listing.Id);
+            if (version != _loadVersion)
+                return;
             // The exception message is used as a localization key.
             ErrorMessage = LanguageLocalizer.Instance[ex.Message];
             Raise();

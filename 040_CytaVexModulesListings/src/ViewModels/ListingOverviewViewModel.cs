@@ -117,6 +117,12 @@ public class ListingOverviewViewModel : LazyLoadedViewModelBase, IEntityPage
         this.RaisePropertyChanged(nameof(HasComposition));
         this.RaisePropertyChanged(nameof(PiecesExceedSize));
         this.RaisePropertyChanged(nameof(PiecesExceedSizeText));
+        this.RaisePropertyChanged(nameof(IsShortTerm));
+        this.RaisePropertyChanged(nameof(IsForSale));
+        this.RaisePropertyChanged(nameof(IsRentable));
+        this.RaisePropertyChanged(nameof(IsManaged));
+        this.RaisePropertyChanged(nameof(HasDescription));
+        this.RaisePropertyChanged(nameof(HasNoOwner));
         // Client data loads after the reload, so it reads the client of the refreshed listing.
         await LoadClientData();
 
@@ -147,8 +153,7 @@ public class ListingOverviewViewModel : LazyLoadedViewModelBase, IEntityPage
 
     private async Task LoadClientData()
     {
-        // With no profile picture id nothing is touched, so an earlier picture and loaded flag
-        // stay as they were.
+        // With no profile picture id, an earlier picture is cleared and the loaded flag is reset.
         if (ListingDto?.Client?.ProfilePictureId != null)
         {
             try
@@ -171,6 +176,14 @@ public class ListingOverviewViewModel : LazyLoadedViewModelBase, IEntityPage
             {
 
             }
+        }
+        else
+        {
+            Avalonia.Threading.Dispatcher.UIThread.Post(() =>
+            {
+                ClientProfilePicture = null;
+                IsClientProfilePictureLoaded = false;
+            });
         }
     }
 
@@ -455,6 +468,7 @@ public class ListingOverviewViewModel : LazyLoadedViewModelBase, IEntityPage
         // The reference does not change, so the [Reactive] setter would not fire. The raise tells
         // bindings to re-read the description.
         this.RaisePropertyChanged(nameof(ListingDto));
+        this.RaisePropertyChanged(nameof(HasDescription));
     }
 
     /// <summary>

@@ -53,8 +53,8 @@ public class BlocLocal : ReactiveObject
         // lets only the synchronous first emission of each subscription be skipped.
         var isSkipInitially = isSkipInitiallyConst;
 
-        // Baseline for the FloorsCount delta; with a null count it starts at 0.
-        _previousFloorCount = FloorsCount ?? 0;
+        // Baseline for the FloorsCount delta; with a null count it starts null.
+        _previousFloorCount = FloorsCount;
         
         // Subscribe to changes in SelectedFloor
         this.WhenAnyValue(x => x.SelectedFloor)

@@ -132,4 +132,59 @@ public class ProjectHeaderAndEditWizardTests
         Assert.Equal(["C"], wizard.BlocsFloorsAndApartmentsPageVm!.Blocs.Select(b => b.Name));
         Assert.Equal(("Alger", "Algérie"), (wizard.BasicFieldsPageVm!.City, wizard.BasicFieldsPageVm.Country));
     }
+
+    // PR02: a lot keeps a mode that was deleted in the settings since; the wizard still opens on the programme, without that mode
+    [AvaloniaFact]
+    public async Task The_edit_wizard_opens_on_a_programme_whose_lot_has_a_mode_deleted_since()
+    {
+        var master = await SignedIn.MasterAsync();
+        var type = await ApplicationServiceProvider.ResolveService<CytaVex.Projects.Blocs.Floors.Appartments.AppartmentTypes.IApartmentTypeAppService>()
+            .CreateAsync(new CytaVex.Projects.Blocs.Floors.Appartments.AppartmentTypes.Dtos.CreateApartmentTypeDto { Name = "F3 Oliviers" });
+        var facade = await ApplicationServiceProvider.ResolveService<CytaVex.Projects.Blocs.Floors.Appartments.AppartmentFacades.IApartmentFacadeAppService>()
+            .CreateAsync(new CytaVex.Projects.Blocs.Floors.Appartments.AppartmentFacades.Dtos.CreateApartmentFacadeDto { Name = "Est Oliviers" });
+        var modes = ApplicationServiceProvider.ResolveService<CytaVex.Projects.Blocs.Floors.Appartments.Modes.IModeAppService>();
+        var mode = await modes.CreateAsync(new CytaVex.Projects.Blocs.Floors.Appartments.Modes.Dtos.CreateModeDto { Name = "Vente sur plan" });
+        var project = await Projects.CreateAsync(new CreateProjectDto
+        {
+            Name = "Résidence Les Oliviers", Address = "4 rue des Oliviers", CurrentProjectStatus = ProjectStatus.InProgress, ProjectDate = DateTime.Today,
+            Blocs = [new CytaVex.Projects.Blocs.Dtos.CreateBlocDto { Name = "O", Floors = [new CytaVex.Projects.Blocs.Floors.Dtos.CreateFloorDto
+            {
+                Name = "1", Apartments = [new CytaVex.Projects.Blocs.Floors.Appartments.Dtos.CreateApartmentDto
+                {
+                    Name = "O101", Size = 80, Price = 1500, Status = Status.Available, ApartmentTypeId = type.Id, ApartmentFacadeId = facade.Id,
+                    ApartmentModes = [new ApartmentMode { ModeId = mode.Id }]
+                }]
+            }] }]
+        });
+        await modes.DeleteAsync(mode.Id);
+        var list = (ProjectListViewModel)ApplicationServiceProvider.CreateInstance(typeof(ProjectListViewModel), master);
+        list.SearchText = "Oliviers";
+        await PromotionsJobTests.Until(() => list.IsLoaded && list.ProjectsList.Any(p => p.Id == project.Id));
+
+        var wizard = await WizardOpenedByAsync(() => ((System.Windows.Input.ICommand)list.EditProjectCommand).Execute(list.ProjectsList.Single(p => p.Id == project.Id)));
+        var lot = wizard.BlocsFloorsAndApartmentsPageVm!.Blocs.Single().Floors.Single().Apartments.Single();
+        Assert.Equal("O101", lot.Name);
+        Assert.DoesNotContain(lot.Modes, m => m.IsSelected);
+    }
+
+    // PR02: lowering the parking count in the wizard keeps a sold parking, and the count comes back to it
+    [AvaloniaFact]
+    public async Task Lowering_the_parking_count_keeps_a_sold_parking()
+    {
+        var master = await SignedIn.MasterAsync();
+        var project = await Projects.CreateAsync(new CreateProjectDto
+        {
+            Name = "Résidence Les Mimosas", Address = "9 rue des Mimosas", Blocs = [], CurrentProjectStatus = ProjectStatus.InProgress, ProjectDate = DateTime.Today,
+            Parkings = [new CytaVex.Projects.Parkings.Dtos.CreateParkingDto { Name = "P1", Status = Status.Sold }]
+        });
+        var list = (ProjectListViewModel)ApplicationServiceProvider.CreateInstance(typeof(ProjectListViewModel), master);
+        list.SearchText = "Mimosas";
+        await PromotionsJobTests.Until(() => list.IsLoaded && list.ProjectsList.Any(p => p.Id == project.Id));
+
+        var page = (await WizardOpenedByAsync(() => ((System.Windows.Input.ICommand)list.EditProjectCommand).Execute(list.ProjectsList.Single(p => p.Id == project.Id)))).LocalAndParkingPageVm!;
+        Assert.Equal(1, page.ParkingsCount);
+        page.ParkingsCount = 0;
+        Assert.Equal(["P1"], page.Parkings.Select(p => p.Name));
+        Assert.Equal(1, page.ParkingsCount);
+    }
 }

@@ -203,7 +203,15 @@ public class AddEditProjectLocalAndParkingViewModel : ViewModelBase
 
         // Only trailing entries are removed; earlier parkings keep their names and ids.
         while (Parkings.Count > target)
+        {
+            // A sold or reserved parking is kept; the count is set back to the parkings that remain.
+            if (Parkings[Parkings.Count - 1].Status is Status.Sold or Status.Reserved)
+            {
+                ParkingsCount = Parkings.Count;
+                break;
+            }
             Parkings.RemoveAt(Parkings.Count - 1);
+        }
 
         while (Parkings.Count < target)
             Parkings.Add(new ParkingModel(this, NextParkingName()));

@@ -173,4 +173,15 @@ public class WizardSaleSearchJobTests
         Assert.Contains(window.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == "F1");
         window.Close();
     }
+
+    // PR12: the search page's Clear and Search, pressed as the page opens, before its filter lists have loaded
+    [AvaloniaFact]
+    public async Task The_search_pages_clear_and_search_work_before_its_filter_lists_have_loaded()
+    {
+        var search = (AdvancedProjectSearchViewModel)ApplicationServiceProvider.CreateInstance(typeof(AdvancedProjectSearchViewModel), await SignedIn.MasterAsync());
+        Assert.False(search.IsLoaded);
+        await search.ClearCommand.Execute();
+        await search.SearchCommand.Execute();
+        await Until(() => search.IsLoaded);
+    }
 }

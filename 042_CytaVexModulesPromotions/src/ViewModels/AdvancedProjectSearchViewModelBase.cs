@@ -46,6 +46,11 @@ public abstract class AdvancedProjectSearchViewModelBase : PagedListViewModelBas
         ApartmentTypeAppService = apartmentTypeAppService;
 
         SearchResults = new ObservableCollection<SearchProjectEntityModel>();
+        Blocs = new ObservableCollection<SearchNameBasedModel>();
+        Floors = new ObservableCollection<SearchNameBasedModel>();
+        Modes = new ObservableCollection<SearchIdBasedModel>();
+        Facades = new ObservableCollection<SearchIdBasedModel>();
+        Types = new ObservableCollection<SearchIdBasedModel>();
         ProjectEntityTypes = new ObservableCollection<SearchEntityTypeModel>(
             Enum.GetValues<ProjectEntityType>()
                 .Distinct()

@@ -7,6 +7,6 @@ namespace CytaVex.Modules.Promotions.Views.Project.Tabs.Apartments;
 /// <summary>
 /// All behaviour lives in the markup; ReactiveUserControl supplies the typed ViewModel property.
 /// </summary>
-public class ApartmentView : ReactiveUserControl<ApartmentViewModel>
+public partial class ApartmentView : ReactiveUserControl<ApartmentViewModel>
 {
 }

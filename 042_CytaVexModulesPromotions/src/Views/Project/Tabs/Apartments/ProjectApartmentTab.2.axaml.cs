@@ -4,7 +4,7 @@ using CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Overview;
 
 namespace CytaVex.Modules.Promotions.Views.Project.Tabs.Apartments;
 
-public class ProjectApartmentTab : ReactiveUserControl<OverviewTabViewModel>
+public partial class ProjectApartmentTab : ReactiveUserControl<OverviewTabViewModel>
 {
     /// <summary>
     /// Loads the paired XAML, whose x:Class must name this type.

@@ -34,5 +34,5 @@ public partial class TimelineIndicatorRPB : CustomControlBase
     /// Propriete <see cref="Step" />.
     /// </summary>
     public static readonly DirectProperty<TimelineIndicatorRPB, int> StepProperty =
-        AvaloniaProperty.RegisterDirect<TimelineIndicatorRPB, int>(nameof(Step), o => o.Step, defaultBindingMode: Avalonia.Data.BindingMode.TwoWay);
+        AvaloniaProperty.RegisterDirect<TimelineIndicatorRPB, int>(nameof(Step), o => o.Step, (o, v) => o.Step = v, defaultBindingMode: Avalonia.Data.BindingMode.TwoWay);
 }

@@ -85,12 +85,16 @@ public partial class CommissionsViewModel : PagedListViewModelBase, IRoutableVie
         });
         ResetFiltersCommand = ReactiveCommand.CreateFromTask(async () =>
         {
-            // Setting the filters one after another fires the seller/status and period
-            // subscriptions, which may start extra loads of page 1 alongside the awaited one.
-            SellerFilter = SellerOptions.FirstOrDefault();
-            StatusFilter = StatusOptions.FirstOrDefault();
-            FromDate = null;
-            ToDate = null;
+            // The filters' change notifications are held until all of them are reset, so the
+            // extra loads of page 1 that the seller/status and period subscriptions start use
+            // the reset filters, like the awaited one.
+            using (DelayChangeNotifications())
+            {
+                SellerFilter = SellerOptions.FirstOrDefault();
+                StatusFilter = StatusOptions.FirstOrDefault();
+                FromDate = null;
+                ToDate = null;
+            }
             CurrentPage = 1;
             RaiseFilterState();
             await LoadAsync();

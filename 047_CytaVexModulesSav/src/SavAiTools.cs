@@ -46,8 +46,11 @@ public static class SavAiTools
 
                     if (matching.Count == 0)
                         return AiToolResult.NeedsPrecision($"Aucun programme ne s'appelle « {wanted} ».");
-                    // Any overlap is ambiguous. "Les Pins" matches both "Les Pins" and "Les Pins
-                    // II", so the user is asked to choose.
+                    // An exact name wins. Otherwise any overlap is ambiguous, e.g. "Les" matches both
+                    // "Les Pins" and "Les Pins II", so the user is asked to choose.
+                    var exact = matching.Where(project => string.Equals(project.Name, wanted, StringComparison.OrdinalIgnoreCase)).ToList();
+                    if (exact.Count == 1)
+                        matching = exact;
                     if (matching.Count > 1)
                         return AiToolResult.NeedsPrecision("Lequel ? " + string.Join(", ", matching.Select(static project => project.Name)));
 

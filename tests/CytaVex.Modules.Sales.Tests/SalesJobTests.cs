@@ -419,6 +419,28 @@ public class SalesJobTests
         Assert.Contains(running.Rows, line => line.StartsWith("[[quote:" + draft.Id));
     }
 
+    // SV3: a programme named exactly is chosen even when another programme's name contains its name
+    [AvaloniaFact]
+    public async Task Naming_a_programme_exactly_lists_its_open_reserves_even_when_another_programme_name_contains_it()
+    {
+        await SignedIn.MasterAsync();
+        var (project, apartment, client) = await UnitAndClientAsync();
+        var reserve = await Service<IReserveAppService>().SaveAsync(new SaveReserveDto
+        {
+            ProjectId = project, PropertyId = apartment, PropertyLabel = "A1", ClientId = client.Id,
+            Location = "Séjour", Description = "Volet bloqué", Severity = ReserveSeverity.Minor
+        });
+        var projectName = (await Service<IProjectAppService>().GetShortProjectListAsync()).Single(p => p.Id == project).Name;
+        await Service<IProjectAppService>().CreateAsync(new CreateProjectDto { Name = projectName + " II", Blocs = [] });
+        var tools = Apps.Startup.AppBootstrapper.Modules.Modules.SelectMany(module => module.GetAiTools()).ToList();
+
+        var open = await tools.Single(t => t.Name == "reserves_ouvertes")
+            .ExecuteAsync(new Dictionary<string, string> { ["programme"] = projectName });
+
+        Assert.Null(open.Precision);
+        Assert.Contains(open.Rows, line => line.Contains(reserve.Number));
+    }
+
     // LE1: a notary saved in the directory lists there; one without name is refused
     [AvaloniaFact]
     public async Task A_notary_is_added_to_the_directory_and_one_without_name_is_refused()

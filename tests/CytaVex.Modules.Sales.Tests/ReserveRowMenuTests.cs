@@ -122,4 +122,38 @@ public class ReserveRowMenuTests
 
         Assert.Equal(order.Id, (await ApplicationServiceProvider.CreatePerCallService<IReserveAppService>().GetByIdAsync(saved.Id)).CostPurchaseOrderId);
     }
+
+    [AvaloniaFact]
+    public async Task Ticking_team_mode_in_the_assign_panel_hides_the_supplier_choice()
+    {
+        await SignedIn.MasterAsync();
+        var saved = await ApplicationServiceProvider.CreatePerCallService<IReserveAppService>().SaveAsync(new SaveReserveDto
+        {
+            PropertyId = Guid.NewGuid(), PropertyLabel = "D4", Location = "Entrée", Description = "Porte qui frotte", Severity = ReserveSeverity.Minor
+        });
+        var page = ApplicationServiceProvider.CreateInstance<ReservesViewModel>();
+        page.Search = saved.Number;
+        await page.RefreshCommand.Execute();
+
+        AssignReserveViewModel panel = null;
+        EventHandler<SlidingContent> seen = (_, content) => panel = content.ContentVm as AssignReserveViewModel;
+        SlidingContentService.Instance.OpenSlidingContentEvent += seen;
+        _ = page.AssignCommand.Execute(page.Reserves.Single(r => r.Dto.Id == saved.Id)).ToTask();
+        for (var i = 0; i < 200 && panel?.IsLoaded != true; i++)
+            await Task.Delay(25);
+        SlidingContentService.Instance.OpenSlidingContentEvent -= seen;
+        var window = new Window { Content = new AssignReserveView { DataContext = panel }, Height = 900 };
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        var suppliers = window.GetVisualDescendants().OfType<ComboBox>().First(box => ReferenceEquals(box.ItemsSource, panel!.Suppliers));
+        Assert.True(suppliers.IsEffectivelyVisible);
+
+        window.GetVisualDescendants().OfType<CheckBox>().Single().IsChecked = true;
+        Dispatcher.UIThread.RunJobs();
+
+        Assert.True(panel!.IsTeamMode);
+        Assert.False(suppliers.IsEffectivelyVisible);
+        await panel.CancelCommand.Execute();
+        window.Close();
+    }
 }

@@ -46,6 +46,8 @@ public class AssignReserveViewModel : LazyLoadedViewModelBase
         // CanSave is computed, so its change is raised by hand.
         this.WhenAnyValue(x => x.SelectedSupplier, x => x.Team, x => x.IsTeamMode, x => x.PlannedDate)
             .Subscribe(_ => this.RaisePropertyChanged(nameof(CanSave)));
+        this.WhenAnyValue(x => x.IsTeamMode)
+            .Subscribe(_ => this.RaisePropertyChanged(nameof(IsSupplierMode)));
         // Every supplier change starts a reload that is not awaited. The first emission carries
         // null and clears the list.
         this.WhenAnyValue(x => x.SelectedSupplier)

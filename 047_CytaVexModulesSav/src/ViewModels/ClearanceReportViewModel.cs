@@ -123,9 +123,17 @@ public class ClearanceReportViewModel : LazyLoadedViewModelBase
 
     private async Task LoadScopesAsync()
     {
-        Scopes = SelectedProject is null
-            ? new()
-            : await _reserves.GetResolvedScopesAsync(SelectedProject.Id);
+        try
+        {
+            Scopes = SelectedProject is null
+                ? new()
+                : await _reserves.GetResolvedScopesAsync(SelectedProject.Id);
+        }
+        catch (System.Exception ex)
+        {
+            AppLog.Error(ex, "Chargement des lots de réserves levées");
+            Scopes = new();
+        }
 
         // Un seul lot : toutes les réserves levées sont de ce lot, proposer
         // « tout le projet » n'ouvrirait rien de plus ; le lot est alors présélectionné.

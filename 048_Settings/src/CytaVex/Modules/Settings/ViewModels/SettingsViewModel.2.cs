@@ -45,6 +45,7 @@ public class SettingsViewModel : ViewModelBase,
     {
         HostScreen = screen;
         GoBackCommand = ReactiveCommand.CreateFromTask(ExecuteGoBackCommand);
+        ShowDialog = new Interaction<DocumentsViewModel, DocumentsViewModel?>();
 
         #region load settings
 

@@ -156,17 +156,23 @@ public class AddUsersViewModel : ViewModelBase, IRoutableViewModel
             // Depends on the UserLocal to CreateUserDto map declared in SettingLocalProfile.
             ObjectMapper.Map(UserLocal, newUser);
             
-            if (await ApplicationServiceProvider.UserAppService.CreateAsync(newUser) != null)
+            try
             {
-                window.Close();
-            };
+                if (await ApplicationServiceProvider.UserAppService.CreateAsync(newUser) != null)
+                {
+                    window.Close();
+                };
 
-            // Logged after the create call whether or not it returned a user.
-            ApplicationServiceProvider.UserAppService.SaveAuditLogs("Save User", "User.User.Service");
+                // Logged after the create call whether or not it returned a user.
+                ApplicationServiceProvider.UserAppService.SaveAuditLogs("Save User", "User.User.Service");
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e.Message);
+            }
         }
 
-        // Also reached when validation fails, so an invalid form closes without saving.
-        window.Close();
+        // An invalid form or a failed create leaves the window open, so the fields can be corrected.
     }
 
     public async Task<UserDto?> LoginUserData()

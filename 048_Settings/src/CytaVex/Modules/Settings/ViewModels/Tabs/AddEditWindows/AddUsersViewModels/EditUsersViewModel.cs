@@ -94,12 +94,21 @@ public class EditUsersViewModel : ViewModelBase, IRoutableViewModel
         // Checks only the annotations on ChangePasswordDto.
         if (IsValid)
         {
-            await ApplicationServiceProvider.UserAppService.ChangePasswordByUserId(ChangePasswordDto);
-            window.Close();
-            ApplicationServiceProvider.UserAppService.SaveAuditLogs("Update User", "User.User.Service");
+            try
+            {
+                await ApplicationServiceProvider.UserAppService.ChangePasswordByUserId(ChangePasswordDto);
+                window.Close();
+                ApplicationServiceProvider.UserAppService.SaveAuditLogs("Update User", "User.User.Service");
+            }
+            catch (Exception)
+            {
+                HasErrors = true;
+            }
         }
-
-        window.Close();
+        else
+        {
+            HasErrors = true;
+        }
     }
 
     private void CancelButton(Window window)

@@ -90,9 +90,9 @@ namespace cytaVex.Modules.Settings.ViewModels.Tabs.AddEditWindows.Documents
 
                         // Path to save the file
                         var fileName = Path.GetFileName(selectedFile);
-                        // Keeps the original file name, so a second upload with the same name
-                        // overwrites the earlier copy because of FileMode.Create.
-                        string filePath = Path.Combine(Fileppath, fileName);
+                        // Prefixes the original file name with a unique id, so uploads with the
+                        // same name each keep their own copy.
+                        string filePath = Path.Combine(Fileppath, Guid.NewGuid().ToString("N") + "_" + fileName);
 
 
                         using (var fileOutput = new FileStream(filePath, FileMode.Create))
@@ -173,6 +173,11 @@ namespace cytaVex.Modules.Settings.ViewModels.Tabs.AddEditWindows.Documents
                 // sharing violation and 33 a lock violation.
                 var errorCode = System.Runtime.InteropServices.Marshal.GetHRForException(ex) & ((1 << 16) - 1);
                 return errorCode == 32 || errorCode == 33;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                // No write permission; reading may still work, so do not treat it as locked.
+                return false;
             }
 
             return false;

@@ -129,12 +129,10 @@ namespace cytaVex.Modules.Settings.ViewModels.Tabs.AddEditWindows.Documents
                 // open throws, landing in the catch below.
                 using (var stream = System.IO.File.OpenRead(SelectedFile))
                 {
-                    // Define the target directory within the project folder
-                    var applicationDirectory = AppDomain.CurrentDomain.BaseDirectory;
-                    // Walks two folders up from the executable, so the target depends on where the
-                    // app is installed, unlike DocumentsViewModel, which writes to My Documents;
-                    // the backslash in the path is Windows-specific.
-                    var projectFolder = Path.GetFullPath(Path.Combine(applicationDirectory, @"..\.."));
+                    // Define the target directory
+                    // Uses My Documents, like DocumentsViewModel, so the target does not depend on
+                    // where the app is installed.
+                    var projectFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
                     var Fileppath = Path.Combine(projectFolder, "CytaVexcDocuments");
 
 
@@ -151,9 +149,8 @@ namespace cytaVex.Modules.Settings.ViewModels.Tabs.AddEditWindows.Documents
                     FileName = fileName;
                     Extension = Path.GetExtension(FileName);
 
-                    // Same file name as the source, so an existing copy with that name is
-                    // overwritten.
-                    filePath = Path.Combine(Fileppath, fileName);
+                    // A unique prefix keeps copies of documents with the same file name apart.
+                    filePath = Path.Combine(Fileppath, $"{Guid.NewGuid():N}_{fileName}");
 
 
                     using (var fileOutput = new FileStream(filePath, FileMode.Create))

@@ -272,6 +272,7 @@ public class AddEditCompanyViewModel : LazyLoadedViewModelBase
 
                     // Wait for any in-progress logo upload to finish so ProfilePictureId is stable
                     await Logo.WaitForUploadAsync();
+                    companyDto.ProfilePictureId = Logo.PictureId;
 
                     if (!IsEditing)
                     {

@@ -128,7 +128,15 @@ namespace cytaVex.Modules.Settings.ViewModels.Tabs.CompanySettings
                 {
                     // Decoding here before the path is stored means an unreadable image throws
                     // before ImageUrl changes.
-                    var bitmap = new Bitmap(fileStream); // Convert to Bitmap
+                    Bitmap bitmap;
+                    try
+                    {
+                        bitmap = new Bitmap(fileStream); // Convert to Bitmap
+                    }
+                    catch (Exception)
+                    {
+                        return;
+                    }
                     
                     // Only the path is kept; the image is not copied, so moving or deleting the
                     // source file loses the logo on the next load.

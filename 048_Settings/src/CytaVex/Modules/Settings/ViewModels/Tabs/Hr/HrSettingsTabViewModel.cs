@@ -144,8 +144,8 @@ public class HrSettingsTabViewModel : LazyLoadedViewModelBase
     }
 
     /// <summary>
-    /// Only AppException is caught here, unlike the other save handlers; any other exception leaves
-    /// this method uncaught.
+    /// AppException messages are reported as they are; any other exception is logged and reported
+    /// as unexpected, like the other save handlers.
     /// </summary>
     private async Task AddTypeAsync()
     {
@@ -163,6 +163,11 @@ public class HrSettingsTabViewModel : LazyLoadedViewModelBase
         catch (AppException ex)
         {
             Report(ex.Message);
+        }
+        catch (Exception ex)
+        {
+            AppLog.Error(ex, "Ajout d'un type de congé");
+            Report("UnexpectedError");
         }
     }
 

@@ -68,13 +68,25 @@ namespace cytaVex.Modules.Settings.ViewModels.Tabs.LogsViewModels
             });
             // Changing the page reloads the logs; this also fires once on subscription, so the
             // first page loads as soon as the view model is built.
-            this.WhenAnyValue(x => x.CurrentPage).Subscribe(async _ => await LoadAuditLogs());
+            this.WhenAnyValue(x => x.CurrentPage).Subscribe(async _ =>
+            {
+                try
+                {
+                    await LoadAuditLogs();
+                }
+                catch (Exception)
+                {
+                    // Already logged in LoadAuditLogs.
+                }
+            });
 
         }
         public async Task LoadAuditLogs()
         {
             try
             {
+                var page = CurrentPage;
+
                 // Initialize the collection
                 GetAuditLogs = new ObservableCollection<GetAuditLogDto>();
 
@@ -82,12 +94,18 @@ namespace cytaVex.Modules.Settings.ViewModels.Tabs.LogsViewModels
                 var input = new PagedLogsResultRequestDto
                 {
                     MaxResultCount = PageSize,
-                    SkipCount = (CurrentPage - 1) * PageSize,
+                    SkipCount = (page - 1) * PageSize,
 
                 };
 
                 // Fetch logs from the service
                 var result = await ApplicationServiceProvider.UserAppService.GetAllLogsAsync(input);
+
+                // A newer page was requested while this one loaded; its load fills the view.
+                if (page != CurrentPage)
+                {
+                    return;
+                }
 
                 // Fill the collection with the fetched logs
                 if (result.TotalCount > 0 )
@@ -123,8 +141,7 @@ namespace cytaVex.Modules.Settings.ViewModels.Tabs.LogsViewModels
             catch (Exception ex)
             {
                 Console.WriteLine($"Error loading logs: {ex.Message}");
-                // The caller is an async subscription lambda, so a rethrown error surfaces through
-                // the observable rather than to a caller that awaits it.
+                // The subscription lambda catches the rethrown error, since it is logged here.
                 throw; // Rethrow for upstream handling
             }
         }

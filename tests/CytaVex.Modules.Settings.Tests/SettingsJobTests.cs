@@ -1,4 +1,5 @@
 using Avalonia.Headless.XUnit;
+using Avalonia.Headless;
 using CytaVex.Apps.MVVM.Services.Application;
 using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Apps.Tests;
@@ -389,6 +390,48 @@ public class SettingsJobTests : IDisposable
 
         var problems = await editor.SaveAsync();
         Assert.Empty(problems);
+    }
+
+    // SE15: a table dropped in for a list prints a row per item; once the list name is cleared the hint goes
+    [AvaloniaFact]
+    public async Task A_table_inserted_for_a_list_shows_the_repeat_hint_until_its_list_name_is_cleared()
+    {
+        await SignedIn.MasterAsync();
+        var tab = await OpenAsync<PrintingTabViewModel>();
+        var templates = Service<CytaVex.Print.Documents.IDocumentTemplateService>();
+        DocumentTemplateRowVm row = null;
+        foreach (var each in tab.Documents)
+        {
+            if ((await templates.GetAsync(each.Key, CytaVex.Enums.Language.English)).Tags.Any(group => group.RepeatOver is not null))
+            {
+                row = each;
+                break;
+            }
+        }
+        Assert.NotNull(row);
+
+        var editor = await OpenAsync<DocumentTemplateEditorViewModel>(row.Key, row.Name);
+        var window = new Window { Width = 1400, Height = 1000, Content = new DocumentTemplateEditorView { DataContext = editor, ViewModel = editor } };
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        var offer = window.GetVisualDescendants().OfType<Button>()
+            .First(b => b.DataContext is DocumentTagGroupVm { ShowsTableOffer: true } && b.Command == editor.InsertTableForCommand);
+        PointerInput.Click(window, offer);
+        var table = Assert.IsType<TableBlockVm>(editor.SelectedBlock);
+        Assert.False(string.IsNullOrEmpty(table.RepeatOver));
+        var hint = window.GetVisualDescendants().OfType<TextBlock>()
+            .Single(t => t.DataContext == table && t.Text == LanguageLocalizer.Instance["BlockTableRepeatsHint"]);
+        Assert.True(hint.IsVisible);
+
+        var repeatBox = window.GetVisualDescendants().OfType<TextBox>().First(t => t.DataContext == table && t.IsEffectivelyVisible);
+        PointerInput.Click(window, repeatBox);
+        repeatBox.SelectAll();
+        window.KeyPress(Avalonia.Input.Key.Back, Avalonia.Input.RawInputModifiers.None, Avalonia.Input.PhysicalKey.Backspace, null);
+        Dispatcher.UIThread.RunJobs();
+        window.Close();
+
+        Assert.Equal(string.Empty, table.RepeatOver);
+        Assert.False(hint.IsVisible);
     }
 
     // SE16

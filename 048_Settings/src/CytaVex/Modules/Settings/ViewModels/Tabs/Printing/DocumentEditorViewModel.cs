@@ -120,7 +120,10 @@ public abstract class AlignedBlockVm : BlockVm {
     /// WhenAnyValue also fires once when the subscription starts.
     /// </summary>
     protected AlignedBlockVm()
-        => this.WhenAnyValue(vm => vm.Align).Subscribe(_ => this.RaisePropertyChanged(nameof(TextAlignment)));
+        => this.WhenAnyValue(vm => vm.Align).Subscribe(_ => {
+            this.RaisePropertyChanged(nameof(TextAlignment));
+            this.RaisePropertyChanged(nameof(BoxAlignment));
+        });
 
     /// <summary>Left / center / right paragraph alignment maintainable in the properties panel.</summary>
     [Reactive]
@@ -262,6 +265,7 @@ public class TableBlockVm : BlockVm {
             new TableRowVm(this, row)));
         RepeatOver = block?.RepeatOver ?? string.Empty;
         RowAlias = block?.RowAlias ?? "line";
+        this.WhenAnyValue(vm => vm.RepeatOver).Subscribe(_ => this.RaisePropertyChanged(nameof(Repeats)));
         // This must run after Headers is filled, because AddRow creates one cell per header. Run
         // earlier, it would add a row with no cells.
         if (Rows.Count == 0) {

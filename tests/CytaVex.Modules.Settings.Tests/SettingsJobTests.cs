@@ -149,6 +149,20 @@ public class SettingsJobTests : IDisposable
         Assert.True(await reset.ResetAsync(null));
     }
 
+    // SE05: a domain of four letters or more, such as .info, makes a valid address
+    [AvaloniaFact]
+    public async Task A_user_whose_email_address_ends_in_a_four_letter_domain_is_saved()
+    {
+        await SignedIn.MasterAsync();
+        var editor = await NewUserFormAsync("lyes", "Lyes", "Ferhat", "Lyes-2026!");
+        editor.SelectedUser.EmailAddress = "lyes@tizi.info";
+        editor.Roles.First().IsSelected = true;
+        await editor.SaveCommand.Execute();
+
+        Assert.Null(editor.SaveErrorText);
+        Assert.Contains(await Service<IUserAppService>().GetAllUsers(), u => u.UserName == "lyes" && u.EmailAddress == "lyes@tizi.info");
+    }
+
     // SE05: the role list sits in a popup; a press on a row picks the role
     [AvaloniaFact]
     public async Task A_role_pressed_in_the_user_form_is_picked_and_the_user_is_saved_with_it()

@@ -288,7 +288,7 @@ namespace CytaVex.Modules.Settings.ViewModels.Tabs.User
             }
         }
         
-        [GeneratedRegex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$")]
+        [GeneratedRegex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$")]
         private static partial Regex EmailRegex();
 
         protected override Task ReportLoadFailureAsync(Exception exception)

@@ -161,6 +161,11 @@ public class UserSettingsTabViewModel : ViewModelBase
                 FileKey = Guid.NewGuid().ToString(),
                 Url = filePath
             };
+            if (UserData == null)
+            {
+                return;
+            }
+
             // The profile image refers to the picked source path, not the copy in CytaVexPics.
             UserData.ProfileImage = result[0];
             if (string.IsNullOrEmpty(result[0]))

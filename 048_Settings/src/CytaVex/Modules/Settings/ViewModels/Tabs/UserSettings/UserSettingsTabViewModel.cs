@@ -128,29 +128,34 @@ public class UserSettingsTabViewModel : LazyLoadedViewModelBase
 
         Loaded(false);
 
-        var editUserDto = ObjectMapper.Map<EditUserDto>(UserData);
-        await _userAppService.UpdateUserAsync(editUserDto);
-
-        // Live-switch the theme when the user picks a different one.
-        if (SelectedTheme != _appliedTheme)
+        try
         {
-            _appliedTheme = SelectedTheme;
-            ThemeService.Instance.ApplyTheme(SelectedTheme);
-            AppSettingsManager.Instance.Settings.Theme = SelectedTheme;
-            await AppSettingsManager.Instance.SaveSettings();
+            var editUserDto = ObjectMapper.Map<EditUserDto>(UserData);
+            await _userAppService.UpdateUserAsync(editUserDto);
+
+            // Live-switch the theme when the user picks a different one.
+            if (SelectedTheme != _appliedTheme)
+            {
+                _appliedTheme = SelectedTheme;
+                ThemeService.Instance.ApplyTheme(SelectedTheme);
+                AppSettingsManager.Instance.Settings.Theme = SelectedTheme;
+                await AppSettingsManager.Instance.SaveSettings();
+            }
+
+            // This also fires this tab's own handler, which reloads UserData. The language check below
+            // therefore reads editUserDto, the snapshot that was sent.
+            ServiceNotifications.Instance.UserDataUpdated();
+
+            if (editUserDto.Language != _previousLanguageOption)
+            {
+                _previousLanguageOption = editUserDto.Language;
+                await ChangeLanguage(editUserDto.Language.ToString());
+            }
         }
-
-        // This also fires this tab's own handler, which reloads UserData. The language check below
-        // therefore reads editUserDto, the snapshot that was sent.
-        ServiceNotifications.Instance.UserDataUpdated();
-
-        if (editUserDto.Language != _previousLanguageOption)
+        finally
         {
-            _previousLanguageOption = editUserDto.Language;
-            await ChangeLanguage(editUserDto.Language.ToString());
+            Loaded(true);
         }
-
-        Loaded(true);
     }
 
     private async Task ChangeLanguage(string selectedLanguage)

@@ -10,7 +10,8 @@ public static class DocumentPrivacy
 {
     /// <summary>True unless the type is one never indexed.</summary>
     public static bool IsIndexable(string? documentType)
-        => documentType == null || !NeverIndexed.Contains(documentType, StringComparer.Ordinal);
+        => documentType == null || (!NeverIndexed.Contains(documentType, StringComparer.Ordinal)
+            && !NeverRead.Contains(documentType, StringComparer.Ordinal));
 
     /// <summary>True unless the type is one whose content is never read.</summary>
     public static bool IsReadable(string? documentType)

@@ -79,14 +79,28 @@ public class EfDatabaseBackupService : IDatabaseBackupService
         await using (command)
         {
             command.CommandTimeout = 600;
-            // The three statements run as one batch; if RESTORE fails, the database can be left in
-            // single-user mode because the MULTI_USER line never runs.
+            // The three statements run as one batch; if it fails, the handler below sets the
+            // database back to multi-user before the error is rethrown.
             command.CommandText =
                 $"ALTER DATABASE [{dbName.Replace("]", "]]")}] SET SINGLE_USER WITH ROLLBACK IMMEDIATE;\r\n" +
                 $"RESTORE DATABASE [{dbName.Replace("]", "]]")}] FROM DISK = @path WITH REPLACE;\r\n" +
                 $"ALTER DATABASE [{dbName.Replace("]", "]]")}] SET MULTI_USER;";
             command.Parameters.Add(new SqlParameter("@path", backupPath));
-            await command.ExecuteNonQueryAsync();
+            try
+            {
+                await command.ExecuteNonQueryAsync();
+            }
+            catch
+            {
+                var reset = master.CreateCommand();
+                await using (reset)
+                {
+                    reset.CommandTimeout = 600;
+                    reset.CommandText = $"ALTER DATABASE [{dbName.Replace("]", "]]")}] SET MULTI_USER;";
+                    await reset.ExecuteNonQueryAsync();
+                }
+                throw;
+            }
         }
 
         // Pooled connections to the replaced database are stale after the restore, so every pool

@@ -153,6 +153,34 @@ public class MainWindowTests
     }
 
     [AvaloniaFact]
+    public async Task A_company_card_that_cannot_load_the_companies_tells_the_user_why()
+    {
+        var master = await SignedIn.MasterAsync();
+        var window = Show(master);
+        var lifetime = typeof(Application).GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
+            .Single(field => field.FieldType == typeof(Avalonia.Controls.ApplicationLifetimes.IApplicationLifetime));
+        var before = lifetime.GetValue(Application.Current);
+        lifetime.SetValue(Application.Current, new Avalonia.Controls.ApplicationLifetimes.ClassicDesktopStyleApplicationLifetime { MainWindow = window });
+        // The company fetch fails: the login user is not set.
+        var login = ApplicationLocalDataProvider.LoginResult;
+        ApplicationLocalDataProvider.LoginResult = null;
+        try
+        {
+            ShellSession.Services.GetRequiredService<ICompanyContextService>().NotifyCompaniesDetailsChanged();
+            await Until(() => window.GetVisualDescendants().OfType<Avalonia.Controls.Notifications.NotificationCard>().Any());
+        }
+        finally
+        {
+            ApplicationLocalDataProvider.LoginResult = login;
+            lifetime.SetValue(Application.Current, before);
+        }
+        Assert.False(master.CompanyVm.IsLoaded);
+        ShellSession.Services.GetRequiredService<ICompanyContextService>().NotifyCompaniesDetailsChanged();
+        await Until(() => master.CompanyVm.IsLoaded);
+        window.Close();
+    }
+
+    [AvaloniaFact]
     public async Task The_bell_shows_each_value_where_the_notification_means_it()
     {
         var master = await SignedIn.MasterAsync();

@@ -65,7 +65,7 @@ namespace CytaVex.Apps.ViewModels.Home
         #region 1. Data Loading & Retrieval
         private async Task LoadData()
         {
-            // Any exception in this method is swallowed below, leaving IsLoaded false.
+            // Any exception in this method is reported below as an error notification, leaving IsLoaded false.
             try
             {
                 // IsLoaded is false for the whole of every reload, including those triggered by
@@ -124,8 +124,9 @@ namespace CytaVex.Apps.ViewModels.Home
                         await company.LoadProfilePictureAsync();
                 });
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                SystemNotificationService.Instance.Notify(null, ex.Message);
             }
         }
         #endregion

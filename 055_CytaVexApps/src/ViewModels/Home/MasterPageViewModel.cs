@@ -777,7 +777,17 @@ public class MasterPageViewModel : ViewModelBase, IScreen
         };
         SlidingContentService.Instance.CloseSlidingContentEvent += _closeSlidingContentHandler;
 
-        _userDataUpdatedHandler = async (_, _) => await LoadUserDetails();
+        _userDataUpdatedHandler = async (_, _) =>
+        {
+            try
+            {
+                await LoadUserDetails();
+            }
+            catch (Exception exception)
+            {
+                AppLog.Error(exception, "Reloading the user details");
+            }
+        };
         ServiceNotifications.Instance.UserDataUpdatedEvent += _userDataUpdatedHandler;
 
 

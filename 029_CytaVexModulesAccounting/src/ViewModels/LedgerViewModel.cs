@@ -164,7 +164,10 @@ public class LedgerViewModel : ViewModelBase, IRoutableViewModel
                 BankAccounts = await ApplicationServiceProvider.ResolveService<ITreasuryService>().GetAccountsAsync();
                 ReconciliationAccount ??= BankAccounts.FirstOrDefault(a => a.IsDefaultForTransfers) ?? BankAccounts.FirstOrDefault();
             }
-            var history = await ApplicationServiceProvider.ResolveService<IBankReconciliationAppService>().GetHistoryAsync(ReconciliationAccount?.Id);
+            var account = ReconciliationAccount;
+            var history = await ApplicationServiceProvider.ResolveService<IBankReconciliationAppService>().GetHistoryAsync(account?.Id);
+            // A newer account was picked while this one loaded; its own load fills the history.
+            if (!ReferenceEquals(account, ReconciliationAccount)) return;
             ReconHistory = new ObservableCollection<ReconHistoryRow>(history.Select(match => new ReconHistoryRow(match)));
         }
         catch (Exception ex)

@@ -168,6 +168,8 @@ public class LetteringViewModel : LazyLoadedViewModelBase
     private async Task LoadLinesAsync()
     {
         this.RaisePropertyChanged(nameof(HasAccount));
+        ErrorMessage = string.Empty;
+        this.RaisePropertyChanged(nameof(HasError));
 
         if (SelectedAccount is null)
         {

@@ -247,7 +247,14 @@ namespace CytaVex.Apps.Module.Crm.ViewModels
                 rows.Add(new object[] { LanguageLocalizer.Instance["AgentActivity"], a.UserName, a.Interactions, a.OwnedClients });
             // Every row has four cells matching these headers; for agents, owned clients fills the
             // Rate column. Only stages, sources and agents are exported.
-            await CsvExporter.ExportAsync("crm-report", new[] { "Report", "Item", "Count", "Rate" }, rows);
+            try
+            {
+                await CsvExporter.ExportAsync("crm-report", new[] { "Report", "Item", "Count", "Rate" }, rows);
+            }
+            catch (Exception ex)
+            {
+                DisplayError(ex.Message);
+            }
         }
     }
 }

@@ -381,29 +381,36 @@ public class FollowUpTasksViewModel : PagedListViewModelBase, IRoutableViewModel
     /// </summary>
     private async Task ExportAsync()
     {
-        await CsvExporter.ExportAsync(
-            "follow-ups",
-            [
-                "Party",
-                "Type",
-                "State",
-                "Due",
-                "Priority",
-                "Recurrence",
-                "Responsible",
-                "Note"
-            ],
-            _filtered.Select(t => new object?[]
-            {
-                t.PartyName,
-                t.PartyLabel,
-                t.StateLabel,
-                t.Dto.DueDate,
-                t.PriorityLabel,
-                t.IsRecurring ? t.RecurrenceLabel : string.Empty,
-                t.ResponsibleName,
-                t.Note
-            }).ToList());
+        try
+        {
+            await CsvExporter.ExportAsync(
+                "follow-ups",
+                [
+                    "Party",
+                    "Type",
+                    "State",
+                    "Due",
+                    "Priority",
+                    "Recurrence",
+                    "Responsible",
+                    "Note"
+                ],
+                _filtered.Select(t => new object?[]
+                {
+                    t.PartyName,
+                    t.PartyLabel,
+                    t.StateLabel,
+                    t.Dto.DueDate,
+                    t.PriorityLabel,
+                    t.IsRecurring ? t.RecurrenceLabel : string.Empty,
+                    t.ResponsibleName,
+                    t.Note
+                }).ToList());
+        }
+        catch (Exception ex)
+        {
+            DisplayError(ex.Message);
+        }
     }
 
     /// <summary>

@@ -169,14 +169,21 @@ public class ClientDuplicatesViewModel : PagedListViewModelBase, IRoutableViewMo
     private async Task ExportAsync()
     {
         // Export the current filtered set as flat rows, one line per candidate.
-        await CsvExporter.ExportAsync(
-            "duplicate-clients",
-            ["MatchedOn", "Value", "Client", "Phone", "Email", "Created", "Interactions", "Properties", "Deals", "Quotes", "Invoices"],
-            _filtered.SelectMany(g => g.Candidates.Select(c => (IReadOnlyList<object?>)new object?[]
-            {
-                g.Dto.MatchedOn, g.MatchedValue, c.FullName, c.Phone, c.Email, c.Dto.CreationTime,
-                c.Dto.Interactions, c.Dto.Properties, c.Dto.Deals, c.Dto.Quotes, c.Dto.Invoices
-            })).ToList());
+        try
+        {
+            await CsvExporter.ExportAsync(
+                "duplicate-clients",
+                ["MatchedOn", "Value", "Client", "Phone", "Email", "Created", "Interactions", "Properties", "Deals", "Quotes", "Invoices"],
+                _filtered.SelectMany(g => g.Candidates.Select(c => (IReadOnlyList<object?>)new object?[]
+                {
+                    g.Dto.MatchedOn, g.MatchedValue, c.FullName, c.Phone, c.Email, c.Dto.CreationTime,
+                    c.Dto.Interactions, c.Dto.Properties, c.Dto.Deals, c.Dto.Quotes, c.Dto.Invoices
+                })).ToList());
+        }
+        catch (Exception ex)
+        {
+            DisplayError(ex.Message);
+        }
     }
 
     // Confirmed first — one click merges client records.

@@ -31,6 +31,7 @@ public class DealsViewModel : PagedListViewModelBase, IRoutableViewModel, IEnabl
     private readonly IDealAppService _deals;
     private readonly IEntityUi _entityUi;
     private readonly SemaphoreSlim _navigationLock = new(1, 1);
+    private int _loadVersion;
 
     protected override IReadOnlyCollection<string> WatchedEntities => ["Deal"];
 
@@ -193,6 +194,7 @@ public class DealsViewModel : PagedListViewModelBase, IRoutableViewModel, IEnabl
     private async Task LoadAsync()
     {
         ClearLoadError();
+        var version = ++_loadVersion;
         try
         {
             // Loaded(false) before the request and Loaded(true) in finally keep the busy state
@@ -208,6 +210,8 @@ public class DealsViewModel : PagedListViewModelBase, IRoutableViewModel, IEnabl
                 SortKey = CurrentSort?.Key,
                 SortDescending = CurrentSort?.IsDescending == true,
             });
+            // A load superseded by a newer one (a filter changed meanwhile) discards its results.
+            if (version != _loadVersion) return;
             // The collections are replaced rather than cleared and refilled, so the view rebinds
             // once per load through the [Reactive] setter.
             Deals = new ObservableCollection<DealRow>(page.Items.Select(d => new DealRow(d)));
@@ -233,6 +237,7 @@ public class DealsViewModel : PagedListViewModelBase, IRoutableViewModel, IEnabl
         }
         catch (Exception ex)
         {
+            if (version != _loadVersion) return;
             DisplayError(ex.Message);
             // The exception message is used as a localisation key here, while DisplayError shows
             // it raw.

@@ -228,18 +228,22 @@ public class AddEditFollowUpViewModel : LazyLoadedViewModelBase
         {
             // Each list is sorted by name and tagged with its party kind, so the selected option
             // carries the type and id that CreateAsync needs.
-            Parties = kind == PartyType.Supplier
+            var parties = kind == PartyType.Supplier
                 ? (await _suppliers.GetShortSuppliersListAsync())
                     .Select(s => new FollowUpPartyOption(PartyType.Supplier, s.Id, s.Name))
                     .OrderBy(p => p.Name).ToList()
                 : (await _clients.GetShortClientsListAsync())
                     .Select(c => new FollowUpPartyOption(PartyType.Client, c.Id, c.Name))
                     .OrderBy(p => p.Name).ToList();
+            // A list of a kind that is no longer chosen is dropped.
+            if (kind != (EditPartyType?.Value ?? PartyType.Client)) return;
+            Parties = parties;
         }
         catch (Exception ex)
         {
             // A failed lookup leaves an empty list and shows why.
             AppLog.Error(ex, "Loading the follow-up editor's party list failed");
+            if (kind != (EditPartyType?.Value ?? PartyType.Client)) return;
             Parties = [];
             // The exception message is used as a localization key; the panel stays usable with an
             // empty list.

@@ -45,6 +45,7 @@ public class AddEditAgendaViewModel : ViewModelBase, IClientAdderViewModel
     private readonly AgendaDto? _editing;
     /// <summary>The latest client search; a save waits for it, as both use the same database context.</summary>
     private Task _searching = Task.CompletedTask;
+    private int _unitsVersion;
 
     public AddEditAgendaViewModel(IAgendaAppService agendas, IClientAppService clients,
         IApartmentAppService apartments, IPremiseAppService premises, IParkingAppService parkings)
@@ -203,22 +204,30 @@ public class AddEditAgendaViewModel : ViewModelBase, IClientAdderViewModel
 
     private async Task LoadUnitsAsync()
     {
+        // A load overtaken by another project or unit kind's load leaves the lists to it.
+        var version = ++_unitsVersion;
         if (SelectedCarrier?.PromotionId is not { } projectId || SelectedProjectEntity == null) return;
         try
         {
             switch (SelectedProjectEntity)
             {
                 case ProjectEntityType.Apartment:
-                    Apartments = (await _apartments.GetAllAsync(new PagedApartmentResultRequestDto { MaxResultCount = 1000 }))
+                    var apartments = (await _apartments.GetAllAsync(new PagedApartmentResultRequestDto { MaxResultCount = 1000 }))
                         .Items.Where(a => a.ProjectId == projectId).ToList();
+                    if (version != _unitsVersion) return;
+                    Apartments = apartments;
                     SelectedApartment = Apartments.FirstOrDefault(a => a.Id == _editing?.EntityId);
                     break;
                 case ProjectEntityType.Local:
-                    Locals = await _premises.GetLocalByProjectId(projectId);
+                    var locals = await _premises.GetLocalByProjectId(projectId);
+                    if (version != _unitsVersion) return;
+                    Locals = locals;
                     SelectedLocal = Locals.FirstOrDefault(a => a.Id == _editing?.EntityId);
                     break;
                 case ProjectEntityType.Parking:
-                    Parkings = await _parkings.GetParkingByProjectIdAsync(projectId);
+                    var parkings = await _parkings.GetParkingByProjectIdAsync(projectId);
+                    if (version != _unitsVersion) return;
+                    Parkings = parkings;
                     SelectedParking = Parkings.FirstOrDefault(a => a.Id == _editing?.EntityId);
                     break;
             }

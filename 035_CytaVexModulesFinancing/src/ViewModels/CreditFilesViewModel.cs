@@ -76,6 +76,7 @@ public class CreditFilesViewModel : PagedListViewModelBase, IRoutableViewModel
 {
     private readonly ICreditFileService _files;
     private readonly IEntityUi _entityUi;
+    private int _loadVersion;
 
     protected override IReadOnlyCollection<string> WatchedEntities => ["CreditFile"];
 
@@ -142,6 +143,7 @@ public class CreditFilesViewModel : PagedListViewModelBase, IRoutableViewModel
     private async Task LoadAsync()
     {
         ClearLoadError();
+        var version = ++_loadVersion;
         try
         {
             Loaded(false);
@@ -151,6 +153,8 @@ public class CreditFilesViewModel : PagedListViewModelBase, IRoutableViewModel
                 BankId = BankFilter?.Id,
                 StaleOnly = StaleOnly
             });
+            // A load superseded by a newer one (a filter changed meanwhile) discards its results.
+            if (version != _loadVersion) return;
             // The free text applies on the loaded files: number, client, property or bank.
             var text = Search?.Trim();
             if (!string.IsNullOrEmpty(text))
@@ -166,6 +170,7 @@ public class CreditFilesViewModel : PagedListViewModelBase, IRoutableViewModel
         catch (Exception ex)
         {
             AppLog.Error(ex, "Chargement des dossiers de crédit");
+            if (version != _loadVersion) return;
             DisplayLoadError(LanguageLocalizer.Instance[ex.Message]);
         }
         finally

@@ -260,11 +260,18 @@ public class CashierViewModel : PagedListViewModelBase, IRoutableViewModel
     /// <summary>Exports every movement the filter keeps, not only the page on screen.</summary>
     private async Task ExportAsync()
     {
-        var all = await _cashierAppService.GetCashiersAsync(Request(paged: false));
-        await CsvExporter.ExportAsync(
-            $"caisse-{DateTime.Now:yyyyMMdd}.csv",
-            ["Date", "Montant", "Type", "Nature", "Tiers", "Bien", "Projet", "Commentaire"],
-            all.Items.Select(c => (IReadOnlyList<object?>)new object?[]
-                { c.Date, c.Amount, c.TransactionType, c.CashierType, c.EntityName, c.PropertyName, c.Project?.Name, c.Comment }));
+        try
+        {
+            var all = await _cashierAppService.GetCashiersAsync(Request(paged: false));
+            await CsvExporter.ExportAsync(
+                $"caisse-{DateTime.Now:yyyyMMdd}.csv",
+                ["Date", "Montant", "Type", "Nature", "Tiers", "Bien", "Projet", "Commentaire"],
+                all.Items.Select(c => (IReadOnlyList<object?>)new object?[]
+                    { c.Date, c.Amount, c.TransactionType, c.CashierType, c.EntityName, c.PropertyName, c.Project?.Name, c.Comment }));
+        }
+        catch (Exception ex)
+        {
+            DisplayError(ex.Message);
+        }
     }
 }

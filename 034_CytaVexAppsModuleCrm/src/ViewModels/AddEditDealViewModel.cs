@@ -71,6 +71,7 @@ public class AddEditDealViewModel : LazyLoadedViewModelBase
     private readonly Guid? _presetClientId;
     private bool _restoring;
     private bool _loading;
+    private int _propertiesVersion;
 
     public bool IsEditingExisting => _edit != null;
     /// <summary>
@@ -208,6 +209,7 @@ public class AddEditDealViewModel : LazyLoadedViewModelBase
     /// client first, the chosen property pinned even if it has since left the listing.</summary>
     private async Task RefreshPropertiesAsync()
     {
+        var version = ++_propertiesVersion;
         IsRefreshingProperties = true;
         try
         {
@@ -222,6 +224,8 @@ public class AddEditDealViewModel : LazyLoadedViewModelBase
                     suited.Add(match.PropertyId);
                 }
             }
+            // A refresh overtaken by a newer client pick leaves the list to it.
+            if (version != _propertiesVersion) return;
 
             var options = available
                 .Select(p => new PropertyOption(p, suitsClient: suited.Contains(p.PropertyId)))
@@ -255,6 +259,7 @@ public class AddEditDealViewModel : LazyLoadedViewModelBase
         catch (Exception ex)
         {
             AppLog.Error(ex, "Loading the deal editor's property list failed");
+            if (version != _propertiesVersion) return;
             // On failure the list is emptied rather than left stale; EditProperty keeps its value.
             Properties = [];
         }

@@ -188,22 +188,29 @@ public class LegalChainDetailViewModel : LazyLoadedViewModelBase, IEntityPage
     if (picked == null)
       return;
 
-    // The picked path comes escaped as a URI, so its local path is opened: unescaped, with no
-    // slash before a Windows drive letter.
-    var localPath = picked.Path.LocalPath;
-    await using var stream = new FileStream(localPath, FileMode.Open, FileAccess.Read);
-    using var memory = new MemoryStream();
-    // The whole file is copied into memory because UploadFile takes a byte array.
-    await stream.CopyToAsync(memory);
-
-    var fileName = Uri.UnescapeDataString(picked.Name);
-    var file = await _files.UploadFile(fileName, memory.ToArray());
-    // When the upload returns null, any previously pending attachment is kept unchanged.
-    if (file != null)
+    try
     {
-      _pendingAttachmentId = file.Id;
-      AttachedFileName = fileName;
-      this.RaisePropertyChanged("HasPendingAttachment");
+      // The picked path comes escaped as a URI, so its local path is opened: unescaped, with no
+      // slash before a Windows drive letter.
+      var localPath = picked.Path.LocalPath;
+      await using var stream = new FileStream(localPath, FileMode.Open, FileAccess.Read);
+      using var memory = new MemoryStream();
+      // The whole file is copied into memory because UploadFile takes a byte array.
+      await stream.CopyToAsync(memory);
+
+      var fileName = Uri.UnescapeDataString(picked.Name);
+      var file = await _files.UploadFile(fileName, memory.ToArray());
+      // When the upload returns null, any previously pending attachment is kept unchanged.
+      if (file != null)
+      {
+        _pendingAttachmentId = file.Id;
+        AttachedFileName = fileName;
+        this.RaisePropertyChanged("HasPendingAttachment");
+      }
+    }
+    catch (Exception ex)
+    {
+      ShowError(ex);
     }
   }
 

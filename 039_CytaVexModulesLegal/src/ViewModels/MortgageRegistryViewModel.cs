@@ -467,17 +467,26 @@ public partial class MortgageRegistryViewModel : PagedListViewModelBase
 
         // The storage path is a URI; its local path has escaped characters decoded (%20 becomes
         // a space) and no slash before a Windows drive letter.
-        var path = file.Path.LocalPath;
-        await using var stream = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-        // The upload takes a byte array, so the whole file is buffered in memory first.
-        await using var memory = new System.IO.MemoryStream();
-        await stream.CopyToAsync(memory);
+        try
+        {
+            var path = file.Path.LocalPath;
+            await using var stream = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read);
+            // The upload takes a byte array, so the whole file is buffered in memory first.
+            await using var memory = new System.IO.MemoryStream();
+            await stream.CopyToAsync(memory);
 
-        var fileName = System.Uri.UnescapeDataString(file.Name);
-        var uploaded = await _files.UploadFile(fileName, memory.ToArray());
-        // A null upload result is returned as null, so callers treat it like a cancel and keep
-        // their previous attachment.
-        return uploaded == null ? null : (uploaded.Id, fileName);
+            var fileName = System.Uri.UnescapeDataString(file.Name);
+            var uploaded = await _files.UploadFile(fileName, memory.ToArray());
+            // A null upload result, or a failure, is returned as null, so callers treat it like a
+            // cancel and keep their previous attachment.
+            return uploaded == null ? null : (uploaded.Id, fileName);
+        }
+        catch (System.Exception ex)
+        {
+            // The exception message is used as a localization key.
+            Report(LanguageLocalizer.Instance[ex.Message]);
+            return null;
+        }
     }
 
     /// <summary>

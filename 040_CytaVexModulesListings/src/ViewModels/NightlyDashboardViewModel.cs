@@ -30,6 +30,7 @@ public class NightlyDashboardViewModel : LazyLoadedViewModelBase, IRoutableViewM
     private readonly INightlyPerformanceService _performance;
     private readonly IEntityUi _entityUi;
     private NightlyDashboardDto _dashboard = new();
+    private int _loadVersion;
 
     public NightlyDashboardViewModel(INightlyPerformanceService performance, IEntityUi entityUi, IScreen screen = null)
     {
@@ -103,7 +104,12 @@ public class NightlyDashboardViewModel : LazyLoadedViewModelBase, IRoutableViewM
         if (From is not { } from || To is not { } to)
             return;
 
-        _dashboard = await _performance.GetAsync(from.Date, to.Date);
+        var version = ++_loadVersion;
+        var dashboard = await _performance.GetAsync(from.Date, to.Date);
+        // Setting a period changes From and To one after the other; only the latest load is shown.
+        if (version != _loadVersion)
+            return;
+        _dashboard = dashboard;
         Rows = _dashboard.Properties.Select(p => new NightlyRow(p)).ToList();
         BuildChart();
         foreach (var name in new[] { nameof(HasRows), nameof(HasChart), nameof(OccupancyText), nameof(NightsText), nameof(RevenueText),

@@ -64,6 +64,25 @@ public class ListingRecordTests
         window.Close();
     }
 
+    // LI02: a description edited from the record shows in the record once saved
+    [AvaloniaFact]
+    public async Task A_description_edited_from_the_record_shows_in_it_once_saved()
+    {
+        await Session.MasterAsync();
+        var listing = await ListingAsync(ListingKindType.Rent);
+        var record = ApplicationServiceProvider.CreateInstance<ListingOverviewViewModel>(listing);
+        await Session.LoadedAsync(record);
+
+        var (panel, opening) = await Session.PanelAsync(async () => await record.EditListingCommand.Execute());
+        var editor = Assert.IsType<AddEditListingViewModel>(panel);
+        editor.Description = "Villa lumineuse avec jardin.";
+        await editor.SaveCommand.Execute();
+        await opening;
+
+        Assert.Equal("Villa lumineuse avec jardin.", record.ListingDto.Description);
+        Assert.True(record.HasDescription);
+    }
+
     // LI03: photos are reordered and the cover chosen for publication; the bundle carries them
     [AvaloniaFact]
     public async Task Publication_reorders_the_photos_and_sets_the_cover()

@@ -181,7 +181,7 @@ public class ListingAppService : CrudAppServiceBase<Listing, ListingDto, Guid, L
 
     public async Task<ListingDto> GetListingWithPiecesIncludedAsync(Guid id)
     {
-        var listing = await Repository.GetAll()
+        var listing = await Repository.GetAll().AsNoTracking()
             .Include(c => c.Pieces).Include(c => c.Client).FirstOrDefaultAsync(c => c.Id == id);
 
         if (listing == null)

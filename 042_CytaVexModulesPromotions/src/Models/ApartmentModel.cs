@@ -86,7 +86,10 @@ public class ApartmentModel : ReactiveObject, IHasConcurrencyToken
                 return;
             }
             var index = Modes.Select(m => m.Dto.Id).ToList().IndexOf(mode.ModeId);
-            Modes[index].IsSelected = true;
+            if (index >= 0)
+            {
+                Modes[index].IsSelected = true;
+            }
         }
 
         InitializeModel();

@@ -624,9 +624,9 @@ public class AddProjectViewModel : ViewModelBase, ILazyLoaderViewModel
                     if (apartment.ApartmentModes == null) continue;
                     foreach (var item in apartment.ApartmentModes)
                     {
-                        // Throws if an apartment refers to a mode id that is not in the loaded
-                        // Mode list.
-                        Mode.Where(s => s.Id == item.ModeId).FirstOrDefault().IsSelected = true;
+                        // A mode id that is no longer in the loaded Mode list is skipped.
+                        var mode = Mode.Where(s => s.Id == item.ModeId).FirstOrDefault();
+                        if (mode != null) mode.IsSelected = true;
                     }
                 }
             }

@@ -463,7 +463,7 @@ namespace CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Apartments
             FacadesFilter ??= CreateSelectItemDtos(ApartmentsList, s => s.ApartmentFacade?.Name ?? "", "");
             FloorsFilter ??= CreateSelectItemDtos(ApartmentsList, s => s.Floor.Name, "");
             StatusFilter ??= CreateStatusFilter();
-            TypeDD ??= CreateSelectItemDtos(ApartmentsList, s => s.Name, "");
+            TypeDD ??= CreateSelectItemDtos(ApartmentsList, s => s.ApartmentType?.Name ?? "", "");
         }
 
         private ObservableCollection<SelectItemDto> CreateSelectItemDtos(IEnumerable<GetApartmentDto> source, Func<GetApartmentDto, string> selector, string defaultItemName)
@@ -514,9 +514,8 @@ namespace CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Apartments
             // until a real choice is made. The bloc and floor conditions dereference Floor and
             // Floor.Bloc directly, so each lot must have both for these filters to work.
             filteredApartmentsList = ApplyFilter(filteredApartmentsList, SelectedBloc, a => a.Floor.Bloc.Name == SelectedBloc?.Name);
-            // The type filter compares ApartmentTypeId with the Id of the chosen item. TypeDD
-            // items take the Id of the lot they were built from, not of a type.
-            filteredApartmentsList = ApplyFilter(filteredApartmentsList, SelectedType, a => SelectedType != null && a.ApartmentTypeId == SelectedType.Id);
+            // The type filter compares the lot's type name with the name of the chosen item.
+            filteredApartmentsList = ApplyFilter(filteredApartmentsList, SelectedType, a => SelectedType != null && a.ApartmentType?.Name == SelectedType.Name);
             filteredApartmentsList = ApplyFilter(filteredApartmentsList, SelectedFloor, a => a.Floor.Name == SelectedFloor?.Name);
             filteredApartmentsList = ApplyStatusFilter(filteredApartmentsList, SelectedStatus);
 

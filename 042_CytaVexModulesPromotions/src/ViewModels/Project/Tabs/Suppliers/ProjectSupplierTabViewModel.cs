@@ -401,9 +401,15 @@ public class ProjectSupplierTabViewModel : PagedListViewModelBase, IDisposable
         // The loaded flag is lowered for the whole sequence: links first, then the chain built
         // from them.
         Loaded(false);
-        await LoadAttachmentsAsync();
-        await LoadChainAsync();
-        Loaded(true);
+        try
+        {
+            await LoadAttachmentsAsync();
+            await LoadChainAsync();
+        }
+        finally
+        {
+            Loaded(true);
+        }
     }
 
     private async Task DoShowEditSupplierDialogAsync(GetSupplierProjectDto? selectedSupplier)

@@ -120,10 +120,8 @@ using File = cytaVex.Files.File;
                 // read there.
                 using (FileStream stream = System.IO.File.OpenRead(SelectedFile))
                 {
-                    // Define the relative path to the Documents folder
-                    string projectFullPath =
-                        Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"..\.."));
-                    // The folder sits two levels above the application base directory.
+                    // My Documents, so the folder does not depend on where the app is installed.
+                    string projectFullPath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
                     string documentPath = Path.Combine(projectFullPath, "CytaVexcDocuments");
                     // Ensure the directory exists
                     if (!Directory.Exists(documentPath))

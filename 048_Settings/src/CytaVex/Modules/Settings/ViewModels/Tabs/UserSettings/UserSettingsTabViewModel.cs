@@ -130,6 +130,10 @@ public class UserSettingsTabViewModel : LazyLoadedViewModelBase
 
         try
         {
+            // Waits for a pending picture upload so that the picture picked last is the one stored.
+            await Picture.WaitForUploadAsync();
+            UserData.ProfilePictureId = Picture.PictureId;
+
             var editUserDto = ObjectMapper.Map<EditUserDto>(UserData);
             await _userAppService.UpdateUserAsync(editUserDto);
 

@@ -224,6 +224,11 @@ namespace CytaVex.Modules.Settings.ViewModels.Tabs.User
                     // carry the current selection.
                     SelectedUser.RoleNames = selectedRoles.Select(x => x.Name).ToArray();
 
+                    // Waits for a pending picture upload so that the picture picked last is the
+                    // one stored.
+                    await Picture.WaitForUploadAsync();
+                    SelectedUser.ProfilePictureId = Picture.PictureId;
+
                     try
                     {
                         Loaded();

@@ -162,9 +162,9 @@ public class EditDocumentViewModel : ViewModelBase
             ServiceNotifications.Instance.RaiseIsBusyWithTask(true);
             using (var stream = System.IO.File.OpenRead(SelectedFile))
             {
-                // Two levels above the application's base directory. The folder is created on
-                // first use.
-                string parentDirectory = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..\\.."));
+                // My Documents, like the add dialog, so the target does not depend on where the
+                // app is installed. The folder is created on first use.
+                string parentDirectory = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
                 string folderPath = Path.Combine(parentDirectory, "CytaVexcDocuments");
 
                 if (!Directory.Exists(folderPath))

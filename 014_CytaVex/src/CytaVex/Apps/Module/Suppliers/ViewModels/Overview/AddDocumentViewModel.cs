@@ -114,9 +114,9 @@ namespace cytaVex.apps.Module.Suppliers.ViewModels.Overview
                 // Throws if no file was picked; the catch below then resets the busy flag.
                 using (var stream = File.OpenRead((string)selectedFile))
                 {
-                    // The shared folder sits two directory levels above the application base
-                    // directory and is created on first use.
-                    var url = Path.Combine(Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"..\..")), "CytaVexcDocuments");
+                    // The shared folder sits in My Documents, so it does not depend on where the
+                    // app is installed, and is created on first use.
+                    var url = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "CytaVexcDocuments");
                     if (!Directory.Exists(url))
                     {
                         Directory.CreateDirectory(url);

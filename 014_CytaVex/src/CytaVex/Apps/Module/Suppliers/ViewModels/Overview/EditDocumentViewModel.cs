@@ -101,7 +101,7 @@ namespace cytaVex.apps.Module.Suppliers.ViewModels.Overview
                 // stays open.
                 using (var stream = File.OpenRead((string)SelectedFile))
                 {
-                    var url = Path.Combine(Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"..\..")), "CytaVexcDocuments");
+                    var url = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "CytaVexcDocuments");
                     if (!Directory.Exists(url))
                     {
                         Directory.CreateDirectory(url);

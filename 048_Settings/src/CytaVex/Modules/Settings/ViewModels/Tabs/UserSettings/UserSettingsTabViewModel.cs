@@ -8,6 +8,7 @@ using System.Windows.Input;
 using CytaVex.Apps.MVVM.ViewModels;
 using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.Services.Localization;
+using CytaVex.Apps.MVVM.Services.Logging;
 using CytaVex.Apps.MVVM.Services.Theming;
 using CytaVex.Enums;
 using CytaVex.Files;
@@ -60,7 +61,17 @@ public class UserSettingsTabViewModel : LazyLoadedViewModelBase
         _activeInstance = this;
         // Kept in a field so Deactivate can remove this exact delegate; a fresh lambda there would
         // not match.
-        _userDataUpdatedHandler = async (_, _) => await LoadUserData();
+        _userDataUpdatedHandler = async (_, _) =>
+        {
+            try
+            {
+                await LoadUserData();
+            }
+            catch (Exception exception)
+            {
+                AppLog.Error(exception, "Reloading the user settings");
+            }
+        };
         ServiceNotifications.Instance.UserDataUpdatedEvent += _userDataUpdatedHandler;
 
         BeginLoading();

@@ -148,19 +148,26 @@ namespace CytaVex.Modules.Hr.ViewModels
                 FileTypeFilter = [new Avalonia.Platform.Storage.FilePickerFileType("Documents (*.pdf, *.jpg, *.png)") { Patterns = ["*.pdf", "*.jpg", "*.jpeg", "*.png"] }]
             })).FirstOrDefault();
             if (picked == null) return;
-            // The picker gives a file URI whose path is percent-encoded. LocalPath decodes it, so
-            // "%20" is a space again, and drops the slash before a Windows drive letter.
-            var path = picked.Path.LocalPath;
-            await using var stream = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-            await using var memory = new System.IO.MemoryStream();
-            await stream.CopyToAsync(memory);
-            var name = Uri.UnescapeDataString(picked.Name);
-            var file = await _files.UploadFile(name, memory.ToArray());
-            // When the upload returns null, the previous attachment and its name are kept.
-            if (file is not null)
+            try
             {
-                _justificationFileId = file.Id;
-                JustificationName = name;
+                // The picker gives a file URI whose path is percent-encoded. LocalPath decodes it, so
+                // "%20" is a space again, and drops the slash before a Windows drive letter.
+                var path = picked.Path.LocalPath;
+                await using var stream = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read);
+                await using var memory = new System.IO.MemoryStream();
+                await stream.CopyToAsync(memory);
+                var name = Uri.UnescapeDataString(picked.Name);
+                var file = await _files.UploadFile(name, memory.ToArray());
+                // When the upload returns null, the previous attachment and its name are kept.
+                if (file is not null)
+                {
+                    _justificationFileId = file.Id;
+                    JustificationName = name;
+                }
+            }
+            catch (Exception ex)
+            {
+                Report(ex.Message);
             }
         }
 

@@ -174,20 +174,29 @@ public class AddEditEmployeeViewModel : LazyLoadedViewModelBase
 		if (picked is null)
 			return;
 
-		// The picker path is URI-escaped, so "%20" must become a space before the file can be
-		// opened.
-		var localPath = picked.Path.LocalPath;
-		await using var stream = new FileStream(localPath, FileMode.Open, FileAccess.Read);
-		await using var memory = new MemoryStream();
-		await stream.CopyToAsync(memory);
-
-		var file = await _files.UploadFile(Uri.UnescapeDataString(picked.Name), memory.ToArray());
-
-		// If the upload returns null, any earlier photo id and HasPhoto stay as they were.
-		if (file != null)
+		try
 		{
-			_photoFileId = file.Id;
-			HasPhoto = true;
+			// The picker path is URI-escaped, so "%20" must become a space before the file can be
+			// opened.
+			var localPath = picked.Path.LocalPath;
+			await using var stream = new FileStream(localPath, FileMode.Open, FileAccess.Read);
+			await using var memory = new MemoryStream();
+			await stream.CopyToAsync(memory);
+
+			var file = await _files.UploadFile(Uri.UnescapeDataString(picked.Name), memory.ToArray());
+
+			// If the upload returns null, any earlier photo id and HasPhoto stay as they were.
+			if (file != null)
+			{
+				_photoFileId = file.Id;
+				HasPhoto = true;
+			}
+		}
+		catch (Exception exception)
+		{
+			// The exception message is used as the localization key.
+			Message = LanguageLocalizer.Instance[exception.Message];
+			this.RaisePropertyChanged(nameof(HasMessage));
 		}
 	}
 

@@ -340,9 +340,17 @@ public class AddSupplierViewModel : LazyLoadedViewModelBase, IClientAdderViewMod
 
         var filePath = pickedFile.Path.LocalPath;
         // This stream only feeds the preview bitmap. The upload opens its own stream inside the
-        // task, because this one is disposed when the method returns.
-        using var stream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
-        UserProfileImage = new Bitmap(stream);
+        // task, because this one is disposed when the try block ends.
+        try
+        {
+            using var stream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
+            UserProfileImage = new Bitmap(stream);
+        }
+        catch (Exception ex)
+        {
+            Error = ex.Message;
+            return;
+        }
 
         // An earlier upload is awaited before a new one starts. Uploads therefore run one at a
         // time, and each later one sees the id saved by the earlier one.

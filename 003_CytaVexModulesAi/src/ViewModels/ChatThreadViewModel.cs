@@ -481,11 +481,18 @@ public class ChatThreadViewModel : ViewModelBase
         if (picks.Count == 0)
             return;
 
-        // The whole file is read into memory, and Attach checks its size afterwards.
-        await using var stream = await picks[0].OpenReadAsync();
-        using var memory = new MemoryStream();
-        await stream.CopyToAsync(memory);
-        Attach(picks[0].Name, memory.ToArray());
+        try
+        {
+            // The whole file is read into memory, and Attach checks its size afterwards.
+            await using var stream = await picks[0].OpenReadAsync();
+            using var memory = new MemoryStream();
+            await stream.CopyToAsync(memory);
+            Attach(picks[0].Name, memory.ToArray());
+        }
+        catch (System.Exception exception)
+        {
+            AttachmentError = exception.Message;
+        }
     }
 
     // ---------------------------------------------------------------

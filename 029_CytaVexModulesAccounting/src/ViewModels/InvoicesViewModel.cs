@@ -510,10 +510,17 @@ public class InvoicesViewModel : PagedListViewModelBase, IRoutableViewModel
     {
         // Only the rows on the current page are exported, not the whole year. Column headers are
         // fixed and are not localized.
-        await CsvExporter.ExportAsync($"factures-{Year}",
-            ["Numero", "Date", "Client", "HT", "TVA", "TTC", "Reste", "Etat"],
-            Invoices.Select(i => (IReadOnlyList<object?>)
-                [i.Dto.Number, i.Dto.Date, i.ClientName, i.Dto.TotalExclTax, i.Dto.TotalTax, i.Dto.TotalInclTax,
-                    i.Dto.Outstanding, i.Dto.Status]).ToList());
+        try
+        {
+            await CsvExporter.ExportAsync($"factures-{Year}",
+                ["Numero", "Date", "Client", "HT", "TVA", "TTC", "Reste", "Etat"],
+                Invoices.Select(i => (IReadOnlyList<object?>)
+                    [i.Dto.Number, i.Dto.Date, i.ClientName, i.Dto.TotalExclTax, i.Dto.TotalTax, i.Dto.TotalInclTax,
+                        i.Dto.Outstanding, i.Dto.Status]).ToList());
+        }
+        catch (Exception ex)
+        {
+            DisplayError(ex.Message);
+        }
     }
 }

@@ -357,13 +357,17 @@ public class FinancialStatementsViewModel : ViewModelBase, IRoutableViewModel {
     private async Task ExportAsync() {
         // Rows are written income first, then expenses, assets and liabilities, with amounts
         // signed as displayed.
-        await CsvExporter.ExportAsync(
-            $"etats-financiers-{Year}",
-            new[] { "Section", "Code", "Compte", "Montant" },
-            Incomes.Select(l => new object[] { "Produits", l.Code, l.Name, l.Amount })
-                .Concat(Expenses.Select(l => new object[] { "Charges", l.Code, l.Name, l.Amount }))
-                .Concat(Assets.Select(l => new object[] { "Actif", l.Code, l.Name, l.Amount }))
-                .Concat(Liabilities.Select(l => new object[] { "Passif", l.Code, l.Name, l.Amount }))
-                .ToList());
+        try {
+            await CsvExporter.ExportAsync(
+                $"etats-financiers-{Year}",
+                new[] { "Section", "Code", "Compte", "Montant" },
+                Incomes.Select(l => new object[] { "Produits", l.Code, l.Name, l.Amount })
+                    .Concat(Expenses.Select(l => new object[] { "Charges", l.Code, l.Name, l.Amount }))
+                    .Concat(Assets.Select(l => new object[] { "Actif", l.Code, l.Name, l.Amount }))
+                    .Concat(Liabilities.Select(l => new object[] { "Passif", l.Code, l.Name, l.Amount }))
+                    .ToList());
+        } catch (Exception ex) {
+            DisplayError(ex.Message, 2);
+        }
     }
 }

@@ -177,12 +177,12 @@ public class VatDeclarationViewModel : LazyLoadedViewModelBase, IRoutableViewMod
 
     private Task ExportG50Async() => G50 is null
         ? Task.CompletedTask
-        : CsvExporter.ExportAsync($"g50-{Year}-{Month:D2}", ["Taux", "ChiffreAffairesHT", "TVA"],
-            G50.Collected.Select(line => new object[] { line.Rate, line.TurnoverExclTax, line.Tax }));
+        : RunAsync(() => CsvExporter.ExportAsync($"g50-{Year}-{Month:D2}", ["Taux", "ChiffreAffairesHT", "TVA"],
+            G50.Collected.Select(line => new object[] { line.Rate, line.TurnoverExclTax, line.Tax })));
 
     private Task ExportAsync() =>
-        CsvExporter.ExportAsync($"tva-{Year}", ["Mois", "TVACollectee", "TVADeductible", "TVAAPayer"],
-            Months.Select(month => new object[] { month.Dto.Month, month.Collected, month.Deductible, month.Payable }));
+        RunAsync(() => CsvExporter.ExportAsync($"tva-{Year}", ["Mois", "TVACollectee", "TVADeductible", "TVAAPayer"],
+            Months.Select(month => new object[] { month.Dto.Month, month.Collected, month.Deductible, month.Payable })));
 
     /// <summary>Locks the accounting period up to the last day of the chosen month.</summary>
     private async Task ConfirmLockAsync()

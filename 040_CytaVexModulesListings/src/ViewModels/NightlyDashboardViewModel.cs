@@ -139,14 +139,23 @@ public class NightlyDashboardViewModel : LazyLoadedViewModelBase, IRoutableViewM
         YAxes = [new Axis { MinLimit = 0, MaxLimit = 100, LabelsPaint = new SolidColorPaint(SKColor.Parse(Tok("GrayBrush"))), TextSize = 10, Labeler = value => value.ToString("0") + " %" }];
     }
 
-    private Task ExportAsync() =>
-        CsvExporter.ExportAsync(
-            "nuitees",
-            ["Annonce", "Ville", "Occupation", "Nuits occupees", "Nuits offertes", "Chiffre", "Sejours", "Annulations"],
-            Rows.Select<NightlyRow, object[]>(r => [
-                r.Name, r.City, r.Dto.OccupancyPercent, r.Dto.NightsOccupied, r.Dto.NightsOffered,
-                r.Dto.Revenue, r.Dto.StayCount, r.Dto.CancelledCount
-            ]));
+    private async Task ExportAsync()
+    {
+        try
+        {
+            await CsvExporter.ExportAsync(
+                "nuitees",
+                ["Annonce", "Ville", "Occupation", "Nuits occupees", "Nuits offertes", "Chiffre", "Sejours", "Annulations"],
+                Rows.Select<NightlyRow, object[]>(r => [
+                    r.Name, r.City, r.Dto.OccupancyPercent, r.Dto.NightsOccupied, r.Dto.NightsOffered,
+                    r.Dto.Revenue, r.Dto.StayCount, r.Dto.CancelledCount
+                ]));
+        }
+        catch (Exception ex)
+        {
+            DisplayError(ex.Message);
+        }
+    }
 
     private async Task OpenListingAsync(NightlyRow row)
     {

@@ -286,10 +286,17 @@ public class ProjectListViewModel : PagedListViewModelBase, IRoutableViewModel
 
     private async Task Export()
     {
-        await CsvExporter.ExportAsync(
-            $"projects-{DateTime.Now:yyyyMMdd}.csv",
-            ["Projet", "Adresse", "Blocs", "Total", "Statut"],
-            ProjectsList.Select(p => (IReadOnlyList<object?>)[p.Name, p.Address, p.BlocksQty, p.OverAllTotal, p.CurrentProjectStatus]));
+        try
+        {
+            await CsvExporter.ExportAsync(
+                $"projects-{DateTime.Now:yyyyMMdd}.csv",
+                ["Projet", "Adresse", "Blocs", "Total", "Statut"],
+                ProjectsList.Select(p => (IReadOnlyList<object?>)[p.Name, p.Address, p.BlocksQty, p.OverAllTotal, p.CurrentProjectStatus]));
+        }
+        catch (Exception ex)
+        {
+            DisplayError(LanguageLocalizer.Instance[ex.Message]);
+        }
     }
 
     #endregion View methods

@@ -102,18 +102,8 @@ public class ReserveRowMenuTests
         {
             PropertyId = Guid.NewGuid(), PropertyLabel = "C3", Location = "Cuisine", Description = "Évier qui fuit", Severity = ReserveSeverity.Minor
         });
-        var page = ApplicationServiceProvider.CreateInstance<ReservesViewModel>();
-        page.Search = saved.Number;
-        await page.RefreshCommand.Execute();
-
-        AssignReserveViewModel panel = null;
-        EventHandler<SlidingContent> seen = (_, content) => panel = content.ContentVm as AssignReserveViewModel;
-        SlidingContentService.Instance.OpenSlidingContentEvent += seen;
-        var assigning = page.AssignCommand.Execute(page.Reserves.Single(r => r.Dto.Id == saved.Id)).ToTask();
-        for (var i = 0; i < 200 && panel?.IsLoaded != true; i++)
-            await Task.Delay(25);
-        SlidingContentService.Instance.OpenSlidingContentEvent -= seen;
-        panel!.SelectedSupplier = panel.Suppliers.Single(s => s.Id == supplier.Id);
+        var (panel, assigning) = await AssignPanelAsync(saved);
+        panel.SelectedSupplier = panel.Suppliers.Single(s => s.Id == supplier.Id);
         for (var i = 0; i < 200 && !panel.HasOrders; i++)
             await Task.Delay(25);
         panel.SelectedOrder = Assert.Single(panel.Orders, o => o.Id == order.Id);
@@ -131,6 +121,25 @@ public class ReserveRowMenuTests
         {
             PropertyId = Guid.NewGuid(), PropertyLabel = "D4", Location = "Entrée", Description = "Porte qui frotte", Severity = ReserveSeverity.Minor
         });
+        var (panel, _) = await AssignPanelAsync(saved);
+        var window = new Window { Content = new AssignReserveView { DataContext = panel }, Height = 900 };
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        var suppliers = window.GetVisualDescendants().OfType<ComboBox>().First(box => ReferenceEquals(box.ItemsSource, panel.Suppliers));
+        Assert.True(suppliers.IsEffectivelyVisible);
+
+        window.GetVisualDescendants().OfType<CheckBox>().Single().IsChecked = true;
+        Dispatcher.UIThread.RunJobs();
+
+        Assert.True(panel.IsTeamMode);
+        Assert.False(suppliers.IsEffectivelyVisible);
+        await panel.CancelCommand.Execute();
+        window.Close();
+    }
+
+    /// <summary>Opens the assign panel of a saved reserve from the reserves page; the task ends when the panel closes.</summary>
+    private static async Task<(AssignReserveViewModel Panel, Task Assigning)> AssignPanelAsync(ReserveDto saved)
+    {
         var page = ApplicationServiceProvider.CreateInstance<ReservesViewModel>();
         page.Search = saved.Number;
         await page.RefreshCommand.Execute();
@@ -138,22 +147,10 @@ public class ReserveRowMenuTests
         AssignReserveViewModel panel = null;
         EventHandler<SlidingContent> seen = (_, content) => panel = content.ContentVm as AssignReserveViewModel;
         SlidingContentService.Instance.OpenSlidingContentEvent += seen;
-        _ = page.AssignCommand.Execute(page.Reserves.Single(r => r.Dto.Id == saved.Id)).ToTask();
+        var assigning = page.AssignCommand.Execute(page.Reserves.Single(r => r.Dto.Id == saved.Id)).ToTask();
         for (var i = 0; i < 200 && panel?.IsLoaded != true; i++)
             await Task.Delay(25);
         SlidingContentService.Instance.OpenSlidingContentEvent -= seen;
-        var window = new Window { Content = new AssignReserveView { DataContext = panel }, Height = 900 };
-        window.Show();
-        Dispatcher.UIThread.RunJobs();
-        var suppliers = window.GetVisualDescendants().OfType<ComboBox>().First(box => ReferenceEquals(box.ItemsSource, panel!.Suppliers));
-        Assert.True(suppliers.IsEffectivelyVisible);
-
-        window.GetVisualDescendants().OfType<CheckBox>().Single().IsChecked = true;
-        Dispatcher.UIThread.RunJobs();
-
-        Assert.True(panel!.IsTeamMode);
-        Assert.False(suppliers.IsEffectivelyVisible);
-        await panel.CancelCommand.Execute();
-        window.Close();
+        return (panel!, assigning);
     }
 }

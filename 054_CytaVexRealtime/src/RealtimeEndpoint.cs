@@ -21,7 +21,7 @@ public static class RealtimeEndpoint
     /// string, or <c>null</c> when real-time cannot or should not operate (LocalDB, or an
     /// address that cannot be derived from the connection string).
     /// </summary>
-    public static Uri Resolve(string sqlHost, int port = 5601)
+    public static Uri Resolve(string sqlHost, int port = RealtimeContract.DefaultPort)
     {
         if (string.IsNullOrWhiteSpace(sqlHost))
         {

@@ -1,8 +1,7 @@
 namespace CytaVex.Modularity;
 
 /// <summary>
-/// Ausgabekanal einer KI-Aktion — entscheidet, WOHIN das Token gestreamt wird (Beschluss 2026-07-07,
-/// Ordner docs/Rahmenarchitektur/Umsetzung.md §10.13: Token-Streaming in den destinierten Kanal).
+/// Ausgabekanal einer KI-Aktion — entscheidet, WOHIN das Token gestreamt wird (Token-Streaming in den destinierten Kanal).
 /// </summary>
 public enum AiActionChannel
 {

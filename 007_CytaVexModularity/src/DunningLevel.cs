@@ -1,8 +1,8 @@
 namespace CytaVex.Modularity;
 
 /// <summary>
-/// Mahnstufe eines regeltreuen Vollzugsvorschlags je Posten — gestaffelt nach Überfälligkeit (Beschluss
-/// AV-#016). Tonalität des Formulierungsvorschlags richtet sich nach der Stufe (behutsam → bestimmt →
+/// Mahnstufe eines regeltreuen Vollzugsvorschlags je Posten — gestaffelt nach Überfälligkeit.
+/// Tonalität des Formulierungsvorschlags richtet sich nach der Stufe (behutsam → bestimmt →
 /// letzte Erinnerung vor Verzug).
 /// </summary>
 public enum DunningLevel

@@ -1,10 +1,10 @@
-// IA sans héritage : le [T11] déclare DEUX fournisseurs (proxy ET direct) aux mêmes jeux
+// IA sans héritage : il y a DEUX fournisseurs (proxy ET direct) aux mêmes jeux
 // de méthodes, sans qu'aucun n'hérite de l'autre. Cohérence sans héritage : ce
 // routeur ORNE les deux et choisit DYNAMIQUEMENT — clé BYOK fournie ⇒ direct (le plafond proxy ne
 // s'applique pas, le coût est porté par la clé fournie) ; sinon ⇒ proxy (taxe + quota). La clé = le
 // choix. Les endpoints par défaut et le proxy sont injectés (forme sécurisée, pas de secret ici).
-// T13 — un moteur LOCAL (aiSelection=local), s'il est disponible, l'emporte sur l'un et l'autre : le
-// repli hors-ligne [T12], branché sans que rien en remonte (même contrat, autre fournisseur).
+// Un moteur LOCAL (aiSelection=local), s'il est disponible, l'emporte sur l'un et l'autre : le
+// repli hors-ligne, branché sans que rien en remonte (même contrat, autre fournisseur).
 
 using CytaVex.Modularity;
 
@@ -21,7 +21,7 @@ public sealed class AiProviderSelector : IAiProvider, IAiQuotaSource, IAiKeyVali
     private readonly IAiSecretStore _secrets;
     private readonly Func<IAiProvider> _direct;     // le moteur direct, avec la clé donnée par l'appelant
     private readonly Func<IAiProvider> _proxy;      // le moteur proxy (taxe + quota)
-    private readonly Func<IAiProvider> _local;      // le moteur LOCAL [T13] — null s'il n'est pas sélectionné
+    private readonly Func<IAiProvider> _local;      // le moteur LOCAL — null s'il n'est pas sélectionné
     private readonly Func<string, IAiProvider> _validate;
 
     /// <summary>
@@ -94,7 +94,7 @@ public sealed class AiProviderSelector : IAiProvider, IAiQuotaSource, IAiKeyVali
         // Le moteur sélectionné ne sait pas streamer : le flux reste vide.
     }
 
-    // Les OUTILS [T12] passent par le MÊME choix que l'interrogation et le flux : le local l'emporte
+    // Les OUTILS passent par le MÊME choix que l'interrogation et le flux : le local l'emporte
     // s'il est là, sinon le direct (clé fournie), sinon le proxy — les données ne fuient pas plus par
     // les outils que par la question (BUNKER strict). Un moteur sélectionné sans outils [le proxy, par
     // construction] ignore le service : la réponse reste servie, rien ne remonte (même contrat).
@@ -104,7 +104,7 @@ public sealed class AiProviderSelector : IAiProvider, IAiQuotaSource, IAiKeyVali
             ? tooled.ContinueAsync(request, tools, exchanges, cancellationToken)
             : Task.FromResult(new AiToolTurn(null, null, null, 0, 0, "outils indisponibles"));
 
-    // Les OUTILS EN FLUX [T15] : le MÊME routage — local, sinon direct, sinon proxy — ET le même
+    // Les OUTILS EN FLUX : le MÊME routage — local, sinon direct, sinon proxy — ET le même
     // repli : un moteur qui ne sait pas diffuser les tours d'outils le sert, en lieu et place, en
     // UNE réponse sans flux (un bloc unique au tour final). Rien n'est perdu, rien ne contourne.
     public async IAsyncEnumerable<AiToolChunk> ContinueStreamAsync(AiRequest request, IReadOnlyList<IAiTool> tools,
@@ -130,7 +130,7 @@ public sealed class AiProviderSelector : IAiProvider, IAiQuotaSource, IAiKeyVali
         yield return new AiToolChunk(null, turn);
     }
 
-    // Les plongements [T13] passent par le MÊME choix — local d'abord, puis direct, puis proxy —
+    // Les plongements passent par le MÊME choix — local d'abord, puis direct, puis proxy —
     // pour que la question, les documents ET les vecteurs restent sur place en mode bunker.
     // Un moteur sélectionné sans plongements [le proxy, par construction] ⇒ indisponible : le
     // pendant des outils et du flux (repli, jamais refus ni contournement).

@@ -183,22 +183,22 @@ public sealed class DocumentUnderstandingService : IDocumentUnderstanding, IPurc
             var header = root.TryGetProperty("supplier", out var s) && s.ValueKind == JsonValueKind.Object ? (JsonElement?)s : null;
             // The local function is static, so it cannot capture `header`. It takes the element as
             // a parameter instead.
-            static string? H(string name, ref JsonElement? a) => a is { } h ? Str(h, name) : null;
-            var name = H("name", ref header) ?? Str(root, "supplier_name");
-            var nif = H("nif", ref header) ?? Str(root, "supplier_tax_id");
+            static string? HeaderField(string name, ref JsonElement? block) => block is { } element ? Str(element, name) : null;
+            var name = HeaderField("name", ref header) ?? Str(root, "supplier_name");
+            var nif = HeaderField("nif", ref header) ?? Str(root, "supplier_tax_id");
             var supplier = new ExtractedSupplier
             {
                 CompanyName = name,
-                CompanyAddress = H("address", ref header),
-                CompanyCity = H("city", ref header),
-                Country = H("country", ref header),
-                Phone = H("phone", ref header),
-                Fax = H("fax", ref header),
-                Email = H("email", ref header),
-                Website = H("website", ref header),
+                CompanyAddress = HeaderField("address", ref header),
+                CompanyCity = HeaderField("city", ref header),
+                Country = HeaderField("country", ref header),
+                Phone = HeaderField("phone", ref header),
+                Fax = HeaderField("fax", ref header),
+                Email = HeaderField("email", ref header),
+                Website = HeaderField("website", ref header),
                 Tva = nif,
-                Nis = H("nis", ref header),
-                CompantRegistrationNumber = H("rc", ref header),
+                Nis = HeaderField("nis", ref header),
+                CompantRegistrationNumber = HeaderField("rc", ref header),
             };
 
             // Tous les noms portés par la page, dans l'ordre.

@@ -64,7 +64,7 @@ namespace CytaVex.Installer.Core
         }
 
         /// <summary>Every key with its French and English text.</summary>
-        public static IReadOnlyDictionary<string, (string fr, string us)> All { get { return S; } }
+        public static IReadOnlyDictionary<string, (string fr, string us)> All { get { return Texts; } }
 
         /// <summary>
         /// Keys must be unique. A duplicate key in this initializer throws ArgumentException when
@@ -73,7 +73,7 @@ namespace CytaVex.Installer.Core
         /// so the placeholders are filled. Both columns of such an entry should use the same
         /// placeholder indexes, because the same args are applied to whichever column is active.
         /// </summary>
-        private static readonly Dictionary<string, (string fr, string us)> S = new Dictionary<string, (string fr, string us)>
+        private static readonly Dictionary<string, (string fr, string us)> Texts = new Dictionary<string, (string fr, string us)>
         {
             { "Title", (fr: "Installation de CytaVex", us: "CytaVex Setup") },
             { "WelcomeTitle", (fr: "Bienvenue", us: "Welcome") },
@@ -295,9 +295,9 @@ namespace CytaVex.Installer.Core
         public static string T(string key)
         {
             (string fr, string us) row;
-            // The key lookup is case-sensitive because S uses the default string comparer. "title"
+            // The key lookup is case-sensitive because Texts uses the default string comparer. "title"
             // does not find "Title" and is returned as the key itself.
-            if (key == null || !S.TryGetValue(key, out row))
+            if (key == null || !Texts.TryGetValue(key, out row))
             {
                 // A null key yields an empty string rather than null, so callers can concatenate
                 // or format the result without a null check. An unknown key is returned unchanged,

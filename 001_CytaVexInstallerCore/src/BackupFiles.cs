@@ -45,7 +45,7 @@ namespace CytaVex.Installer.Core
         private static DateTime? Stamp(string text) =>
             DateTime.TryParseExact(text, StampFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out var at)
                 ? at
-                : (DateTime?)null;
+                : null;
 
         private static string SafeName(string database)
         {

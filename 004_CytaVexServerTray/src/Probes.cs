@@ -186,7 +186,7 @@ namespace CytaVex.ServerTray
                                "WHERE type = 'D' AND database_name NOT IN (N'master', N'model', N'msdb');", connection) { CommandTimeout = 3 })
                     {
                         var last = backup.ExecuteScalar();
-                        lastBackup = last is DateTime at ? at : (DateTime?)null;
+                        lastBackup = last is DateTime at ? at : null;
                     }
                 }
             }

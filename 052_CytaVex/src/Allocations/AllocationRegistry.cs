@@ -48,9 +48,9 @@ public sealed class AllocationRegistry : IAllocationRegistry
             }
 
             var resolved = await provider.NamesAsync(ids);
-            foreach (var id in group)
+            foreach (var allocation in group)
             {
-                names[id] = resolved.TryGetValue(id.Id, out var name) && !string.IsNullOrWhiteSpace(name)
+                names[allocation] = resolved.TryGetValue(allocation.Id, out var name) && !string.IsNullOrWhiteSpace(name)
                     ? name
                     : group.Key;
             }

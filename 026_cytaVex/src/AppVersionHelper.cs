@@ -12,12 +12,12 @@ public class AppVersionHelper
     public const string Version = "8.0.0.0";
 
     public static DateTime ReleaseDate =>
-        LzyReleaseDate.Value;
+        LazyReleaseDate.Value;
 
     /// <summary>
     /// Computed once on first access, from the assembly file's last-write time.
     /// </summary>
-    private static readonly Lazy<DateTime> LzyReleaseDate = new(() =>
+    private static readonly Lazy<DateTime> LazyReleaseDate = new(() =>
         new FileInfo(typeof(AppVersionHelper).GetAssembly().Location).LastWriteTime
     );
 }

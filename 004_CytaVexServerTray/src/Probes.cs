@@ -185,8 +185,7 @@ namespace CytaVex.ServerTray
                                "SELECT MAX(backup_finish_date) FROM msdb.dbo.backupset " +
                                "WHERE type = 'D' AND database_name NOT IN (N'master', N'model', N'msdb');", connection) { CommandTimeout = 3 })
                     {
-                        var last = backup.ExecuteScalar();
-                        lastBackup = last is DateTime at ? at : null;
+                        lastBackup = backup.ExecuteScalar() is DateTime at ? at : null;
                     }
                 }
             }

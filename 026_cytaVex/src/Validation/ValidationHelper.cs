@@ -18,7 +18,6 @@ public static class ValidationHelper
             return false;
         }
 
-        var regex = new Regex(EmailRegex);
-        return regex.IsMatch(value);
+        return new Regex(EmailRegex).IsMatch(value);
     }
 }

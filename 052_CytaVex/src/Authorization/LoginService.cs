@@ -40,8 +40,7 @@ public class LoginService
         if (_userManager.SupportsUserLockout && await _userManager.IsLockedOutAsync(user))
             return new LoginResult(LoginStatus.LockedOut);
 
-        var passwordOk = await _userManager.CheckPasswordAsync(user, password);
-        if (!passwordOk)
+        if (!await _userManager.CheckPasswordAsync(user, password))
         {
             // A failed attempt counts toward lockout only when the caller asks for it and the
             // store supports lockout.

@@ -12,7 +12,7 @@ public sealed class AiGate
     /// </summary>
     public AiAvailability Availability => !_environment.IsLicensed ? AiAvailability.NotLicensed
         : _environment.Consent is not { } consent ? AiAvailability.NoConsent
-        : consent.TextVersion < 1 ? AiAvailability.ConsentOutdated
+        : consent.TextVersion < AiConsentText.Version ? AiAvailability.ConsentOutdated
         : !_environment.IsOnline ? AiAvailability.Offline
         : AiAvailability.Available;
 

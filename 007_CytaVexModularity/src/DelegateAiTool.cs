@@ -5,7 +5,7 @@ namespace CytaVex.Modularity;
 /// tool, which (unlike a module tool) lives next to the screens it works against
 /// and wants none of the module registration machinery.
 ///
-/// It lives in Apps.Sdk so both the host and any module can use it without
+/// It lives in CytaVex.Modularity so both the host and any module can use it without
 /// pulling in each other.
 /// </summary>
 public sealed class DelegateAiTool : IAiTool

@@ -1,7 +1,7 @@
 namespace CytaVex.Modularity;
 
 /// <summary>
-/// Ein einzelner Berechtigungs-Eintrag aus <see cref="IModule.DescribePermissions"/> (Ordner
+/// Ein einzelner Berechtigungs-Eintrag aus <see cref="IFeatureModule.GetPermissionContributions"/> (Ordner
 /// docs/Rahmenarchitektur/Prinzipien.md §2). Der Host baut daraus zur Laufzeit eine flache
 /// <see cref="PermissionDefinition"/>-Liste im <see cref="CytaVex.Security.IPermissionDefinitionContext"/>.
 /// </summary>

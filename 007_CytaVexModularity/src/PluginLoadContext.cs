@@ -23,12 +23,12 @@ public sealed class PluginLoadContext : AssemblyLoadContext
     /// </summary>
     public PluginLoadContext(string pluginPath)
         : base(Path.GetFileNameWithoutExtension(pluginPath), isCollectible: false)
-        // false = geladene Module leben bis Prozessende; nötig für die Host↔Modul-Vertragstypen (ModuleBase etc.).
+        // false = geladene Module leben bis Prozessende; nötig für die Host↔Modul-Vertragstypen (FeatureModuleBase etc.).
         => _resolver = new AssemblyDependencyResolver(pluginPath);
 
     protected override Assembly? Load(AssemblyName assemblyName)
     {
-        // Geteilte Assemblies (der Vertrag Platform.Contracts, Avalonia usw.) NICHT aus dem Plugin
+        // Geteilte Assemblies (der Vertrag CytaVex.Modularity, Avalonia usw.) NICHT aus dem Plugin
         // laden: ist der Name bereits im Default-Kontext (= Host) geladen, dort auflösen — sonst
         // entstünden zwei verschiedene Typen desselben Namens und der Vertrag passte nicht zusammen.
         if (AssemblyLoadContext.Default.Assemblies

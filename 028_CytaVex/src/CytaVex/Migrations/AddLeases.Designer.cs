@@ -1,25 +1,14 @@
+#nullable disable
+
 using CytaVex.EntityFrameworkCore;
-using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
-using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
-
-#nullable disable
 
 namespace CytaVex.Migrations
 {
+    [DbContext(typeof(PlatformDbContext))]
+    [Migration("20260812123631_AddLeases")]
     public partial class AddLeases : Migration
     {
-        /// <inheritdoc />
-        protected override void Down(MigrationBuilder migrationBuilder)
-        {
-            migrationBuilder.DropTable(
-                name: "LeaseRents",
-                schema: "rentals");
-
-            migrationBuilder.DropTable(
-                name: "Leases",
-                schema: "rentals");
-        }
     }
 }

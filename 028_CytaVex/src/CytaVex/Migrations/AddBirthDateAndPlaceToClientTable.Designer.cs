@@ -1,14 +1,15 @@
-#nullable disable
-
 using CytaVex.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 
+#nullable disable
+
 namespace CytaVex.Migrations
 {
+    /// <inheritdoc />
     [DbContext(typeof(PlatformDbContext))]
-    [Migration("20260812123631_AddLeases")]
-    public partial class AddLeases : Migration
+    [Migration("20241216073424_AddBirthDateAndPlaceToClientTable")]
+    public partial class AddBirthDateAndPlaceToClientTable : Migration
     {
     }
 }

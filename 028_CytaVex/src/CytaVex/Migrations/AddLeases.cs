@@ -1,0 +1,25 @@
+using CytaVex.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+
+#nullable disable
+
+namespace CytaVex.Migrations
+{
+    public partial class AddLeases : Migration
+    {
+        /// <inheritdoc />
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.DropTable(
+                name: "LeaseRents",
+                schema: "rentals");
+
+            migrationBuilder.DropTable(
+                name: "Leases",
+                schema: "rentals");
+        }
+    }
+}

@@ -5,7 +5,7 @@ namespace CytaVex.Migrations;
 
 /// <summary>
 /// Reprend, chez le Deal et la relance, la colonne locale « qui s'en charge »
-/// dans collab.EntityAssignments, puis supprime ces colonnes (AB#1284).
+/// dans collab.EntityAssignments, puis supprime ces colonnes.
 /// </summary>
 [DbContext(typeof(EntityFrameworkCore.PlatformDbContext))]
 [Migration("20260922203205_AssignmentIsOneFactPerRecord")]

@@ -5,16 +5,16 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace CytaVex.Migrations
 {
     /// <summary>
-    /// Native entity rename epic:
-    /// 1. AbpUsers               → Users               (EOC-58)
-    /// 2. AspNetUsers            → Users (rename)       (EOC-58)
-    /// 3. AbpRoles/AspNetRoles   → Roles                (EOC-59)
-    /// 4. AbpSettings, AbpBackgroundJobs, AbpFeatures… → dropped (EOC-60b)
-    /// 5. AbpTenants dropped, native Tenants created    (EOC-60c)
-    /// 6. CompanyUsers.RoleId, CompanyRole.RoleId       → int → long  (EOC-60d)
-    /// 7. RolePermissions.RoleId int → long             (EOC-60d)
-    /// 8. UserRoles (new join table)                    (EOC-60d)
-    /// 9. Drop AbpUserRoles, AbpUserClaims, …           (EOC-60d)
+    /// Native entity renames:
+    /// 1. AbpUsers               → Users
+    /// 2. AspNetUsers            → Users (rename)
+    /// 3. AbpRoles/AspNetRoles   → Roles
+    /// 4. AbpSettings, AbpBackgroundJobs, AbpFeatures… → dropped
+    /// 5. AbpTenants dropped, native Tenants created
+    /// 6. CompanyUsers.RoleId, CompanyRole.RoleId       → int → long
+    /// 7. RolePermissions.RoleId int → long
+    /// 8. UserRoles (new join table)
+    /// 9. Drop AbpUserRoles, AbpUserClaims, …
     /// </summary>
     [Microsoft.EntityFrameworkCore.Infrastructure.DbContext(typeof(CytaVex.EntityFrameworkCore.PlatformDbContext))]
     [Migration("20260413172935_NativeEntities")]
@@ -81,7 +81,7 @@ namespace CytaVex.Migrations
                         EXEC('ALTER TABLE RolePermissions DROP CONSTRAINT [' + @fkRPName + ']');
                 END");
 
-            // Drop Abp/AspNet legacy intermediate tables (EOC-60d)
+            // Drop Abp/AspNet legacy intermediate tables
             // The legacy user-role tables are kept until UserRoles exists and their rows are copied.
             // Their foreign keys are removed here so they do not block the role table drops in 3d.
             migrationBuilder.Sql(@"
@@ -112,7 +112,7 @@ namespace CytaVex.Migrations
             migrationBuilder.Sql("IF OBJECT_ID('AspNetUserTokens','U') IS NOT NULL DROP TABLE AspNetUserTokens;");
 
             // ======================================================
-            // STEP 2 — EOC-58: Rename AbpUsers → Users + column renames,
+            // STEP 2 — Rename AbpUsers → Users + column renames,
             //                 or rename AspNetUsers → Users
             // ======================================================
 
@@ -171,7 +171,7 @@ namespace CytaVex.Migrations
                 END");
 
             // ======================================================
-            // STEP 3 — EOC-59: Create native Roles table and migrate data
+            // STEP 3 — Create native Roles table and migrate data
             // ======================================================
 
             // 3a. Create native Roles table (replaces both AbpRoles and AspNetRoles)
@@ -280,7 +280,7 @@ namespace CytaVex.Migrations
             migrationBuilder.Sql("IF OBJECT_ID('AspNetRoles','U') IS NOT NULL DROP TABLE AspNetRoles;");
 
             // ======================================================
-            // STEP 4 — EOC-60b: Drop legacy ABP settings / infra tables
+            // STEP 4 — Drop legacy ABP settings / infra tables
             // ======================================================
             // First drop any remaining FK constraints referencing Abp* tables
             migrationBuilder.Sql(@"
@@ -345,7 +345,7 @@ namespace CytaVex.Migrations
             migrationBuilder.Sql("IF OBJECT_ID('AbpAuditLogActions','U')            IS NOT NULL DROP TABLE AbpAuditLogActions;");
 
             // ======================================================
-            // STEP 5 — EOC-60d: Widen int → long for RoleId columns
+            // STEP 5 — Widen int → long for RoleId columns
             // NOTE: FKs were dropped in STEP 1, so we can safely ALTER.
             // ======================================================
 
@@ -395,7 +395,7 @@ namespace CytaVex.Migrations
                 END");
 
             // ======================================================
-            // EOC-60d — Create UserRoles table (replaces AbpUserRoles + AspNetUserRoles)
+            // Create UserRoles table (replaces AbpUserRoles + AspNetUserRoles)
             // ======================================================
             migrationBuilder.Sql(@"
                 IF NOT EXISTS (SELECT 1 FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'UserRoles')
@@ -439,7 +439,7 @@ namespace CytaVex.Migrations
                 END");
 
             // ======================================================
-            // EOC-60d — Create native Tenants table
+            // Create native Tenants table
             // We create a new native Tenants table so the entity can be mapped
             // independently of the deleted Abp* infrastructure.
             // ======================================================
@@ -457,7 +457,7 @@ namespace CytaVex.Migrations
                 END");
 
             // ======================================================
-            // EOC-60d — Create RolePermissions table with long RoleId
+            // Create RolePermissions table with long RoleId
             // The table may already exist as int → widen it.
             // ======================================================
             migrationBuilder.Sql(@"
@@ -506,7 +506,7 @@ namespace CytaVex.Migrations
                         FOREIGN KEY (RoleId) REFERENCES Roles(Id) ON DELETE CASCADE;");
 
             // ======================================================
-            // EOC-60d — Create native AuditLogs table
+            // Create native AuditLogs table
             // Replaces the dropped AbpAuditLogs table.
             // ======================================================
             migrationBuilder.Sql(@"
@@ -523,7 +523,7 @@ namespace CytaVex.Migrations
                 END");
 
             // ======================================================
-            // EOC-60d — Re-create FKs from CompanyUsers to new tables
+            // Re-create FKs from CompanyUsers to new tables
             // (FKs were dropped in STEP 1 because target tables changed)
             // ======================================================
             migrationBuilder.Sql(@"

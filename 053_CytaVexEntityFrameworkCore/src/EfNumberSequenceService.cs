@@ -19,16 +19,15 @@ public sealed class EfNumberSequenceService : INumberSequenceService
         // The year comes from the server's local clock, so around New Year it follows the server
         // time zone, not UTC.
         var localYear = year ?? DateTime.UtcNow.ToLocalTime().Year;
-        var forYear = localYear;
 
         // Only the counter row not tied to a document counts. SingleOrDefaultAsync throws if
         // several rows match for the same key and year.
         var tracked = await _context.NumberSequences
-            .Where(s => s.Key == key && s.YearStamp == forYear && s.DocumentId == null)
+            .Where(s => s.Key == key && s.YearStamp == localYear && s.DocumentId == null)
             .SingleOrDefaultAsync();
         if (tracked is null)
         {
-            tracked = NumberSequence.GetNextYearlyNumber(key, forYear);
+            tracked = NumberSequence.GetNextYearlyNumber(key, localYear);
             _context.NumberSequences.Add(tracked);
             // The new counter row is saved before the first increment is taken from it.
             await _context.SaveChangesAsync();

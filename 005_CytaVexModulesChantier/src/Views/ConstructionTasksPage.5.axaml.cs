@@ -1,9 +1,0 @@
-using Avalonia.Controls;
-using Avalonia.ReactiveUI;
-using CytaVex.Modules.Chantier.ViewModels;
-
-namespace CytaVex.Modules.Chantier.Views;
-
-public partial class ConstructionTasksPage : ReactiveUserControl<ConstructionTasksViewModel>
-{
-}

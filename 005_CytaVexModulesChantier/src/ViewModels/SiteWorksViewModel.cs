@@ -68,7 +68,7 @@ public partial class SiteWorksViewModel : LazyLoadedViewModelBase
     [Reactive] public ObservableCollection<SiteWorkMilestoneRow> Milestones { get; set; } = new();
     [Reactive] public ConstructionProgressDto? Progress { get; set; }
 
-    /// <summary>Une ligne par phase, budget saisissable (§1.7).</summary>
+    /// <summary>Une ligne par phase, budget saisissable.</summary>
     [Reactive] public ObservableCollection<PhaseBudgetRow> BudgetRows { get; set; } = new();
 
     [Reactive] public PhaseBudgetReportDto? BudgetReport { get; set; }
@@ -160,7 +160,7 @@ public partial class SiteWorksViewModel : LazyLoadedViewModelBase
         // A null row is ignored without any message.
         if (row is null) return;
 
-        // §1.7 — le chiffre se lit tel qu'il est tapé ; un montant négatif ou
+        // Le chiffre se lit tel qu'il est tapé ; un montant négatif ou
         // illisible est refusé, avec un message qui nomme le champ.
         AmountEntry entry = AmountEntry.Read(row.BudgetInput);
         // An unusable entry saves nothing and leaves the report as it was.

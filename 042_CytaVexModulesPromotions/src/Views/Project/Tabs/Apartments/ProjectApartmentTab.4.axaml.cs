@@ -1,8 +1,0 @@
-using Avalonia.ReactiveUI;
-using CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Overview;
-
-namespace CytaVex.Modules.Promotions.Views.Project.Tabs.Apartments;
-
-public partial class ProjectApartmentTab : ReactiveUserControl<OverviewTabViewModel>
-{
-}

@@ -6,6 +6,9 @@ using System.Reactive.Disposables;
 
 namespace CytaVex.Modules.Promotions.Views.Project.Tabs.Apartments;
 
+/// <summary>
+/// All behaviour lives in the markup; ReactiveUserControl supplies the typed ViewModel property.
+/// </summary>
 public partial class ApartmentView : ReactiveUserControl<ApartmentViewModel>
 {
     /// <summary>

@@ -16,9 +16,9 @@ namespace CytaVex.Modules.Promotions.Views;
 
 public partial class AdvancedProjectSearch : ReactiveUserControl<AdvancedProjectSearchViewModel>
 {
-    private partial class XamlClosure_6
+    private partial class DropdownRowTemplates
     {
-        public static object Build_18(IServiceProvider serviceProvider)
+        public static object BuildDropdownRow(IServiceProvider serviceProvider)
         {
             // The first row is a fixed 36-pixel entry row and the second is a 1-pixel separator,
             // so each entry takes 37 pixels.

@@ -13,13 +13,13 @@ namespace CytaVex.Modules.Promotions.Views;
 
 public partial class AdvancedProjectSearch : ReactiveUserControl<AdvancedProjectSearchViewModel>
 {
-    private partial class XamlClosure_6
+    private partial class DropdownRowTemplates
     {
         /// <summary>
         /// Builds a dropdown entry whose data context is expected to expose Name, IsSelected and
-        /// SelectCommand. Build_12 repeats this layout and must be kept in step with it.
+        /// SelectCommand. BuildSecondNameRow repeats this layout and must be kept in step with it.
         /// </summary>
-        public static object? Build_10(IServiceProvider serviceProvider)
+        public static object? BuildNameRow(IServiceProvider serviceProvider)
         {
             // Each item is 37 pixels tall: a 36-pixel content row above a 1-pixel separator row.
             var grid = new Grid
@@ -77,12 +77,12 @@ public partial class AdvancedProjectSearch : ReactiveUserControl<AdvancedProject
             return grid;
         }
 
-        public static object? Build_11(IServiceProvider serviceProvider)
+        public static object? BuildNameRowsPanel(IServiceProvider serviceProvider)
         {
             return new StackPanel();
         }
 
-        public static object? Build_12(IServiceProvider serviceProvider)
+        public static object? BuildSecondNameRow(IServiceProvider serviceProvider)
         {
             var grid = new Grid
             {
@@ -129,7 +129,7 @@ public partial class AdvancedProjectSearch : ReactiveUserControl<AdvancedProject
             return grid;
         }
 
-        public static object? Build_13(IServiceProvider serviceProvider)
+        public static object? BuildSecondNameRowsPanel(IServiceProvider serviceProvider)
         {
             return new StackPanel();
         }

@@ -12,13 +12,13 @@ namespace CytaVex.Modules.Promotions.Views.ProjectsList
 {
     public partial class AdvancedProjectSearchTab : Avalonia.Controls.UserControl
     {
-        private partial class XamlClosure_29
+        private partial class SelectableRowTemplates
         {
             /// <summary>
             /// This builds one status row: a 36 pixel item above a 1 pixel separator, giving 37
             /// pixels per row.
             /// </summary>
-            public static object Build_6(System.IServiceProvider a)
+            public static object BuildStatusRow(System.IServiceProvider serviceProvider)
             {
                 var grid = new Grid
                 {
@@ -55,7 +55,7 @@ namespace CytaVex.Modules.Promotions.Views.ProjectsList
                 // LanguageLocalizeExtension can return a binding, which keeps the text in step
                 // with Status and the current language, or a plain value, which is shown as a
                 // fixed string.
-                object localizedStatus = new LanguageLocalizeExtension(new Binding("Status")).ProvideValue(a);
+                object localizedStatus = new LanguageLocalizeExtension(new Binding("Status")).ProvideValue(serviceProvider);
                 if (localizedStatus is IBinding statusBinding)
                 {
                     statusText.Bind(TextBlock.TextProperty, statusBinding);
@@ -66,25 +66,25 @@ namespace CytaVex.Modules.Promotions.Views.ProjectsList
                     // empty rather than throwing.
                     statusText.Text = localizedStatus?.ToString();
                 }
-                SetStaticResource(a, statusText, Layoutable.MarginProperty, "GapComfortableLeft");
+                SetStaticResource(serviceProvider, statusText, Layoutable.MarginProperty, "GapComfortableLeft");
 
-                grid.Children.Add(BuildSeparator(a));
+                grid.Children.Add(BuildSeparator(serviceProvider));
                 return grid;
             }
 
             /// <summary>
             /// An empty StackPanel is used for an empty list, so nothing is drawn in its place.
             /// </summary>
-            public static object Build_7(System.IServiceProvider a)
+            public static object BuildStatusRowsPanel(System.IServiceProvider serviceProvider)
             {
                 return new StackPanel();
             }
 
             /// <summary>
-            /// This is the same layout as Build_6, but the text binds directly to Name with no
+            /// This is the same layout as BuildStatusRow, but the text binds directly to Name with no
             /// localization. Changes to the row layout should be made in both builders.
             /// </summary>
-            public static object Build_8(System.IServiceProvider a)
+            public static object BuildNameRow(System.IServiceProvider serviceProvider)
             {
                 var grid = new Grid
                 {
@@ -114,13 +114,13 @@ namespace CytaVex.Modules.Promotions.Views.ProjectsList
                 nameText.Classes.Add("Field");
                 nameText.Classes.Add("ComboboxText");
                 nameText.Bind(TextBlock.TextProperty, new Binding("Name"));
-                SetStaticResource(a, nameText, Layoutable.MarginProperty, "GapComfortableLeft");
+                SetStaticResource(serviceProvider, nameText, Layoutable.MarginProperty, "GapComfortableLeft");
 
-                grid.Children.Add(BuildSeparator(a));
+                grid.Children.Add(BuildSeparator(serviceProvider));
                 return grid;
             }
 
-            public static object Build_9(System.IServiceProvider a)
+            public static object BuildNameRowsPanel(System.IServiceProvider serviceProvider)
             {
                 return new StackPanel();
             }

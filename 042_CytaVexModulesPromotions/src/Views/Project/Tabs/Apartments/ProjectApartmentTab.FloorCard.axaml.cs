@@ -14,13 +14,13 @@ namespace CytaVex.Modules.Promotions.Views.Project.Tabs.Apartments;
 
 partial class ProjectApartmentTab
 {
-    private partial class XamlClosure_13
+    private partial class FloorCardTemplates
     {
         /// <summary>
         /// Builds one card per data item: a fixed-width 200 bordered box whose ItemsControl lists
         /// that item's Units as wrapping tiles.
         /// </summary>
-        public static object Build_14(IServiceProvider sp)
+        public static object BuildFloorCard(IServiceProvider sp)
         {
             var card = new Border
             {
@@ -39,18 +39,18 @@ partial class ProjectApartmentTab
             units.Bind(ItemsControl.ItemsSourceProperty, new Binding("Units"));
             // A WrapPanel lets unit tiles flow onto new rows inside the 200-wide card instead of
             // stretching it.
-            units.ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)Build_15(sp));
-            units.ItemTemplate = new FuncDataTemplate<PlanUnit>((unit, scope) => (Control)Build_16(sp));
+            units.ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)BuildUnitWrapPanel(sp));
+            units.ItemTemplate = new FuncDataTemplate<PlanUnit>((unit, scope) => (Control)BuildUnitTile(sp));
 
             return card;
         }
 
-        public static object Build_15(IServiceProvider sp)
+        public static object BuildUnitWrapPanel(IServiceProvider sp)
         {
             return new WrapPanel();
         }
 
-        public static object Build_16(IServiceProvider sp)
+        public static object BuildUnitTile(IServiceProvider sp)
         {
             var button = new Button();
             button.Classes.Add("NoPadding");

@@ -125,13 +125,13 @@ namespace CytaVex.Modules.Projects.ViewModels
                 Slice();
                 // HasError and HasProjects are computed, so they must be raised after every load,
                 // whether it succeeds or fails.
-                Raise();
+                RaiseComputedProperties();
             }
             catch (Exception ex)
             {
                 AppLog.Error(ex, "Chargement des projets");
                 ErrorMessage = LanguageLocalizer.Instance[ex.Message];
-                Raise();
+                RaiseComputedProperties();
                 DisplayLoadError(LanguageLocalizer.Instance[ex.Message]);
             }
         }
@@ -153,7 +153,7 @@ namespace CytaVex.Modules.Projects.ViewModels
             this.RaisePropertyChanged(nameof(HasProjects));
         }
 
-        private void Raise()
+        private void RaiseComputedProperties()
         {
             this.RaisePropertyChanged(nameof(HasError));
             this.RaisePropertyChanged(nameof(HasProjects));

@@ -231,17 +231,17 @@ public class FloorModel : ReactiveObject
     /// </summary>
     private void RemoveAndAdjustApartmentsNamingAndIndex(ApartmentModel apartment)
     {
-        var previousValue = apartment.Name;
-        var previousMyIndexInFloorsCount = apartment.MyIndexInFloorsCount;
+        var previousName = apartment.Name;
+        var previousIndex = apartment.MyIndexInFloorsCount;
         for (var i = Apartments.IndexOf(apartment) + 1; i < Apartments.Count; i++)
         {
             Apartments[i].IsCurrentlyPopulating = true;
-            var previousValue2 = Apartments[i].Name;
-            var previousMyIndexInFloorsCount2 = Apartments[i].MyIndexInFloorsCount;
-            Apartments[i].Name = previousValue;
-            Apartments[i].MyIndexInFloorsCount = previousMyIndexInFloorsCount;
-            previousValue = previousValue2;
-            previousMyIndexInFloorsCount = previousMyIndexInFloorsCount2;
+            var currentName = Apartments[i].Name;
+            var currentIndex = Apartments[i].MyIndexInFloorsCount;
+            Apartments[i].Name = previousName;
+            Apartments[i].MyIndexInFloorsCount = previousIndex;
+            previousName = currentName;
+            previousIndex = currentIndex;
             Apartments[i].IsCurrentlyPopulating = false;
         }
         Apartments.Remove(apartment);

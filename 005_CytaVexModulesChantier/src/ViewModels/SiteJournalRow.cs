@@ -1,6 +1,6 @@
 using CytaVex.Chantier;
 using CytaVex.Formatting;
-using Application = CytaVex.Apps.MVVM.Services.Localization.LanguageLocalizer;
+using CytaVex.Apps.MVVM.Services.Localization;
 using Plural = CytaVex.Apps.MVVM.Services.Data.Plural;
 
 namespace CytaVex.Modules.Chantier.ViewModels;
@@ -63,7 +63,7 @@ public sealed class SiteJournalRow
     /// <summary>
     /// The status label and brush both follow IsClosed, so the text and the colour always agree.
     /// </summary>
-    public string StatusText => Application.Instance[Dto.IsClosed ? "JournalClosed" : "JournalDraft"];
+    public string StatusText => LanguageLocalizer.Instance[Dto.IsClosed ? "JournalClosed" : "JournalDraft"];
 
     /// <summary>Clé de drapeau : vert pour une fiche clôturée, or pour une fiche en cours.</summary>
     public string StatusBrushKey => Dto.IsClosed ? "GreenBrush" : "GoldBrush";

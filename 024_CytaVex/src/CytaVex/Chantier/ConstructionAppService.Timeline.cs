@@ -194,7 +194,7 @@ public partial class ConstructionAppService
             .ToList();
     }
 
-    // From ConstructionAppService.7.cs, written against the task-count DTO of another version:
+    // From ConstructionAppService.Milestones.cs, written against the task-count DTO of another version:
 
     /// <summary>
     /// Lists every phase of the given site with its task count. A phase with no tasks gets a count

@@ -14,7 +14,7 @@ public class ValidationService : IValidationService
 {
     /// <summary>Délai au-delà duquel une demande pendante apparaît comme en retard
     /// dans le tableau de bord (affichage uniquement, rien n'est envoyé ni automatisé :
-    /// l'envoi d'e-mails est exclu, ADR-0016). Suffisamment long pour ne pas souligner
+    /// l'envoi d'e-mails est exclu). Suffisamment long pour ne pas souligner
     /// en rouge une demande qu'un approbateur en déplacement trouvera au retour.</summary>
     public static readonly TimeSpan ReminderAge = TimeSpan.FromDays(7);
 
@@ -93,10 +93,10 @@ public class ValidationService : IValidationService
             .Select(request => (Guid?)request.Id)
             .FirstOrDefaultAsync();
 
-    /// <summary>Demandes d'une fiche (ADL-0055) : le rendu publié porte une signature de
+    /// <summary>Demandes d'une fiche : le rendu publié porte une signature de
     /// validation ; il faut pouvoir remonter, depuis la fiche, à la demande et à sa trace —
     /// qui l'a demandée, à quel montant à l'époque, seuil alors en vigueur, issue et motif,
-    /// rejeux compris (ENTITES-METIER.md § Validation).</summary>
+    /// rejeux compris.</summary>
     public async Task<List<ValidationRequestDto>> GetForEntityAsync(ValidationActType act, Guid entityId)
     {
         var requests = await On(act, entityId)
@@ -131,7 +131,7 @@ public class ValidationService : IValidationService
 
     /// <summary>Identifiant → « Nom + prénom, à défaut le nom d'utilisateur » — la règle
     /// de l'écran « Mes décisions » et de la liste des activités, redite ici pour la
-    /// signature de validation de la fiche (ADL-0055).</summary>
+    /// signature de validation de la fiche.</summary>
     private async Task<Dictionary<long, string>> NamesAsync(List<long> userIds)
     {
         if (userIds.Count == 0) return [];
@@ -264,7 +264,7 @@ public class ValidationService : IValidationService
             .Take(100)
             .ToListAsync();
 
-    /// <summary>Même partition, toutes les pages « Mes décisions » (ADL-0052).</summary>
+    /// <summary>Même partition, toutes les pages « Mes décisions ».</summary>
     public async Task<PagedResultDto<ValidationRequest>> GetDecidedByMePagedAsync(
         int skipCount, int maxResultCount)
     {
@@ -276,7 +276,7 @@ public class ValidationService : IValidationService
         return new PagedResultDto<ValidationRequest>(total, items);
     }
 
-    /// <summary>Validation groupée (100.10, ADL-0021) : mêmes garde-fous qu'unitairement
+    /// <summary>Validation groupée : mêmes garde-fous qu'unitairement
     /// – refus motivé (RG-4), séparation des tâches, rôle de l'approbateur — mais toute
     /// la sélection est relue en base et vérifiée AVANT d'écrire la moindre décision :
     /// une seule demande illégale (propre acte, autre rôle) annule le lot entier au lieu

@@ -18,7 +18,7 @@ namespace CytaVex;
 /// Die DTO↔Entity-Übersetzung übernimmt Mapster — der <see cref="MapsterMapperConfigurator"/>
 /// trägt die explizit deklarierten Regeln per Scan ein, der IMapper wird als
 /// Singleton bereitgestellt und jeder <see cref="AppServiceBase"/>-Service
-/// per Wiring-Hook mit genau diesem Mapper versorgt (siehe ADR-0005).
+/// per Wiring-Hook mit genau diesem Mapper versorgt.
 /// </summary>
 public class CytaVexApplicationModule : IAppModule
 {
@@ -43,17 +43,17 @@ public class CytaVexApplicationModule : IAppModule
         services.AddSingleton<IDocumentTemplates>(_ => new EmbeddedDocumentTemplates(
             typeof(PlatformApplicationModule).Assembly,
             typeof(CytaVexApplicationModule).Assembly));
-        // #99 Datev-Rechnung: der Versand-SMTP-Transport als verdrahtete
+        // Datev-Rechnung: der Versand-SMTP-Transport als verdrahtete
         // IEmailTransport-Implementierung — hier einmal verdrahtet.
         services.AddScoped<IEmailTransport, SmtpEmailTransport>();
         // Frachtbrief-Registry ist Mutable-State (Provider-Liste); pro Request frisch.
         services.AddScoped<ICarrierRegistry, CarrierRegistry>();
-        // #98 Allokation: die CRM-Oberfläche; mutable State (Provider-Liste),
+        // Allokation: die CRM-Oberfläche; mutable State (Provider-Liste),
         // pro Request frisch.
         services.AddScoped<CytaVex.Allocations.IAllocationRegistry, CytaVex.Allocations.AllocationRegistry>();
-        // #94/#95/#99-Lohnexport: die Lohn-Export-Formate; mutable State (Provider-Liste).
+        // Lohnexport: die Lohn-Export-Formate; mutable State (Provider-Liste).
         services.AddScoped<CytaVex.Exports.IExportCatalogue, CytaVex.Exports.ExportCatalogue>();
-        // #104 Spur B: die Druck-Kette (IDocumentPrintRegistry); mutable State
+        // Die Druck-Kette (IDocumentPrintRegistry); mutable State
         // (Provider-Liste), pro Request frisch.
         services.AddScoped<IDocumentPrintRegistry, DocumentPrintRegistry>();
 

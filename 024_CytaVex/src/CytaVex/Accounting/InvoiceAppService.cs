@@ -11,10 +11,10 @@ using Microsoft.EntityFrameworkCore;
 namespace CytaVex.Accounting;
 
 /// <summary>
-/// A sale invoice: draft → issued → credited (DESIGN.md §11.3).
+/// A sale invoice: draft → issued → credited.
 ///
 /// Issuing an invoice is the single most important write in the App — it takes a reference out
-/// of the sequence and posts real lines (RULES.md §5.2), and it is irreversible: an issued
+/// of the sequence and posts real lines, and it is irreversible: an issued
 /// invoice is corrected by a credit note, never by editing. That rule is the whole reason
 /// <see cref="NumberSequence"/> exists.
 /// </summary>
@@ -234,14 +234,14 @@ public class InvoiceAppService(
         invoice.DueDate = input.DueDate;
         invoice.Notes = input.Notes;
 
-        // Un achat hors marché peut citer le bon d'achat qui le commande (RULES.md §5.6) ; une
+        // Un achat hors marché peut citer le bon d'achat qui le commande ; une
         // facture de vente n'a pas à connaître les achats de la société.
         invoice.PurchaseOrderId = input.Direction == InvoiceDirection.Purchase ? input.PurchaseOrderId : null;
         // The off-market flag can only be true on a purchase. Whatever the input says, a sale
         // always stores false.
         invoice.OffMarket = input.Direction == InvoiceDirection.Purchase && input.OffMarket;
 
-        // RG-3 : un achat hors marché s'explique (RULES.md §5.6). Le contrôle de sortie l'exige
+        // RG-3 : un achat hors marché s'explique. Le contrôle de sortie l'exige
         // déjà ; la saisie le refuse aussi, sans quoi la faute ne se verrait qu'une fois le
         // document sorti.
         if (invoice.OffMarket && string.IsNullOrWhiteSpace(input.OffMarketReason))
@@ -282,7 +282,7 @@ public class InvoiceAppService(
     }
 
     /// <summary>
-    /// The chart account a person's last invoice line used (WEBSALE-43): recent invoices to or
+    /// The chart account a person's last invoice line used: recent invoices to or
     /// from the counterparty, newest first, lines walked in the order they sit. Backdated
     /// invoices sort last (<c>Date</c> decides, creation breaks ties) so they never pull the
     /// default away from what the firm is doing now.
@@ -311,7 +311,7 @@ public class InvoiceAppService(
     /// </summary>
     /// <remarks>
     /// A purchase invoice on a statement is not posted here — it was recorded on the day each
-    /// situation was validated (RULES.md §5.4). It is still issued and takes its reference. A
+    /// situation was validated. It is still issued and takes its reference. A
     /// purchase mixing situations and free lines is refused (<see cref="RefuseHybridAsync"/>).
     /// </remarks>
     public async Task<InvoiceDto> IssueAsync(Guid id)
@@ -327,7 +327,7 @@ public class InvoiceAppService(
         if (invoice.Lines.Count == 0)
             throw new AppException("An invoice needs at least one line.");
 
-        // An invoice with nothing to bill is not a paper (RULES.md §5.3.3): refused at the split,
+        // An invoice with nothing to bill is not a paper: refused at the split,
         // refused again here for the invoice saved through any other route.
         if (invoice.TotalInclTax <= 0)
             throw new AppException("An invoice needs a positive total.");
@@ -378,7 +378,7 @@ public class InvoiceAppService(
         Guid? party = Code(chart, isPurchase ? PayableCode : ReceivableCode);
         Guid? defaultCounterpart = Code(chart, isPurchase ? ExpenseCode : RevenueCode);
 
-        // VAT on cash (DESIGN.md §18 #2): a company on VAT on collection posts its output VAT to
+        // VAT on cash: a company on VAT on collection posts its output VAT to
         // the pending account, which the collection release moves to VAT collected. A purchase
         // keeps its deduction account whatever the regime.
         var vatOnCollection = !isPurchase && await VatOnCollectionAsync();
@@ -420,7 +420,7 @@ public class InvoiceAppService(
                 lines.Add(new JournalLine { AccountId = vat.Value, Credit = invoice.TotalTax });
         }
 
-        // A credit invoice is the mirror image (DESIGN.md §18 #6): every leg is negative, which on
+        // A credit invoice is the mirror image: every leg is negative, which on
         // a journal line means swapping debit and credit.
         if (invoice.TotalInclTax < 0)
         {
@@ -452,7 +452,7 @@ public class InvoiceAppService(
 
     /// <summary>
     /// Whether situations recorded this purchase invoice, so it is not recorded again
-    /// (RULES.md §5.4). A credit note is looked up by the invoice it credits.
+    /// A credit note is looked up by the invoice it credits.
     /// </summary>
     private async Task<bool> RecordedByItsSituationsAsync(Invoice invoice)
     {
@@ -471,7 +471,7 @@ public class InvoiceAppService(
     /// Une facture mêlant situations et lignes libres se comptabiliserait à moitié : les
     /// situations à leur validation, les lignes libres au jour de l'émission. Son retrait
     /// joindrait alors un constat à un retrait, et corrigerait deux dates là où il n'y en a
-    /// qu'une (RULES.md §5.3.3.b) — on ne l'émet pas à demi, on la partage à la main.
+    /// qu'une — on ne l'émet pas à demi, on la partage à la main.
     /// </summary>
     private async Task RefuseHybridAsync(Invoice invoice)
     {
@@ -499,7 +499,7 @@ public class InvoiceAppService(
     }
 
     /// <summary>
-    /// Whether the company is on VAT on cash (DESIGN.md §18 #2). With no current company or no
+    /// Whether the company is on VAT on cash. With no current company or no
     /// company row, it reads as VAT on invoicing.
     /// </summary>
     private async Task<bool> VatOnCollectionAsync()
@@ -515,7 +515,7 @@ public class InvoiceAppService(
     }
 
     /// <summary>
-    /// The invoice stores the recipient's identity verbatim from the sheet (DESIGN.md §11.3) — the
+    /// The invoice stores the recipient's identity verbatim from the sheet — the
     /// sheet is editable, the invoice is history.
     /// </summary>
     private async Task CopyPartyIdentityAsync(Invoice invoice)
@@ -605,7 +605,7 @@ public class InvoiceAppService(
         };
 
         // Negative quantities: a credit note is the same shape with the signs flipped, so totals
-        // follow from the same formulas instead of being stored separately (DESIGN.md §17).
+        // follow from the same formulas instead of being stored separately.
         foreach (InvoiceLine line in invoice.Lines)
         {
             credit.Lines.Add(new InvoiceLine
@@ -773,7 +773,7 @@ public class InvoiceAppService(
 
     private const string ReferencePrefix = "INV:";
 
-    // Fixed codes of seeded accounts (CHART_OF_ACCOUNTS_OHADA.md). A company with a reworked chart
+    // Fixed codes of seeded accounts. A company with a reworked chart
     // will need the form to carry the account rather than rely on these defaults.
     private const string ReceivableCode = "41";
     private const string RevenueCode = "70";
@@ -782,7 +782,7 @@ public class InvoiceAppService(
     private const string ExpenseCode = "60";
     private const string VatDeductibleCode = "4456";
 
-    // 4458 — État, TVA collectée (attente) (VAT on cash, DESIGN.md §18 #2): the credit leg of an
+    // 4458 — État, TVA collectée (attente) (VAT on cash): the credit leg of an
     // invoice in VAT on collection. The collection release moves what has been paid to the
     // collected account; what is not yet paid stays pending.
     private const string VatPendingCode = "4458";

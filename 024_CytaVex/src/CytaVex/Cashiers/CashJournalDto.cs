@@ -146,7 +146,7 @@ namespace CytaVex.Cashiers
         /// </summary>
         public DateTime Date { get; set; }
 
-        /// <summary>What the books say the till should hold that day (EXP-08).</summary>
+        /// <summary>What the books say the till should hold that day.</summary>
         public decimal Expected { get; set; }
 
         /// <summary>

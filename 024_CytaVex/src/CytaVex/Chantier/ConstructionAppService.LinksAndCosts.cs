@@ -245,7 +245,7 @@ namespace CytaVex.Chantier
         /// <summary>
         /// Enregistre l'avancement d'une phase. Un recul exige un motif. A 100 %, remonte les
         /// tâches encore ouvertes de la phase : **l'affichage de l'alerte est le travail du
-        /// client** — le service n'ouvre rien en silence (C.2 §2).
+        /// client** — le service n'ouvre rien en silence.
         /// </summary>
         public async Task<PhaseProgressResultDto> SetPhaseProgressAsync(Guid phaseId, decimal percent, string? correctionReason = null)
         {

@@ -6,7 +6,7 @@ namespace CytaVex.Chantier;
 
 public partial class ConstructionAppService : AppServiceBase, IConstructionAppService
 {
-    // ── Q1 — Avancement par chantier ─────────────────────────────────────────
+    // ── Avancement par chantier ─────────────────────────────────────────
     public async Task<List<ConstructionProgressDto>> ListProgressAsync()
     {
         // All phases are loaded into memory, and the site filter runs afterwards on the client.
@@ -78,7 +78,7 @@ public partial class ConstructionAppService : AppServiceBase, IConstructionAppSe
             {
                 CarrierType = kv.Key.CarrierType,
                 CarrierId = kv.Key.CarrierId,
-                // null = "Toutes" (Phase 2). Le client reçoit toujours une string.
+                // null = "Toutes". Le client reçoit toujours une string.
                 CarrierName = resolvedNames.TryGetValue(kv.Key, out var name) ? name ?? "Toutes" : "Toutes",
                 NextMilestone = nextMilestones
                     .Where(m => m.CarrierType == kv.Key.CarrierType && m.CarrierId == kv.Key.CarrierId)

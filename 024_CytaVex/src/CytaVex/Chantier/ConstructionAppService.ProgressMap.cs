@@ -8,7 +8,7 @@ namespace CytaVex.Chantier;
 
 public partial class ConstructionAppService : CytaVex.AppServiceBase, IConstructionAppService
 {
-    // ── Pilotage Chantier (carte) — BIZ-205 ───────────────────────────────────
+    // ── Pilotage Chantier (carte) ───────────────────────────────────
     public async Task<List<ConstructionProgressDto>> GetConstructionProgressAsync()
     {
         var phases = await dbContext.ConstructionPhases.AsNoTracking()
@@ -29,7 +29,7 @@ public partial class ConstructionAppService : CytaVex.AppServiceBase, IConstruct
             .Select(m => new { m.CarrierType, m.CarrierId, m.Name, m.PlannedDate })
             .ToListAsync();
 
-        // Libellé chantier (site) vs. projet (opération) — BIZ-208
+        // Libellé chantier (site) vs. projet (opération)
         var byCarrierLabels = await GetLabelsAsync(phasesByCarrier.Keys);
 
         // Tâches ouvertes par porteur
@@ -43,7 +43,7 @@ public partial class ConstructionAppService : CytaVex.AppServiceBase, IConstruct
         {
             var carrier = entry.Key;
             var g = entry.Value;
-            // Avancement — BIZ-205 « Défaut conservateur » :
+            // Avancement — « Défaut conservateur » :
             //  - poids renseigné   → moyenne PONDÉRÉE ( Σ valeur×poids / Σ poids )
             //  - aucun poids       → moyenne SIMPLE (non pondérée, non cassée)
             var sumW = g.Sum(p => p.Weight);
@@ -73,7 +73,7 @@ public partial class ConstructionAppService : CytaVex.AppServiceBase, IConstruct
         }).ToList();
     }
 
-    // ── US-204 : phases ───────────────────────────────────────────────────────
+    // ── Phases ───────────────────────────────────────────────────────
     public async Task<List<ConstructionPhaseDto>> GetConstructionPhasesAsync(string carrierType, Guid carrierId)
     {
         // The carrier is validated before any query runs.

@@ -13,7 +13,7 @@ using Microsoft.EntityFrameworkCore;
 namespace CytaVex.Chantier;
 
 /// <summary>
-/// Suivi de chantier par transporteur simple (<c>carrier-patterns.md</c>) : la phase, la
+/// Suivi de chantier par transporteur simple : la phase, la
 /// tâche et le jalon portent leur porteur en <c>(CarrierType, CarrierId)</c>. La liaison à
 /// une promotion ou une fiche se fait par porteur, la liaison d'un achat de matière passe
 /// par le fournisseur et l'avancement s'agrège toujours depuis les tâches.

@@ -73,7 +73,7 @@ public class PhaseBudgetService : AppServiceBase, IPhaseBudgetService
             .GroupBy(due => due.OrderId)
             .ToDictionary(group => group.Key, group => group.Sum(due => due.PaidAmount));
 
-        // Dotations FINANCIERES (#240) : depense sans commande d'achat, imputee directement a une phase.
+        // Dotations FINANCIERES : depense sans commande d'achat, imputee directement a une phase.
         var direct = await _dues
             .GetAll()
             .AsNoTracking()

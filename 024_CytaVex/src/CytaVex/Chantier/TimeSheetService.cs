@@ -5,7 +5,7 @@ using Microsoft.EntityFrameworkCore;
 
 namespace CytaVex.Chantier;
 
-/// <summary>Le pointage journalier (par demi-journées) d'un site de travaux (forme consolidée § 2.5 ; l'héritage « chantier » lit et écrit la même grille et les mêmes tables).</summary>
+/// <summary>Le pointage journalier (par demi-journées) d'un site de travaux (forme consolidée ; l'héritage « chantier » lit et écrit la même grille et les mêmes tables).</summary>
 public class TimeSheetService : AppServiceBase, ITimeSheetService
 {
     private readonly IRepository<TimeEntry, Guid> _entries;
@@ -55,7 +55,7 @@ public class TimeSheetService : AppServiceBase, ITimeSheetService
             .Where(entry => entry.Date >= monday && entry.Date <= sunday
                             && (entry.CarrierType != site.Kind || entry.CarrierId != site.Id))
             .ToListAsync();
-        // § 13.1 : le nom du chantier ou de l'entité appartient à l'entité de pointage, jamais à l'écran.
+        // Le nom du chantier ou de l'entité appartient à l'entité de pointage, jamais à l'écran.
         var otherNames = await NamesAsync(elsewhere);
 
         return new TimeWeekDto
@@ -134,7 +134,7 @@ public class TimeSheetService : AppServiceBase, ITimeSheetService
             }
             if (locked)
             {
-                // § 2.5 : after locking, a cleared cell keeps a zero row carrying the reason and author.
+                // After locking, a cleared cell keeps a zero row carrying the reason and author.
                 existing.Fraction = 0;
                 existing.Reason = reason!.Trim();
                 existing.AuthorizedBy = AuthorName();
@@ -147,7 +147,7 @@ public class TimeSheetService : AppServiceBase, ITimeSheetService
             return;
         }
 
-        // § 2.2 / § 7.3 : du pointage sur un jour d'absence ou de congé est interdit — l'employé
+        // Du pointage sur un jour d'absence ou de congé est interdit — l'employé
         // serait compté deux fois le même jour.
         if (await _leaves.IsAbsentAsync(employeeId, day))
         {
@@ -183,7 +183,7 @@ public class TimeSheetService : AppServiceBase, ITimeSheetService
         existing.DailyCostAtDate = rate?.DailyCost ?? 0;
         if (locked)
         {
-            // § 2.5 : toute correction après verrouillage laisse une trace datée et motivée.
+            // Toute correction après verrouillage laisse une trace datée et motivée.
             existing.Reason = reason!.Trim();
             existing.AuthorizedBy = AuthorName();
         }

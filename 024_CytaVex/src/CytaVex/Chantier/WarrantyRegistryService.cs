@@ -4,7 +4,7 @@ using Microsoft.EntityFrameworkCore;
 
 namespace CytaVex.Chantier;
 
-/// <summary>Le registre des garanties d'un bien (forme consolidée § 2.7 — la garantie, désormais générique, est ici la page garanties d'un chantier et des fenêtres annexes). Pas d'entité propre, le PV de réception est la source de vérité.</summary>
+/// <summary>Le registre des garanties d'un bien (forme consolidée — la garantie, désormais générique, est ici la page garanties d'un chantier et des fenêtres annexes). Pas d'entité propre, le PV de réception est la source de vérité.</summary>
 public class WarrantyRegistryService : IWarrantyRegistryService
 {
     private readonly IRepository<Reception, Guid> _receptions;

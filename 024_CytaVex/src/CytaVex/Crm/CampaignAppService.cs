@@ -8,9 +8,9 @@ using CytaVex.Domain;
 namespace CytaVex.Crm;
 
 /// <summary>
-/// Campagnes email segment&eacute;es (CRM-05) — composer, figer l'audience,
+/// Campagnes email segment&eacute;es — composer, figer l'audience,
 /// envoyer, tracer chaque membre. L'envoi passe par <see cref="IEmailTransport"/>
-/// (SMTP, PR2) : un membre dont la livraison &eacute;choue est marqu&eacute;
+/// (SMTP) : un membre dont la livraison &eacute;choue est marqu&eacute;
 /// <c>Failed</c> sans interrompre les autres.
 /// </summary>
 public class CampaignAppService : AppServiceBase, ICampaignAppService

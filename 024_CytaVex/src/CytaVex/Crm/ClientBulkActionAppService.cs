@@ -8,7 +8,7 @@ using CytaVex.Domain;
 namespace CytaVex.Crm;
 
 /// <summary>
-/// Actions en masse sur les clients (CRM-05) — assignation, statut, tags, t&acirc;che de
+/// Actions en masse sur les clients — assignation, statut, tags, t&acirc;che de
 /// relance. Chaque action traite la s&eacute;lection plafonn&eacute;e &agrave; <see cref="MaxPerAction"/>
 /// et signale les ids non trouv&eacute;s dans le r&eacute;sultat (jamais d&apos;exception par
 /// client — un lot courant tol&egrave;re les ids p&eacute;rim&eacute;s).
@@ -139,7 +139,7 @@ public class ClientBulkActionAppService : AppServiceBase, IClientBulkActionAppSe
 
     /// <remarks>
     /// Une <see cref="PartyInteraction"/> avec <c>FollowUpDate</c> est pr&eacute;cis&eacute;ment
-    /// la &laquo;&nbsp;t&acirc;che de relance&nbsp;&raquo; de l&apos;agenda (CRM-04) : z&eacute;ro nouvelle entit&eacute;.
+    /// la &laquo;&nbsp;t&acirc;che de relance&nbsp;&raquo; de l&apos;agenda : z&eacute;ro nouvelle entit&eacute;.
     /// </remarks>
     public async Task<BulkActionResultDto> CreateFollowUpAsync(
         IReadOnlyList<Guid> clientIds,

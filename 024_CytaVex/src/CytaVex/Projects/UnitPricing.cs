@@ -22,7 +22,7 @@ public static class UnitPricing
     /// La décote, en %, entre la référence et le prix convenu — la marge, soit
     /// (référence − prix) / référence, pas l'écart rapporté au prix convenu.
     /// Positive quand le prix est en dessous du marché (
-    /// <c>docs/COMPTABILITE-VENTES.md</c>, « Prix de marché »). Aucun reflet : le
+    /// « Prix de marché »). Aucun reflet : le
     /// signe dit déjà le sens, par-dessus ou en dessous.
     /// </summary>
     public static double? Discount(decimal? reference, decimal? agreedPrice)

@@ -5,7 +5,7 @@ namespace CytaVex.Projects;
 
 /// <summary>
 /// Garde applicative des transitions de statut d'un lot :
-/// <c>docs/COMPTABILITE-VENTES.md</c>, *Cycle du lot*. Un compte immobilier ne
+/// le cycle du lot. Un compte immobilier ne
 /// reconnaît un bien vendu qu'à sa vente : l'acquéreur y est toujours nommé.
 /// Acquéreur sans réservation comprise — so le parcours <c>Available → Sold</c>
 /// direct est supporté nativement, sans repasser par <c>Reserved</c>.

@@ -10,7 +10,7 @@ using System.Linq;
 namespace CytaVex.Purchases;
 
 /// <summary>
-/// Concilie une facture fournisseur contre son bon de commande (SPEC §2.4).
+/// Concilie une facture fournisseur contre son bon de commande.
 /// </summary>
 public class InvoiceReconciliationAppService : AppServiceBase,
     IInvoiceReconciliationAppService
@@ -111,7 +111,7 @@ public class InvoiceReconciliationAppService : AppServiceBase,
     /// <summary>
     /// Comptabilise une facture rattachée à un bon de commande : alignement
     /// automatique si l'écart est dans la tolérance, demande de validation
-    /// au-delà — la validation la comptabilise ensuite (SPEC §2.4).
+    /// au-delà — la validation la comptabilise ensuite.
     /// </summary>
     public async Task<IssueReconciledResultDto> IssueReconciledAsync(Guid invoiceId)
     {
@@ -222,7 +222,7 @@ public class InvoiceReconciliationAppService : AppServiceBase,
         return rows.Select(MapUnattached).ToList();
     }
 
-    /// <summary>Factures d'achat non rattachées, page par page (listes.md §3/§4).</summary>
+    /// <summary>Factures d'achat non rattachées, page par page.</summary>
     public async Task<PagedResultDto<UnattachedInvoiceDto>> GetUnattachedPagedAsync(PagedUnattachedRequestDto input)
     {
         var query = Unattached();
@@ -372,7 +372,7 @@ public class InvoiceReconciliationAppService : AppServiceBase,
 
     /// <summary>
     /// Échéance fournisseur ouverte par facture, via les situations lettrées
-    /// (liaison achat ↔ règlement, charge.md §1 étape 2) : la plus ancienne
+    /// (liaison achat ↔ règlement) : la plus ancienne
     /// échéance non soldée de la situation du premier lien de la facture.
     /// </summary>
     public async Task<IReadOnlyDictionary<Guid, Guid>> GetPayableDuesAsync(

@@ -12,7 +12,7 @@ using Microsoft.EntityFrameworkCore;
 namespace CytaVex.Purchases;
 
 /// <summary>
-/// Le bon de commande — le document de base de chantier (#351, #348 lot 7).
+/// Le bon de commande — le document de base de chantier.
 /// Le bon d'engagement est interne et figé à l'envoi — un avenant est un nouveau bon rattaché.
 /// </summary>
 public class PurchaseOrderAppService : AppServiceBase, IPurchaseOrderAppService
@@ -59,7 +59,7 @@ public class PurchaseOrderAppService : AppServiceBase, IPurchaseOrderAppService
     }
 
     /// <summary>
-    /// Totaux engagés + facturés d'un fournisseur, tous dossiers confondus (#751, #752 lot 7) —
+    /// Totaux engagés + facturés d'un fournisseur, tous dossiers confondus —
     /// lus par le portefeuille de la fiche fournisseur.
     /// </summary>
     public async Task<SupplierOrderTotalsDto> GetSupplierTotalsAsync(Guid supplierId)
@@ -79,7 +79,7 @@ public class PurchaseOrderAppService : AppServiceBase, IPurchaseOrderAppService
         };
     }
 
-    /// <summary>Totaux engagés par fournisseur, un dossier engageur (#754, #752 lot 7).</summary>
+    /// <summary>Totaux engagés par fournisseur, un dossier engageur.</summary>
     public async Task<IReadOnlyList<CarrierSupplierTotalsDto>> GetCarrierSupplierTotalsAsync(CarrierRef carrier)
     {
         var orders = await _orders.GetAll().AsNoTracking().Include(order => order.Lines)
@@ -114,7 +114,7 @@ public class PurchaseOrderAppService : AppServiceBase, IPurchaseOrderAppService
         }
         if (input.Carrier is not null)
         {
-            // Le dossier engageur est partie intégrante de l'identité (#759, #752 lot 7).
+            // Le dossier engageur est partie intégrante de l'identité.
             var carrier = input.Carrier.Value;
             query = query.Where(o => o.CarrierType == carrier.Kind && o.CarrierId == carrier.Id);
         }
@@ -145,7 +145,7 @@ public class PurchaseOrderAppService : AppServiceBase, IPurchaseOrderAppService
 
     public async Task<PurchaseOrderDto> GetAsync(Guid id) => (await ToDtosAsync([await LoadAsync(id)]))[0];
 
-    /// <summary>RG-4, RG-5 : un brouillon est assoupli (#347).</summary>
+    /// <summary>RG-4, RG-5 : un brouillon est assoupli.</summary>
     public async Task<PurchaseOrderDto> SaveDraftAsync(CreatePurchaseOrderDto input)
     {
         if (string.IsNullOrWhiteSpace(input.Subject))
@@ -220,7 +220,7 @@ public class PurchaseOrderAppService : AppServiceBase, IPurchaseOrderAppService
     }
 
     /// <summary>
-    /// Ventile le bon sur une prestation de l'enveloppe (#376, #348 lot 7). Le poste transporte
+    /// Ventile le bon sur une prestation de l'enveloppe. Le poste transporte
     /// ventile la dépense — l'allocation est optionnelle (RG-1).
     /// </summary>
     private async Task ApplyAllocationAsync(AllocationRef? allocation, PurchaseOrder order, CarrierRef carrier)
@@ -249,7 +249,7 @@ public class PurchaseOrderAppService : AppServiceBase, IPurchaseOrderAppService
                 .Select(s => new { s.Id, s.CompanyName }).ToDictionaryAsync(s => s.Id, s => s.CompanyName);
         var ids = orders.Select(o => o.Id).ToList();
 
-        // Avenants non annulés rattachés à ces bons (#758) : le cumul réel les inclut.
+        // Avenants non annulés rattachés à ces bons : le cumul réel les inclut.
         var amendments = await _orders.GetAll().AsNoTracking().Include(o => o.Lines)
             .Where(o => o.AmendmentOfId != null && ids.Contains(o.AmendmentOfId.Value)
                 && o.Status != PurchaseOrderStatus.Cancelled)
@@ -305,7 +305,7 @@ public class PurchaseOrderAppService : AppServiceBase, IPurchaseOrderAppService
                 TotalVat = order.TotalVat,
                 TotalInclTax = order.TotalInclTax,
                 RetentionAmount = order.RetentionAmount,
-                // Avenants #758 : numéros rattachés, cumulé réel = bon + avenants.
+                // Avenants : numéros rattachés, cumulé réel = bon + avenants.
                 AmendmentNumbers = mine.Where(a => a.Number is not null).Select(a => a.Number!).ToList(),
                 CumulatedTotalInclTax = order.TotalInclTax + mine.Sum(a => a.TotalInclTax),
             };
@@ -313,7 +313,7 @@ public class PurchaseOrderAppService : AppServiceBase, IPurchaseOrderAppService
     }
 
     /// <summary>
-    /// Envoi — confirmation de dépenses (#361, #362) : l'engagement entre dans les marges.
+    /// Envoi — confirmation de dépenses : l'engagement entre dans les marges.
     /// RG-3 : le document est figé ; l'envoi passe par la brique de confirmation.
     /// </summary>
     public async Task<PurchaseOrderDto> SendAsync(Guid id)
@@ -327,9 +327,9 @@ public class PurchaseOrderAppService : AppServiceBase, IPurchaseOrderAppService
         if (order.TotalInclTax <= 0) throw new AppException("Un bon de commande a besoin d'un total positif.");
         // Checked before validation, so an order that doesn't fit its framework contract never
         // reaches the validation step.
-        await _frameworks.EnsureOrderFitsAsync(order); // RG-1 #364 : contre-validation, non condition
+        await _frameworks.EnsureOrderFitsAsync(order); // RG-1 : contre-validation, non condition
 
-        // L'envoi engage une dépense — validation + délégation + brique (#362, #438).
+        // L'envoi engage une dépense — validation + délégation + brique.
         var supplier = await _suppliers.GetAll().AsNoTracking().FirstOrDefaultAsync(s => s.Id == order.SupplierId);
         // MarkSentAsync is handed over as a callback, so the number, the supplier name and Sent
         // are applied only if the validation service runs it. If it doesn't, the order stays
@@ -346,7 +346,7 @@ public class PurchaseOrderAppService : AppServiceBase, IPurchaseOrderAppService
         return (await ToDtosAsync([order]))[0];
     }
 
-    /// <summary>Le porteur se prononce sur l'envoi en attente (#441).</summary>
+    /// <summary>Le porteur se prononce sur l'envoi en attente.</summary>
     public async Task ApplySendDecisionAsync(Guid id, bool approved)
     {
         var order = await LoadAsync(id);
@@ -410,7 +410,7 @@ public class PurchaseOrderAppService : AppServiceBase, IPurchaseOrderAppService
     }
 
     /// <summary>
-    /// Ventile ou déventile un bon déjà émis sur une prestation de l'enveloppe (#376, #348 lot 7).
+    /// Ventile ou déventile un bon déjà émis sur une prestation de l'enveloppe.
     /// RG-3 : le ventilage n'engage pas le budget — il ne se fige qu'à la validation de la dépense.
     /// </summary>
     public async Task<PurchaseOrderDto> SetAllocationAsync(Guid id, AllocationRef? allocation)
@@ -429,14 +429,14 @@ public class PurchaseOrderAppService : AppServiceBase, IPurchaseOrderAppService
     }
 
     /// <summary>
-    /// Cumul des situations reçu depuis la facturation (#362, #364) : porte la progression,
+    /// Cumul des situations reçu depuis la facturation : porte la progression,
     /// clôture à l'atteinte de l'engagement − tolérance ; le dépassement doit être validé (RG-4).
     /// </summary>
     public async Task<PurchaseOrderDto> RegisterInvoicedTotalAsync(Guid id, decimal invoicedTotal)
     {
         var order = await LoadAsync(id);
         if (!order.IsCommitted) throw new AppException("Seul un bon de commande envoyé reçoit des situations (#362).");
-        // RG-4 : un cumul au-delà de la tolérance est un dépassement (#364).
+        // RG-4 : un cumul au-delà de la tolérance est un dépassement.
         if (invoicedTotal > order.TotalInclTax + order.SettlementTolerance)
             throw new AppException("Le cumul facturé dépasse le montant engagé au-delà de la tolérance — dépassement à faire valider (RG-4).");
         order.InvoicedTotal = invoicedTotal;
@@ -450,7 +450,7 @@ public class PurchaseOrderAppService : AppServiceBase, IPurchaseOrderAppService
         return (await ToDtosAsync([order]))[0];
     }
 
-    /// <summary>Portefeuille engagé d'un dossier (alimentera la marge #368).</summary>
+    /// <summary>Portefeuille engagé d'un dossier (alimentera la marge).</summary>
     public async Task<ProjectCommitmentDto> GetProjectCommitmentAsync(Guid projectId)
     {
         // Unlike GetSupplierTotalsAsync, this filters with PurchaseOrder.Committed. Lines are

@@ -8,7 +8,7 @@ using CytaVex.Projects;
 
 namespace CytaVex.Sales;
 
-/// <summary>La grille des prix (AGENTS.md §3.6) : les barèmes par phase, le prix
+/// <summary>La grille des prix : les barèmes par phase, le prix
 /// qui en sort ici ; les plafonds de remise par rôle. Conception : la notation se
 /// lit dans la grille — <see cref="PriceResolutionDto"/>.</summary>
 public class PriceListAppService : AppServiceBase, IPriceListAppService
@@ -49,7 +49,7 @@ public class PriceListAppService : AppServiceBase, IPriceListAppService
     }
 
     /// <summary>Les barèmes d'un projet, les lignes intactes. Le marqueur « en
-    /// vigueur » ne dit pas « courante » (AGENTS.md §3.6) : c'est la phase en
+    /// vigueur » ne dit pas « courante » : c'est la phase en
     /// cours d'exécution, donc la plus récente déjà ouverte.</summary>
     public async Task<List<PriceListDto>> GetForProjectAsync(Guid projectId)
     {
@@ -82,13 +82,13 @@ public class PriceListAppService : AppServiceBase, IPriceListAppService
         .FirstOrDefault();
 
     /// <summary>Création ou correction ; le jeu des lignes est celui de la saisie
-    /// (AGENTS.md §4.12), une ligne sans prix n'est pas enregistrée.</summary>
+    /// une ligne sans prix n'est pas enregistrée.</summary>
     public async Task<PriceListDto> SaveAsync(SavePriceListDto input)
     {
         if (string.IsNullOrWhiteSpace(input.PhaseName))
             throw new AppException("Une phase porte un nom.");
 
-        // RG-1 : un seul barème par projet à une date de démarrage (AGENTS.md §4.12).
+        // RG-1 : un seul barème par projet à une date de démarrage.
         var collision = await _priceLists.GetAll().AsNoTracking().AnyAsync(p =>
             p.ProjectId == input.ProjectId
             && p.Id != input.Id
@@ -143,7 +143,7 @@ public class PriceListAppService : AppServiceBase, IPriceListAppService
         return ToDto(list, isActive: false, typeNames);
     }
 
-    /// <summary>Archiver, jamais supprimer (AGENTS.md §3.6) : les quotations émises
+    /// <summary>Archiver, jamais supprimer : les quotations émises
     /// s'appuient sur le barème sous lequel elles ont été calculées.</summary>
     public async Task ArchiveAsync(Guid id)
     {
@@ -154,7 +154,7 @@ public class PriceListAppService : AppServiceBase, IPriceListAppService
         await _unitOfWork.SaveChangesAsync();
     }
 
-    /// <summary>La notation cherchée dans la grille (AGENTS.md §3.6) : plancher
+    /// <summary>La notation cherchée dans la grille : plancher
     /// de la grille du bien → montant de la fiche du bien → barème de la phase
     /// en vigueur → prix tel quel. Une annonce est lue à son prix de vente.</summary>
     public async Task<PriceResolutionDto> ResolvePriceAsync(PropertyKind kind, Guid propertyId)
@@ -217,7 +217,7 @@ public class PriceListAppService : AppServiceBase, IPriceListAppService
                 break;
         }
 
-        // 0. Le plancher de la grille du promoteur (AGENTS.md §3.6) : le prix
+        // 0. Le plancher de la grille du promoteur : le prix
         //    fixé dans la fiche du bien gagne sur tout.
         var grid = await GridReferenceAsync(kind, propertyId);
         // The grid reference is checked before the unit's own amount, so a grid value wins even
@@ -271,9 +271,9 @@ public class PriceListAppService : AppServiceBase, IPriceListAppService
     }
 
     /// <summary>Le plancher de la grille du promoteur pour un bien, s'il en
-    /// existe un (AGENTS.md §3.6) : le prix de référence fixé dans la fiche du
+    /// existe un : le prix de référence fixé dans la fiche du
     /// bien, sinon le taux au m² du projet (local), sinon le forfait par place
-    /// (parking, §4.12). Les autres biens n'en portent pas.</summary>
+    /// (parking). Les autres biens n'en portent pas.</summary>
     private async Task<decimal?> GridReferenceAsync(PropertyKind kind, Guid propertyId)
     {
         switch (kind)
@@ -312,7 +312,7 @@ public class PriceListAppService : AppServiceBase, IPriceListAppService
         }
     }
 
-    /// <summary>Le plafond de l'utilisateur courant (AGENTS.md §3.6) : le plus
+    /// <summary>Le plafond de l'utilisateur courant : le plus
     /// haut de ses rôles ; aucun rôle plafonné, la clause ne le gêne pas.</summary>
     public async Task<decimal?> GetDiscountCapForCurrentUserAsync()
     {
@@ -344,7 +344,7 @@ public class PriceListAppService : AppServiceBase, IPriceListAppService
             .OrderBy(c => c.RoleId)
             .ToListAsync();
 
-    /// <summary>Déclarer (ou reprendre) le plafond d'un rôle (AGENTS.md §3.6).</summary>
+    /// <summary>Déclarer (ou reprendre) le plafond d'un rôle.</summary>
     public async Task SaveDiscountCapAsync(long roleId, decimal maxDiscountPercent)
     {
         // Both bounds are inclusive: 0 and 100 are accepted.

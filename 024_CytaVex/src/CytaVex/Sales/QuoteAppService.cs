@@ -217,7 +217,7 @@ public class QuoteAppService : AppServiceBase, IQuoteAppService
     }
 
     /// <summary>Sends the quote — through the validation rules when the remise is past the
-    /// chargé d'affaires' cap (RG-5 · UC-17).</summary>
+    /// chargé d'affaires' cap (RG-5).</summary>
     public async Task<SendQuoteResultDto> SendAsync(Guid id)
     {
         var quote = await LoadAsync(id);
@@ -320,7 +320,7 @@ public class QuoteAppService : AppServiceBase, IQuoteAppService
         quote.DecidedAt = DateTime.Now;
         await _unitOfWork.SaveChangesAsync();
 
-        // The acceptance goes into the property's history (UC-17).
+        // The acceptance goes into the property's history.
         if (quote.PropertyKind is PropertyKind.Apartment or PropertyKind.Premise or PropertyKind.Parking)
         {
             await _interactions.LogSubjectEventAsync(
@@ -407,7 +407,7 @@ public class QuoteAppService : AppServiceBase, IQuoteAppService
     // #region snippet_QuoteReminderFeature
     /// <summary>
     /// Puts a follow-up on the watch list for every <b>sent</b> quote that runs out within three
-    /// days — the reminder the spec names ("send a reminder before expiry", UC-17 · PH-7.1), which
+    /// days — the reminder the spec names ("send a reminder before expiry"), which
     /// <see cref="ExpireOverdueAsync"/> does not do: that one archives the overdue. Run it after
     /// <see cref="ExpireOverdueAsync"/>, so a quote that has already lapsed gets its "Expiré" entry
     /// rather than a pointless nag; each quote is reminded once (RG-8).
@@ -459,7 +459,7 @@ public class QuoteAppService : AppServiceBase, IQuoteAppService
                         + $"validité jusqu'au {quote.ValidUntil:dd/MM/yyyy} ({when}).",
                 OccurredAt = DateTime.Now,
 
-                // It lands on the watch lists (UC-16's today / this week):
+                // It lands on the watch lists (today / this week):
                 FollowUpDate = today,
                 FollowUpNote = $"Relancer {quote.ClientName} avant l'expiration du devis {quote.Number} ({when}).",
                 FollowUpPriority = FollowUpPriority.High,
@@ -544,7 +544,7 @@ public class QuoteAppService : AppServiceBase, IQuoteAppService
     }
     // #endregion
 
-    /// <summary>Newest first — the quotes tab of the client and property workspaces (UC-17).</summary>
+    /// <summary>Newest first — the quotes tab of the client and property workspaces.</summary>
     public async Task<List<QuoteDto>> GetForClientAsync(Guid clientId)
     {
         var quotes = await _quotes.GetAll().AsNoTracking()
@@ -627,7 +627,7 @@ public class QuoteAppService : AppServiceBase, IQuoteAppService
         ExpiryReason = quote.ExpiryReason
     };
 
-    /// <summary>Resolves the sellers' names in one query, so the grid shows a name rather than a number (UC-17).</summary>
+    /// <summary>Resolves the sellers' names in one query, so the grid shows a name rather than a number.</summary>
     private async Task<List<QuoteDto>> WithSellerNamesAsync(IReadOnlyList<Quote> quotes)
     {
         // Zero ids are dropped, and the user query is skipped when nothing is left. Those quotes

@@ -162,7 +162,7 @@ public class ReserveAppService : AppServiceBase, IReserveAppService
         };
     }
 
-    /// <summary>PE-1087: the field confirmation. Works at any stage — a repair can be costed later.</summary>
+    /// <summary>The field confirmation. Works at any stage — a repair can be costed later.</summary>
     public async Task<ReserveDto> SetActualCostAsync(Guid id, decimal? actualCost)
     {
         var reserve = await LoadAsync(id);
@@ -184,7 +184,7 @@ public class ReserveAppService : AppServiceBase, IReserveAppService
         return await GetByIdAsync(id);
     }
 
-    /// <summary>PE-1092: the 'before' shot. Attached after opening, like a resolution photo.</summary>
+    /// <summary>The 'before' shot. Attached after opening, like a resolution photo.</summary>
     public async Task<ReserveDto> AttachBeforePhotoAsync(Guid id, Guid photoId)
     {
         var reserve = await LoadAsync(id);

@@ -5,7 +5,7 @@ using CytaVex.Enums;
 namespace CytaVex.Print.Documents;
 
 /// <summary>
-/// Étape 5.5 — le contrat de réservation, <b>une exécution</b> d'un modèle du
+/// Le contrat de réservation, <b>une exécution</b> d'un modèle du
 /// collecteur : sa source est la réserve matérialisée — l'acheteur, le bien réservé, le
 /// prix — et le collecteur, le paiement échelonné. Pas de projection à écrire : la
 /// réserve reste intacte tant que les signatures ne sont pas recueillies.

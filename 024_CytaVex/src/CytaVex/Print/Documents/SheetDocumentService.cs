@@ -12,7 +12,7 @@ using CytaVex.Projects.Premises.Dtos;
 namespace CytaVex.Print.Documents;
 
 /// <summary>
-/// Point d'entrée des documents à deux modèles du collecteur (§2.1) : fiches et
+/// Point d'entrée des documents à deux modèles du collecteur : fiches et
 /// attestations. Chacun résout les textes, qui changent avec la langue, avant de
 /// rendre ; la sortie reste celle du poste.
 /// </summary>
@@ -141,6 +141,6 @@ public class SheetDocumentService : ISheetDocumentService
 
     private static string? BuyerName(GetClientDto? client) => client?.FullName;
 
-    /// <summary>Montant conforme à l'étape 3 — suffixe dérivé du symbole (§2.2a).</summary>
+    /// <summary>Montant — suffixe dérivé du symbole.</summary>
     private static string Money(decimal value) => CurrencyFormat.Current.Write(value, FrenchTypography.French);
 }

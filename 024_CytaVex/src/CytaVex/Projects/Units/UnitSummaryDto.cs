@@ -33,7 +33,7 @@ public sealed class UnitSummaryDto
 
     /// <summary>
     /// Le statut du lot, pour le filet de sécurité devant l'encaissement :
-    /// <c>docs/COMPTABILITE-VENTES.md</c> cycle du lot. Renseigné seulement après
+    /// le cycle du lot. Renseigné seulement après
     /// une recherche qui a trouvé le lot ; sinon il garde sa valeur par défaut.
     /// </summary>
     public Status Status { get; set; }

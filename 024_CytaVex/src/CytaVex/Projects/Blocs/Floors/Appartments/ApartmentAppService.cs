@@ -361,7 +361,7 @@ namespace CytaVex.Projects.Blocs.Floors.Appartments
 
             // Réduction commerciale négociée à la vente/réservation : les
             // prix fixes ne sont plus recalculés depuis l'état d'avancement
-            // (§5.5), on recalibre référence + prix + % sur la négociation,
+            // on recalibre référence + prix + % sur la négociation,
             // mais UNIQUEMENT quand elle aboutit à un engagement réel.
             if (negotiatedAmount.HasValue
                 && negotiatedAmount.Value > 0
@@ -575,7 +575,7 @@ namespace CytaVex.Projects.Blocs.Floors.Appartments
                 await Repository.UpdateAsync(apartment);
 
                 // Le bien est déjà retenu : les devis encore en cours sont
-                // caducs (c'est l'action ouvrant le droit de suite, §5.6).
+                // caducs (c'est l'action ouvrant le droit de suite).
                 await _quotes.ExpireForReservedPropertyAsync(PropertyKind.Apartment, apartmentId);
             }
         }

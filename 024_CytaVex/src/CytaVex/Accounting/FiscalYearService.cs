@@ -50,8 +50,8 @@ public class FiscalYearService : CytaVex.AppServiceBase, IFiscalYearService
 		List<Account> chart = await Microsoft.EntityFrameworkCore.EntityFrameworkQueryableExtensions.ToListAsync<Account>(Microsoft.EntityFrameworkCore.EntityFrameworkQueryableExtensions.AsNoTracking<Account>(_accounts.GetAll()), default(System.Threading.CancellationToken));
 		// Both accounts must exist before any amounts are computed, otherwise the close stops with
 		// an error.
-		Account resultAccount = FiscalYearService.Find(chart, "12", "Résultat de l'exercice");
-		Account carryForwardAccount = FiscalYearService.Find(chart, "11", "Report à nouveau");
+		Account resultAccount = FiscalYearService.Find(chart, ResultAccountCode, "Résultat de l'exercice");
+		Account carryForwardAccount = FiscalYearService.Find(chart, CarryForwardAccountCode, "Report à nouveau");
 		DateTime from = new DateTime(year, 1, 1);
 		DateTime to = new DateTime(year, 12, 31);
 		IQueryable<JournalEntry> queryable = Microsoft.EntityFrameworkCore.EntityFrameworkQueryableExtensions.AsNoTracking<JournalEntry>(_entries.GetAll());
@@ -125,7 +125,7 @@ public class FiscalYearService : CytaVex.AppServiceBase, IFiscalYearService
 			};
 			// The allocation entry takes a numbered reference, so it never matches the fixed
 			// closing reference that IsClosedAsync looks for.
-			allocationEntry.Reference = await _sequences.NextAsync("CLOT", year);
+			allocationEntry.Reference = await _sequences.NextAsync(ClosingReferencePrefix, year);
 			allocationEntry.Description = $"Affectation du résultat {year} au report à nouveau";
 			// Moves the result from account 12 to account 11, leaving account 12 at zero; a loss
 			// runs the same lines in the opposite direction.
@@ -168,7 +168,7 @@ public class FiscalYearService : CytaVex.AppServiceBase, IFiscalYearService
 	private static string ClosingReference(int year)
 	{
 		// Gives "CLOT-2023" for 2023. IsClosedAsync depends on this exact format.
-		return $"{"CLOT"}-{year}";
+		return $"{ClosingReferencePrefix}-{year}";
 	}
 
 	private static JournalLine Line(Guid accountId, decimal debit, decimal credit)

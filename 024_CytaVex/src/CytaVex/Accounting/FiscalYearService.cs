@@ -31,7 +31,7 @@ public class FiscalYearService : CytaVex.AppServiceBase, IFiscalYearService
 
 	public async Task<bool> IsClosedAsync(int year)
 	{
-		return await Microsoft.EntityFrameworkCore.EntityFrameworkQueryableExtensions.AnyAsync<JournalEntry>(Microsoft.EntityFrameworkCore.EntityFrameworkQueryableExtensions.AsNoTracking<JournalEntry>(_entries.GetAll()), (System.Linq.Expressions.Expression<System.Func<JournalEntry, bool>>)(e => e.Reference == FiscalYearService.ClosingReference(year)), default(System.Threading.CancellationToken));
+		return await Microsoft.EntityFrameworkCore.EntityFrameworkQueryableExtensions.AnyAsync<JournalEntry>(Microsoft.EntityFrameworkCore.EntityFrameworkQueryableExtensions.AsNoTracking<JournalEntry>(_entries.GetAll()), e => e.Reference == FiscalYearService.ClosingReference(year), default(System.Threading.CancellationToken));
 	}
 
 	public async Task<FiscalYearCloseResult> CloseYearAsync(int year)
@@ -58,7 +58,7 @@ public class FiscalYearService : CytaVex.AppServiceBase, IFiscalYearService
 		// Sums debits and credits per account over every entry dated in the year, so each income
 		// and expense balance is what the closing entry has to reverse.
 		var totals = await queryable.Where((JournalEntry e) => e.Date >= from && e.Date <= to).SelectMany((JournalEntry e) => e.Lines).GroupBy((JournalLine l) => l.AccountId).Select((IGrouping<Guid, JournalLine> g) => new { AccountId = g.Key, Debit = g.Sum((JournalLine l) => l.Debit), Credit = g.Sum((JournalLine l) => l.Credit) }).ToListAsync(default(CancellationToken));
-		Dictionary<Guid, Account> accountById = Enumerable.ToDictionary<Account, Guid>(chart, (Account a) => ((FullAuditedEntity<Guid>)a).Id);
+		Dictionary<Guid, Account> accountById = Enumerable.ToDictionary<Account, Guid>(chart, (Account a) => a.Id);
 		List<JournalLine> closingLines = new List<JournalLine>();
 		decimal totalIncome = 0m;
 		decimal totalExpense = 0m;
@@ -75,11 +75,11 @@ public class FiscalYearService : CytaVex.AppServiceBase, IFiscalYearService
 				// Income balances are normally in credit, so the closing line debits the credit
 				// surplus back to zero. A debit-heavy income account gives a negative amount on
 				// the debit side.
-				decimal balance2 = total.Credit - total.Debit;
-				if (!(balance2 == 0m))
+				decimal balance = total.Credit - total.Debit;
+				if (!(balance == 0m))
 				{
-					totalIncome += balance2;
-					closingLines.Add(FiscalYearService.Line(((FullAuditedEntity<Guid>)account).Id, balance2, 0m));
+					totalIncome += balance;
+					closingLines.Add(FiscalYearService.Line(account.Id, balance, 0m));
 				}
 			}
 			else if (account.Type == AccountType.Expense)
@@ -90,7 +90,7 @@ public class FiscalYearService : CytaVex.AppServiceBase, IFiscalYearService
 				if (!(balance == 0m))
 				{
 					totalExpense += balance;
-					closingLines.Add(FiscalYearService.Line(((FullAuditedEntity<Guid>)account).Id, 0m, balance));
+					closingLines.Add(FiscalYearService.Line(account.Id, 0m, balance));
 				}
 			}
 		}
@@ -104,7 +104,7 @@ public class FiscalYearService : CytaVex.AppServiceBase, IFiscalYearService
 		// 42,000 give 8,000, credited to account 12; a loss of 3,000 is debited to it instead, so
 		// the closing entry balances.
 		decimal result = totalIncome - totalExpense;
-		closingLines.Add((result >= 0m) ? FiscalYearService.Line(((FullAuditedEntity<Guid>)resultAccount).Id, 0m, result) : FiscalYearService.Line(((FullAuditedEntity<Guid>)resultAccount).Id, -result, 0m));
+		closingLines.Add((result >= 0m) ? FiscalYearService.Line(resultAccount.Id, 0m, result) : FiscalYearService.Line(resultAccount.Id, -result, 0m));
 		IUnitOfWorkTransaction unitOfWorkTransaction = await _unitOfWork.BeginTransactionAsync();
 		try
 		{
@@ -131,16 +131,15 @@ public class FiscalYearService : CytaVex.AppServiceBase, IFiscalYearService
 			// runs the same lines in the opposite direction.
 			allocationEntry.Lines = ((result >= 0m) ? new List<JournalLine>(2)
 			{
-				FiscalYearService.Line(((FullAuditedEntity<Guid>)resultAccount).Id, result, 0m),
-				FiscalYearService.Line(((FullAuditedEntity<Guid>)carryForwardAccount).Id, 0m, result)
+				FiscalYearService.Line(resultAccount.Id, result, 0m),
+				FiscalYearService.Line(carryForwardAccount.Id, 0m, result)
 			} : new List<JournalLine>(2)
 			{
-				FiscalYearService.Line(((FullAuditedEntity<Guid>)carryForwardAccount).Id, -result, 0m),
-				FiscalYearService.Line(((FullAuditedEntity<Guid>)resultAccount).Id, 0m, -result)
+				FiscalYearService.Line(carryForwardAccount.Id, -result, 0m),
+				FiscalYearService.Line(resultAccount.Id, 0m, -result)
 			});
-			JournalEntry allocationEntry2 = allocationEntry;
-			FiscalYearService.Stamp(allocationEntry2);
-			await _entries.InsertAsync(allocationEntry2);
+			FiscalYearService.Stamp(allocationEntry);
+			await _entries.InsertAsync(allocationEntry);
 			// Both entries are saved before the lock moves, and everything commits together. If
 			// any step throws, the transaction is disposed without commit.
 			await _unitOfWork.SaveChangesAsync();
@@ -152,15 +151,15 @@ public class FiscalYearService : CytaVex.AppServiceBase, IFiscalYearService
 				Year = year,
 				TotalIncome = totalIncome,
 				TotalExpense = totalExpense,
-				ClosingEntryId = ((FullAuditedEntity<Guid>)closingEntry).Id,
-				AllocationEntryId = ((FullAuditedEntity<Guid>)allocationEntry2).Id
+				ClosingEntryId = closingEntry.Id,
+				AllocationEntryId = allocationEntry.Id
 			};
 		}
 		finally
 		{
 			if (unitOfWorkTransaction != null)
 			{
-				await ((System.IAsyncDisposable)unitOfWorkTransaction).DisposeAsync();
+				await unitOfWorkTransaction.DisposeAsync();
 			}
 		}
 	}
@@ -174,7 +173,7 @@ public class FiscalYearService : CytaVex.AppServiceBase, IFiscalYearService
 	private static JournalLine Line(Guid accountId, decimal debit, decimal credit)
 	{
 		JournalLine result = new JournalLine();
-		((FullAuditedEntity<Guid>)result).Id = System.Guid.NewGuid();
+		result.Id = System.Guid.NewGuid();
 		result.AccountId = accountId;
 		result.Debit = debit;
 		result.Credit = credit;
@@ -187,12 +186,12 @@ public class FiscalYearService : CytaVex.AppServiceBase, IFiscalYearService
 		// set.
 		foreach (JournalLine line in entry.Lines)
 		{
-			line.JournalEntryId = ((FullAuditedEntity<Guid>)entry).Id;
+			line.JournalEntryId = entry.Id;
 		}
 	}
 
 	private static Account Find(List<Account> chart, string code, string name)
 	{
-		return Enumerable.FirstOrDefault<Account>((System.Collections.Generic.IEnumerable<Account>)chart, (System.Func<Account, bool>)((Account a) => a.Code == code)) ?? throw new System.InvalidOperationException(string.Concat($"Le compte {code} « {name} » est absent du plan comptable. ", "Ajoutez-le avant de clôturer l'exercice."));
+		return Enumerable.FirstOrDefault<Account>(chart, (Account a) => a.Code == code) ?? throw new System.InvalidOperationException(string.Concat($"Le compte {code} « {name} » est absent du plan comptable. ", "Ajoutez-le avant de clôturer l'exercice."));
 	}
 }

@@ -248,12 +248,12 @@ namespace CytaVex.Clients
             }
             searchText = searchText.Trim().ToLower();
 
-            var query2 = await Repository.GetAll().AsNoTracking()
+            var matches = await Repository.GetAll().AsNoTracking()
                 .Where(client => client.FirstName.ToLower().Contains(searchText) || client.LastName.ToLower().Contains(searchText))
                 .OrderBy(client => client.LastName).ThenBy(client => client.FirstName)
                 .Take(maxCount)
                 .ToListAsync();
-            return ObjectMapper.Map<List<GetClientDto>>(query2);
+            return ObjectMapper.Map<List<GetClientDto>>(matches);
         }
         public async Task<List<GetClientDto>> GetClientsBySearchAndProjectAsync(string searchText, Guid? projectId, int maxCount = 10)
         {

@@ -642,7 +642,7 @@ public partial class PartyInteractionAppService :
                 .ToList();
         }
 
-        var counts2 = await _supplierRepository.GetAll()
+        var supplierCounts = await _supplierRepository.GetAll()
             .AsNoTracking()
             .GroupBy(s => s.Status)
             .Select(g => new PipelineStageDto
@@ -655,7 +655,7 @@ public partial class PartyInteractionAppService :
 
         return Enum.GetValues<SupplierStatus>()
             .Select(s => (int)s)
-            .Select(stage => counts2.FirstOrDefault(c => c.Status == stage)
+            .Select(stage => supplierCounts.FirstOrDefault(c => c.Status == stage)
                 ?? new PipelineStageDto
                 {
                     PartyType = partyType,

@@ -34,7 +34,7 @@ public sealed record AiUsageRowDto(
                 return null;
             // Modified suggestions count as accepted; e.g. 3 accepted, 1 refused, 2 modified gives
             // 500/6, rounded to 83.3.
-            return Math.Round((decimal)(Accepted + Modified) * 100m / reviewed, 1);
+            return Math.Round((Accepted + Modified) * 100m / reviewed, 1);
         }
     }
 }

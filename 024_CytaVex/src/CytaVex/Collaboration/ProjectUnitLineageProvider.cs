@@ -114,7 +114,7 @@ public class ProjectUnitLineageProvider : IEntityLineageProvider
         var floorToProject =
             fRows.ToDictionary(
                 floor => floor.Id,
-                floor => (Guid?)bRows.FirstOrDefault(bloc => bloc.Id == floor.BlocId)?.ProjectId);
+                floor => bRows.FirstOrDefault(bloc => bloc.Id == floor.BlocId)?.ProjectId);
 
         foreach (var apartment in aRows)
         {

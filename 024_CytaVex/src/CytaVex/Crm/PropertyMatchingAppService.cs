@@ -301,7 +301,7 @@ public class PropertyMatchingAppService : AppServiceBase, IPropertyMatchingAppSe
                     ProjectId = p.ProjectId,
                     ProjectName = p.Project.Name,
                     Price = p.TotalPrice ?? 0,
-                    Size = (double)p.Size
+                    Size = p.Size
                 })
                 .ToListAsync();
             results.AddRange(hit);

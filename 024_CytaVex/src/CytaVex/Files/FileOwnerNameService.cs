@@ -71,37 +71,37 @@ public class FileOwnerNameService : IFileOwnerNameResolver
         var contacts = Ids(Module.Contact);
         if (contacts is not null)
             combined = combined.Concat(_clients.GetAll().Where(x => contacts.Contains(x.Id))
-                .Select(x => new { Module = Module.Contact, x.Id, A = (string?)x.FirstName, B = (string?)x.LastName, C = (string?)null }));
+                .Select(x => new { Module = Module.Contact, x.Id, A = x.FirstName, B = x.LastName, C = (string?)null }));
 
         var suppliers = Ids(Module.Supplier);
         if (suppliers is not null)
             combined = combined.Concat(_suppliers.GetAll().Where(x => suppliers.Contains(x.Id))
-                .Select(x => new { Module = Module.Supplier, x.Id, A = (string?)x.CompanyName, B = (string?)null, C = (string?)null }));
+                .Select(x => new { Module = Module.Supplier, x.Id, A = x.CompanyName, B = (string?)null, C = (string?)null }));
 
         var projects = Ids(Module.Project);
         if (projects is not null)
             combined = combined.Concat(_projects.GetAll().Where(x => projects.Contains(x.Id))
-                .Select(x => new { Module = Module.Project, x.Id, A = (string?)x.Name, B = (string?)null, C = (string?)null }));
+                .Select(x => new { Module = Module.Project, x.Id, A = x.Name, B = (string?)null, C = (string?)null }));
 
         var employees = Ids(Module.Hr);
         if (employees is not null)
             combined = combined.Concat(_employees.GetAll().Where(x => employees.Contains(x.Id))
-                .Select(x => new { Module = Module.Hr, x.Id, A = (string?)x.FirstName, B = (string?)x.LastName, C = (string?)null }));
+                .Select(x => new { Module = Module.Hr, x.Id, A = x.FirstName, B = x.LastName, C = (string?)null }));
 
         var invoices = Ids(Module.Accounting);
         if (invoices is not null)
             combined = combined.Concat(_invoices.GetAll().Where(x => invoices.Contains(x.Id))
-                .Select(x => new { Module = Module.Accounting, x.Id, A = (string?)x.Number, B = (string?)x.SupplierReference, C = (string?)x.ClientName }));
+                .Select(x => new { Module = Module.Accounting, x.Id, A = x.Number, B = x.SupplierReference, C = x.ClientName }));
 
         var leases = Ids(Module.Rental);
         if (leases is not null)
             combined = combined.Concat(_leases.GetAll().Where(x => leases.Contains(x.Id))
-                .Select(x => new { Module = Module.Rental, x.Id, A = (string?)x.Number, B = (string?)null, C = (string?)null }));
+                .Select(x => new { Module = Module.Rental, x.Id, A = x.Number, B = (string?)null, C = (string?)null }));
 
         var reserves = Ids(Module.Reserve);
         if (reserves is not null)
             combined = combined.Concat(_reserves.GetAll().Where(x => reserves.Contains(x.Id))
-                .Select(x => new { Module = Module.Reserve, x.Id, A = (string?)x.Number, B = (string?)x.PropertyLabel, C = (string?)null }));
+                .Select(x => new { Module = Module.Reserve, x.Id, A = x.Number, B = x.PropertyLabel, C = (string?)null }));
 
         // Units live in three tables that share one module. An id can match in any of them; the
         // later row wins in the result, and so a parking overrides a premise and a premise
@@ -110,11 +110,11 @@ public class FileOwnerNameService : IFileOwnerNameResolver
         if (units is not null)
         {
             combined = combined.Concat(_apartments.GetAll().Where(x => units.Contains(x.Id))
-                .Select(x => new { Module = Module.Unit, x.Id, A = (string?)x.Name, B = (string?)null, C = (string?)null }));
+                .Select(x => new { Module = Module.Unit, x.Id, A = x.Name, B = (string?)null, C = (string?)null }));
             combined = combined.Concat(_premises.GetAll().Where(x => units.Contains(x.Id))
-                .Select(x => new { Module = Module.Unit, x.Id, A = (string?)x.Name, B = (string?)null, C = (string?)null }));
+                .Select(x => new { Module = Module.Unit, x.Id, A = x.Name, B = (string?)null, C = (string?)null }));
             combined = combined.Concat(_parkings.GetAll().Where(x => units.Contains(x.Id))
-                .Select(x => new { Module = Module.Unit, x.Id, A = (string?)x.Name, B = (string?)null, C = (string?)null }));
+                .Select(x => new { Module = Module.Unit, x.Id, A = x.Name, B = (string?)null, C = (string?)null }));
         }
 
         // Everything concatenated above runs as a single query and a single round trip. Modules

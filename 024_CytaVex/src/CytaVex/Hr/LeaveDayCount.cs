@@ -17,7 +17,7 @@ public static class LeaveDayCount
         }
 
         // Both ends count and times of day are dropped, so 3 to 7 March gives 5 days.
-        var span = (decimal)(to.Date - from.Date).Days + 1m;
+        var span = (to.Date - from.Date).Days + 1m;
         // Holidays are compared by date and counted once each, so a duplicate or a holiday with a
         // time still removes one day.
         var bankHolidays = holidays.Select(holiday => holiday.Date).Distinct()

@@ -69,7 +69,7 @@ public static class SalesVelocity
 
         dto.ReservationToSaleSample = deliays.Count;
         dto.AverageReservationToSaleDays = deliays.Count == 0
-            ? (double?)null
+            ? null
             : Math.Round(deliays.Average(), 1);
 
         // A zero pace with units left leaves both projections null; 12 units at 2.5 per month

@@ -181,7 +181,7 @@ public class GoodsReceiptService : AppServiceBase, IGoodsReceiptService
             var ht = Math.Min(r.Quantity, line.Quantity) * line.UnitPrice;
             // VAT is rounded per line, half away from zero, before summing; e.g. 33.35 excl. tax
             // at 20 % gives 6.67 tax, 40.02 in total.
-            return ht + Math.Round(ht * (decimal)line.VatRate / 100m, 2, MidpointRounding.AwayFromZero);
+            return ht + Math.Round(ht * line.VatRate / 100m, 2, MidpointRounding.AwayFromZero);
         }), 2);
     }
 }

@@ -250,7 +250,7 @@ public class PriceRequestService : AppServiceBase, IPriceRequestService
                     row.TotalExclTax += excl;
                     // VAT is rounded per line and added to the rounded net amount. For example,
                     // 0.38 at 20 % gives 0.076, which rounds to 0.08, so 0.46 inclusive.
-                    row.TotalInclTax += excl + Math.Round(excl * (decimal)price.VatRate / 100, 2,
+                    row.TotalInclTax += excl + Math.Round(excl * price.VatRate / 100, 2,
                         MidpointRounding.AwayFromZero);
                 }
             }

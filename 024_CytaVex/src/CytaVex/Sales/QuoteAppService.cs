@@ -289,13 +289,13 @@ public class QuoteAppService : AppServiceBase, IQuoteAppService
         // property row that no longer exists also yields null and is not refused.
         var availability = quote.PropertyKind switch
         {
-            PropertyKind.Apartment => (Status?)await _apartments.GetAll().AsNoTracking()
+            PropertyKind.Apartment => await _apartments.GetAll().AsNoTracking()
                 .Where(a => a.Id == quote.PropertyId).Select(a => (Status?)a.Status)
                 .FirstOrDefaultAsync(),
-            PropertyKind.Premise => (Status?)await _premises.GetAll().AsNoTracking()
+            PropertyKind.Premise => await _premises.GetAll().AsNoTracking()
                 .Where(p => p.Id == quote.PropertyId).Select(p => (Status?)p.Status)
                 .FirstOrDefaultAsync(),
-            PropertyKind.Parking => (Status?)await _parkings.GetAll().AsNoTracking()
+            PropertyKind.Parking => await _parkings.GetAll().AsNoTracking()
                 .Where(p => p.Id == quote.PropertyId).Select(p => (Status?)p.Status)
                 .FirstOrDefaultAsync(),
             _ => null

@@ -144,7 +144,7 @@ namespace CytaVex.Projects.ScheduleAppartments
                 .Include(x => x.Client)
                 .Include(x => x.Cashier)
                 .Include(x => x.Apartment)
-                .Where(x => (int)x.PaymentStatus == (int)PaymentStatus.Pending
+                .Where(x => x.PaymentStatus == (int)PaymentStatus.Pending
                             && x.PendingPaymentDate != null
                             && x.PendingPaymentDate.Value.Date == day)
                 .ToListAsync();

@@ -60,17 +60,17 @@ public static class SalesVelocity
         // Reservation → sale lead time: only units that went through a booking have
         // both stamps, so a project sold straight off the plan reports no figure
         // rather than a misleading zero.
-        var deliays = units
+        var delays = units
             .Where(u => u.ReservedAt is { } reserved
                         && u.SoldAt is { } sold
                         && sold >= reserved)
             .Select(u => (u.SoldAt!.Value - u.ReservedAt!.Value).TotalDays)
             .ToList();
 
-        dto.ReservationToSaleSample = deliays.Count;
-        dto.AverageReservationToSaleDays = deliays.Count == 0
+        dto.ReservationToSaleSample = delays.Count;
+        dto.AverageReservationToSaleDays = delays.Count == 0
             ? null
-            : Math.Round(deliays.Average(), 1);
+            : Math.Round(delays.Average(), 1);
 
         // A zero pace with units left leaves both projections null; 12 units at 2.5 per month
         // gives 4.8 months, about 146 days ahead.

@@ -48,8 +48,7 @@ public class FilesService : CrudAppServiceBase<File, FileDto, Guid>, IFilesServi
     {
         try
         {
-            var file = await Repository.GetAsync(id);
-            return file;
+            return await Repository.GetAsync(id);
         }
         catch (Exception)
         {

@@ -174,9 +174,7 @@ public class ListingAppService : CrudAppServiceBase<Listing, ListingDto, Guid, L
             .Take(input.MaxResultCount)
             .ToListAsync();
 
-        var result = new PagedResultDto<ListingDto>(totalCount, ObjectMapper.Map<List<ListingDto>>(rows));
-
-        return result;
+        return new PagedResultDto<ListingDto>(totalCount, ObjectMapper.Map<List<ListingDto>>(rows));
     }
 
     public async Task<ListingDto> GetListingWithPiecesIncludedAsync(Guid id)

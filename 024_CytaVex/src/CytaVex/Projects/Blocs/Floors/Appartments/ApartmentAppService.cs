@@ -194,8 +194,7 @@ namespace CytaVex.Projects.Blocs.Floors.Appartments
               .Where(sp => sp.Floor.Bloc.ProjectId == projectId)
               .ToListAsync();
 
-            var res = ObjectMapper.Map<List<GetApartmentDto>>(result);
-            return res;
+            return ObjectMapper.Map<List<GetApartmentDto>>(result);
         }
 
         public async Task<GetApartmentDto> GetAppartmentByIdAsync(Guid id)
@@ -215,8 +214,7 @@ namespace CytaVex.Projects.Blocs.Floors.Appartments
                .Where(s => s.Id == id)
                .FirstOrDefaultAsync();
 
-            var res = ObjectMapper.Map<GetApartmentDto>(item);
-            return res;
+            return ObjectMapper.Map<GetApartmentDto>(item);
         }
 
         public async Task<List<GetApartmentDto>> GetApartmentsByProjectWithClientAttachedOrUnAttachedAsync(Guid projectId, Guid clientId)

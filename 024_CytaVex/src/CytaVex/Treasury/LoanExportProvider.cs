@@ -24,7 +24,7 @@ public sealed class LoanExportProvider(ILoanService loans) : IExportProvider
             new ExportColumn("closing_balance", "LoanClosing"),
             new ExportColumn("entry_reference", "Reference")
         ],
-        [ExecutionArgument.Record(LoanArgument, "loan", "Loan", required: true)]);
+        [ExecutionArgument.Record(LoanArgument, LoanEntityType, "Loan", required: true)]);
 
     public IReadOnlyList<ExportDataset> Datasets { get; } = [Schedule];
 

@@ -78,7 +78,7 @@ public class SemanticCardsService : ISemanticCardsService
         foreach (var c in clients)
         {
             cards.Add(new SemanticCard("client", c.Id, c.Name, Compose(
-                ("Type", G.ClientType(c.t)), ("Gender", G.Gender(c.g)),
+                ("Type", CardLabels.ClientType(c.t)), ("Gender", CardLabels.Gender(c.g)),
                 ("National id", c.NationalId), ("Passport", c.PassportNo), ("CR number", c.CrNumber),
                 ("Email", c.Email), ("Mobile", c.Mobile), ("Country", c.CountryName),
                 ("City", c.CityName), ("Notes", c.Notes))));
@@ -93,8 +93,8 @@ public class SemanticCardsService : ISemanticCardsService
         foreach (var d in deals)
         {
             cards.Add(new SemanticCard("deal", d.Id, d.Title, Compose(
-                ("Stage", G.DealStage(d.Stage)),
-                ("Amount", d.TargetAmount?.ToString("0.##")), ("Source", G.LeadSource(d.SourceKind)),
+                ("Stage", CardLabels.DealStage(d.Stage)),
+                ("Amount", d.TargetAmount?.ToString("0.##")), ("Source", CardLabels.LeadSource(d.SourceKind)),
                 ("Campaign", d.CampaignName), ("Client", d.ClientName), ("Lost reason", d.LostReason))));
         }
 
@@ -105,9 +105,9 @@ public class SemanticCardsService : ISemanticCardsService
         foreach (var s in suppliers)
         {
             cards.Add(new SemanticCard("supplier", s.Id, s.Name, Compose(
-                ("Trading name", s.TradingName), ("Type", G.SupplierType(s.t)),
-                ("Grade", G.Grade(s.g)), ("Phone", s.Phone), ("Email", s.Email),
-                ("Currency", G.Currency(s.c)), ("CR", s.Cr), ("NIF", s.Nif), ("NIS", s.Nis))));
+                ("Trading name", s.TradingName), ("Type", CardLabels.SupplierType(s.t)),
+                ("Grade", CardLabels.Grade(s.g)), ("Phone", s.Phone), ("Email", s.Email),
+                ("Currency", CardLabels.Currency(s.c)), ("CR", s.Cr), ("NIF", s.Nif), ("NIS", s.Nis))));
         }
 
         var projects = await Changed(_projects, since)
@@ -116,7 +116,7 @@ public class SemanticCardsService : ISemanticCardsService
         foreach (var p in projects)
         {
             cards.Add(new SemanticCard("project", p.Id, p.Name, Compose(
-                ("Project no", p.ProjectNo), ("Stage", G.ProjectStage(p.s)))));
+                ("Project no", p.ProjectNo), ("Stage", CardLabels.ProjectStage(p.s)))));
         }
 
         var employees = await Changed(_employees, since)
@@ -126,7 +126,7 @@ public class SemanticCardsService : ISemanticCardsService
         foreach (var e in employees)
         {
             cards.Add(new SemanticCard("employee", e.Id, e.FullName, Compose(
-                ("Position", e.Position), ("Gender", G.Gender(e.g)),
+                ("Position", e.Position), ("Gender", CardLabels.Gender(e.g)),
                 ("National id", e.NationalId), ("Mobile", e.Mobile), ("Salary", e.Salary.ToString("0.##")))));
         }
 
@@ -152,7 +152,7 @@ public class SemanticCardsService : ISemanticCardsService
                 ("Project", a.ProjectName), ("Tower", a.TowerName),
                 ("Floor", a.FloorOrdinalInTower > 0 ? $"{a.FloorOrdinalInTower}th" : null),
                 ("Floor position", a.FloorNumber == 0 ? "Ground" : null),
-                ("Status", G.ApartmentStatus(a.s)), ("Finishing", G.Finishing(a.f)),
+                ("Status", CardLabels.ApartmentStatus(a.s)), ("Finishing", CardLabels.Finishing(a.f)),
                 ("Ratio", a.Ratio.ToString("0.##")), ("Owner", a.o))));
         }
 
@@ -165,7 +165,7 @@ public class SemanticCardsService : ISemanticCardsService
         {
             // A null tenant or project name still leaves the separator in the title.
             cards.Add(new SemanticCard("lease", l.Id, $"{l.TenantName} — {l.ProjectName}", Compose(
-                ("Amount", l.Amount.ToString("0.##")), ("Status", G.Lease(l.s)), ("Payment", G.Payment(l.p)),
+                ("Amount", l.Amount.ToString("0.##")), ("Status", CardLabels.Lease(l.s)), ("Payment", CardLabels.Payment(l.p)),
                 ("Paid", l.TotalPaidAmount.ToString("0.##")), ("Owner", l.OwnerName),
                 ("Tenant", l.TenantName), ("Project", l.ProjectName), ("Unit", l.ApartmentNo))));
         }
@@ -178,9 +178,9 @@ public class SemanticCardsService : ISemanticCardsService
         foreach (var l in listings)
         {
             cards.Add(new SemanticCard("listing", l.Id, l.Title, Compose(
-                ("Status", G.ListingStatus(l.s)), ("Type", G.ListingType(l.Type)),
-                ("Property", G.PropertyKind(l.PropertyKind)),
-                ("Furnished", l.IsFurnished ? "yes" : "no"), ("Rent", G.RentalFrequency(l.RentalFrequency)),
+                ("Status", CardLabels.ListingStatus(l.s)), ("Type", CardLabels.ListingType(l.Type)),
+                ("Property", CardLabels.PropertyKind(l.PropertyKind)),
+                ("Furnished", l.IsFurnished ? "yes" : "no"), ("Rent", CardLabels.RentalFrequency(l.RentalFrequency)),
                 ("Quantity", l.Quantity.ToString()),
                 ("Contract days", l.ContractDurationDays.ToString()), ("Available from", l.LastEntryDate?.ToString("yyyy-MM-dd")))));
         }
@@ -223,7 +223,7 @@ public class SemanticCardsService : ISemanticCardsService
                 with
                 {
                     // A document kind found in the text overrides the stored file kind.
-                    Kind = extracted.DocumentKind is { } documentKind ? G.DocumentKind(documentKind) : G.FileKind(f.k),
+                    Kind = extracted.DocumentKind is { } documentKind ? CardLabels.DocumentKind(documentKind) : CardLabels.FileKind(f.k),
                     DocumentNumber = number,
                     Extracted = !string.IsNullOrWhiteSpace(text),
                     // ValidityDate is the end of the document's validity window.

@@ -8,7 +8,7 @@ namespace CytaVex.Ai;
 /// its first declared name (<c>ClientPartyType.LegalEntity</c> → "Legal entity"), a text stays as
 /// written, no value gives no label (and so no field on the card).
 /// </summary>
-public static partial class G
+public static partial class CardLabels
 {
     public static string? ClientType(object? value) => Label(value);
     public static string? Gender(object? value) => Label(value);

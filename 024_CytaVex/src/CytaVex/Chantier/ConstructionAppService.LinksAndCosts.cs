@@ -178,7 +178,7 @@ namespace CytaVex.Chantier
 
             instalment.MilestoneId = milestone.Id;
 
-            // Le jalon donne la date de référence : échue au jalon + son délai (D5).
+            // Le jalon donne la date de référence : échue au jalon + son délai.
             instalment.PaymentTermDays = paymentTermDays;
             // The due date follows the milestone only once it has been reached. For example, a
             // milestone reached on 10/03 with a 15-day term makes the instalment due on 25/03. If

@@ -278,7 +278,7 @@ public class CampaignAppService : AppServiceBase, ICampaignAppService
 
     /// <summary>
     /// Envoie les membres dont le statut est <paramref name="from"/>. Retourne
-    /// <c>false</c> si l&apos;annulation coop&eacute;rative (L3) a coup&eacute; l&apos;envoi — la
+    /// <c>false</c> si l&apos;annulation coop&eacute;rative a coup&eacute; l&apos;envoi — la
     /// campagne repasse alors en <c>PartiallyFailed</c>, sans &eacute;checs invent&eacute;s.
     /// </summary>
     private async Task<bool> DeliverAsync(
@@ -347,7 +347,7 @@ public class CampaignAppService : AppServiceBase, ICampaignAppService
             }
             catch (Exception ex)
             {
-                // Le 553 d&apos;un membre ne doit jamais tuer la campagne (L1) — il est
+                // Le 553 d&apos;un membre ne doit jamais tuer la campagne — il est
                 // r&eacute;-envoyable via la relance des &eacute;checs.
                 recipient.Status = CampaignRecipientStatus.Failed;
                 // The exception message is kept per member and cleared on a later successful
@@ -365,7 +365,7 @@ public class CampaignAppService : AppServiceBase, ICampaignAppService
     }
 
     /// <summary>
-    /// Recompte les compteurs de la campagne depuis ses membres (L1) :
+    /// Recompte les compteurs de la campagne depuis ses membres :
     /// envoy&eacute;s, &eacute;checs et ignor&eacute;s (sans email ou doublon).
     /// </summary>
     private async Task RecountAsync(EmailCampaign campaign)

@@ -4,7 +4,7 @@ namespace CytaVex.Modules.Financing.Views;
 
 /// <summary>
 /// One tranche of the disbursement plan, with its disburse / cancel actions and the inline
-/// disbursement form; its markup is <c>CreditFileDetailView.axaml</c>. It is no UserControl, so the
+/// disbursement form; its markup is <c>TrancheItemView.axaml</c>. It is no UserControl, so the
 /// markup's <c>$parent[UserControl]</c> reaches the detail view and its commands.
 /// </summary>
 public partial class TrancheItemView : ContentControl

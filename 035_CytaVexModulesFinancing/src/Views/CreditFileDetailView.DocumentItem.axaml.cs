@@ -15,28 +15,28 @@ namespace CytaVex.Modules.Financing.Views;
 
 public partial class CreditFileDetailView : ReactiveUserControl<CreditFileDetailViewModel>
 {
-  private partial class XamlClosure_1
+  private partial class DocumentItemTemplate
   {
     /// <summary>
     /// Builds one document row: a header with name, status labels, an overdue chip and row actions,
     /// followed by the inline waive form.
     /// </summary>
-    public static object Build_4(IServiceProvider m)
+    public static object Build(IServiceProvider serviceProvider)
     {
       var root = new StackPanel();
-      SetStaticResource(root, Layoutable.MarginProperty, "GapTightY", m);
-      SetStaticResource(root, StackPanel.SpacingProperty, "GapTight", m);
+      SetStaticResource(root, Layoutable.MarginProperty, "GapTightY", serviceProvider);
+      SetStaticResource(root, StackPanel.SpacingProperty, "GapTight", serviceProvider);
 
       // The star column takes the remaining width for the info panel; the Auto column keeps the
       // row actions at their natural size on the right.
       var header = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto") };
       root.Children.Add(header);
-      SetStaticResource(header, Grid.ColumnSpacingProperty, "GapDefault", m);
+      SetStaticResource(header, Grid.ColumnSpacingProperty, "GapDefault", serviceProvider);
 
       var info = new StackPanel { Orientation = Orientation.Horizontal };
       header.Children.Add(info);
       Grid.SetColumn(info, 0);
-      SetStaticResource(info, StackPanel.SpacingProperty, "GapDefault", m);
+      SetStaticResource(info, StackPanel.SpacingProperty, "GapDefault", serviceProvider);
 
       var name = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
       info.Children.Add(name);
@@ -68,7 +68,7 @@ public partial class CreditFileDetailView : ReactiveUserControl<CreditFileDetail
       overdueChip.Child = overdueText;
       overdueText.Classes.Add("Micro");
       overdueText.Bind(TextBlock.ForegroundProperty, overdueText.GetResourceObservable("RedBrush"));
-      SetLocalized(overdueText, TextBlock.TextProperty, "CreditDocOverdue", m);
+      SetLocalized(overdueText, TextBlock.TextProperty, "CreditDocOverdue", serviceProvider);
 
       var rowActions = new RowActions();
       header.Children.Add(rowActions);
@@ -79,9 +79,9 @@ public partial class CreditFileDetailView : ReactiveUserControl<CreditFileDetail
       rowActions.Actions = actionPanel;
       // Provide and waive are both shown only while IsPending, so a document already handled
       // offers neither; opening a scan depends on HasAttachment alone.
-      actionPanel.Children.Add(CreateAction("DocumentUploadIcon", "IsPending", "ProvideCommand", "CreditDocProvide", m));
-      actionPanel.Children.Add(CreateAction("CancelIcon", "IsPending", "BeginWaiveCommand", "CreditDocWaive", m));
-      actionPanel.Children.Add(CreateAction("DocumentFileIcon", "HasAttachment", "OpenScanCommand", "CreditDocOpenScan", m));
+      actionPanel.Children.Add(CreateAction("DocumentUploadIcon", "IsPending", "ProvideCommand", "CreditDocProvide", serviceProvider));
+      actionPanel.Children.Add(CreateAction("CancelIcon", "IsPending", "BeginWaiveCommand", "CreditDocWaive", serviceProvider));
+      actionPanel.Children.Add(CreateAction("DocumentFileIcon", "HasAttachment", "OpenScanCommand", "CreditDocOpenScan", serviceProvider));
 
       // The fixed 8-unit middle column keeps the gap between the reason box and the confirm
       // button.
@@ -95,7 +95,7 @@ public partial class CreditFileDetailView : ReactiveUserControl<CreditFileDetail
       var reason = new TextBox();
       waiveForm.Children.Add(reason);
       Grid.SetColumn(reason, 0);
-      SetLocalized(reason, TextBox.WatermarkProperty, "CreditDocWaiveHint", m);
+      SetLocalized(reason, TextBox.WatermarkProperty, "CreditDocWaiveHint", serviceProvider);
       // TwoWay so typed text flows back into ReasonInput for the confirm command to read.
       reason.Bind(TextBox.TextProperty, new Binding("ReasonInput") { Mode = BindingMode.TwoWay });
 
@@ -103,24 +103,24 @@ public partial class CreditFileDetailView : ReactiveUserControl<CreditFileDetail
       waiveForm.Children.Add(confirm);
       Grid.SetColumn(confirm, 2);
       confirm.Classes.Add("Primary");
-      SetStaticResource(confirm, Button.PaddingProperty, "PaddingChip", m);
+      SetStaticResource(confirm, Button.PaddingProperty, "PaddingChip", serviceProvider);
       confirm.Bind(Button.CommandProperty, ViewModelBinding("ConfirmWaiveCommand"));
       // An empty Binding passes the row's own DataContext, so the confirm command knows which
       // document is being waived.
       confirm.Bind(Button.CommandParameterProperty, new Binding());
-      SetLocalized(confirm, ContentControl.ContentProperty, "Confirm", m);
+      SetLocalized(confirm, ContentControl.ContentProperty, "Confirm", serviceProvider);
 
       return root;
     }
 
-    private static ToolbarAction CreateAction(string icon, string visibleWhen, string command, string textKey, IServiceProvider m)
+    private static ToolbarAction CreateAction(string icon, string visibleWhen, string command, string textKey, IServiceProvider serviceProvider)
     {
       var action = new ToolbarAction();
-      SetStaticResource(action, ToolbarAction.IconProperty, icon, m);
+      SetStaticResource(action, ToolbarAction.IconProperty, icon, serviceProvider);
       action.Bind(Visual.IsVisibleProperty, new Binding(visibleWhen));
       action.Bind(ToolbarAction.CommandProperty, ViewModelBinding(command));
       action.Bind(ToolbarAction.CommandParameterProperty, new Binding());
-      SetLocalized(action, ToolbarAction.TextProperty, textKey, m);
+      SetLocalized(action, ToolbarAction.TextProperty, textKey, serviceProvider);
       return action;
     }
 
@@ -135,14 +135,14 @@ public partial class CreditFileDetailView : ReactiveUserControl<CreditFileDetail
       };
     }
 
-    private static void SetStaticResource(AvaloniaObject target, AvaloniaProperty property, object key, IServiceProvider m)
+    private static void SetStaticResource(AvaloniaObject target, AvaloniaProperty property, object key, IServiceProvider serviceProvider)
     {
-      ApplyValue(target, property, new StaticResourceExtension(key).ProvideValue(m));
+      ApplyValue(target, property, new StaticResourceExtension(key).ProvideValue(serviceProvider));
     }
 
-    private static void SetLocalized(AvaloniaObject target, AvaloniaProperty property, string key, IServiceProvider m)
+    private static void SetLocalized(AvaloniaObject target, AvaloniaProperty property, string key, IServiceProvider serviceProvider)
     {
-      ApplyValue(target, property, new LanguageLocalizeExtension(key).ProvideValue(m));
+      ApplyValue(target, property, new LanguageLocalizeExtension(key).ProvideValue(serviceProvider));
     }
 
     private static void ApplyValue(AvaloniaObject target, AvaloniaProperty property, object value)

@@ -9,13 +9,13 @@ namespace CytaVex.Modules.Financing.Views;
 
 /// <summary>
 /// The item builders the code-built layout names: a tranche (<see cref="TrancheItemView"/>), a
-/// plan row under input, and a bank document (<c>XamlClosure_1.Build_4</c>).
+/// plan row under input, and a bank document (<c>DocumentItemTemplate.Build</c>).
 /// </summary>
 public partial class CreditFileDetailView
 {
     private Control BuildTrancheItem() => new TrancheItemView();
 
-    private Control BuildDocumentItem() => (Control)XamlClosure_1.Build_4(new ResourceScope(this));
+    private Control BuildDocumentItem() => (Control)DocumentItemTemplate.Build(new ResourceScope(this));
 
     /// <summary>Label, amount and the milestone the tranche waits for.</summary>
     private Control BuildPlanRowItem()

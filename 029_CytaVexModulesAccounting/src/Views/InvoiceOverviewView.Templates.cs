@@ -6,7 +6,7 @@ namespace CytaVex.Modules.Accounting.Views;
 
 /// <summary>
 /// Joins the sheet's pieces: the code-built layout (BuildLayout) and its row templates, the
-/// invoice line (InvoiceOverviewView.2), the entry card (InvoiceOverviewView.4) and, from the
+/// invoice line (InvoiceOverviewView.LineRow), the entry card (InvoiceOverviewView.EntryCard) and, from the
 /// view's markup files (UserControls without x:Class), the settlement row and the entry line.
 /// </summary>
 public partial class InvoiceOverviewView

@@ -15,11 +15,11 @@ public partial class InvoiceOverviewView
 
     private static Control BuildLineRowTemplate(IServiceProvider services) => BuildInvoiceLineRow();
 
-    private static Control BuildSettlementRowTemplate(IServiceProvider services) => LoadRow("InvoiceOverviewView.axaml");
+    private static Control BuildSettlementRowTemplate(IServiceProvider services) => LoadRow("InvoiceOverviewView.SettlementRow.axaml");
 
     private static Control BuildEntryRowTemplate(IServiceProvider services) => BuildEntryCard();
 
-    private static Control BuildEntryLine() => LoadRow("InvoiceOverviewView.2.axaml");
+    private static Control BuildEntryLine() => LoadRow("InvoiceOverviewView.EntryLine.axaml");
 
     /// <summary>The markup's content, taken out of its UserControl so that <c>$parent[UserControl]</c> reaches this view.</summary>
     private static Control LoadRow(string file)

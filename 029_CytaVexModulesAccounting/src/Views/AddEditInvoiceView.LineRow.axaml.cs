@@ -17,9 +17,9 @@ namespace CytaVex.Modules.Accounting.Views;
 
 public partial class AddEditInvoiceView : ReactiveUserControl<AddEditInvoiceViewModel>
 {
-    private partial class XamlClosure_3
+    private partial class LineRowTemplate
     {
-        public static object Build_1(IServiceProvider serviceProvider)
+        public static object Build(IServiceProvider serviceProvider)
         {
             var grid = new Grid
             {
@@ -128,7 +128,7 @@ public partial class AddEditInvoiceView : ReactiveUserControl<AddEditInvoiceView
             account.Bind(ComboBox.SelectedItemProperty, new Binding("Account") { Mode = BindingMode.TwoWay });
             // Each account entry gets its own control instance built from the same service
             // provider.
-            account.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)Build_2(serviceProvider));
+            account.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)BuildAccountItem(serviceProvider));
             grid.Children.Add(account);
 
             return grid;

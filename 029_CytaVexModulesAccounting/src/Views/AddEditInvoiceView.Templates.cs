@@ -9,7 +9,7 @@ using CytaVex.Modules.Accounting.ViewModels;
 namespace CytaVex.Modules.Accounting.Views;
 
 /// <summary>
-/// Joins the editor's pieces: the invoice line row (<c>XamlClosure_3.Build_1</c>) under the
+/// Joins the editor's pieces: the invoice line row (<c>LineRowTemplate.Build</c>) under the
 /// markup's line list, and the account entry of its picker (<see cref="BuildLabelTextBlock"/>).
 /// </summary>
 public partial class AddEditInvoiceView
@@ -17,12 +17,12 @@ public partial class AddEditInvoiceView
     protected override void OnInitialized()
     {
         base.OnInitialized();
-        LinesList.ItemTemplate = new FuncDataTemplate<InvoiceLineEditor>((_, _) => (Control)XamlClosure_3.Build_1(new ResourceScope(this)));
+        LinesList.ItemTemplate = new FuncDataTemplate<InvoiceLineEditor>((_, _) => (Control)LineRowTemplate.Build(new ResourceScope(this)));
     }
 
-    private partial class XamlClosure_3
+    private partial class LineRowTemplate
     {
-        public static object Build_2(IServiceProvider serviceProvider) => BuildLabelTextBlock();
+        public static object BuildAccountItem(IServiceProvider serviceProvider) => BuildLabelTextBlock();
     }
 
     /// <summary>Resolves the row's static resources from this view and the application.</summary>

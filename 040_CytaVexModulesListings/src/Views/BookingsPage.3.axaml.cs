@@ -1,7 +1,0 @@
-using Avalonia.ReactiveUI;
-using CytaVex.Modules.Listings.ViewModels;
-
-namespace CytaVex.Modules.Listings.Views;
-
-public partial class BookingsPage : ReactiveUserControl<BookingsViewModel>
-{}

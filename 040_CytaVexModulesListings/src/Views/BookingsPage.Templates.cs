@@ -25,9 +25,9 @@ public partial class BookingsPage
 
     private static Control BuildStatusCell(IServiceProvider services) => Template("BookingsPage.axaml", 3, 3);
 
-    private static Control BuildTotalCell(IServiceProvider services) => Template("BookingsPage.2.axaml", 0, 0, 0);
+    private static Control BuildTotalCell(IServiceProvider services) => Template("BookingsPage.AmountCells.axaml", 0, 0, 0);
 
-    private static Control BuildSettlementCell(IServiceProvider services) => Template("BookingsPage.2.axaml", 0, 0, 1);
+    private static Control BuildSettlementCell(IServiceProvider services) => Template("BookingsPage.AmountCells.axaml", 0, 0, 1);
 
     private static Control BuildActionsCell(IServiceProvider services) => BuildRowActions();
 

@@ -7,7 +7,7 @@ namespace CytaVex.Modules.Listings.Views;
 /// <summary>
 /// The cell and item templates of the code-built bookings page, taken from the page's markup
 /// files (UserControls without x:Class): BookingsPage.axaml holds the status and payment method
-/// items and the number, property, client and status cells; BookingsPage.2.axaml the total and
+/// items and the number, property, client and status cells; BookingsPage.AmountCells.axaml the total and
 /// settlement cells. Each template is taken out of its file's UserControl, so
 /// <c>$parent[UserControl]</c> in the markup reaches the page.
 /// </summary>

@@ -11,7 +11,7 @@ namespace CytaVex.Modules.Accounting.ViewModels;
  * MODULE ACCOUNTING — INVOICE ENTRY ROW
  * =====================================
  * Résumé : écriture comptable de la facture et une de ses lignes,
- *          affichées dans la sheet de la facture — voir Plans/Invoices.md §9.2.
+ *          affichées dans la sheet de la facture.
  *
  * # DÉVELOPPEURS
  *   Les montants passent par Money.Exact (format HTG). Le libellé de compte est

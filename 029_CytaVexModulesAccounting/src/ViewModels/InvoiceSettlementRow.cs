@@ -8,7 +8,7 @@ namespace CytaVex.Modules.Accounting.ViewModels;
  * MODULE ACCOUNTING — INVOICE SETTLEMENT ROW
  * ==========================================
  * Résumé : ligne du tableau des encaissements imputés d'une facture client
- *          affichée — voir Plans/Invoices.md lot H (sheet sur IInvoiceApi).
+ *          affichée (sheet sur IInvoiceApi).
  *
  * # DÉVELOPPEURS
  *   Les montants passent par notre format HTG (Money.Exact), jamais le défaut

@@ -8,7 +8,7 @@ namespace CytaVex.Modules.Accounting.ViewModels;
  * MODULE ACCOUNTING — INVOICE SHEET LINE ROW
  * ==========================================
  * Résumé : ligne du tableau de lignes de la facture (désignation, quantité, PU,
- *          TVA, montant HT, total TTC) — voir Plans/Invoices.md §9.1.
+ *          TVA, montant HT, total TTC).
  *
  * # DÉVELOPPEURS
  *   Le montant HT n'est pas recalculé ici : la ligne arrive déjà calculée

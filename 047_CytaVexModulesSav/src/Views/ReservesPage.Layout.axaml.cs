@@ -18,7 +18,7 @@ using CytaVex.Modules.Sav.ViewModels;
 namespace CytaVex.Modules.Sav.Views;
 
 /// <summary>
-/// Vue Avalonia du CU-SAV-04 : liste des réserves.
+/// Vue Avalonia : liste des réserves.
 /// </summary>
 public partial class ReservesPage : ReactiveUserControl<ReservesViewModel>
 {

@@ -15,22 +15,22 @@ using System.Threading.Tasks;
 
 namespace CytaVex.Modules.Sales;
 
-/// <summary>Module Ventes (AB#438) : file des devis en cours, avec l'écran "+ nouveau devis"
-/// (AB#772) joignable depuis le menu latéral — plus seulement depuis la fiche d'un bien. Éditeur,
-/// surchargeur de prix, suivi ; prix par localité (AB#899), par type de bien et filiale
-/// (AB#1053), priorité des charges (AB#900), acomptes et calendrier (AB#901).</summary>
+/// <summary>Module Ventes : file des devis en cours, avec l'écran "+ nouveau devis"
+/// joignable depuis le menu latéral — plus seulement depuis la fiche d'un bien. Éditeur,
+/// surchargeur de prix, suivi ; prix par localité, par type de bien et filiale,
+/// priorité des charges, acomptes et calendrier.</summary>
 public class SalesModule : FeatureModuleBase
 {
-    /// <summary>Abonnement aux décisions de remise soumises en RV (AB#1002, type
+    /// <summary>Abonnement aux décisions de remise soumises en RV (type
     /// <see cref="ValidationActType.DiscountDecision"/>) — la remise approuvée est appliquée au
-    /// devis de son demandeur (AB#1091, deuxième volet).</summary>
+    /// devis de son demandeur.</summary>
     private IDisposable? _decisionSubscription;
 
     public override void ConfigureServices(IServiceCollection services, IConfiguration configuration)
     {
         // Keeps the base registrations before the module adds its own.
         base.ConfigureServices(services, configuration);
-        // Consommé par Property pour son menu contextuel (AB#831) — celui de Sales importe Property.
+        // Consommé par Property pour son menu contextuel — celui de Sales importe Property.
         services.AddSingleton<IQuoteUi, QuoteUi>();
     }
 
@@ -41,12 +41,12 @@ public class SalesModule : FeatureModuleBase
 
     public override IEnumerable<MenuContribution> GetMenuContributions()
     {
-        // AB#987 — Adaptation agence : les clés de traduction des libellés de cette tuile passent
-        // par IStringLocalizer<Sales> aux consommateurs (MainWindowViewModel, AB#112).
+        // Adaptation agence : les clés de traduction des libellés de cette tuile passent
+        // par IStringLocalizer<Sales> aux consommateurs (MainWindowViewModel).
         return
         [
             new MenuContribution { PageViewModelType = typeof(QuotesViewModel), Text = "Quotes", IconResourceKey = "DocumentFileIcon", RequiredPermission = "Permissions.Ventes.Devis.View", Order = 45, Category = "Sales" },
-            // AB#900/#901 — Grilles de prix (touchent aux montants) et Commissions (versements aux
+            // Grilles de prix (touchent aux montants) et Commissions (versements aux
             // partenaires) : leurs propres permissions segmentées, aux rôles concernés.
             new MenuContribution { PageViewModelType = typeof(PriceListsViewModel), Text = "PriceLists", IconResourceKey = "SettingsIcon", RequiredPermission = "Permissions.Ventes.PriceLists.View", Order = 46, Category = "Sales" },
             new MenuContribution { PageViewModelType = typeof(CommissionsViewModel), Text = "Commissions", IconResourceKey = "CashierIcon", RequiredPermission = "Permissions.Ventes.Commissions.View", Order = 47, Category = "Sales" },
@@ -58,7 +58,7 @@ public class SalesModule : FeatureModuleBase
         // The null-forgiving cast throws NullReferenceException at Subscribe if no IModuleEventBus
         // is registered.
         var bus = (IModuleEventBus)services.GetService(typeof(IModuleEventBus))!;
-        // AB#1002 — application de la décision différée : la remise demandée approuvée est
+        // Application de la décision différée : la remise demandée approuvée est
         // appliquée sur le devis concerné.
         _decisionSubscription = bus.Subscribe<ValidationDecidedEvent>(evt =>
         {
@@ -86,8 +86,8 @@ public class SalesModule : FeatureModuleBase
             });
         });
 
-        // AB#1144 — Relance automatique (RG-4 seuil, RG-3b socle) et expiration au démarrage
-        // (RG-5), après l'initialisation des modules.
+        // Relance automatique et expiration au démarrage,
+        // après l'initialisation des modules.
         _ = Task.Run(async () =>
         {
             var quotes = ApplicationServiceProvider.CreatePerCallService<IQuoteAppService>();

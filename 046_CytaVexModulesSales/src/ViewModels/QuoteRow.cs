@@ -39,7 +39,7 @@ public sealed class QuoteRow
     public bool IsDraft => Dto.Status == QuoteStatus.Draft;
     public bool IsSent => Dto.Status == QuoteStatus.Sent;
 
-    /// <summary>An accepted quote is frozen (RG-6); one already closed has nothing left to cancel.</summary>
+    /// <summary>An accepted quote is frozen; one already closed has nothing left to cancel.</summary>
     public bool CanCancel => Dto.Status is QuoteStatus.Draft or QuoteStatus.Sent;
 
     /// <summary>Any quote can serve as the base of a new draft on the same property.</summary>

@@ -148,9 +148,9 @@ public class QuotesViewModel : PagedListViewModelBase, IRoutableViewModel
     public string UrlPathSegment => Guid.NewGuid().ToString().Substring(0, 5);
 
     /// <summary>
-    /// Expiration implicite à l'ouverture de la liste (RG-5) : un devis envoyé à validité
+    /// Expiration implicite à l'ouverture de la liste : un devis envoyé à validité
     /// dépassée bascule Expiré avant l'affichage. Le même chargement relance d'abord les devis
-    /// proches de l'expiration (AB#1144). Les deux bascules sont best-effort : un échec ne bloque
+    /// proches de l'expiration. Les deux bascules sont best-effort : un échec ne bloque
     /// pas l'affichage de la liste.
     /// </summary>
     protected override async Task OnLoadAsync()

@@ -4,7 +4,7 @@ using CytaVex.Modularity;
 namespace CytaVex.Modules.Accounting;
 
 /// <summary>
-/// The general ledger's quick actions (ADR-0012) — the cards behind a journal
+/// The general ledger's quick actions — the cards behind a journal
 /// entry, the screen the bookkeeper is on.
 /// </summary>
 public static class AccountingAiActions

@@ -6,13 +6,13 @@ using CytaVex.Treasury;
 namespace CytaVex.Modules.Accounting;
 
 /// <summary>
-/// The accounting assistant's tools (ADR-0010/0011) — reading the figures, never
+/// The accounting assistant's tools — reading the figures, never
 /// moving one.
 /// </summary>
 public static class AccountingAiTools
 {
     /// <summary>
-    /// The month in review (ADR-0012) — the tool and the widget of the dashboard
+    /// The month in review — the tool and the widget of the dashboard
     /// share the one source of truth, the same monthly facts.
     /// </summary>
     /// <remarks>
@@ -47,7 +47,7 @@ public static class AccountingAiTools
                     false, $"faits du mois, {FrenchMonths[month - 1]} {year}");
             });
         // The exercice's totals — "What have I billed this year, what is left to
-        // collect" — facturé TTC, taxe et reste dû (ADR-0012).
+        // collect" — facturé TTC, taxe et reste dû.
         yield return new DelegateAiTool(
             "totaux_exercice",
             "Les totaux d'une année : facturé TTC, taxe et reste dû, du côté ventes ou du côté achats. Répond à « combien ai-je facturé cette année, combien reste-t-il à encaisser ». Paramètres : annee (aaaa, l'année courante sinon) et sens (« ventes » ou « achats », ventes par défaut).",

@@ -56,8 +56,7 @@ public class ChantierSettingsTabViewModel : LazyLoadedViewModelBase
 		BonFonctionnementMonths = policy.BonFonctionnementMonths;
 		DecennaleYears = policy.DecennaleYears;
 		MinGapMonths = policy.MinGapMonths;
-		int? retentionReleaseMonths = policy.RetentionReleaseMonths;
-		RetentionReleaseMonths = retentionReleaseMonths;
+		RetentionReleaseMonths = policy.RetentionReleaseMonths;
 		Loaded(true);
 	}
 
@@ -83,8 +82,7 @@ public class ChantierSettingsTabViewModel : LazyLoadedViewModelBase
 			BonFonctionnementMonths = policy.BonFonctionnementMonths;
 			DecennaleYears = policy.DecennaleYears;
 			MinGapMonths = policy.MinGapMonths;
-			int? retentionReleaseMonths2 = policy.RetentionReleaseMonths;
-			RetentionReleaseMonths = retentionReleaseMonths2;
+			RetentionReleaseMonths = policy.RetentionReleaseMonths;
 			Report("ChantierSettingsSaved");
 		}
 		catch (AppException ex)

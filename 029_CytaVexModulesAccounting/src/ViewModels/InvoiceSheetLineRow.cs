@@ -40,7 +40,7 @@ public sealed class InvoiceSheetLineRow
     public string UnitPriceText => Money.Exact(line.UnitPrice);
 
     /* Taux de TVA formaté en pourcentage. */
-    public string VatText => Percent.Format((decimal)line.VatRate, 0);
+    public string VatText => Percent.Format(line.VatRate, 0);
 
     /* Montant HT et total TTC de la ligne. */
     public string AmountExclTaxText => Money.Exact(line.AmountExclTax);

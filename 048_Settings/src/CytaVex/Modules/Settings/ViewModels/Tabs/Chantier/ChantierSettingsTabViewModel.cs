@@ -67,7 +67,7 @@ public class ChantierSettingsTabViewModel : LazyLoadedViewModelBase
 			decimal? num = RetentionReleaseMonths;
 			// The decimal is truncated toward zero, so 2.9 months saves as 2. An empty field
 			// saves as 0, like the other fields below.
-			int? retentionReleaseMonths = ((!num.HasValue) ? ((int?)null) : new int?((int)num.GetValueOrDefault()));
+			int? retentionReleaseMonths = ((!num.HasValue) ? null : new int?((int)num.GetValueOrDefault()));
 			ReceptionPolicyDto policy = await _receptions.SavePolicyAsync(new ReceptionPolicyDto
 			{
 				ParfaitAchevementMonths = (int)(ParfaitAchevementMonths ?? 0m),

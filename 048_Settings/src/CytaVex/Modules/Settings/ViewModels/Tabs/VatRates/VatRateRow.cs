@@ -12,7 +12,7 @@ namespace CytaVex.Modules.Settings.ViewModels.Tabs.VatRates;
 public sealed class VatRateRow(VatRateSetting setting)
 {
     public Guid Id { get; } = setting.Id;
-    public string PercentText { get; } = Percent.Format((decimal)setting.Percent);
+    public string PercentText { get; } = Percent.Format(setting.Percent);
     public string Name { get; } = setting.Name;
     /// <summary>
     /// The fixed pattern shows day, month and year as two, two and four digits whatever the current

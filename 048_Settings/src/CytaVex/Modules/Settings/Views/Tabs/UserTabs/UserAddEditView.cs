@@ -576,7 +576,7 @@ public partial class UserAddEditView : ReactiveUserControl<UserAddEditViewModel>
         // colour.
         background.Bind(
             SolidColorBrush.ColorProperty,
-            errorBorder.GetResourceObservable("RedBrush3", resource => resource is ISolidColorBrush brush ? (object)brush.Color : AvaloniaProperty.UnsetValue));
+            errorBorder.GetResourceObservable("RedBrush3", resource => resource is ISolidColorBrush brush ? brush.Color : AvaloniaProperty.UnsetValue));
         errorBorder.Background = background;
 
         return errorBorder;

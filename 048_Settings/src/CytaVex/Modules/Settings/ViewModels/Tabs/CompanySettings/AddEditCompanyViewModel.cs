@@ -84,8 +84,7 @@ public class AddEditCompanyViewModel : LazyLoadedViewModelBase
         List<CompanyUser> companyUsers = new();
         if (IsEditing)
         {
-            List<CompanyUser> result = await _companyService.GetCompanyUsersByCompanyId(_company.Id);
-            companyUsers = result;
+            companyUsers = await _companyService.GetCompanyUsersByCompanyId(_company.Id);
         }
 
         long? userId = ApplicationLocalDataProvider.LoginResult?.User.Id;

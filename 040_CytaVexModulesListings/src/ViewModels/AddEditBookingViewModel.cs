@@ -305,8 +305,7 @@ public class AddEditBookingViewModel : LazyLoadedViewModelBase
 
             // The booking being edited is passed so it is not counted against itself; a new
             // booking passes null.
-            var free = await _bookings.IsFreeAsync(listing.Id, from, to, _edit?.Id);
-            IsFree = free;
+            IsFree = await _bookings.IsFreeAsync(listing.Id, from, to, _edit?.Id);
         }
         catch (Exception ex)
         {

@@ -63,7 +63,7 @@ public class SettingTabViewModel : ViewModelBase
     }
 
     [Reactive]
-    public ObservableCollection<GetAppartmentSettingShortDto> FacidSettingList
+    public ObservableCollection<GetAppartmentSettingShortDto> FacadeSettingList
     {
         get { return _facidSettingList; }
         set { this.RaiseAndSetIfChanged(ref _facidSettingList, value); }
@@ -154,7 +154,7 @@ public class SettingTabViewModel : ViewModelBase
         if (setting == EnumAppartmentSetting.All)
         {
             var facade = await ApplicationServiceProvider.ApartmentFacadeAppService.GetAllFacadeShortListAsync();
-            FacidSettingList = new ObservableCollection<GetAppartmentSettingShortDto>(facade.OrderByDescending(f => f.CreationTime));
+            FacadeSettingList = new ObservableCollection<GetAppartmentSettingShortDto>(facade.OrderByDescending(f => f.CreationTime));
 
             var mode = await ApplicationServiceProvider.ModeAppService.GetAlModeShortListAsync();
             ModeSettingList = new ObservableCollection<GetAppartmentSettingShortDto>(mode.OrderByDescending(m => m.CreationTime));
@@ -169,7 +169,7 @@ public class SettingTabViewModel : ViewModelBase
         {
             case EnumAppartmentSetting.Facade:
                 var facades = await ApplicationServiceProvider.ApartmentFacadeAppService.GetAllFacadeShortListAsync();
-                FacidSettingList = new ObservableCollection<GetAppartmentSettingShortDto>(facades.OrderByDescending(f => f.CreationTime));
+                FacadeSettingList = new ObservableCollection<GetAppartmentSettingShortDto>(facades.OrderByDescending(f => f.CreationTime));
                 break;
             case EnumAppartmentSetting.Mode:
                 var modes = await ApplicationServiceProvider.ModeAppService.GetAlModeShortListAsync();

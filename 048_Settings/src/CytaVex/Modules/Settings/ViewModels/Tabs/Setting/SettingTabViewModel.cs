@@ -67,7 +67,7 @@ namespace CytaVex.Modules.Settings.ViewModels.Tabs.Setting
         #endregion
         #region PROPERTIES
 
-        public ObservableCollection<GetAppartmentSettingShortDto> FacidSettingList =>
+        public ObservableCollection<GetAppartmentSettingShortDto> FacadeSettingList =>
             Kind(EnumAppartmentSetting.Facid).Rows;
 
         public ObservableCollection<GetAppartmentSettingShortDto> TypeSettingList =>
@@ -124,7 +124,7 @@ namespace CytaVex.Modules.Settings.ViewModels.Tabs.Setting
 
         private void RaiseLists()
         {
-            this.RaisePropertyChanged(nameof(FacidSettingList));
+            this.RaisePropertyChanged(nameof(FacadeSettingList));
             this.RaisePropertyChanged(nameof(TypeSettingList));
             this.RaisePropertyChanged(nameof(ModeSettingList));
         }

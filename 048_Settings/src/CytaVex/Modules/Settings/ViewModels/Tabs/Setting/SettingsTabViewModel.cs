@@ -73,7 +73,7 @@ public class SettingsTabViewModel : LazyLoadedViewModelBase
 
     // ---- the lists the View binds ----
 
-    public ObservableCollection<GetAppartmentSettingShortDto> FacidSettingList => Kind(EnumAppartmentSetting.ApartmentFacades).Rows;
+    public ObservableCollection<GetAppartmentSettingShortDto> FacadeSettingList => Kind(EnumAppartmentSetting.ApartmentFacades).Rows;
     /// <summary>
     /// These are recomputed on every read. The view only re-reads them when RaiseLists fires.
     /// </summary>
@@ -128,7 +128,7 @@ public class SettingsTabViewModel : LazyLoadedViewModelBase
 
     private void RaiseLists()
     {
-        this.RaisePropertyChanged(nameof(FacidSettingList));
+        this.RaisePropertyChanged(nameof(FacadeSettingList));
         this.RaisePropertyChanged(nameof(TypeSettingList));
         this.RaisePropertyChanged(nameof(ModeSettingList));
     }

@@ -73,7 +73,7 @@ public class UserSettingsTabViewModel : ViewModelBase
 
     [Reactive] public DateTime SelectedDate { get; set; }
 
-    [Reactive] public ObservableCollection<GetAppartmentSettingShortDto>? FacidSettingList { get; set; }
+    [Reactive] public ObservableCollection<GetAppartmentSettingShortDto>? FacadeSettingList { get; set; }
 
     [Reactive] public ObservableCollection<GetAppartmentSettingShortDto>? TypeSettingList { get; set; }
 

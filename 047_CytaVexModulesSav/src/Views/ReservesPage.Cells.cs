@@ -11,9 +11,9 @@ namespace CytaVex.Modules.Sav.Views;
 /// </summary>
 public partial class ReservesPage
 {
-    private Control BuildStatusOption() => BuildFirstLocalizedText();
+    private Control BuildStatusOption() => BuildStatusOptionText();
 
-    private Control BuildSeverityOption() => BuildSecondLocalizedText();
+    private Control BuildSeverityOption() => BuildSeverityOptionText();
 
     private Control BuildSeverityCell() => BuildSeverityChip();
 

@@ -12,12 +12,12 @@ namespace CytaVex.Modules.Sav.Views
 {
     public partial class ReservesPage : ReactiveUserControl<ReservesViewModel>
     {
-        private Control BuildFirstLocalizedText()
+        private Control BuildStatusOptionText()
         {
             return CreateLocalizedText();
         }
 
-        private Control BuildSecondLocalizedText()
+        private Control BuildSeverityOptionText()
         {
             return CreateLocalizedText();
         }

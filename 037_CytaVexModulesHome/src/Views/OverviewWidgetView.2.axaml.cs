@@ -1,8 +1,0 @@
-using Avalonia.ReactiveUI;
-using CytaVex.Modules.Home.ViewModels;
-
-namespace CytaVex.Modules.Home.Views;
-
-public partial class OverviewWidgetView : ReactiveUserControl<OverviewWidgetViewModel>
-{
-}

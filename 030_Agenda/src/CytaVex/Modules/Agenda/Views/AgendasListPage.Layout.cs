@@ -25,11 +25,11 @@ namespace CytaVex.Modules.Agenda.Views;
 /// </summary>
 public partial class AgendasListPage
 {
-    private static void dd(IServiceProvider provider, AgendasListPage page)
+    private static void Populate(IServiceProvider provider, AgendasListPage page)
     {
         var sp = new PageServices(provider, page);
-        page.Resources["AgendaTypeToBackgroundColorConverter"] = XamlClosure_3.Build_1(sp);
-        page.Resources["AgendaTypeToTopLayerBackgroundColorConverter"] = XamlClosure_3.Build_2(sp);
+        page.Resources["AgendaTypeToBackgroundColorConverter"] = Builders.BuildTypeBackgroundConverter(sp);
+        page.Resources["AgendaTypeToTopLayerBackgroundColorConverter"] = Builders.BuildTypeTopLayerBackgroundConverter(sp);
 
         var nameScope = new NameScope();
         var root = new DockPanel();
@@ -68,15 +68,15 @@ public partial class AgendasListPage
         var month = new Grid { RowDefinitions = new RowDefinitions("Auto,*") };
         var weekDays = new ItemsControl
         {
-            ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)XamlClosure_3.Build_12(sp)),
-            ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)XamlClosure_3.Build_13(sp))
+            ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)Builders.BuildWeekDaysPanel(sp)),
+            ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)Builders.BuildWeekDayHeader(sp))
         };
         weekDays.Bind(ItemsControl.ItemsSourceProperty, new Binding("WeekDayNames"));
         month.Children.Add(weekDays);
         var cells = new ListBox
         {
-            ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)XamlClosure_3.Build_14(sp)),
-            ItemTemplate = new FuncDataTemplate<MonthDayCell>((_, _) => (Control)XamlClosure_3.Build_15(sp), true),
+            ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)Builders.BuildMonthCellsPanel(sp)),
+            ItemTemplate = new FuncDataTemplate<MonthDayCell>((_, _) => (Control)Builders.BuildMonthCell(sp), true),
             Background = Avalonia.Media.Brushes.Transparent
         };
         var cellStyle = new Avalonia.Styling.Style(x => x.OfType<ListBoxItem>());
@@ -93,7 +93,7 @@ public partial class AgendasListPage
         // List: every appointment of the range as a card.
         var list = new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<AgendaModel>((_, _) => (Control)XamlClosure_3.Build_11(sp), true)
+            ItemTemplate = new FuncDataTemplate<AgendaModel>((_, _) => (Control)Builders.BuildListCard(sp), true)
         };
         list.Bind(ItemsControl.ItemsSourceProperty, new Binding("Agendas"));
         views.Children.Add(Visible(new ScrollViewer { Content = list }, "IsListView"));
@@ -116,10 +116,10 @@ public partial class AgendasListPage
     private static IBrush TypeBrush(Avalonia.Data.Converters.IValueConverter converter, double opacity) =>
         new SolidColorBrush((Color)converter.Convert(_building?.AgendaType, typeof(Color), null, System.Globalization.CultureInfo.CurrentCulture)!, opacity);
 
-    private partial class XamlClosure_3
+    private partial class Builders
     {
         /// <summary>One appointment inside a month cell: its start time and title.</summary>
-        public static object Build_16(IServiceProvider serviceProvider) =>
+        public static object BuildMonthCellEntry(IServiceProvider serviceProvider) =>
             ((AgendasListPage)((IRootObjectProvider)serviceProvider.GetService(typeof(IRootObjectProvider))!).RootObject).BuildCompactEntry();
     }
 
@@ -188,7 +188,7 @@ public partial class AgendasListPage
         }
         bar.Children.Add(hours);
 
-        var type = new ComboBox { MinWidth = 140, ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)XamlClosure_3.Build_4(sp)) };
+        var type = new ComboBox { MinWidth = 140, ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)Builders.BuildLocalizedItem(sp)) };
         type.Bind(ItemsControl.ItemsSourceProperty, new Binding("AgendaTypes"));
         type.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("TypeFilter") { Mode = BindingMode.TwoWay });
         Localized(type, ComboBox.PlaceholderTextProperty, "SelectAgendaType");
@@ -223,7 +223,7 @@ public partial class AgendasListPage
         var button = new Button { CommandParameter = parameter };
         // The view switch draws its buttons with the page's flat button template.
         if (sp != null)
-            button.Template = new FuncControlTemplate((_, scope) => (Control)XamlClosure_3.Build_3(new ScopeServices(sp, scope)));
+            button.Template = new FuncControlTemplate((_, scope) => (Control)Builders.BuildFlatButtonTemplate(new ScopeServices(sp, scope)));
         Localized(button, ContentProperty, textKey);
         button.Bind(Button.CommandProperty, new Binding(command));
         return button;

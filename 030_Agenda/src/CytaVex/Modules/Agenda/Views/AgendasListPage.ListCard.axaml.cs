@@ -15,13 +15,13 @@ namespace CytaVex.Modules.Agenda.Views
 {
     public partial class AgendasListPage : ReactiveUserControl<AgendasListViewModel>
     {
-        private partial class XamlClosure_3
+        private partial class Builders
         {
             /// <summary>
             /// Builds one appointment row as a card; each binding path resolves against the row
             /// item set as DataContext.
             /// </summary>
-            public static object Build_11(IServiceProvider serviceProvider)
+            public static object BuildListCard(IServiceProvider serviceProvider)
             {
                 var card = new Border();
                 ApplyValue(card, Border.CornerRadiusProperty, StaticResource("CornerRadiusSurface", serviceProvider));

@@ -15,13 +15,13 @@ namespace CytaVex.Modules.Agenda.Views;
 
 public partial class AgendasListPage : ReactiveUserControl<AgendasListViewModel>
 {
-	private partial class XamlClosure_3
+	private partial class Builders
 	{
 		/// <summary>
 		/// Builds the items panel for the weekday header as a single row of seven equal columns,
 		/// matching the seven columns of the month grid so the headers line up.
 		/// </summary>
-		public static object Build_12(IServiceProvider serviceProvider)
+		public static object BuildWeekDaysPanel(IServiceProvider serviceProvider)
 		{
 			var weekDayPanel = new UniformGrid();
 			weekDayPanel.SetValue(UniformGrid.ColumnsProperty, 7, BindingPriority.Template);
@@ -29,7 +29,7 @@ public partial class AgendasListPage : ReactiveUserControl<AgendasListViewModel>
 			return weekDayPanel;
 		}
 
-		public static object Build_13(IServiceProvider serviceProvider)
+		public static object BuildWeekDayHeader(IServiceProvider serviceProvider)
 		{
 			var textBlock = new TextBlock
 			{
@@ -42,7 +42,7 @@ public partial class AgendasListPage : ReactiveUserControl<AgendasListViewModel>
 			return textBlock;
 		}
 
-		public static object Build_14(IServiceProvider serviceProvider)
+		public static object BuildMonthCellsPanel(IServiceProvider serviceProvider)
 		{
 			// Six rows of seven give 42 cells, enough for any month once the leading and trailing
 			// days of the neighbouring months are added.
@@ -52,7 +52,7 @@ public partial class AgendasListPage : ReactiveUserControl<AgendasListViewModel>
 			return monthPanel;
 		}
 
-		public static object Build_15(IServiceProvider serviceProvider)
+		public static object BuildMonthCell(IServiceProvider serviceProvider)
 		{
 			var cell = new Border
 			{
@@ -124,8 +124,8 @@ public partial class AgendasListPage : ReactiveUserControl<AgendasListViewModel>
 			var items = new ItemsControl();
 			content.Children.Add(items);
 			items.Bind(ItemsControl.ItemsSourceProperty, new Binding("Items"));
-			// Each agenda entry in the cell is built by Build_16 with the same service provider.
-			items.ItemTemplate = new FuncDataTemplate<AgendaModel>((_, _) => (Control)Build_16(serviceProvider));
+			// Each agenda entry in the cell is built by BuildMonthCellEntry with the same service provider.
+			items.ItemTemplate = new FuncDataTemplate<AgendaModel>((_, _) => (Control)BuildMonthCellEntry(serviceProvider));
 
 			var hiddenInfo = new TextBlock();
 			content.Children.Add(hiddenInfo);

@@ -19,7 +19,7 @@ public partial class AgendasListPage : ReactiveUserControl<ViewModels.AgendasLis
     [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.18.0")]
     internal SatialInterfaces.Controls.Calendar.CalendarControl AgendaCalendarControl;
 
-    private static Action<object> dc;
+    private static Action<object> _populateOverride;
 
     public AgendasListPage()
     {
@@ -40,28 +40,28 @@ public partial class AgendasListPage : ReactiveUserControl<ViewModels.AgendasLis
 
     private static void PopulateXaml(AgendasListPage page)
     {
-        if (dc != null)
+        if (_populateOverride != null)
         {
-            dc(page);
+            _populateOverride(page);
             return;
         }
 
-        dd(XamlIlRuntimeHelpers.CreateRootServiceProviderV3(null), page);
+        Populate(XamlIlRuntimeHelpers.CreateRootServiceProviderV3(null), page);
     }
 
-    private partial class XamlClosure_3
+    private partial class Builders
     {
-        public static object Build_1(IServiceProvider prov)
+        public static object BuildTypeBackgroundConverter(IServiceProvider prov)
         {
             return new AgendaTypeToBackgroundColorConverter();
         }
 
-        public static object Build_2(IServiceProvider prov)
+        public static object BuildTypeTopLayerBackgroundConverter(IServiceProvider prov)
         {
             return new AgendaTypeToTopLayerBackgroundColorConverter();
         }
 
-        public static object Build_3(IServiceProvider prov)
+        public static object BuildFlatButtonTemplate(IServiceProvider prov)
         {
             var root = new Border();
             root.BeginInit();
@@ -83,7 +83,7 @@ public partial class AgendasListPage : ReactiveUserControl<ViewModels.AgendasLis
             return root;
         }
 
-        public static object Build_4(IServiceProvider prov)
+        public static object BuildLocalizedItem(IServiceProvider prov)
         {
             var textBlock = new TextBlock();
             textBlock.BeginInit();

@@ -16,9 +16,9 @@ namespace CytaVex.Apps.Views.Home
     /// </summary>
     public partial class MasterPage : ReactiveWindow<CytaVex.Apps.ViewModels.Home.MasterPageViewModel>, ReactiveUI.IScreen
     {
-        private class XamlClosure_5
+        private class Builders
         {
-            public static object Build_8(global::System.IServiceProvider serviceProvider)
+            public static object BuildHorizontalItemsPanel(global::System.IServiceProvider serviceProvider)
             {
                 var panel = new StackPanel();
                 // Template priority lets a value set directly on the panel by whoever uses it
@@ -28,7 +28,7 @@ namespace CytaVex.Apps.Views.Home
                 return panel;
             }
             
-            public static object Build_9(global::System.IServiceProvider serviceProvider)
+            public static object BuildInitialsBadge(global::System.IServiceProvider serviceProvider)
             {
                 var border = new Border();
                 // Width and height read the same key so the badge is always square, which the

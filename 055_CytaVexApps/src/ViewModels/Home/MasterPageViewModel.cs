@@ -70,7 +70,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
     /// <summary>
     /// Switching the company is not a sidebar matter only: page services — the realtime
     /// session included — are either <c>InScope</c> or singletons already holding the old
-    /// company, so every service must be switched alongside this ViewModel (§4.8.3).
+    /// company, so every service must be switched alongside this ViewModel.
     /// </summary>
     private readonly ICompanyContextService _companyContextService;
     private readonly IDisposable _badgeSubscription;
@@ -98,7 +98,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
     private bool _menuItemSetSilently;
     private int _currentPictureIndex;
 
-    /// <summary>The bell of every app, proposed by its own modules (§9).</summary>
+    /// <summary>The bell of every app, proposed by its own modules.</summary>
     public ReactiveCommand<ShellNotificationRow, Unit> OpenNotificationCommand =>
         ReactiveCommand.CreateFromTask<ShellNotificationRow>(async row =>
         {
@@ -126,7 +126,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
                     return;
                 }
 
-            // An aggregate notification stays a section of its own module's page (§9.4).
+            // An aggregate notification stays a section of its own module's page.
             if (notification.PageViewModelType is { } page)
                 if (MenuItems?.FirstOrDefault(menuItem =>
                         menuItem is { IsCategoryHeader: false } && menuItem.Type == page) is { } item)
@@ -168,10 +168,10 @@ public class MasterPageViewModel : ViewModelBase, IScreen
 
     [Reactive] public int UnreadCount { get; set; }
 
-    /// <summary>Whether the bell holds anything to list (§9) — the popup body hangs on it.</summary>
+    /// <summary>Whether the bell holds anything to list — the popup body hangs on it.</summary>
     public bool HasAnyNotification => NotificationList?.Count > 0;
 
-    /// <summary>One click clears one notification (§9.5).</summary>
+    /// <summary>One click clears one notification.</summary>
     public ReactiveCommand<ShellNotificationRow, Unit> MarkNotificationReadCommand =>
         ReactiveCommand.CreateFromTask<ShellNotificationRow>(async row =>
         {
@@ -188,7 +188,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
                 NotificationList!.OrderByDescending(candidate => candidate.IsUnread));
         });
 
-    /// <summary>All at once, like marking an Outlook mailbox read (§9.5).</summary>
+    /// <summary>All at once, like marking an Outlook mailbox read.</summary>
     public ReactiveCommand<Unit, Unit> MarkAllNotificationsReadCommand => ReactiveCommand.CreateFromTask(async () =>
     {
         var list = NotificationList;
@@ -216,7 +216,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
 
     public bool IsSidebarSearching => !string.IsNullOrWhiteSpace(SidebarSearchText);
 
-    /// <summary>What the sections currently show (§4.8): the typed subset, kept in memory —
+    /// <summary>What the sections currently show: the typed subset, kept in memory —
     /// a keystroke filters this, it never refills the full lists.</summary>
     public ObservableCollection<SidebarEntityItem> VisibleFavorites { get; } = new();
 
@@ -250,7 +250,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
         LanguageLocalizer.Instance["AiAssistantTitle"]
         + (OperatingSystem.IsMacOS() ? "  ⌘J" : "  Ctrl+J");
 
-    /// <summary>Who is on the screen this user is on, right now (§4.7).</summary>
+    /// <summary>Who is on the screen this user is on, right now.</summary>
     public ObservableCollection<PresencePerson> PeopleOnThisPage { get; } = new();
 
     [Reactive] public bool HasOthersOnThisPage { get; set; }
@@ -258,7 +258,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
     [Reactive] public string PresenceHint { get; set; } = string.Empty;
 
     /// <summary>The record behind the current screen, so a sync event can tell whether this
-    /// screen must refetch (§7.4).</summary>
+    /// screen must refetch.</summary>
     [Reactive] public EntityRef? CurrentEntity { get; set; }
 
     [Reactive] public EntityRef? SlidingEntity { get; set; }
@@ -266,7 +266,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
     [Reactive] public EntityRef? SlidingTopEntity { get; set; }
 
     /// <summary>Shown when no live feed is connected — a screen reached over REST does not
-    /// otherwise know the change it is looking at is already old (§7.5).</summary>
+    /// otherwise know the change it is looking at is already old.</summary>
     [Reactive] public string RealtimeOfflineHint { get; set; } = string.Empty;
 
     /// <summary>
@@ -299,7 +299,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
             : string.Empty;
     }
 
-    /// <summary>Opens the AI assistant page on its own tab (§6).</summary>
+    /// <summary>Opens the AI assistant page on its own tab.</summary>
     public async Task OpenAiAssistantAsync()
     {
         if (!IsAiAssistantAvailable) return;
@@ -322,7 +322,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
     public ReactiveCommand<Unit, Unit> LogoutCommand => ReactiveCommand.CreateFromTask(async _ =>
     {
         // Presence must not say "connected" while the session is gone: it is otherwise left
-        // dangling under HttpClient's two-minute keepalive (§4.7).
+        // dangling under HttpClient's two-minute keepalive.
         if (RealtimeBusAccess.Current is { } realtime) await realtime.StopAsync();
         // The realtime connection is stopped before the shell is swapped, so presence never
         // outlives the session.
@@ -348,7 +348,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
             SidebarWorkspaceStore.Instance.TogglePin(item);
     });
 
-    /// <summary>Pins a section of the menu itself — no record behind it to pick (§4.8).</summary>
+    /// <summary>Pins a section of the menu itself — no record behind it to pick.</summary>
     public ReactiveCommand<MenuItem, Unit> PinPageCommand { get; } = ReactiveCommand.Create<MenuItem>(item =>
     {
         if (item?.Type is not { } type) return;
@@ -386,7 +386,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
         _roleAppService = roleAppService;
         _companyContextService = companyContextService;
         // Cargo pages navigate without knowing this class: they post the conventional request
-        // and the current shell fulfils it (§8, "Navigation inter-pages").
+        // and the current shell fulfils it.
         PageNavigationService.Instance.Attach(NavigateToPageAsync);
         IsDarkTheme = ThemeService.Instance.CurrentTheme.IsDark;
         ThemeService.Instance.ThemeChanged += (_, theme) => IsDarkTheme = theme.IsDark;
@@ -456,7 +456,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
                 if (MenuItems?.FirstOrDefault(menuItem => menuItem?.Type == evt.PageViewModelType)
                     is { } item)
                     item.BadgeCount = count;
-                // The bell follows the same event: a task event from anywhere (§4.9.7) lands
+                // The bell follows the same event: a task event from anywhere lands
                 // here, at most one refresh every 30 seconds.
                 if (DateTime.UtcNow - _lastBellRefreshUtc > TimeSpan.FromSeconds(30))
                     _ = IntializedList();
@@ -489,7 +489,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
         var allowedPermissionNames = ApplicationLocalDataProvider.Permissions
             .Select(p => p.Name).ToList();
 
-        // Only the admin screens are counseled by role (§8.7.5): every other page is visible
+        // Only the admin screens are counseled by role: every other page is visible
         // to the profile — item-level granularity remains in what each page receives.
         var userMenuItems = menuItemsCast
             .Where(contribution => contribution.RequiredPermission is null
@@ -540,7 +540,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
         // VMs the menu does not list, mapped to the item the user stays on.
         _pageAliases = AppBootstrapper.Modules.PageAliases;
 
-        // Ctrl/Cmd+1..9 jump to the Nth visible page (§8.3, Navigation receptionniste).
+        // Ctrl/Cmd+1..9 jump to the Nth visible page.
         var navigableItems = MenuItems.Where(msenu => !msenu.IsCategoryHeader).ToList();
         // Only the first nine pages get a hint, which matches Ctrl/Cmd+1 through 9.
         // NavigateToMenuNumber counts the pages the same way, headers excluded, including items
@@ -624,7 +624,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
         // whatever the router is showing, however the page was reached.
         Router.CurrentViewModel.WhereNotNull().Subscribe(vM =>
         {
-            // A page announces the aggregate it displays; reaching it is this machine working (§11.3).
+            // A page announces the aggregate it displays; reaching it is this machine working.
             if (vM is IEntityPage recorded)
             {
                 RecordOpened(recorded);
@@ -635,14 +635,14 @@ public class MasterPageViewModel : ViewModelBase, IScreen
 
             var vmType = vM.GetType();
 
-            // Presence (§4.7): where this user is, derived from the screen they are on —
-            // the display name itself arrives with the connection, once per company (§4.8.3).
+            // Presence: where this user is, derived from the screen they are on —
+            // the display name itself arrives with the connection, once per company.
             if (vM is not LoginPageViewModel)
             {
                 if (Realtime is { } realtimeForPresence)
                     // The entity this screen displays, when it displays one: it is what decides
                     // whether a change made elsewhere concerns this screen, without the screens
-                    // reading their own record at random moments (§4.9.7).
+                    // reading their own record at random moments.
                     realtimeForPresence.SetScreenAsync(ScreenKey.For(
                         vmType.Name,
                         (vM as IEntityPage)?.EntityRef.EntityType,
@@ -667,8 +667,8 @@ public class MasterPageViewModel : ViewModelBase, IScreen
             {
                 // A page the menu does not list stays on the item the user is on — never the
                 // dashboard: the AI assistant is one page with two entry points, and the
-                // assistant's tool launching master data must not reset a chat in progress
-                // (§6.7). A cargo contributes an alias when it owns a VM nobody selected.
+                // assistant's tool launching master data must not reset a chat in progress.
+                // A cargo contributes an alias when it owns a VM nobody selected.
                 isVmWithoutMenuItem = true;
                 silentMenuItemSelection = true;
                 // An unlisted view model that has an alias lights up its alias's item silently, so
@@ -698,7 +698,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
         _openSlidingContentHandler = (_, slidingContent) =>
         {
             // Editing or creating a linked record from this panel announces which machine the
-            // user works in (§11.3): creating a customer from here must say so too.
+            // user works in: creating a customer from here must say so too.
             if (slidingContent.ContentVm is IEntityPage openedPage)
             {
                 RecordOpened(openedPage);
@@ -805,7 +805,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
             IsDeletePictureIconVisible = deletePictureCommand is not null;
 
             // La suppression est offerte depuis le visualiseur, sur la photo affichée — plus
-            // seulement en grille, où l'agent jugeait déjà la photo de la lightbox (§4.8.4).
+            // seulement en grille, où l'agent jugeait déjà la photo de la lightbox.
             if (IsDeletePictureIconVisible)
                 DeletePictureCommand = deletePictureCommand;
 
@@ -830,7 +830,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
                 var userId = ApplicationLocalDataProvider.LoginResult.User.Id;
 
                 // The session is recreated, not moved: a transport authorises once at its
-                // handshake, and the company only ever changes through this path (§4.8.3).
+                // handshake, and the company only ever changes through this path.
                 if (Realtime is not null)
                     await Realtime.StartAsync(userId,
                         ApplicationLocalDataProvider.LoginResult.User.Name
@@ -976,12 +976,12 @@ public class MasterPageViewModel : ViewModelBase, IScreen
             }
             catch (Exception exception)
             {
-                // One provider failing must not empty the other modules' notifications (§9.4).
+                // One provider failing must not empty the other modules' notifications.
                 AppLog.Error(exception, "Notification provider {Provider} failed", providerName);
             }
         }
 
-        // What has been acknowledged is remembered, not erased (§9.5): the permanent ones —
+        // What has been acknowledged is remembered, not erased: the permanent ones —
         // missing documents, due rules, held cheques — come back on every poll, and an agent
         // who took note of them should not have them wipe out prochain notice.
         try
@@ -1008,7 +1008,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
         this.RaisePropertyChanged(nameof(HasAnyNotification));
     }
 
-    /// <summary>Today's notices by their hour, yesterday's and older by their date (§30.9).</summary>
+    /// <summary>Today's notices by their hour, yesterday's and older by their date.</summary>
     private static string WhenTextOf(DateTime? at)
     {
         if (at is not { } happenedAt) return string.Empty;
@@ -1071,11 +1071,11 @@ public class MasterPageViewModel : ViewModelBase, IScreen
 
     public event EventHandler? UnFocusSearchTextBoxEvent;
 
-    /// <summary>Navigation helper for cargo pages (§8).</summary>
+    /// <summary>Navigation helper for cargo pages.</summary>
     public Task NavigateToPageAsync(Type pageViewModelType) => SelectionChanged(pageViewModelType);
 
     /// <summary>
-    /// Collapse/expand an accordion (§8.7.5), for the shell's folding control and for the
+    /// Collapse/expand an accordion, for the shell's folding control and for the
     /// headers themselves. Collapsing it must not change the page shown: when it hides the
     /// selected page, the dashboard takes its place and the hidden item keeps aside as the
     /// one to restore — re-expanding reselects it, so a swipe folds the sidebar out of the way
@@ -1088,8 +1088,8 @@ public class MasterPageViewModel : ViewModelBase, IScreen
         });
 
     /// <summary>
-    /// Filters the menu, the favorites and the recents by what is typed in the search field
-    /// (§4.8). The favorites and recents are filtered against their full in-memory lists;
+    /// Filters the menu, the favorites and the recents by what is typed in the search field.
+    /// The favorites and recents are filtered against their full in-memory lists;
     /// nothing is refetched. While a search is running, the menu sections carry their matches
     /// in place of their whole contents.
     /// </summary>
@@ -1188,7 +1188,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
         AppSettingsManager.Instance.SaveSettings();
     }
 
-    /// <summary>Navigate to the Nth visible page (§8.3, raccourcis clavier).</summary>
+    /// <summary>Navigate to the Nth visible page.</summary>
     public void NavigateToMenuNumber(int number)
     {
         // Counts item numbers across all page items, headers excluded, so the numbers line up with
@@ -1312,7 +1312,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
     }
 
     /// <summary>
-    /// Opens the user guide (§30) in the user's own browser — the guide is a page, and an
+    /// Opens the user guide in the user's own browser — the guide is a page, and an
     /// application window publishing a help document would be heavier than the guide itself.
     /// </summary>
     private void OpenGuide()
@@ -1346,7 +1346,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
         IsCloseSettingsPopup = false;
         try
         {
-            // The *available* version may differ from the installed one (§3.2 — companion apps).
+            // The *available* version may differ from the installed one (companion apps).
             var outcome = await ApplicationServiceProvider.ResolveService<AutoUpdateService>()
                 .CheckForUpdatesInteractive();
             // Every outcome other than Started is shown as an alert. Outcomes not listed fall back
@@ -1481,7 +1481,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
     private ReactiveCommand<Bitmap, Unit> DeletePictureCommand { get; set; }
 
     /// <summary>
-    /// The viewer's delete button (§4.8.4): confirms, closes the viewer, and only then runs
+    /// The viewer's delete button: confirms, closes the viewer, and only then runs
     /// the host's delete — the host's command is what persists the deletion and refreshes
     /// the screen behind, and it is safe to run now, when no viewer reads the list any more.
     /// </summary>

@@ -459,7 +459,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
                 // The bell follows the same event: a task event from anywhere lands
                 // here, at most one refresh every 30 seconds.
                 if (DateTime.UtcNow - _lastBellRefreshUtc > TimeSpan.FromSeconds(30))
-                    _ = IntializedList();
+                    _ = LoadNotificationList();
             }));
 
         var menuItemsCast = new List<MenuContribution>
@@ -541,7 +541,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
         _pageAliases = AppBootstrapper.Modules.PageAliases;
 
         // Ctrl/Cmd+1..9 jump to the Nth visible page.
-        var navigableItems = MenuItems.Where(msenu => !msenu.IsCategoryHeader).ToList();
+        var navigableItems = MenuItems.Where(item => !item.IsCategoryHeader).ToList();
         // Only the first nine pages get a hint, which matches Ctrl/Cmd+1 through 9.
         // NavigateToMenuNumber counts the pages the same way, headers excluded, including items
         // hidden inside folded categories.
@@ -905,7 +905,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
     private async Task LoadUserData()
     {
         await LoadUserDetails();
-        _ = IntializedList();
+        _ = LoadNotificationList();
         StartBellRefresh();
     }
 
@@ -913,7 +913,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
     {
         if (_bellTimer is not null) return;
         _bellTimer = new DispatcherTimer { Interval = TimeSpan.FromMinutes(3) };
-        _bellTimer.Tick += (_, _) => _ = IntializedList();
+        _bellTimer.Tick += (_, _) => _ = LoadNotificationList();
         _bellTimer.Start();
     }
 
@@ -954,7 +954,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
     /// acknowledged. Unread rows come first. OrderByDescending is stable, so each group keeps the
     /// providers' order.
     /// </summary>
-    private async Task IntializedList()
+    private async Task LoadNotificationList()
     {
         // The stamp is set before any await, so events that arrive while this call is still
         // loading do not start a second reload.
@@ -1193,7 +1193,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
     {
         // Counts item numbers across all page items, headers excluded, so the numbers line up with
         // the shortcut hints given at construction.
-        var pages = MenuItems.Where(msenu => !msenu.IsCategoryHeader).ToList();
+        var pages = MenuItems.Where(item => !item.IsCategoryHeader).ToList();
         if (number < 1 || number > pages.Count) return;
         MenuItem = pages[number - 1];
     }

@@ -401,12 +401,12 @@ public partial class AgendasListViewModel : LazyLoadedViewModelBase, IRoutableVi
                     AgendaEvents.PublishCancelled(agenda.Id, agenda.ClientId, agenda.BeginTime, agenda.DisplayTitle);
                 }, LanguageLocalizer.Instance["AreYouSureYouWantToDelete"], ConfirmationNature.DeleteItem);
 
-                var dc = new ConfirmationWindow { DataContext = confirmation };
+                var dialog = new ConfirmationWindow { DataContext = confirmation };
                 // If there is no desktop lifetime, or the dialog returns null because it was
                 // cancelled, the list is not refreshed.
                 if (Avalonia.Application.Current?.ApplicationLifetime is not IClassicDesktopStyleApplicationLifetime
                         desktop ||
-                    await dc.ShowDialog<ConfirmationViewModel>(desktop.MainWindow) == null) return;
+                    await dialog.ShowDialog<ConfirmationViewModel>(desktop.MainWindow) == null) return;
 
                 await RefreshAgendas();
             });

@@ -33,7 +33,7 @@ public class HomeStats : ReactiveObject
 
     [Reactive] public bool HasTotalClientsTrend { get; set; }
 
-    [Reactive] public ActivityData ActvityStats { get; set; }
+    [Reactive] public ActivityData ActivityStats { get; set; }
 
     [Reactive] public ApartmentsData ApartmentsStats { get; set; }
 

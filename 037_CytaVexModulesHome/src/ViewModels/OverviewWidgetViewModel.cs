@@ -150,7 +150,7 @@ public class OverviewWidgetViewModel: LazyLoadedViewModelBase
 
             // The charts reload on their own (when their period changes), so each reads through
             // services of its own scope rather than this widget's.
-            ActvityStats = new ActivityData(ApplicationServiceProvider.CreatePerCallService<ICashierAppService>()),
+            ActivityStats = new ActivityData(ApplicationServiceProvider.CreatePerCallService<ICashierAppService>()),
             ApartmentsStats = new ApartmentsData(ApplicationServiceProvider.CreatePerCallService<IProjectAppService>()),
         };
     }

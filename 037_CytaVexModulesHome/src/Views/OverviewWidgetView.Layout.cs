@@ -34,8 +34,8 @@ public partial class OverviewWidgetView
         Grid.SetRow(body, 1);
         root.Children.Add(body);
 
-        body.Children.Add(Card("Activity", Chart("HomeStats.ActvityStats.ActivityChartSeries",
-            "HomeStats.ActvityStats.ActivityChartXAxes", "HomeStats.ActvityStats.ActivityChartYAxes")));
+        body.Children.Add(Card("Activity", Chart("HomeStats.ActivityStats.ActivityChartSeries",
+            "HomeStats.ActivityStats.ActivityChartXAxes", "HomeStats.ActivityStats.ActivityChartYAxes")));
 
         var apartments = new DockPanel();
         var legend = new ItemsControl

@@ -269,7 +269,7 @@ public partial class DashboardPage : ReactiveUserControl<DashboardViewModel>
         // Item order must match what the view model expects for the index: 0 yearly, 1 monthly, 2
         // weekly.
         activityPeriod.Bind(SelectingItemsControl.SelectedIndexProperty,
-            new Binding("HomeStats.ActvityStats.ActivityChartSelectedIndex"));
+            new Binding("HomeStats.ActivityStats.ActivityChartSelectedIndex"));
         // Items are added in this fixed order, so reordering them changes the meaning of the bound
         // index.
         activityPeriod.Items.Add(CreateLocalizedItem("Yearly"));
@@ -286,8 +286,8 @@ public partial class DashboardPage : ReactiveUserControl<DashboardViewModel>
             VerticalAlignment = VerticalAlignment.Stretch
         };
         Grid.SetRow(activityChart, 1);
-        activityChart.Bind(CartesianChart.SeriesProperty, new Binding("HomeStats.ActvityStats.ActivityChartSeries"));
-        activityChart.Bind(CartesianChart.XAxesProperty, new Binding("HomeStats.ActvityStats.ActivityChartXAxes"));
+        activityChart.Bind(CartesianChart.SeriesProperty, new Binding("HomeStats.ActivityStats.ActivityChartSeries"));
+        activityChart.Bind(CartesianChart.XAxesProperty, new Binding("HomeStats.ActivityStats.ActivityChartXAxes"));
         activityGrid.Children.Add(activityChart);
 
         // Spacers

@@ -21,7 +21,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace CytaVex.Ai.Tests;
 
 /// <summary>
-/// The assistant's jobs (issue 36) in the program as its start builds it, signed in as the seeded
+/// The assistant's jobs in the program as its start builds it, signed in as the seeded
 /// administrator behind the licence check, with the local engine stand-in switched on in Settings.
 /// The licence stand-in refuses, so the program's AI gate says NotLicensed; where a job needs the
 /// gate open, the test hands its screen a gate over an environment that is licensed and consented.
@@ -82,7 +82,7 @@ public class AssistantJobTests
         return new AiConversationEngine(new AiClient(provider, OpenGate), provider, () => AiSharingLevel.Default, services.GetRequiredService<AiToolbox>());
     }
 
-    // AI4: "Index now" fills the embeddings from the semantic cards, and Ctrl+K's meaning search finds the client
+    // "Index now" fills the embeddings from the semantic cards, and Ctrl+K's meaning search finds the client
     [AvaloniaFact]
     public async Task Indexing_fills_the_embeddings_and_the_search_by_meaning_finds_the_client()
     {
@@ -104,7 +104,7 @@ public class AssistantJobTests
         Assert.Equal(("Clients", true), (found[0].Category, found[0].Text.StartsWith("Yasmina Haddad")));
     }
 
-    // AI1: the page shows the shared conversation; a PDF attached there is stored and read
+    // The page shows the shared conversation; a PDF attached there is stored and read
     [AvaloniaFact]
     public async Task A_pdf_attached_on_the_assistant_page_is_stored_and_read()
     {
@@ -122,7 +122,7 @@ public class AssistantJobTests
         Assert.Contains(texts, text => text.Contains("loyer mensuel 45000 DA"));
     }
 
-    // AI1: an answer with no proposed action shows no action card
+    // An answer with no proposed action shows no action card
     [AvaloniaFact]
     public async Task An_answer_without_an_action_shows_no_action_card()
     {
@@ -139,7 +139,7 @@ public class AssistantJobTests
         window.Close();
     }
 
-    // AI1: a thread on screen counts its view (no "answer ready" notice then) and refreshes its suggestions
+    // A thread on screen counts its view (no "answer ready" notice then) and refreshes its suggestions
     [AvaloniaFact]
     public async Task A_thread_shown_on_screen_refreshes_its_suggestions_for_the_open_record()
     {
@@ -159,7 +159,7 @@ public class AssistantJobTests
         AiOpenScreen.Instance.Forget();
     }
 
-    // AI1: after "New conversation", the conversation just left opens again when clicked
+    // After "New conversation", the conversation just left opens again when clicked
     [AvaloniaFact]
     public async Task The_conversation_left_for_a_new_one_opens_again()
     {
@@ -179,7 +179,7 @@ public class AssistantJobTests
         Assert.NotEmpty(page.Thread.Bubbles);
     }
 
-    // AI5: a bad model reply is settled, a document whose bytes cannot be reached failed
+    // A bad model reply is settled, a document whose bytes cannot be reached failed
     [AvaloniaFact]
     public async Task The_reading_pass_counts_what_happened_to_each_document()
     {
@@ -206,7 +206,7 @@ public class AssistantJobTests
         Assert.Equal("réponse illisible du modèle", (await files.GetFile(scan.Id)).AiReadFailure);
     }
 
-    // AI5, issue 63: a model that answers a bare null for pages it cannot read gives "nothing readable", not an error
+    // A model that answers a bare null for pages it cannot read gives "nothing readable", not an error
     [Fact]
     public async Task A_reading_answered_with_null_has_nothing_readable()
     {

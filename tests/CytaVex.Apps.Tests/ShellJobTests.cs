@@ -29,10 +29,9 @@ using ReactiveUI;
 
 namespace CytaVex.Apps.Tests;
 
-/// <summary>One test per shell job (jobs.md §1), each through the shell's own view models and services.</summary>
+/// <summary>One test per shell job, each through the shell's own view models and services.</summary>
 public class ShellJobTests
 {
-    // SH01
     [AvaloniaFact]
     public async Task The_start_builds_the_services_and_creates_and_seeds_the_database()
     {
@@ -45,7 +44,6 @@ public class ShellJobTests
         Assert.NotNull(ShellSession.Services.GetService<ICryptlexService>());
     }
 
-    // SH02
     [AvaloniaFact]
     public async Task The_database_setup_reports_an_unreachable_server_and_saves_nothing()
     {
@@ -63,7 +61,6 @@ public class ShellJobTests
         Assert.False(File.Exists(dialog.OverridePath));
     }
 
-    // SH03
     [AvaloniaFact]
     public async Task The_licence_is_refused_and_the_licensing_page_keeps_the_user_there()
     {
@@ -85,7 +82,6 @@ public class ShellJobTests
         Assert.False(initial.IsLoadLogin);
     }
 
-    // SH04
     [AvaloniaFact]
     public async Task Sign_in_refuses_a_wrong_password_and_an_empty_field_and_accepts_the_right_one()
     {
@@ -110,7 +106,6 @@ public class ShellJobTests
         Assert.NotNull(ApplicationLocalDataProvider.Permissions);
     }
 
-    // SH05
     [AvaloniaFact]
     public async Task The_first_sign_in_changes_the_password_and_refuses_a_mismatch()
     {
@@ -132,7 +127,6 @@ public class ShellJobTests
         Assert.Equal(LanguageLocalizer.Instance["PasswordsDoNotMatch"], again.Error);
     }
 
-    // SH06
     [AvaloniaFact]
     public async Task The_menu_starts_on_home_and_holds_only_pages_the_role_may_open()
     {
@@ -150,7 +144,6 @@ public class ShellJobTests
         Assert.Equal(headers.Distinct().Count(), headers.Count);
     }
 
-    // SH07
     [AvaloniaFact]
     public async Task The_dashboard_shows_the_widgets_the_role_may_see_and_skips_a_broken_one()
     {
@@ -180,7 +173,6 @@ public class ShellJobTests
         Assert.Contains("ConstructionProgressWidgetViewModel", widgets);
     }
 
-    // SH08
     [AvaloniaFact]
     public async Task Search_finds_the_home_page()
     {
@@ -193,7 +185,6 @@ public class ShellJobTests
         Assert.Contains(master.SearchVm.FilteredSearchResults, item => item.PageViewModelType == typeof(DashboardViewModel));
     }
 
-    // SH09
     [AvaloniaFact]
     public async Task Switching_the_company_goes_home_and_reloads_the_role_and_permissions()
     {
@@ -213,7 +204,6 @@ public class ShellJobTests
         Assert.Equal(typeof(DashboardViewModel), master.MenuItem.Type);
     }
 
-    // SH10
     [AvaloniaFact]
     public async Task Marking_all_notifications_read_is_remembered()
     {
@@ -230,7 +220,6 @@ public class ShellJobTests
         Assert.Contains(row.Key, read);
     }
 
-    // SH11
     [AvaloniaFact]
     public void Favourites_and_recents_are_kept_for_the_next_start()
     {
@@ -249,7 +238,6 @@ public class ShellJobTests
         Assert.True(reopened.Favorites[1].IsPage);
     }
 
-    // SH14
     [AvaloniaFact]
     public async Task The_update_check_reads_the_feed_and_about_opens()
     {
@@ -286,7 +274,6 @@ public class ShellJobTests
         about.Close();
     }
 
-    // SH15
     [AvaloniaFact]
     public async Task The_picture_viewer_pages_through_the_pictures_and_closes()
     {
@@ -309,7 +296,6 @@ public class ShellJobTests
         Assert.Null(master.FullScreenImage);
     }
 
-    // SH16
     [AvaloniaFact]
     public async Task The_local_api_serves_the_contributions_and_keeps_its_token()
     {
@@ -336,7 +322,6 @@ public class ShellJobTests
         Assert.Equal(HttpStatusCode.NotFound, (await http.GetAsync($"http://localhost:{port}/echo")).StatusCode);
     }
 
-    // SH17
     [AvaloniaFact]
     public async Task The_backup_scheduler_runs_only_when_enabled_and_survives_a_server_without_backup_history()
     {

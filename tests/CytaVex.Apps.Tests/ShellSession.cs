@@ -18,7 +18,7 @@ namespace CytaVex.Apps.Tests;
 /// The program as its start builds it: the real App (theme, languages) on the headless platform,
 /// then <see cref="AppBootstrapper.InitializeAsync"/> against a PostgreSQL database of its own
 /// (unique name, dropped when the tests end), with the local API on. The licence check stays in
-/// force (it always refuses here), so the tests begin behind it, as GUIDE §7 says.
+/// force (it always refuses here), so the tests begin behind it.
 /// </summary>
 public static class ShellSession
 {

@@ -7,7 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace CytaVex.EntityFrameworkCore.Tests;
 
-/// <summary>PL6: every change leaves an audit row saying who changed what.</summary>
+/// <summary>Every change leaves an audit row saying who changed what.</summary>
 public sealed class AuditTrailTests : IClassFixture<TestDatabase>
 {
     private readonly TestDatabase _db;

@@ -9,7 +9,7 @@ using static CytaVex.Modules.Agenda.Tests.AgendaJobTests;
 
 namespace CytaVex.Modules.Agenda.Tests;
 
-/// <summary>Issue 53: the agenda's add button, for a user holding Permissions.Agendas.Agendas.Create.</summary>
+/// <summary>The agenda's add button, for a user holding Permissions.Agendas.Agendas.Create.</summary>
 public class AgendaAddButtonTests
 {
     [AvaloniaFact]

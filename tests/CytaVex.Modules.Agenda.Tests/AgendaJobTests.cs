@@ -16,7 +16,7 @@ using CytaVex.Modules.Agenda.Views;
 
 namespace CytaVex.Modules.Agenda.Tests;
 
-/// <summary>Jobs of the agenda (jobs.md §18), through its view models and services as the program joins them.</summary>
+/// <summary>Jobs of the agenda, through its view models and services as the program joins them.</summary>
 public class AgendaJobTests
 {
     private static IAgendaAppService Agendas => ApplicationServiceProvider.CreatePerCallService<IAgendaAppService>();
@@ -61,7 +61,7 @@ public class AgendaJobTests
             AgendaType = AgendaType.DeskVisit, ReminderMinutes = reminder
         });
 
-    // AG1: add (with the checks of the editor), then the week view lists it and a status moves it on
+    // Add (with the checks of the editor), then the week view lists it and a status moves it on
     [AvaloniaFact]
     public async Task An_appointment_is_added_through_the_editor_listed_in_the_week_and_marked_held()
     {
@@ -95,7 +95,7 @@ public class AgendaJobTests
         Assert.Equal(AgendaStatus.Completed, (await Agendas.GetAgendaById(row.Id)).Status);
     }
 
-    // AG1: the views and filters of the list
+    // The views and filters of the list
     [AvaloniaFact]
     public async Task The_list_switches_between_day_month_and_list_and_filters_by_type()
     {
@@ -120,7 +120,7 @@ public class AgendaJobTests
         Assert.Contains(list.Agendas, a => a.Title == "Visite bureau 1");
     }
 
-    // AG1: the month grid runs six weeks from a Monday; its last days after the month show their agendas too
+    // The month grid runs six weeks from a Monday; its last days after the month show their agendas too
     [AvaloniaFact]
     public async Task The_month_grid_shows_an_appointment_on_its_last_day_in_the_next_month()
     {
@@ -138,7 +138,7 @@ public class AgendaJobTests
         Assert.Contains(last.All, a => a.Title == "Visite fin de grille");
     }
 
-    // AG1: the page opens on its view model in every view
+    // The page opens on its view model in every view
     [AvaloniaFact]
     public async Task The_agenda_page_and_the_editor_open_in_a_window()
     {
@@ -162,7 +162,7 @@ public class AgendaJobTests
         window.Close();
     }
 
-    // AG1: the detail panel moves an appointment through its statuses, within the rules
+    // The detail panel moves an appointment through its statuses, within the rules
     [AvaloniaFact]
     public async Task The_detail_refuses_to_close_a_future_appointment_and_reopens_a_cancelled_one()
     {
@@ -191,7 +191,7 @@ public class AgendaJobTests
         window.Close();
     }
 
-    // AG2: due reminders notify once, then are marked sent
+    // Due reminders notify once, then are marked sent
     [AvaloniaFact]
     public async Task A_due_reminder_notifies_once()
     {
@@ -208,7 +208,7 @@ public class AgendaJobTests
         Assert.DoesNotContain(notes, n => n.Text.Contains("Rappel client Dupont"));
     }
 
-    // AG3: the assistant's agenda tools through the program's toolbox
+    // The assistant's agenda tools through the program's toolbox
     [AvaloniaFact]
     public async Task The_assistant_reads_the_day_and_proposes_an_appointment_only_on_confirmation()
     {

@@ -57,7 +57,7 @@ public class DocumentsMendTests
         }
     }
 
-    // Issue 53 item 1: a pointer press and release on a row's ⋮, then on Aperçu, opens the preview
+    // A pointer press and release on a row's ⋮, then on Aperçu, opens the preview
     [AvaloniaFact]
     public async Task The_documents_rows_menu_opens_the_preview()
     {
@@ -73,7 +73,7 @@ public class DocumentsMendTests
         SlidingContentService.Instance.CloseSlidingContent(preview);
     }
 
-    // Issue 53 item 3: Garanties → row ⋮ Ouvrir shows the warranty's record through a view of its own
+    // Garanties → row ⋮ Ouvrir shows the warranty's record through a view of its own
     [AvaloniaFact]
     public async Task A_warranty_record_opens_as_a_control()
     {
@@ -87,7 +87,7 @@ public class DocumentsMendTests
         new Window { Content = Assert.IsAssignableFrom<ReactiveUI.IViewFor<WarrantyOverviewViewModel>>(view) }.Show();
     }
 
-    // Issue 53 item 7: a document uploaded through the client record's panel opens from its Documents tab's ⋮ → Ouvrir
+    // A document uploaded through the client record's panel opens from its Documents tab's ⋮ → Ouvrir
     [AvaloniaFact]
     public async Task A_client_document_opens_from_its_row_menu()
     {
@@ -113,7 +113,7 @@ public class DocumentsMendTests
         Assert.Equal(content, await System.IO.File.ReadAllBytesAsync(opened));
     }
 
-    // Issue 55 item 4: the name typed in the panel, then a new one, show in Paramètres → Documents and on the Documents page
+    // The name typed in the panel, then a new one, show in Paramètres → Documents and on the Documents page
     [AvaloniaFact]
     public async Task A_renamed_document_shows_its_new_name_in_both_lists()
     {

@@ -33,8 +33,8 @@ using StoredFile = CytaVex.Files.File;
 namespace CytaVex.Modules.Agenda.Tests;
 
 /// <summary>
-/// Jobs of the documents module (jobs.md §20: DO1–DO4) and the platform services the modules call
-/// (§2: PL1, PL3, PL4, PL5), through the view models and services as the program joins them.
+/// Jobs of the documents module and the platform services the modules call,
+/// through the view models and services as the program joins them.
 /// </summary>
 public class DocumentsPlatformJobTests
 {
@@ -208,7 +208,7 @@ public class DocumentsPlatformJobTests
         }
     }
 
-    // DO1: a document is uploaded through the library's form (which needs a file first), renamed, then deleted after the confirmation
+    // A document is uploaded through the library's form (which needs a file first), renamed, then deleted after the confirmation
     [AvaloniaFact]
     public async Task A_document_is_uploaded_renamed_and_deleted_from_the_library()
     {
@@ -248,7 +248,7 @@ public class DocumentsPlatformJobTests
         Assert.Null(await Files.GetFile(row.Dto.Id));
     }
 
-    // DO1: the module and type filters narrow the library, and "General" holds the documents of no module
+    // The module and type filters narrow the library, and "General" holds the documents of no module
     [AvaloniaFact]
     public async Task The_library_filters_by_module_and_type()
     {
@@ -272,7 +272,7 @@ public class DocumentsPlatformJobTests
         await Until(() => library.Documents.Count == 1 && library.Documents[0].DocumentTypeKey == "—");
     }
 
-    // DO2: a PDF opened from the library is shown page by page, its earlier version reopens in the preview, and "open externally" hands the file to the desktop
+    // A PDF opened from the library is shown page by page, its earlier version reopens in the preview, and "open externally" hands the file to the desktop
     [AvaloniaFact]
     public async Task A_pdf_previews_page_by_page_and_its_earlier_version_reopens()
     {
@@ -315,7 +315,7 @@ public class DocumentsPlatformJobTests
         await previewing;
     }
 
-    // DO2: a document whose bytes are on no reachable store, or that no preview reads, says so instead of a blank pane
+    // A document whose bytes are on no reachable store, or that no preview reads, says so instead of a blank pane
     [AvaloniaFact]
     public async Task The_preview_explains_what_it_cannot_show()
     {
@@ -339,7 +339,7 @@ public class DocumentsPlatformJobTests
         await Files.DeleteFile(elsewhere.Id);
     }
 
-    // DO3: files left on the machine that deposited them are counted by the library and brought back to the shared folder; one found nowhere is declared lost, then found
+    // Files left on the machine that deposited them are counted by the library and brought back to the shared folder; one found nowhere is declared lost, then found
     [AvaloniaFact]
     public async Task Files_stranded_on_this_machine_are_brought_back_to_the_shared_folder()
     {
@@ -390,7 +390,7 @@ public class DocumentsPlatformJobTests
         }
     }
 
-    // Issue 63: a file held open elsewhere on this machine stays where it is, and the others are still brought back
+    // A file held open elsewhere on this machine stays where it is, and the others are still brought back
     [AvaloniaFact]
     public async Task A_locked_file_does_not_stop_the_others_from_being_brought_back()
     {
@@ -422,7 +422,7 @@ public class DocumentsPlatformJobTests
         }
     }
 
-    // DO4: the registry lists each kind of warranty of the signed provisional receptions, filters them and exports what it shows; the archived act and the stored report open, a report no longer stored is announced
+    // The registry lists each kind of warranty of the signed provisional receptions, filters them and exports what it shows; the archived act and the stored report open, a report no longer stored is announced
     [AvaloniaFact]
     public async Task The_warranty_registry_filters_exports_and_opens_the_archive()
     {
@@ -483,7 +483,7 @@ public class DocumentsPlatformJobTests
         });
     }
 
-    // PL1: a deal found by the global search opens its detail through the module that shows deals; an unknown record opens nothing
+    // A deal found by the global search opens its detail through the module that shows deals; an unknown record opens nothing
     [AvaloniaFact]
     public async Task A_deal_found_by_the_global_search_opens_its_detail()
     {
@@ -509,7 +509,7 @@ public class DocumentsPlatformJobTests
         await Assert.ThrowsAsync<InvalidOperationException>(() => ui.OpenDetailAsync(new EntityRef("nothing", deal.Id)));
     }
 
-    // PL3: the client statement, printed from the client's detail, becomes a PDF that opens in the desktop's viewer
+    // The client statement, printed from the client's detail, becomes a PDF that opens in the desktop's viewer
     [AvaloniaFact]
     public async Task A_client_statement_is_printed_to_a_pdf_that_opens_in_the_viewer()
     {
@@ -540,7 +540,7 @@ public class DocumentsPlatformJobTests
         }
     }
 
-    // PL4: a file above the inline limit, uploaded in the library, is refused while no shared folder is set, then kept in the folder the company settings point at and read back from it; not when the setting points where nothing can be written
+    // A file above the inline limit, uploaded in the library, is refused while no shared folder is set, then kept in the folder the company settings point at and read back from it; not when the setting points where nothing can be written
     [AvaloniaFact]
     public async Task A_large_upload_is_kept_in_the_shared_folder_set_in_the_settings()
     {
@@ -612,7 +612,7 @@ public class DocumentsPlatformJobTests
         Assert.Matches("^[0-9a-f]{32}-[0-9a-f]{32}$", Path.GetFileName(LargeFileStorage.RelativePathFor(company, "///", null)));
     }
 
-    // PL5: a client is assigned from its activity panel, its follow-up inherits that owner, a collaborator joins and both leave; a note mentions a user
+    // A client is assigned from its activity panel, its follow-up inherits that owner, a collaborator joins and both leave; a note mentions a user
     [AvaloniaFact]
     public async Task A_client_is_assigned_and_its_follow_up_inherits_the_owner()
     {

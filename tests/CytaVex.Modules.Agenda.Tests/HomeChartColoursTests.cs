@@ -15,7 +15,7 @@ namespace CytaVex.Modules.Agenda.Tests;
 
 public class HomeChartColoursTests
 {
-    // Issue 54 (HO1): the apartments chart draws its bars in its legend's theme colours
+    // The apartments chart draws its bars in its legend's theme colours
     [AvaloniaFact]
     public async Task The_apartments_chart_draws_its_bars_in_the_legend_colours()
     {

@@ -18,7 +18,7 @@ using static CytaVex.Modules.Agenda.Tests.AgendaJobTests;
 
 namespace CytaVex.Modules.Agenda.Tests;
 
-/// <summary>Jobs of the home dashboard (§21), the documents module (§20) and the assistant (§22).</summary>
+/// <summary>Jobs of the home dashboard, the documents module and the assistant.</summary>
 public class HomeDocumentsAiJobTests
 {
     private static IFilesService Files => ApplicationServiceProvider.CreatePerCallService<IFilesService>();
@@ -50,7 +50,6 @@ public class HomeDocumentsAiJobTests
         Assert.Contains(typeof(AlertsWidgetViewModel), widgets);
     }
 
-    // HO1
     [AvaloniaFact]
     public async Task The_overview_counts_the_clients_and_opens_in_a_window()
     {
@@ -66,7 +65,7 @@ public class HomeDocumentsAiJobTests
         window.Close();
     }
 
-    // HO2, DO1, PL1: an expired document raises today's alert, whose link opens the library listing it
+    // An expired document raises today's alert, whose link opens the library listing it
     [AvaloniaFact]
     public async Task An_expired_document_is_an_alert_that_opens_the_document_library()
     {
@@ -91,7 +90,7 @@ public class HomeDocumentsAiJobTests
         window.Close();
     }
 
-    // DO1: the search of the library
+    // The search of the library
     [AvaloniaFact]
     public async Task The_library_search_keeps_only_the_matching_documents()
     {
@@ -104,7 +103,7 @@ public class HomeDocumentsAiJobTests
         await Until(() => library.Documents.Count > 0 && library.Documents.All(d => d.FileName.Contains("Permis")));
     }
 
-    // DO3: an unreachable shared folder warns every workstation through the bell; a reachable one does not
+    // An unreachable shared folder warns every workstation through the bell; a reachable one does not
     [AvaloniaFact]
     public async Task An_unreachable_shared_folder_raises_the_storage_alert()
     {
@@ -134,7 +133,7 @@ public class HomeDocumentsAiJobTests
         }
     }
 
-    // DO2: the preview of an image document
+    // The preview of an image document
     [AvaloniaFact]
     public async Task The_preview_shows_an_image_document_and_offers_no_pages()
     {
@@ -154,7 +153,6 @@ public class HomeDocumentsAiJobTests
         window.Close();
     }
 
-    // DO4
     [AvaloniaFact]
     public async Task The_warranty_registry_loads_and_its_page_opens()
     {
@@ -167,7 +165,7 @@ public class HomeDocumentsAiJobTests
         window.Close();
     }
 
-    // AI1, SH13: the assistant page opens from the program, and stays closed behind the licence gate
+    // The assistant page opens from the program, and stays closed behind the licence gate
     [AvaloniaFact]
     public async Task The_assistant_page_stays_unavailable_behind_the_licence_gate()
     {
@@ -183,7 +181,7 @@ public class HomeDocumentsAiJobTests
         window.Close();
     }
 
-    // DO5: behind the licence gate the classifier sends nothing to read
+    // Behind the licence gate the classifier sends nothing to read
     [AvaloniaFact]
     public async Task The_classifier_reads_nothing_behind_the_licence_gate()
     {
@@ -192,7 +190,7 @@ public class HomeDocumentsAiJobTests
         Assert.Null(await classifier.ClassifyAsync("Facture n° 12, échéance 30/06"u8.ToArray(), "text/plain", null));
     }
 
-    // AI5: behind the licence gate the background reading stops at the first document and leaves it waiting
+    // Behind the licence gate the background reading stops at the first document and leaves it waiting
     [AvaloniaFact]
     public async Task The_background_reading_leaves_documents_waiting_behind_the_licence_gate()
     {
@@ -207,7 +205,7 @@ public class HomeDocumentsAiJobTests
         Assert.Null((await Files.GetFile(id)).AiReadAt);
     }
 
-    // AI4: the vectors of the search by meaning
+    // The vectors of the search by meaning
     [AvaloniaFact]
     public async Task The_embedding_store_ranks_the_nearest_record_first_and_skips_unchanged_chunks()
     {

@@ -13,7 +13,7 @@ using System.Reactive.Linq;
 
 namespace CytaVex.Modules.Chantier.Tests;
 
-/// <summary>Jobs of the accounting module (jobs.md §8) whose screens are in the build.</summary>
+/// <summary>Jobs of the accounting module whose screens are in the build.</summary>
 public class AccountingJobTests
 {
     private static T Create<T>(params object[] args) =>
@@ -29,7 +29,7 @@ public class AccountingJobTests
         Assert.True(done());
     }
 
-    // AC07: the month's VAT from a posted sale, the G50 of that month, and the lock of the period
+    // The month's VAT from a posted sale, the G50 of that month, and the lock of the period
     [AvaloniaFact]
     public async Task The_VAT_return_shows_a_sale_of_the_month_and_locks_the_period_up_to_its_end()
     {
@@ -86,7 +86,7 @@ public class AccountingJobTests
         }
     }
 
-    // AC06: an entry that does not balance is refused with the journal's message; a balanced one is posted
+    // An entry that does not balance is refused with the journal's message; a balanced one is posted
     [AvaloniaFact]
     public async Task A_manual_journal_entry_posts_only_when_it_balances()
     {

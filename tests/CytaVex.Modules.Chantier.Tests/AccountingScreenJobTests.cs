@@ -45,7 +45,7 @@ public class AccountingScreenJobTests
         return view.GetVisualDescendants().OfType<TextBlock>().Where(t => t.IsEffectivelyVisible).Select(t => t.Text).ToList();
     }
 
-    // Issue 32: the chart of accounts pages by 10, and its footer leads to the next page
+    // The chart of accounts pages by 10, and its footer leads to the next page
     [AvaloniaFact]
     public async Task The_chart_of_accounts_reaches_its_second_page_from_the_footer()
     {
@@ -62,7 +62,7 @@ public class AccountingScreenJobTests
         Assert.Contains(chart.Accounts[0].Name, Texts(view));
     }
 
-    // Issue 33: the VAT return's page loads its markup and draws its months
+    // The VAT return's page loads its markup and draws its months
     [AvaloniaFact]
     public async Task The_VAT_page_draws_its_months()
     {
@@ -74,7 +74,7 @@ public class AccountingScreenJobTests
         Assert.Contains(page.Months[0].MonthName, Texts(view));
     }
 
-    // Issue 32: pages whose lists are loaded when their view is built (as on coming back to them) draw
+    // Pages whose lists are loaded when their view is built (as on coming back to them) draw
     // their rows, not only their header
     [AvaloniaFact]
     public async Task Pages_shown_with_their_lists_loaded_draw_their_rows()
@@ -108,7 +108,7 @@ public class AccountingScreenJobTests
         }
     }
 
-    // Issue 35 (Loans): posting the dues tells on the page what was posted
+    // Loans: posting the dues tells on the page what was posted
     [AvaloniaFact]
     public async Task The_loans_page_shows_what_posting_the_dues_did()
     {

@@ -17,7 +17,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace CytaVex.Modules.Chantier.Tests;
 
-/// <summary>Jobs of the construction-site module (jobs.md §5), through its view models and services as the program joins them.</summary>
+/// <summary>Jobs of the construction-site module, through its view models and services as the program joins them.</summary>
 public class ChantierJobTests
 {
     /// <summary>A service of its own scope (its own database context), so the test's reads never run into a page's load.</summary>
@@ -115,7 +115,6 @@ public class ChantierJobTests
         Assert.IsType<ConstructionSitesViewModel>(master.Router.NavigationStack[^1]);
     }
 
-    // CH10
     [AvaloniaFact]
     public async Task A_standalone_site_needs_a_name_then_is_listed_as_standalone()
     {
@@ -141,7 +140,7 @@ public class ChantierJobTests
         Assert.DoesNotContain(list.Sites, site => site.SiteName == "Résidence des Pins");
     }
 
-    // CH01, CH04: a phase's progress, and the reason a lowered progress needs
+    // A phase's progress, and the reason a lowered progress needs
     [AvaloniaFact]
     public async Task A_lowered_phase_progress_waits_for_a_reason_before_it_is_saved()
     {
@@ -165,7 +164,7 @@ public class ChantierJobTests
         Assert.Equal("Erreur de saisie", saved.ProgressCorrectionReason);
     }
 
-    // CH03, CH11: a milestone added and reached from the page; an overdue one reaches the bell
+    // A milestone added and reached from the page; an overdue one reaches the bell
     [AvaloniaFact]
     public async Task Milestones_are_added_reached_and_an_overdue_one_is_announced()
     {
@@ -190,7 +189,6 @@ public class ChantierJobTests
         Assert.True(Assert.Single(page.Milestones).IsReached);
     }
 
-    // CH06
     [AvaloniaFact]
     public async Task A_day_of_the_site_journal_is_written_closed_and_listed()
     {
@@ -212,7 +210,7 @@ public class ChantierJobTests
         Assert.True(page.HasSite);
     }
 
-    // CH08: an entry needs a quantity; an exit beyond the stock asks for a reason before it passes
+    // An entry needs a quantity; an exit beyond the stock asks for a reason before it passes
     [AvaloniaFact]
     public async Task Site_stock_takes_entries_and_refuses_an_exit_beyond_stock_without_a_reason()
     {
@@ -246,7 +244,7 @@ public class ChantierJobTests
         Assert.Equal(-7.5m, Assert.Single(await ApplicationServiceProvider.CreatePerCallService<ISiteStockService>().GetStockAsync(site)).Quantity);
     }
 
-    // CH08: the movements shown are those of the site chosen last, though the site left answers later
+    // The movements shown are those of the site chosen last, though the site left answers later
     [AvaloniaFact]
     public async Task Site_stock_shows_the_movements_of_the_site_chosen_last()
     {
@@ -275,7 +273,7 @@ public class ChantierJobTests
         Assert.Equal(chosenArticle, Assert.Single(page.Movements).ArticleName);
     }
 
-    // CH08: an entry into an overdrawn site is valued at its own cost
+    // An entry into an overdrawn site is valued at its own cost
     [AvaloniaFact]
     public async Task An_entry_into_an_overdrawn_site_starts_the_average_from_its_own_cost()
     {

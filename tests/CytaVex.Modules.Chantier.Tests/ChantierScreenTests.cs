@@ -39,7 +39,7 @@ public class ChantierScreenTests
     private static IEnumerable<TextBlock> Visible(Window window, Func<string, bool> text) =>
         window.GetVisualDescendants().OfType<TextBlock>().Where(t => t.IsEffectivelyVisible && t.Text != null && text(t.Text));
 
-    // Issue 32: a site's stock and its 30 latest movements both draw their rows within the page
+    // A site's stock and its 30 latest movements both draw their rows within the page
     [AvaloniaFact]
     public async Task The_site_stock_page_draws_the_rows_of_its_stock_and_its_movements()
     {
@@ -62,7 +62,7 @@ public class ChantierScreenTests
         window.Close();
     }
 
-    // Issue 32: only the correction of a signed reception is tagged "rectificative", and only the
+    // Only the correction of a signed reception is tagged "rectificative", and only the
     // signed one shows its warranty deadlines
     [AvaloniaFact]
     public async Task Only_the_correction_of_a_signed_reception_is_tagged_rectificative()
@@ -81,7 +81,7 @@ public class ChantierScreenTests
         window.Close();
     }
 
-    // CH02: editing a task shows the tasks of its phase it can be blocked by
+    // Editing a task shows the tasks of its phase it can be blocked by
     [AvaloniaFact]
     public async Task The_task_editor_shows_the_tasks_a_task_can_wait_for()
     {
@@ -98,7 +98,7 @@ public class ChantierScreenTests
         window.Close();
     }
 
-    // Issue 33: the tasks page opens on its task list, and its timeline draws the dated phases' bars
+    // The tasks page opens on its task list, and its timeline draws the dated phases' bars
     [AvaloniaFact]
     public async Task The_tasks_page_opens_on_its_list_and_its_timeline_draws_the_dated_phase()
     {

@@ -38,7 +38,7 @@ using static CytaVex.Apps.Tests.PrintedDocument;
 namespace CytaVex.Modules.Chantier.Tests;
 
 /// <summary>
-/// The construction-site jobs past the first ones (jobs.md §5): driving tasks and ordering their
+/// The construction-site jobs past the first ones: driving tasks and ordering their
 /// supplies, the phase and task editors, weights and photos, a property's works and budget, minutes
 /// and receptions, time sheets, linking a standalone site, the dashboard, and the printed documents.
 /// </summary>
@@ -92,7 +92,7 @@ public class ChantierWorkJobTests
         }
     }
 
-    // CH01: a task blocked by another waits; forcing it needs a reason; done and cancelled tasks
+    // A task blocked by another waits; forcing it needs a reason; done and cancelled tasks
     // leave the open count; the timeline shows the undated phase; the status filter narrows the list
     [AvaloniaFact]
     public async Task Tasks_are_started_forced_past_a_blocker_completed_and_cancelled_from_the_page()
@@ -147,7 +147,7 @@ public class ChantierWorkJobTests
         Assert.Equal(1, page.ActiveFilterCount);
     }
 
-    // CH01: a subcontracted task orders its supplies through the purchases' order editor, prefilled
+    // A subcontracted task orders its supplies through the purchases' order editor, prefilled
     // with the site, the supplier and the task; the order then counts in the task's cost
     [AvaloniaFact]
     public async Task Ordering_supplies_from_a_task_opens_the_prefilled_order_editor_and_books_the_order_to_the_task()
@@ -192,7 +192,7 @@ public class ChantierWorkJobTests
         Assert.Equal(128_520m, row.Cost.CommittedInclTax);
     }
 
-    // CH02: the phase editor needs a name and saves the planning and the weight; the task editor
+    // The phase editor needs a name and saves the planning and the weight; the task editor
     // needs a site, a phase and a title, refuses an end before the start, and saves the blockers
     // chosen when the task is edited
     [AvaloniaFact]
@@ -254,7 +254,7 @@ public class ChantierWorkJobTests
         Assert.True(saved.IsBlocked);
     }
 
-    // CH02: the phases of a site left while they load are not listed under the site chosen since,
+    // The phases of a site left while they load are not listed under the site chosen since,
     // so a task is not saved into a phase of the other site
     [AvaloniaFact]
     public async Task The_task_editor_lists_the_phases_of_the_site_chosen_last()
@@ -274,7 +274,7 @@ public class ChantierWorkJobTests
         Assert.Equal(chosenPhase.Id, editor.SelectedPhase?.Id);
     }
 
-    // CH03: the instalments panel links a unit's instalment to a milestone; it falls due when the
+    // The instalments panel links a unit's instalment to a milestone; it falls due when the
     // milestone is reached, and only then does its fund-call letter print
     [AvaloniaFact]
     public async Task An_instalment_linked_to_a_milestone_falls_due_when_reached_and_its_fund_call_prints()
@@ -338,7 +338,7 @@ public class ChantierWorkJobTests
         Assert.Contains("Belkacem " + tag, printed);
     }
 
-    // CH04: the weights must make 100 % before they are saved, and then weigh the site's progress;
+    // The weights must make 100 % before they are saved, and then weigh the site's progress;
     // a phase's photos list with their picture and caption, and a photo cannot be dated ahead
     [AvaloniaFact]
     public async Task Phase_weights_must_make_a_hundred_and_photos_list_with_their_picture()
@@ -372,7 +372,7 @@ public class ChantierWorkJobTests
         Assert.True(photo.HasImage);
     }
 
-    // CH05: the works tab (as the listings open it) shows the phases and what the site commits;
+    // The works tab (as the listings open it) shows the phases and what the site commits;
     // a phase budget refuses a negative amount, then gives the gap; the budget prints
     [AvaloniaFact]
     public async Task A_property_works_tab_shows_budget_and_commitments_and_prints_the_budget()
@@ -412,7 +412,7 @@ public class ChantierWorkJobTests
         Assert.Contains("Gros œuvre", printed);
     }
 
-    // CH07: minutes need a subject and a point, list and print; a final reception waits for a
+    // Minutes need a subject and a point, list and print; a final reception waits for a
     // signed provisional one; with open reserves its signature waits for a decision, refused back
     // to draft, approved only with a reason
     [AvaloniaFact]
@@ -480,7 +480,7 @@ public class ChantierWorkJobTests
         Assert.True(File.Exists(Final().Dto.ArchivePath));
     }
 
-    // CH09: a click cycles a day through half, full and empty; a day already spent in full on
+    // A click cycles a day through half, full and empty; a day already spent in full on
     // another site is refused; a locked week refuses a change without a reason and takes it with one
     [AvaloniaFact]
     public async Task A_week_of_time_is_filled_then_locked_and_a_locked_day_changes_only_with_a_reason()
@@ -532,7 +532,7 @@ public class ChantierWorkJobTests
         Assert.False(sheet.IsLocked);
     }
 
-    // CH09: a week still loading when the user moves to the previous one does not take the sheet back
+    // A week still loading when the user moves to the previous one does not take the sheet back
     [AvaloniaFact]
     public async Task The_time_sheet_stays_on_the_week_asked_for_last()
     {
@@ -552,7 +552,7 @@ public class ChantierWorkJobTests
         Assert.Equal(monday.AddDays(-7), sheet.WeekStart);
     }
 
-    // CH09: a cell cleared in a locked week keeps a zero row with its reason
+    // A cell cleared in a locked week keeps a zero row with its reason
     [AvaloniaFact]
     public async Task A_cell_cleared_in_a_locked_week_keeps_a_zero_row_with_its_reason()
     {
@@ -580,7 +580,7 @@ public class ChantierWorkJobTests
         Assert.Equal("Saisie en double", entry.Reason);
     }
 
-    // CH10: a standalone site is linked from the sites list; the link needs a target that is no
+    // A standalone site is linked from the sites list; the link needs a target that is no
     // other site, and the site then stands under the programme, once only
     [AvaloniaFact]
     public async Task A_standalone_site_is_linked_to_a_programme_from_the_sites_list()
@@ -612,7 +612,7 @@ public class ChantierWorkJobTests
         Assert.Equal("ConstructionSiteAlreadyLinked", again.Message);
     }
 
-    // CH11: the dashboard widget shows each site's progress, and the bell lists the open tasks
+    // The dashboard widget shows each site's progress, and the bell lists the open tasks
     // assigned to the signed-in user
     [AvaloniaFact]
     public async Task The_dashboard_shows_site_progress_and_the_bell_lists_my_open_tasks()
@@ -631,7 +631,7 @@ public class ChantierWorkJobTests
         Assert.Contains(await bell.GetNotificationsAsync(), n => n.Detail == "Réception des aciers");
     }
 
-    // CH06, CH08: a day of the site journal is closed from its editor, prints, and refuses a later
+    // A day of the site journal is closed from its editor, prints, and refuses a later
     // change; the stock inventory prints for one site only
     [AvaloniaFact]
     public async Task The_site_journal_day_and_the_stock_inventory_print()

@@ -28,7 +28,7 @@ using CytaVex.Suppliers.Dtos;
 
 namespace CytaVex.Modules.Chantier.Tests;
 
-/// <summary>The invoice jobs of the accounting module (jobs.md §8 AC01, AC02).</summary>
+/// <summary>The invoice jobs of the accounting module.</summary>
 public class InvoiceJobTests
 {
     private static T Service<T>() => ApplicationServiceProvider.CreatePerCallService<T>();
@@ -119,7 +119,7 @@ public class InvoiceJobTests
 
     // The invoices are dated in years of their own ahead of today: other tests lock or close past periods.
 
-    // AC01: a sale drafted in the editor lists in its year with its totals, is issued, opened on its sheet with its entry, printed, then cancelled by a credit note
+    // A sale drafted in the editor lists in its year with its totals, is issued, opened on its sheet with its entry, printed, then cancelled by a credit note
     [AvaloniaFact]
     public async Task A_sale_is_drafted_issued_listed_in_its_year_printed_and_credited()
     {
@@ -181,7 +181,7 @@ public class InvoiceJobTests
         await opening;
     }
 
-    // AC01: an unpaid sale credited from its row's menu leaves nothing due on its row nor on its
+    // An unpaid sale credited from its row's menu leaves nothing due on its row nor on its
     // credit note's, and the year's outstanding falls by its total once
     [AvaloniaFact]
     public async Task A_credited_unpaid_sale_leaves_nothing_due_on_its_rows_and_in_the_year()
@@ -207,7 +207,7 @@ public class InvoiceJobTests
         Assert.Equal(before - 1190m, list.YearOutstanding);
     }
 
-    // AC01: the purchases tab, picked while the sales asked for just before are still on their way, lists purchases only
+    // The purchases tab, picked while the sales asked for just before are still on their way, lists purchases only
     [AvaloniaFact]
     public async Task The_purchases_tab_lists_no_sale_when_the_sales_asked_for_before_answer_late()
     {
@@ -236,7 +236,7 @@ public class InvoiceJobTests
         Assert.DoesNotContain(list.Invoices, row => row.Dto.Direction == InvoiceDirection.Sale);
     }
 
-    // AC01: a supplier's invoice billed from a validated situation is issued through the
+    // A supplier's invoice billed from a validated situation is issued through the
     // reconciliation, shows its situations and is settled on its due; Purchases opens the editor
     // for an order's invoice
     [AvaloniaFact]
@@ -288,7 +288,7 @@ public class InvoiceJobTests
         await paying;
     }
 
-    // AC02: the AI import opens a purchase draft, but reading the supplier's invoice stops at the
+    // The AI import opens a purchase draft, but reading the supplier's invoice stops at the
     // licence gate: nothing is picked, a handed-over document is not read, the reader refuses
     [AvaloniaFact]
     public async Task Reading_a_supplier_invoice_into_a_draft_stops_at_the_licence_gate()

@@ -16,7 +16,7 @@ using System.Reactive.Threading.Tasks;
 
 namespace CytaVex.Modules.Chantier.Tests;
 
-/// <summary>Ledger, closing and treasury jobs of the accounting module (jobs.md §8: AC03–AC06, AC08–AC13).</summary>
+/// <summary>Ledger, closing and treasury jobs of the accounting module.</summary>
 public class LedgerTreasuryJobTests
 {
     private static T Create<T>(params object[] args) =>
@@ -64,7 +64,7 @@ public class LedgerTreasuryJobTests
         return await Service<IJournalAppService>().CreateEntryAsync(entry);
     }
 
-    // AC03: an account's ledger with its running balance, the trial balance, and a sale lettered with its payment
+    // An account's ledger with its running balance, the trial balance, and a sale lettered with its payment
     [AvaloniaFact]
     public async Task The_ledger_shows_running_balances_and_the_lettering_pairs_a_sale_with_its_payment()
     {
@@ -112,7 +112,7 @@ public class LedgerTreasuryJobTests
         await Until(() => ledger.Lines.Where(l => l.Label.EndsWith("L-07")).All(l => l.IsLettered));
     }
 
-    // AC03: an entry stamped during the last day of a period is read with that period
+    // An entry stamped during the last day of a period is read with that period
     [AvaloniaFact]
     public async Task The_entries_of_a_period_take_one_stamped_late_on_its_last_day()
     {
@@ -125,7 +125,7 @@ public class LedgerTreasuryJobTests
         Assert.Contains(entries, e => e.Id == entry.Id);
     }
 
-    // AC03 rules: lines that don't net to zero, or of two accounts, are refused by the service
+    // Rules: lines that don't net to zero, or of two accounts, are refused by the service
     [AvaloniaFact]
     public async Task Lettering_refuses_unbalanced_lines_and_lines_of_two_accounts()
     {
@@ -142,7 +142,7 @@ public class LedgerTreasuryJobTests
         Assert.Equal("LetteringSingleAccount", twoAccounts.Message);
     }
 
-    // AC03: an account picked while the previous one's lines are still on their way keeps its own lines
+    // An account picked while the previous one's lines are still on their way keeps its own lines
     [AvaloniaFact]
     public async Task Lettering_shows_the_lines_of_the_account_picked_last_when_the_one_before_answers_late()
     {
@@ -167,7 +167,7 @@ public class LedgerTreasuryJobTests
         Assert.DoesNotContain(panel.OpenLines, l => l.Dto.EntryId == sale.Id);
     }
 
-    // AC04: an account added from the chart's panel shows in the chart with its balance, then is deleted
+    // An account added from the chart's panel shows in the chart with its balance, then is deleted
     [AvaloniaFact]
     public async Task An_account_added_to_the_chart_shows_with_its_balance()
     {
@@ -188,7 +188,7 @@ public class LedgerTreasuryJobTests
         Assert.Equal(AccountType.Expense, chart.Accounts[0].Type);
     }
 
-    // AC06: a posted entry is reversed from the journal page, the cash book is posted, and a recurring template
+    // A posted entry is reversed from the journal page, the cash book is posted, and a recurring template
     // generates the month's entry once
     [AvaloniaFact]
     public async Task The_journal_reverses_an_entry_and_generates_recurring_entries_once_a_month()
@@ -234,7 +234,7 @@ public class LedgerTreasuryJobTests
         Assert.Single(month, e => e.Description?.Contains("Abonnement logiciel") == true || e.Reference?.Contains("Abonnement") == true);
     }
 
-    // AC08: a finished year is reviewed and closed from the close page: result booked to 12 and carried to 11,
+    // A finished year is reviewed and closed from the close page: result booked to 12 and carried to 11,
     // the year's export balances, then the year refuses entries
     [AvaloniaFact]
     public async Task Closing_a_year_books_its_result_and_then_refuses_entries_of_that_year()
@@ -276,7 +276,7 @@ public class LedgerTreasuryJobTests
             await Service<ICompanyService>().SetAccountingLockedUntilAsync(locked);
     }
 
-    // AC11: bank accounts opened from the treasury panel, a transfer between them, the position that follows,
+    // Bank accounts opened from the treasury panel, a transfer between them, the position that follows,
     // the transfer cancelled and an account deactivated
     [AvaloniaFact]
     public async Task A_transfer_between_two_bank_accounts_moves_the_treasury_position()
@@ -334,7 +334,7 @@ public class LedgerTreasuryJobTests
         Assert.Equal("BankAccountHasMovements", used.Message);
     }
 
-    // AC03: a pasted bank statement is paired with the bank account's posted line, kept on confirmation, then unmatched
+    // A pasted bank statement is paired with the bank account's posted line, kept on confirmation, then unmatched
     [AvaloniaFact]
     public async Task The_bank_reconciliation_pairs_a_statement_line_with_the_books_once()
     {
@@ -364,7 +364,7 @@ public class LedgerTreasuryJobTests
         await Until(() => ledger.ReconHistory.Count == 0);
     }
 
-    // AC03: a comma-separated statement whose amounts are written with a decimal comma
+    // A comma-separated statement whose amounts are written with a decimal comma
     [Fact]
     public void A_comma_separated_statement_reads_its_decimal_comma_amounts_whole()
     {
@@ -374,7 +374,7 @@ public class LedgerTreasuryJobTests
         Assert.Equal("VIR LOYER LOT C3", statement[0].Label);
     }
 
-    // AC05: the year's statements count a sale and a charge of the year, and the result follows
+    // The year's statements count a sale and a charge of the year, and the result follows
     [AvaloniaFact]
     public async Task The_financial_statements_of_the_year_take_a_new_sale_and_charge()
     {
@@ -391,7 +391,7 @@ public class LedgerTreasuryJobTests
         Assert.Equal(page.TotalIncome - page.TotalExpense, page.NetResult);
     }
 
-    // AC05: two quick clicks on the year arrows leave the figures of the year the page names
+    // Two quick clicks on the year arrows leave the figures of the year the page names
     [AvaloniaFact]
     public async Task The_financial_statements_keep_the_year_shown_when_the_year_left_answers_late()
     {
@@ -417,7 +417,7 @@ public class LedgerTreasuryJobTests
         Assert.Equal(income, page.TotalIncome);
     }
 
-    // AC10 + AC08: an asset with its schedule, the year's depreciation run (once), and its disposal
+    // An asset with its schedule, the year's depreciation run (once), and its disposal
     [AvaloniaFact]
     public async Task A_fixed_asset_is_depreciated_once_a_year_and_disposed()
     {
@@ -454,7 +454,7 @@ public class LedgerTreasuryJobTests
         Assert.True(dispose.IsDisposed);
     }
 
-    // AC09: an entry posted twice is flagged as a probable duplicate, and a justified alert leaves the list
+    // An entry posted twice is flagged as a probable duplicate, and a justified alert leaves the list
     [AvaloniaFact]
     public async Task The_ledger_review_flags_a_duplicate_and_takes_its_justification()
     {
@@ -475,7 +475,7 @@ public class LedgerTreasuryJobTests
         Assert.DoesNotContain(review.Alerts, a => a.Dto.RuleKey == "Duplicate");
     }
 
-    // AC13 + AC12: a loan with its live schedule, its disbursement and dues posted, an early repayment, its
+    // A loan with its live schedule, its disbursement and dues posted, an early repayment, its
     // export and detail; its instalments show as outflows of the cash-flow forecast, with a cautious scenario
     // and the month's narrative
     [AvaloniaFact]
@@ -530,7 +530,7 @@ public class LedgerTreasuryJobTests
         Assert.StartsWith("Résumé de", forecast.NarrativeText);
     }
 
-    // AC12: the months, picked while the weeks of an edited assumption are still on their way, stay on the forecast
+    // The months, picked while the weeks of an edited assumption are still on their way, stay on the forecast
     [AvaloniaFact]
     public async Task The_forecast_keeps_its_months_when_the_weeks_of_an_edited_assumption_answer_late()
     {

@@ -10,7 +10,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace CytaVex.Modules.Chantier.Tests;
 
-/// <summary>The time sheet's week lock (CH09), toggled from the page's view model.</summary>
+/// <summary>The time sheet's week lock, toggled from the page's view model.</summary>
 public class TimeSheetRelockTests
 {
     // A week locked, unlocked and locked again is locked

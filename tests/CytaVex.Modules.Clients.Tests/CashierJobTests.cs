@@ -14,7 +14,7 @@ using static CytaVex.Modules.Clients.Tests.ClientJobTests;
 
 namespace CytaVex.Modules.Clients.Tests;
 
-/// <summary>One test per cash register job (jobs.md §19), through the module's view models, behind the login.</summary>
+/// <summary>One test per cash register job, through the module's view models, behind the login.</summary>
 public class CashierJobTests
 {
     internal static async Task<GetProjectDto> NewProjectAsync() =>
@@ -40,7 +40,7 @@ public class CashierJobTests
             .GetCashiersAsync(new PagedCashierResultRequestDto { IsPageResult = false, MaxResultCount = 1000 }))
         .Items.Where(c => c.Comment == comment).ToList();
 
-    // CA2: a movement is recorded; without an amount nothing is stored
+    // A movement is recorded; without an amount nothing is stored
     [AvaloniaFact]
     public async Task A_movement_is_recorded_from_the_form_and_one_without_amount_is_refused()
     {
@@ -57,7 +57,7 @@ public class CashierJobTests
         Assert.Equal(TransactionType.In, stored.TransactionType);
     }
 
-    // CA1: the menu opens the list, which filters by date and type and totals what it keeps
+    // The menu opens the list, which filters by date and type and totals what it keeps
     [AvaloniaFact]
     public async Task The_menu_opens_the_cash_register_which_filters_and_totals_its_movements()
     {
@@ -87,7 +87,7 @@ public class CashierJobTests
         Assert.Null(list.Filter);
     }
 
-    // CA3: one movement's page opens (and draws); an edit is stored
+    // One movement's page opens (and draws); an edit is stored
     [AvaloniaFact]
     public async Task A_movement_page_opens_draws_and_its_edit_is_stored()
     {
@@ -111,7 +111,7 @@ public class CashierJobTests
         Assert.Equal(350m, Assert.Single(await MovementsAsync(tag)).Amount);
     }
 
-    // CA4: the till is counted and kept in the history; the day journal refuses a reversed period
+    // The till is counted and kept in the history; the day journal refuses a reversed period
     [AvaloniaFact]
     public async Task The_till_count_is_kept_and_the_day_journal_refuses_a_reversed_period()
     {
@@ -137,7 +137,7 @@ public class CashierJobTests
         Assert.False(string.IsNullOrEmpty(journal.DayJournalError));
     }
 
-    // CA5: a cashier name is added from the form and a duplicate is refused
+    // A cashier name is added from the form and a duplicate is refused
     [AvaloniaFact]
     public async Task A_cashier_name_is_added_from_the_form_and_a_duplicate_is_refused()
     {
@@ -157,7 +157,7 @@ public class CashierJobTests
         Assert.True(form.AddEditCashierNameVm.IsNameAlreadyExist);
     }
 
-    // CA1/CA2: a movement for a client is found by the client filter, and only it
+    // A movement for a client is found by the client filter, and only it
     [AvaloniaFact]
     public async Task A_client_movement_is_kept_by_the_client_filter_and_others_are_not()
     {

@@ -16,7 +16,7 @@ using static CytaVex.Modules.Clients.Tests.ClientRecordJobTests;
 
 namespace CytaVex.Modules.Clients.Tests;
 
-/// <summary>The cash register's movement page and cheque portfolio (jobs.md §19: CA3, the cheques), behind the login.</summary>
+/// <summary>The cash register's movement page and cheque portfolio, behind the login.</summary>
 public class CashierReceiptJobTests
 {
     private static T Service<T>() => ApplicationServiceProvider.CreatePerCallService<T>();
@@ -39,7 +39,7 @@ public class CashierReceiptJobTests
             .Items.Single(c => c.Comment == tag);
     }
 
-    // CA3: the movement's page prints its receipt; a movement without a nature gets no receipt
+    // The movement's page prints its receipt; a movement without a nature gets no receipt
     [AvaloniaFact]
     public async Task The_movement_page_prints_its_receipt_and_refuses_one_without_a_nature()
     {
@@ -60,7 +60,7 @@ public class CashierReceiptJobTests
         Assert.Equal(LanguageLocalizer.Instance["ReceiptNeedsANature"], other.SaveErrorText);
     }
 
-    // CA3: a movement that settles a supplier stays; a plain one leaves the list and its totals
+    // A movement that settles a supplier stays; a plain one leaves the list and its totals
     [AvaloniaFact]
     public async Task A_supplier_settlement_is_not_deleted_and_a_plain_movement_leaves_the_register()
     {

@@ -19,7 +19,7 @@ namespace CytaVex.Modules.Clients.Tests;
 /// <summary>The cash register as a user meets it: a new movement's form and the register's grid.</summary>
 public class CashierScreenJobTests
 {
-    // Issue 34: a new movement, whose date the user leaves as the form opens it, is dated today
+    // A new movement, whose date the user leaves as the form opens it, is dated today
     [AvaloniaFact]
     public async Task A_new_movement_is_dated_today()
     {
@@ -30,7 +30,7 @@ public class CashierScreenJobTests
         Assert.Equal(DateTime.Today, Assert.Single(await MovementsAsync(tag)).Date.Date);
     }
 
-    // Issue 32: the register's grid draws its movements' rows
+    // The register's grid draws its movements' rows
     [AvaloniaFact]
     public async Task The_register_draws_its_rows()
     {
@@ -47,7 +47,7 @@ public class CashierScreenJobTests
         window.Close();
     }
 
-    // Issue 55 (CA3): a removed movement's row is struck through, the row telling of the removal
+    // A removed movement's row is struck through, the row telling of the removal
     [AvaloniaFact]
     public async Task A_removed_movement_is_drawn_struck_through()
     {
@@ -60,7 +60,7 @@ public class CashierScreenJobTests
         window.Close();
     }
 
-    // Issue 59 (CA3): a press at a removed row's ⋮ goes through the line drawn over the row and opens the menu
+    // A press at a removed row's ⋮ goes through the line drawn over the row and opens the menu
     [AvaloniaFact]
     public async Task A_removed_rows_menu_opens_at_its_centre()
     {

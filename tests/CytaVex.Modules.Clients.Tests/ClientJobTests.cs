@@ -15,7 +15,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace CytaVex.Modules.Clients.Tests;
 
-/// <summary>One test per client job (jobs.md §6), through the module's own view models, behind the login.</summary>
+/// <summary>One test per client job, through the module's own view models, behind the login.</summary>
 public class ClientJobTests
 {
     /// <summary>Signs in once the start's background passes have settled.</summary>
@@ -62,7 +62,6 @@ public class ClientJobTests
         return await ApplicationServiceProvider.CreatePerCallService<IClientAppService>().GetClientByIdAsync(vm.Client.Id);
     }
 
-    // CL01
     [AvaloniaFact]
     public async Task The_menu_opens_the_client_list_which_searches_and_filters_by_group()
     {
@@ -97,7 +96,6 @@ public class ClientJobTests
         Assert.Equal(inGroup.Id, only.Dto.Id);
     }
 
-    // CL02
     [AvaloniaFact]
     public async Task A_client_is_added_edited_and_deleted_and_a_form_without_names_stores_nothing()
     {
@@ -129,7 +127,6 @@ public class ClientJobTests
         Assert.Null(await ApplicationServiceProvider.CreatePerCallService<IClientAppService>().GetClientByIdAsync(created.Id));
     }
 
-    // CL03
     [AvaloniaFact]
     public async Task A_csv_file_is_previewed_then_only_its_new_rows_are_imported()
     {
@@ -161,7 +158,7 @@ public class ClientJobTests
         Assert.Equal("Oran", Assert.Single(found).City);
     }
 
-    // CL05, CL07, CL08, CL09: the 360° record and its tabs, drawn in a window
+    // The 360° record and its tabs, drawn in a window
     [AvaloniaFact]
     public async Task The_client_record_opens_with_its_tabs_and_draws_without_a_xaml_error()
     {
@@ -190,7 +187,6 @@ public class ClientJobTests
         window.Close();
     }
 
-    // CL11
     [AvaloniaFact]
     public async Task Groups_professions_and_tags_are_kept_from_the_client_form_and_a_duplicate_name_is_refused()
     {
@@ -243,7 +239,6 @@ public class ClientJobTests
         Assert.Equal("#00FF00", (await ApplicationServiceProvider.CreatePerCallService<ITagAppService>().GetAsync(tag.Id)).Color);
     }
 
-    // CL12
     [AvaloniaFact]
     public async Task The_assistant_finds_a_client_and_asks_for_what_a_new_card_lacks()
     {
@@ -264,7 +259,6 @@ public class ClientJobTests
         Assert.Null(proposal.Action);
     }
 
-    // CL13
     [AvaloniaFact]
     public async Task The_local_api_lists_the_clients_with_id_name_and_phone()
     {

@@ -26,7 +26,7 @@ using static CytaVex.Modules.Clients.Tests.ClientJobTests;
 
 namespace CytaVex.Modules.Clients.Tests;
 
-/// <summary>The client record's jobs (jobs.md §6: CL04, CL06 to CL09), through its view models, behind the login.</summary>
+/// <summary>The client record's jobs, through its view models, behind the login.</summary>
 public class ClientRecordJobTests
 {
     private static T Service<T>() => ApplicationServiceProvider.CreatePerCallService<T>();
@@ -111,7 +111,7 @@ public class ClientRecordJobTests
         return overview;
     }
 
-    // CL04: the list row prints the client sheet, and the company's client letter
+    // The list row prints the client sheet, and the company's client letter
     [AvaloniaFact]
     public async Task The_list_prints_the_client_sheet_and_the_company_letter_as_pdf()
     {
@@ -126,7 +126,7 @@ public class ClientRecordJobTests
         await PdfOfAsync(letter + "-", async () => await list.PrintLetterCommand.Execute(row));
     }
 
-    // CL05: the record brings the CRM sections (activity, matching, deals) of the loaded CRM module
+    // The record brings the CRM sections (activity, matching, deals) of the loaded CRM module
     [AvaloniaFact]
     public async Task The_record_holds_the_crm_activity_matching_and_deals_sections()
     {
@@ -140,7 +140,7 @@ public class ClientRecordJobTests
         Assert.Null(deals.LoadErrorText);
     }
 
-    // CL06: the properties tab lists the booked parking and prints its sheet; its holder is not deleted; the booking is cancelled
+    // The properties tab lists the booked parking and prints its sheet; its holder is not deleted; the booking is cancelled
     [AvaloniaFact]
     public async Task The_properties_tab_lists_and_prints_the_parking_whose_holder_is_not_deleted_and_its_booking_is_cancelled()
     {
@@ -176,7 +176,7 @@ public class ClientRecordJobTests
         Assert.DoesNotContain(overview.PropertiesTabVm.Properties, p => p.Id == parking.Id && !p.IsCancelled);
     }
 
-    // CL07: the statement shows what is owed on the parking, line by line, and opens as PDF
+    // The statement shows what is owed on the parking, line by line, and opens as PDF
     [AvaloniaFact]
     public async Task The_statement_shows_the_due_and_paid_lines_and_opens_as_pdf()
     {
@@ -198,7 +198,7 @@ public class ClientRecordJobTests
         await PdfOfAsync("releve-", async () => await statement.OpenPdfCommand.Execute());
     }
 
-    // Issue 63: the invoices tab's retry reads the client's invoices again.
+    // The invoices tab's retry reads the client's invoices again.
     [AvaloniaFact]
     public async Task The_invoices_tabs_retry_reads_the_invoices_again()
     {
@@ -215,7 +215,7 @@ public class ClientRecordJobTests
         Assert.Equal(invoice.Id, Assert.Single(overview.InvoicesTabVm.Invoices).Dto.Id);
     }
 
-    // CL08: the client's invoices, cash movements and credit files in their tabs
+    // The client's invoices, cash movements and credit files in their tabs
     [AvaloniaFact]
     public async Task The_invoices_transactions_and_credit_tabs_show_what_the_client_has()
     {
@@ -260,7 +260,7 @@ public class ClientRecordJobTests
         Assert.False(overview.CreditTabVm.HasFiles);
     }
 
-    // CL09: a document is added from the record, replaced, then deleted from its tab
+    // A document is added from the record, replaced, then deleted from its tab
     [AvaloniaFact]
     public async Task A_document_is_added_replaced_and_deleted_from_the_record()
     {

@@ -62,7 +62,7 @@ public class ClientRuleTests
         Assert.Equal("Algérie", stored.Country);
     }
 
-    // CL10: the e-mail form fills a template and refuses to send without an address or with an
+    // The e-mail form fills a template and refuses to send without an address or with an
     // unfilled field not yet confirmed
     [AvaloniaFact]
     public async Task The_email_form_fills_the_template_and_refuses_what_it_must_not_send()

@@ -35,7 +35,7 @@ public class ClientScreenMendTests
         return await Service<IClientAppService>().GetClientByIdAsync(created.Id);
     }
 
-    // Issue 33 item 7: the record's delete button asks, deletes, and the list drops the client.
+    // The record's delete button asks, deletes, and the list drops the client.
     [AvaloniaFact]
     public async Task The_records_delete_asks_and_deletes()
     {
@@ -58,7 +58,7 @@ public class ClientScreenMendTests
         await Until(() => list.ClientList.Count == 0);
     }
 
-    // Issue 32 item 7: the "Opérations" tab draws a movement dated on a day up to 12 under a culture other than French.
+    // The "Opérations" tab draws a movement dated on a day up to 12 under a culture other than French.
     [AvaloniaFact]
     public async Task The_operations_tab_draws_its_dates_under_the_invariant_culture()
     {
@@ -91,7 +91,7 @@ public class ClientScreenMendTests
         Assert.Equal(new DateTime(2025, 3, 5), Assert.Single(overview.TransactionTabVm!.Transactions).Date.Date);
     }
 
-    // Issue 33 item 6: the client list page draws a client that has a tag.
+    // The client list page draws a client that has a tag.
     [AvaloniaFact]
     public async Task The_client_list_draws_a_tagged_client()
     {
@@ -111,7 +111,7 @@ public class ClientScreenMendTests
         window.Close();
     }
 
-    // Issue 63: a client picked in the list opens his record from the UI thread, not from the timer thread of the pick's throttle.
+    // A client picked in the list opens his record from the UI thread, not from the timer thread of the pick's throttle.
     [AvaloniaFact]
     public async Task A_client_picked_in_the_list_opens_his_record_on_the_ui_thread()
     {

@@ -23,7 +23,7 @@ using static CytaVex.Apps.Tests.PointerInput;
 
 namespace CytaVex.Modules.Clients.Tests;
 
-/// <summary>Issue 48: an item of a row's ⋮ menu, clicked with the pointer, runs its command.</summary>
+/// <summary>An item of a row's ⋮ menu, clicked with the pointer, runs its command.</summary>
 public class RowMenuClickTests
 {
     /// <summary>Opens the first row's ⋮ menu and clicks its item of that text; returns the panel the click opened.</summary>

@@ -12,7 +12,7 @@ namespace CytaVex.Apps.Tests;
 
 public class CampaignRecipientErrorTests
 {
-    // Issue 54: a recipient the send could not reach shows its cause in words in the campaign's overview, which the sidebar then names among its recents
+    // A recipient the send could not reach shows its cause in words in the campaign's overview, which the sidebar then names among its recents
     [AvaloniaFact]
     public async Task A_recipient_not_reached_shows_the_cause_in_words()
     {

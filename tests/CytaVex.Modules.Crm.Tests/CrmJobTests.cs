@@ -16,7 +16,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace CytaVex.Apps.Tests;
 
-/// <summary>One test per CRM job (jobs.md §7), through the module's view models and services as the program joins them.</summary>
+/// <summary>One test per CRM job, through the module's view models and services as the program joins them.</summary>
 public class CrmJobTests
 {
     /// <summary>
@@ -71,7 +71,7 @@ public class CrmJobTests
         return (await ApplicationServiceProvider.CreatePerCallService<IDealAppService>().GetForClientAsync(clientId)).Single();
     }
 
-    // CR01, CR10: the board and the dashboard widget count the deals by stage.
+    // The board and the dashboard widget count the deals by stage.
     [AvaloniaFact]
     public async Task The_pipeline_board_and_widget_count_the_open_deals()
     {
@@ -89,7 +89,7 @@ public class CrmJobTests
         Assert.True(widget.OpenCount >= 1);
     }
 
-    // CR01: an export whose file cannot be written shows why, and the program carries on.
+    // An export whose file cannot be written shows why, and the program carries on.
     [AvaloniaFact]
     public async Task A_deals_export_to_a_folder_that_no_longer_exists_shows_the_error()
     {
@@ -101,7 +101,7 @@ public class CrmJobTests
         Assert.True(board.IsShowSaveError);
     }
 
-    // CR02: a deal needs a title; moving it to Lost keeps the reason.
+    // A deal needs a title; moving it to Lost keeps the reason.
     [AvaloniaFact]
     public async Task A_deal_is_refused_without_a_title_and_moves_to_lost_with_its_reason()
     {
@@ -125,7 +125,7 @@ public class CrmJobTests
         Assert.Equal(LossReason.Financing, moved.LossReason);
     }
 
-    // CR09: the composer logs an activity on the party's timeline; Lost asks for a reason first.
+    // The composer logs an activity on the party's timeline; Lost asks for a reason first.
     [AvaloniaFact]
     public async Task The_party_timeline_shows_a_logged_call_and_lost_waits_for_a_reason()
     {
@@ -151,7 +151,7 @@ public class CrmJobTests
         Assert.Equal((int)ClientStatus.Lost, await interactions.GetStatusAsync(party));
     }
 
-    // CR11: POST /leads on the local API creates the client; an empty body is refused.
+    // POST /leads on the local API creates the client; an empty body is refused.
     [AvaloniaFact]
     public async Task The_leads_endpoint_captures_an_enquiry_and_refuses_an_empty_body()
     {
@@ -171,7 +171,7 @@ public class CrmJobTests
         Assert.Equal(email, client.Email);
     }
 
-    // CR04: a segment needs a name; a named one is saved.
+    // A segment needs a name; a named one is saved.
     [AvaloniaFact]
     public async Task A_segment_is_saved_under_its_name_and_refused_without_one()
     {
@@ -199,7 +199,7 @@ public class CrmJobTests
         protected override Task<bool> AskBeforeRunningAsync(string question, CytaVex.Apps.MVVM.Controls.ViewModels.ConfirmationNature nature) => Task.FromResult(true);
     }
 
-    // CR04: a client found in the segment preview moves stage in bulk.
+    // A client found in the segment preview moves stage in bulk.
     [AvaloniaFact]
     public async Task A_bulk_status_change_moves_the_selected_client()
     {
@@ -242,7 +242,7 @@ public class CrmJobTests
         view.Close();
     }
 
-    // CR03: the client record's CRM sections list the client's deals and search its matches.
+    // The client record's CRM sections list the client's deals and search its matches.
     [AvaloniaFact]
     public async Task The_client_record_sections_show_its_deals_and_the_matching_search()
     {
@@ -258,7 +258,7 @@ public class CrmJobTests
         Assert.Contains(matching.Scopes, s => s.IsListings);
     }
 
-    // CR06: a follow-up needs a party; a saved one enters the queue and leaves it once done.
+    // A follow-up needs a party; a saved one enters the queue and leaves it once done.
     [AvaloniaFact]
     public async Task A_follow_up_joins_the_queue_and_completing_it_closes_it()
     {
@@ -282,7 +282,7 @@ public class CrmJobTests
         Assert.True(done!.IsCompleted);
     }
 
-    // CR07: the reports page loads its figures and draws them in a window.
+    // The reports page loads its figures and draws them in a window.
     [AvaloniaFact]
     public async Task The_crm_reports_load_and_the_page_draws()
     {
@@ -297,7 +297,7 @@ public class CrmJobTests
         window.Close();
     }
 
-    // CR08: two clients of the same name form one duplicate group.
+    // Two clients of the same name form one duplicate group.
     [AvaloniaFact]
     public async Task Two_clients_of_the_same_name_are_found_as_duplicates()
     {
@@ -309,7 +309,7 @@ public class CrmJobTests
         Assert.Contains(screen.Groups, g => g.Candidates.Any(c => c.Dto.ClientId == first) && g.Candidates.Any(c => c.Dto.ClientId == second));
     }
 
-    // CR12: the assistant reads the pipeline; the daily sweep scores nothing while scoring is off.
+    // The assistant reads the pipeline; the daily sweep scores nothing while scoring is off.
     [AvaloniaFact]
     public async Task The_assistant_reads_the_pipeline_and_the_sweep_waits_for_scoring_to_be_on()
     {
@@ -347,7 +347,7 @@ public class CrmJobTests
         }
     }
 
-    // CR05: a campaign is refused while no verified SMTP server is set, and goes out once the
+    // A campaign is refused while no verified SMTP server is set, and goes out once the
     // settings point at the SMTP stand-in on this machine.
     [AvaloniaFact]
     public async Task A_campaign_waits_for_a_verified_smtp_server_and_then_reaches_its_recipients()

@@ -36,7 +36,7 @@ public class CrmRecordMendTests
         return await Service<IClientAppService>().GetClientByIdAsync(created.Id);
     }
 
-    // Issue 32 item 5: the deal editor's client box shows the client's name, not a type name.
+    // The deal editor's client box shows the client's name, not a type name.
     [AvaloniaFact]
     public async Task The_deal_editor_shows_the_chosen_clients_name()
     {
@@ -52,7 +52,7 @@ public class CrmRecordMendTests
         window.Close();
     }
 
-    // Issue 34 item 5: a new company with its administrator appears in the companies list.
+    // A new company with its administrator appears in the companies list.
     [AvaloniaFact]
     public async Task A_new_company_with_its_admin_appears_in_the_companies_list()
     {
@@ -66,7 +66,7 @@ public class CrmRecordMendTests
         Assert.Contains(list.Companies, c => c.Name == editor.CompanyName);
     }
 
-    // Issue 34 item 6: the record's one-off e-mail fills the company's and the client's placeholders.
+    // The record's one-off e-mail fills the company's and the client's placeholders.
     [AvaloniaFact]
     public async Task The_records_one_off_email_goes_out_with_the_company_name_in_its_subject()
     {
@@ -108,7 +108,7 @@ public class CrmRecordMendTests
         }
     }
 
-    // Issue 34 item 7: the CRM report lists each source once.
+    // The CRM report lists each source once.
     [AvaloniaFact]
     public async Task The_crm_report_lists_each_source_once()
     {

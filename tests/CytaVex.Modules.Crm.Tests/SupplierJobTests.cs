@@ -12,7 +12,7 @@ using static CytaVex.Apps.Tests.CrmJobTests;
 
 namespace CytaVex.Apps.Tests;
 
-/// <summary>One test per supplier job (jobs.md §10), through the module's view models as the program joins them.</summary>
+/// <summary>One test per supplier job, through the module's view models as the program joins them.</summary>
 public class SupplierJobTests
 {
     private static async Task<Supplier> SavedSupplierAsync(string name)
@@ -27,7 +27,7 @@ public class SupplierJobTests
         return await ApplicationServiceProvider.CreatePerCallService<ISupplierAppService>().GetByIdAsync(suppliers.Single(s => s.CompanyName == name).Id);
     }
 
-    // SU2: the form refuses a supplier without a name and saves a named one.
+    // The form refuses a supplier without a name and saves a named one.
     [AvaloniaFact]
     public async Task The_supplier_form_refuses_an_empty_name_and_saves_a_named_supplier()
     {
@@ -42,7 +42,7 @@ public class SupplierJobTests
         Assert.Equal("0550001122", saved.Phone);
     }
 
-    // SU1: the list shows the suppliers; the module puts it in the menu.
+    // The list shows the suppliers; the module puts it in the menu.
     [AvaloniaFact]
     public async Task The_supplier_list_is_in_the_menu_and_shows_a_new_supplier()
     {
@@ -57,7 +57,7 @@ public class SupplierJobTests
         Assert.Contains(list.SupplierList, s => s.CompanyName == name);
     }
 
-    // SU3: the record opens through the entity UI and shows its tabs in a window.
+    // The record opens through the entity UI and shows its tabs in a window.
     [AvaloniaFact]
     public async Task A_supplier_record_opens_with_its_overview_and_purchases()
     {
@@ -76,7 +76,7 @@ public class SupplierJobTests
         window.Close();
     }
 
-    // SU3: the assistant's supplier tool asks for a name first, and creates the card only on confirmation.
+    // The assistant's supplier tool asks for a name first, and creates the card only on confirmation.
     [AvaloniaFact]
     public async Task The_assistant_proposes_a_supplier_and_creates_it_on_confirmation()
     {

@@ -39,7 +39,7 @@ using static CytaVex.Apps.Tests.PointerInput;
 
 namespace CytaVex.Apps.Tests;
 
-/// <summary>The supplier jobs (jobs.md §10) SupplierJobTests leaves out, and the rules they rest on.</summary>
+/// <summary>The supplier jobs SupplierJobTests leaves out, and the rules they rest on.</summary>
 public class SupplierMoreJobTests
 {
     private static T Service<T>() where T : notnull => ApplicationServiceProvider.CreatePerCallService<T>();
@@ -75,7 +75,7 @@ public class SupplierMoreJobTests
     private static async Task<bool> LinkedAsync(Guid projectId, Guid supplierId) =>
         (await Service<ISupplierAppService>().GetProjectSuppliersAsync(projectId)).Any(s => s.Id == supplierId);
 
-    // SU1: the list searches, filters by category ("All" is no filter) and by owner, names the owner, and exports the page.
+    // The list searches, filters by category ("All" is no filter) and by owner, names the owner, and exports the page.
     [AvaloniaFact]
     public async Task The_supplier_list_searches_filters_by_category_and_owner_and_exports()
     {
@@ -116,7 +116,7 @@ public class SupplierMoreJobTests
         Assert.DoesNotContain(other.CompanyName, lines[1]);
     }
 
-    // SU2: the form saves categories (a new one made in the form), tags, a linked client and the
+    // The form saves categories (a new one made in the form), tags, a linked client and the
     // filled bank accounts; an edit shows them again, renames the category and drops the account.
     [AvaloniaFact]
     public async Task The_supplier_form_saves_categories_tags_client_and_bank_accounts_and_edits_them()
@@ -183,7 +183,7 @@ public class SupplierMoreJobTests
         Assert.Equal(categoryName + " renommée", Assert.Single(stored.Categories).Name);
     }
 
-    // SU3: the record's overview shows the evaluation, its purchases tab the order, the due and the
+    // The record's overview shows the evaluation, its purchases tab the order, the due and the
     // invoices, its history the linked project.
     [AvaloniaFact]
     public async Task A_supplier_record_shows_evaluations_orders_dues_invoices_and_projects()
@@ -222,7 +222,7 @@ public class SupplierMoreJobTests
         Assert.Equal(project.Id, Assert.Single(record.ProjectsList).Id);
     }
 
-    // SU3: on the record's Documents tab, a row's ⋮ → Open hands the stored bytes to the desktop's
+    // On the record's Documents tab, a row's ⋮ → Open hands the stored bytes to the desktop's
     // opener, and ⋮ → Delete, once confirmed, removes the row.
     [AvaloniaFact]
     public async Task A_supplier_document_opens_and_is_deleted_from_the_record_tab()
@@ -285,7 +285,7 @@ public class SupplierMoreJobTests
         Assert.Empty(await Service<CytaVex.Files.IFilesService>().GetAllFileByModuleAndId(CytaVex.Enums.Module.Supplier, supplier.Id));
     }
 
-    // SU4: the link dialog refuses to save without a supplier, links one to a project and refuses
+    // The link dialog refuses to save without a supplier, links one to a project and refuses
     // a second link; the unlink dialog detaches it.
     [AvaloniaFact]
     public async Task A_supplier_is_linked_to_a_project_once_and_unlinked()

@@ -26,7 +26,7 @@ using static CytaVex.Apps.Tests.CrmJobTests;
 
 namespace CytaVex.Apps.Tests;
 
-/// <summary>SU4 / PR11: the programme's suppliers tab links a supplier through the supplier-link panel.</summary>
+/// <summary>The programme's suppliers tab links a supplier through the supplier-link panel.</summary>
 public class SupplierProjectLinkTests
 {
     private static T Service<T>() where T : notnull => ApplicationServiceProvider.CreatePerCallService<T>();

@@ -24,7 +24,7 @@ using ReactiveUI;
 
 namespace CytaVex.Modules.Promotions.Tests;
 
-/// <summary>Issue 53: the programme page's header edits and deletes (PR01); the list's edit wizard holds the structure (PR02); a refused delete tells why.</summary>
+/// <summary>The programme page's header edits and deletes; the list's edit wizard holds the structure; a refused delete tells why.</summary>
 public class ProjectHeaderAndEditWizardTests
 {
     private static IProjectAppService Projects => ApplicationServiceProvider.ResolveService<IProjectAppService>();
@@ -50,7 +50,7 @@ public class ProjectHeaderAndEditWizardTests
         }
     }
 
-    // PR01: the page header's pencil opens the wizard on the programme, its ⋮ → Supprimer deletes it once confirmed and shows the list
+    // The page header's pencil opens the wizard on the programme, its ⋮ → Supprimer deletes it once confirmed and shows the list
     [AvaloniaFact]
     public async Task The_page_headers_pencil_opens_the_wizard_and_its_delete_removes_the_programme()
     {
@@ -77,7 +77,7 @@ public class ProjectHeaderAndEditWizardTests
         Assert.Null(await Projects.GetProjectById(project.Id));
     }
 
-    // PR01: a programme with a sold local is not deleted, and the page and the list say why
+    // A programme with a sold local is not deleted, and the page and the list say why
     [AvaloniaFact]
     public async Task A_refused_delete_shows_its_reason_on_the_page_and_the_list()
     {
@@ -109,7 +109,7 @@ public class ProjectHeaderAndEditWizardTests
         Assert.NotNull(await Projects.GetProjectById(project.Id));
     }
 
-    // PR02: the wizard opened from a row's ⋮ → Modifier shows the saved blocs, locals, parkings and city; the new programme's wizard keeps its default country
+    // The wizard opened from a row's ⋮ → Modifier shows the saved blocs, locals, parkings and city; the new programme's wizard keeps its default country
     [AvaloniaFact]
     public async Task The_list_rows_edit_wizard_shows_the_saved_blocs_locals_and_parkings()
     {
@@ -133,7 +133,7 @@ public class ProjectHeaderAndEditWizardTests
         Assert.Equal(("Alger", "Algérie"), (wizard.BasicFieldsPageVm!.City, wizard.BasicFieldsPageVm.Country));
     }
 
-    // PR02: a lot keeps a mode that was deleted in the settings since; the wizard still opens on the programme, without that mode
+    // A lot keeps a mode that was deleted in the settings since; the wizard still opens on the programme, without that mode
     [AvaloniaFact]
     public async Task The_edit_wizard_opens_on_a_programme_whose_lot_has_a_mode_deleted_since()
     {
@@ -167,7 +167,7 @@ public class ProjectHeaderAndEditWizardTests
         Assert.DoesNotContain(lot.Modes, m => m.IsSelected);
     }
 
-    // PR02: lowering the parking count in the wizard keeps a sold parking, and the count comes back to it
+    // Lowering the parking count in the wizard keeps a sold parking, and the count comes back to it
     [AvaloniaFact]
     public async Task Lowering_the_parking_count_keeps_a_sold_parking()
     {

@@ -27,7 +27,7 @@ using ReactiveUI;
 
 namespace CytaVex.Modules.Promotions.Tests;
 
-/// <summary>Jobs of the programme page (jobs.md §3: PR03, PR05, PR10, PR11), through its tabs' view models as the page joins them.</summary>
+/// <summary>Jobs of the programme page, through its tabs' view models as the page joins them.</summary>
 public class ProjectPageJobTests
 {
     private static T Service<T>() => ApplicationServiceProvider.ResolveService<T>();
@@ -70,7 +70,7 @@ public class ProjectPageJobTests
         return page;
     }
 
-    // PR03: the page, built in code, shows its tabs; the buyers tab lists a reserved lot with its client; the documents tab keeps a file
+    // The page, built in code, shows its tabs; the buyers tab lists a reserved lot with its client; the documents tab keeps a file
     [AvaloniaFact]
     public async Task The_programme_page_shows_its_tabs_its_buyers_and_keeps_a_document()
     {
@@ -101,7 +101,7 @@ public class ProjectPageJobTests
         window.Close();
     }
 
-    // PR05: from the apartments tab a bloc and a floor are added (not without a name), a price is applied to the available lots, the status filter keeps the chosen lots
+    // From the apartments tab a bloc and a floor are added (not without a name), a price is applied to the available lots, the status filter keeps the chosen lots
     [AvaloniaFact]
     public async Task The_apartments_tab_adds_a_bloc_and_a_floor_applies_a_tariff_and_filters_by_status()
     {
@@ -143,7 +143,7 @@ public class ProjectPageJobTests
         Assert.Equal(["B02"], tab.FilteredApartmentsList.Select(a => a.Name));
     }
 
-    // PR10: the locals tab lists the programme's premises and filters them by status
+    // The locals tab lists the programme's premises and filters them by status
     [AvaloniaFact]
     public async Task The_locals_tab_lists_the_programme_premises_and_filters_them()
     {
@@ -186,7 +186,7 @@ public class ProjectPageJobTests
         window.Close();
     }
 
-    // PR05: a lot's fiche and the programme's stacking plan are printed, and the grid is exported as CSV
+    // A lot's fiche and the programme's stacking plan are printed, and the grid is exported as CSV
     [AvaloniaFact]
     public async Task The_apartments_tab_prints_a_fiche_and_the_stacking_plan_and_exports_the_grid()
     {
@@ -233,7 +233,7 @@ public class ProjectPageJobTests
         Assert.StartsWith("H;1;H101;", lines[1]);
     }
 
-    // PR11: the purchases tab sums the programme's orders, lists them with their state counts, and shows the supplier dues it carries
+    // The purchases tab sums the programme's orders, lists them with their state counts, and shows the supplier dues it carries
     [AvaloniaFact]
     public async Task The_purchases_tab_lists_the_programme_orders_and_supplier_dues()
     {
@@ -287,7 +287,7 @@ public class ProjectPageJobTests
         window.Close();
     }
 
-    // PR11: the suppliers tab shows the programme's linked supplier
+    // The suppliers tab shows the programme's linked supplier
     [AvaloniaFact]
     public async Task The_suppliers_tab_lists_the_programme_linked_supplier()
     {

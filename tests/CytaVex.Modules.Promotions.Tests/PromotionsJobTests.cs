@@ -25,7 +25,7 @@ using ReactiveUI;
 
 namespace CytaVex.Modules.Promotions.Tests;
 
-/// <summary>Jobs of the promotions and generic projects modules (jobs.md §3–§4), through their view models as the program joins them.</summary>
+/// <summary>Jobs of the promotions and generic projects modules, through their view models as the program joins them.</summary>
 public class PromotionsJobTests
 {
     private static IProjectAppService Projects => ApplicationServiceProvider.ResolveService<IProjectAppService>();
@@ -78,7 +78,7 @@ public class PromotionsJobTests
         Assert.Contains(typeof(GenericProjectsViewModel), pages);
     }
 
-    // PR01: running and draft programmes, search, sort, open
+    // Running and draft programmes, search, sort, open
     [AvaloniaFact]
     public async Task The_programme_list_shows_running_and_draft_projects_searches_sorts_and_opens_one()
     {
@@ -123,7 +123,7 @@ public class PromotionsJobTests
         window.Close();
     }
 
-    // PR03: the programme page loads its overview (stats, commitment, phases, analytics, reserves, velocity) and the tab shows it
+    // The programme page loads its overview (stats, commitment, phases, analytics, reserves, velocity) and the tab shows it
     [AvaloniaFact]
     public async Task The_programme_page_loads_its_overview_and_the_overview_tab_shows_it()
     {
@@ -174,7 +174,7 @@ public class PromotionsJobTests
         });
     }
 
-    // PR05 + PR06 + PR07: the apartments tab lists the lots; a lot is reserved for a client (not without one or without a guarantee), then its sale is confirmed with a first payment
+    // The apartments tab lists the lots; a lot is reserved for a client (not without one or without a guarantee), then its sale is confirmed with a first payment
     [AvaloniaFact]
     public async Task The_apartments_tab_lists_the_lots_a_lot_is_reserved_for_a_client_then_sold_with_a_first_payment()
     {
@@ -232,7 +232,7 @@ public class PromotionsJobTests
         Assert.Contains(schedule, entry => entry.Amount == 20000m && entry.PaymentStatus == PaymentStatus.Paid);
     }
 
-    // PR05 merge: a lot's panel shows it; from the apartments tab a lot is merged with a neighbour of its floor, taking its surface; the neighbour goes
+    // Merge: a lot's panel shows it; from the apartments tab a lot is merged with a neighbour of its floor, taking its surface; the neighbour goes
     [AvaloniaFact]
     public async Task A_lot_is_merged_with_its_neighbour_which_is_removed()
     {
@@ -269,7 +269,7 @@ public class PromotionsJobTests
         Assert.DoesNotContain(await apartments.GetClientApartmentsByProjectIdAsync(project.Id), a => a.Id == neighbour.Id);
     }
 
-    // PR10: the parkings tab lists the programme's parking spaces, and the tab shows them
+    // The parkings tab lists the programme's parking spaces, and the tab shows them
     [AvaloniaFact]
     public async Task The_parkings_tab_lists_the_programme_parkings()
     {
@@ -291,7 +291,7 @@ public class PromotionsJobTests
         window.Close();
     }
 
-    // PR01 delete: an empty programme is deleted once confirmed
+    // Delete: an empty programme is deleted once confirmed
     [AvaloniaFact]
     public async Task Deleting_a_programme_asks_first_then_removes_it_from_the_list()
     {
@@ -313,7 +313,7 @@ public class PromotionsJobTests
         Assert.Null(await Projects.GetProjectById(project.Id));
     }
 
-    // PR14: GET projects on the local API
+    // GET projects on the local API
     [AvaloniaFact]
     public async Task The_local_api_lists_the_projects()
     {
@@ -348,7 +348,7 @@ public class PromotionsJobTests
         window.Close();
     }
 
-    // PR02: the wizard refuses an empty name, then walks its pages; a new bloc takes the next letter
+    // The wizard refuses an empty name, then walks its pages; a new bloc takes the next letter
     [AvaloniaFact]
     public async Task The_project_wizard_needs_a_name_then_walks_its_pages_and_names_new_blocs()
     {
@@ -381,7 +381,7 @@ public class PromotionsJobTests
         window.Close();
     }
 
-    // GP1: a generic project needs a name, then shows in the generic projects page
+    // A generic project needs a name, then shows in the generic projects page
     [AvaloniaFact]
     public async Task A_generic_project_needs_a_name_then_is_listed_on_its_page()
     {
@@ -405,7 +405,7 @@ public class PromotionsJobTests
         window.Close();
     }
 
-    // PR13: the assistant's stock tool, as the loaded module offers it, asks which programme, then answers
+    // The assistant's stock tool, as the loaded module offers it, asks which programme, then answers
     [AvaloniaFact]
     public async Task The_assistant_stock_tool_asks_which_programme_then_gives_its_stock()
     {

@@ -26,7 +26,7 @@ using static CytaVex.Apps.Tests.PrintedDocument;
 
 namespace CytaVex.Modules.Promotions.Tests;
 
-/// <summary>Sale follow-up and search jobs of the promotions module (jobs.md PR04, PR08, PR09, PR12, PR15).</summary>
+/// <summary>Sale follow-up and search jobs of the promotions module.</summary>
 public class PromotionsSaleJobTests
 {
     private static bool _settled;
@@ -111,7 +111,7 @@ public class PromotionsSaleJobTests
         (ApartmentViewModel)ApplicationServiceProvider.CreateInstance(typeof(ApartmentViewModel),
             await Service<IApartmentAppService>().GetAppartmentByIdAsync(lot), projectId);
 
-    // PR08: from the lot, a schedule is generated for the rest of the price, refused while it goes
+    // From the lot, a schedule is generated for the rest of the price, refused while it goes
     // past the price, saved, then an instalment is confirmed as paid into the cash register
     [AvaloniaFact]
     public async Task A_lots_schedule_is_generated_refused_past_the_price_saved_and_an_instalment_confirmed()
@@ -172,7 +172,7 @@ public class PromotionsSaleJobTests
         });
     }
 
-    // PR08 transfer: a sold lot's sale (buyer and payments) moves to a free lot once one is chosen
+    // Transfer: a sold lot's sale (buyer and payments) moves to a free lot once one is chosen
     [AvaloniaFact]
     public async Task A_sold_lots_sale_moves_to_a_free_lot_once_one_is_chosen()
     {
@@ -201,7 +201,7 @@ public class PromotionsSaleJobTests
         Assert.Equal(Status.Sold, target.Status);
     }
 
-    // PR09: cancelling a sale asks first; confirmed, the lot is cancelled and loses its buyer, and
+    // Cancelling a sale asks first; confirmed, the lot is cancelled and loses its buyer, and
     // a cancelled instalment leaves the schedule
     [AvaloniaFact]
     public async Task Cancelling_a_sale_asks_first_then_frees_the_lot_and_a_cancelled_instalment_leaves_the_schedule()
@@ -246,7 +246,7 @@ public class PromotionsSaleJobTests
         });
     }
 
-    // PR09 option: an option is cancelled only when the unit has one, and keeping its deposit needs a reason
+    // Option: an option is cancelled only when the unit has one, and keeping its deposit needs a reason
     [AvaloniaFact]
     public async Task Keeping_an_options_deposit_needs_a_reason()
     {
@@ -261,7 +261,7 @@ public class PromotionsSaleJobTests
         Assert.Equal(ReservationOptionStatus.Active, (await options.GetForUnitAsync("apartment", free))!.Status);
     }
 
-    // PR04: the site analytics add the programme's costs and sales into a margin, and print them
+    // The site analytics add the programme's costs and sales into a margin, and print them
     [AvaloniaFact]
     public async Task The_site_analytics_give_costs_sales_and_margin_and_print_them()
     {
@@ -284,7 +284,7 @@ public class PromotionsSaleJobTests
         Assert.Contains("Dépenses imputées", printed);
     }
 
-    // PR12: the search page finds the units of a type and status in the chosen programme
+    // The search page finds the units of a type and status in the chosen programme
     [AvaloniaFact]
     public async Task The_advanced_search_finds_the_sold_apartments_of_a_programme()
     {
@@ -327,7 +327,7 @@ public class PromotionsSaleJobTests
         window.Close();
     }
 
-    // PR15: a due option is expired and frees its lot, a data change refreshes the programme's
+    // A due option is expired and frees its lot, a data change refreshes the programme's
     // statistics, and today's announced payment rings the bell
     [AvaloniaFact]
     public async Task Due_options_expire_statistics_refresh_and_todays_announced_payment_rings_the_bell()

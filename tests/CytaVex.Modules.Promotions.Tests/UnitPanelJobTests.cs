@@ -22,7 +22,7 @@ using CytaVex.Projects.Premises.Dtos;
 namespace CytaVex.Modules.Promotions.Tests;
 
 /// <summary>
-/// PR10: the side panels of a local and of a parking (status list, edit/save, cancel), through
+/// The side panels of a local and of a parking (status list, edit/save, cancel), through
 /// their view models as the program opens them, and the stacking plan's cells of the apartments tab.
 /// </summary>
 public class UnitPanelJobTests
@@ -77,7 +77,7 @@ public class UnitPanelJobTests
         return main.OwnedWindows.OfType<T>().Last(w => w.IsVisible);
     }
 
-    // PR10: a local's panel reserves it (not without a client), confirms its sale and saves an edited price
+    // A local's panel reserves it (not without a client), confirms its sale and saves an edited price
     [AvaloniaFact]
     public async Task A_local_is_reserved_sold_and_edited_through_its_panel()
     {
@@ -138,7 +138,7 @@ public class UnitPanelJobTests
         Assert.Equal("L-11", (await premises.GetPremiseById(created.Id)).Name);
     }
 
-    // PR10: a parking's panel refuses a sale without a client, reserves it, then cancels the reservation
+    // A parking's panel refuses a sale without a client, reserves it, then cancels the reservation
     [AvaloniaFact]
     public async Task A_parking_is_reserved_then_cancelled_through_its_panel()
     {
@@ -182,7 +182,7 @@ public class UnitPanelJobTests
         });
     }
 
-    // PR05 plan: each cell of the stacking plan shows its bloc's lots of that floor
+    // Stacking plan: each cell of the stacking plan shows its bloc's lots of that floor
     [AvaloniaFact]
     public async Task The_stacking_plan_shows_each_lot_in_its_cell()
     {

@@ -28,8 +28,8 @@ using CytaVex.Sales;
 namespace CytaVex.Modules.Promotions.Tests;
 
 /// <summary>
-/// The wizard's locals/parkings and blocs pages (PR02), a confirmed sale (PR06), a programme's
-/// clients tab (PR07) and the advanced search by area and price (PR12).
+/// The wizard's locals/parkings and blocs pages, a confirmed sale, a programme's
+/// clients tab and the advanced search by area and price.
 /// </summary>
 public class WizardSaleSearchJobTests
 {
@@ -67,7 +67,7 @@ public class WizardSaleSearchJobTests
         return (project, client.Id, await Service<IApartmentAppService>().GetClientApartmentsByProjectIdAsync(project.Id));
     }
 
-    // PR02: the wizard's second page lists the locals and sizes the parkings, its third page shows the blocs, and their buttons add to them
+    // The wizard's second page lists the locals and sizes the parkings, its third page shows the blocs, and their buttons add to them
     [AvaloniaFact]
     public async Task The_wizards_locals_parkings_and_blocs_pages_show_and_add_to_their_lists()
     {
@@ -105,7 +105,7 @@ public class WizardSaleSearchJobTests
         window.Close();
     }
 
-    // PR06: confirming the sale of a reserved lot logs the sale on its timeline, counts in the sales pace and provisions the seller's commission
+    // Confirming the sale of a reserved lot logs the sale on its timeline, counts in the sales pace and provisions the seller's commission
     [AvaloniaFact]
     public async Task A_confirmed_sale_is_logged_counted_in_the_sales_pace_and_provisions_a_commission()
     {
@@ -126,7 +126,7 @@ public class WizardSaleSearchJobTests
         Assert.Equal(client, commissions.Items.Single(c => c.PropertyId == lot.Id).ClientId);
     }
 
-    // PR07: a buyer who paid 40 004 of a 120 000 lot shows as such on the programme's clients tab
+    // A buyer who paid 40 004 of a 120 000 lot shows as such on the programme's clients tab
     [AvaloniaFact]
     public async Task The_clients_tab_shows_what_a_buyer_paid_and_has_left_to_pay()
     {
@@ -150,7 +150,7 @@ public class WizardSaleSearchJobTests
         window.Close();
     }
 
-    // PR12: the search page's area and price per m² fields find the one lot of the programme within them
+    // The search page's area and price per m² fields find the one lot of the programme within them
     [AvaloniaFact]
     public async Task The_advanced_search_by_area_and_price_finds_the_lot_within_them()
     {
@@ -174,7 +174,7 @@ public class WizardSaleSearchJobTests
         window.Close();
     }
 
-    // PR12: the search page's Clear and Search, pressed as the page opens, before its filter lists have loaded
+    // The search page's Clear and Search, pressed as the page opens, before its filter lists have loaded
     [AvaloniaFact]
     public async Task The_search_pages_clear_and_search_work_before_its_filter_lists_have_loaded()
     {

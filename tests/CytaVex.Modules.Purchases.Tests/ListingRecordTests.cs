@@ -19,7 +19,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace CytaVex.Modules.Purchases.Tests;
 
-/// <summary>A listing's record and its tabs (jobs.md §12 LI02, LI03, LI09, LI10, LI11).</summary>
+/// <summary>A listing's record and its tabs.</summary>
 public class ListingRecordTests
 {
     private static T Service<T>() => ApplicationServiceProvider.CreatePerCallService<T>();
@@ -41,7 +41,7 @@ public class ListingRecordTests
         return (await Service<IClientAppService>().GetAllClientsWithNoIncludeAsync()).Single(c => c.Id == client.Id);
     }
 
-    // LI02: the record opens in a window on its view model, and an owner is assigned from it
+    // The record opens in a window on its view model, and an owner is assigned from it
     [AvaloniaFact]
     public async Task The_listing_record_opens_and_takes_an_owner()
     {
@@ -64,7 +64,7 @@ public class ListingRecordTests
         window.Close();
     }
 
-    // LI02: a description edited from the record shows in the record once saved
+    // A description edited from the record shows in the record once saved
     [AvaloniaFact]
     public async Task A_description_edited_from_the_record_shows_in_it_once_saved()
     {
@@ -83,7 +83,7 @@ public class ListingRecordTests
         Assert.True(record.HasDescription);
     }
 
-    // LI03: photos are reordered and the cover chosen for publication; the bundle carries them
+    // Photos are reordered and the cover chosen for publication; the bundle carries them
     [AvaloniaFact]
     public async Task Publication_reorders_the_photos_and_sets_the_cover()
     {
@@ -113,7 +113,7 @@ public class ListingRecordTests
         Assert.Equal(2, bundle.PhotoCount);
     }
 
-    // LI09: a quote made from the Sale tab lists there; once sent and accepted it agrees the sale,
+    // A quote made from the Sale tab lists there; once sent and accepted it agrees the sale,
     // which is then confirmed
     [AvaloniaFact]
     public async Task A_quote_from_the_sale_tab_agrees_and_confirms_the_sale()
@@ -146,7 +146,7 @@ public class ListingRecordTests
         Assert.True((await Service<IListingSaleService>().GetStateAsync(listing.Id)).CanCancelSale);
     }
 
-    // LI10: the listing's leases and works show on their tabs; a visit is logged with its contact
+    // The listing's leases and works show on their tabs; a visit is logged with its contact
     [AvaloniaFact]
     public async Task The_leases_works_and_activity_tabs_follow_the_listing()
     {
@@ -176,7 +176,7 @@ public class ListingRecordTests
         Assert.Equal(InteractionType.Viewing, logged.Type);
     }
 
-    // LI11: the listing's ad action gathers what the record holds and names what is missing; with
+    // The listing's ad action gathers what the record holds and names what is missing; with
     // the assistant closed it is not offered and a run is refused
     [AvaloniaFact]
     public async Task The_ad_action_gathers_the_listing_and_stays_behind_the_assistant_gate()

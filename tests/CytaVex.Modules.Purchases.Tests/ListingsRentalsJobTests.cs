@@ -19,7 +19,7 @@ using CytaVex.Modules.Rentals.Views;
 
 namespace CytaVex.Modules.Purchases.Tests;
 
-/// <summary>Jobs of the listings and the rentals (jobs.md §12–§13), through their view models and services.</summary>
+/// <summary>Jobs of the listings and the rentals, through their view models and services.</summary>
 public class ListingsRentalsJobTests
 {
     private static T Service<T>() => ApplicationServiceProvider.CreatePerCallService<T>();
@@ -38,7 +38,7 @@ public class ListingsRentalsJobTests
         Assert.Contains(typeof(OwnerPayoutsViewModel), pages);
     }
 
-    // LI01: the editor saves a listing with its rooms, refuses one without a name
+    // The editor saves a listing with its rooms, refuses one without a name
     [AvaloniaFact]
     public async Task The_listing_editor_saves_a_listing_with_its_rooms_and_refuses_one_without_name()
     {
@@ -62,7 +62,7 @@ public class ListingsRentalsJobTests
         Assert.Equal("Piece 1", Assert.Single(saved.Pieces).Name);
     }
 
-    // LI01: the Nature filter of the listings page names each kind a listing takes in words (no raw
+    // The Nature filter of the listings page names each kind a listing takes in words (no raw
     // key, not the cash word of "Rent"), and the kind picked there is the one the list is filtered on
     [AvaloniaFact]
     public async Task The_listings_filter_names_its_kinds_in_words()
@@ -86,7 +86,7 @@ public class ListingsRentalsJobTests
         window.Close();
     }
 
-    // LI04: a season saves once, and an overlapping one is refused
+    // A season saves once, and an overlapping one is refused
     [AvaloniaFact]
     public async Task A_season_saves_and_an_overlapping_one_is_refused()
     {
@@ -112,7 +112,7 @@ public class ListingsRentalsJobTests
         Assert.False(string.IsNullOrEmpty(second.EditorError));
     }
 
-    // LI04: on the calendar tab a booked night takes the colour of its stay's status, as the stay's chip shows it
+    // On the calendar tab a booked night takes the colour of its stay's status, as the stay's chip shows it
     [AvaloniaFact]
     public async Task A_booked_night_on_the_calendar_takes_the_colour_of_its_pending_confirmed_or_checked_in_stay()
     {
@@ -139,7 +139,7 @@ public class ListingsRentalsJobTests
         Assert.Equal(("GoldSoftBrush", "BlueSoftBrush", "GreenSoftBrush"), (Colour(0), Colour(3), Colour(6)));
     }
 
-    // LI05, LI06: the bookings page (built from its pieces) and the nightly dashboard open in a window
+    // The bookings page (built from its pieces) and the nightly dashboard open in a window
     [AvaloniaFact]
     public async Task The_bookings_page_and_the_nightly_dashboard_open_in_a_window()
     {
@@ -157,7 +157,7 @@ public class ListingsRentalsJobTests
         window.Close();
     }
 
-    // RE1: the leases page (built from its pieces) opens in a window on its view model
+    // The leases page (built from its pieces) opens in a window on its view model
     [AvaloniaFact]
     public async Task The_leases_page_opens_in_a_window()
     {
@@ -171,7 +171,7 @@ public class ListingsRentalsJobTests
         window.Close();
     }
 
-    // LI07, LI08: a property charge is entered from the Charges tab; a mandate without owner is refused
+    // A property charge is entered from the Charges tab; a mandate without owner is refused
     [AvaloniaFact]
     public async Task A_charge_is_entered_on_the_charges_tab_and_a_mandate_needs_an_owner()
     {

@@ -15,7 +15,7 @@ using Avalonia.Threading;
 
 namespace CytaVex.Modules.Purchases.Tests;
 
-/// <summary>Purchases jobs past the order itself (jobs.md §9 PU04, PU06, PU08, PU09, PU11).</summary>
+/// <summary>Purchases jobs past the order itself.</summary>
 public class PurchasesFollowUpTests
 {
     private static T Service<T>() => ApplicationServiceProvider.CreatePerCallService<T>();
@@ -37,7 +37,7 @@ public class PurchasesFollowUpTests
         return send ? await orders.SendAsync(order.Id) : order;
     }
 
-    // PU06 + PU09: situations bill the order by cumulative percent, refuse a lower one, validate,
+    // Situations bill the order by cumulative percent, refuse a lower one, validate,
     // register the acceptance; the retention held then lists on its page
     [AvaloniaFact]
     public async Task Work_situations_bill_the_order_and_the_retention_lists_as_held()
@@ -90,7 +90,7 @@ public class PurchasesFollowUpTests
         Assert.Equal(4000m * 1.19m * 0.05m, row.Held);
     }
 
-    // PU08: an unattached purchase invoice lists for reconciliation; its justification needs a
+    // An unattached purchase invoice lists for reconciliation; its justification needs a
     // reason, and once justified it leaves the list
     [AvaloniaFact]
     public async Task An_unattached_invoice_is_justified_off_market_and_leaves_the_list()
@@ -118,7 +118,7 @@ public class PurchasesFollowUpTests
         Assert.DoesNotContain(page.Invoices, r => r.Dto.InvoiceId == invoice.Id);
     }
 
-    // PU11: above the approval threshold, sending waits for a decision; the decision published by
+    // Above the approval threshold, sending waits for a decision; the decision published by
     // the approvals workflow sends the order
     [AvaloniaFact]
     public async Task An_approved_send_decision_sends_the_order()
@@ -138,7 +138,7 @@ public class PurchasesFollowUpTests
         Assert.Equal(PurchaseOrderStatus.Sent, (await Service<IPurchaseOrderAppService>().GetAsync(order.Id)).Status);
     }
 
-    // PU04: the editor reads a supplier document only through the assistant; with the assistant
+    // The editor reads a supplier document only through the assistant; with the assistant
     // closed the reading is refused and the editor keeps its own fields
     [AvaloniaFact]
     public async Task A_supplier_document_is_refused_while_the_assistant_is_closed()

@@ -15,7 +15,7 @@ using ReactiveUI;
 
 namespace CytaVex.Modules.Purchases.Tests;
 
-/// <summary>Jobs of the purchases (jobs.md §9), through the module's view models and services as the program joins them.</summary>
+/// <summary>Jobs of the purchases, through the module's view models and services as the program joins them.</summary>
 public class PurchasesJobTests
 {
     private static T Service<T>() => ApplicationServiceProvider.CreatePerCallService<T>();
@@ -49,7 +49,7 @@ public class PurchasesJobTests
         Assert.Contains(typeof(FrameworkContractsViewModel), pages);
     }
 
-    // PU01: a request for quotation with lines and consulted suppliers lists on its page; the rules refuse a request without lines
+    // A request for quotation with lines and consulted suppliers lists on its page; the rules refuse a request without lines
     [AvaloniaFact]
     public async Task A_request_for_quotation_is_listed_and_one_without_lines_is_refused()
     {
@@ -77,7 +77,7 @@ public class PurchasesJobTests
         Assert.Equal("PriceRequestNeedsLines", refused.Message);
     }
 
-    // PU03: a draft order lists on the orders page; a draft without subject is refused
+    // A draft order lists on the orders page; a draft without subject is refused
     [AvaloniaFact]
     public async Task A_draft_order_lists_on_the_orders_page_and_one_without_subject_is_refused()
     {
@@ -94,7 +94,7 @@ public class PurchasesJobTests
         await Assert.ThrowsAnyAsync<Exception>(() => DraftAsync(supplier, project, " "));
     }
 
-    // PU03: in the order editor, the retention amount shown follows the percentage typed, and the
+    // In the order editor, the retention amount shown follows the percentage typed, and the
     // remainder shown follows the framework picked
     [AvaloniaFact]
     public async Task The_order_editor_shows_the_retention_and_the_framework_remainder_picked()
@@ -126,7 +126,7 @@ public class PurchasesJobTests
         Assert.Equal(editor.FrameworkRemainingText, remaining);
     }
 
-    // PU05: the order sheet opens in a window with its tabs built from the view's pieces
+    // The order sheet opens in a window with its tabs built from the view's pieces
     [AvaloniaFact]
     public async Task The_order_sheet_and_the_quotation_editor_open_in_a_window()
     {
@@ -146,7 +146,7 @@ public class PurchasesJobTests
         window.Close();
     }
 
-    // PU05: receiving goods needs a sent order
+    // Receiving goods needs a sent order
     [AvaloniaFact]
     public async Task Goods_cannot_be_received_on_a_draft_order()
     {
@@ -162,7 +162,7 @@ public class PurchasesJobTests
         Assert.False(string.IsNullOrEmpty(receipt.Message));
     }
 
-    // PU02: a framework contract lists with its ceiling and closes; one without ceiling is refused
+    // A framework contract lists with its ceiling and closes; one without ceiling is refused
     [AvaloniaFact]
     public async Task A_framework_contract_lists_and_closes_and_one_without_ceiling_is_refused()
     {
@@ -183,7 +183,7 @@ public class PurchasesJobTests
         Assert.Equal("FrameworkNeedsCeiling", refused.Message);
     }
 
-    // PU10: the assistant's purchases tools answer from the supplier schedule
+    // The assistant's purchases tools answer from the supplier schedule
     [AvaloniaFact]
     public async Task The_assistant_purchases_tools_read_the_supplier_schedule()
     {
@@ -219,7 +219,7 @@ public class PurchasesJobTests
         window.Close();
     }
 
-    // PU07: a one-off due needs a supplier, then shows on the supplier schedule
+    // A one-off due needs a supplier, then shows on the supplier schedule
     [AvaloniaFact]
     public async Task A_one_off_due_needs_a_supplier_and_then_shows_on_the_schedule()
     {

@@ -12,7 +12,7 @@ using ReactiveUI;
 
 namespace CytaVex.Modules.Purchases.Tests;
 
-/// <summary>Lease jobs of the rentals (jobs.md §13 RE2–RE6), through their view models and services.</summary>
+/// <summary>Lease jobs of the rentals, through their view models and services.</summary>
 public class RentalsJobTests
 {
     private static T Service<T>() => ApplicationServiceProvider.CreatePerCallService<T>();
@@ -47,7 +47,7 @@ public class RentalsJobTests
         return (await leases.ActivateAsync(lease.Id), owner);
     }
 
-    // RE2: an entry inspection saves room by room and reopens as saved; a room without name is refused
+    // An entry inspection saves room by room and reopens as saved; a room without name is refused
     [AvaloniaFact]
     public async Task An_entry_inspection_saves_its_rooms_and_refuses_a_nameless_room()
     {
@@ -74,7 +74,7 @@ public class RentalsJobTests
         Assert.Equal(("Séjour", panel.ConditionOptions[^1].Value), (room.Name, room.Condition.Value));
     }
 
-    // RE3: a lease past its anniversary gets an indexation proposal; applying it raises the rents
+    // A lease past its anniversary gets an indexation proposal; applying it raises the rents
     [AvaloniaFact]
     public async Task A_due_indexation_is_proposed_and_applied()
     {
@@ -92,7 +92,7 @@ public class RentalsJobTests
         Assert.Equal(60_000m, rents[0].Amount);
     }
 
-    // RE4 + RE6: the month's rent is settled from the rents page; on a listing held in trust the
+    // The month's rent is settled from the rents page; on a listing held in trust the
     // owner's account is credited, and the payout can't exceed what is due
     [AvaloniaFact]
     public async Task A_settled_rent_credits_the_owner_who_is_then_paid_out()
@@ -127,7 +127,7 @@ public class RentalsJobTests
         Assert.Equal(0m, after.Due);
     }
 
-    // RE4: the settle modal names the tenant and the balance of the rent it was opened on
+    // The settle modal names the tenant and the balance of the rent it was opened on
     [AvaloniaFact]
     public async Task The_settle_modal_names_the_rent_it_was_opened_on()
     {
@@ -143,7 +143,7 @@ public class RentalsJobTests
         Assert.Equal($"{row.TenantName} — {row.RemainingText}", caption);
     }
 
-    // RE5: unpaid rents of past months list the tenant in arrears; the reminder round opens one reminder
+    // Unpaid rents of past months list the tenant in arrears; the reminder round opens one reminder
     [AvaloniaFact]
     public async Task Unpaid_rents_list_in_arrears_and_get_one_reminder()
     {

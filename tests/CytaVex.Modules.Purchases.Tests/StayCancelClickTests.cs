@@ -18,7 +18,7 @@ using static CytaVex.Apps.Tests.PointerInput;
 
 namespace CytaVex.Modules.Purchases.Tests;
 
-/// <summary>Issue 53: a stay's cancel form, typed and clicked as a user does.</summary>
+/// <summary>A stay's cancel form, typed and clicked as a user does.</summary>
 public class StayCancelClickTests
 {
     [AvaloniaFact]

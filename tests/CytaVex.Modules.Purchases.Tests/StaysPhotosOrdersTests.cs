@@ -57,7 +57,7 @@ public class StaysPhotosOrdersTests
         CompanyName = "Fournisseur " + Guid.NewGuid().ToString("N")[..6], Email = "", Phone = "", Website = "", CompanyAddress = "", CompanyCity = "", TagIds = "",
     })).Id;
 
-    // LI05: a stay booked from the editor on a short-term listing is confirmed, checked in and out from
+    // A stay booked from the editor on a short-term listing is confirmed, checked in and out from
     // the bookings page, whose empty state stays hidden over its rows; a stay over it is refused, and
     // the same editor then saves other dates
     [AvaloniaFact]
@@ -98,7 +98,7 @@ public class StaysPhotosOrdersTests
         Assert.Equal(string.Empty, overlapping.EditorError);
     }
 
-    // LI06: the nightly dashboard opens from the menu and counts a cancelled stay as cancelled, not as a stay
+    // The nightly dashboard opens from the menu and counts a cancelled stay as cancelled, not as a stay
     [AvaloniaFact]
     public async Task The_nightly_dashboard_opens_from_the_menu_and_counts_cancelled_stays_apart()
     {
@@ -118,7 +118,7 @@ public class StaysPhotosOrdersTests
         Assert.Equal((1, 1), (row.Dto.StayCount, row.Dto.CancelledCount));
     }
 
-    // LI01 + LI03: a photo added to a room in the listing editor reaches the listing's publish panel
+    // A photo added to a room in the listing editor reaches the listing's publish panel
     [AvaloniaFact]
     public async Task A_room_photo_from_the_listing_editor_reaches_the_publish_panel()
     {
@@ -136,7 +136,7 @@ public class StaysPhotosOrdersTests
         Assert.Equal("salon.jpg", Assert.Single(publish.Photos).Dto.Name);
     }
 
-    // LI02 + LI10: an owner is set from the record of a listing with a room; the activity tab offers
+    // An owner is set from the record of a listing with a room; the activity tab offers
     // the owner exchange only once the listing has its owner
     [AvaloniaFact]
     public async Task An_owner_is_set_on_a_listing_with_rooms_and_the_activity_tab_then_offers_the_exchange()
@@ -167,7 +167,7 @@ public class StaysPhotosOrdersTests
         Assert.True(ExchangeShown(saved));
     }
 
-    // RE4: each rent's property shows once, as a link when it is a listing
+    // Each rent's property shows once, as a link when it is a listing
     [AvaloniaFact]
     public async Task The_rents_page_draws_each_property_once()
     {
@@ -192,7 +192,7 @@ public class StaysPhotosOrdersTests
         window.Close();
     }
 
-    // PU01: a request reopened from its list takes the offers' prices, saves, and is awarded
+    // A request reopened from its list takes the offers' prices, saves, and is awarded
     [AvaloniaFact]
     public async Task A_reopened_price_request_saves_its_offers_and_is_awarded()
     {
@@ -221,7 +221,7 @@ public class StaysPhotosOrdersTests
         Assert.Equal(PriceRequestStatus.Awarded, (await Service<IPriceRequestService>().GetAsync(saved.Id))!.Status);
     }
 
-    // PU05 + PU06: an order partly received keeps its situations and amendment open
+    // An order partly received keeps its situations and amendment open
     [AvaloniaFact]
     public async Task A_partly_received_order_opens_its_situations()
     {
@@ -249,7 +249,7 @@ public class StaysPhotosOrdersTests
         await opening;
     }
 
-    // PU03: the order editor's supplier box shows the supplier's name
+    // The order editor's supplier box shows the supplier's name
     [AvaloniaFact]
     public async Task The_order_editor_shows_the_chosen_supplier_by_name()
     {

@@ -77,7 +77,7 @@ public class QuoteAcceptanceAndPremisePriceTests
         Assert.Null(unit.ClientId);
     }
 
-    // SA3 for a premise: the editor's "Premise" line is saved for premises and prices one
+    // For a premise: the editor's "Premise" line is saved for premises and prices one
     [AvaloniaFact]
     public async Task The_premise_line_of_a_price_list_prices_a_premise()
     {

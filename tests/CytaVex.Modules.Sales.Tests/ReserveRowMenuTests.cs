@@ -21,7 +21,7 @@ using CytaVex.Suppliers;
 
 namespace CytaVex.Modules.Sales.Tests;
 
-/// <summary>Issue 53: the reserves page's row ⋮ offers the photo and the order only where they exist.</summary>
+/// <summary>The reserves page's row ⋮ offers the photo and the order only where they exist.</summary>
 public class ReserveRowMenuTests
 {
     [AvaloniaFact]
@@ -85,7 +85,7 @@ public class ReserveRowMenuTests
         Assert.Equal(content, System.IO.File.ReadAllBytes(System.IO.File.ReadAllLines(log).Single()));
     }
 
-    // Issue 60: the row's Affecter panel offers the supplier's sent order, and the reserve keeps it
+    // The row's Affecter panel offers the supplier's sent order, and the reserve keeps it
     [AvaloniaFact]
     public async Task The_assign_panel_offers_the_suppliers_sent_order_and_saves_it_on_the_reserve()
     {

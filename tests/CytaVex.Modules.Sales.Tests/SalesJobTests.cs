@@ -47,7 +47,7 @@ using static CytaVex.Apps.Tests.PointerInput;
 namespace CytaVex.Modules.Sales.Tests;
 
 /// <summary>
-/// Jobs of sales, after-sales, legal, financing and HR (jobs.md §11, §14–17), through the
+/// Jobs of sales, after-sales, legal, financing and HR, through the
 /// modules' view models and services as the program joins them.
 /// </summary>
 public class SalesJobTests
@@ -160,13 +160,13 @@ public class SalesJobTests
         }
     }
 
-    // SA1: a draft made in the editor lists on the quotes page; accepted, its unit is reserved; the editor refuses a quote without client
+    // A draft made in the editor lists on the quotes page; accepted, its unit is reserved; the editor refuses a quote without client
     [AvaloniaFact]
     public async Task A_quote_is_drafted_sent_and_accepted_which_reserves_the_unit()
     {
         await SignedIn.MasterAsync();
         var (project, apartment, client) = await UnitAndClientAsync();
-        // An off-plan sale needs the programme's FGCMPI guarantee (LE3) before the unit is reserved.
+        // An off-plan sale needs the programme's FGCMPI guarantee before the unit is reserved.
         await Service<IFgcmpiService>().SaveCertificateAsync(new SaveFgcmpiCertificateDto
         {
             ProjectId = project, Number = "FG-" + Guid.NewGuid().ToString("N")[..6], ObtainedAt = DateTime.Today.AddMonths(-1), ValidUntil = DateTime.Today.AddYears(1)
@@ -211,7 +211,7 @@ public class SalesJobTests
         Assert.False(outcome.Accepted);
     }
 
-    // SA4 and LE1/LE2: a sold unit gets its commission, validated then paid, and its legal chain, whose
+    // A sold unit gets its commission, validated then paid, and its legal chain, whose
     // first step is reached and whose deed step is refused without the deed
     [AvaloniaFact]
     public async Task A_sold_unit_gets_its_commission_and_its_legal_chain()
@@ -261,7 +261,7 @@ public class SalesJobTests
         Assert.False(detail.Steps[0].IsReached);
     }
 
-    // SA3: a price list phase saved in the editor shows on the project's price lists and prices the unit; archived, it stops pricing
+    // A price list phase saved in the editor shows on the project's price lists and prices the unit; archived, it stops pricing
     [AvaloniaFact]
     public async Task A_price_list_prices_the_units_of_its_type_until_it_is_archived()
     {
@@ -299,7 +299,7 @@ public class SalesJobTests
         Assert.Equal(PriceSource.None, (await Service<IPriceListAppService>().ResolvePriceAsync(PropertyKind.Apartment, apartment)).Source);
     }
 
-    // SA2: a discount above the rule's threshold waits for approval; once approved, the module's handler sends the quote
+    // A discount above the rule's threshold waits for approval; once approved, the module's handler sends the quote
     [AvaloniaFact]
     public async Task A_discount_above_the_threshold_waits_for_approval_and_is_sent_once_approved()
     {
@@ -341,7 +341,7 @@ public class SalesJobTests
     /// <summary>A requester who is not the signed-in administrator, so the administrator may decide.</summary>
     private const long SellerUserId = 987_654;
 
-    // SA1: the quote overview opens through the "quote" entity link and offers the actions its status allows
+    // The quote overview opens through the "quote" entity link and offers the actions its status allows
     [AvaloniaFact]
     public async Task The_quote_overview_shows_a_draft_with_send_as_its_lead_action()
     {
@@ -366,7 +366,7 @@ public class SalesJobTests
         window.Close();
     }
 
-    // SV1: a reserve recorded on a unit lists on the reserves page with its severity filter
+    // A reserve recorded on a unit lists on the reserves page with its severity filter
     [AvaloniaFact]
     public async Task A_reserve_lists_on_the_reserves_page_and_the_severity_filter_keeps_it()
     {
@@ -388,7 +388,7 @@ public class SalesJobTests
         await Quiet(page);
     }
 
-    // SV3 and the "devis" domain: the assistant's tools list a programme's open reserves and the quotes sent
+    // The "devis" domain: the assistant's tools list a programme's open reserves and the quotes sent
     [AvaloniaFact]
     public async Task The_assistant_tools_list_open_reserves_and_running_quotes()
     {
@@ -419,7 +419,7 @@ public class SalesJobTests
         Assert.Contains(running.Rows, line => line.StartsWith("[[quote:" + draft.Id));
     }
 
-    // SV3: a programme named exactly is chosen even when another programme's name contains its name
+    // A programme named exactly is chosen even when another programme's name contains its name
     [AvaloniaFact]
     public async Task Naming_a_programme_exactly_lists_its_open_reserves_even_when_another_programme_name_contains_it()
     {
@@ -441,7 +441,7 @@ public class SalesJobTests
         Assert.Contains(open.Rows, line => line.Contains(reserve.Number));
     }
 
-    // LE1: a notary saved in the directory lists there; one without name is refused
+    // A notary saved in the directory lists there; one without name is refused
     [AvaloniaFact]
     public async Task A_notary_is_added_to_the_directory_and_one_without_name_is_refused()
     {
@@ -457,7 +457,7 @@ public class SalesJobTests
         Assert.False(registry.CanSave);
     }
 
-    // LE3: the bell lists a programme whose FGCMPI certificate runs out soon, and the registry shows it expiring
+    // The bell lists a programme whose FGCMPI certificate runs out soon, and the registry shows it expiring
     [AvaloniaFact]
     public async Task A_certificate_running_out_raises_a_bell_alert_and_shows_in_the_registry()
     {
@@ -485,7 +485,7 @@ public class SalesJobTests
         Assert.False(row.IsExpired);
     }
 
-    // FI1/FI2: a credit file created for a client's unit lists on the credit files page; deposit moves it on
+    // A credit file created for a client's unit lists on the credit files page; deposit moves it on
     [AvaloniaFact]
     public async Task A_credit_file_lists_on_its_page_and_is_deposited_from_the_list()
     {
@@ -522,7 +522,7 @@ public class SalesJobTests
         Assert.Equal(file.Documents.Count, detail.Documents.Count);
     }
 
-    // FI3: an approved file gets its disbursement plan in the record, a tranche waiting on a milestone of the
+    // An approved file gets its disbursement plan in the record, a tranche waiting on a milestone of the
     // programme; a tranche without amount is refused; a tranche is disbursed
     [AvaloniaFact]
     public async Task An_approved_credit_file_gets_its_plan_and_a_tranche_is_disbursed()
@@ -581,7 +581,7 @@ public class SalesJobTests
         window.Close();
     }
 
-    // HR1: an employee made in the editor lists on the employees page; one without name is refused
+    // An employee made in the editor lists on the employees page; one without name is refused
     [AvaloniaFact]
     public async Task An_employee_is_created_and_listed_and_one_without_name_is_refused()
     {
@@ -612,7 +612,7 @@ public class SalesJobTests
         window.Close();
     }
 
-    // HR2: the employee record takes a pay rate change, refuses one without amounts, and suspends then reactivates
+    // The employee record takes a pay rate change, refuses one without amounts, and suspends then reactivates
     [AvaloniaFact]
     public async Task The_employee_record_keeps_pay_rate_changes_and_the_status()
     {
@@ -640,7 +640,7 @@ public class SalesJobTests
         await Until(() => record.Employee?.Status == EmployeeStatus.Active);
     }
 
-    // HR3: a leave request waits on the leave page and is approved there
+    // A leave request waits on the leave page and is approved there
     [AvaloniaFact]
     public async Task A_leave_request_waits_on_the_leave_page_and_is_approved_there()
     {
@@ -678,7 +678,7 @@ public class SalesJobTests
         Assert.Equal(LeaveStatus.Approved, (await leaves.GetLeavesAsync(employee.Id)).Single().Status);
     }
 
-    // HR3: a leave cancelled mid-way gives back its days after today; a public holiday of its elapsed
+    // A leave cancelled mid-way gives back its days after today; a public holiday of its elapsed
     // part was never taken, and the employee stays absent up to today
     [AvaloniaFact]
     public async Task A_leave_cancelled_mid_way_gives_back_the_days_after_today_and_no_holiday()
@@ -748,7 +748,7 @@ public class SalesJobTests
         return await files.AddDocumentAsync(file.Id, "Fiches de paie", 7);
     }
 
-    // LE4: a mortgage declared in the registry lists there; its release is refused without the bank's
+    // A mortgage declared in the registry lists there; its release is refused without the bank's
     // acknowledgement and, with it, the mortgage shows released
     [AvaloniaFact]
     public async Task A_mortgage_is_declared_and_released_only_with_its_acknowledgement()
@@ -782,7 +782,7 @@ public class SalesJobTests
         Assert.NotEmpty(released.ReleasedText);
     }
 
-    // SV2: a resolved reserve is counted for its programme and the clearance report opens with it
+    // A resolved reserve is counted for its programme and the clearance report opens with it
     [AvaloniaFact]
     public async Task The_clearance_report_counts_the_resolved_reserves_and_opens()
     {
@@ -805,7 +805,7 @@ public class SalesJobTests
         Assert.Contains("Plinthe décollée", html);
     }
 
-    // FI4: the daily pass raises one follow-up for a file whose pieces are late, updates it on the next
+    // The daily pass raises one follow-up for a file whose pieces are late, updates it on the next
     // run, and the file's record prints the reminder letter
     [AvaloniaFact]
     public async Task The_reminder_pass_chases_a_file_with_late_pieces_and_the_record_prints_the_letter()
@@ -830,7 +830,7 @@ public class SalesJobTests
         Assert.Contains("Fiches de paie", letter);
     }
 
-    // HR2: the employee record prints the work certificate
+    // The employee record prints the work certificate
     [AvaloniaFact]
     public async Task The_employee_record_prints_the_work_certificate()
     {
@@ -847,7 +847,7 @@ public class SalesJobTests
         Assert.Contains(last, certificate);
     }
 
-    // HR4: an expense is recorded in its form (one without amount is refused), its link opens the
+    // An expense is recorded in its form (one without amount is refused), its link opens the
     // employee's record, and the month's statement lists it
     [AvaloniaFact]
     public async Task An_expense_is_recorded_and_listed_on_the_month_statement()

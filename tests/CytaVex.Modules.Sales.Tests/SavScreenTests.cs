@@ -12,7 +12,7 @@ namespace CytaVex.Modules.Sales.Tests;
 /// <summary>What the after-sales panels draw, shown in a window through the program's view registry.</summary>
 public class SavScreenTests
 {
-    // Issue 31: the reserve editor names the severity by its text, not by the enum's bare name
+    // The reserve editor names the severity by its text, not by the enum's bare name
     [AvaloniaFact]
     public async Task The_reserve_editor_names_the_severity_by_its_text()
     {

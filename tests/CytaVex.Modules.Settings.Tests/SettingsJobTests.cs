@@ -83,7 +83,6 @@ public class SettingsJobTests : IDisposable
         return editor;
     }
 
-    // SE02
     [AvaloniaFact]
     public async Task The_company_profile_is_saved_and_an_empty_address_is_refused()
     {
@@ -108,7 +107,7 @@ public class SettingsJobTests : IDisposable
         Assert.Equal(["contact@tizi.example"], saved.ContactData.Emails);
     }
 
-    // SE02, SE03: the companies tab (like the sidebar's switcher) keeps its scope while another screen renames
+    // The companies tab (like the sidebar's switcher) keeps its scope while another screen renames
     [AvaloniaFact]
     public async Task A_renamed_company_shows_its_new_name_and_address_in_the_companies_list()
     {
@@ -124,7 +123,6 @@ public class SettingsJobTests : IDisposable
         Assert.Contains(list.Companies, c => c.Name == "Tizi Habitat" && c.Address == "8 rue des Frères Bouadou");
     }
 
-    // SE05
     [AvaloniaFact]
     public async Task A_user_is_added_with_a_role_and_an_administrator_resets_the_password()
     {
@@ -149,7 +147,7 @@ public class SettingsJobTests : IDisposable
         Assert.True(await reset.ResetAsync(null));
     }
 
-    // SE05: a domain of four letters or more, such as .info, makes a valid address
+    // A domain of four letters or more, such as .info, makes a valid address
     [AvaloniaFact]
     public async Task A_user_whose_email_address_ends_in_a_four_letter_domain_is_saved()
     {
@@ -163,7 +161,7 @@ public class SettingsJobTests : IDisposable
         Assert.Contains(await Service<IUserAppService>().GetAllUsers(), u => u.UserName == "lyes" && u.EmailAddress == "lyes@tizi.info");
     }
 
-    // SE05: the role list sits in a popup; a press on a row picks the role
+    // The role list sits in a popup; a press on a row picks the role
     [AvaloniaFact]
     public async Task A_role_pressed_in_the_user_form_is_picked_and_the_user_is_saved_with_it()
     {
@@ -188,7 +186,7 @@ public class SettingsJobTests : IDisposable
         Assert.Equal([editor.Roles[0].RoleDto.Name], saved.RoleNames);
     }
 
-    // SE05: the users tab keeps its scope while the form, in a scope of its own, changes a user's roles
+    // The users tab keeps its scope while the form, in a scope of its own, changes a user's roles
     [AvaloniaFact]
     public async Task A_user_whose_roles_are_changed_is_listed_and_opened_again_with_the_new_role_only()
     {
@@ -226,14 +224,13 @@ public class SettingsJobTests : IDisposable
         await editing;
     }
 
-    // SE06
     [AvaloniaFact]
     public async Task A_role_is_made_from_a_template_and_a_nameless_role_is_refused()
     {
         await SignedIn.MasterAsync();
         var editor = await OpenAsync<AddEditRoleViewModel>();
         Assert.Null(await editor.SaveAsync());
-        // Every module and permission of the matrix is named in words (issue 50: "fr:Achats").
+        // Every module and permission of the matrix is named in words (not as "fr:Achats").
         Assert.DoesNotContain(editor.Permissions.Rows.SelectMany(row => new[] { row.ModuleName, row.PermissionName }),
             name => LanguageLocalizer.Instance[name].EndsWith(":" + name));
 
@@ -251,7 +248,6 @@ public class SettingsJobTests : IDisposable
         Assert.Contains(tab.Roles, row => row.Role.Id == saved.Id);
     }
 
-    // SE09
     [AvaloniaFact]
     public async Task The_works_acceptance_deadlines_are_saved()
     {
@@ -266,7 +262,6 @@ public class SettingsJobTests : IDisposable
         Assert.Equal(0, again.RetentionReleaseMonths);
     }
 
-    // SE10, PL2
     [AvaloniaFact]
     public async Task An_approval_rule_holds_a_request_and_the_approver_rejects_only_with_a_reason_then_approves()
     {
@@ -315,7 +310,6 @@ public class SettingsJobTests : IDisposable
         Assert.Equal(ValidationStatus.Approved, mine.Single(r => r.Summary == "Campagne de printemps").Status);
     }
 
-    // SE11
     [AvaloniaFact]
     public async Task A_vat_rate_is_added_from_a_date()
     {
@@ -329,7 +323,6 @@ public class SettingsJobTests : IDisposable
         Assert.Contains(tab.Rows, row => row.Name == "Taux réduit");
     }
 
-    // SE14
     [AvaloniaFact]
     public async Task The_sending_server_is_saved_and_a_test_without_address_is_refused()
     {
@@ -347,7 +340,6 @@ public class SettingsJobTests : IDisposable
         Assert.Equal("RedBrush", tab.StatusBrushKey);
     }
 
-    // SE19
     [AvaloniaFact]
     public async Task The_journal_lists_changes_and_narrows_to_one_record()
     {
@@ -367,7 +359,6 @@ public class SettingsJobTests : IDisposable
         Assert.Empty(scoped.Items);
     }
 
-    // SE08
     [AvaloniaFact]
     public async Task A_public_holiday_is_added_to_the_year()
     {
@@ -379,7 +370,6 @@ public class SettingsJobTests : IDisposable
         Assert.Contains(tab.Holidays, h => h.Name == "Fête de la Révolution");
     }
 
-    // SE15
     [AvaloniaFact]
     public async Task A_printable_document_is_edited_block_by_block_with_undo_and_saved()
     {
@@ -406,7 +396,7 @@ public class SettingsJobTests : IDisposable
         Assert.Empty(problems);
     }
 
-    // SE15: a table dropped in for a list prints a row per item; once the list name is cleared the hint goes
+    // A table dropped in for a list prints a row per item; once the list name is cleared the hint goes
     [AvaloniaFact]
     public async Task A_table_inserted_for_a_list_shows_the_repeat_hint_until_its_list_name_is_cleared()
     {
@@ -448,7 +438,6 @@ public class SettingsJobTests : IDisposable
         Assert.False(hint.IsVisible);
     }
 
-    // SE16
     [AvaloniaFact]
     public async Task The_company_reference_documents_are_listed()
     {
@@ -459,7 +448,6 @@ public class SettingsJobTests : IDisposable
         Assert.Null(tab.LoadErrorText);
     }
 
-    // SE17
     [AvaloniaFact]
     public async Task Off_sql_server_the_database_section_reports_its_statistics_unreadable_and_still_locks_accounting()
     {
@@ -472,7 +460,6 @@ public class SettingsJobTests : IDisposable
         Assert.Equal(new DateTime(2025, 12, 31), await Service<ICompanyService>().GetAccountingLockedUntilAsync());
     }
 
-    // SE03
     [AvaloniaFact]
     public async Task A_company_is_created_and_one_without_address_is_refused()
     {

@@ -11,7 +11,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace CytaVex.Modules.Settings.Tests;
 
-/// <summary>Saves of a settings tab that keeps one scope (issue 55).</summary>
+/// <summary>Saves of a settings tab that keeps one scope.</summary>
 public class SettingsSaveMendTests : IDisposable
 {
     // The tab's scope: its context keeps the rows it read and saved.
@@ -21,7 +21,6 @@ public class SettingsSaveMendTests : IDisposable
 
     private T Service<T>() => (_scope ??= ShellSession.Services.CreateScope()).ServiceProvider.GetRequiredService<T>();
 
-    // SE04
     [AvaloniaFact]
     public async Task An_edited_facade_and_a_mode_edited_after_its_add_are_stored_and_the_next_add_works()
     {
@@ -45,7 +44,7 @@ public class SettingsSaveMendTests : IDisposable
         Assert.DoesNotContain("Duplex", names);
     }
 
-    // SE05: the users tab read the user before the reset, which runs in the dialog's own scope
+    // The users tab read the user before the reset, which runs in the dialog's own scope
     [AvaloniaFact]
     public async Task A_user_whose_password_was_just_reset_is_deleted()
     {

@@ -21,7 +21,6 @@ namespace CytaVex.Modules.Settings.Tests;
 
 public class SettingsScreenTests
 {
-    // SE01
     [AvaloniaFact]
     public async Task Settings_opens_from_the_account_popup_and_every_section_shows_its_screen()
     {

@@ -61,7 +61,6 @@ public sealed class HubTests : IDisposable
         Assert.True(condition());
     }
 
-    // RT1, SH12
     [Fact]
     public async Task Clients_see_who_else_of_their_company_is_on_their_screen()
     {
@@ -82,7 +81,6 @@ public sealed class HubTests : IDisposable
         Assert.Empty(carol.OthersOn(screen));
     }
 
-    // RT2
     [Fact]
     public async Task A_published_change_reaches_the_watching_screens_of_the_same_company_only()
     {

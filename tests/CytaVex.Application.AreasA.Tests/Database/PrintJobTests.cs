@@ -5,7 +5,7 @@ using CytaVex.Application.AreasB.Tests.Database;
 
 namespace CytaVex.Application.AreasA.Tests.Database;
 
-/// <summary>PL3: a business document's template drawn by the headless browser, as the template editor previews it.</summary>
+/// <summary>A business document's template drawn by the headless browser, as the template editor previews it.</summary>
 public class PrintJobTests(AreasBDatabase database) : IClassFixture<AreasBDatabase>
 {
     [Fact]

@@ -59,7 +59,7 @@ public class LayoutBehaviorTests
         window.Close();
     }
 
-    // Issue 63: a percentage box whose whole value is selected takes the digit typed over it, as in a sale's confirmation
+    // A percentage box whose whole value is selected takes the digit typed over it, as in a sale's confirmation
     [AvaloniaFact]
     public void A_selected_percentage_is_replaced_by_the_digit_typed_over_it()
     {

@@ -15,7 +15,7 @@ public class SlidingContentServiceTests
         for (var i = 0; i < 10; i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(10); }
     }
 
-    // Issue 63: a panel that replaces one opened from a job of another priority (a search result clicked while a lot
+    // A panel that replaces one opened from a job of another priority (a search result clicked while a lot
     // is open, as the advanced search does) closes, and its opener gets its result
     [AvaloniaFact]
     public async Task A_panel_that_replaces_the_open_one_closes_and_hands_back_its_result()

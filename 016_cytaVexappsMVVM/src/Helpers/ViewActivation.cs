@@ -12,7 +12,7 @@ public static class ViewActivation
     public static void WhenActivatedWith<TViewModel>(IViewFor<TViewModel> view,
         Action<TViewModel, Action<IDisposable>> block) where TViewModel : class
     {
-        ((IActivatableView)view).WhenActivated(disposables =>
+        view.WhenActivated(disposables =>
         {
             var current = new SerialDisposable().DisposeWith(disposables);
             view.WhenAnyValue(v => v.ViewModel).Subscribe(viewModel =>

@@ -1039,7 +1039,7 @@ public class MasterPageViewModel : ViewModelBase, IScreen
 
         var viewModel = type == typeof(LoginPageViewModel)
             ? new InitialWindowViewModel(true)
-            : (object)ApplicationServiceProvider.CreateInstance(type, this);
+            : ApplicationServiceProvider.CreateInstance(type, this);
 
         if (viewModel is not InitialWindowViewModel)
         {

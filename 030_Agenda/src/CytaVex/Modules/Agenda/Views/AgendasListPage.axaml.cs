@@ -89,7 +89,7 @@ public partial class AgendasListPage : ReactiveUserControl<ViewModels.AgendasLis
             textBlock.BeginInit();
 
             var binding = new ReflectionBindingExtension().ProvideValue(prov);
-            var text = new LanguageLocalizeExtension((IBinding)binding).ProvideValue(prov);
+            var text = new LanguageLocalizeExtension(binding).ProvideValue(prov);
             if (text is IBinding textBinding)
             {
                 textBlock.Bind(TextBlock.TextProperty, textBinding);

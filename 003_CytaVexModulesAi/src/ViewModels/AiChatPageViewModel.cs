@@ -25,8 +25,7 @@ public sealed class ChatSessionRow : ViewModelBase
         Id = dto.Id;
         Title = dto.Title;
 
-        var moment = dto.MomentUtc;
-        MomentText = moment.ToLocalTime().ToString("dd/MM/yyyy HH:mm", LanguageLocalizer.Instance.Culture);
+        MomentText = dto.MomentUtc.ToLocalTime().ToString("dd/MM/yyyy HH:mm", LanguageLocalizer.Instance.Culture);
 
         DeleteCommand = ReactiveCommand.CreateFromTask(() => owner.DeleteAsync(dto));
     }

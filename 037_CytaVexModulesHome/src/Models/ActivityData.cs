@@ -160,8 +160,7 @@ public class ActivityData : ReactiveObject
     public static List<(DateTime Start, DateTime End, string Label)> BuildBuckets(int selectedIndex)
     {
         var culture = LanguageLocalizer.Instance.Culture;
-        var now = DateTime.Now;
-        var today = now.Date;
+        var today = DateTime.Now.Date;
 
         switch (selectedIndex)
         {

@@ -9,7 +9,7 @@ namespace CytaVex.Modules.Cashier.Views;
 
 /// <summary>
 /// The cell and row templates <c>BuildLayout</c> asks for: the type and nature chips come from the
-/// page's markup (CashierPage.2.axaml), the row actions from <c>BuildRowActions</c>.
+/// page's markup (CashierPage.Templates.axaml), the row actions from <c>BuildRowActions</c>.
 /// </summary>
 public partial class CashierPage
 {

@@ -14,14 +14,14 @@ namespace CytaVex.Modules.Cashier.Views;
 
 public partial class FilterCashierFields : UserControl, IScreen
 {
-    private partial class XamlClosure_7
+    private partial class RowTemplates
     {
-        public static object Build_9(IServiceProvider serviceProvider)
+        public static object BuildSupplierRow(IServiceProvider serviceProvider)
         {
             return BuildSelectableRow("SelectSupplierCommand", "CompanyName");
         }
 
-        public static object Build_10(IServiceProvider serviceProvider)
+        public static object BuildLocalizedText(IServiceProvider serviceProvider)
         {
             var textBlock = new TextBlock();
             // The localize extension may yield a binding or a finished value; bind the first,
@@ -39,12 +39,12 @@ public partial class FilterCashierFields : UserControl, IScreen
             return textBlock;
         }
 
-        public static object Build_11(IServiceProvider serviceProvider)
+        public static object BuildEmptyPanel(IServiceProvider serviceProvider)
         {
             return new StackPanel();
         }
 
-        public static object Build_12(IServiceProvider serviceProvider)
+        public static object BuildCashierNameRow(IServiceProvider serviceProvider)
         {
             return BuildSelectableRow("SelectCashierNameCommand", "Name");
         }

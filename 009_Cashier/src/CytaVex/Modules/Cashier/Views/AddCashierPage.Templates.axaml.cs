@@ -131,13 +131,13 @@ public partial class AddCashierPage : ReactiveUserControl<AddCashierViewModel>
         return textBlock;
     }
 
-    private void OnCashierSelected(object? sender, SelectionChangedEventArgs e)
+    private void OnClientSelected(object? sender, SelectionChangedEventArgs e)
     {
         // Only a Client selection is passed on. Clearing the selection (null) leaves the previous
         // SelectedClient in place.
-        if (ViewModel is not null && sender is Avalonia.Controls.ListBox { SelectedItem: CytaVex.Clients.Dtos.GetClientDto cashier })
+        if (ViewModel is not null && sender is Avalonia.Controls.ListBox { SelectedItem: CytaVex.Clients.Dtos.GetClientDto client })
         {
-            ViewModel.SelectedClient = cashier;
+            ViewModel.SelectedClient = client;
         }
     }
 }

@@ -252,9 +252,9 @@ public sealed partial class SupplierOrderRow
 /// <summary>
 /// One row of a supplier's outstanding dues.
 /// </summary>
-public sealed class SupplierDueRow2
+public sealed class SupplierDueRow
 {
-    public SupplierDueRow2(SupplierDueRowDto dto) => Dto = dto;
+    public SupplierDueRow(SupplierDueRowDto dto) => Dto = dto;
 
     public SupplierDueRowDto Dto { get; }
     public string Label => Dto.Label;

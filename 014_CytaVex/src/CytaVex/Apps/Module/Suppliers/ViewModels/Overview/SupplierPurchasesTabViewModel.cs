@@ -88,7 +88,7 @@ public class SupplierPurchasesTabViewModel : PagedListViewModelBase
             await entityUi.OpenDetailAsync(new EntityRef(entityType, carrierId), null);
         });
 
-        PayDueCommand = ReactiveCommand.CreateFromTask<SupplierDueRow2>(async row =>
+        PayDueCommand = ReactiveCommand.CreateFromTask<SupplierDueRow>(async row =>
         {
             var entityUi = ApplicationServiceProvider.ResolveService<IEntityUi>();
             // Rows with CanPay false never open the due.
@@ -149,7 +149,7 @@ public class SupplierPurchasesTabViewModel : PagedListViewModelBase
     }
 
     [Reactive]
-    public ObservableCollection<SupplierDueRow2> Dues { get; set; }
+    public ObservableCollection<SupplierDueRow> Dues { get; set; }
 
     public bool HasDues => Dues.Count > 0;
 
@@ -172,7 +172,7 @@ public class SupplierPurchasesTabViewModel : PagedListViewModelBase
 
     public ReactiveCommand<SupplierOrderRow, Unit> OpenOrderCommand { get; }
     public ReactiveCommand<SupplierOrderRow, Unit> OpenProjectCommand { get; }
-    public ReactiveCommand<SupplierDueRow2, Unit> PayDueCommand { get; }
+    public ReactiveCommand<SupplierDueRow, Unit> PayDueCommand { get; }
     public ReactiveCommand<SupplierInvoiceRow, Unit> OpenInvoiceCommand { get; }
 
     private async Task LoadScheduleAsync()
@@ -181,7 +181,7 @@ public class SupplierPurchasesTabViewModel : PagedListViewModelBase
             return;
         var schedule = await _dues.GetScheduleAsync(_supplierId, true, null, null);
 
-        Dues = new ObservableCollection<SupplierDueRow2>(schedule.Dues.Select(due => new SupplierDueRow2(due)));
+        Dues = new ObservableCollection<SupplierDueRow>(schedule.Dues.Select(due => new SupplierDueRow(due)));
         // Uses the schedule's own open total, not committed minus invoiced.
         OpenDueText = Money.Exact(schedule.OpenTotal);
         this.RaisePropertyChanged(nameof(HasDues));

@@ -262,7 +262,7 @@ public sealed class SupplierDueRow
         .ToString("dd MMM yyyy", LanguageLocalizer.Instance.Culture);
     public string RemainingText => Money.Exact(Dto.Remaining);
 
-    // P10-3 — a fully-paid row shows no Pay button (Remaining is zero).
+    // A fully-paid row shows no Pay button (Remaining is zero).
     public bool CanPay => Dto.Aging != DueAging.Settled && Dto.Remaining > 0;
 
     /// <summary>

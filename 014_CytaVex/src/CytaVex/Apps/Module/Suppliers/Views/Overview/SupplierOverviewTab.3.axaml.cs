@@ -1,8 +1,0 @@
-using Avalonia.ReactiveUI;
-using CytaVex.Apps.Module.Suppliers.ViewModels.Overview;
-
-namespace CytaVex.Apps.Module.Suppliers.Views.Overview;
-
-public partial class SupplierOverviewTab : ReactiveUserControl<SupplierOverviewTabViewModel>
-{
-}

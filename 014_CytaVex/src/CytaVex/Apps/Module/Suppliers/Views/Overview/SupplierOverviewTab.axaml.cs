@@ -16,7 +16,7 @@ public partial class SupplierOverviewTab : ReactiveUserControl<SupplierOverviewT
 {
     public SupplierOverviewTab()
     {
-        // The tab is built in code (SupplierOverviewTab.2) before activation hooks are registered.
+        // The tab is built in code (SupplierOverviewTab.Layout) before activation hooks are registered.
         InitializeLayout();
         // Subscriptions added to disposables here are disposed when the view deactivates, so
         // per-activation bindings belong inside this block.

@@ -78,10 +78,10 @@ public class SupplierOverviewViewModel : ViewModelBase, IRoutableViewModel
         EditSupplierCommand = ReactiveCommand.CreateFromTask(async c =>
         {
             var view = new AddSupplierViewModel(Supplier.Id){PageName = "EditSupplier"};
-            var view1 = await SlidingContentService.Instance.OpenSlidingContentAsync<AddSupplierViewModel>(view, false);
+            var result = await SlidingContentService.Instance.OpenSlidingContentAsync<AddSupplierViewModel>(view, false);
             // A null result from the sliding panel leaves the current data as it is and skips the
             // reload.
-            if (view1 is null) return;
+            if (result is null) return;
             LoadData();
         });
 

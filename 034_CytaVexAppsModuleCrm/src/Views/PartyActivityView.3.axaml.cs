@@ -1,8 +1,0 @@
-using Avalonia.ReactiveUI;
-using CytaVex.Apps.Module.Crm.ViewModels;
-
-namespace CytaVex.Apps.Module.Crm.Views;
-
-public partial class PartyActivityView : ReactiveUserControl<PartyActivityViewModel>
-{
-}

@@ -19,7 +19,7 @@ public partial class PartyActivityView : ReactiveUserControl<PartyActivityViewMo
     /// </summary>
     public PartyActivityView()
     {
-        // The layout is built in code (PartyActivityView.2); its resource lookups go through this
+        // The layout is built in code (PartyActivityView.Layout); its resource lookups go through this
         // view and then the application.
         BuildLayout(new ResourceScope(this));
     }

@@ -13,13 +13,13 @@ using CytaVex.Apps.Module.Crm.ViewModels;
 
 public partial class PartyActivityView : ReactiveUserControl<PartyActivityViewModel>
 {
-    private partial class XamlClosure_15
+    private partial class TimelineTemplates
     {
         /// <summary>
         /// Builds the activity section: a header row (title, divider, count badge) above the
         /// interaction list. A fresh tree is returned on each call.
         /// </summary>
-        public static object Build_13(IServiceProvider serviceProvider)
+        public static object BuildDayGroup(IServiceProvider serviceProvider)
         {
             var root = new StackPanel
             {
@@ -74,7 +74,7 @@ public partial class PartyActivityView : ReactiveUserControl<PartyActivityViewMo
 
             var entries = new ItemsControl
             {
-                ItemTemplate = new FuncDataTemplate<PartyInteractionModel>((_, _) => (Control)Build_14(serviceProvider))
+                ItemTemplate = new FuncDataTemplate<PartyInteractionModel>((_, _) => (Control)BuildInteractionItem(serviceProvider))
             };
             // Bindings resolve against the inherited DataContext, so Header, CountText and Entries
             // must exist on it.

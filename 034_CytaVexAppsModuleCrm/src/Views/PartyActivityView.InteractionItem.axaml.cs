@@ -15,14 +15,14 @@ namespace CytaVex.Apps.Module.Crm.Views;
 
 public partial class PartyActivityView
 {
-    private partial class XamlClosure_15
+    private partial class TimelineTemplates
     {
         /// <summary>
         /// Builds the visual tree of one timeline entry in code; every data binding resolves
         /// against the entry item set as DataContext, while commands resolve against the hosting
         /// view's DataContext.
         /// </summary>
-        public static object Build_14(IServiceProvider sp)
+        public static object BuildInteractionItem(IServiceProvider sp)
         {
             object? Resource(string key) => new StaticResourceExtension(key).ProvideValue(sp);
 

@@ -69,5 +69,5 @@ public partial class PartyActivityView : ReactiveUserControl<PartyActivityViewMo
     private static IDataTemplate CreateFeedbackItemTemplate() => LabelItem();
 
     private IDataTemplate CreateDayGroupItemTemplate() =>
-        new FuncDataTemplate<InteractionDayGroup>((_, _) => (Control)XamlClosure_15.Build_13(new ResourceScope(this)));
+        new FuncDataTemplate<InteractionDayGroup>((_, _) => (Control)TimelineTemplates.BuildDayGroup(new ResourceScope(this)));
 }

@@ -11,9 +11,9 @@ public partial class AddEditPriceRequestView
 {
     private void InitializeComponent() => BuildLayout(null, this);
 
-    // AddEditPriceRequestView.2.axaml holds, in order, the offer price row and the comparison
+    // AddEditPriceRequestView.OfferTemplates.axaml holds, in order, the offer price row and the comparison
     // status and award cells.
-    private static Control BuildPriceTemplate() => XamlRowTemplates.Load("AddEditPriceRequestView.2.axaml", 0);
+    private static Control BuildPriceTemplate() => XamlRowTemplates.Load("AddEditPriceRequestView.OfferTemplates.axaml", 0);
 
     private static class XamlClosure_1
     {
@@ -21,8 +21,8 @@ public partial class AddEditPriceRequestView
 
         public static object Build_2(IServiceProvider services) => BuildSupplierTemplate();
 
-        public static object Build_4(IServiceProvider services) => XamlRowTemplates.Load("AddEditPriceRequestView.2.axaml", 1);
+        public static object Build_4(IServiceProvider services) => XamlRowTemplates.Load("AddEditPriceRequestView.OfferTemplates.axaml", 1);
 
-        public static object Build_5(IServiceProvider services) => XamlRowTemplates.Load("AddEditPriceRequestView.2.axaml", 2);
+        public static object Build_5(IServiceProvider services) => XamlRowTemplates.Load("AddEditPriceRequestView.OfferTemplates.axaml", 2);
     }
 }

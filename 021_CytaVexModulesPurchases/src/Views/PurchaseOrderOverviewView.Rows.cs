@@ -9,7 +9,7 @@ public partial class PurchaseOrderOverviewView
 
     private Control BuildReceiptRowTemplate() => (Control)XamlClosure_7.Build_2(null);
 
-    private Control BuildOrderInvoiceRowTemplate() => XamlRowTemplates.Load("PurchaseOrderOverviewView.2.axaml");
+    private Control BuildOrderInvoiceRowTemplate() => XamlRowTemplates.Load("PurchaseOrderOverviewView.InvoiceRow.axaml");
 
     private Control BuildOrderDueRowTemplate() => BuildOrderRow();
 }

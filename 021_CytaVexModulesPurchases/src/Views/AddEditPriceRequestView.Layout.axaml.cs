@@ -176,7 +176,7 @@ public partial class AddEditPriceRequestView : ReactiveUserControl<AddEditPriceR
 		// Each template call builds a fresh control tree for one RequestLineEditor, and the
 		// DataContext of that tree is the item. The shared services provider is captured so the
 		// row can localize its own labels.
-		linesList.ItemTemplate = new FuncDataTemplate<RequestLineEditor>((_, _) => (Control)XamlClosure_1.Build_1(services));
+		linesList.ItemTemplate = new FuncDataTemplate<RequestLineEditor>((_, _) => (Control)ItemTemplates.BuildRequestLine(services));
 		linesPanel.Children.Add(linesList);
 
 		// Suppliers and offers
@@ -223,7 +223,7 @@ public partial class AddEditPriceRequestView : ReactiveUserControl<AddEditPriceR
 
 		ItemsControl offersList = new ItemsControl();
 		offersList.Bind(ItemsControl.ItemsSourceProperty, new Binding("Offers"));
-		offersList.ItemTemplate = new FuncDataTemplate<OfferEditor>((_, _) => (Control)XamlClosure_1.Build_2(services));
+		offersList.ItemTemplate = new FuncDataTemplate<OfferEditor>((_, _) => (Control)ItemTemplates.BuildOfferCard(services));
 		suppliersPanel.Children.Add(offersList);
 
 		// Price comparison
@@ -289,12 +289,12 @@ public partial class AddEditPriceRequestView : ReactiveUserControl<AddEditPriceR
 		DataGridTemplateColumn statusColumn = new DataGridTemplateColumn();
 		Localize(services, statusColumn, DataGridColumn.HeaderProperty, "Status");
 		statusColumn.Width = DataGridLength.Auto;
-		statusColumn.CellTemplate = new FuncDataTemplate<ComparisonRow>((_, _) => (Control)XamlClosure_1.Build_4(services));
+		statusColumn.CellTemplate = new FuncDataTemplate<ComparisonRow>((_, _) => (Control)ItemTemplates.BuildComparisonStatus(services));
 		comparisonGrid.Columns.Add(statusColumn);
 
 		DataGridTemplateColumn actionColumn = new DataGridTemplateColumn();
 		actionColumn.Width = DataGridLength.Auto;
-		actionColumn.CellTemplate = new FuncDataTemplate<ComparisonRow>((_, _) => (Control)XamlClosure_1.Build_5(services));
+		actionColumn.CellTemplate = new FuncDataTemplate<ComparisonRow>((_, _) => (Control)ItemTemplates.BuildComparisonAction(services));
 		comparisonGrid.Columns.Add(actionColumn);
 
 		comparisonPanel.Children.Add(comparisonGrid);

@@ -15,14 +15,14 @@ public partial class AddEditPriceRequestView
     // status and award cells.
     private static Control BuildPriceTemplate() => XamlRowTemplates.Load("AddEditPriceRequestView.OfferTemplates.axaml", 0);
 
-    private static class XamlClosure_1
+    private static class ItemTemplates
     {
-        public static object Build_1(IServiceProvider services) => XamlRowTemplates.Load("AddEditPriceRequestView.axaml");
+        public static object BuildRequestLine(IServiceProvider services) => XamlRowTemplates.Load("AddEditPriceRequestView.axaml");
 
-        public static object Build_2(IServiceProvider services) => BuildSupplierTemplate();
+        public static object BuildOfferCard(IServiceProvider services) => BuildSupplierTemplate();
 
-        public static object Build_4(IServiceProvider services) => XamlRowTemplates.Load("AddEditPriceRequestView.OfferTemplates.axaml", 1);
+        public static object BuildComparisonStatus(IServiceProvider services) => XamlRowTemplates.Load("AddEditPriceRequestView.OfferTemplates.axaml", 1);
 
-        public static object Build_5(IServiceProvider services) => XamlRowTemplates.Load("AddEditPriceRequestView.OfferTemplates.axaml", 2);
+        public static object BuildComparisonAction(IServiceProvider services) => XamlRowTemplates.Load("AddEditPriceRequestView.OfferTemplates.axaml", 2);
     }
 }

@@ -9,13 +9,13 @@ namespace CytaVex.Modules.Purchases.Views;
 
 public partial class PurchaseOrderOverviewView : Avalonia.ReactiveUI.ReactiveUserControl<CytaVex.Modules.Purchases.ViewModels.PurchaseOrderOverviewViewModel>
 {
-    private partial class XamlClosure_7
+    private partial class RowTemplates
     {
         /// <summary>
         /// Builds one overview row: number, date, recipient with optional notes, stock badge and
         /// value, in five grid columns left to right.
         /// </summary>
-        public static object Build_2(IServiceProvider serviceProvider)
+        public static object BuildReceiptRow(IServiceProvider serviceProvider)
         {
             // Resolves a named resource from the application resources, so margins and
             // spacing follow the active theme instead of fixed numbers.

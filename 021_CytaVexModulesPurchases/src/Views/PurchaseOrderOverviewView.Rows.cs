@@ -7,7 +7,7 @@ public partial class PurchaseOrderOverviewView
 {
     private Control BuildOrderLineRowTemplate() => XamlRowTemplates.Load("PurchaseOrderOverviewView.axaml");
 
-    private Control BuildReceiptRowTemplate() => (Control)XamlClosure_7.Build_2(null);
+    private Control BuildReceiptRowTemplate() => (Control)RowTemplates.BuildReceiptRow(null);
 
     private Control BuildOrderInvoiceRowTemplate() => XamlRowTemplates.Load("PurchaseOrderOverviewView.InvoiceRow.axaml");
 

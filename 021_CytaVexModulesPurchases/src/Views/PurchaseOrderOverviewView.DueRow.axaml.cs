@@ -21,7 +21,7 @@ public partial class PurchaseOrderOverviewView : ReactiveUserControl<PurchaseOrd
 	/// <summary>
 	/// Erzeugt die Zeile einer Bestellung mit Bezeichnung, Fälligkeit, Alterskennzeichnung, Restbetrag und Zahlungsaktion.
 	/// </summary>
-	private Control BuildOrderRow()
+	private Control BuildOrderDueRow()
 	{
 		// Resolved once per row; if the resource is missing, the chip brush bindings get no
 		// converter and receive the raw key strings.

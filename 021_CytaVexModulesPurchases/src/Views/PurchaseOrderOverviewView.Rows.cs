@@ -11,5 +11,5 @@ public partial class PurchaseOrderOverviewView
 
     private Control BuildOrderInvoiceRowTemplate() => XamlRowTemplates.Load("PurchaseOrderOverviewView.InvoiceRow.axaml");
 
-    private Control BuildOrderDueRowTemplate() => BuildOrderRow();
+    private Control BuildOrderDueRowTemplate() => BuildOrderDueRow();
 }

@@ -1,6 +1,6 @@
 // =============================================================
 // Module   : Purchases
-// File     : ViewModels/PriceRequestEditorViewModel.cs
+// File     : ViewModels/PriceRequestEditorContext.cs
 // =============================================================
 using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Purchases;

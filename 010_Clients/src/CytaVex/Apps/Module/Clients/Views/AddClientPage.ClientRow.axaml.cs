@@ -55,7 +55,7 @@ public partial class AddClientPage : ReactiveUserControl<AddClientViewModel>
         // setter takes precedence.
         rowBorder.Styles.Add(new Style(x => x.OfType<Border>())
         {
-            Setters = { new Setter(Border.BackgroundProperty, new ImmutableSolidColorBrush(0x00FFFFFFu)) }
+            Setters = { new Setter(Border.BackgroundProperty, new ImmutableSolidColorBrush(TransparentWhite)) }
         });
         rowBorder.Styles.Add(new Style(x => x.OfType<Border>().Class(":pointerover"))
         {
@@ -77,7 +77,7 @@ public partial class AddClientPage : ReactiveUserControl<AddClientViewModel>
         // glyphs, reach the select behaviour.
         var nameArea = new Border
         {
-            Background = new ImmutableSolidColorBrush(0x00FFFFFFu),
+            Background = new ImmutableSolidColorBrush(TransparentWhite),
             VerticalAlignment = VerticalAlignment.Stretch,
             HorizontalAlignment = HorizontalAlignment.Stretch
         };

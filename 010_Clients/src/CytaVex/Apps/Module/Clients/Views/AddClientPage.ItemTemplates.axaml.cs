@@ -62,7 +62,7 @@ public partial class AddClientPage : ReactiveUserControl<AddClientViewModel>
             // the row.
             var selectArea = new Border
             {
-                Background = new ImmutableSolidColorBrush(0x00FFFFFF),
+                Background = new ImmutableSolidColorBrush(TransparentWhite),
                 HorizontalAlignment = HorizontalAlignment.Stretch,
                 VerticalAlignment = VerticalAlignment.Stretch
             };

@@ -28,7 +28,7 @@ public class LanguageKeysTests
     private static readonly Regex PrintLabel = new(@"(?:=>|Key =|\?|:|return)\s*""([a-z]+(?:_[a-z0-9]+)+)""");
 
     private static readonly string[] NotTheProgram =
-        ["bin", "obj", ".git", "tests", "stubs", "025_cytaVexapps", "026_cytaVex", "001_CytaVexInstallerCore", "050_CytaVexSetupUI"];
+        ["bin", "obj", ".git", "tests", "stubs", "legacy", "CytaVex.Installer.Core", "CytaVex.SetupUI"];
 
     [Fact]
     public void Every_key_named_in_the_built_code_and_markup_is_in_both_language_tables() => CheckFrom();
@@ -37,7 +37,7 @@ public class LanguageKeysTests
     {
         var root = new DirectoryInfo(Path.GetDirectoryName(thisFile)!);
         while (!File.Exists(Path.Combine(root.FullName, "CytaVex.sln"))) root = root.Parent!;
-        var languages = Path.Combine(root.FullName, "016_cytaVexappsMVVM", "src", "Assets", "Languages");
+        var languages = Path.Combine(root.FullName, "CytaVex.Apps.MVVM", "src", "Assets", "Languages");
         var tables = new[] { "en", "fr" }.Select(language =>
             JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(Path.Combine(languages, language + ".json")))!).ToList();
         // The print labels of every assembly that ships some, merged per language as the renderer reads them.

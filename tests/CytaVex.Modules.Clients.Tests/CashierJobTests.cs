@@ -137,6 +137,24 @@ public class CashierJobTests
         Assert.False(string.IsNullOrEmpty(journal.DayJournalError));
     }
 
+    // A bounced cheque moves the day journal no more than it moves the cash position
+    [AvaloniaFact]
+    public async Task A_bounced_cheque_keeps_the_day_journal_in_step_with_the_cash_position()
+    {
+        await MasterAsync();
+        var day = new DateTime(2019, 6, 3);
+        var cheque = await ApplicationServiceProvider.CreatePerCallService<ICashierAppService>().CreateAsync(new CreateCashierDto
+        {
+            CashierType = CashierType.Cheque, TransactionType = TransactionType.Withdrawal, Date = day, Amount = 400m,
+        });
+        var list = await Loaded(ApplicationServiceProvider.CreateInstance<CashierViewModel>());
+        await list.MarkChequeBouncedCommand.Execute(cheque);
+
+        var journal = await ApplicationServiceProvider.CreatePerCallService<ICashJournalService>().BuildAsync(day);
+        var position = await ApplicationServiceProvider.CreatePerCallService<ICashPositionService>().GetPositionAsync(day);
+        Assert.Equal(position.Cash, journal.Closing);
+    }
+
     // A cashier name is added from the form and a duplicate is refused
     [AvaloniaFact]
     public async Task A_cashier_name_is_added_from_the_form_and_a_duplicate_is_refused()

@@ -56,7 +56,8 @@ public class CashJournalService : AppServiceBase, ICashJournalService
         var movements = await _cashiers.GetAll()
             .AsNoTracking()
             .Include(c => c.CashierName)
-            .Where(c => !c.IsRemoved && c.Date >= start && c.Date < end.AddDays(1))
+            .Where(c => !c.IsRemoved && c.Date >= start && c.Date < end.AddDays(1)
+                && (c.ChequeStatus == null || c.ChequeStatus != ChequeStatus.Rejected))
             .OrderBy(c => c.Date)
             .ThenBy(c => c.CreationTime)
             .ToListAsync();

@@ -76,9 +76,9 @@ namespace cytaVex.Print
         private async Task<PrintModel> GetPrintModelFromApartment(GetApartmentDto currentObject, CompanySettingDto companyObject)
         {
             var apartment = new PrintModel();
-            // "dd" keeps only the two-digit day of the month, e.g. the 5th gives "05". The month
-            // and year are not part of this value, and the local clock is used.
-            apartment.NowDate = DateTime.Now.Date.ToString("dd");
+            // The full date of the day, e.g. the 5th of March 2026 gives "05/03/2026"; the local
+            // clock is used.
+            apartment.NowDate = DateTime.Now.Date.ToString("dd/MM/yyyy");
             apartment.ApartmentName = currentObject.Name;
             apartment.ApartmentProjectName = currentObject.ProjectName;
             apartment.ApartmentClientName = currentObject.ClientName;
@@ -99,7 +99,7 @@ namespace cytaVex.Print
         private async Task<PrintModel> GetPrintModelFromProject(GetAllProjectsDto currentObject, CompanySettingDto companyObject)
         {
             var project = new PrintModel();
-            project.NowDate = DateTime.Now.Date.ToString("dd");
+            project.NowDate = DateTime.Now.Date.ToString("dd/MM/yyyy");
             project.ProjectId = currentObject.Id;
             project.ProjectName = currentObject.Name;
             project.ProjectAddress = currentObject.Address;
@@ -115,7 +115,7 @@ namespace cytaVex.Print
         private async Task<PrintModel> GetPrintModelFromCashier(GetCashierDto currentObject, CompanySettingDto companyObject)
         {
             var printModel = new PrintModel();
-            printModel.NowDate = DateTime.Now.Date.ToString("dd");
+            printModel.NowDate = DateTime.Now.Date.ToString("dd/MM/yyyy");
             printModel.CashierType = currentObject.CashierType.ToString();
             // The invariant culture keeps the date and amount text the same on every machine, e.g.
             // 1234.5 prints as "1234.5" and never as "1234,5". The other builders format with the
@@ -185,7 +185,7 @@ namespace cytaVex.Print
         private async Task<PrintModel> GetPrintModelFromClient(GetClientDto currentObject, CompanySettingDto companyObject)
         {
             var client = new PrintModel();
-            client.NowDate = DateTime.Now.Date.ToString("dd");
+            client.NowDate = DateTime.Now.Date.ToString("dd/MM/yyyy");
             client.ClientId = currentObject.Id;
             client.ClientFirstName = currentObject.FirstName;
             client.ClientLastName = currentObject.LastName;
@@ -205,7 +205,7 @@ namespace cytaVex.Print
         private async Task<PrintModel> GetPrintModelFromProjectLocals(GetPremiseDto currentObject, CompanySettingDto companyObject)
         {
             var premise = new PrintModel();
-            premise.NowDate = DateTime.Now.Date.ToString("dd");
+            premise.NowDate = DateTime.Now.Date.ToString("dd/MM/yyyy");
             premise.ProjectLocalName = currentObject.Name;
             premise.ProjectLocalProjectName = currentObject.ProjectName;
             premise.ProjectLocalTotalPrice = currentObject.TotalPrice.ToString();
@@ -223,7 +223,7 @@ namespace cytaVex.Print
         {
             var parking = new PrintModel();
 
-            parking.NowDate = DateTime.Now.Date.ToString("dd");
+            parking.NowDate = DateTime.Now.Date.ToString("dd/MM/yyyy");
             parking.ProjectParkingName = currentObject.Name;
             parking.ProjectParkingProjectName = currentObject.ProjectName;
             parking.ProjectParkingTotalPrice = currentObject.TotalPrice.ToString();

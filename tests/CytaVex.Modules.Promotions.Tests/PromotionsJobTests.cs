@@ -208,6 +208,17 @@ public class PromotionsJobTests
 
         await ApplicationServiceProvider.ResolveService<CytaVex.Legal.IFgcmpiService>()
             .SaveCertificateAsync(new CytaVex.Legal.SaveFgcmpiCertificateDto { ProjectId = project.Id, Number = "FG-2026-01" });
+        // A co-owner row with no client, then naming the buyer again: refused, the lot stays available.
+        await reserve.AddCoBuyerCommand.Execute();
+        foreach (var coBuyer in new CytaVex.Clients.Dtos.SelectItemDto[] { null, new() { Id = client.Id } })
+        {
+            reserve.CoBuyers[0].Client = coBuyer;
+            reserve.SaveButtonCommand.Execute(dialog).Subscribe();
+            for (var i = 0; i < 40; i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(25); }
+            Assert.True(dialog.IsVisible);
+            Assert.Equal(Status.Available, (await apartments.GetAppartmentByIdAsync(lot.Id)).Status);
+        }
+        await reserve.RemoveCoBuyerCommand.Execute(reserve.CoBuyers[0]);
         reserve.SaveButtonCommand.Execute(dialog).Subscribe();
         await Until(() => !dialog.IsVisible);
         var reserved = await apartments.GetAppartmentByIdAsync(lot.Id);

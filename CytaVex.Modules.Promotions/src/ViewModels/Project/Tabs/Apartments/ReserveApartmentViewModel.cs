@@ -343,12 +343,19 @@ namespace CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Apartments
             }
             try
             {
+                // The co-owner rows are checked before the unit is reserved: a row with no client, a
+                // buyer listed twice or no share left to the primary owner would only be refused
+                // once the unit is already taken.
+                if (CoBuyers.Any(r => r.Client == null)) throw new AppException("CoBuyerNeedsClient");
+                if (CoBuyers.Select(r => r.Client.Id).Append(SelectedClient.Id).Distinct().Count() <= CoBuyers.Count) throw new AppException("CoBuyerDuplicate");
+                if (CoBuyers.Count > 0 && PrimaryShare <= 0) throw new AppException("CoBuyerShareInvalid");
                 switch (Entity)
                 {
                     case GetApartmentDto apartment:
                         // Order matters: the unit is marked Reserved for the primary client before
-                        // co-owners are written. If saving co-owners throws, the status update has
-                        // already been made and statistics and audit are skipped.
+                        // co-owners are written, as they must name the unit's client. If saving
+                        // co-owners still throws, the status update has already been made and
+                        // statistics and audit are skipped.
                         await _apartmentAppService.UpdateApartmentStatusAsync(apartment.Id, SelectedClient.Id, SelectedPaymentType, EntityStatus.Reserved);
                         await SaveCoBuyersAsync(PropertyKind.Apartment, apartment.Id, SelectedClient.Id);
                         StatisticsViewModel.Instance.OnStatisticsUpdateEvent(new StatisticsEvent(apartment.Floor.Bloc.ProjectId, SelectedClient.Id));

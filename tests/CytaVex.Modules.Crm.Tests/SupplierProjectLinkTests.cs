@@ -20,6 +20,7 @@ using CytaVex.Projects;
 using CytaVex.Projects.Dtos;
 using CytaVex.Purchases;
 using CytaVex.Suppliers;
+using CytaVex.Suppliers.SupplierProjects;
 using CytaVex.Suppliers.SupplierProjects.Dtos;
 using ReactiveUI;
 using static CytaVex.Apps.Tests.CrmJobTests;
@@ -127,5 +128,25 @@ public class SupplierProjectLinkTests
             await panel.CloseCommand.Execute();
         });
         Assert.Single(tab.SupplierProjects);
+    }
+
+    [AvaloniaFact]
+    public async Task A_second_commitment_for_the_same_supplier_and_programme_updates_the_first_with_its_values()
+    {
+        await SignedIn.MasterAsync();
+        var project = await Service<IProjectAppService>().CreateAsync(new CreateProjectDto
+        {
+            Name = Unique("Les Tilleuls"), Address = "2 rue des Ormes", Blocs = [], CurrentProjectStatus = ProjectStatus.InProgress, ProjectDate = DateTime.Today
+        });
+        var supplier = await Service<ISupplierAppService>().CreateAsync(new Supplier { CompanyName = Unique("Acier Delta"), Phone = "0550445566" });
+        var links = Service<ISupplierProjectAppService>();
+        await links.CreateAsync(new CreateSupplierProjectDto { SupplierId = supplier.Id, ProjectId = project.Id, Date = DateTime.Today, PendingAmount = 1000m });
+        await links.CreateAsync(new CreateSupplierProjectDto
+        {
+            SupplierId = supplier.Id, ProjectId = project.Id, Date = DateTime.Today, PendingAmount = 2500m,
+            Status = PaymentStatus.Scheduled, PaymentType = PaymentType.Transfer, Reference = "BC-2",
+        });
+        var link = Assert.Single(await links.GetSupplierProjectByProjectId(project.Id));
+        Assert.Equal((2500m, PaymentStatus.Scheduled, PaymentType.Transfer, "BC-2"), (link.PendingAmount.Value, link.Status, link.PaymentType, link.Reference));
     }
 }

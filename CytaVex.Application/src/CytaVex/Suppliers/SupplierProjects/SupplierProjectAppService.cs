@@ -85,6 +85,10 @@ namespace CytaVex.Suppliers.SupplierProjects
                     // Un seul engagement par entrée du compte : on le met à jour.
                     existing.Date = input.Date;
                     existing.Description = input.Description;
+                    existing.PendingAmount = input.PendingAmount;
+                    existing.Status = input.Status;
+                    existing.PaymentType = input.PaymentType;
+                    existing.Reference = input.Reference;
                     // A null file or allocation in the input keeps the stored one, so a repeat
                     // create can never clear them.
                     existing.FileId = input.FileId ?? existing.FileId;

@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
+using Abp.Application.Services.Dto;
 using Abp.Dependency;
 using AutoMapper;
 using cytaVex.Suppliers;
@@ -193,9 +194,10 @@ public class SupplierOverviewViewModel : ViewModelBase, IRoutableViewModel
         await ApplicationServiceProvider.SupplierProjectAppService
             .RemovedSupplierProjectsBySupplierIdAsync(supplier.Id);
         await ApplicationServiceProvider.CashierAppService.RemovedSupplierCashByClientIdAsync(supplier.Id);
+        await ApplicationServiceProvider.SupplierAppService.DeleteAsync(new EntityDto<Guid>(supplier.Id));
 
-        // The suppliers list is told to update only after the project links and cash records have
-        // been removed.
+        // The suppliers list is told to update only after the project links, cash records and the
+        // supplier itself have been removed.
         ServiceNotifications.Instance.RaiseSuppliersListUpdate();
         ApplicationServiceProvider.UserAppService.SaveAuditLogs("Delete Supplier", "Supplier.Supplier.Service");
 

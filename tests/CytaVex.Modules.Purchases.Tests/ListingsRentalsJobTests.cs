@@ -10,6 +10,7 @@ using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Apps.Tests;
 using CytaVex.Clients;
 using CytaVex.Clients.Dtos;
+using CytaVex.Domain;
 using CytaVex.Listings;
 using CytaVex.Listings.Dtos;
 using CytaVex.Modules.Listings.ViewModels;
@@ -84,6 +85,54 @@ public class ListingsRentalsJobTests
         kinds.SelectedIndex = 1;
         Assert.Equal(ListingKindType.Rent, page.SelectedKindType);
         window.Close();
+    }
+
+    // A search the service fails on shows the load error rather than loading for ever, and an
+    // earlier search answered last leaves the rows of the latest one
+    [AvaloniaFact]
+    public async Task A_failed_search_shows_its_error_and_a_late_earlier_search_keeps_off_the_latest_rows()
+    {
+        await Session.MasterAsync();
+        var slow = new TaskCompletionSource<PagedResultDto<ListingDto>>();
+        var asked = new List<string>();
+        var listings = System.Reflection.DispatchProxy.Create<IListingAppService, Served>();
+        ((Served)(object)listings).Page = input =>
+        {
+            asked.Add(input.Search);
+            return input.Search switch
+            {
+                "broken" => Task.FromException<PagedResultDto<ListingDto>>(new InvalidOperationException("database unreachable")),
+                "slow" => slow.Task,
+                var search => Task.FromResult(new PagedResultDto<ListingDto>(1, [new ListingDto { Name = search, Kind = ListingKindType.Rent }]))
+            };
+        };
+        var page = new ListingsPageViewModel(listings, Service<IListingAvailabilityService>());
+        await Session.LoadedAsync(page);
+        async Task Until(Func<bool> done)
+        {
+            for (var i = 0; i < 80 && !done(); i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(25); }
+        }
+
+        page.SearchText = "broken";
+        await Until(() => page.HasLoadError);
+        Assert.True(page.IsLoaded);
+        Assert.Equal(LanguageLocalizer.Instance["LoadFailed"], page.LoadErrorText);
+
+        page.SearchText = "slow";
+        await Until(() => asked.Contains("slow"));
+        page.SearchText = "fast";
+        await Until(() => page.Listings.Any(row => row.Name == "fast"));
+        slow.SetResult(new PagedResultDto<ListingDto>(1, [new ListingDto { Name = "slow", Kind = ListingKindType.Rent }]));
+        await Until(() => false);
+        Assert.Equal("fast", Assert.Single(page.Listings).Name);
+        Assert.False(page.HasLoadError);
+    }
+
+    public class Served : System.Reflection.DispatchProxy
+    {
+        internal Func<PagedListingsDto, Task<PagedResultDto<ListingDto>>> Page;
+
+        protected override object Invoke(System.Reflection.MethodInfo method, object[] args) => Page((PagedListingsDto)args[0]);
     }
 
     // A season saves once, and an overlapping one is refused

@@ -33,6 +33,7 @@ public class ListingsPageViewModel : PagedListViewModelBase, IRoutableViewModel
     private readonly IListingAppService _listingAppService;
     private readonly IListingAvailabilityService _availability;
     private readonly SemaphoreSlim _navigationLock = new(1, 1);
+    private int _loadVersion;
 
     protected override IReadOnlyCollection<string> WatchedEntities => new[] { "Listing" };
 
@@ -73,8 +74,8 @@ public class ListingsPageViewModel : PagedListViewModelBase, IRoutableViewModel
                 // a shorter result.
                 CurrentPage = 1;
                 // Not awaited because Subscribe takes a synchronous handler; the load runs in the
-                // background.
-                LoadData();
+                // background, and WhileLoadingAsync shows its failure as the load error.
+                WhileLoadingAsync(LoadData);
             });
 
         await LoadData();
@@ -98,6 +99,7 @@ public class ListingsPageViewModel : PagedListViewModelBase, IRoutableViewModel
     private async Task LoadData()
     {
         Loaded(false);
+        var version = ++_loadVersion;
 
         var result = await _listingAppService.GetAllListingsWithNoIncludeAsync(new PagedListingsDto
         {
@@ -128,6 +130,8 @@ public class ListingsPageViewModel : PagedListViewModelBase, IRoutableViewModel
                 ? await _availability.AtAsync(rentalIds, null)
                 : new Dictionary<Guid, NightlyAvailability>();
 
+            // A load overtaken by a newer one (the search typed on) leaves the newer rows in place.
+            if (version != _loadVersion) return;
             Listings = new ObservableCollection<ListingRow>(
                 result.Items.Select(item => new ListingRow(item,
                     states.TryGetValue(item.Id, out var state) ? state : default(NightlyAvailability?))));

@@ -81,8 +81,8 @@ public class AddProjectViewModel : ViewModelBase, ILazyLoaderViewModel
             .Skip(1)
             .Subscribe(_ =>
             {
-                // The confirm callback flips the toggle itself; this flag swallows the change that
-                // flip causes, so the dialog does not reopen for it.
+                // The cancel callback flips the toggle back itself; this flag swallows the change
+                // that flip causes, so the dialog does not reopen for it.
                 if (_isJustCancelledAutoFillConfirmation)
                 {
                     _isJustCancelledAutoFillConfirmation = false; // Reset the flag and don't show modal
@@ -838,12 +838,12 @@ public class AddProjectViewModel : ViewModelBase, ILazyLoaderViewModel
     private void ShowConfirmAutoFillStatusChange()
     {
         ConfirmSliderVm = new ConfirmSliderViewModel(
-            onCancel: () =>
+            onConfirm: () =>
             {
                 IsOpenConfirmView = false;
                 return Task.CompletedTask;
             },
-            onConfirm: () =>
+            onCancel: () =>
             {
                 // Set before the toggle changes, because the IsAutoFillEnabled subscription runs
                 // synchronously inside that assignment and has to see the flag.

@@ -69,8 +69,8 @@ namespace cytaVex.Modules.Projects.ViewModels.ProjectsList
             if (Project.IsDraft)
             {
                 await _projectAppService.DeleteDraftAsync(Project.Id);
-                WindowHelper.CloseActiveWindow();
             }
+            WindowHelper.CloseActiveWindow();
             return Unit.Default;
         }
 

@@ -78,12 +78,12 @@ namespace cytaVex.Modules.Projects.ViewModels.ProjectsList
                     ServiceNotifications.Instance.RaiseIsBusyWithTask(true);
                     
 
-                    // The dialog closes before the backend call is awaited, so the busy state set
-                    // above covers the update after the window is gone.
-                    window.Close();
+                    // The dialog closes once the backend call has succeeded; when it throws, the
+                    // dialog stays open with the edits.
 
 
                     await projectAppService.UpdateAsync(Project);
+                    window.Close();
                     // The busy state is cleared here whatever the result, or in the catch block
                     // when an exception is thrown.
                     ServiceNotifications.Instance.RaiseIsBusyWithTask(false);

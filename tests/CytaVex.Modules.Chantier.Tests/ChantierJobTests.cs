@@ -244,6 +244,29 @@ public class ChantierJobTests
         Assert.Equal(-7.5m, Assert.Single(await ApplicationServiceProvider.CreatePerCallService<ISiteStockService>().GetStockAsync(site)).Quantity);
     }
 
+    // A delivery of a new article refused for its quantity creates no article, so the corrected one passes
+    [AvaloniaFact]
+    public async Task A_new_article_delivery_refused_then_corrected_is_entered_once()
+    {
+        await SignedIn.MasterAsync();
+        var site = await NewSiteAsync("Dépôt Est");
+        var stock = ApplicationServiceProvider.CreatePerCallService<ISiteStockService>();
+        var other = await stock.SaveArticleAsync(new SaveStockArticleDto { Name = "Sable " + Guid.NewGuid().ToString("N")[..4], Unit = "t" });
+        var entry = Create<StockEntryViewModel>(new StockPanelContext(new SiteOption(site, "Dépôt Est"), [new SiteOption(site, "Dépôt Est")]));
+        await Until(() => entry.Articles.Any(a => a.Id == other.Id));
+        entry.IsNewArticle = true;
+        entry.NewName = "Parpaing 20 " + Guid.NewGuid().ToString("N")[..4];
+        entry.NewUnit = "u";
+        entry.UnitCostText = "1,20";
+        await entry.SaveCommand.Execute();
+        Assert.Equal(LanguageLocalizer.Instance["StockNeedsPositiveQuantity"], entry.Message);
+
+        entry.QuantityText = "100";
+        await entry.SaveCommand.Execute();
+        Assert.Equal(100m, Assert.Single(await stock.GetStockAsync(site)).Quantity);
+        Assert.Single(await stock.GetArticlesAsync(), a => a.Name == entry.NewName);
+    }
+
     // The movements shown are those of the site chosen last, though the site left answers later
     [AvaloniaFact]
     public async Task Site_stock_shows_the_movements_of_the_site_chosen_last()

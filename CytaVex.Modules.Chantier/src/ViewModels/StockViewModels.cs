@@ -145,8 +145,23 @@ public class StockEntryViewModel : StockPanelBase
         try
         {
             var articleId = SelectedArticle?.Id;
-            // The new article is created in the catalogue before the quantity and cost are
-            // checked, so an invalid delivery can still leave that article behind.
+            if (Quantity() is not { } quantity)
+            {
+                Report("StockNeedsPositiveQuantity");
+                return;
+            }
+
+            // The cost goes through the same space and comma handling as the quantity, but zero is
+            // accepted as a cost; only negative or unreadable text is rejected.
+            if (!decimal.TryParse(UnitCostText.Replace(" ", string.Empty).Replace(",", "."),
+                    NumberStyles.Number, CultureInfo.InvariantCulture, out var unitCost) || unitCost < 0m)
+            {
+                Report("StockNeedsCost");
+                return;
+            }
+
+            // The new article is created in the catalogue only once the quantity and cost are
+            // valid, so a refused delivery leaves no article behind.
             if (IsNewArticle)
             {
                 var created = await Stock.SaveArticleAsync(new SaveStockArticleDto
@@ -161,21 +176,6 @@ public class StockEntryViewModel : StockPanelBase
             if (articleId is not { } id)
             {
                 Report("StockNeedsArticle");
-                return;
-            }
-
-            if (Quantity() is not { } quantity)
-            {
-                Report("StockNeedsPositiveQuantity");
-                return;
-            }
-
-            // The cost goes through the same space and comma handling as the quantity, but zero is
-            // accepted as a cost; only negative or unreadable text is rejected.
-            if (!decimal.TryParse(UnitCostText.Replace(" ", string.Empty).Replace(",", "."),
-                    NumberStyles.Number, CultureInfo.InvariantCulture, out var unitCost) || unitCost < 0m)
-            {
-                Report("StockNeedsCost");
                 return;
             }
 

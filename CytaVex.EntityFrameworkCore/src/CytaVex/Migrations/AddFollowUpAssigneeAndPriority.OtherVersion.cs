@@ -34,13 +34,13 @@ namespace CytaVex.Migrations
                 table: "Crm_FollowUps",
                 column: "UserId");
 
-            // Restrict blocks deleting a SecurityGroups row while any follow-up still references
+            // Restrict blocks deleting a Users row while any follow-up still references
             // it. UserId stays nullable so a task can have no assignee.
             migrationBuilder.AddForeignKey(
-                name: "FK_Crm_FollowUps_SecurityGroups_UserId",
+                name: "FK_Crm_FollowUps_Users_UserId",
                 table: "Crm_FollowUps",
                 column: "UserId",
-                principalTable: "SecurityGroups",
+                principalTable: "Users",
                 principalColumn: "Id",
                 onDelete: ReferentialAction.Restrict);
         }
@@ -51,7 +51,7 @@ namespace CytaVex.Migrations
             // The foreign key must be dropped before its index and column. SQL Server refuses to
             // drop a column that a constraint still depends on.
             migrationBuilder.DropForeignKey(
-                name: "FK_Crm_FollowUps_SecurityGroups_UserId",
+                name: "FK_Crm_FollowUps_Users_UserId",
                 table: "Crm_FollowUps");
 
             migrationBuilder.DropIndex(

@@ -530,6 +530,22 @@ public class LedgerTreasuryJobTests
         Assert.StartsWith("Résumé de", forecast.NarrativeText);
     }
 
+    // The month's narrative drops an assistant paragraph with a figure that no fact holds
+    [AvaloniaFact]
+    public async Task The_narrative_drops_an_invented_figure()
+    {
+        await Master();
+        await Service<CytaVex.Cashiers.ICashierAppService>().CreateAsync(new CytaVex.Cashiers.Dtos.CreateCashierDto
+        {
+            CashierType = CytaVex.Cashiers.CashierType.Cash, TransactionType = CytaVex.Cashiers.TransactionType.Income, Date = new DateTime(2029, 5, 10), Amount = 12_874_999.46m,
+        });
+        var gate = new CytaVex.Ai.AiGate(new CytaVex.Ai.Tests.TestEnvironment());
+        Task<CytaVex.Modules.Accounting.Services.MonthlyNarrativeDto> Narrate(string paragraph) => new CytaVex.Modules.Accounting.Services.TreasuryNarrativeService(
+            new CytaVex.Ai.AiClient(new CytaVex.Ai.Tests.Provider(paragraph), gate), gate, Service<ITreasuryMonthlyFactsService>()).NarrateAsync(2029, 5);
+
+        Assert.True((await Narrate("120 logements ont été livrés en mai 2029.")).IsFactsOnly);
+    }
+
     // The months, picked while the weeks of an edited assumption are still on their way, stay on the forecast
     [AvaloniaFact]
     public async Task The_forecast_keeps_its_months_when_the_weeks_of_an_edited_assumption_answer_late()

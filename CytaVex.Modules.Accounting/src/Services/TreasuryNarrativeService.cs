@@ -71,7 +71,7 @@ public class TreasuryNarrativeService(AiClient ai, AiGate gate,
         // Known numbers come from the fact texts plus the year and month, which the paragraph may
         // name freely.
         var known = new HashSet<string>(monthlyFacts.Facts.SelectMany(fact =>
-            Regex.Matches(fact.Text, @"[0-9][0-9 ., /]*[0-9]|[0-9]").Select(match => Canonical(match.Value))))
+            Regex.Matches(fact.Text, @"[0-9][0-9 \u00A0\u202F., /]*[0-9]|[0-9]").Select(match => Canonical(match.Value))))
         {
             Canonical(monthlyFacts.Year.ToString()),
             Canonical(monthlyFacts.Month.ToString())
@@ -79,7 +79,7 @@ public class TreasuryNarrativeService(AiClient ai, AiGate gate,
         // A prose figure may round a fact: 12,875 M€ for 12 874 999,46 € is not an invention. One is a prefix of
         // the other, whichever the scales.
         // A percentage has no scale to round against, so it must equal a known figure exactly.
-        return Regex.Matches(text, @"([0-9][0-9 ., /]*[0-9]|[0-9])(\s*%)?")
+        return Regex.Matches(text, @"([0-9][0-9 \u00A0\u202F., /]*[0-9]|[0-9])(\s*%)?")
             .All(match => match.Groups[2].Success
                 ? known.Contains(Canonical(match.Value))
                 : known.Any(fact => Matches(fact, Canonical(match.Value))));

@@ -530,9 +530,10 @@ public class LedgerTreasuryJobTests
         Assert.StartsWith("Résumé de", forecast.NarrativeText);
     }
 
-    // The month's narrative drops an assistant paragraph with a figure that no fact holds
+    // The month's narrative drops an assistant paragraph with an invented figure and keeps one that rounds a fact up:
+    // 12,875 millions for 12 874 999,46
     [AvaloniaFact]
-    public async Task The_narrative_drops_an_invented_figure()
+    public async Task The_narrative_drops_an_invented_figure_and_keeps_a_collected_amount_rounded_up()
     {
         await Master();
         await Service<CytaVex.Cashiers.ICashierAppService>().CreateAsync(new CytaVex.Cashiers.Dtos.CreateCashierDto
@@ -544,6 +545,9 @@ public class LedgerTreasuryJobTests
             new CytaVex.Ai.AiClient(new CytaVex.Ai.Tests.Provider(paragraph), gate), gate, Service<ITreasuryMonthlyFactsService>()).NarrateAsync(2029, 5);
 
         Assert.True((await Narrate("120 logements ont été livrés en mai 2029.")).IsFactsOnly);
+        var rounded = await Narrate("En mai 2029, les encaissements atteignent 12,875 millions de DA.");
+        Assert.False(rounded.IsFactsOnly, rounded.Text);
+        Assert.EndsWith("12,875 millions de DA.", rounded.Text);
     }
 
     // The months, picked while the weeks of an edited assumption are still on their way, stay on the forecast

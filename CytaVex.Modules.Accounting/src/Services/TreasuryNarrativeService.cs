@@ -76,8 +76,8 @@ public class TreasuryNarrativeService(AiClient ai, AiGate gate,
             Canonical(monthlyFacts.Year.ToString()),
             Canonical(monthlyFacts.Month.ToString())
         };
-        // A prose figure may round a fact: 12,875 M€ for 12 874 999,46 € is not an invention. One is a prefix of
-        // the other, whichever the scales.
+        // A prose figure may round a fact: 12,875 M€ for 12 874 999,46 € is not an invention. One is the other
+        // cut short or rounded up, whichever the scales.
         // A percentage has no scale to round against, so it must equal a known figure exactly.
         return Regex.Matches(text, @"([0-9][0-9 \u00A0\u202F., /]*[0-9]|[0-9])(\s*%)?")
             .All(match => match.Groups[2].Success
@@ -89,11 +89,15 @@ public class TreasuryNarrativeService(AiClient ai, AiGate gate,
     {
         if (known == candidate)
             return true;
-        // Prefix matching lets a rounded figure pass: canonical 12875 is a prefix of 1287499946.
+        // Prefix matching lets a cut figure pass, and the prefix plus one a rounded-up figure when the next digit is
+        // 5 or more: canonical 12875 is 12874 plus one, rounding 1287499946.
         var (longer, shorter) = known.Length < candidate.Length ? (candidate, known) : (known, candidate);
         // A single shared digit is not accepted as a match, otherwise almost any number would pass
         // against any fact.
-        return shorter.Length >= 2 && longer.StartsWith(shorter, StringComparison.Ordinal);
+        return shorter.Length >= 2 && (longer.StartsWith(shorter, StringComparison.Ordinal)
+            || longer.Length > shorter.Length && longer[shorter.Length] >= '5'
+                && (System.Numerics.BigInteger.Parse(longer[..shorter.Length]) + 1).ToString().PadLeft(shorter.Length, '0')
+                    .StartsWith(shorter, StringComparison.Ordinal));
     }
 
     /// <summary>

@@ -474,4 +474,30 @@ public class SettingsJobTests : IDisposable
         var companies = (await Service<ICompanyService>().GetAllAsync(new CytaVex.Domain.PagedInputDto { MaxResultCount = 100 })).Items;
         Assert.Contains(companies, c => c.Name == "Tizi Immobilier" && c.Address == "3 place du Marché");
     }
+
+    // A confirmed purge of the assistant's usage older than two years says how many rows went
+    [AvaloniaFact]
+    public async Task The_ai_usage_purge_says_how_many_old_rows_it_removed()
+    {
+        await SignedIn.MasterAsync();
+        Service<CytaVex.Ai.IAiUsageLog>().Record(new CytaVex.Ai.AiUsageEntry { Purpose = "InvoiceReading", Moment = DateTime.Now.AddMonths(-30), Succeeded = true, UserId = 1 });
+        var tab = ActivatorUtilities.CreateInstance<CytaVex.Modules.Settings.ViewModels.Tabs.Ai.AiSettingsTabViewModel>(Services);
+        var lifetime = typeof(Avalonia.Application).GetField("_applicationLifetime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
+        var main = new Window();
+        main.Show();
+        lifetime.SetValue(Avalonia.Application.Current, new Avalonia.Controls.ApplicationLifetimes.ClassicDesktopStyleApplicationLifetime { MainWindow = main });
+        try
+        {
+            var purge = tab.PurgeUsageCommand.Execute().ToTask();
+            for (var i = 0; i < 200 && main.OwnedWindows.Count == 0; i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(10); }
+            await ((CytaVex.Apps.MVVM.Controls.ViewModels.ConfirmationViewModel)main.OwnedWindows[0].DataContext!).ConfirmCommand.Execute();
+            await purge;
+        }
+        finally
+        {
+            lifetime.SetValue(Avalonia.Application.Current, null);
+            main.Close();
+        }
+        Assert.Equal(Plural.Sentence(1, "AiUsagePurgedOne", "AiUsagePurgedMany"), tab.UsageResult);
+    }
 }

@@ -143,10 +143,10 @@ public class AiSettingsTabViewModel : CytaVex.Apps.MVVM.ViewModels.PagedListView
                     async () => removed = await _usage.PurgeOlderThanAsync(24),
                     CytaVex.Apps.MVVM.Controls.ViewModels.ConfirmationNature.Destructive))
                 return;
-            UsageResult = CytaVex.Apps.MVVM.Services.Data.Plural.Sentence(removed, "AiUsagePurgedOne", "AiUsagePurgedMany");
             // Reloads the table so the purged rows disappear and SliceUsage can pull back a page
             // that is now empty.
             await RefreshUsageAsync();
+            UsageResult = CytaVex.Apps.MVVM.Services.Data.Plural.Sentence(removed, "AiUsagePurgedOne", "AiUsagePurgedMany");
         }
         catch (Exception ex) { UsageResult = ex.Message; }
     }

@@ -186,6 +186,23 @@ public class ShellJobTests
     }
 
     [AvaloniaFact]
+    public async Task A_search_with_nothing_in_the_picked_category_shows_all_its_results()
+    {
+        var search = (await SignedIn.MasterAsync()).SearchVm;
+
+        search.SearchText = "Home";
+        for (var wait = 0; wait < 50 && !search.Categories.Any(chip => chip.Key == "Pages"); wait++)
+            await Task.Delay(100);
+        await search.FilterByModuleCommand.Execute("Pages");
+        search.SearchText = "Honoraires";
+        for (var wait = 0; wait < 50 && !search.Categories.Any(chip => chip.Key == "Accounting"); wait++)
+            await Task.Delay(100);
+
+        Assert.True(search.AllFilterSelected);
+        Assert.Contains(search.FilteredSearchResults, item => item.Category == "Accounting");
+    }
+
+    [AvaloniaFact]
     public async Task Switching_the_company_goes_home_and_reloads_the_role_and_permissions()
     {
         var master = await SignedIn.MasterAsync();

@@ -204,8 +204,8 @@ namespace CytaVex.Apps.ViewModels.Home
                 TotalSearchResults = new ObservableCollection<SearchItemModel>(
                     _basicSearchItems.Where(x => (x.PagePrefix + x.PageName).Contains(SearchText, StringComparison.CurrentCultureIgnoreCase))
                         .Concat(_otherSearchItems));
-                SetFilteredSearch();
                 RebuildCategories();
+                SetFilteredSearch();
             }
             else
             {

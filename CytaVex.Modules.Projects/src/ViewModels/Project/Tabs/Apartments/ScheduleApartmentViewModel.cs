@@ -133,8 +133,9 @@ public class ScheduleApartmentViewModel : ViewModelBase
         // The percentage and amount checks test the whole list, but any overflow is blamed on the
         // last row, the one most recently added.
         var totalPercentange = ListItems.Sum(s => s.Percentage);
-        // Throws on an empty list, so this check can only run once at least one instalment exists.
-        var totalAmount = ListItems.First().TotalAppartmentAmount;
+        // An empty list has no total and nothing entered, so it passes and the first instalment
+        // can be added.
+        var totalAmount = ListItems.FirstOrDefault()?.TotalAppartmentAmount ?? 0;
         decimal totalEntredAmount = ListItems.Sum(s => s.Amount);
         ErrorMessage = "";
 
@@ -214,8 +215,8 @@ public class ScheduleApartmentViewModel : ViewModelBase
     }
     /// <summary>
     /// Validation runs on the current rows before a new one is added, so a new row can only follow
-    /// a valid list. The new row copies total, client and apartment from the first row, so the list
-    /// must not be empty.
+    /// a valid list. The new row copies total, client and apartment from the first row, or from the
+    /// apartment when the list is still empty.
     /// </summary>
     public async void AddNewSchedule()
     {
@@ -234,9 +235,9 @@ public class ScheduleApartmentViewModel : ViewModelBase
                  Counter = counter + 1,
                  Percentage = 0,
                  Amount = 0,
-                 TotalAppartmentAmount = ListItems.First().TotalAppartmentAmount,
-                 ClientId = ListItems.First().ClientId,
-                 AppartmentId = ListItems.First().AppartmentId,
+                 TotalAppartmentAmount = ListItems.FirstOrDefault()?.TotalAppartmentAmount ?? Apartment.TotalAmount ?? 0,
+                 ClientId = ListItems.FirstOrDefault()?.ClientId ?? Apartment.ClientId,
+                 AppartmentId = ListItems.FirstOrDefault()?.AppartmentId ?? Apartment.ApartmentId,
                  PaymentDate = DateTime.Now,
                  IsPaid = false,
                  PaymentStatus = PaymentStatus.Open,

@@ -504,6 +504,7 @@ public class AddProjectViewModel : ViewModelBase, ILazyLoaderViewModel
                     var result = await projectAppService.UpdateAsync(project);
                     if (result != null)
                     {
+                        await SaveApartmentModes(result);
                         SlidingContentService.Instance.CloseSlidingContent(this);
                     }
 

@@ -386,6 +386,7 @@ public class AddProjectViewModel : ViewModelBase, ILazyLoaderViewModel
                 // The auto-fill of apartment settings has to run before mapping so that the copied
                 // values are included in the DTO that gets saved.
                 CreateOrSetApartmentData();
+                try
                 {
                     switch (existingProject)
                     {
@@ -421,10 +422,12 @@ public class AddProjectViewModel : ViewModelBase, ILazyLoaderViewModel
 
                             break;
                     }
-
+                }
+                finally
+                {
                     ServiceNotifications.Instance.RaiseIsBusyWithTask(false);
-                    // The audit entry and the busy-state reset run whether or not the server
-                    // returned a project.
+                    // The audit entry and the busy-state reset run whether the server returned a
+                    // project, returned none or threw.
                     ApplicationServiceProvider.UserAppService.SaveAuditLogs("Create Project", "Project.Project.Service");
                     IsBusyButton = true;
                 }
@@ -494,37 +497,41 @@ public class AddProjectViewModel : ViewModelBase, ILazyLoaderViewModel
         ServiceNotifications.Instance.RaiseIsBusyWithTask(true);
         ProjectLocal.IsDraft = true;
         CreateOrSetApartmentData();
-        switch (existingProject)
+        try
         {
-            case { }:
-                {
-                    var project = new EditProjectDto();
-                    ObjectMapper.Map(ProjectLocal, project);
-                    await RemoveAllRanges();
-                    var result = await projectAppService.UpdateAsync(project);
-                    if (result != null)
+            switch (existingProject)
+            {
+                case { }:
                     {
-                        await SaveApartmentModes(result);
+                        var project = new EditProjectDto();
+                        ObjectMapper.Map(ProjectLocal, project);
+                        await RemoveAllRanges();
+                        var result = await projectAppService.UpdateAsync(project);
+                        if (result != null)
+                        {
+                            await SaveApartmentModes(result);
+                            SlidingContentService.Instance.CloseSlidingContent(this);
+                        }
+
+                        break;
+                    }
+                default:
+                    newProject = new CreateProjectDto();
+                    ObjectMapper.Map(ProjectLocal, newProject);
+                    var result1 = await projectAppService.CreateAsync(newProject);
+                    if (result1 != null)
+                    {
                         SlidingContentService.Instance.CloseSlidingContent(this);
                     }
 
                     break;
-                }
-            default:
-                newProject = new CreateProjectDto();
-                ObjectMapper.Map(ProjectLocal, newProject);
-                var result1 = await projectAppService.CreateAsync(newProject);
-                if (result1 != null)
-                {
-                    SlidingContentService.Instance.CloseSlidingContent(this);
-                }
-
-                break;
+            }
         }
-
-
-        ApplicationServiceProvider.UserAppService.SaveAuditLogs("Draft Project", "Project.Project.Service");
-        ServiceNotifications.Instance.RaiseIsBusyWithTask(false);
+        finally
+        {
+            ApplicationServiceProvider.UserAppService.SaveAuditLogs("Draft Project", "Project.Project.Service");
+            ServiceNotifications.Instance.RaiseIsBusyWithTask(false);
+        }
     }
 
     private async Task RemoveAllRanges()

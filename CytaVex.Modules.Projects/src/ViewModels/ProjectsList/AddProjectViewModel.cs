@@ -752,13 +752,12 @@ public class AddProjectViewModel : ViewModelBase, ILazyLoaderViewModel
                                 // apartment's values; anything else counts as user input and is
                                 // kept.
                                 apartment.Size = apartment.Size == 100 ? appartmentSettings.Size : apartment.Size;
-                                // Amount is computed before Price is replaced on the next line, so
-                                // it uses the apartment's own current price. Example: size 80 and
-                                // price 1200 give an amount of 96000, even if the template price
-                                // differs.
-                                apartment.Amount = (decimal)apartment.Size.Value * apartment.Price;
                                 apartment.Description = apartment.Description == "Description" ? appartmentSettings.Description : apartment.Description;
                                 apartment.Price = apartment.Price == price ? appartmentSettings.Price : apartment.Price;
+                                // Amount is computed after Price may have taken the template's
+                                // price, so it matches the price that is saved. Example: size 80
+                                // at the template price 1200 gives an amount of 96000.
+                                apartment.Amount = (decimal)apartment.Size.Value * apartment.Price;
                                 apartment.ApartmentFacadeId = apartment.ApartmentFacadeId == Guid.Empty ? appartmentSettings.ApartmentFacadeId : apartment.ApartmentFacadeId;
                                 apartment.ApartmentTypeId = apartment.ApartmentTypeId == Guid.Empty ? appartmentSettings.ApartmentTypeId : apartment.ApartmentTypeId;
                                 apartment.ApartmentType = apartment.ApartmentType.Id == Guid.Empty ? appartmentSettings.ApartmentType : apartment.ApartmentType;

@@ -814,7 +814,10 @@ public class AddProjectViewModel : ViewModelBase, ILazyLoaderViewModel
         {
             if (type == ProjectConstants.SelectedType)
             {
-                if (apartment.ApartmentType == null)
+                // A type object of another id is replaced, not renamed: it keeps its own id and may
+                // be shared with other apartments that got the same instance through
+                // SetValueForOtherFloor.
+                if (apartment.ApartmentType == null || apartment.ApartmentType.Id != id)
                     apartment.ApartmentType = new ApartmentType
                     {
                         Id = id,
@@ -823,8 +826,6 @@ public class AddProjectViewModel : ViewModelBase, ILazyLoaderViewModel
 
                 apartment.ApartmentTypeId = id;
 
-                // The name is set even on an existing type object, which may be shared with other
-                // apartments that got the same instance through SetValueForOtherFloor.
                 apartment.ApartmentType.Name = name;
             }
             else if (type == ProjectConstants.SelectedAppartmentFacade)

@@ -830,7 +830,8 @@ public class AddProjectViewModel : ViewModelBase, ILazyLoaderViewModel
             }
             else if (type == ProjectConstants.SelectedAppartmentFacade)
             {
-                if (apartment.ApartmentFacade == null)
+                // A facade object of another id is replaced, for the same reason as the type above.
+                if (apartment.ApartmentFacade == null || apartment.ApartmentFacade.Id != id)
                     apartment.ApartmentFacade = new ApartmentFacade
                     {
                         Id = id,

@@ -143,6 +143,33 @@ public class ProjectPageJobTests
         Assert.Equal(["B02"], tab.FilteredApartmentsList.Select(a => a.Name));
     }
 
+    // A status count of the overview opens the apartments tab on that status: only the lots of that status are listed
+    [AvaloniaFact]
+    public async Task A_status_count_of_the_overview_filters_the_apartments_tab()
+    {
+        await SignedIn.MasterAsync();
+        var (type, facade) = await TypeAndFacadeAsync("Sables");
+        var project = await Service<IProjectAppService>().CreateAsync(new CreateProjectDto
+        {
+            Name = "Villa des Sables", Address = "4 rue du Port", CurrentProjectStatus = ProjectStatus.InProgress, ProjectDate = DateTime.Today,
+            Blocs = [new CytaVex.Projects.Blocs.Dtos.CreateBlocDto { Name = "S", Floors = [new CytaVex.Projects.Blocs.Floors.Dtos.CreateFloorDto
+            {
+                Name = "1", Apartments = new[] { ("S01", Status.Available), ("S02", Status.Sold) }.Select(lot => new CytaVex.Projects.Blocs.Floors.Appartments.Dtos.CreateApartmentDto
+                    { Name = lot.Item1, Size = 70, Price = 1100, Status = lot.Item2, ApartmentModes = [], ApartmentTypeId = type, ApartmentFacadeId = facade }).ToList()
+            }] }]
+        });
+        var tab = (ProjectApartmentTabViewModel)ApplicationServiceProvider.CreateInstance(typeof(ProjectApartmentTabViewModel));
+        await tab.LoadData(project.Id);
+        Assert.Equal(["S01", "S02"], tab.FilteredApartmentsList.Select(a => a.Name));
+
+        var overview = (CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Overview.OverviewTabViewModel)
+            ApplicationServiceProvider.CreateInstance(typeof(CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Overview.OverviewTabViewModel));
+        await overview.OpenApartmentTabCommand.Execute(Status.Sold);
+        await Settle();
+        Assert.Equal(Status.Sold, tab.SelectedStatus);
+        Assert.Equal(["S02"], tab.FilteredApartmentsList.Select(a => a.Name));
+    }
+
     // The locals tab lists the programme's premises and filters them by status
     [AvaloniaFact]
     public async Task The_locals_tab_lists_the_programme_premises_and_filters_them()

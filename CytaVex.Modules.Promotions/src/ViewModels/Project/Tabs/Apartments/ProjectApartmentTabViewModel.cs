@@ -52,10 +52,13 @@ namespace CytaVex.Modules.Promotions.ViewModels.Project.Tabs.Apartments
 
             _blocs = blocs;
             _floors = floors;
-            // Switching from the overview tab only sets the status; the list is filtered again
-            // only when FilterCommand or another refresh runs.
+            // Switching from the overview tab sets the status, then runs FilterCommand so the
+            // list is filtered on it.
             OverviewTabViewModel.ApartmentTabChanged += async (sender, status) =>
-                    SelectedStatus = status;
+            {
+                SelectedStatus = status;
+                await FilterCommand.Execute();
+            };
             Columns = DeclareColumns();
             PrintApartmentCommand = ReactiveCommand.CreateFromTask<GetApartmentDto>(PrintApartment);
             ToggleStructureCommand = ReactiveCommand.Create(() => { IsAddingStructure = !IsAddingStructure; });

@@ -46,6 +46,11 @@ namespace CytaVex.EntityFrameworkCore
         /// This buffer grows with every save until DrainChanges is called.
         /// </summary>
         private readonly List<EntityChange> _recordedChanges = new();
+        /// <summary>
+        /// The audit rows and change records of this save whose entity's key the database
+        /// generates: they get the stored key once the insert ran.
+        /// </summary>
+        private readonly List<(Microsoft.EntityFrameworkCore.ChangeTracking.PropertyEntry Key, AuditLog Row, int Change)> _awaitingStoredKeys = new();
 
         public PlatformDbContext(DbContextOptions<PlatformDbContext> options,
                                  ICurrentCompany currentCompany,
@@ -364,7 +369,9 @@ namespace CytaVex.EntityFrameworkCore
             {
                 ApplyCompanyId();
                 ApplyAuditFields();
-                return base.SaveChanges();
+                var saved = base.SaveChanges();
+                if (TakeStoredKeys()) base.SaveChanges();
+                return saved;
             }
             catch
             {
@@ -383,7 +390,9 @@ namespace CytaVex.EntityFrameworkCore
                 // into updates.
                 ApplyCompanyId();
                 ApplyAuditFields();
-                return await base.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
+                var saved = await base.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
+                if (TakeStoredKeys()) await base.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
+                return saved;
             }
             catch
             {
@@ -402,6 +411,24 @@ namespace CytaVex.EntityFrameworkCore
         {
             ForgetChanges();
             _recordedChanges.RemoveRange(recordedBefore, _recordedChanges.Count - recordedBefore);
+            _awaitingStoredKeys.Clear();
+        }
+
+        /// <summary>
+        /// Once the insert ran, the audit rows and change records of new rows whose key the
+        /// database generated take that stored key in place of the tracker's temporary one. True
+        /// when there were any, so that the save writes those audit rows again.
+        /// </summary>
+        private bool TakeStoredKeys()
+        {
+            foreach (var (key, row, change) in _awaitingStoredKeys)
+            {
+                row.EntityId = key.CurrentValue?.ToString();
+                _recordedChanges[change] = _recordedChanges[change] with { EntityId = row.EntityId ?? string.Empty };
+            }
+            var any = _awaitingStoredKeys.Count > 0;
+            _awaitingStoredKeys.Clear();
+            return any;
         }
 
         /// <summary>Empties the change tracker: the rows read so far are read again when needed.</summary>
@@ -540,19 +567,22 @@ namespace CytaVex.EntityFrameworkCore
         {
             // Entities without an "Id" property are not audited.
             string? entityId;
+            Microsoft.EntityFrameworkCore.ChangeTracking.PropertyEntry key;
             try
             {
                 // Property throws when the entity has no "Id" property. The catch then skips both
                 // the audit row and the change record. The value is read before the insert, so a
-                // key the database generates is not yet final here.
-                entityId = entry.Property("Id").CurrentValue?.ToString();
+                // key the database generates is still temporary here: the save puts the stored key
+                // in once the insert ran (TakeStoredKeys).
+                key = entry.Property("Id");
+                entityId = key.CurrentValue?.ToString();
             }
             catch
             {
                 return;
             }
 
-            Set<AuditLog>().Add(new AuditLog
+            var row = Set<AuditLog>().Add(new AuditLog
             {
                 UserId = userId,
                 ServiceName = "EntityChange",
@@ -563,7 +593,7 @@ namespace CytaVex.EntityFrameworkCore
                 ChangesJson = changesJson,
                 ChangeKind = kind.ToString(),
                 Origin = AuditOrigin.Current,
-            });
+            }).Entity;
 
             // Row-level notification record: entity type + id + kind + user, handed out
             // through DrainChanges.
@@ -572,6 +602,8 @@ namespace CytaVex.EntityFrameworkCore
                 entityId ?? string.Empty,
                 kind.ToString(),
                 userId));
+            if (key.IsTemporary)
+                _awaitingStoredKeys.Add((key, row, _recordedChanges.Count - 1));
         }
 
         private void ApplyAuditFields()

@@ -64,4 +64,22 @@ public sealed class AuditTrailTests : IClassFixture<TestDatabase>
             Assert.Null(rows[1].ChangesJson);
         }
     }
+
+    [Fact]
+    public async Task A_new_row_whose_key_the_database_generates_is_recorded_under_its_stored_key()
+    {
+        await _db.StartAsync();
+        using var scope = _db.Services.CreateScope();
+        var context = scope.ServiceProvider.GetRequiredService<PlatformDbContext>();
+        AppSession.UserId = await context.Users.Where(u => u.UserName == "admin").Select(u => u.Id).SingleAsync();
+
+        var role = new CytaVex.Authorization.Roles.Role(null, "Comptable", "Comptable");
+        context.Roles.Add(role);
+        await context.SaveChangesAsync();
+        var changes = context.DrainChanges();
+
+        var created = await context.AuditLogs.SingleAsync(a => a.EntityName == "Role" && a.ChangeKind == "Created");
+        Assert.Equal(role.Id.ToString(), created.EntityId);
+        Assert.Equal(role.Id.ToString(), changes.Single(c => c.EntityName == "Role").EntityId);
+    }
 }

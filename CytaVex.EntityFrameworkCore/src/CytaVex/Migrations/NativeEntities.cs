@@ -10,7 +10,7 @@ namespace CytaVex.Migrations
     /// 2. AspNetUsers            → Users (rename)
     /// 3. AbpRoles/AspNetRoles   → Roles
     /// 4. AbpSettings, AbpBackgroundJobs, AbpFeatures… → dropped
-    /// 5. AbpTenants dropped, native Tenants created
+    /// 5. Native Tenants created, AbpTenants rows copied into it, AbpTenants dropped
     /// 6. CompanyUsers.RoleId, CompanyRole.RoleId       → int → long
     /// 7. RolePermissions.RoleId int → long
     /// 8. UserRoles (new join table)
@@ -300,10 +300,9 @@ namespace CytaVex.Migrations
             migrationBuilder.Sql("IF OBJECT_ID('AbpBackgroundJobs','U')             IS NOT NULL DROP TABLE AbpBackgroundJobs;");
             // Feature rows are deleted with no native replacement in Up.
             migrationBuilder.Sql("IF OBJECT_ID('AbpFeatures','U')                   IS NOT NULL DROP TABLE AbpFeatures;");
-            // Tenant rows are lost here. The native Tenants table created later starts empty, with
-            // identity values from 1, so existing TenantId values in Roles and Users have no
-            // matching row.
-            migrationBuilder.Sql("IF OBJECT_ID('AbpTenants','U')                    IS NOT NULL DROP TABLE AbpTenants;");
+            // AbpTenants is kept until the native Tenants table exists and its rows are copied,
+            // with their Id values, so the TenantId values in Roles and Users keep their tenant.
+            // It is dropped then.
             // Edition rows are deleted with no native replacement.
             migrationBuilder.Sql("IF OBJECT_ID('AbpEditions','U')                   IS NOT NULL DROP TABLE AbpEditions;");
             // This link table is dropped together with the organization units below.
@@ -454,6 +453,20 @@ namespace CytaVex.Migrations
                         CreationTime  datetime2    NOT NULL DEFAULT GETUTCDATE(),
                         CONSTRAINT PK_Tenants PRIMARY KEY (Id)
                     );
+                END");
+
+            // Copy AbpTenants → Tenants (skips ids already present), then drop AbpTenants
+            migrationBuilder.Sql(@"
+                IF OBJECT_ID('AbpTenants','U') IS NOT NULL
+                BEGIN
+                    EXEC(N'
+                        SET IDENTITY_INSERT Tenants ON;
+                        INSERT INTO Tenants (Id, TenancyName, Name, IsActive, CreationTime)
+                        SELECT Id, TenancyName, Name, IsActive, CreationTime
+                        FROM AbpTenants
+                        WHERE NOT EXISTS (SELECT 1 FROM Tenants t2 WHERE t2.Id = AbpTenants.Id);
+                        SET IDENTITY_INSERT Tenants OFF;');
+                    DROP TABLE AbpTenants;
                 END");
 
             // ======================================================

@@ -16,11 +16,10 @@ namespace CytaVex.Migrations
         {
             // Id is a plain bigint with no IDENTITY, so SQL Server never generates it and every
             // insert must supply its own key, or the NOT NULL primary key rejects the row. The
-            // decimal columns have no precision or scale, which SQL Server treats as
-            // decimal(18,0), so prices, fees and surfaces are stored rounded to whole numbers,
-            // e.g. 1234.56 is kept as 1235. IsArchived and IsDeleted default to 0 so inserts that
-            // omit them still pass NOT NULL, while CreatedOnUtc has no default and must always be
-            // given.
+            // decimal columns are decimal(18,2), so prices, fees and surfaces keep their cents,
+            // e.g. 1234.56 is not rounded to 1235. IsArchived and IsDeleted default to 0 so inserts
+            // that omit them still pass NOT NULL, while CreatedOnUtc has no default and must always
+            // be given.
             migrationBuilder.Sql(
                 """
                 CREATE TABLE [Sales_Transaction_Entity] (
@@ -39,36 +38,36 @@ namespace CytaVex.Migrations
                     [ValidityDate]             datetimeoffset   NULL,
                     [SignedDate]               datetimeoffset   NULL,
                     [DeedSignatureDate]        datetimeoffset   NULL,
-                    [ReservationAmount]        decimal          NULL,
-                    [AgreedPrice]              decimal          NULL,
-                    [NotaryFees]               decimal          NULL,
-                    [AgencyCommission]         decimal          NULL,
+                    [ReservationAmount]        decimal(18,2)    NULL,
+                    [AgreedPrice]              decimal(18,2)    NULL,
+                    [NotaryFees]               decimal(18,2)    NULL,
+                    [AgencyCommission]         decimal(18,2)    NULL,
                     [Currency]                 nvarchar(3)      NULL,
                     [PropertyName]             nvarchar(200)    NULL,
                     [PropertyAddress]          nvarchar(500)    NULL,
                     [PropertyZipCode]          nvarchar(20)     NULL,
-                    [PropertySurface]          decimal          NULL,
+                    [PropertySurface]          decimal(18,2)    NULL,
                     [PropertyRooms]            int              NULL,
                     [PropertyFloor]            int              NULL,
                     [PropertyAdditionalInfo]   nvarchar(max)    NULL,
                     [FinancingStatus]          nvarchar(20)     NULL,
                     [FinancingInstitution]     nvarchar(200)    NULL,
-                    [LoanAmount]               decimal          NULL,
+                    [LoanAmount]               decimal(18,2)    NULL,
                     [ApprovalDate]             datetimeoffset   NULL,
                     [OfferDocumentId]          bigint           NULL,
                     [IdFilesJson]              nvarchar(max)    NULL,
                     [BankResponseFileId]       bigint           NULL,
-                    [Budget]                   decimal          NULL,
+                    [Budget]                   decimal(18,2)    NULL,
                     [PrimaryPropertyAddress]   nvarchar(500)    NULL,
                     [PrimaryPropertyZipCode]   nvarchar(20)     NULL,
                     [PrimaryPropertyCity]      nvarchar(100)    NULL,
                     [PrimaryOwnerName]         nvarchar(200)    NULL,
-                    [PrimaryPropertySurface]   decimal          NULL,
+                    [PrimaryPropertySurface]   decimal(18,2)    NULL,
                     [FreeOfOccupants]          bit              NULL,
-                    [PrimaryValuation]         decimal          NULL,
-                    [MandateAmount]            decimal          NULL,
-                    [LeaseTransferAmount]      decimal          NULL,
-                    [OtherReferenceValuation]  decimal          NULL,
+                    [PrimaryValuation]         decimal(18,2)    NULL,
+                    [MandateAmount]            decimal(18,2)    NULL,
+                    [LeaseTransferAmount]      decimal(18,2)    NULL,
+                    [OtherReferenceValuation]  decimal(18,2)    NULL,
                     [HasCoSignatory]           bit              NULL,
                     [CoSignatoryFirstName]     nvarchar(100)    NULL,
                     [CoSignatoryLastName]      nvarchar(100)    NULL,

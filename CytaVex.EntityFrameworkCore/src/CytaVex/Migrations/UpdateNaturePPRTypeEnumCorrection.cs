@@ -7,10 +7,10 @@ using CytaVex.EntityFrameworkCore;
 namespace CytaVex.Migrations
 {
     /// <summary>
-    /// Recorded under MOD_ORG like the step it follows; ordering uses that id only.
+    /// Recorded under its own id, after MOD_ORG of the step it follows; ordering uses that id only.
     /// </summary>
     [DbContext(typeof(PlatformDbContext))]
-    [MigrationAttribute(@"MOD_ORG")]
+    [MigrationAttribute(@"MOD_ORG_UpdateNaturePPRTypeEnumCorrection")]
     public class UpdateNaturePPRTypeEnumCorrection : Migration
     {
     }

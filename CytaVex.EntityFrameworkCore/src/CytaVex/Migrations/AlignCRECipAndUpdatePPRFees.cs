@@ -13,7 +13,7 @@ namespace CytaVex.Migrations
     /// applied steps.
     /// </summary>
     [DbContext(typeof(PlatformDbContext))]
-    [MigrationAttribute(@"MOD_ORG")]
+    [MigrationAttribute(@"MOD_ORG_AlignCRECipAndUpdatePPRFees")]
     public class AlignCRECipAndUpdatePPRFees : Migration
     {
     }

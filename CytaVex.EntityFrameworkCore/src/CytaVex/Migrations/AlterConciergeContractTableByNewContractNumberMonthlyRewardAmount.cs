@@ -12,7 +12,7 @@ namespace CytaVex.Migrations
     /// MigrationAttribute's string is the id EF Core sorts steps by and records once applied.
     /// </summary>
     [DbContext(typeof(PlatformDbContext))]
-    [MigrationAttribute(@"MOD_ORG")]
+    [MigrationAttribute(@"MOD_ORG_AlterConciergeContractTableByNewContractNumberMonthlyRewardAmount")]
     public class AlterConciergeContractTableByNewContractNumberMonthlyRewardAmount : Migration
     {
     }

@@ -13,7 +13,7 @@ namespace CytaVex.Migrations
     /// class name.
     /// </summary>
     [DbContext(typeof(PlatformDbContext))]
-    [MigrationAttribute(@"MOD_ORG")]
+    [MigrationAttribute(@"MOD_ORG_AlterPaygForAddingIsLinkedMethod")]
     public class AlterPaygForAddingIsLinkedMethod : Migration
     {
     }

@@ -13,7 +13,7 @@ namespace CytaVex.Migrations
     /// and applies it.
     /// </summary>
     [DbContext(typeof(PlatformDbContext))]
-    [MigrationAttribute(@"MOD_ORG")]
+    [MigrationAttribute(@"MOD_ORG_AlterRentalsTableByAddingTotalAmmountField")]
     public class AlterRentalsTableByAddingTotalAmmountField : Migration
     {
     }

@@ -12,7 +12,7 @@ namespace CytaVex.Migrations
     /// Class name differs from the file name's casing; EF Core goes by the attribute id.
     /// </summary>
     [DbContext(typeof(PlatformDbContext))]
-    [MigrationAttribute(@"MOD_ORG")]
+    [MigrationAttribute(@"MOD_ORG_PerformanceFix")]
     public class PerformanceFix : Migration
     {
     }

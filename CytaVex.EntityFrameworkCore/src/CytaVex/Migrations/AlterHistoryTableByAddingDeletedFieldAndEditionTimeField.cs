@@ -9,11 +9,11 @@ using CytaVex.EntityFrameworkCore;
 namespace CytaVex.Migrations
 {
     /// <summary>
-    /// Tagged MOD_AI, so its recorded id matches the assistant step rather than a history-specific
-    /// one.
+    /// Tagged with its own id after MOD_AI, so its recorded id follows the assistant step's instead
+    /// of matching it.
     /// </summary>
     [DbContext(typeof(PlatformDbContext))]
-    [MigrationAttribute(@"MOD_AI")]
+    [MigrationAttribute(@"MOD_AI_AlterHistoryTableByAddingDeletedFieldAndEditionTimeField")]
     public class AlterHistoryTableByAddingDeletedFieldAndEditionTimeField : Migration
     {
     }

@@ -9,10 +9,10 @@ using CytaVex.EntityFrameworkCore;
 namespace CytaVex.Migrations
 {
     /// <summary>
-    /// Same MOD_FINANCEMENT id as the earlier funding step; EF Core orders by id string.
+    /// Its own id, after MOD_FINANCEMENT of the earlier funding step; EF Core orders by id string.
     /// </summary>
     [DbContext(typeof(PlatformDbContext))]
-    [MigrationAttribute(@"MOD_FINANCEMENT")]
+    [MigrationAttribute(@"MOD_FINANCEMENT_AlterTypeOfFundingsForAddingSiretSirenSirtFieldsAndCreatedOtherContactsTableForFinancingModule")]
     public class AlterTypeOfFundingsForAddingSiretSirenSirtFieldsAndCreatedOtherContactsTableForFinancingModule : Migration
     {
     }

@@ -9,10 +9,10 @@ using CytaVex.EntityFrameworkCore;
 namespace CytaVex.Migrations
 {
     /// <summary>
-    /// Uses the same MOD_SAV id as the after-sales step, despite touching bank tables.
+    /// Its own id, after MOD_SAV of the after-sales step, despite touching bank tables.
     /// </summary>
     [DbContext(typeof(PlatformDbContext))]
-    [MigrationAttribute(@"MOD_SAV")]
+    [MigrationAttribute(@"MOD_SAV_AddLegalEntityIdAndLegalEntityBranchIdFieldsInBankTables")]
     public class AddLegalEntityIdAndLegalEntityBranchIdFieldsInBankTables : Migration
     {
     }

@@ -9,10 +9,10 @@ using CytaVex.EntityFrameworkCore;
 namespace CytaVex.Migrations
 {
     /// <summary>
-    /// Shares the MOD_LEGAL id string with the previous step; EF Core orders steps by this id.
+    /// Its own id, after MOD_LEGAL of the previous step; EF Core orders steps by this id.
     /// </summary>
     [DbContext(typeof(PlatformDbContext))]
-    [MigrationAttribute(@"MOD_LEGAL")]
+    [MigrationAttribute(@"MOD_LEGAL_AlterBranchAndNotaryFromLegacyModuleForLegalEntityFk")]
     public class AlterBranchAndNotaryFromLegacyModuleForLegalEntityFk : Migration
     {
     }

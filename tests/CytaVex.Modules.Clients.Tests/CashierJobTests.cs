@@ -207,4 +207,26 @@ public class CashierJobTests
         Assert.Equal(tag, only.Comment);
         Assert.Equal(2, list.FilterCashierVm.ActiveCount);
     }
+
+    // A movement with no project opens for edit with its payer; no project is chosen
+    [AvaloniaFact]
+    public async Task A_movement_without_project_opens_for_edit_with_its_payer()
+    {
+        await MasterAsync();
+        var clients = ApplicationServiceProvider.CreatePerCallService<CytaVex.Clients.IClientAppService>();
+        var payer = await clients.CreateAsync(new CytaVex.Clients.Dtos.CreateClientDto { FirstName = "Payeur", LastName = "SANSPROJET", Phone = "0550008888" });
+        var tag = "CAP-" + Guid.NewGuid().ToString("N")[..6];
+        await ApplicationServiceProvider.CreatePerCallService<ICashierAppService>().CreateAsync(new CreateCashierDto
+        {
+            CashierType = CashierType.Cash, TransactionType = TransactionType.In, Date = DateTime.Today, Amount = 80m,
+            EntityType = CashierEntityType.Client, EntityId = payer.Id, Comment = tag,
+        });
+        var stored = Assert.Single(await MovementsAsync(tag));
+
+        var edit = ApplicationServiceProvider.CreateInstance<AddCashierViewModel>(
+            Apps.MVVM.Startup.AutoMapperConfiguration.ObjectMapper.Map<CashierLocal>(stored));
+        await Until(() => edit.SelectedClient is not null);
+        Assert.Equal(payer.Id, edit.SelectedClient!.Id);
+        Assert.Null(edit.SelectedProject);
+    }
 }

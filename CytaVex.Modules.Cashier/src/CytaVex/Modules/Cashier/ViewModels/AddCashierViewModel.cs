@@ -200,9 +200,9 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
             SelectedDate = _existingCashier.Date;
             SelectedCashierType = _existingCashier.CashierType;
             SelectedTransactionType = _existingCashier.TransactionType;
-            // The existing entry's project must be present in ProjectList. With no match, IndexOf
-            // returns -1 and the indexer throws.
-            SelectedProject = ProjectList[ProjectList.IndexOf(ProjectList.FirstOrDefault(x => x.Id == _existingCashier?.ProjectId))];
+            // An entry whose project is not in ProjectList (none or a draft), or with no list loaded,
+            // opens with no project chosen.
+            SelectedProject = ProjectList?.FirstOrDefault(x => x.Id == _existingCashier?.ProjectId);
             
             // Clients && Suppliers
             SelectedEntityType = _existingCashier.EntityType;
@@ -383,7 +383,7 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
         {
             ProjectList = projectList;
             if(_existingCashier?.ProjectId is not null)
-                SelectedProject = ProjectList[ProjectList.IndexOf(ProjectList.FirstOrDefault(x => x.Id == _existingCashier?.ProjectId))];
+                SelectedProject = ProjectList.FirstOrDefault(x => x.Id == _existingCashier?.ProjectId);
         }
     }
     

@@ -229,4 +229,23 @@ public class CashierJobTests
         Assert.Equal(payer.Id, edit.SelectedClient!.Id);
         Assert.Null(edit.SelectedProject);
     }
+
+    // Opening the name editor freezes the form from the UI thread, where its bindings live
+    [AvaloniaFact]
+    public async Task Opening_the_name_editor_sets_the_freeze_on_the_ui_thread()
+    {
+        await MasterAsync();
+        var form = ApplicationServiceProvider.CreateInstance<AddCashierViewModel>();
+        await Until(() => form.ProjectList is not null);
+        bool? onUiThread = null;
+        form.PropertyChanged += (_, e) =>
+        {
+            if (e.PropertyName == nameof(AddCashierViewModel.IsFreezeMainWindow))
+                onUiThread = Avalonia.Threading.Dispatcher.UIThread.CheckAccess();
+        };
+
+        await form.OpenAddCashierNamesViewCommand.Execute();
+        await Until(() => onUiThread is not null);
+        Assert.True(onUiThread);
+    }
 }

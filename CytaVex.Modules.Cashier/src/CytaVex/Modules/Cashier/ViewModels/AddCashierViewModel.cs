@@ -89,6 +89,7 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
         // Freezing the main window follows the open state of the name editor after a 150 ms pause.
         this.WhenAnyValue(x => x.IsOpenAddEditCashierNamesView)
             .Throttle(TimeSpan.FromMilliseconds(150))
+            .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(_ => IsFreezeMainWindow = IsOpenAddEditCashierNamesView);
         
         // Any selection change, including clearing it, closes the names popup.
@@ -116,7 +117,8 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
             .Where(text => !string.IsNullOrWhiteSpace(text))
             .Throttle(TimeSpan.FromMilliseconds(500))
             .ObserveOn(RxApp.MainThreadScheduler)
-            .Subscribe(async void (_) => await AdjustClientSearchResults());
+            .Subscribe(_ => AdjustClientSearchResults().ContinueWith(
+                t => RxApp.DefaultExceptionHandler.OnNext(t.Exception!.Flatten()), TaskContinuationOptions.OnlyOnFaulted));
         
         this.WhenAnyValue(x => x.SearchedClients).Subscribe(_ =>
         {
@@ -133,7 +135,8 @@ public class AddCashierViewModel : ViewModelBase, IRoutableViewModel, ILazyLoade
             .Where(text => !string.IsNullOrWhiteSpace(text))
             .Throttle(TimeSpan.FromMilliseconds(500))
             .ObserveOn(RxApp.MainThreadScheduler)
-            .Subscribe(async void (_) => await AdjustSupplierSearchResults());
+            .Subscribe(_ => AdjustSupplierSearchResults().ContinueWith(
+                t => RxApp.DefaultExceptionHandler.OnNext(t.Exception!.Flatten()), TaskContinuationOptions.OnlyOnFaulted));
 
         this.WhenAnyValue(x => x.SearchedSuppliers).Subscribe(_ =>
         {

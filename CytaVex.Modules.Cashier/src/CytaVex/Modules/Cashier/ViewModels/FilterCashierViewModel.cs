@@ -194,6 +194,7 @@ public class FilterCashierViewModel : ViewModelBase, IRoutableViewModel
             {
                 busy(true);
                 try { await search(value!.Trim()); }
+                catch (Exception e) { RxApp.DefaultExceptionHandler.OnNext(e); }
                 finally { busy(false); }
             });
 

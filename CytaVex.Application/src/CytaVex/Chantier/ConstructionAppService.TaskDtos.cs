@@ -23,7 +23,7 @@ namespace CytaVex.Chantier
             // Anything blocking a task: its explicit dependency rows.
             var deps = await _dependencies.GetAll().AsNoTracking().Where(d => taskIds.Contains(d.TaskId)).ToListAsync();
             // Several tasks can share a blocker, so ids are deduplicated before the lookup.
-            var blockerIds = deps.Select(d => d.DependsOnId).Distinct().ToList();
+            var blockerIds = deps.Select(d => d.BlockedByTaskId).Distinct().ToList();
             // Skips the task query when no dependency rows were found; with nothing to fetch, an
             // empty list stands in for the results.
             var blockerRows = blockerIds.Count == 0
@@ -32,9 +32,9 @@ namespace CytaVex.Chantier
             // A dependency whose blocker row was not loaded still appears, with "—" for its name
             // and phase, so the blocker count matches the dependency rows.
             var blockersByTask = deps.GroupBy(d => d.TaskId)
-                .ToDictionary(g => g.Key, g => g.Select(d => blockerRows.FirstOrDefault(r => r.Id == d.DependsOnId) is { } b
+                .ToDictionary(g => g.Key, g => g.Select(d => blockerRows.FirstOrDefault(r => r.Id == d.BlockedByTaskId) is { } b
                         ? new ConstructionBlockerDto { TaskId = b.Id, Name = b.Name, PhaseName = b.Phase.Name }
-                        : new ConstructionBlockerDto { TaskId = d.DependsOnId, Name = "—", PhaseName = "—" })
+                        : new ConstructionBlockerDto { TaskId = d.BlockedByTaskId, Name = "—", PhaseName = "—" })
                     .ToList());
 
             // Users are fetched only when at least one task has an assignee; otherwise the name

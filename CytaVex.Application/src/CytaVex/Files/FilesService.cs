@@ -164,14 +164,8 @@ namespace cytaVex.Files
             // directory, such as "LocalFiles/{guid}/name".
             var localRootPath = "";
             var localFileFolderName = "LocalFiles";
-            var file = new File();
-            // A file is stored only when ProjectId is null; otherwise an empty, unsaved File is
-            // returned.
-            if (input.ProjectId == null)
-            {
-                file = await CreateFileIfExist(localRootPath, localFileFolderName, input);
-
-            }
+            // The file is stored whether or not a ProjectId comes with it.
+            var file = await CreateFileIfExist(localRootPath, localFileFolderName, input);
 
 
             return file;

@@ -32,6 +32,27 @@ public class AccountingJobTests(AreasBDatabase database) : IClassFixture<AreasBD
     }
 
     [Fact]
+    public async Task The_G50_carries_what_is_left_of_a_credit_after_a_month_that_used_part_of_it()
+    {
+        using var scope = database.Services.CreateScope();
+        var provider = scope.ServiceProvider;
+        var accounts = provider.GetRequiredService<IAccountAppService>();
+        await accounts.SeedDefaultChartAsync();
+        var chart = await accounts.GetChartAsync();
+        Guid Code(string code) => chart.First(account => account.Code == code).Id;
+
+        var vat = provider.GetRequiredService<IVatAppService>();
+        await vat.PostPurchaseAsync(new DateTime(2019, 1, 10), 1_000m, 19, Code("60"), Code("40"), "Achat acier", "A-19");
+        await vat.PostSaleAsync(new DateTime(2019, 2, 10), 500m, 19, Code("70"), Code("41"), "Vente lot B", "V-19");
+
+        var february = await vat.GetG50Async(2019, 2);
+        Assert.Equal(190m, february.PreviousCredit);
+        Assert.Equal(-95m, february.Payable);
+        var march = await vat.GetG50Async(2019, 3);
+        Assert.Equal(95m, march.PreviousCredit);
+    }
+
+    [Fact]
     public async Task The_G50_declares_issued_sales_a_credited_one_with_its_credit_note_and_no_draft()
     {
         using var scope = database.Services.CreateScope();

@@ -71,15 +71,18 @@ public class VatAppService : AppServiceBase, IVatAppService
     {
         var declaration = await GetDeclarationAsync(year, month);
         var result = new G50DeclarationDto { Year = year, Month = month, Deductible = declaration.Deductible, TotalCollected = declaration.Collected };
-        // The first month of the year steps back to December of the year before, so that credit is
-        // read across the year boundary.
+        // Every month from the journal's first year up to the month before is read, across year
+        // boundaries, so that credit is carried from month to month until it is used up.
         var previous = new DateTime(year, month, 1).AddMonths(-1);
-        var prior = await GetDeclarationAsync(previous.Year, previous.Month);
-        // Only a prior month whose declaration is a credit carries forward; Payable is then
-        // negative and enters here as a positive amount.
-        if (prior.IsCredit)
+        var first = await _entries.GetAll().AsNoTracking().MinAsync(e => (DateTime?)e.Date);
+        for (var priorYear = first?.Year ?? previous.Year; priorYear <= previous.Year; priorYear++)
         {
-            result.PreviousCredit = Math.Abs(prior.Payable);
+            // Only a prior month whose position, less the credit it carried in, is a credit carries
+            // forward; a payable month uses the credit up to its own tax.
+            foreach (var prior in (await GetYearAsync(priorYear)).Where(d => priorYear < previous.Year || d.Month <= previous.Month))
+            {
+                result.PreviousCredit = Math.Max(0m, result.PreviousCredit - prior.Payable);
+            }
         }
 
         var start = new DateTime(year, month, 1);

@@ -87,8 +87,8 @@ namespace cytaVex.Modules.Settings.ViewModels.Tabs.CompanySettings
         }
 
         /// <summary>
-        /// async void: the caller cannot await completion, and any error from the service is
-        /// swallowed here.
+        /// async void: the caller cannot await completion, so an error from the service is handed
+        /// to ReactiveUI's exception handler rather than dropped.
         /// </summary>
         public async void UpdateCompany()
         {
@@ -97,9 +97,9 @@ namespace cytaVex.Modules.Settings.ViewModels.Tabs.CompanySettings
                 await ApplicationServiceProvider.ConfigurationAppService.ComapnySetting(CompanySettingDto);
              
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                RxApp.DefaultExceptionHandler.OnNext(ex);
             }
         }
 

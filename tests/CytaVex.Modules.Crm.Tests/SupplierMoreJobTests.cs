@@ -1,3 +1,4 @@
+using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using Avalonia;
@@ -20,6 +21,7 @@ using CytaVex.Apps.MVVM.Services.Data;
 using CytaVex.Apps.MVVM.Services.Localization;
 using CytaVex.Authorization;
 using CytaVex.Carriers;
+using CytaVex.Cashiers;
 using CytaVex.Clients;
 using CytaVex.Collaboration;
 using CytaVex.Crm;
@@ -371,6 +373,27 @@ public class SupplierMoreJobTests
         await Service<ISupplierAppService>().DeleteAsync(free.Id);
         Assert.Null(await Service<ISupplierAppService>().GetByIdAsync(free.Id));
         Assert.NotNull(await Service<ISupplierAppService>().GetByIdAsync(onProject.Id));
+    }
+
+    // The list's delete, when removing the supplier's cash records fails on the server: the supplier
+    // is kept and the busy indicator is cleared.
+    [AvaloniaFact]
+    public async Task A_delete_from_the_list_that_fails_keeps_the_supplier_and_clears_the_busy_indicator()
+    {
+        var master = await SignedIn.MasterAsync();
+        var supplier = await NewSupplierAsync(Unique("Carrelage Epsilon"));
+        var list = Create<SupplierListViewModel>(Answering<ICashierAppService>(_ => throw new AppException("ServerUnreachable")));
+        await Until(() => list.IsLoaded);
+        list.ShowDialogDelete.RegisterHandler(async interaction =>
+        {
+            await interaction.Input.ConfirmCommand.Execute().Catch(Observable.Return(Unit.Default));
+            interaction.SetOutput(interaction.Input);
+        });
+
+        await ((ReactiveCommand<CytaVex.Suppliers.Dtos.GetSupplierDto, Unit>)list.DeleteSupplierCommand).Execute(new CytaVex.Suppliers.Dtos.GetSupplierDto { Id = supplier.Id });
+
+        await Until(() => !master.IsBusyWithTask);
+        Assert.NotNull(await Service<ISupplierAppService>().GetByIdAsync(supplier.Id));
     }
 
     /// <summary>Runs <paramref name="run"/> under a desktop main window whose save dialog answers <paramref name="saveAs"/>.</summary>

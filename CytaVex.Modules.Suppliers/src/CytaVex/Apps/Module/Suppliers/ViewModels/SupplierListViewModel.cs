@@ -366,15 +366,21 @@ public class SupplierListViewModel : PagedListViewModelBase, IRoutableViewModel
             // is removed.
             throw new Exception("Supplier cannot be deleted due to existing dependencies.");
         }
-        // The supplier is deleted first, then its projects and cash records. If a later step
-        // fails, the supplier is already gone and the busy flag stays set.
+        // The projects and cash records go first, then the supplier itself, so a step that fails
+        // leaves the supplier in place; the busy flag is cleared whether or not a step fails.
         ServiceNotifications.Instance.RaiseIsBusyWithTask(true);
-        await _supplierAppService.DeleteAsync(supplier.Id);
-        await _supplierProjectAppService.RemovedSupplierProjectsBySupplierIdAsync(supplier.Id);
-        await _cashierAppService.RemovedSupplierCashByClientIdAsync(supplier.Id);
+        try
+        {
+            await _supplierProjectAppService.RemovedSupplierProjectsBySupplierIdAsync(supplier.Id);
+            await _cashierAppService.RemovedSupplierCashByClientIdAsync(supplier.Id);
+            await _supplierAppService.DeleteAsync(supplier.Id);
 
-        _userAppService.SaveAuditLogs("Delete Supplier", $"Supplier.Supplier.Service");
-        ServiceNotifications.Instance.RaiseIsBusyWithTask(false);
+            _userAppService.SaveAuditLogs("Delete Supplier", $"Supplier.Supplier.Service");
+        }
+        finally
+        {
+            ServiceNotifications.Instance.RaiseIsBusyWithTask(false);
+        }
     }
 
     private async Task LoadOwnersAsync()

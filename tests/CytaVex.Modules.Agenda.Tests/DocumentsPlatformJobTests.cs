@@ -390,6 +390,24 @@ public class DocumentsPlatformJobTests
         }
     }
 
+    // A stranded file deleted from another workstation while the panel is open: marking it lost says so and the list drops it
+    [AvaloniaFact]
+    public async Task Marking_lost_a_file_deleted_elsewhere_shows_the_error_and_refreshes_the_list()
+    {
+        await SignedInAsync();
+        var gone = await Files.CreateAsync(new StoredFile { Name = Unique("Devis"), FileName = "Devis.pdf", FileKey = Unique("devis"), Url = "/home/other-machine/Devis.pdf", Length = 12, ContentType = "application/pdf" });
+        var panel = New<RepatriateFilesViewModel>();
+        await Until(() => panel.IsLoaded);
+        var row = panel.Files.Single(file => file.Id == gone.Id);
+
+        await Files.DeleteFile(gone.Id);
+        await panel.MarkLostCommand.Execute(row);
+
+        Assert.NotEmpty(panel.Error);
+        Assert.DoesNotContain(panel.Files, file => file.Id == gone.Id);
+        Assert.DoesNotContain(panel.Lost, file => file.Id == gone.Id);
+    }
+
     // A file held open elsewhere on this machine stays where it is, and the others are still brought back
     [AvaloniaFact]
     public async Task A_locked_file_does_not_stop_the_others_from_being_brought_back()

@@ -126,13 +126,31 @@ public class RepatriateFilesViewModel : LazyLoadedViewModelBase
 
     private async Task MarkLostAsync(StrandedFileRow row)
     {
-        await _repatriation.MarkLostAsync(row.Id);
+        try
+        {
+            Error = string.Empty;
+            await _repatriation.MarkLostAsync(row.Id);
+        }
+        catch (Exception ex)
+        {
+            AppLog.Error(ex, "Marking document {Id} lost", row.Id);
+            Error = LanguageLocalizer.Instance[ex.Message];
+        }
         await RefreshAsync();
     }
 
     private async Task MarkFoundAsync(StrandedFileRow row)
     {
-        await _repatriation.MarkFoundAsync(row.Id);
+        try
+        {
+            Error = string.Empty;
+            await _repatriation.MarkFoundAsync(row.Id);
+        }
+        catch (Exception ex)
+        {
+            AppLog.Error(ex, "Marking document {Id} found", row.Id);
+            Error = LanguageLocalizer.Instance[ex.Message];
+        }
         await RefreshAsync();
     }
 

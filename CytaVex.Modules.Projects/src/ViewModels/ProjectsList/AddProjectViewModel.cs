@@ -615,10 +615,12 @@ public class AddProjectViewModel : ViewModelBase, ILazyLoaderViewModel
 
     private void SelectedModes()
     {
+        _isShowingModes = true;
         foreach (var mode in Mode)
         {
             mode.IsSelected = false;
         }
+        _isShowingModes = false;
 
         foreach (var bloc in ProjectLocal.Blocs)
         {
@@ -680,9 +682,12 @@ public class AddProjectViewModel : ViewModelBase, ILazyLoaderViewModel
         {
             if (sender is not GetModeDto mode) return;
 
-            // The first apartment anywhere in the project with the selected name gets the mode.
-            // Unselecting a mode never removes it here.
+            // The first apartment anywhere in the project with the selected name gets the mode,
+            // and loses it when the user unselects it (not when SelectedModes clears the ticks).
             var selectedApartment = ProjectLocal.Blocs.SelectMany(b => b.Floors).SelectMany(f => f.Apartments).FirstOrDefault(a => a.Name == SelectedApartment.Name);
+
+            if (selectedApartment?.ApartmentModes != null && !mode.IsSelected && !_isShowingModes)
+                selectedApartment.ApartmentModes.Remove(selectedApartment.ApartmentModes.FirstOrDefault(am => am.ModeId == mode.Id));
 
             if (selectedApartment != null && mode.IsSelected)
             {
@@ -883,4 +888,5 @@ public class AddProjectViewModel : ViewModelBase, ILazyLoaderViewModel
 
 
     private bool _isJustCancelledAutoFillConfirmation = false;
+    private bool _isShowingModes;
 }

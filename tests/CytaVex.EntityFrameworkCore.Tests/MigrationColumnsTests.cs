@@ -27,6 +27,15 @@ public sealed class MigrationColumnsTests : IClassFixture<TestDatabase>
         AssertColumnsMapped(table, model);
     }
 
+    [Fact]
+    public void CountryAndCityAsText_rolled_back_recreates_the_country_table_with_the_columns_the_earlier_model_reads()
+    {
+        var model = new AddPurchaseInvoices().TargetModel.FindEntityType("CytaVex.Clients.Country");
+        var table = new CountryAndCityAsText().DownOperations.OfType<CreateTableOperation>().Single(t => t.Name == "Country");
+
+        AssertColumnsMapped(table, model);
+    }
+
     private static void AssertColumnsMapped(CreateTableOperation table, IReadOnlyEntityType entity)
     {
         var columns = entity.GetProperties().ToDictionary(p => p.GetColumnName(), p => p.IsNullable);
